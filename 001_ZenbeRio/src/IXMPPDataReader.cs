@@ -1,0 +1,10 @@
+using System;
+
+namespace ZenbeRio
+{
+    public interface IXMPPDataReader
+    {
+        Boolean Process();
+        Boolean Execute();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CraftingColorRangeSaver : MonoBehaviour
+{
+	public GameObject[] Items;
+
+	public bool Save;
+}

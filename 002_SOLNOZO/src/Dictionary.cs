@@ -1,0 +1,1 @@
+public delegate void OnSaleDataRequestCompleteHandler(SaleDataRequest req);

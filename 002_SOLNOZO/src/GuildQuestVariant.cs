@@ -1,0 +1,7 @@
+using SOLNOZO.Model;
+using UnityEngine;
+
+internal class GuildQuestVariant : MonoBehaviour
+{
+    public virtual void Load(Guild guild, GuildQuestProgress progress) { }
+}

@@ -1,0 +1,9 @@
+/*
+ * Empty component whose only meaning is its presence on an object.
+ */
+using UnityEngine;
+
+public class IsClone : MonoBehaviour
+{
+	
+}

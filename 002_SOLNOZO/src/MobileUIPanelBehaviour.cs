@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MobileUIPanelBehaviour : MonoBehaviour
+{
+  // Life Cycle
+  private void Awake()
+  {
+  }
+}

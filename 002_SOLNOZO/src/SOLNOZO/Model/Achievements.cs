@@ -1,0 +1,605 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace SOLNOZO.Model
+{
+	public class Achievements
+	{
+		public const int ACHIEVEMENT_LOCKED = 0;//Not unlocked
+		public const int ACHIEVEMENT_COMPLETED = -1;//Completed
+		public const int ACHIEVEMENT_COLLECTED = -2;//Completed and collected
+		
+		public const int REWARD_GEMS = 0;
+		public const int REWARD_EXPERIENCE = 1;
+		public const int REWARD_ACHIEVEMENT_LEVEL = 2;
+		
+		public const int OLD_ACHIEVEMENT = 0; // pre TH9 achievement (collected or not)
+		public const int NEW_ACHIEVEMENT = 1; // new TH9 achievement not opened yet in UI
+		public const int SEEN_NEW_ACHIEVEMENT = 2; // old (collected or not) + new TH9 achievement already seen in UI
+		
+		public delegate void OnAchievementProgress(int id, int value, bool isAdditive);
+		public OnAchievementProgress OnAchievementProgressEvent;
+
+		public List<List<int>> progression = new List<List<int>>();
+
+		#region NEW_ACHIEVEMENT_MODIFICATION
+		private List<short> newAchievements = new List<short>();
+		#endregion
+
+		public Achievements()
+		{
+			List<List<AchievementStats>> availableAchievements = WorldStats.GetInstance().GetAchievementStats();
+			for (int i = 0; i < availableAchievements.Count; i++)
+			{
+				//Initialize Achivement Data Lists
+				progression.Add(new List<int>());
+				newAchievements.Add(OLD_ACHIEVEMENT);
+				for (int j = 0; j < availableAchievements[i].Count; j++)
+				{
+					progression[i].Add(ACHIEVEMENT_LOCKED);
+				}
+			}
+		}
+		
+		public void Destroy()
+		{
+			progression.Clear();
+			progression = null;
+			OnAchievementProgressEvent = null;
+		}
+
+		public List<List<int>> GetAllAchievementsProgression()
+		{
+			return progression;
+		}
+		
+		#region NEW_ACHIEVEMENT_MODIFICATION
+		public List<short> GetNewUnlockedAchievements()
+		{
+			return newAchievements;
+		}
+		
+		public int GetNumberOfNewAchievements()
+		{
+			int count = 0;
+			for (int i = 0; i < newAchievements.Count; i++)
+			{
+				if (newAchievements[i] == NEW_ACHIEVEMENT)
+				{
+					++count;
+				}
+			}
+			
+			return count;
+		}
+		#endregion
+
+#region NEW_ACHIEVEMENT_MODIFICATION
+		public int GetAchievementsNumberToCollect(int playerAchievementType)
+		{
+			List<List<AchievementStats>> availableAchievements = WorldStats.GetInstance().GetAchievementStats();
+			int countToCollect = 0;
+			for (int i = 0; i < progression.Count; i++)
+			{
+				 for (int j = 0; j < progression[i].Count; j++)
+				{
+					 if(availableAchievements[i][0].GetAchievementPlayerType() <= playerAchievementType)
+					 { //TH9 filter
+						if (progression[i][j] == ACHIEVEMENT_COMPLETED)
+						{
+							countToCollect++;
+						}
+					 }
+				}
+			}
+			return countToCollect;
+		}
+		#endregion
+	
+		public bool Update(int playerTHLevel)
+		{
+			bool anyUpdate = false;
+			for (int i = 0; i < progression.Count; i++)
+			{
+				AchievementStats availableLevel0 = WorldStats.GetInstance().GetAchievementStatByIDAndLevel(i, 0);
+				// TH9 filter, should unlock new achievements as well after update
+				if (availableLevel0 != null && progression[i][0] == ACHIEVEMENT_LOCKED && this.IsUnlockable(playerTHLevel, i))
+				{
+					progression[i][0] = availableLevel0.GetDefaultValue() + 1;
+					newAchievements[i] = NEW_ACHIEVEMENT; //TH9 New achievements
+					anyUpdate = true;
+				}
+			}
+			return anyUpdate;
+		}
+			
+		private bool IsUnlockable(int playerTHLevel, int ID)
+		{
+			AchievementStats stat = WorldStats.GetInstance().GetAchievementStatByIDAndLevel(ID, 0);
+			bool result = true;
+			if(playerTHLevel < stat.GetUnlockLevelCondition())
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		public int[] CollectReward(int ID)
+		{
+			int[] values = new int[3];
+			values[REWARD_GEMS] = 0;
+			values[REWARD_EXPERIENCE] = 0;
+			values[REWARD_ACHIEVEMENT_LEVEL] = -1;
+
+			for (int i = 0; i < progression[ID].Count; i++)
+			{
+				if (progression[ID][i] == ACHIEVEMENT_COMPLETED)
+				{
+					List<List<AchievementStats>> availableAchievements = WorldStats.GetInstance().GetAchievementStats();
+					if (!string.IsNullOrEmpty(availableAchievements[ID][i].GetGooogleAchievementID()))
+					{
+						GooglePlayGameServices.UnlockAchievement(availableAchievements[ID][i].GetGooogleAchievementID());
+					}
+					progression[ID][i] = ACHIEVEMENT_COLLECTED;
+					values[REWARD_GEMS] = this.GetRewardValues(ID, i)[REWARD_GEMS];
+					values[REWARD_EXPERIENCE] = this.GetRewardValues(ID, i)[REWARD_EXPERIENCE];
+					values[REWARD_ACHIEVEMENT_LEVEL] = i;
+					newAchievements[ID] = OLD_ACHIEVEMENT; //TH9 New achievements removed
+					return values;
+				}
+			}
+
+			return values;
+		}
+
+		private int[] GetRewardValues(int ID, int level)
+		{
+			int[] values = new int[2];
+
+			AchievementStats availableAchievement = WorldStats.GetInstance().GetAchievementStatByIDAndLevel(ID, level);
+			values[REWARD_GEMS] = availableAchievement.GetGemsReward();
+			values[REWARD_EXPERIENCE] = availableAchievement.GetXpReward();
+
+			return values;
+		}
+
+		public int GetNumberOfCollectedAchievements()
+		{
+			int collectedAchievements = 0;
+
+			for (int i = 0; i < progression.Count; i++)
+			{
+				int j = 0;
+				int newProgression = 0;
+				if (progression[i].Count == 1)
+				{
+					newProgression = progression[i][j];
+					if(newProgression == ACHIEVEMENT_COLLECTED)
+					{
+						collectedAchievements++;
+					}
+				}
+				else
+				{
+					newProgression = progression[i][j];
+					for (int k = 0; k < progression[i].Count - 1; k++)
+					{
+						if (newProgression == ACHIEVEMENT_COLLECTED)
+						{
+							collectedAchievements++;
+							newProgression = progression[i][++j];
+						}
+					}
+				}
+			}
+
+			return collectedAchievements;
+		}
+
+		public float GetPercentageProgress(int ID, int level)
+		{
+			float progress = (float)this.progression[ID][level] / WorldStats.GetInstance().GetAchievementStatByIDAndLevel(ID, level).GetGoals()[0];
+			return progress;
+		}
+
+		public void UpdateSpecificAchievement(int ID, int value, bool updateExternalEvents = true)
+		{
+#region NEW_ACHIEVEMENT_MODIFICATION
+			if(WorldStats.GetInstance().GetAchievementStats().Count <= ID)
+				return;
+#endregion
+
+			//Get available achievement stats
+			AchievementStats availableAchievement = WorldStats.GetInstance().GetAchievementStatByIDAndLevel(ID, 0);
+						
+			if(OnAchievementProgressEvent != null)
+			{
+				if(updateExternalEvents)
+				{
+					OnAchievementProgressEvent(ID, value, availableAchievement.GetConditionType() == AchievementStats.TYPE_ADDITIVE);//adding up
+				}
+			}
+
+			if (this.progression.Count > ID)
+			{
+				#region NEW_ACHIEVEMENT_MODIFICATION
+				if(GameManager.Instance == null || GameManager.GetPlayerData() == null || availableAchievement.GetAchievementPlayerType() > GameManager.GetPlayerData().GetPlayerAchievementType())//TH9 filter
+					return;
+				#endregion
+
+				if (this.progression[ID].Count == 1)
+				{
+					if (this.progression[ID][0] > 0)
+					{
+						int categoryType = availableAchievement.GetConditionType();
+						switch (categoryType)
+						{
+							case AchievementStats.TYPE_ADDITIVE:
+								int addValue = this.progression[ID][0] + value;
+								this.progression[ID][0] = addValue;
+								break;
+
+							case AchievementStats.TYPE_HIGHEST:
+								//Only supporting highest as default achievement. Should not be a multilevel achievement.
+								int newValue = value + 1;
+								this.progression[ID][0] = newValue;
+								break;
+						}
+
+						//Check if should unlock.
+						if (availableAchievement.GetGoals()[0] <= (this.progression[ID][0] - 1))
+						{
+							this.progression[ID][0] = ACHIEVEMENT_COMPLETED;
+						}
+					}
+				}
+				else
+				{
+					for (int j = 0; j < this.progression[ID].Count; j++)
+					{
+						if (this.progression[ID][j] > 0)
+						{
+							availableAchievement = WorldStats.GetInstance().GetAchievementStatByIDAndLevel(ID, j);
+							int categoryType = availableAchievement.GetConditionType();
+							switch (categoryType)
+							{
+								case AchievementStats.TYPE_ADDITIVE:
+									int addValue = this.progression[ID][j] + value;
+									this.progression[ID][j] = addValue;
+									break;
+
+								case AchievementStats.TYPE_HIGHEST:
+									int newValue = value + 1;
+									this.progression[ID][j] = newValue;
+									break;
+							}
+
+							//Check if should unlock.
+							if (availableAchievement.GetGoals()[0] <= (this.progression[ID][j] - 1))
+							{
+								//Unlock continuation for multilevel achievements
+								if (this.progression[ID].Count > 1 && j < (this.progression[ID].Count - 1))
+								{
+									this.progression[ID][j + 1] = this.progression[ID][j];
+								}
+								//Unlock level
+								this.progression[ID][j] = ACHIEVEMENT_COMPLETED;
+							}
+							else
+							{
+								//Still need to work on this achievement level, aborting iteration.
+								return;
+							}
+						}
+					}
+				}
+			}
+		}
+
+		public void UpdateTroopRecruitAchievement(int type)
+		{
+			if(type == 2 || type == 1 || type == 4)
+			{
+				this.UpdateSpecificAchievement(4, 1);
+
+				if(type == 2)
+				{
+					this.UpdateSpecificAchievement(52, 1);
+				}
+				else if(type == 1)
+				{
+					this.UpdateSpecificAchievement(59, 1);
+				}
+			}
+			else if(type == 3 || type == 10)
+			{
+				this.UpdateSpecificAchievement(5, 1);
+
+				if(type == 10)
+				{
+					this.UpdateSpecificAchievement(61, 1);
+				}
+			}
+			else if(type == 11 || type == 5)
+			{
+				this.UpdateSpecificAchievement(6, 1);
+			}
+			else if(type == 12 || type == 6 || type == 13)
+			{
+				this.UpdateSpecificAchievement(7, 1);
+			}
+
+			if(WorldStats.GetInstance().GetTroopStats(type).IsNectarTavernUnit())
+			{
+				this.UpdateSpecificAchievement(76, 1);
+			}
+		}
+		
+		public void UpdateCurrentResourceAchievements(BuildingStats.BuildingProductionType type, int resourceQuantity)
+		{
+			if (type == BuildingStats.BuildingProductionType.Gold)
+			{
+				this.UpdateSpecificAchievement(2, resourceQuantity);
+			}
+			else if (type == BuildingStats.BuildingProductionType.Beer)
+			{
+				this.UpdateSpecificAchievement(3, resourceQuantity);
+			}
+		}
+
+		public void UpdateTechTreeAchievements(bool allTechTreeCompleted, bool pigatorTechTree, bool archerTechTree, int amountOfUpgrades)
+		{
+			int allTechTree = allTechTreeCompleted == false ? 0 : 1;
+			UpdateSpecificAchievement(22, allTechTree);
+			int pigTechTree = pigatorTechTree == false ? 0 : 1;
+			UpdateSpecificAchievement(20, pigTechTree);
+			int archerTree = archerTechTree == false ? 0 : 1;
+			UpdateSpecificAchievement(21, archerTree);
+			UpdateSpecificAchievement(19, amountOfUpgrades);
+		}
+		
+		public void UpdateBuildingRelatedAchievements(Player player)
+		{
+			this.UpdateSpecificAchievement(11, player.GetTownhallLevel());
+			this.UpdateSpecificAchievement(13, player.GetBuildersMaxCount());
+			this.UpdateSpecificAchievement(14, player.GetForgeMaxLevel());
+
+			int fortBuildingsBuilt = player.GetBuildingQuantityOfBuildedBuildingsFromCache(2, true);
+			this.UpdateSpecificAchievement(16, fortBuildingsBuilt);
+
+			this.UpdateSpecificAchievement(17, player.GetBuildingQuantityOfBuildedBuildingsFromCache(3, true));
+
+			this.UpdateSpecificAchievement(18, player.GetBuildingQuantityOfBuildedBuildingsFromCache(9, true));
+			
+			//Update Alliance House Level
+			this.UpdateSpecificAchievement(37, player.GetGuildHouseLevel());
+
+			this.UpdateSpecificAchievement(51, player.GetBuildingQuantityOfBuildedBuildingsFromCache(10, true));
+			this.UpdateSpecificAchievement(54, player.GetBuildingQuantityOfBuildedBuildingsFromCache(2, true));
+			this.UpdateSpecificAchievement(55, player.GetBuildingQuantityOfBuildedBuildingsFromCache(3, true));
+
+			this.UpdateSpecificAchievement(62, player.GetBuildingQuantityOfBuildedBuildingsFromCache(12, true));
+			this.UpdateSpecificAchievement(63, player.GetBuildingQuantityOfBuildedBuildingsFromCache(20, true));
+
+			this.UpdateSpecificAchievement(65, player.GetBuildingQuantityOfBuildedBuildingsFromCache(11, true));
+			this.UpdateSpecificAchievement(66, player.GetBuildingQuantityOfBuildedBuildingsFromCache(33, true));
+
+			this.UpdateSpecificAchievement(68, player.GetBuildingQuantityOfBuildedBuildingsFromCache(4, true));
+			this.UpdateSpecificAchievement(69, player.GetBuildingQuantityOfBuildedBuildingsFromCache(26, true));
+
+			this.UpdateSpecificAchievement(71, player.GetBuildingQuantityOfBuildedBuildingsFromCache(31, true));
+			this.UpdateSpecificAchievement(72, player.GetBuildingQuantityOfBuildedBuildingsFromCache(30, true));
+
+			this.UpdateSpecificAchievement(75, player.GetBuildingQuantityOfBuildedBuildingsFromCache(34, true));
+
+			this.UpdateSpecificAchievement(56, player.GetBuildingHighestLevelFromCache(2, true));
+			this.UpdateSpecificAchievement(57, player.GetBuildingHighestLevelFromCache(3, true));
+			this.UpdateSpecificAchievement(70, player.GetBuildingHighestLevelFromCache(5, true));
+			this.UpdateSpecificAchievement(58, player.GetBuildingHighestLevelFromCache(6, true));
+			this.UpdateSpecificAchievement(60, player.GetBuildingHighestLevelFromCache(4, true));
+			this.UpdateSpecificAchievement(73, player.GetBuildingHighestLevelFromCache(31, true));
+			this.UpdateSpecificAchievement(74, player.GetBuildingHighestLevelFromCache(33, true));
+
+			int thLevel = player.GetTownhallLevel();
+			this.UpdateSpecificAchievement(64, thLevel);
+		}
+		
+		public void UpdateHeroAchievements(Player player)
+		{
+			int maxHeroLevel = 0;
+			bool isAnyHeroEquiped = false;
+			int highestRarityEquiped = 0; 
+			for(int i = 0; i < player.heroes.Count; ++i)
+			{
+				maxHeroLevel = System.Math.Max(maxHeroLevel, player.heroes[i].GetLevel());
+				isAnyHeroEquiped = isAnyHeroEquiped || player.heroes[i].IsHeroFullyEquiped();
+				highestRarityEquiped = System.Math.Max(player.heroes[i].GetMaxItemRarity(), highestRarityEquiped);
+			}
+			
+			if(maxHeroLevel != 0)
+			{
+				this.UpdateSpecificAchievement(41, maxHeroLevel);
+				this.UpdateSpecificAchievement(42, maxHeroLevel);
+			}
+			
+			if(isAnyHeroEquiped)
+			{
+				this.UpdateSpecificAchievement(43, 1);
+			}
+			
+			if(highestRarityEquiped > 0)
+			{
+				this.UpdateSpecificAchievement(44, highestRarityEquiped);
+			}
+		}
+
+		public void UpdateGuildWarAchievements(int points)
+		{
+			this.UpdateSpecificAchievement(45, (points >= 0)? points : 0);
+			this.UpdateSpecificAchievement(46, (points >= 0)? points : 0);
+		}
+
+		public void UpdateAttackerBattleAchievements(BattleContext battle)
+		{
+			if (battle.isReplay || battle.isVisit)
+				return;
+			
+			if (battle.starTownhallEarned && !battle.isMission && !battle.isGuildQuestMap)
+			{
+				battle.Attacker.UpdateSpecificAchievement(1, 1);
+			}
+			
+			if (battle.AttackerWins())
+			{
+				if (battle.isMission)
+				{
+					battle.Attacker.UpdateSpecificAchievement(53, 1);
+				}
+				else if (!battle.isGuildQuestMap)
+				{
+					battle.Attacker.UpdateSpecificAchievement(67, 1);
+				}
+				
+				int releasedTrooperDead = 0;
+				
+				int[] trooperCountByType = new int[41];
+				for (int i = 0; i < 41; i++)
+				{
+					trooperCountByType[i] = 0;
+				}
+				
+				for (int i = 0; i < battle.releasedTroops.Count; ++i)
+				{
+					if (!battle.releasedTroops[i].IsAlive())
+						releasedTrooperDead++;
+					trooperCountByType[(int)battle.releasedTroops[i].GetType()]++;
+				}
+				
+				if (battle.releasedTroops.Count - releasedTrooperDead < 4 && (battle.releasedTroops.Count - releasedTrooperDead) > 0)
+				{
+					battle.Attacker.UpdateSpecificAchievement(28, 1, !battle.isMission);
+				}
+
+				if (battle.releasedTroops.Count > 0 && battle.releasedTroops[0].IsAlive())
+				{
+					battle.Attacker.UpdateSpecificAchievement(26, 1, !battle.isMission);
+				}
+
+				if (trooperCountByType[2] > 0 && trooperCountByType[3] > 0)
+				{
+					battle.Attacker.UpdateSpecificAchievement(32, 1, !battle.isMission);
+				}
+
+				if (trooperCountByType[1] > 0 && trooperCountByType[10] > 0)
+				{
+					battle.Attacker.UpdateSpecificAchievement(33, 1, !battle.isMission);
+				}
+
+				if (trooperCountByType[11] > 0 && trooperCountByType[4] > 0)
+				{
+					battle.Attacker.UpdateSpecificAchievement(34, 1, !battle.isMission);
+				}
+
+				if (trooperCountByType[13] > 0 && trooperCountByType[5] > 0)
+				{
+					battle.Attacker.UpdateSpecificAchievement(35, 1, !battle.isMission);
+				}
+
+				if (!battle.isMission && !battle.isGuildQuestMap && battle.star100PercentEarned)
+				{
+					battle.Attacker.UpdateSpecificAchievement(39, 1);
+					battle.Attacker.UpdateSpecificAchievement(40, 1);
+				}
+			}
+			
+			battle.Attacker.UpdateSpecificAchievement(48, battle.GetGoldLooted(), !battle.isMission);
+
+			//TH9 colour based achievement unlocking
+			battle.Attacker.RefreshAchievementsWithTownHallLevel(battle.Attacker.GetTownhallLevel());
+		}
+
+		public void UpdateDefenderBattleAchievements(BattleContext battle)
+		{
+			
+			if (battle.isReplay || battle.isVisit)
+				return;
+			
+			int releasedTrooperDead = 0;
+			for (int i = 0; i < battle.releasedTroops.Count; ++i)
+			{
+				if (!battle.releasedTroops[i].IsAlive())
+					releasedTrooperDead++;
+			}
+			
+			if (!battle.isMission)
+			{
+				battle.Defender.UpdateSpecificAchievement(10, releasedTrooperDead);
+			}
+		
+			if (!battle.isMission && battle.defenderHPLeftRatio == 1f)
+			{
+				battle.Defender.UpdateSpecificAchievement(30, 1);
+			}
+			
+			if (!battle.isMission)
+			{
+				battle.Defender.RefreshAchievementsWithTownHallLevel(battle.Defender.GetTownhallLevel());
+			}
+		}
+
+		public void UpdateRevengeAchievement()
+		{
+			UpdateSpecificAchievement(9, 1);
+		}
+		
+		public static Achievements FromString(string data)
+		{
+			char separator = '*';
+			string[] values = null;
+			List<List<AchievementStats>> availableAchievements = WorldStats.GetInstance().GetAchievementStats();
+			Achievements achievements = new Achievements();
+			
+			if (data == null || data == string.Empty)
+				return achievements;
+				
+			values = data.Split(separator);
+			
+			int i = 0;
+			int j = 0;
+			int k = 0;
+
+			for (int n = 0; n < values.Length - 1; n++)
+			{
+#region NEW_ACHIEVEMENT_MODIFICATION
+				int progress = int.Parse(values[i++]);
+				achievements.progression[j][k] = (progress >= ACHIEVEMENT_COLLECTED) ? progress : 0;
+#endregion		
+				k++;
+
+				//If is last achievement.
+				if (availableAchievements[j].Count <= k)
+				{
+					j++;
+					k = 0;
+				}
+			}
+
+			return achievements;
+		}
+		
+		public string SerializeToString()
+		{
+			string separator = "*";
+			string data = "";
+			for (int i = 0; i < progression.Count; i++)
+			{
+				for (int j = 0; j < progression[i].Count; j++)
+				{
+					data += progression[i][j] + separator;
+				}
+			}
+			return data;
+		}
+	}
+}

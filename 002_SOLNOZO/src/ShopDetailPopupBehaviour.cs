@@ -1,0 +1,752 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using SOLNOZO.Model;
+using UnityEngine;
+
+
+
+public class ShopDetailPopupBehaviour : GenericPopupBehaviour
+{
+	public UnityEngine.GameObject buildingTemplatePrefab;
+
+	public UnityEngine.GameObject currencyTemplatePrefab;
+
+	public UnityEngine.GameObject shieldTemplatePrefab;
+
+	public UIScrollList selectableList;
+
+	private SOLNOZO.Model.ShopStats currencyStat;
+
+	private SOLNOZO.Model.ShopStats protectionStat;
+
+	public SpriteText title;
+
+	public int itemsSkipped;
+
+	private bool m_calledFromShop = true;
+
+	private List<ShopDetailPopupBehaviour.InAppDataUpdateHelper> inAppUpdateData = new List<ShopDetailPopupBehaviour.InAppDataUpdateHelper>();
+
+	private int[] gemsItemsYPosition = new int[]
+	{
+		45,
+		42,
+		30,
+		65,
+		55,
+		80,
+		80
+	};
+
+	private float[] gemsItemsScale = new float[]
+	{
+		1.3f,
+		1.4f,
+		1.5f,
+		1.6f,
+		1.7f,
+		1.8f,
+		1.9f
+	};
+
+	private float[] gemsImageScale = new float[]
+	{
+		1.7f,
+		1.4f,
+		1.4f,
+		1.5f,
+		1.5f,
+		1.5f,
+		1.6f
+	};
+
+	public UnityEngine.Color lockedColor = new UnityEngine.Color(1f, 1f, 1f, 0.5f);
+
+	public UnityEngine.Color lockedBannerColor = new UnityEngine.Color(1f, 1f, 1f, 0.5f);
+
+	private const int HUNDRED_DOLLAR_PACK = 5;
+
+	private const int TWO_HUNDRED_DOLLAR_PACK = 6;
+
+	private const int NECTAR_25_PACK = 13;
+
+	private const int NECTAR_50_PACK = 14;
+
+	private const int NECTAR_100_PACK = 15;
+
+	private const int MOBILE_GEMS = 0;
+
+	private struct InAppDataUpdateHelper
+	{
+		public string productId;
+
+		public SpriteText priceText;
+
+		public UIButton buyButton;
+
+		public float defaultPrice;
+
+		public InAppDataUpdateHelper(string productId, SpriteText priceText, UIButton buyButton, float defaultPrice)
+		{
+			this.productId = productId;
+			this.priceText = priceText;
+			this.buyButton = buyButton;
+			this.defaultPrice = defaultPrice;
+		}
+	}
+
+	private void Awake()
+	{
+		this.desactivateOnClose = false;
+		base.Awake();
+	}
+
+	public void DisplayCategory(ShopStats.Category category, bool showBackground, bool calledFromShop = true)
+	{
+		if (!GameManager.Instance.notificationManager.IsScreenEmpty())
+		{
+			return;
+		}
+		this.m_calledFromShop = calledFromShop;
+		this.title.Text = "{Shop_Option" + ((int)(category + 1)) + "}";
+		this.LoadSelectableList(category);
+		if (showBackground)
+		{
+			this.Display();
+		}
+		else
+		{
+			this.DisplayWithoutAppearing();
+		}
+		if (GameManager.GetPlayerData().IsInTutorial())
+		{
+			this.selectableList.touchScroll = false;
+		}
+		else
+		{
+			this.selectableList.touchScroll = true;
+		}
+	}
+
+	private void LoadSelectableList(ShopStats.Category category)
+	{
+		base.gameObject.SetActive(true);
+		this.selectableList.ClearList(true);
+		List<ShopStats> shopStatsForCategory = WorldStats.GetInstance().GetShopStatsForCategory(category);
+		Device.AdjustListCameraToDestinationOnlyWidth(Device.GetCamera(Device.Cameras.List), this.selectableList);
+		this.RequestInAppData();
+		this.inAppUpdateData.Clear();
+		this.itemsSkipped = 0;
+		if (shopStatsForCategory != null)
+		{
+			for (int i = 0; i < shopStatsForCategory.Count; i++)
+			{
+				if (category != ShopStats.Category.Currencies || i != 0)
+				{
+					ShopStats shopStats = shopStatsForCategory[i];
+					if (category == ShopStats.Category.Currencies && InAppPurchaseManager.IsInAppProduct(shopStats) && InAppPurchaseManager.Instance.GetProduct(shopStats.GetShopId()) == null)
+					{
+						this.itemsSkipped++;
+					}
+					else
+					{
+						if (shopStats != null)
+						{
+							if (GameManager.Instance.totalBuys == 0 && shopStats.GetPriceCurrency() == ShopStats.Currency.Money && (i == 5 || i == 6))
+							{
+								continue;
+							}
+							if (GameManager.GetPlayerData().GetNectarCapacity() == 0 && category == ShopStats.Category.Currencies && (i == 13 || i == 14 || i == 15))
+							{
+								continue;
+							}
+							if (category == ShopStats.Category.Buildings && shopStats.GetItemID() == 42 && GameManager.GetPlayerData() != null && !GameManager.GetPlayerData().BoardGameContent)
+							{
+								continue;
+							}
+							UnityEngine.GameObject prefab;
+							if (shopStats.GetType() == ShopStats.ItemType.Building)
+							{
+								prefab = this.buildingTemplatePrefab;
+							}
+							else if (shopStats.GetType() == ShopStats.ItemType.Currency)
+							{
+								prefab = this.currencyTemplatePrefab;
+							}
+							else
+							{
+								prefab = this.shieldTemplatePrefab;
+							}
+							UIListItemContainer uilistItemContainer = (UIListItemContainer)this.selectableList.CreateItem(prefab);
+							Transform transform = uilistItemContainer.gameObject.transform.FindChild("ButtonBuy");
+							transform.GetComponent<UIButton>().AddValueChangedDelegate(new EZValueChangedDelegate(this.BuyCallback));
+							transform.GetComponent<UIButton>().Data = shopStats;
+							transform.name = category + "Shop" + i;
+							Transform transform2 = uilistItemContainer.gameObject.transform.FindChild("Name");
+							transform2.GetComponent<SpriteText>().Text = "{Shop_Names" + shopStats.GetShopId() + "}";
+							if (shopStats.GetType() == ShopStats.ItemType.Building)
+							{
+								uilistItemContainer.gameObject.SetActive(true);
+								Transform transform3 = uilistItemContainer.gameObject.transform.FindChild("Image");
+								uilistItemContainer.gameObject.SetActive(true);
+								transform3.GetComponent<PackedSprite>().SetFrame(0, shopStats.GetImageID());
+								if (shopStats.GetShopId() == 12)
+								{
+									transform3.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
+								}
+								else
+								{
+									transform3.transform.localScale = new Vector3(2f, 2f, 1f);
+								}
+								BuildingStats buildingStats = WorldStats.GetInstance().GetBuildingStats(shopStats.GetItemID(), 1);
+								int buildingMaxQuantityAtTownhallLevel = WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType()));
+								bool flag = (buildingStats.GetType() == 30 || buildingStats.IsHallOfAncestors()) && GameManager.GetPlayerData().GetNectarCapacity() == 0;
+								if (!flag)
+								{
+									flag = (GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()) >= buildingMaxQuantityAtTownhallLevel);
+								}
+								Transform transform4 = transform.FindChild("Price");
+								int num;
+								if (shopStats.GetPriceCurrency() == ShopStats.Currency.Gems)
+								{
+									num = (int)shopStats.GetPrice(null, false);
+								}
+								else
+								{
+									num = (int)buildingStats.GetBuildCost();
+								}
+								if (shopStats.GetItemID() == 8)
+								{
+									num = WorldStats.GetNextBuilderHousePrice(GameManager.GetPlayerData(), shopStats);
+								}
+								bool flag2;
+								if ((shopStats.GetPriceCurrency() == ShopStats.Currency.Gold && num > GameManager.GetPlayerData().GetGold()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Beer && num > GameManager.GetPlayerData().GetBeer()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Nectar && num > GameManager.GetPlayerData().GetNectar()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Gems && num > GameManager.GetPlayerData().GetHardCurrency()))
+								{
+									flag2 = true;
+								}
+								else
+								{
+									flag2 = false;
+								}
+								bool flag3 = flag2;
+								if (num == 0)
+								{
+									transform4.GetComponent<SpriteText>().Text = "{free}";
+								}
+								else
+								{
+									transform4.GetComponent<SpriteText>().Text = string.Concat(new object[]
+									{
+										(!flag3) ? "[#FFFFFFFF]" : "[#D12F1FFF]",
+										num,
+										"[#FFFFFFFF] ",
+										WorldStats.GetCurrencyCharacter(shopStats.GetPriceCurrency())
+									});
+								}
+								Transform transform5 = uilistItemContainer.gameObject.transform.FindChild("Time");
+								AccelerationArtifact activeAcceleration = GameManager.GetPlayerData().Artifacts.GetActiveAcceleration();
+								transform5.GetComponent<SpriteText>().Text = AccelerationArtifact.GetTimeText(AccelerationArtifact.AccType.Build, activeAcceleration, buildingStats.GetBuildTimeInSeconds());
+								Transform transform6 = uilistItemContainer.gameObject.transform.FindChild("Quantity");
+								int buildingQuantityOfBuildedBuildingsFromCache = GameManager.GetPlayerData().GetBuildingQuantityOfBuildedBuildingsFromCache(buildingStats.GetType(), false);
+								int num2 = WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType()));
+								transform6.GetComponent<SpriteText>().Text = buildingQuantityOfBuildedBuildingsFromCache + "/" + num2;
+								if (buildingStats.GetType() == 30 && GameManager.GetPlayerData().GetNectarCapacity() == 0)
+								{
+									num2 = 0;
+								}
+								if (shopStats.GetItemID() != 8)
+								{
+									uilistItemContainer.transform.Find("Stamp").gameObject.SetActive(num2 > buildingQuantityOfBuildedBuildingsFromCache);
+									uilistItemContainer.transform.Find("Stamp").Find("Label").GetComponent<SpriteText>().Text = (num2 - buildingQuantityOfBuildedBuildingsFromCache).ToString();
+								}
+								else
+								{
+									uilistItemContainer.transform.Find("Stamp").gameObject.SetActive(false);
+								}
+								UIButton component = uilistItemContainer.gameObject.transform.FindChild("InfoButtonContainer").FindChild("InfoButton").GetComponent<UIButton>();
+								component.Data = shopStats.GetItemID();
+								component.AddValueChangedDelegate(new EZValueChangedDelegate(this.OnInfoButton));
+								if (Device.IsMobile() && !Device.IsIPad())
+								{
+									component.transform.parent.localScale = new Vector3(1.5f, 1.5f, 1f);
+									component.colliderScale = new Vector2(1.5f, 1.5f);
+								}
+								if (flag)
+								{
+									transform3.GetComponent<PackedSprite>().Color = this.lockedColor;
+									transform4.GetComponent<SpriteText>().Color = this.lockedColor;
+									transform5.GetComponent<SpriteText>().Color = ((!(transform5.GetComponent<SpriteText>().Color == SOLNOZO.Model.Artifact.TEXT_COLOR)) ? this.lockedColor : SOLNOZO.Model.Artifact.TEXT_COLOR_INACTIVE);
+									transform6.GetComponent<SpriteText>().Color = this.lockedColor;
+									transform.GetComponent<UIButton>().Color = this.lockedColor;
+									transform2.GetComponent<SpriteText>().Color = this.lockedColor;
+									uilistItemContainer.GetComponent<PackedSprite>().Color = this.lockedColor;
+									Transform transform7 = uilistItemContainer.gameObject.transform.FindChild("Banner");
+									transform7.GetComponent<PackedSprite>().Color = this.lockedBannerColor;
+									Transform transform8 = uilistItemContainer.gameObject.transform.FindChild("Locked");
+									int num3 = 0;
+									int num4 = GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType());
+									while (num4 <= 14)
+									{
+										if (WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), num4) > GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()))
+										{
+											num3 = num4;
+											break;
+										}
+										num4++;
+									}
+									if (buildingStats.GetType() == 25)
+									{
+										if (buildingMaxQuantityAtTownhallLevel == 0)
+										{
+											transform8.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_guildhouse}", "$level", (num3 - 1).ToString(), false);
+										}
+										else if (num3 > 0)
+										{
+											transform8.GetComponent<SpriteText>().SetText("{shopdetail_more_at_guildhouse}", "$level", (num3 - 1).ToString(), false);
+										}
+										else
+										{
+											transform8.GetComponent<SpriteText>().Text = string.Empty;
+										}
+									}
+									else if (buildingStats.GetType() == 30 || buildingStats.IsHallOfAncestors())
+									{
+										if (GameManager.GetPlayerData().GetNectarCapacity() == 0)
+										{
+											transform8.GetComponent<SpriteText>().Text = "{shopdetail_unlock_at_nectar}";
+										}
+										else if (buildingMaxQuantityAtTownhallLevel == 0)
+										{
+											transform8.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_townhall}", "$level", num3.ToString(), false);
+										}
+										else if (num3 > 0)
+										{
+											transform8.GetComponent<SpriteText>().SetText("{shopdetail_more_at_townhall}", "$level", num3.ToString(), false);
+										}
+										else
+										{
+											transform8.GetComponent<SpriteText>().Text = string.Empty;
+										}
+									}
+									else if (buildingMaxQuantityAtTownhallLevel == 0)
+									{
+										transform8.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_townhall}", "$level", num3.ToString(), false);
+									}
+									else if (num3 > 0)
+									{
+										transform8.GetComponent<SpriteText>().SetText("{shopdetail_more_at_townhall}", "$level", num3.ToString(), false);
+									}
+									else
+									{
+										transform8.GetComponent<SpriteText>().Text = string.Empty;
+									}
+								}
+							}
+							else
+							{
+								Transform transform9 = uilistItemContainer.gameObject.transform.FindChild("Image");
+								uilistItemContainer.gameObject.SetActive(true);
+								transform9.GetComponent<PackedSprite>().SetFrame(0, shopStats.GetImageID());
+								if (shopStats.GetCategory() == ShopStats.Category.Shields)
+								{
+									transform9.transform.localPosition -= new Vector3(0f, 20f, 0f);
+								}
+								Transform transform10 = uilistItemContainer.gameObject.transform.FindChild("Label");
+								Dictionary<string, string> parameters = null;
+								float num5 = shopStats.GetPrice(null, false);
+								bool flag4 = false;
+								int num6 = 0;
+								string arg = string.Empty;
+								EventData cachedDiscountEventData = GameManager.Instance.CachedDiscountEventData;
+								if (shopStats.GetType() == ShopStats.ItemType.Currency && (shopStats.GetItemID() == 1 || shopStats.GetItemID() == 2 || shopStats.GetItemID() == 3))
+								{
+									int num7 = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
+									int num8 = (int)(shopStats.GetPrice(null, false) * (float)num7);
+									Dictionary<string, string> dictionary = new Dictionary<string, string>();
+									dictionary.Add("$q", num8.ToString());
+									parameters = dictionary;
+									ShopStats.Currency currency = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer) : ShopStats.Currency.Gold;
+									num5 = (float)WorldStats.GetPriceForCurrencyQuantity(currency, num8, GameManager.GetPlayerData().AbGroup, null, false);
+									if (num5 > 0f && cachedDiscountEventData != null && ((currency == ShopStats.Currency.Gold && cachedDiscountEventData.type == EventData.Type.Discount_Gold) || (currency == ShopStats.Currency.Beer && cachedDiscountEventData.type == EventData.Type.Discount_Beer) || (currency == ShopStats.Currency.Nectar && cachedDiscountEventData.type == EventData.Type.Discount_Nectar)))
+									{
+										flag4 = true;
+										num6 = WorldStats.GetPriceForCurrencyQuantity(currency, num8, GameManager.GetPlayerData().AbGroup, null, true);
+										arg = cachedDiscountEventData.GetDiscountProcent();
+									}
+								}
+								if (shopStats.GetType() == ShopStats.ItemType.Shield && cachedDiscountEventData != null && cachedDiscountEventData.type == EventData.Type.Discount_Protection)
+								{
+									flag4 = true;
+									num6 = (int)shopStats.GetPrice(null, true);
+									arg = cachedDiscountEventData.GetDiscountProcent();
+								}
+								transform10.GetComponent<SpriteText>().SetText("{Shop_Desc" + shopStats.GetImageID() + "}", parameters, false);
+								Transform transform11 = uilistItemContainer.gameObject.transform.FindChild("Price");
+								if (shopStats.GetPriceCurrency() == ShopStats.Currency.Money)
+								{
+									transform9.transform.localScale = new Vector3(this.gemsImageScale[i], this.gemsImageScale[i], 1f);
+									if (i == 0)
+									{
+										transform11.GetComponent<SpriteText>().Text = "{Shop_DescR" + shopStats.GetImageID() + "}";
+									}
+									else
+									{
+										SpriteText component2 = transform11.GetComponent<SpriteText>();
+										string text = InAppPurchaseManager.InAppProductId(shopStats.GetShopId());
+										if (text != null)
+										{
+											IAPProduct product = InAppPurchaseManager.Instance.GetProduct(text);
+											if (product != null)
+											{
+												component2.Text = InAppPurchaseManager.FormatPrice(product, num5);
+											}
+											else
+											{
+												this.AddInAppProduct(new ShopDetailPopupBehaviour.InAppDataUpdateHelper(text, component2, transform.GetComponent<UIButton>(), num5));
+											}
+										}
+										else
+										{
+											component2.Text = WorldStats.GetCurrencyCharacterAndPrice(ShopStats.Currency.Money, num5);
+										}
+										if (i >= 1)
+										{
+											uilistItemContainer.gameObject.transform.FindChild("GemBackground").renderer.enabled = true;
+											uilistItemContainer.gameObject.transform.FindChild("GemAmount").renderer.enabled = true;
+											uilistItemContainer.gameObject.transform.FindChild("GemAmount").GetComponent<SpriteText>().Text = "{Shop_Names" + shopStats.GetShopId() + "}";
+											uilistItemContainer.gameObject.transform.FindChild("Name").renderer.enabled = false;
+										}
+										if (i >= 2)
+										{
+											uilistItemContainer.gameObject.transform.FindChild("OldAmountLine").renderer.enabled = true;
+											uilistItemContainer.gameObject.transform.FindChild("OldAmount").renderer.enabled = true;
+											uilistItemContainer.gameObject.transform.FindChild("OldAmount").GetComponent<SpriteText>().Text = "{Shop_Was" + shopStats.GetShopId() + "}";
+										}
+										if (i >= 3)
+										{
+											uilistItemContainer.gameObject.transform.FindChild("ExtraText").renderer.enabled = true;
+											uilistItemContainer.gameObject.transform.FindChild("ExtraBack").renderer.enabled = true;
+											shopStats.GoldAmount = ShopStats.GetBonusFreeResource(GameManager.GetPlayerData(), ShopStats.Currency.Gold, shopStats.GetShopId());
+											shopStats.BeerAmount = ShopStats.GetBonusFreeResource(GameManager.GetPlayerData(), ShopStats.Currency.Beer, shopStats.GetShopId());
+											uilistItemContainer.gameObject.transform.FindChild("ExtraText").GetComponent<SpriteText>().Text = string.Concat(new string[]
+											{
+												"[#FFF9C2FF]+",
+												(shopStats.GoldAmount < 1000000) ? shopStats.GoldAmount.ToString("### ##0") : shopStats.GoldAmount.ToString("# ### ##0"),
+												" ",
+												WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gold),
+												"\n+",
+												(shopStats.BeerAmount < 1000000) ? shopStats.BeerAmount.ToString("### ##0") : shopStats.BeerAmount.ToString("# ### ##0"),
+												" ",
+												WorldStats.GetCurrencyCharacter(ShopStats.Currency.Beer)
+											});
+										}
+									}
+									uilistItemContainer.gameObject.transform.FindChild("Blink1").renderer.enabled = true;
+									uilistItemContainer.gameObject.transform.FindChild("Blink2").renderer.enabled = true;
+									uilistItemContainer.gameObject.transform.FindChild("Blink3").renderer.enabled = true;
+									uilistItemContainer.gameObject.transform.FindChild("Shine").renderer.enabled = true;
+									uilistItemContainer.gameObject.transform.FindChild("Shine").transform.localPosition = new Vector3(0f, (float)this.gemsItemsYPosition[i] - ((shopStats.GetItemID() != 0) ? 0f : 20f), 0.02f);
+									uilistItemContainer.gameObject.transform.FindChild("Shine").transform.localScale = new Vector3(this.gemsItemsScale[i], this.gemsItemsScale[i], 1f);
+									uilistItemContainer.gameObject.transform.FindChild("Shine2").renderer.enabled = true;
+									uilistItemContainer.gameObject.transform.FindChild("Shine2").transform.localPosition = new Vector3(0f, (float)this.gemsItemsYPosition[i] - ((shopStats.GetItemID() != 0) ? 0f : 20f), 0.021f);
+									uilistItemContainer.gameObject.transform.FindChild("Shine2").transform.localScale = new Vector3(this.gemsItemsScale[i], this.gemsItemsScale[i], 1f);
+									transform9.transform.localPosition = new Vector3(0f, (float)this.gemsItemsYPosition[i], -0.05f);
+									if (i > 1)
+									{
+										uilistItemContainer.gameObject.transform.FindChild("RedDotLabel").renderer.enabled = true;
+										uilistItemContainer.gameObject.transform.FindChild("TextBestValue").renderer.enabled = true;
+										uilistItemContainer.gameObject.transform.FindChild("TextBestValue").GetComponent<SpriteText>().Text = "{Shop_DescR" + shopStats.GetImageID() + "}";
+									}
+									uilistItemContainer.GetComponent<PackedSprite>().SetFrame(0, 0);
+								}
+								else
+								{
+									transform11.GetComponent<SpriteText>().Text = string.Concat(new object[]
+									{
+										num5,
+										" ",
+										WorldStats.GetCurrencyCharacter(shopStats.GetPriceCurrency())
+									});
+									EditUIManager.AlignDiscountedPriceButton(transform11.gameObject, flag4, arg, num6);
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+
+	private void AddInAppProduct(ShopDetailPopupBehaviour.InAppDataUpdateHelper inAppData)
+	{
+		inAppData.priceText.Text = "...";
+		if (InAppPurchaseManager.Instance.ProductsCount <= 0)
+		{
+			inAppData.buyButton.controlIsEnabled = false;
+		}
+		this.inAppUpdateData.Add(inAppData);
+	}
+
+	private void RequestInAppData()
+	{
+		if (!InAppPurchaseManager.Instance.IsProductsRequestInProgress())
+		{
+			InAppPurchaseManager.Instance.productsDataReceived += this.OnInAppProductsDataReceived;
+			InAppPurchaseManager.Instance.RequestProductData();
+		}
+	}
+
+	public void OnInAppProductsDataReceived()
+	{
+		InAppPurchaseManager.Instance.productsDataReceived -= this.OnInAppProductsDataReceived;
+		foreach (ShopDetailPopupBehaviour.InAppDataUpdateHelper inAppDataUpdateHelper in this.inAppUpdateData)
+		{
+			IAPProduct product = InAppPurchaseManager.Instance.GetProduct(inAppDataUpdateHelper.productId);
+			if (product != null)
+			{
+				inAppDataUpdateHelper.priceText.Text = InAppPurchaseManager.FormatPrice(product, inAppDataUpdateHelper.defaultPrice);
+				inAppDataUpdateHelper.buyButton.controlIsEnabled = true;
+			}
+		}
+	}
+
+	private void BuyCallback(object obj)
+	{
+		UIButton uibutton = obj as UIButton;
+		ShopStats shopStats = uibutton.Data as ShopStats;
+		if (shopStats.GetType() == ShopStats.ItemType.Building)
+		{
+			BuildingStats buildingStats = WorldStats.GetInstance().GetBuildingStats(shopStats.GetItemID(), 1);
+			if (GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()) >= WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType())))
+			{
+				string message;
+				if (buildingStats.GetType() == 25)
+				{
+					message = "{shopdetail_msg_upgrade_guildhouse}";
+				}
+				else if (GameManager.GetPlayerData().GetTownhallLevel() == 14)
+				{
+					message = "{shopdetail_msg_cant_buy}";
+				}
+				else if (GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()) >= WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), 14))
+				{
+					message = "{shopdetail_msg_cant_buy}";
+				}
+				else
+				{
+					message = "{shopdetail_msg_upgrade_townhall}";
+				}
+				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_locked}", message, "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+			}
+			else if (buildingStats.GetType() == 30 && GameManager.GetPlayerData().GetBuildingQuantity(31) == 0)
+			{
+				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_locked}", "{shopdetail_msg_build_nectar}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+			}
+			else
+			{
+				base.Close();
+				ImportantGameObjectHolder.editMapManager.TryToBuyNewBuilding(shopStats);
+			}
+		}
+		else if (shopStats.GetType() == ShopStats.ItemType.Currency)
+		{
+			if (shopStats.GetItemID() == 1 || shopStats.GetItemID() == 2 || shopStats.GetItemID() == 3)
+			{
+				int num = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
+				int num2 = (int)(shopStats.GetPrice(null, false) * (float)num);
+				BuildingStats.BuildingProductionType type = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? BuildingStats.BuildingProductionType.Nectar : BuildingStats.BuildingProductionType.Beer) : BuildingStats.BuildingProductionType.Gold;
+				int priceForCurrencyQuantity = WorldStats.GetPriceForCurrencyQuantity(type.ToCurrency(), num2, GameManager.GetPlayerData().AbGroup, null, false);
+				this.currencyStat = shopStats;
+				if (GameManager.Instance.ShouldDisplayGemSpendingConfirmation(priceForCurrencyQuantity))
+				{
+					if (priceForCurrencyQuantity > GameManager.GetPlayerData().GetHardCurrency())
+					{
+						MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_missing_gems}", "{shopdetail_not_enough_gems}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+					}
+					else
+					{
+						ShopStats.Currency currencyToBuy = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer) : ShopStats.Currency.Gold;
+						NewConfirmationPopupBehaviour component = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
+						string topMessage = "{newconfirm_title}";
+						string mainMessage = "{newconfirm_refill_text}";
+						EZValueChangedDelegate onYesCallback = new EZValueChangedDelegate(this.OnBuyCurrencyConfirm);
+						bool shrinkPanel = true;
+						Dictionary<string, string> dictionary = new Dictionary<string, string>();
+						dictionary.Add("$amount", priceForCurrencyQuantity.ToString());
+						dictionary.Add("$refill", num2.ToString());
+						dictionary.Add("$currency", WorldStats.GetCurrencyCharacter(currencyToBuy));
+						component.Display(topMessage, mainMessage, onYesCallback, null, shrinkPanel, dictionary);
+					}
+				}
+				else
+				{
+					this.BuyCurrencyWithoutConfirm();
+				}
+			}
+			else if (!GameManager.GetPlayerData().IsInTutorial())
+			{
+				if (shopStats.GetItemID() != 0)
+				{
+					this.StopCoroutine("BuyGems");
+					base.StartCoroutine("BuyGems", shopStats);
+				}
+				else
+				{
+					GenericPopupBehaviour.GetPopup("Mobile Payments Panel").GetComponent<MobilePaymentsPopupBehaviour>().Display();
+				}
+			}
+			else
+			{
+				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_not_available}", "{shopdetail_not_available_message}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+			}
+		}
+		else if (shopStats.GetType() == ShopStats.ItemType.Shield)
+		{
+			this.protectionStat = shopStats;
+			if (GameManager.GetPlayerData().GetHardCurrency() >= shopStats.GetPrice(null, false))
+			{
+				this.ProcessBuyProtection(shopStats);
+			}
+			else
+			{
+				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_missing_gems}", "{shopdetail_not_enough_gems}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+			}
+		}
+	}
+
+	private void ProcessBuyProtection(ShopStats stat)
+	{
+		int num = (int)stat.GetPrice(null, false);
+		if (GameManager.Instance.ShouldDisplayGemSpendingConfirmation(num))
+		{
+			if (num > GameManager.GetPlayerData().GetHardCurrency())
+			{
+				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_missing_gems}", "{shopdetail_not_enough_gems}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+			}
+			else
+			{
+				NewConfirmationPopupBehaviour component = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
+				string topMessage = "{newconfirm_title}";
+				string mainMessage = "{newconfirm_buy_text}";
+				EZValueChangedDelegate onYesCallback = new EZValueChangedDelegate(this.OnBuyProtectionConfirm);
+				bool shrinkPanel = true;
+				Dictionary<string, string> dictionary = new Dictionary<string, string>();
+				dictionary.Add("$amount", num.ToString());
+				dictionary.Add("$item", stat.GetName());
+				component.Display(topMessage, mainMessage, onYesCallback, null, shrinkPanel, dictionary);
+			}
+		}
+		else
+		{
+			this.BuyProtectionWithoutConfirm();
+		}
+	}
+
+	public void OnBuyCurrencyConfirm(IUIObject obj)
+	{
+		this.BuyCurrencyWithoutConfirm();
+	}
+
+	public void BuyCurrencyWithoutConfirm()
+	{
+		ShopStats shopStats = this.currencyStat;
+		int num = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
+		int num2 = (int)(shopStats.GetPrice(null, false) * (float)num);
+		if (GameManager.GetPlayerData().BuyCurrency((shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? BuildingStats.BuildingProductionType.Nectar : BuildingStats.BuildingProductionType.Beer) : BuildingStats.BuildingProductionType.Gold, num2))
+		{
+			GameManager.Instance.BuyItem(shopStats, num2, null);
+			ImportantGameObjectHolder.editUIManager.UpdatePlayerData();
+			base.Close();
+		}
+		else
+		{
+			MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_missing_gems}", "{shopdetail_not_enough_gems}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+		}
+	}
+
+	public void OnBuyProtectionConfirm(IUIObject obj)
+	{
+		this.BuyProtectionWithoutConfirm();
+	}
+
+	public void BuyProtectionWithoutConfirm()
+	{
+		ShopStats stat = this.protectionStat;
+		if (GameManager.GetPlayerData().BuyProtection(stat))
+		{
+			GameManager.Instance.BuyItem(stat, 1, null);
+			ImportantGameObjectHolder.editUIManager.UpdatePlayerData();
+			base.Close();
+		}
+		else
+		{
+			MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_missing_gems}", "{shopdetail_not_enough_gems}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
+		}
+	}
+
+	private void OnInfoButton(IUIObject obj)
+	{
+		this.CloseWithoutFading();
+		Building building = new Building((int)obj.Data, 1, 0, 0, 0, 0, 0L, 0L, false);
+		InfoPopupBehaviour component = GenericPopupBehaviour.GetPopup("Info Panel").GetComponent<InfoPopupBehaviour>();
+		component.Display(building, true);
+	}
+
+	public override void Close()
+	{
+		base.StopCoroutine("BuyGems");
+		if (this.m_calledFromShop)
+		{
+			this.CloseWithoutFading();
+			this.DisplayShopPopup();
+		}
+		else
+		{
+			base.Close();
+		}
+	}
+
+	private void DisplayShopPopup()
+	{
+		ShopMenuPopupBehaviour component = GenericPopupBehaviour.GetPopup("Shop Menu Panel").GetComponent<ShopMenuPopupBehaviour>();
+		component.BringBack();
+	}
+
+	private IEnumerator BuyGems(ShopStats item)
+	{
+		ApplicationPauseHandler.isBuyingGems = true;
+		this.CloseWithoutFading();
+		MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -1.7f, -1f, 1, true, "{Transaction_Waiting_For_Confirmation}...");
+		InAppPurchaseManager.Instance.PurchaseConsumableProduct(item, delegate(bool didSucceed)
+		{
+			if (didSucceed)
+			{
+				this.TransactionCompletedSuccessfully(item);
+				MapManager.FadeBlackBackground(-1f, 0.6f, 0f, -1.7f, -1f, 1, true, string.Empty);
+			}
+			else
+			{
+				MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -1.7f, -1f, 0, false, string.Empty);
+			}
+		});
+		return null;
+	}
+
+	private void TransactionCompletedSuccessfully(ShopStats item)
+	{
+		GameManager.Instance.totalBuys++;
+		bool flag = true;
+		string arg = (item.BeerAmount <= 0) ? string.Empty : "\n{Resource_Beer_And_Gold_Will_Come}";
+		string topMessage = "{mobilepay_congrats_title}";
+		string bottomMessage = "{mobilepay_congrats_message}" + arg;
+		string okString = "{mobilepay_congrats_button}";
+		int layer = this.selectableList.gameObject.layer;
+		bool shouldAutoClose = flag;
+		bool shrinkPanel = flag;
+		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		dictionary.Add("$amount", item.GetItemID().ToString());
+		MessagePopupBehaviour.DisplayMessageAndDismiss(topMessage, bottomMessage, okString, layer, shouldAutoClose, shrinkPanel, dictionary);
+		GameManager.Instance.FinalizeSuccessfulGemTransaction(item);
+	}
+}

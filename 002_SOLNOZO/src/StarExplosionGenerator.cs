@@ -1,0 +1,16 @@
+using UnityEngine;
+using MapHighlight;
+
+
+public class StarExplosionGenerator : MonoBehaviour {
+	
+	#region Protected_Methods
+	void Start () {
+	}
+
+	#region Update
+	void Update () {
+	}
+	#endregion
+	#endregion
+}

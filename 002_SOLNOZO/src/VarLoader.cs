@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/**
+ * Abstract class for all variable loaders (WebplayerVarLoader for WebPlayer)
+ */
+
+public abstract class VarLoader
+{
+	protected Dictionary<string, string> Vars;
+
+	public VarLoader()
+	{
+		Vars = new Dictionary<string, string>();
+	}
+
+	/**
+	 * Retrieves a variable that is in `Vars` and an empty string when it doesn't exist
+	 */
+	public string GetVar (string key)
+	{
+		return (Vars != null && Vars.ContainsKey (key) ? Vars[key] : string.Empty);
+	}
+}
+
+public class WebplayerVarLoader :  VarLoader
+{
+	public  static string vars = "?b=1";
+	public WebplayerVarLoader() 
+	{
+		string[] varPairs = Application.srcValue.Split(new char[] { '?' })[1].Split('&');
+		
+		foreach (string pair in varPairs) 
+		{
+			
+			string key = pair.Substring(0, pair.IndexOf('='));
+			string value = pair.Substring(pair.IndexOf('=') + 1);
+			
+			Vars.Add (key, value);
+		}
+	}
+}
