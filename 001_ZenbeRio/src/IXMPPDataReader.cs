@@ -6,5 +6,6 @@ namespace ZenbeRio
     {
         Boolean Process();
         Boolean Execute();
+        void Close();
     }
 }

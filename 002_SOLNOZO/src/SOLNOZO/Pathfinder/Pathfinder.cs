@@ -620,7 +620,7 @@ namespace SOLNOZO.Pathfinder
                             mH = (mHEstimate * 2) * h_diagonal + mHEstimate * (h_straight - 2 * h_diagonal);
                             break;
                         case HeuristicFormula.Euclidean:
-							mH = (int)(mHEstimate * Mathf.Sqrt(Mathf.Pow((mNewLocationY - end.X), 2) + Mathf.Pow((mNewLocationY - end.Y), 2)));
+							mH = (int)(mHEstimate * Mathf.Sqrt(Mathf.Pow((mNewLocationX - end.X), 2) + Mathf.Pow((mNewLocationY - end.Y), 2)));
 							break;
                         case HeuristicFormula.EuclideanNoSQR:
                             mH = (int)(mHEstimate * (Mathf.Pow((mNewLocationX - end.X), 2) + Mathf.Pow((mNewLocationY - end.Y), 2)));

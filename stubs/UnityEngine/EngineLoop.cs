@@ -1,0 +1,374 @@
+// Stand-in for the Unity engine: the frame loop that the player runs. It calls the scripts'
+// lifecycle messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable,
+// OnDestroy), resumes coroutines and invokes, and ends destroyed objects. An exception in a script
+// is logged and the loop goes on, as in Unity.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+
+namespace UnityEngine
+{
+	public static class EngineLoop
+	{
+		internal sealed class Invocation
+		{
+			public string method;
+			public float at;
+			public float rate;
+		}
+
+		static readonly List<GameObject> s_objects = new List<GameObject>();
+		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+		static readonly List<Object> s_destroyAtEndOfFrame = new List<Object>();
+		static readonly List<KeyValuePair<float, Object>> s_destroyLater = new List<KeyValuePair<float, Object>>();
+		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
+		static readonly Queue<Action> s_endOfFrame = new Queue<Action>();
+		static int s_phase = -1;
+		internal static readonly Stopwatch s_clock = Stopwatch.StartNew();
+
+		/// <summary>Seconds of game time that one frame lasts: one over the target frame rate.</summary>
+		public static float FrameTime
+		{
+			get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); }
+		}
+
+		internal static IEnumerable<GameObject> AllGameObjects() { return s_objects.ToList(); }
+
+		internal static void Register(GameObject go) { s_objects.Add(go); }
+
+		internal static void Unregister(GameObject go) { s_objects.Remove(go); }
+
+		/// <summary>Runs once at the end of the current frame (after OnGUI and the end-of-frame waits).</summary>
+		internal static void AtEndOfFrame(Action action) { s_endOfFrame.Enqueue(action); }
+
+		internal static void DestroyAtEndOfFrame(Object o)
+		{
+			if (!s_destroyAtEndOfFrame.Contains(o))
+				s_destroyAtEndOfFrame.Add(o);
+		}
+
+		internal static void DestroyLater(Object o, float t) { s_destroyLater.Add(new KeyValuePair<float, Object>(Time.time + t, o)); }
+
+		internal static void ComponentAdded(Component c)
+		{
+			var mb = c as MonoBehaviour;
+			if (mb == null)
+				return;
+			s_behaviours.Add(mb);
+			if (c.gameObject.activeInHierarchy)
+				Activate(mb);
+		}
+
+		static void Activate(MonoBehaviour mb)
+		{
+			if (!mb.m_awoken)
+			{
+				mb.m_awoken = true;
+				Call(mb, "Awake");
+			}
+			if (mb.enabled && !mb.m_onEnableCalled && !mb.m_destroyed)
+			{
+				mb.m_onEnableCalled = true;
+				Call(mb, "OnEnable");
+			}
+		}
+
+		static void Deactivate(MonoBehaviour mb)
+		{
+			if (mb.m_onEnableCalled)
+			{
+				mb.m_onEnableCalled = false;
+				Call(mb, "OnDisable");
+			}
+		}
+
+		internal static void ActiveChanged(GameObject go, bool nowActive)
+		{
+			foreach (Component c in go.m_components.ToList())
+			{
+				if (!(c is MonoBehaviour mb) || mb.m_destroyed)
+					continue;
+				if (nowActive)
+				{
+					Activate(mb);
+				}
+				else
+				{
+					mb.StopAllCoroutines();
+					Deactivate(mb);
+				}
+			}
+			foreach (Transform child in go.transform.Children.ToList())
+				if (child.gameObject.m_activeSelf)
+					ActiveChanged(child.gameObject, nowActive);
+		}
+
+		internal static void EnabledChanged(Behaviour b)
+		{
+			if (!(b is MonoBehaviour mb) || b.gameObject == null || !b.gameObject.activeInHierarchy)
+				return;
+			if (mb.enabled)
+				Activate(mb);
+			else
+				Deactivate(mb);
+		}
+
+		internal static void ComponentDestroyed(Component c, bool wasActive)
+		{
+			var mb = c as MonoBehaviour;
+			if (mb == null)
+				return;
+			mb.StopAllCoroutines();
+			mb.CancelInvoke();
+			if (wasActive)
+				Deactivate(mb);
+			if (mb.m_awoken)
+				Call(mb, "OnDestroy");
+			s_behaviours.Remove(mb);
+		}
+
+		internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
+		{
+			var key = (type, name, parameterCount);
+			if (s_methods.TryGetValue(key, out MethodInfo found))
+				return found;
+			for (Type t = type; t != null && found == null; t = t.BaseType)
+				found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameterCount);
+			s_methods[key] = found;
+			return found;
+		}
+
+		/// <summary>Calls a lifecycle or message method if the script has it; a coroutine method is started.</summary>
+		static bool Call(MonoBehaviour mb, string name, params object[] args)
+		{
+			MethodInfo m = FindMethod(mb.GetType(), name, args.Length);
+			if (m == null)
+				return false;
+			try
+			{
+				object result = m.Invoke(mb, args.Length == 0 ? null : args);
+				if (result is IEnumerator routine)
+					mb.StartCoroutine(routine);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException ?? e);
+			}
+			catch (ArgumentException e)
+			{
+				Debug.LogException(e);
+			}
+			return true;
+		}
+
+		internal static bool CallMessage(MonoBehaviour mb, string name, object value)
+		{
+			return (value != null && Call(mb, name, value)) || Call(mb, name);
+		}
+
+		/// <summary>Sends a message to every live script (OnApplicationPause, OnLevelWasLoaded, ...).</summary>
+		public static void Broadcast(string message, params object[] args)
+		{
+			foreach (MonoBehaviour mb in s_behaviours.ToList())
+				if (!mb.m_destroyed && mb.gameObject.activeInHierarchy)
+					Call(mb, message, args);
+		}
+
+		static IEnumerable<MonoBehaviour> Running()
+		{
+			return s_behaviours.Where(mb => !mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy).ToList();
+		}
+
+		/// <summary>Runs the coroutine until it waits on something; finished coroutines are dropped.</summary>
+		internal static void Advance(Coroutine co)
+		{
+			while (!co.done)
+			{
+				if (co.stack.Count == 0)
+				{
+					co.done = true;
+					break;
+				}
+				IEnumerator top = co.stack.Peek();
+				bool more;
+				try
+				{
+					more = top.MoveNext();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+					co.Stop();
+					break;
+				}
+				if (!more)
+				{
+					co.stack.Pop();
+					continue;
+				}
+				object y = top.Current;
+				if (y is IEnumerator nested)
+				{
+					co.stack.Push(nested);
+					continue;
+				}
+				co.waitingFor = y;
+				co.yieldFrame = Time.frameCount;
+				co.yieldPhase = s_phase;
+				if (y is WaitForSeconds w)
+					co.resumeAt = Time.time + w.seconds;
+				return;
+			}
+			co.owner.m_coroutines.Remove(co);
+		}
+
+		static bool Ready(Coroutine co, int phase)
+		{
+			switch (co.waitingFor)
+			{
+				case WaitForFixedUpdate _: return phase == 0;
+				case WaitForEndOfFrame _: return phase == 2;
+				case WaitForSeconds _: return phase == 1 && Time.time >= co.resumeAt;
+				case WWW www: return phase == 1 && www.isDone;
+				case AsyncOperation op: return phase == 1 && op.isDone;
+				case Coroutine other: return phase == 1 && other.done;
+				default: return phase == 1;
+			}
+		}
+
+		/// <summary>Phase 0 after FixedUpdate, 1 after Update, 2 at the end of the frame.</summary>
+		static void ResumeCoroutines(int phase)
+		{
+			s_phase = phase;
+			foreach (MonoBehaviour mb in s_behaviours.ToList())
+			{
+				if (mb.m_destroyed || !mb.gameObject.activeInHierarchy)
+					continue;
+				foreach (Coroutine co in mb.m_coroutines.ToList())
+					if (!co.done && (co.yieldFrame < Time.frameCount || (co.yieldPhase >= 0 && co.yieldPhase < phase)) && Ready(co, phase))
+						Advance(co);
+			}
+			s_phase = -1;
+		}
+
+		static void RunInvokes()
+		{
+			foreach (MonoBehaviour mb in s_behaviours.ToList())
+			{
+				if (mb.m_destroyed || !mb.gameObject.activeInHierarchy)
+					continue;
+				foreach (Invocation inv in mb.m_invokes.ToList())
+				{
+					if (Time.time < inv.at || !mb.m_invokes.Contains(inv))
+						continue;
+					if (inv.rate > 0f)
+						inv.at += inv.rate;
+					else
+						mb.m_invokes.Remove(inv);
+					Call(mb, inv.method);
+				}
+			}
+		}
+
+		/// <summary>Runs one frame.</summary>
+		public static void Step()
+		{
+			Time.Advance(FrameTime);
+			Input.BeginFrame();
+
+			foreach (MonoBehaviour mb in Running())
+			{
+				if (mb.m_started || mb.m_destroyed)
+					continue;
+				mb.m_started = true;
+				Call(mb, "Start");
+			}
+
+			foreach (MonoBehaviour mb in Running())
+				Call(mb, "FixedUpdate");
+			ResumeCoroutines(0);
+
+			foreach (MonoBehaviour mb in Running())
+				if (mb.m_started)
+					Call(mb, "Update");
+			ResumeCoroutines(1);
+			RunInvokes();
+
+			foreach (MonoBehaviour mb in Running())
+				if (mb.m_started)
+					Call(mb, "LateUpdate");
+
+			foreach (Event e in Input.FrameEvents())
+			{
+				Event.current = e;
+				foreach (MonoBehaviour mb in Running())
+					if (mb.m_started && e.type != EventType.Used)
+						Call(mb, "OnGUI");
+			}
+			Event.current = new Event { type = EventType.Repaint };
+			foreach (MonoBehaviour mb in Running())
+				if (mb.m_started)
+					Call(mb, "OnGUI");
+
+			ResumeCoroutines(2);
+			EndFrame();
+		}
+
+		static void EndFrame()
+		{
+			foreach (var pair in s_destroyLater.ToList())
+			{
+				if (Time.time < pair.Key)
+					continue;
+				s_destroyLater.Remove(pair);
+				DestroyAtEndOfFrame(pair.Value);
+			}
+			foreach (Object o in s_destroyAtEndOfFrame.ToList())
+				Object.DestroyImmediate(o);
+			s_destroyAtEndOfFrame.Clear();
+			while (s_endOfFrame.Count > 0)
+				s_endOfFrame.Dequeue()();
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds or the timeout (in real seconds) passes; in real time
+		/// each frame lasts FrameTime, otherwise frames follow each other at once. True if the
+		/// condition held.
+		/// </summary>
+		public static bool Run(Func<bool> until, double timeoutSeconds, bool realtime = true)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!until())
+			{
+				if (watch.Elapsed.TotalSeconds > timeoutSeconds)
+					return false;
+				double frameStart = watch.Elapsed.TotalSeconds;
+				Step();
+				if (realtime)
+				{
+					int sleep = (int)((FrameTime - (watch.Elapsed.TotalSeconds - frameStart)) * 1000);
+					if (sleep > 0)
+						Thread.Sleep(sleep);
+				}
+			}
+			return true;
+		}
+
+		/// <summary>Destroys every object, as when the player stops.</summary>
+		public static void Reset()
+		{
+			foreach (GameObject go in AllGameObjects())
+				if (go.transform.parent == null)
+					Object.DestroyImmediate(go);
+			s_destroyAtEndOfFrame.Clear();
+			s_destroyLater.Clear();
+			s_endOfFrame.Clear();
+			Input.Clear();
+		}
+	}
+}

@@ -1,0 +1,64 @@
+// Stand-in for the Unity engine: assets built into the player, read from 002_SOLNOZO/Resources.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		public TextAsset(string name, byte[] bytes)
+		{
+			this.name = name;
+			this.bytes = bytes;
+		}
+
+		public byte[] bytes { get; private set; }
+		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+	}
+
+	public static class Resources
+	{
+		static string s_root;
+
+		/// <summary>
+		/// The folder of the built-in assets: UNITY_RESOURCES if set, else the nearest
+		/// 002_SOLNOZO/Resources above the program.
+		/// </summary>
+		public static string Root
+		{
+			get
+			{
+				if (s_root != null)
+					return s_root;
+				s_root = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
+				for (var dir = new DirectoryInfo(AppContext.BaseDirectory); s_root == null && dir != null; dir = dir.Parent)
+					if (Directory.Exists(Path.Combine(dir.FullName, "002_SOLNOZO", "Resources")))
+						s_root = Path.Combine(dir.FullName, "002_SOLNOZO", "Resources");
+				return s_root;
+			}
+			set { s_root = value; }
+		}
+
+		/// <summary>Loads the asset at a path without extension, as a TextAsset; null if there is none.</summary>
+		public static Object Load(string path)
+		{
+			if (Root == null)
+				return null;
+			string file = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));
+			string dir = Path.GetDirectoryName(file);
+			if (!Directory.Exists(dir))
+				return null;
+			foreach (string candidate in Directory.GetFiles(dir, Path.GetFileName(file) + ".*"))
+				return new TextAsset(Path.GetFileName(path), File.ReadAllBytes(candidate));
+			return null;
+		}
+
+		public static Object[] FindObjectsOfTypeAll(Type type) { return Object.AllOfType(type); }
+
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			Object o = Load(path);
+			return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null;
+		}
+	}
+}
