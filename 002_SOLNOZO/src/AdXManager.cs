@@ -264,7 +264,7 @@ public class AdXManager
 		
 	public static void TestParsingReferrals(string fileName)
 	{
-		TextAsset bindata= Resources.Load(fileName, typeof(TextAsset)) as TextAsset;
+		TextAsset bindata= UnityEngine.Resources.Load(fileName, typeof(TextAsset)) as TextAsset;
 							
 		StringBuilder builder = new StringBuilder();
 		

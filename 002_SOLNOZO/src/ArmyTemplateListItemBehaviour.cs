@@ -78,7 +78,7 @@ public class ArmyTemplateListItemBehaviour : MonoBehaviour
 		this.m_icon.Text = (id + 1).ToString();
 		int num = 0;
 		int num2 = 0;
-		template.GetCost(GameManager.GetPlayerData(), out num, out num2);
+		template.GetCost(GameManager.GetPlayerData(), ref num, ref num2);
 		bool flag = num2 > 0;
 		
 		// If empty

@@ -1,8 +1,5 @@
 using System;
-using TD.Chat;
 using SOLNOZO.Model;
-using TD.Guild.Excavation;
-using TD.Networking;
 using UnityEngine;
 
 public class ArtifactCraftingPopupBehaviour : GenericPopupBehaviour

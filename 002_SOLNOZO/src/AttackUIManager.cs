@@ -5,10 +5,11 @@ using System.Linq;
 using CommandHandler;
 using SOLNOZO;
 using SOLNOZO.Model;
-using SOLNOZO.Model.BattleRestrictions;
+using static SOLNOZO.Model.BattleRestrictions;
 using SOLNOZO.Model.Heroes;
 using SOLNOZO.Model.TimedEffects;
 using UnityEngine;
+using static SOLNOZO.Model.BattleContext;
 
 public class AttackUIManager : MonoBehaviour
 {

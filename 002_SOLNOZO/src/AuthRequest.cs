@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using TD.Encryption;
 using SOLNOZO.Model;
 using UnityEngine;
-using Ionic.Zlib;
 
 public class AuthRequest : Request
 {	

@@ -1,6 +1,5 @@
 using SOLNOZO.Model;
 using TD.Utils;
-using TD.Controller;
 
 public delegate void OnChangelogLogRequestCompleteHandler(ChangelogLogRequest request);
 

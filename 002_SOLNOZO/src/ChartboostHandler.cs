@@ -1,8 +1,5 @@
 using ZaltaRix;
 //analysis disable once CSharpWarnings::CS0236
-using Chartboost;
-using DataModel;
-using Gameplay;
 using UnityEngine;
 
 public class ChartboostHandler

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SOLNOZO.Model;
-using CommandCenter.Networking;
 
 
 public class CreateMessagePopupBehaviour : GenericPopupBehaviour 

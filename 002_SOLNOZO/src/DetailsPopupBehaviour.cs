@@ -47,7 +47,7 @@ public class DetailsPopupBehaviour : GenericPopupBehaviour
         MapManager.FadeBlackBackground(-1, -1, -1, -4, -1);
     }
 
-    public static void DisplayDetails(string details, bool fullyUseBlackBackground)
+    public static void DisplayDetails(string details, bool fullyUseBlackBackground = true)
     {
         DisplayDetails(details, fullyUseBlackBackground, 32, 1.1f, 1.1f);
     }

@@ -96,7 +96,7 @@ public class EditMapManager : MapManager
 		} 
 	}
 
-	private EditUIManager GetUIManager()
+	public EditUIManager GetUIManager()
 	{
 		return ImportantGameObjectHolder.editUIManager;
 	}

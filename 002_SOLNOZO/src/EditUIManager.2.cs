@@ -1,5 +1,3 @@
-using com.ootii.Messages;
-using com.ootii.Timing;
 using System;
 using System.Collections.Generic;
 using SOLNOZO.Model;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TD.Helper;
 using SOLNOZO.Model;
 
 public class ExperienceHelper : MonoBehaviour

@@ -1,7 +1,5 @@
-using EDi.Frost;
 using System.Collections.Generic;
 using System.Text;
-using TD.Managers;
 using SOLNOZO.Helpers;
 using SOLNOZO.Model;
 using UnityEngine;

@@ -8,7 +8,7 @@ using EZGUI;
 using SOLNOZO.Network;
 using SOLNOZO.Model;
 using SOLNOZO.Model.Requests;
-using SOLNOZO.Model.Craft;
+using static SOLNOZO.Model.Craft;
 using TD.Session; 
 using DalviVan;
 using System.Net;
@@ -605,7 +605,7 @@ public class GameManager : MonoBehaviour {
 		}
 	}
 	
-	public void LogTownhallUpgrade(OnBuyRequestCompleteHandler handler)
+	public void LogTownhallUpgrade(OnBuyRequestCompleteHandler handler = null)
     {
         if (networkManager != null)
         {
@@ -1205,7 +1205,7 @@ public class GameManager : MonoBehaviour {
             { // Revenge battle
                 PlayerData.UpdateRevengeAchievement();
 
-                string id = req.replay.battleId;
+                long id = req.replay.battleId;
                 GetNetworkManager().MarkReplayAsRevenged(id, null);
             }
             CurrentBattleContext.BattleStopSaveOnFinishEvent += OnBattleFinishStopSaveHandler;

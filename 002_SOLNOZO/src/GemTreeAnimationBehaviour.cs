@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using SOLNOZO.Model;
 
 public class GemTreeAnimationBehaviour : MonoBehaviour
 {

@@ -206,7 +206,7 @@ public class GenericPopupBehaviour : MonoBehaviour
 		}
 	}
 	
-	public void Display()
+	public virtual void Display()
 	{
         if (panel == null)
             return;

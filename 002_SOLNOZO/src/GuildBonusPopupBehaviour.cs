@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TD.Layout;
 using SOLNOZO.Model;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Enums;
 using SOLNOZO.Model;
-using Requests;
-using ExperienceSystem;
 using System.Collections.Generic;
 
 public class GuildPanelPopupBehaviour : GenericPopupBehaviour

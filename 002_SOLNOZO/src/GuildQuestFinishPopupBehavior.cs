@@ -1,7 +1,5 @@
 using UnityEngine;
 using SOLNOZO.Model;
-using Requests;
-using ExperienceSystem;
 
 public class GuildQuestFinishPopupBehavior : GenericPopupBehaviour
 {

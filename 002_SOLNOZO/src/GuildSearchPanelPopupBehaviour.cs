@@ -10,11 +10,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using SOLNOZO.Components;
 using SOLNOZO.Network;
-using SOLNOZO.Templates;
 using SOLNOZO.Model;
-using SOLNOZO.Extensions;
 
 public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 {

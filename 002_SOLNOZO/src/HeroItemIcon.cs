@@ -1,6 +1,6 @@
 using System;
 using SOLNOZO.Model;
-using SOLNOZO.Model.HeroStats;
+using static SOLNOZO.Model.HeroStats;
 using UnityEngine;
 
 public class HeroItemIcon : MonoBehaviour
@@ -294,7 +294,7 @@ public class HeroItemIcon : MonoBehaviour
 		GameObject original = null;
 		int num = (int)item.Type;
 		string text = this.itemPrefabs[(int)(item.ItemRarity + Enum.GetNames(typeof(Item.Rarity)).Length * num)];
-		GameManager.Instance.resourceManager.GetItemPrefab(text, out original, out flag);
+		GameManager.Instance.resourceManager.GetItemPrefab(text, ref original, ref flag);
 		this.instance = (UnityEngine.Object.Instantiate(original) as GameObject);
 		this.instance.transform.parent = base.transform;
 		this.instance.transform.localPosition = new Vector3(0f, 0f, 0f);

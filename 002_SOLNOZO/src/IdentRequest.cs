@@ -21,7 +21,7 @@ public class IdentRequest : Request
 		this.requestCompletedEvent += handler;
 	}
 
-	public override void OnDownloadCompleteHandler(IProtocol req)
+	public override void OnDownloadCompleteHandler(HTTPProtocol req)
 	{
 		string response = req.GetStringResponse();
 		

@@ -1,7 +1,4 @@
-using EDi.Frost;
 using System.Linq;
-using TD.MapData;
-using TD.Managers;
 using SOLNOZO.Model;
 using SOLNOZO.Helpers;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using TD.Managers;
 using SOLNOZO.Model;
 
 public class LoadingBehaviour : MonoBehaviour
@@ -114,7 +113,7 @@ public class LoadingBehaviour : MonoBehaviour
 		else if(loading)
 		{
 			frame++;
-			if(GameManager.Instance.internetConnectionMonitor.Available == Network.InternetConnectionAvailability.NOT_AVAILABLE && GameObject.Find("Message Panel") != null && !GameObject.Find("Message Panel").GetComponent<MessagePopupBehaviour>().isVisible)
+			if(GameManager.Instance.internetConnectionMonitor.Available == InternetConnectionMonitor.Availability.NotConnected && GameObject.Find("Message Panel") != null && !GameObject.Find("Message Panel").GetComponent<MessagePopupBehaviour>().isVisible)
 			{
 				string title = LanguageDictionary.Instance.ConvertText("{loading_connection_lost}");
 				string text = LanguageDictionary.Instance.ConvertText("{loading_connection_lost_message}");

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
+using SOLNOZO.Model;
 
 public class Map : MonoBehaviour
 {

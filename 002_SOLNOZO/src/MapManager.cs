@@ -765,7 +765,7 @@ public class MapManager : MonoBehaviour
 		if (ZoomTranslationFinishedEvent != null) ZoomTranslationFinishedEvent();
 	}
 	
-	public IEnumerator ZoomToPosition(Vector3 target, Vector3 delta, float factor)
+	public IEnumerator ZoomToPosition(Vector3 target, Vector3 delta, float factor = 0f)
 	{
 		float originalCameraSize = cameraSize;
 		// Unlike Zoom, the range here is fixed: factor 0 gives 500 and factor 1 gives 1000,
@@ -826,8 +826,8 @@ public class MapManager : MonoBehaviour
 		CheckCameraOutOfMap();
 	}
 	
-	public static void FadeBlackBackground(float minOpacity, float maxOpacity, float timeItTakesForFade, float zorder, float stopFadeAlpha, int appear,
-		bool enableCollider, string text)
+	public static void FadeBlackBackground(float minOpacity, float maxOpacity, float timeItTakesForFade, float zorder, float stopFadeAlpha = -1f, int appear = 1,
+		bool enableCollider = true, string text = "")
 	{
 		FadeBlackBackground(minOpacity, maxOpacity, timeItTakesForFade, zorder, stopFadeAlpha, appear, enableCollider, text, -1);
 	}

@@ -10,6 +10,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using SOLNOZO.Model;
 
 /// <summary>
 /// Notification manager. Calls an action to let other widgets know that the

@@ -1,8 +1,6 @@
 using EZGUI;
 using System.Collections.Generic;
-using TD.Missions;
 using SOLNOZO.Model;
-using TDUtils;
 using UnityEngine;
 
 public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
@@ -250,7 +248,7 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 		}
 	}
 	
-	public void OnPlayerDataRequestCompleteHandler(SOLNOZO.PlayerDataRequest req)
+	public void OnPlayerDataRequestCompleteHandler(PlayerDataRequest req)
 	{
 		if (req.Result == Request.ResultType.Success)
 		{
@@ -368,7 +366,7 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 		leaveGuildWindowOpened = false;
 	}
 	
-	public void OnGuildWarDataRequestCompleteHandler(SOLNOZO.GuildDataRequest req)
+	public void OnGuildWarDataRequestCompleteHandler(GuildDataRequest req)
 	{
 		if (req.Result == Request.ResultType.Success)
 		{
@@ -414,7 +412,7 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 		GameManager.Instance.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneForVisitWithDelay(player));
 	}
 	
-	void OnGuildDataRequestCompleteHandler(SOLNOZO.GuildDataRequest req)
+	void OnGuildDataRequestCompleteHandler(GuildDataRequest req)
 	{
 		if (req.Result == Request.ResultType.Success)
 		{	
@@ -462,7 +460,7 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 		}
 	}
 	
-	void OnLeagueInfoRequestCompleteHandler(SOLNOZO.LeagueRequest req)
+	void OnLeagueInfoRequestCompleteHandler(LeagueRequest req)
 	{
 		if (req.Result == Request.ResultType.Success)
 		{
@@ -481,7 +479,7 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 		}
 	}
 	
-	void OnRequestGuildInfoRequestCompleteHandler(SOLNOZO.GuildDataRequest req)
+	void OnRequestGuildInfoRequestCompleteHandler(GuildDataRequest req)
 	{
 		if (req.Result == Request.ResultType.Success)
 		{

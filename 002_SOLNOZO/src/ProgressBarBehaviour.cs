@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using SOLNOZO.Model;
-using SOLNOZO.Model.BuildingStats;
+using static SOLNOZO.Model.BuildingStats;
 using UnityEngine;
 
 public class ProgressBarBehaviour : MonoBehaviour

@@ -11,9 +11,7 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 
-using SOLNOZO.Components;
 using SOLNOZO.Network;
-using SOLNOZO.Templates;
 using SOLNOZO.Model;
 
 public class PromoCodePopup : GenericPopupBehaviour

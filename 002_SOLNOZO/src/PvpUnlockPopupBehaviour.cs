@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using EZGUI;
-using TDUtils;
 
 
 public class PvpUnlockPopupBehaviour : GenericPopupBehaviour

@@ -1,4 +1,3 @@
-using EDi.Frost;
 using System;
 using SOLNOZO.Model;
 using SOLNOZO.Helpers;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using SOLNOZO.Model;
-using SOLNOZO.Model.BuildingStats;
+using static SOLNOZO.Model.BuildingStats;
 
 public class RearmTrapsDialogBehaviour : GenericPopupBehaviour
 {

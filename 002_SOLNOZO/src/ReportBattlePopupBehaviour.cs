@@ -1,13 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Sfs2X.Entities;
-using Sfs2X.Entities.Data;
 using SOLNOZO.Model;
 using Sfs2X;
 using Sfs2X.Core;
-using Sfs2X.Entities;
-using Sfs2X.Entities.Data;
-using Sfs2X.Logging;
 using Sfs2X.Requests;
 
 public class ReportBattlePopupBehaviour : GenericPopupBehaviour

@@ -28,6 +28,11 @@ public abstract class Request {
     public const Int32 ERROR_NO_DATA = 5;
     public const Int32 ERROR_TOO_MANY_REQUESTS = 6;
 
+    /// <summary>
+    /// First character of a success reply.
+    /// </summary>
+    public const char SUCCESS = '1';
+
     // DO NOT USE the following character in the URL param values
     public const string EQUAL_REPLACEMANT = ">";
     #endregion

@@ -45,7 +45,7 @@ public class ResourceFileCheckerRequest : Request
 		this.itemSetDownloadedEvent += handler;
 	}
 
-	public override void OnDownloadCompleteHandler (IProtocol req)
+	public override void OnDownloadCompleteHandler (HTTPProtocol req)
 	{
 		string response = req.GetStringResponse();
 		

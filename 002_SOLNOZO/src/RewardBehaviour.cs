@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using MapHighlight;
 
 
 //Destroys the object after a specified lifetime

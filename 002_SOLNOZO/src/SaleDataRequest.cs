@@ -7,10 +7,8 @@
  */
 using System;
 using System.Collections.Generic;
-using Matrix.Xml;
 using SOLNOZO.Model;
 using SOLNOZO.Network;
-using Ionic.Zlib;
 
 public delegate void OnSaleDataRequestCompleteHandler(SaleDataRequest req);
 
@@ -100,7 +98,7 @@ public class SaleDataRequest : Request
 		Method = GET_SALE_DATA_METHOD_SIGNATURE;
 		this.RequestCompletedEvent += handler;
 	}
-	public override void OnDownloadCompleteHandler(IProtocol req)
+	public override void OnDownloadCompleteHandler(HTTPProtocol req)
     {
 		string responseData = req.GetStringResponse();
 		if (!string.IsNullOrEmpty(responseData) && responseData[0] == '1') {

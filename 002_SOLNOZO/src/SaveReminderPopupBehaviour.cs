@@ -1,4 +1,3 @@
-using TD.Core;
 using UnityEngine;
 
 public class SaveReminderPopupBehaviour : GenericPopupBehaviour

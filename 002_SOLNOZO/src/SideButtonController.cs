@@ -5,7 +5,7 @@ public class SideButtonController : MonoBehaviour
     public SpriteText TimeLeft;
     public SpriteText Name;
 
-    private string _buttonName;
+    protected string _buttonName;
     private long _endTimeMillis;
     private string _timeFormat = "$value";
 

@@ -303,7 +303,7 @@ public class TicketsVariant : WarPageVariant
 
     public void Attack()
     {
-        if (GameManager.GetPlayerData().GetTotalTroopsCountThatCanFight(ignoreSplitState: false) == 0)
+        if (GameManager.GetPlayerData().GetTotalTroopsCountThatCanFight(false) == 0)
         {
             ImportantGameObjectHolder.editMapManager.ShowRecruitTroopsBeforeFight();
             GenericPopupBehaviour.GetPopup("Guild Panel").GetComponent<GuildPanelPopupBehaviour>().Close();
@@ -311,7 +311,7 @@ public class TicketsVariant : WarPageVariant
         else if (GameManager.GetPlayerData().IsProtected())
         {
             MessagePopupBehaviour.DisplayMessage("{message_activeprotection_title}", "{message_activeprotection_text}", "{yes}", RemoveProtectionConfirmationCallback, LayerMask.NameToLayer("Top"));
-            MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -1.7f, 0f, 1, instantlyBlack: true, string.Empty, LayerMask.NameToLayer("Top"));
+            MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -1.7f, 0f, 1, true, string.Empty, LayerMask.NameToLayer("Top"));
         }
         else
         {
@@ -319,7 +319,7 @@ public class TicketsVariant : WarPageVariant
             {
                 this.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneWithRandomBattleDataWithDelay(war));
             }
-            MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -3.5f, -1f, 1, instantlyBlack: true, "{fade_searching}", LayerMask.NameToLayer("Top"));
+            MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -3.5f, -1f, 1, true, "{fade_searching}", LayerMask.NameToLayer("Top"));
         }
     }
 
@@ -336,7 +336,7 @@ public class TicketsVariant : WarPageVariant
         {
             this.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneWithRandomBattleDataWithDelay(war));
         }
-        MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -3.5f, -1f, 1, instantlyBlack: true, "{fade_searching}", LayerMask.NameToLayer("Top"));
+        MapManager.FadeBlackBackground(-1f, 0.6f, 0.2f, -3.5f, -1f, 1, true, "{fade_searching}", LayerMask.NameToLayer("Top"));
     }
 
     public void Update()

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using TD.Monetization;
 using System.Collections.Generic;
 
 public abstract class TrainingPage : MonoBehaviour

@@ -3057,7 +3057,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                                     BulletBehaviour bb = bullet.GetComponent<BulletBehaviour>();
                                     bb.goStraight = false;
                                     bb.transform.localPosition = FindPositionNextToTarget(1, troop.GetScreenPosition(), 0.5f, 1.5f*i);
-                                    bb.Init(mapManager, troop, target, FindPositionNextToTarget(3, target.GetScreenPosition(), 1f, 1.5f*i + troop.GetNextRandom(Troop.RandType.General)*((3.14f*(i+1))-1.5f*i)));
+                                    bb.Init(mapManager, troop, target, FindPositionNextToTarget(3, target.GetScreenPosition(), 1f, 1.5f*i + (float)troop.GetNextRandom(Troop.RandType.General)*((3.14f*(i+1))-1.5f*i)));
 
                                     if (i > 0 && i % 2 == 0)
                                     {
@@ -3106,7 +3106,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                                         BulletBehaviour bb = bullet.GetComponent<BulletBehaviour>();
                                         bb.goStraight = false;
                                         bb.transform.localPosition = FindPositionNextToTarget(1, troop.GetScreenPosition(), 0.5f, 1.5f * i);
-                                        bb.Init(mapManager, troop, target, FindPositionNextToTarget(3, target.GetScreenPosition(), 1f, 1.5f * i + troop.GetNextRandom(Troop.RandType.General) * ((3.14f * (i + 1)) - 1.5f * i)));
+                                        bb.Init(mapManager, troop, target, FindPositionNextToTarget(3, target.GetScreenPosition(), 1f, 1.5f * i + (float)troop.GetNextRandom(Troop.RandType.General) * ((3.14f * (i + 1)) - 1.5f * i)));
 
                                         if (i > 0 && i % 2 == 0)
                                         {
@@ -3184,7 +3184,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                 BulletBehaviour bb = bullet.GetComponent<BulletBehaviour>();
                 bb.goStraight = false;
                 bb.transform.localPosition = FindPositionNextToTarget(1, troop.GetScreenPosition(), 0.5f, 1.5f * i);
-                bb.Init(mapManager, troop, target, FindPositionNextToTarget(1, target.GetScreenPosition(), 1f, 1.5f * i + troop.GetNextRandom(Troop.RandType.General) * ((3.14f * (i + 1)) - 1.5f * i)));
+                bb.Init(mapManager, troop, target, FindPositionNextToTarget(1, target.GetScreenPosition(), 1f, 1.5f * i + (float)troop.GetNextRandom(Troop.RandType.General) * ((3.14f * (i + 1)) - 1.5f * i)));
             }
         }
     }
@@ -4081,7 +4081,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             int targetBuildingWidth = targetBuildingTemp.GetWidth();
             Vector3 targetBuildingPosition = targetBuildingTemp.GetScreenPosition();
             float buildingRadius = targetBuildingTemp.GetWidth() - 1;
-            float angle = Mathf.PI * 2 * troop.GetNextRandom(Troop.RandType.General);
+            float angle = Mathf.PI * 2 * (float)troop.GetNextRandom(Troop.RandType.General);
             subunitLocation = FindPositionNextToTarget(targetBuildingWidth, targetBuildingPosition, buildingRadius, angle);
         }
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using TD.Core;
 using SOLNOZO.Model;
-using TD.Events;
 using SOLNOZO.Helpers;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using TD.Monetization;
 
 public abstract class UberInfoPage : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EZDatasetOperations;
 
 class VerticalLayout : MonoBehaviour
 {

@@ -28,13 +28,11 @@ public enum RedeemCodeStatus
     Activated = 3
 }
 
-public delegate float FCurveDelegate(float t);
 
 #region Handlers
 
 public delegate void OnFullscreenChange();
 public delegate void MouseHandler();
-public delegate void OnLoadingPanel(bool shown);
 public delegate void OnSceenIsEmpty();
 public delegate void OnZoomOrTranslationStartedHandler();
 public delegate void OnZoomOrTranslationFinishedHandler();
@@ -42,7 +40,6 @@ public delegate void OnZoomOrTranslationFinishedHandler();
 public delegate void OnConnectionFinished(bool success);
 public delegate void OnAuthFinished(bool success, MobileAccountModificationRequest req);
     
-public delegate void OnRewardConfirmed(int id);
 
 public delegate void OnTargetChangedHandler(UnityEngine.Vector3 targetPosition, bool isMovePosition);
 #endregion
@@ -52,12 +49,9 @@ public delegate void OnTargetChangedHandler(UnityEngine.Vector3 targetPosition, 
 #region Delegates
 
 public delegate void OnAuthRequestCompleteHandler(AuthRequest req);
-public delegate void OnPlayerDataRequestCompleteHandler(PlayerDataRequest req);
 public delegate void OnGuildDataRequestCompleteHandler(GuildDataRequest req);
 public delegate void OnLeagueDataRequestCompleteHandler(LeagueRequest req);
 public delegate void OnGiftRequestCompleteHandler(GiftRequest req);
-public delegate void OnMissionBattleDataRequestCompleteHandler(MissionBattleDataRequest req);
-public delegate void OnBattleReportRequestCompleteHandler(BattleReportRequest req);
 public delegate void OnHallOfFameDataRequestCompleteHandler(HallOfFameDataRequest req);
 public delegate void OnServerInfoRequestCompleteHandler(ServerInfoRequest req);
 public delegate void OnInAppPurchaseRequestCompleteHandler(InAppPurchaseRequest req);
@@ -65,8 +59,6 @@ public delegate void OnGuildQuestRequestCompleteHandler(GuildQuestRequest req);
 public delegate void OnAchievementRewardRequestCompleteHandler(AchievementRewardRequest req);
 public delegate void OnRegainTroopsRequestCompleteHandler(RegainTroopsRequest req);
 public delegate void OnInstantRecruitmentRequestCompleteHandler(InstantRecruitmentRequest req);
-public delegate void OnListAccountsRequestCompleteHandler(ListAccountsRequest req);
-public delegate void OnMobileAccountModificationRequestCompleteHandler(MobileAccountModificationRequest req);
 public delegate void OnGuildGemRewardHelpRequestCompleteHandler(GuildGemRewardHelpRequest req);
 public delegate void OnSpecialEventRequestCompleteHandler(SpecialEventRequest req);
 #endregion
@@ -76,8 +68,6 @@ public delegate void OnSpecialEventRequestCompleteHandler(SpecialEventRequest re
 public delegate void OnSpriteDownloaded(UnityEngine.GameObject oldSprite, UnityEngine.GameObject newSprite);
 public delegate void OnAssetDownloaded(UnityEngine.GameObject obj, TD.Model.Building building);
 
-public delegate void OnBattleRequestCompleteHandler(BattleDataRequest req);
-public delegate void OnBuyRequestCompleteHandler(BuyRequest req);
 public delegate void OnTransactionFinishedHandler(TransactionsHelper helper);
 
 #endregion

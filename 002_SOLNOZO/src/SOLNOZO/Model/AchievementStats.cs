@@ -1,4 +1,3 @@
-using DalviVan.Extensions;
 using System;
 using System.Collections.Generic;
 using SOLNOZO.Helpers;

@@ -1,4 +1,3 @@
-using DalviVan.Extensions;
 using DalviVan.SecureTypes;
 using System;
 using System.Collections.Generic;

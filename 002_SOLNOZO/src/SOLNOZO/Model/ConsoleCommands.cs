@@ -160,11 +160,11 @@ public class ConsoleCommands
             int v = int.Parse(args[1]);
             if (v == 0)
             {
-                mm.HideGrid();
+                mm.HideGrid(true);
             }
             else
             {
-                mm.GenerateGrid();
+                mm.GenerateGrid(null);
             }
         }
         catch
@@ -285,9 +285,9 @@ public class ConsoleCommands
 		{
 			for (int j = yStart; j < 42; j++)
 			{
-				if (GameManager.GetPlayerData().TryMoveBuilding(new Point(0, 0), new Point(i, j), size))
+				if (GameManager.GetPlayerData().TryMoveBuilding(new Point(0, 0), new Point(i, j), size, false, false, false))
 				{
-					Building building = new Building(type, 1, 0, i, j, 0, 0L, 0L);
+					Building building = new Building(type, 1, 0, i, j, 0, 0L, 0L, false);
 					GetEditMapManager().InstantiateBuilding(building, i, j);
 					GameManager.GetPlayerData().InsertBuilding(building);
 					return;
@@ -303,9 +303,9 @@ public class ConsoleCommands
 			{
 				for (int j = yStart; j >= 0; j--)
 				{
-					if (GameManager.GetPlayerData().TryMoveBuilding(new Point(0, 0), new Point(i, j), size))
+					if (GameManager.GetPlayerData().TryMoveBuilding(new Point(0, 0), new Point(i, j), size, false, false, false))
 					{
-						Building building = new Building(type, 1, 0, i, j, 0, 0L, 0L);
+						Building building = new Building(type, 1, 0, i, j, 0, 0L, 0L, false);
 						GetEditMapManager().InstantiateBuilding(building, i, j);
 						GameManager.GetPlayerData().InsertBuilding(building);
 						return;

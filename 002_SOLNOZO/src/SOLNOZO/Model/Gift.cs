@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using SOLNOZO.Data;
-using SOLNOZO.Networking;
 using SOLNOZO.Helpers;
-using Protocol.Json;
 
 namespace SOLNOZO.Model
 {

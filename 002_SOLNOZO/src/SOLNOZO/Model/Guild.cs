@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SOLNOZO.SeasonRunes;
 using SOLNOZO.Utils;
 
 namespace SOLNOZO.Model

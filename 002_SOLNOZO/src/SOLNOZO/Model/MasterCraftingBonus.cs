@@ -2,6 +2,7 @@
  * Holds a master crafting bonus amount parsed from field 1 of a split record, and writes it back
  * as the bonus type number and amount joined by a semicolon.
  */
+using static SOLNOZO.Model.HeroStats;
 namespace SOLNOZO.Model {
 	public class MasterCraftingBonus : Bonus {
 		public MasterCraftingBonus(string[] separatedString) {

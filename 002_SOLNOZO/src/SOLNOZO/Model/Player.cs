@@ -6,6 +6,7 @@ using System.Text;
 using SOLNOZO.Helpers;
 
 using UnityEngine;
+using SOLNOZO.Model;
 
 public delegate void OnInsertTrainedTroopHandler(Building sourceBuilding, Building troopContainer, Troop troop);
 
@@ -1628,7 +1629,7 @@ namespace SOLNOZO.Model
             return count;
         }
 
-        public int GetTotalTroopsCountThatCanFight(bool isMission)
+        public int GetTotalTroopsCountThatCanFight(bool isMission = false)
         {
             CreateListOfBuildingCache();
             int count = 0;
@@ -1927,7 +1928,7 @@ namespace SOLNOZO.Model
             return result;
         }
 
-        public SOLNOZO.Pathfinder.PathfindGrid GetPathfindGrid(Point position, bool isFlying)
+        public SOLNOZO.Pathfinder.PathfindGrid GetPathfindGrid(Point position, bool isFlying = false)
         {
             SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
             for (int i = 0; i < 64; ++i)

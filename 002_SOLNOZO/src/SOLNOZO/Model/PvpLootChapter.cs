@@ -1,5 +1,4 @@
 using System;
-using DataContainers;
 
 namespace SOLNOZO.Model
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using ZenbeRio;
 using DalviVan.SecureTypes;
 using SOLNOZO.Helpers;
-using MathUtilities = global::MathUtilities;
 namespace SOLNOZO.Model {
 	public class SpecialAttackTroop : Troop {
 		private IntProtected maxHP;

@@ -1,6 +1,5 @@
 using System;
 using SOLNOZO.Model;
-using TD.Visuals;
 using UnityEngine;
 
 namespace SOLNOZO.Model

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Collections.Generic;
 using SOLNOZO.Helpers;
-using DataContainers;
 
 namespace SOLNOZO.Model
 {

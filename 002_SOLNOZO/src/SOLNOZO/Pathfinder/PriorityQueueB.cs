@@ -1,3 +1,4 @@
+using static SOLNOZO.Pathfinder.Pathfinder;
 namespace SOLNOZO.Pathfinder
 {
 	public class PriorityQueueB : IPriorityQueue
