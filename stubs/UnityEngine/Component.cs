@@ -21,6 +21,9 @@ namespace UnityEngine
 			set { if (m_gameObject != null) m_gameObject.name = value; else base.name = value; }
 		}
 
+		/// <summary>The object's Renderer, or null.</summary>
+		public Renderer renderer { get { return m_gameObject?.GetComponent<Renderer>(); } }
+
 		public string tag
 		{
 			get { return m_gameObject.tag; }

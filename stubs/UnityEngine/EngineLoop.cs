@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: the frame loop that the player runs. It calls the scripts'
 // lifecycle messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable,
-// OnDestroy), resumes coroutines and invokes, and ends destroyed objects. An exception in a script
-// is logged and the loop goes on, as in Unity.
+// OnDestroy), resumes coroutines and invokes, ends destroyed objects, loads scenes through the
+// player's scene loader and takes the quit request. An exception in a script is logged and the loop
+// goes on, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,6 +28,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<float, Object>> s_destroyLater = new List<KeyValuePair<float, Object>>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly Queue<Action> s_endOfFrame = new Queue<Action>();
+		static readonly List<PendingLoad> s_pendingLoads = new List<PendingLoad>();
 		static int s_phase = -1;
 		internal static readonly Stopwatch s_clock = Stopwatch.StartNew();
 
@@ -34,6 +36,95 @@ namespace UnityEngine
 		public static float FrameTime
 		{
 			get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); }
+		}
+
+		sealed class PendingLoad
+		{
+			public int index;
+			public bool done;
+		}
+
+		/// <summary>
+		/// Creates the objects of a scene, given its index and name; registered by the player. Called
+		/// when a scene loads, after the objects of the scene before are gone.
+		/// </summary>
+		public static Action<int, string> SceneLoader;
+
+		/// <summary>The names of the scenes by index, as in the build settings; registered by the player.</summary>
+		public static readonly List<string> SceneNames = new List<string>();
+
+		/// <summary>
+		/// Names of the assemblies of the engine and plug-in stand-ins. Their components may be made as
+		/// placeholders for a new component's empty fields; those of any other assembly (the game's
+		/// own scripts) never are.
+		/// </summary>
+		public static readonly HashSet<string> StandInAssemblies = new HashSet<string> { "UnityEngine", "Plugins" };
+
+		/// <summary>Set once Application.Quit was called: the player stops.</summary>
+		public static bool QuitRequested { get; private set; }
+
+		internal static int SceneIndex(string name) { return name == null ? -1 : SceneNames.IndexOf(name); }
+
+		/// <summary>Loads the first scene at once, as the player does when it starts (no OnLevelWasLoaded).</summary>
+		public static void LoadFirstScene(int index)
+		{
+			LoadScene(index);
+		}
+
+		internal static AsyncOperation RequestLoad(int index, string name)
+		{
+			if (index < 0 || index >= SceneNames.Count)
+			{
+				Debug.LogError("Level '" + (name ?? index.ToString()) + "' couldn't be loaded because it has not been added to the build settings.");
+				return null;
+			}
+			var load = new PendingLoad { index = index };
+			s_pendingLoads.Add(load);
+			var op = new AsyncOperation();
+			op.doneWhen = () => load.done;
+			return op;
+		}
+
+		/// <summary>Ends the objects of the scene before (all roots not kept by DontDestroyOnLoad) and builds the new one.</summary>
+		static void LoadScene(int index)
+		{
+			foreach (GameObject go in AllGameObjects())
+				if (go.transform.parent == null && !go.m_keepOnLoad && !go.m_destroyed)
+					Object.DestroyImmediate(go);
+			Application.loadedLevel = index;
+			Application.loadedLevelName = index >= 0 && index < SceneNames.Count ? SceneNames[index] : string.Empty;
+			Time.LevelLoaded();
+			try
+			{
+				SceneLoader?.Invoke(index, Application.loadedLevelName);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+		}
+
+		/// <summary>Loads the scenes asked for this frame, in order; one asked for meanwhile waits for the next frame.</summary>
+		static void LoadPendingScenes()
+		{
+			List<PendingLoad> loads = s_pendingLoads.ToList();
+			s_pendingLoads.Clear();
+			foreach (PendingLoad load in loads)
+			{
+				LoadScene(load.index);
+				load.done = true;
+				Broadcast("OnLevelWasLoaded", load.index);
+			}
+		}
+
+		/// <summary>Sends OnApplicationQuit once, saves the PlayerPrefs and raises QuitRequested.</summary>
+		internal static void Quit()
+		{
+			if (QuitRequested)
+				return;
+			QuitRequested = true;
+			Broadcast("OnApplicationQuit");
+			PlayerPrefs.Save();
 		}
 
 		internal static IEnumerable<GameObject> AllGameObjects() { return s_objects.ToList(); }
@@ -333,6 +424,7 @@ namespace UnityEngine
 			s_destroyAtEndOfFrame.Clear();
 			while (s_endOfFrame.Count > 0)
 				s_endOfFrame.Dequeue()();
+			LoadPendingScenes();
 		}
 
 		/// <summary>
@@ -368,6 +460,8 @@ namespace UnityEngine
 			s_destroyAtEndOfFrame.Clear();
 			s_destroyLater.Clear();
 			s_endOfFrame.Clear();
+			s_pendingLoads.Clear();
+			QuitRequested = false;
 			Input.Clear();
 		}
 	}

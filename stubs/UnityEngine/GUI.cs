@@ -154,12 +154,12 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			m_pixels = new Color[width * height];
 		}
 
 		public void SetPixels(Color[] colors) { m_pixels = (Color[])colors.Clone(); }
 
-		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
+		/// <summary>The pixels set, or as many clear pixels as the texture has.</summary>
+		public Color[] GetPixels() { return m_pixels != null ? (Color[])m_pixels.Clone() : new Color[width * height]; }
 
 		public void Apply() { }
 	}

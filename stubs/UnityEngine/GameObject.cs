@@ -34,6 +34,9 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return m_activeSelf; } }
 
+		/// <summary>The object's Renderer, or null.</summary>
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+
 		public bool activeInHierarchy
 		{
 			get { return !m_destroyed && m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); }
@@ -54,11 +57,50 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.Attach(this);
 			m_components.Add(c);
+			Placeholders.Fill(c);
 			EngineLoop.ComponentAdded(c);
 			return c;
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+		/// <summary>Adds the component whose class has this name; null, and an error logged, if no loaded assembly has one.</summary>
+		public Component AddComponent(string className)
+		{
+			Type type = ComponentType(className);
+			if (type == null)
+			{
+				Debug.LogError("AddComponent asking for invalid class name '" + className + "'");
+				return null;
+			}
+			return AddComponent(type);
+		}
+
+		static readonly Dictionary<string, Type> s_componentTypes = new Dictionary<string, Type>();
+
+		static Type ComponentType(string className)
+		{
+			if (s_componentTypes.TryGetValue(className, out Type found))
+				return found;
+			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch (System.Reflection.ReflectionTypeLoadException e)
+				{
+					types = e.Types.Where(t => t != null).ToArray();
+				}
+				found = types.FirstOrDefault(t => (t.Name == className || t.FullName == className) && !t.IsAbstract && typeof(Component).IsAssignableFrom(t));
+				if (found != null)
+					break;
+			}
+			if (found != null)
+				s_componentTypes[className] = found;
+			return found;
+		}
 
 		public Component GetComponent(Type type)
 		{

@@ -55,6 +55,9 @@ namespace UnityEngine
 
 		public static Object[] FindObjectsOfTypeAll(Type type) { return Object.AllOfType(type); }
 
+		/// <summary>Assets are freed by the garbage collector when no longer referenced: done at once.</summary>
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Object o = Load(path);

@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine: web requests, done for real over HTTP.
+// Stand-in for the Unity engine: web requests, done for real over HTTP, with the bundle cache.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -38,6 +39,9 @@ namespace UnityEngine
 		readonly Task m_task;
 		byte[] m_bytes = new byte[0];
 		string m_error;
+		string m_cacheFile;
+		AssetBundle m_assetBundle;
+		bool m_assetBundleOpened;
 
 		public WWW(string url) : this(url, null, null) { }
 
@@ -64,6 +68,26 @@ namespace UnityEngine
 			m_task = Send(request);
 		}
 
+		/// <summary>Reads a cached download, or downloads it and keeps it in the cache file.</summary>
+		WWW(string url, string cacheFile)
+		{
+			this.url = url;
+			m_cacheFile = cacheFile;
+			if (Caching.IsCached(cacheFile))
+				m_task = Task.Run(() => m_bytes = File.ReadAllBytes(cacheFile));
+			else
+				m_task = Send(new HttpRequestMessage(HttpMethod.Get, url));
+		}
+
+		/// <summary>
+		/// Gets the bundle of this address and version from the cache (Caching), downloading it when
+		/// the cache does not hold it.
+		/// </summary>
+		public static WWW LoadFromCacheOrDownload(string url, int version)
+		{
+			return new WWW(url, Caching.PathFor(url, version));
+		}
+
 		async Task Send(HttpRequestMessage request)
 		{
 			try
@@ -73,6 +97,11 @@ namespace UnityEngine
 					m_bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 					if (!response.IsSuccessStatusCode)
 						m_error = (int)response.StatusCode + " " + response.ReasonPhrase;
+					else if (m_cacheFile != null)
+					{
+						File.WriteAllBytes(m_cacheFile + ".tmp", m_bytes);
+						File.Move(m_cacheFile + ".tmp", m_cacheFile, true);
+					}
 				}
 			}
 			catch (Exception e)
@@ -87,6 +116,37 @@ namespace UnityEngine
 		public string error { get { return isDone ? m_error : null; } }
 		public byte[] bytes { get { return isDone ? m_bytes : new byte[0]; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(m_bytes) : string.Empty; } }
+
+		/// <summary>The downloaded bundle (the same object each time), or null before it is done, on an error, or when the data is not a bundle.</summary>
+		public AssetBundle assetBundle
+		{
+			get
+			{
+				if (!isDone || m_error != null)
+					return null;
+				if (!m_assetBundleOpened)
+				{
+					m_assetBundleOpened = true;
+					m_assetBundle = AssetBundle.FromBytes(m_bytes, url);
+				}
+				return m_assetBundle;
+			}
+		}
+
+		/// <summary>A blank texture of the size of the downloaded PNG image; 8 by 8 when the data is not one.</summary>
+		public Texture2D texture
+		{
+			get
+			{
+				byte[] b = bytes;
+				// PNG: the signature, then the IHDR chunk whose data starts with width and height (big-endian)
+				if (b.Length >= 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G')
+					return new Texture2D(ReadInt32BE(b, 16), ReadInt32BE(b, 20));
+				return new Texture2D(8, 8);
+			}
+		}
+
+		static int ReadInt32BE(byte[] b, int at) { return (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3]; }
 
 		public void Dispose() { }
 	}
