@@ -250,12 +250,12 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		if (m_questProgress != null)
 		{
 			m_experienceLabel.Text = m_questData.GetExperienceForQuest(m_questProgress.m_difficulty).ToString();
-			m_islandsLabel.Text = m_questData.m_map.CountIslands(m_questProgress, countAliveOnly: true) + "/" + m_questData.m_map.CountIslands(m_questProgress, countAliveOnly: false);
+			m_islandsLabel.Text = m_questData.m_map.CountIslands(m_questProgress, true) + "/" + m_questData.m_map.CountIslands(m_questProgress, false);
 		}
 		else
 		{
 			m_experienceLabel.Text = m_questData.GetExperienceForQuest(0).ToString();
-			m_islandsLabel.Text = "0/" + m_questData.m_map.CountIslands(null, countAliveOnly: false);
+			m_islandsLabel.Text = "0/" + m_questData.m_map.CountIslands(null, false);
 		}
 		m_nameLabel.Text = m_questData.m_name;
 		m_subtitleLabel.Text = ((!m_isCurrentQuestMode) ? (m_isChronicleMode ? "{guild_page_quest_chronicles}  - " : "{preview} - ") : string.Empty) + "{level} " + m_questData.m_minLvl + " {guild_quest_category_" + m_questData.m_category + "}";
@@ -383,7 +383,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		m_villageDetails.SetActive(m_currentNode != null);
 		if (m_currentNode != null)
 		{
-			m_mapBehaviour.SelectIsland(m_currentNode.m_id, isSelected: true, m_isChronicleMode);
+			m_mapBehaviour.SelectIsland(m_currentNode.m_id, true, m_isChronicleMode);
 			bool flag = m_currentNode.IsAlive(m_questProgress) && !m_questData.IsQuestFinished(m_questProgress);
 			m_villageButtons.SetActive(flag || (!m_isCurrentQuestMode && !m_isChronicleMode));
 			m_attackButton.controlIsEnabled = flag && m_isCurrentQuestMode;
@@ -501,7 +501,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 			int id = (int)((IEZDragDrop)obj).Data;
 			if (m_currentNode != null)
 			{
-				m_mapBehaviour.SelectIsland(m_currentNode.m_id, isSelected: false, isInHistoryMode: false);
+				m_mapBehaviour.SelectIsland(m_currentNode.m_id, false, false);
 			}
 			m_currentNode = m_questData.GetNode(id);
 			RedrawGui();
@@ -521,7 +521,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		}
 		if (m_currentNode != null)
 		{
-			m_mapBehaviour.SelectIsland(m_currentNode.m_id, isSelected: false, isInHistoryMode: false);
+			m_mapBehaviour.SelectIsland(m_currentNode.m_id, false, false);
 		}
 		m_currentNode = null;
 		m_locksLoaded = false;
@@ -557,7 +557,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 			}
 			else
 			{
-				GenericPopupBehaviour.GetPopup("BattleRestricionsPanel").GetComponent<BattleRestrictionsPanel>().Display(m_currentNode.m_battleRestriction, AttackClicked, displayAcceptButton: true);
+				GenericPopupBehaviour.GetPopup("BattleRestricionsPanel").GetComponent<BattleRestrictionsPanel>().Display(m_currentNode.m_battleRestriction, AttackClicked, true);
 			}
 		}
 	}
@@ -602,7 +602,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 	{
 		if (m_currentNode != null)
 		{
-			m_mapBehaviour.SelectIsland(m_currentNode.m_id, isSelected: false, m_isChronicleMode);
+			m_mapBehaviour.SelectIsland(m_currentNode.m_id, false, m_isChronicleMode);
 			m_currentNode = null;
 			RedrawGui();
 		}

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Facebook;
-using APIBridge;
-using FacebookBridge;
 using ZaltaRix;
 
 /** Class needed to check if application was in background for a long time and then do the restart. */

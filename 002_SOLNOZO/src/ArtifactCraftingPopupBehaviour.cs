@@ -179,7 +179,7 @@ public class ArtifactCraftingPopupBehaviour : GenericPopupBehaviour
         {
             this.m_masterDescNoDiscount.SetActive(false);
             this.m_masterDescWithDiscount.SetActive(!storageRef.IsFull());
-            this.m_masterDescOldPrice.Text = WorldStats.GetInstance().GetArtifactPriceStats(Artifact.CurrentVersion).GetPriceInGems() +
+            this.m_masterDescOldPrice.Text = WorldStats.GetInstance().GetArtifactPriceStats(Artifact.CurrentVersion).GetPriceInGems(null) +
                 " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
             this.m_masterDescDiscount.Text = discount.GetDiscountProcent();
         }
@@ -197,7 +197,7 @@ public class ArtifactCraftingPopupBehaviour : GenericPopupBehaviour
             ArtifactSpecialStats stats = WorldStats.GetInstance().GetArtifactSpecialStats(current);
             string adaptedId = SOLNOZO.Model.Craft.ReplaceHex("ffffffffffffffff", current, 8, 4);
 
-            Artifact artifact = Artifact.FromString("1:" + adaptedId + ":3:0:0:1:-1");
+            Artifact artifact = Artifact.FromString("1:" + adaptedId + ":3:0:0:1:-1", null);
             this.specialIcons[i].Display(artifact, true);
 
             if (this.specialIcons[i].OnArtifactIconClicked == null)
@@ -212,7 +212,7 @@ public class ArtifactCraftingPopupBehaviour : GenericPopupBehaviour
         for (int i = 0; i < this.masterIcons.Length; i++)
         {
             string adaptedId = SOLNOZO.Model.Craft.ReplaceHex("ffffffffff123456", i, 7, 1);
-            Artifact artifact = Artifact.FromString("1:" + adaptedId + ":2:0:0:1:-1");
+            Artifact artifact = Artifact.FromString("1:" + adaptedId + ":2:0:0:1:-1", null);
             this.masterIcons[i].Display(artifact, false);
 
             if (this.masterIcons[i].OnArtifactIconClicked == null)

@@ -126,13 +126,13 @@ public class ArtifactIconBehaviour : MonoBehaviour
     private void AdaptNonSpecial(Artifact artifact)
     {
         short[][] shownParts =
-            artifact.GetArtifactType() == Artifact.Type.Blacksmith ? SHOW_PARTS_STATUES :
+            artifact.GetArtifactType() == Artifact.Type.Production ? SHOW_PARTS_STATUES :
                 artifact.GetArtifactType() == Artifact.Type.Loot ? SHOW_PARTS_CHESTS :
                     artifact.GetArtifactType() == Artifact.Type.Acceleration ? SHOW_PARTS_BOOKS :
                         SHOW_PARTS_BANNERS;
 
         Dictionary<int, int> effectTypes =
-            artifact.GetArtifactType() == Artifact.Type.Blacksmith ? PRODUCTION_EFFECT_INDEX :
+            artifact.GetArtifactType() == Artifact.Type.Production ? PRODUCTION_EFFECT_INDEX :
                 artifact.GetArtifactType() == Artifact.Type.Loot ? PRODUCTION_EFFECT_INDEX :
                     artifact.GetArtifactType() == Artifact.Type.Acceleration ? ACCELERATION_EFFECT_INDEX :
                         BATTLE_EFFECT_INDEX;

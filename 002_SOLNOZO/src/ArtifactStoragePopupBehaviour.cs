@@ -416,7 +416,7 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 			SpecialArtifactBehaviour specialBehaviour = SpecialArtifactBehaviour.FromType(type);
 			GameManager.Instance.ActivateSpecialArtifact(artifact, specialBehaviour.OnRequestComplete);
 			specialBehaviour.Activate(type, ImportantGameObjectHolder.editMapManager);
-			SoundManager.Instance.PlaySound(SoundNames.sfx_skuller_artifact_on);
+			SoundManager.Instance.PlaySound(SoundList.sfx_skuller_artifact_on);
 		} else {
 			GameManager.Instance.SavePlayerData();
 		}

@@ -193,8 +193,8 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
         TextAsset map = WorldStats.GetInstance().GetMap(level.ToString());
         if (map != null)
         {
-            Player defender = Player.FromStringV01(map.text);
-            defender.PrepareDefenderForMission(levelInfo);
+            Player defender = Player.FromStringV01(map.text, false);
+            defender.PrepareDefenderForMission(levelInfo, null);
             if (defender != null)
             {
                 gold = defender.GetLootableGold();

@@ -534,7 +534,7 @@ public class AttackUIManager : MonoBehaviour
     {
         lootLeftChanged = false;
         Player defender = GameManager.GetBattleContext().Defender;
-        if (GameManager.GetBattleContext().State == BattleState.PRE_BATTLE)
+        if (GameManager.GetBattleContext().State == BattleState.Scooting)
         {
             NectarProgressBar.Text = defender.GetLootableNectar().ToString();
             NectarProgressBar.Value = 1f;
@@ -643,7 +643,7 @@ public class AttackUIManager : MonoBehaviour
             }
             else if (!context.isMission && !context.isVisit)   // display time left before battle and "before battle ends" time
             {
-                if (context.State == BattleState.PRE_BATTLE)
+                if (context.State == BattleState.Scooting)
                 {
                     int timeBeforeBattleStarts = context.GetTimeLeftBeforeBattleStarts();
 
@@ -1231,7 +1231,7 @@ public class AttackUIManager : MonoBehaviour
     public void ConfirmFinishBattle()
     {
         isLeaveConfirmationShowed = true;
-        ConfirmationPopupBehaviour.DisplayWindow("{battle_leave_title}", "{battle_leave_text}", "{Yes}", "{No}", FinishBattleConfirmed);
+        ConfirmationPopupBehaviour.DisplayWindow("{battle_leave_title}", "{battle_leave_text}", "{Yes}", "{No}", FinishBattleConfirmed, null);
     }
 
     public void FinishBattleConfirmed(IUIObject obj)

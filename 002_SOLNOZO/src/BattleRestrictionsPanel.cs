@@ -254,7 +254,7 @@ public class BattleRestrictionsPanel : GenericPopupBehaviour
 	{
 		CloseWithoutFading();
 		
-		GenericPopupBehaviour guildPanel = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Panel");
+		GameObject guildPanel = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Panel");
 		guildPanel.GetComponent<GuildPanelPopupBehaviour>().CloseWithoutFading();
 
 		ImportantGameObjectHolder.editUIManager.DisplayAvailableBeerTavern(m_restrictions);

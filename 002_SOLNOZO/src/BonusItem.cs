@@ -125,9 +125,9 @@ class BonusItem: MonoBehaviour
         {
             FillCurrencyBonus(bonus as CurrencyBonus, shortenTheCurrency);
         }
-        else if(bonus as MasterCraftBonus != null)
+        else if(bonus as MasterCraftingBonus != null)
         {
-            FillMasterCraftingBonus(bonus as MasterCraftBonus);
+            FillMasterCraftingBonus(bonus as MasterCraftingBonus);
         }
         else if(bonus as HeroBonus != null)
         {
@@ -195,7 +195,7 @@ class BonusItem: MonoBehaviour
         m_secondaryText.Text = "{catchphrase_" + heroStats.GetName() + "}";
     }
 
-    private void FillMasterCraftingBonus(MasterCraftBonus bonus)
+    private void FillMasterCraftingBonus(MasterCraftingBonus bonus)
     {
         SetupIcons(bonus);
         m_mainText.SetColor(Color.white);

@@ -414,7 +414,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		explosion.transform.localPosition = cachedTransform.localPosition;
 		mapManager.StartShakingScreen(1.2f);
 		
-		if (isTownhall && (GameManager.GetBattleContext().Defender.mapType == MapManager.Types.BASE))
+		if (isTownhall && (GameManager.GetBattleContext().Defender.mapType == MapType.Viking))
 			explosion.transform.localScale = new Vector3(explosion.transform.localScale.x * 1.5f, explosion.transform.localScale.y * 1.5f, 1);
 
 		for (int i = 0; i < WorldStats.FRAME_NUMBER_FOR_100MS; ++i)
@@ -1342,7 +1342,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 				yield break;
 		}
 		
-		targets[0].Effects.Activate(TroopEffectType.Immobilize);
+		targets[0].Effects.Activate(TroopEffectType.Immobilize, GameManager.GetBattleContext().frameNumber);
 		targetBehaviour.packedSprite.Hide(true);
 		
 		PackedSprite shockedUnit = packedSprite.transform.FindChild("Shocked Unit").GetComponent<PackedSprite>();
@@ -1548,7 +1548,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		if (GetTarget(0) != null)
 		{
 			target = GetTarget(0);
-			target.Effects.Activate(TroopEffectType.Immobilize);
+			target.Effects.Activate(TroopEffectType.Immobilize, GameManager.GetBattleContext().frameNumber);
 			
 			TroopAttackBehaviour targetBehaviour = mapManager.releasedHeroBehaviour;
 			

@@ -240,7 +240,7 @@ public class BuyRequest : Request
                 if (itemToBuy.GetType() == ShopStats.ItemType.Currency && (itemToBuy.GetItemID() == 1 || itemToBuy.GetItemID() == 2 || itemToBuy.GetItemID() == 3))
                 {
                     ShopStats.Currency typeToBy = (itemToBuy.GetItemID() == 1 ? ShopStats.Currency.Gold
-                                            : (itemToBuy.GetItemID() == 2 ? ShopStats.Currency.Food : ShopStats.Currency.Pearls));
+                                            : (itemToBuy.GetItemID() == 2 ? ShopStats.Currency.Beer : ShopStats.Currency.Nectar));
                     neededGems = WorldStats.GetPriceForCurrencyQuantity(typeToBy, quantity, playerData.AbGroup);
                 }
                 else if (itemToBuy.GetShopId() == 60)

@@ -210,8 +210,8 @@ public class ChangelogPopupBehaviour : UberInfoPage
             bool downloaded = false;
             while(!downloaded)
             {
-                BundleInfo bundle = WorldStats.GetInstance().GetBundleInfo(((int)SOLNOZO.Resources.BundleIDConstants.NEWS_RESOURCE_BUNDLE).ToString());
-                WWW www = WWW.LoadFromCacheOrDownload(GameManager.Instance.resourceManager.ConcatBundleName((int)SOLNOZO.Resources.BundleIDConstants.NEWS_RESOURCE_BUNDLE), bundle.Version);
+                BundleInfo bundle = WorldStats.GetInstance().GetBundleInfo(BundlesWithoutPlatfoms.NEWS_RESOURCE_BUNDLE.ToString());
+                WWW www = WWW.LoadFromCacheOrDownload(GameManager.Instance.resourceManager.ConcatBundleName(BundlesWithoutPlatfoms.NEWS_RESOURCE_BUNDLE), bundle.Version);
                 yield return www;
 
                 string imageName = string.Empty;
@@ -538,8 +538,8 @@ public class ChangelogPopupBehaviour : UberInfoPage
 
     private void ShowWallBreakerSpecialTargetMode()
     {
-        Dictionary<int, UpgradeStats> wallBreakerUpgrades = WorldStats.GetInstance().GetTroopUpgradeStats((int)SOLNOZO.Resources.Units.WALL_BREAKER);
-        TroopUpgrade playerUpgrades = GameManager.GetPlayerData().GetTroopUpgrade((int)SOLNOZO.Resources.Units.WALL_BREAKER);
+        Dictionary<int, UpgradeStats> wallBreakerUpgrades = WorldStats.GetInstance().GetTroopUpgradeStats(TroopStats.TROOP_TYPE_WALL_BREAKER);
+        TroopUpgrade playerUpgrades = GameManager.GetPlayerData().GetTroopUpgrade(TroopStats.TROOP_TYPE_WALL_BREAKER);
         bool hasTargetModeUpgrade = false;
         foreach (var upgradeId in wallBreakerUpgrades.Keys)
         {

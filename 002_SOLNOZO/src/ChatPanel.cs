@@ -1376,7 +1376,7 @@ public class ChatPanel : MonoBehaviour
 		contextMenu.Dismiss();
 		Hide();
 		
-		GenericPopupBehaviour.GetPopupWithoutActivation("Player Details Panel").GetComponent<PlayerDetailsPopupBehaviour>().Display(contextMenuName.Text);
+		GenericPopupBehaviour.GetPopupWithoutActivation("Player Details Panel").GetComponent<PlayerDetailsPopupBehaviour>().Display(contextMenuName.Text, null);
 	}
 	
 	public void OnCloseButton(IUIObject obj)

@@ -43,7 +43,7 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
     private Vector3 arrowsEndScale = new Vector3(4, 4, 1);
     private float[] arrowsMaxAlpha = new float[] { 1, 1, 0.4f, 0.4f, 0.2f};
 
-    public ChronoTriggerBehaviour() : base((int)SpecialAttackType.ChronoTrigger, true)
+    public ChronoTriggerBehaviour() : base((int)SpecialAttackStats.Id.CHRONO_TRIGGER, true)
     {
 
     }

@@ -445,7 +445,7 @@ public class CreateGuildPanelPopupBehaviour : GenericPopupBehaviour
                     ImportantGameObjectHolder.editUIManager.UpdatePlayerData();
                 }
                 GameManager.GetPlayerData().gid = req.GuildId;
-                GameManager.GetPlayerData().guildRole = (int)PlayerData.GuildRoles.Leader;
+                GameManager.GetPlayerData().guildRole = (int)SOLNOZO.ROLE.GUILD_MASTER;
             }
 
             ChatPanel panel = ChatPanel.FindChatPanel();

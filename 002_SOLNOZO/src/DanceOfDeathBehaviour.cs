@@ -16,7 +16,7 @@ public class DanceOfDeathBehaviour : SpecialAttackBehaviour
     private SecureFloat guaranteedSpawnRange;
     private SecureFloat bodiesSpawnRange;
 
-    public DanceOfDeathBehaviour() : base((int)SpecialAttackType.DanceOfDeath, false)
+    public DanceOfDeathBehaviour() : base((int)SpecialAttackStats.Id.DANCE_OF_DEATH, false)
     {
 
     }

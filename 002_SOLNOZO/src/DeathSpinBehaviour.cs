@@ -15,7 +15,7 @@ public class DeathSpinBehaviour : SpecialAttackBehaviour
 
     public PackedSprite zone;
 
-    public DeathSpinBehaviour() : base((int)SpecialAttackType.DeathSpin, false)
+    public DeathSpinBehaviour() : base((int)SpecialAttackStats.Id.DEATH_SPIN, false)
     {
 
     }

@@ -19,7 +19,7 @@ public class DeathTouchBehaviour : SpecialAttackBehaviour, IAttacker
 
     private List<Building> attackedBuildingList = new List<Building>();
 
-    public DeathTouchBehaviour() : base((int)SpecialAttackType.DeathTouch, true)
+    public DeathTouchBehaviour() : base((int)SpecialAttackStats.Id.DEATH_TOUCH, true)
     {
 
     }

@@ -324,7 +324,7 @@ public class DonateToGuildPanelBehaviour : GenericPopupBehaviour
 			}
 			
 			GameManager.Instance.CancelPlayerDataAutoSave();
-			GameManager.GetPlayerData().SpendCurrency( (type == GuildDonationStats.Type.DONATION_SIZE ? BuildingStats.BuildingProductionType.BEER : BuildingStats.BuildingProductionType.GOLD), (int) donationValue.Get() );
+			GameManager.GetPlayerData().SpendCurrency( (type == GuildDonationStats.Type.DONATION_SIZE ? BuildingStats.BuildingProductionType.Beer : BuildingStats.BuildingProductionType.Gold), (int) donationValue.Get() );
 			honorGained = Mathf.RoundToInt(donationValue.Get() * 0.002f);
 			if(GameManager.GetPlayerData().GetHonorLevel() < WorldStats.GetInstance().GetHonorStats().Count && GameManager.GetPlayerData().AddHonorExperience(honorGained))
 			{
@@ -365,7 +365,7 @@ public class DonateToGuildPanelBehaviour : GenericPopupBehaviour
 			}
 			else //we did not donate because we were in cooldown, so get everything back
 			{
-				GameManager.GetPlayerData().StoreCurrency((type == GuildDonationStats.Type.DONATION_SIZE ? BuildingStats.BuildingProductionType.BEER : BuildingStats.BuildingProductionType.GOLD), (int)donationValue.Get());
+				GameManager.GetPlayerData().StoreCurrency((type == GuildDonationStats.Type.DONATION_SIZE ? BuildingStats.BuildingProductionType.Beer : BuildingStats.BuildingProductionType.Gold), (int)donationValue.Get());
 				if(GameManager.GetPlayerData().GetHonorLevel() < WorldStats.GetInstance().GetHonorStats().Count)
 				{
 					GameManager.GetPlayerData().SubstractHonorExp(honorGained);

@@ -4,6 +4,9 @@ using UnityEngine;
 
 public class EditMapManager : MapManager
 {
+	// Side of the square village map, in tiles.
+	private const int WIDTH = SOLNOZO.Model.WorldStats.MAP_WIDTH;
+
 	public GameObject [] IconsPrefab;
 	public GameObject [] heroesOnThronePrefabs;
 	public GameObject GemTreeAnimPrefab;
@@ -216,7 +219,7 @@ public class EditMapManager : MapManager
 			buildingsList[i].MoveTo (buildingsList[i].GetBuildingData().GetMapPosition ());
 		}
 
-		for (int i = 0; i < (int)SOLNOZO.Model.Troop.Type.QtyTroopTypes; i++)
+		for (int i = 0; i < TroopType.QtyTroopTypes; i++)
 		{
 			if (troops.ContainsKey (i))
 			{
@@ -1700,7 +1703,7 @@ public class EditMapManager : MapManager
 				}
 				else
 				{
-					ShowFloatingCash (buildingBeingBuy.GetPriceCurrency (), SOLNOZO.Model.WorldStats.GetInstance ().GetBuildingStats (selectedBuilding.GetBuildingData ().GetType ()).GetBuildCost ());
+					ShowFloatingCash (buildingBeingBuy.GetPriceCurrency (), SOLNOZO.Model.WorldStats.GetInstance ().GetBuildingStats (selectedBuilding.GetBuildingData ().GetType (), 1).GetBuildCost ());
 				}
 				
 				selectedBuilding.StartBuild ();
@@ -1779,7 +1782,7 @@ public class EditMapManager : MapManager
 	{
 		transactionInProgress = true;
 		SoundManager.Instance.PlaySound (31);
-		TransactionsHelper.StartTransaction (buildingShopStats.GetPriceCurrency (), SOLNOZO.Model.WorldStats.GetInstance ().GetBuildingStats (buildingShopStats.GetItemID()).GetBuildCost (), OnTransactionFinishedHandler, null, TransactionsHelper.TransactionType.Builder);
+		TransactionsHelper.StartTransaction (buildingShopStats.GetPriceCurrency (), SOLNOZO.Model.WorldStats.GetInstance ().GetBuildingStats (buildingShopStats.GetItemID(), 1).GetBuildCost (), OnTransactionFinishedHandler, null, TransactionsHelper.TransactionType.Builder);
 	}
 	
 	public void ProposeToBuyCurrency (SOLNOZO.Model.ShopStats buildingShopStats)
@@ -1792,7 +1795,7 @@ public class EditMapManager : MapManager
 		}
 		else
 		{
-			TransactionsHelper.StartTransaction (buildingShopStats.GetPriceCurrency (), SOLNOZO.Model.WorldStats.GetInstance ().GetBuildingStats (buildingShopStats.GetItemID()).GetBuildCost (), OnTransactionFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
+			TransactionsHelper.StartTransaction (buildingShopStats.GetPriceCurrency (), SOLNOZO.Model.WorldStats.GetInstance ().GetBuildingStats (buildingShopStats.GetItemID(), 1).GetBuildCost (), OnTransactionFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
 		}
 	}
 	
@@ -2123,7 +2126,7 @@ public class EditMapManager : MapManager
 			int[] trainedTroopSoundIndexes = troop.GetTrainingSoundIndexes ();
 			if (trainedTroopSoundIndexes != null && trainedTroopSoundIndexes.Length > 0 && !dontPlayTrainingSounds)
 			{
-				SoundManager.Instance.PlayRandomSound(trainedTroopSoundIndexes);
+				SoundManager.Instance.PlayRandomSound(trainedTroopSoundIndexes, false);
 			}
 			GameManager.Instance.UpdatePlayerDataAchievements();
 			EventsManager.Instance.LogTroopRecruited(troop, GetPlayerData().GetTroopUpgrade(troop.type).GetTrainingCost(), SOLNOZO.Model.WorldStats.GetInstance().GetTroopStats(troop.type).IsNectarTavernUnit());
@@ -2439,10 +2442,10 @@ public class EditMapManager : MapManager
 		GameObject targetTroop;
 		SOLNOZO.Model.Point buildingPosition = this.canonBuilding.GetBuildingData ().GetMapPosition ();
 
-		InstanciateZombie (Mathf.Clamp (buildingPosition.X + 8, 0, 41), Mathf.Clamp (buildingPosition.Y + 4, 0, 41), (int) SOLNOZO.Model.Troop.Type.Rogue);
-		InstanciateZombie (Mathf.Clamp (buildingPosition.X + 9, 0, 41), Mathf.Clamp (buildingPosition.Y + 4, 0, 41), (int) SOLNOZO.Model.Troop.Type.Rogue);
-		InstanciateZombie (Mathf.Clamp (buildingPosition.X + 9, 0, 41), Mathf.Clamp (buildingPosition.Y + 6, 0, 41), (int) SOLNOZO.Model.Troop.Type.Rogue);
-		targetTroop = InstanciateZombie (Mathf.Clamp (buildingPosition.X + 9, 0, 41), Mathf.Clamp (buildingPosition.Y + 5, 0, 41), (int) SOLNOZO.Model.Troop.Type.Rogue);
+		InstanciateZombie (Mathf.Clamp (buildingPosition.X + 8, 0, 41), Mathf.Clamp (buildingPosition.Y + 4, 0, 41), TroopType.Rogue);
+		InstanciateZombie (Mathf.Clamp (buildingPosition.X + 9, 0, 41), Mathf.Clamp (buildingPosition.Y + 4, 0, 41), TroopType.Rogue);
+		InstanciateZombie (Mathf.Clamp (buildingPosition.X + 9, 0, 41), Mathf.Clamp (buildingPosition.Y + 6, 0, 41), TroopType.Rogue);
+		targetTroop = InstanciateZombie (Mathf.Clamp (buildingPosition.X + 9, 0, 41), Mathf.Clamp (buildingPosition.Y + 5, 0, 41), TroopType.Rogue);
 		
 		Vector3 originalPosition = transform.localPosition;
 		float stepToScrollToTarget = 10f;

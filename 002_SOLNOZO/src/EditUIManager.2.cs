@@ -584,7 +584,7 @@ public partial class EditUIManager : MonoBehaviour
                             break;
                     }
                 }
-                else if (bonus is MasterCraftBonus)
+                else if (bonus is MasterCraftingBonus)
                 {
                     if (bonus is FreeHeroItemCraftBonus)
                         GetSideOfferButton(SideOfferButton.OfferMasterCrafting).SetActive(true);

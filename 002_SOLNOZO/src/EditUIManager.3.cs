@@ -1,24 +1,7 @@
 using System;
 
 using SOLNOZO.Model;
-using TD.DataModel;
-using TD.DataModel.GameSerialization;
 using UnityEngine;
-
-using DT.Localization;
-using TowerDefence.Dialogs;
-using TowerDefence.Dialogs.Report;
-using TowerDefence.Services.FacebookIntegration2;
-using TowerDefence.Services.CrossPromoServices;
-using TD.Internationalization;
-using TowerDefence.Dialogs.Redeem;
-
-using TowerDefence.Gui.Prefs;
-
-using TowerDefence.Gui.Task;
-
-
-using TowerDefence.Services.GlyphGameAnalytics;
 
 public partial class EditUIManager : MonoBehaviour
 {
@@ -100,10 +83,10 @@ public partial class EditUIManager : MonoBehaviour
         {
             switch (mapType)
             {
-                case (int)GameRenderer.MAP_TYPE.MAP_UNDEAD:
+                case MapType.Undead:
                     ImportantGameObjectHolder.editMapManager = (Instantiate(UndeadMapManager) as GameObject).GetComponent<EditMapManager>();
                     break;
-                case (int)GameRenderer.MAP_TYPE.MAP_VIKINGS:
+                case MapType.Viking:
                 default:
                     ImportantGameObjectHolder.editMapManager = (Instantiate(VikingsMapManager) as GameObject).GetComponent<EditMapManager>();
                     break;
@@ -207,7 +190,7 @@ public partial class EditUIManager : MonoBehaviour
         SideActivityButtonList[(int)SideActivityButton.EventDiscount] = new SideButtonActivityObject() { go = activityButtons.Find("SpecialEventButtonDiscount").gameObject, sideButton = SideActivityButton.EventDiscount };
         SideActivityButtonList[(int)SideActivityButton.Quest] = new SideButtonActivityObject() { go = activityButtons.Find("QuestButton").gameObject, sideButton = SideActivityButton.Quest };
         SideActivityButtonList[(int)SideActivityButton.EventBattle] = new SideButtonActivityObject() { go = activityButtons.Find("BattleEventButton").gameObject, sideButton = SideActivityButton.EventBattle };
-        SideActivityButtonList[(int)SideActivityButton.Activity] = new SideButtonActivityObject() { go = activityButtons.Find("ActivitiesButton").gameObject };
+        SideActivityButtonList[(int)SideActivityButton.None] = new SideButtonActivityObject() { go = activityButtons.Find("ActivitiesButton").gameObject };
     }
 
     private void SetupBottomUIPanelInformation()

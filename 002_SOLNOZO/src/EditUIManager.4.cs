@@ -137,7 +137,7 @@ public partial class EditUIManager : MonoBehaviour {
                     {
                         BonusConfirmationPanelBehaviour popup = GenericPopupBehaviour.GetPopup("BonusConfirmationPanel").GetComponent<BonusConfirmationPanelBehaviour>();
 						
-						string senderName = (rewardsToAcknowledge[0].GetSenderType() == Gift.SenderType.OTHER)
+						string senderName = (rewardsToAcknowledge[0].GetSenderType() == Gift.SenderType.None)
 							? rewardsToAcknowledge[0].senderName : null;
 						
                         popup.Display(rewardsToAcknowledge[0].bonuses, rewardsToAcknowledge[0].giftId, FreeGiftAcknowledged, senderName);

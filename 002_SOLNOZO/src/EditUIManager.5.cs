@@ -246,7 +246,7 @@ public partial class EditUIManager : MonoBehaviour
             //restore original buildings' parent
             if (saveMap)
             {
-                GameData.playerData.movedFromStash = new SOLNOZO.Utils.PoolableArray<SOLNOZO.Utils.Tuple<int, int>>(new SOLNOZO.Utils.Tuple<int, int>(-1, -1));
+                player.movedFromStash = new SOLNOZO.Utils.PoolableArray<SOLNOZO.Utils.Tuple<int, int>>(new SOLNOZO.Utils.Tuple<int, int>(-1, -1));
 
                 player.ClearMapCopy();
             }
@@ -711,7 +711,7 @@ public partial class EditUIManager : MonoBehaviour
         int sum = 0;
 
         Dictionary<int, int> numberOfBuildingsByCategory = new Dictionary<int, int>();
-        for (int i = 0; i <= (int)SOLNOZO.Model.ShopStats.Category.SPECIAL; i++)
+        for (int i = 0; i <= (int)SOLNOZO.Model.ShopStats.Category.Special; i++)
         {
             numberOfBuildingsByCategory[i] = 0;
 
@@ -737,7 +737,7 @@ public partial class EditUIManager : MonoBehaviour
                             if (bstats.GetType() == (int)SOLNOZO.Model.Building.Type.OPEN_BOARD_GAME && GameManager.GetPlayerData()!=null && !GameManager.GetPlayerData().BoardGameContent)
                                 max = 0;
 
-                            numberOfBuildingsByCategory[i] += max - GameManager.GetPlayerData().GetBuildingQuantityOfBuildedBuildingsFromCache(bstats.GetType());
+                            numberOfBuildingsByCategory[i] += max - GameManager.GetPlayerData().GetBuildingQuantityOfBuildedBuildingsFromCache(bstats.GetType(), false);
                         }
                     }
                 }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SOLNOZO.Model;
 using BuildingProductionType = SOLNOZO.Model.BuildingStats.BuildingProductionType;
-using Coroutine = EZMobile.Coroutine;
 
 public partial class EditUIManager :MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SOLNOZO.Model;
-using SOLNOZO.Model.Dailies;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -65,7 +64,7 @@ public partial class EditUIManager : MonoBehaviour
 
     EditMapManager manager = ImportantGameObjectHolder.editMapManager;
     BuildingEditBehaviour tavern = manager.FindAnyTavern(false);
-    if (tavern == null || GameManager.GetPlayerData().HowManyWeCanBuild((int)SmartLocalizer.BuildingsInfo.refID.TavernBeer) > 0)
+    if (tavern == null || GameManager.GetPlayerData().HowManyWeCanBuild(BuildingStats.TYPE_TRAIN_CAMP) > 0)
     {
       this.ShowItemInShop(2, ShopStats.Category.Army);
       ImportantGameObjectHolder.editUIManager.ShowShopPopup();
@@ -96,7 +95,7 @@ public partial class EditUIManager : MonoBehaviour
 
     EditMapManager manager     = ImportantGameObjectHolder.editMapManager;
     BuildingEditBehaviour    tavern      = manager.FindAnyTavern(true);
-    if (tavern == null || GameManager.GetPlayerData().HowManyWeCanBuild((int)SmartLocalizer.BuildingsInfo.refID.TavernNectar) > 0)
+    if (tavern == null || GameManager.GetPlayerData().HowManyWeCanBuild(BuildingStats.TYPE_NECTAR_TAVERN) > 0)
     {
       ShowItemInShop(3, ShopStats.Category.Army);
     }

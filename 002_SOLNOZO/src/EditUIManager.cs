@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UnityEngine;
-using IFacebook;
 using EDi;
 using TDInfoWrapper;
 using SOLNOZO.Model;
@@ -456,7 +455,7 @@ public partial class EditUIManager : MonoBehaviour
 		SOLNOZO.Model.BoostStats boostStats = SOLNOZO.Model.WorldStats.GetInstance().GetBoostStats(currentBuilding.GetBuildingData().GetLevel());
 
 		// Fill a confirmation dialog with semi-dynamic strings
-		string description = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off)
+		string description = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None)
 			? "{BoostCritActivate}"
 			: "{BoostCritSwitch}";
 
@@ -491,7 +490,7 @@ public partial class EditUIManager : MonoBehaviour
 		SOLNOZO.Model.BoostStats boostStats = SOLNOZO.Model.WorldStats.GetInstance().GetBoostStats(currentBuilding.GetBuildingData().GetLevel());
 
 		// Fill a confirmation dialog with semi-dynamic strings
-		string description = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off)
+		string description = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None)
 			? "{BoostDmgActivate}"
 			: "{BoostDmgSwitch}";
 
@@ -525,7 +524,7 @@ public partial class EditUIManager : MonoBehaviour
 		SOLNOZO.Model.BoostStats boostStats = SOLNOZO.Model.WorldStats.GetInstance().GetBoostStats(currentBuilding.GetBuildingData().GetLevel());
 
 		// Fill a confirmation dialog with semi-dynamic strings
-		string description = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off)
+		string description = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None)
 			? "{BoostProtActivate}"
 			: "{BoostProtSwitch}";
 
@@ -581,7 +580,7 @@ public partial class EditUIManager : MonoBehaviour
 
 		var level = (currentBuilding != null) ? currentBuilding.GetBuildingData().GetLevel() : 1;
 		SOLNOZO.Model.BoostStats boostStats = SOLNOZO.Model.WorldStats.GetInstance().GetBoostStats(level);
-		var price = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off) ? 0 : boostStats.GetSwitchCost();
+		var price = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None) ? 0 : boostStats.GetSwitchCost();
 		TransactionsHelper.StartTransaction(
 			ShopStats.Currency.Nectar,
 			price,
@@ -600,7 +599,7 @@ public partial class EditUIManager : MonoBehaviour
 	{
 		var level = (currentBuilding != null) ? currentBuilding.GetBuildingData().GetLevel() : 1;
 		SOLNOZO.Model.BoostStats boostStats = SOLNOZO.Model.WorldStats.GetInstance().GetBoostStats(level);
-		var price = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off) ? 0 : boostStats.GetSwitchCost();
+		var price = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None) ? 0 : boostStats.GetSwitchCost();
 		TransactionsHelper.StartTransaction(
 			ShopStats.Currency.Nectar,
 			price,
@@ -667,8 +666,8 @@ public partial class EditUIManager : MonoBehaviour
 		}
 
 		// Update the button statuses
-		int price = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off) ? 0 : boostStats.GetSwitchCost();
-		int time = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.Off) ? 0 : boostStats.GetSwitchTime();
+		int price = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None) ? 0 : boostStats.GetSwitchCost();
+		int time = (currentBuilding.GetBuildingData().GetBoostType() == SOLNOZO.Model.Building.BoostType.None) ? 0 : boostStats.GetSwitchTime();
 		UpdateBoostActive(btnCritHitChance, SOLNOZO.Model.Building.BoostType.Critical, price, time);
 		UpdateBoostActive(btnDmgMultiplier, SOLNOZO.Model.Building.BoostType.Damage, price, time);
 		UpdateBoostActive(btnProtMultiplier, SOLNOZO.Model.Building.BoostType.Protection, price, time);

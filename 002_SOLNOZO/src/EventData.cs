@@ -185,14 +185,14 @@ public class EventData {
 	public int GetPackPrice(SOLNOZO.Model.Player player) {
 		if (type == EventData.Type.Discount_Item_Craft_Pack) {
 			return Mathf.FloorToInt((1 - lootMultiplier) * packSize
-			                        * WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(player.GetMaxedHero().GetLevel()).GetPriceInGems());
+			                        * WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(player.GetMaxedHero().GetLevel()).GetPriceInGems(null, true));
 		}
 		else return 0;
 	}
 
 	public int GetPackOldPrice(SOLNOZO.Model.Player player) {
 		if (type == EventData.Type.Discount_Item_Craft_Pack) {
-			return (packSize * WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(player.GetMaxedHero().GetLevel()).GetPriceInGems());
+			return (packSize * WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(player.GetMaxedHero().GetLevel()).GetPriceInGems(null, true));
 		}
 		else return 0;
 	}

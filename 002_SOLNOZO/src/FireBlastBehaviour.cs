@@ -28,7 +28,7 @@ public class FireBlastBehaviour : SpecialAttackBehaviour
     private SecureFloat secondsBetweenSteps;
     private double[] damagePolynomial;
 
-    public FireBlastBehaviour() : base((int)SpecialType.FIRE_BLAST, false) { }
+    public FireBlastBehaviour() : base((int)SpecialAttackStats.Id.VOLCANO, false) { }
 
     public void Start()
     {

@@ -358,7 +358,7 @@ public class FriendSelectorPopup: GenericPopupBehaviour
 
             int resAmount = Mathf.Clamp((int)(totalResourcesGuessed / (float)GameManager.Instance.friendsManager.playingFriendsCount), 1, 50000);
 
-            GameManager.Instance.GetNetworkManager().RequestResources(idsList, requestType == FriendsManager.RequestType.BeerRequest ? SOLNOZO.Model.Gift.GiftType.Beer : SOLNOZO.Model.Gift.GiftType.Resource, resAmount, null);
+            GameManager.Instance.GetNetworkManager().RequestResources(idsList, requestType == FriendsManager.RequestType.BeerRequest ? SOLNOZO.Model.Gift.GiftType.BeerRequest : SOLNOZO.Model.Gift.GiftType.GoldRequest, resAmount, null);
         }
         else
         {

@@ -7,7 +7,6 @@ using EZGUI;
 
 using SOLNOZO.Network;
 using SOLNOZO.Model;
-using SOLNOZO.Model.Requests;
 using static SOLNOZO.Model.Craft;
 using TD.Session; 
 using DalviVan;
@@ -20,6 +19,11 @@ public class GameManager : MonoBehaviour {
 	public const int EDIT_SCENE = 1;
 	public const int FIGHT_SCENE = 2;
 	public const int PAUSE_SCENE = 3;
+
+	public enum eGameScreens
+	{
+		GameStage = EDIT_SCENE
+	}
 	#region States
 	private LogReporter logReporter;
 	private Application.LogCallback OnAppLog;
@@ -238,6 +242,12 @@ public class GameManager : MonoBehaviour {
     public EventData CachedBattleEventData = null;
 
     public EventData CachedDiscountEventData = null;
+
+    public EventData CachedEventData = null;
+
+    public SOLNOZO.Model.GuildQuestInfo CurrentGuildQuest = null;
+
+    public DateTime CurrentGuildQuestEndTime;
 	
 	public static SOLNOZO.Model.Player GetPlayerData()
 	{
@@ -519,7 +529,7 @@ public class GameManager : MonoBehaviour {
 		}
 	}
 	
-	public void BuyItem(SOLNOZO.Model.ShopStats itemToBuy, int quantity, OnBuyRequestCompleteHandler handler)
+	public void BuyItem(SOLNOZO.Model.ShopStats itemToBuy, int quantity, OnBuyRequestCompleteHandler handler = null)
 	{
 		if (PlayerData != null && networkManager != null) {
 			networkManager.BuyItem(PlayerData, itemToBuy, quantity, OnBuyRequestCompleteHandler, handler);
@@ -1732,7 +1742,7 @@ public class GameManager : MonoBehaviour {
 		}
 	}
 	
-	public IEnumerator LoadEditModeSceneWithDelay(float minOpacity, float maxOpacity, float timeItTakesForFade, float zorder, float stopFadeAlpha)
+	public IEnumerator LoadEditModeSceneWithDelay(float minOpacity, float maxOpacity, float timeItTakesForFade, float zorder = -1f, float stopFadeAlpha = -1f)
 	{
 		if (PlayerData != null && PlayerData.IsInTutorial())
 		{

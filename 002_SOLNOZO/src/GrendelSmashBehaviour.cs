@@ -31,7 +31,7 @@ public class GrendelSmashBehaviour : SpecialAttackBehaviour
     private double[] m_damagePolynomial;
 
 
-    public GrendelSmashBehaviour() : base((int)SpecialType.GRENDEL_SMASH, false) { }
+    public GrendelSmashBehaviour() : base((int)SpecialAttackStats.Id.GRENDEL_SMASH, false) { }
 
     public void Start()
     {

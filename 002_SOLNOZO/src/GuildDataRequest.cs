@@ -117,6 +117,58 @@ public class GuildDataRequest : Request
     public List<GuildMemberWithWarData> membersWarData;
     public int singleMemberPoints;
 
+    /// <summary>
+    /// One guild's line of the expedition (guild quest) ranking.
+    /// </summary>
+    public class ExpeditionRecord
+    {
+        public int GuildID { get; set; }
+        public string Name { get; set; }
+        public int EmblemId { get; set; }
+        public int Rank { get; set; }
+        public int Difficulty { get; set; }
+        public int Time { get; set; }
+    }
+    public List<ExpeditionRecord> ExpeditionRanking;
+
+    /// <summary>
+    /// A guild that can be fought in a guild war, read from '%'-separated entries of
+    /// '^'-separated fields: emblem, id, name, score, current war id, protection end, cooldown end
+    /// and current enemy's name (the order Guild.FromStringForSeason reads).
+    /// </summary>
+    public class GuildForWarItem
+    {
+        public int emblemId;
+        public int id;
+        public string name;
+        public int score;
+        public int currentWarId;
+        public DateTime protectionEnd;
+        public DateTime cooldonwEnd;
+        public string currentWarEnemyName;
+
+        public static List<GuildForWarItem> listFromString(string text)
+        {
+            List<GuildForWarItem> list = new List<GuildForWarItem>();
+            foreach (string entry in text.Split(new char[] { '%' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = entry.Split('^');
+                int i = 0;
+                GuildForWarItem item = new GuildForWarItem();
+                item.emblemId = int.Parse(fields[i++]);
+                item.id = int.Parse(fields[i++]);
+                item.name = fields[i++];
+                item.score = int.Parse(fields[i++]);
+                item.currentWarId = int.Parse(fields[i++]);
+                item.protectionEnd = WorldStats.ParseDateTime(fields[i++]);
+                item.cooldonwEnd = WorldStats.ParseDateTime(fields[i++]);
+                item.currentWarEnemyName = fields[i++];
+                list.Add(item);
+            }
+            return list;
+        }
+    }
+
     #endregion Public fields
     public string ServerResponse;
     public int promotion;

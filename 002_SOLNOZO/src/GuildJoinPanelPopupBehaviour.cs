@@ -324,5 +324,6 @@ public class GuildJoinPanelPopupBehaviour : GenericPopupBehaviour
 		GuildHoF,
 		GuildSeason,
 		GuildWars,
+		ExpeditionRanking,
 	}
 }

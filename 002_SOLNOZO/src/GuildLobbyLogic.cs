@@ -445,7 +445,7 @@ public class GuildLobbyLogic {
         ((GameObject)obj.transform.parent.FindChild("StateLabel").gameObject).SetActive(true);
         ((GameObject)obj.transform.parent.FindChild("StateLabel").gameObject).GetComponent<SpriteText>().Text = "{guild_lobby_page_troops_requested}";
         GameManager.Instance.GetNetworkManager().RequestTroops(GameManager.GetPlayerData(), 
-            (int)WorldStats.GetInstance().GetHonorBonusValue(GameManager.GetPlayerData().GetHonorLevel() - 1, HonorBonusType.TroopCapacity) 
+            (int)WorldStats.GetInstance().GetHonorBonusValue(GameManager.GetPlayerData().GetHonorLevel() - 1, HonorStats.DEFENSE_CAPACITY_BONUS) 
                 - GameManager.GetPlayerData().GetGuildTroopsSpaceUsed(), OnRequestTroopsRequestCompleteHandler);
         GameManager.Instance.ResumePlayerDataAutosave();
     }

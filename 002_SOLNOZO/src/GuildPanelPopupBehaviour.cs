@@ -457,7 +457,7 @@ public class GuildPanelPopupBehaviour : GenericPopupBehaviour
 
 	public void DisplayGuildCrownsInfo()
 	{
-		GenericPopupBehaviour crownsPopup = GetPopup("GuildCrownsPanel");
+		GameObject crownsPopup = GetPopup("GuildCrownsPanel");
         crownsPopup.GetComponent<GuildCrownsCalculationPopupBehaviour>().Display();
 	}
 
@@ -532,7 +532,7 @@ public class GuildPanelPopupBehaviour : GenericPopupBehaviour
 		if (crownsPenalty > 0)
 		{
 			CloseWithoutFading();
-			MapManager.FadeBlackBackground(duration:-1f, explicitMessage:"{waiting_for_server}");
+			MapManager.FadeBlackBackground(-1f, -1f, -1f, -1f, -1f, 1, true, "{waiting_for_server}");
 			GameManager.Instance.GetNetworkManager().GetGuildWarData(GameManager.GetPlayerData().wid, GameManager.GetPlayerData().gid, OnGuildWarDataRequestCompleteHandler);
 			return;
 		}
@@ -666,7 +666,7 @@ public class GuildPanelPopupBehaviour : GenericPopupBehaviour
 
 	private void OnScreenEmptyShowWarReward()
 	{
-		GenericPopupBehaviour warRewardsPopup = GetPopup("Guild War Gem Rewards");
+		GameObject warRewardsPopup = GetPopup("Guild War Gem Rewards");
         warRewardsPopup.GetComponent<GuildWarsGemRewards>().Display(guild);
 	}
 

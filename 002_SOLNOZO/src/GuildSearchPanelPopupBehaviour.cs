@@ -177,7 +177,7 @@ public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 	{
 		// With the filter off, the server is asked to hide private guilds or show only joinable
 		// ones.
-		GuildDataRequest.PrivateGuildsFilter privateFilter = (FilterShowAlsoPrivateGuilds) ? GuildDataRequest.PrivateGuildsFilter.ShowAll : GuildDataRequest.PrivateGuildsFilter.DontShowOrShowJoinable;
+		GuildDataRequest.PrivateGuildsFilter privateFilter = (FilterShowAlsoPrivateGuilds) ? GuildDataRequest.PrivateGuildsFilter.All : GuildDataRequest.PrivateGuildsFilter.NotPrivate;
 		this.page = page;
 		GameManager.Instance.GetNetworkManager().GetGuildList(page * EntriesOnPage, EntriesOnPage, playersCrowns, privateFilter, OnGuildDataRequestCompleteHandler);
 	}
@@ -224,7 +224,7 @@ public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 		page = -1;
 		if(SearchInputField.Text.Length > 2)
 		{
-			GuildDataRequest.PrivateGuildsFilter privateFilter = (FilterShowAlsoPrivateGuilds) ? GuildDataRequest.PrivateGuildsFilter.ShowAll : GuildDataRequest.PrivateGuildsFilter.DontShowOrShowJoinable;
+			GuildDataRequest.PrivateGuildsFilter privateFilter = (FilterShowAlsoPrivateGuilds) ? GuildDataRequest.PrivateGuildsFilter.All : GuildDataRequest.PrivateGuildsFilter.NotPrivate;
 			GameManager.Instance.GetNetworkManager().FindGuild(SearchInputField.Text, privateFilter, OnGuildDataRequestCompleteHandler);
 			
 			// The button stays disabled until OnGuildDataRequestCompleteHandler runs and enables

@@ -135,7 +135,7 @@ public SpriteText GuildName;
         }
 
         OkButton.SetValueChangedDelegate(OnButtonOk);
-        SoundManager.Instance.PlaySound(SoundKey.Rewards);
+        SoundManager.Instance.PlaySound(SoundList.Rewards);
     }
 
     public bool giftIsIgnored()

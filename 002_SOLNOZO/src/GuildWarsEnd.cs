@@ -149,7 +149,7 @@ public class GuildWarsEnd : GenericPopupBehaviour
         Display();
         OkButton.SetValueChangedDelegate(OnButtonOk);
         ButtonShare.SetValueChangedDelegate(OnShareButton);
-        SoundManager.Instance.PlaySound (SoundKey.Rewards);
+        SoundManager.Instance.PlaySound (SoundList.Rewards);
     }
 
     public void OnButtonOk(IUIObject button)

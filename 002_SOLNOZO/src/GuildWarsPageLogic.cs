@@ -64,9 +64,9 @@ public class GuildWarsPageLogic {
             }
             else
                 warRangeText.Text = rangeBottom.ToString() + " to " + rangeTop.ToString() + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Crowns);
-            warPrizeLabel[0].Text = "1st Guild: " + warStats.GetSeasonReward(1) + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
-            warPrizeLabel[1].Text = "2nd Guild: " + warStats.GetSeasonReward(2) + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
-            warPrizeLabel[2].Text = "3rd Guild: " + warStats.GetSeasonReward(3) + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
+            warPrizeLabel[0].Text = "1st Guild: " + warStats.GetTop3SeasonReward(1) + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
+            warPrizeLabel[1].Text = "2nd Guild: " + warStats.GetTop3SeasonReward(2) + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
+            warPrizeLabel[2].Text = "3rd Guild: " + warStats.GetTop3SeasonReward(3) + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems);
             GameManager.Instance.GetNetworkManager().GetListOfGuildsForWars(guild.BucketID,
                                                                 new OnGuildDataRequestCompleteHandler(OnGuildWarsDataRequestCompleteHandler));
         } else {

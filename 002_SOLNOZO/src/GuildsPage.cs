@@ -154,8 +154,8 @@ public class GuildsPage : MonoBehaviour
     void LoadPage(int page)
     {
         GuildDataRequest.PrivateGuildsFilter filter = FilterShowAlsoPrivateGuilds
-                                                      ? GuildDataRequest.PrivateGuildsFilter.ShowAlsoPrivateGuilds
-                                                      : GuildDataRequest.PrivateGuildsFilter.NoPrivateGuilds;
+                                                      ? GuildDataRequest.PrivateGuildsFilter.All
+                                                      : GuildDataRequest.PrivateGuildsFilter.NotPrivate;
         this.page = page;
         // Requests entries from page * 20 onward, so page 2 asks for 20 guilds starting at 40.
         GameManager.Instance.GetNetworkManager().GetGuildList(page * EntriesOnPage, EntriesOnPage, playersCrowns, filter, OnGuildDataRequestCompleteHandler);
@@ -178,8 +178,8 @@ public class GuildsPage : MonoBehaviour
         if (SearchInputField.Text.Length > 2)
         {
             GuildDataRequest.PrivateGuildsFilter filter = FilterShowAlsoPrivateGuilds
-                                                          ? GuildDataRequest.PrivateGuildsFilter.ShowAlsoPrivateGuilds
-                                                          : GuildDataRequest.PrivateGuildsFilter.NoPrivateGuilds;
+                                                          ? GuildDataRequest.PrivateGuildsFilter.All
+                                                          : GuildDataRequest.PrivateGuildsFilter.NotPrivate;
             GameManager.Instance.GetNetworkManager().FindGuild(SearchInputField.Text, filter, OnGuildDataRequestCompleteHandler);
             // Stays disabled until the response handler reactivates it.
             SearchGuildButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);

@@ -82,7 +82,7 @@ public class HelTowerBehaviour : BuildingAttackBehaviour
             float xOffset = 96 * building.stats.GetWidth() * ((float)randomList[(int)RollIndex.TARGET_X] - 0.5f);
             float yOffset = 66 * building.stats.GetHeight() * ((float)randomList[(int)RollIndex.TARGET_Y] - 0.5f);
             Vector3 pos = transform.localPosition + new Vector3(xOffset, yOffset, 0);
-            Troop zombie = ImportantGameObjectHolder.attackMapManager.ReleaseTroopOnGroundWithoutCheck((int)HeroStats.HeroId.ZOMBIE, pos, 0, this);
+            Troop zombie = ImportantGameObjectHolder.attackMapManager.ReleaseTroopOnGroundWithoutCheck(TroopType.ZOMBIE, pos, 0, this);
             m_spawnedZombies.Add(zombie);
         }
 	}

@@ -40,7 +40,7 @@ public class HonorLevelUpBehaviour : GenericPopupBehaviour
     public void OnScreenIsEmpty()
     {
         this.Display(this.level);
-        SoundManager.Instance.PlaySound(AudioTigerSoundEnum.popupAward);
+        SoundManager.Instance.PlaySound(SoundList.popupAward);
     }
 
     public override void Close()

@@ -30,7 +30,7 @@ public class InstantBattlePopupBehaviour : GenericPopupBehaviour
 			InitComponents();
 			int nectarCost = 0;
 			int beerCost = 0;
-			int cost = GameManager.GetPlayerData().GetInstantBattleCostInGems(troopsToRecruit, out beerCost, out nectarCost);
+			int cost = GameManager.GetPlayerData().GetInstantBattleCostInGems(troopsToRecruit, ref beerCost, ref nectarCost);
 			costLabel.Text = "{instant_battle_cost} " + beerCost +
 					" " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Beer) +
 					(nectarCost <= 0 ? string.Empty : "   " + nectarCost + " "

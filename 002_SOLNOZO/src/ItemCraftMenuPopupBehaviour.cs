@@ -238,7 +238,7 @@ public class ItemCraftMenuPopupBehaviour : GenericPopupBehaviour
                 masterSetFrame.Locks[index].SetActive(!hasItem);
                 if (!hasItem)
                 {
-                    icon.Darken();
+                    icon.Darken(0.5f, 1f);
                     masterSetFrame.SpecialItemList[index].transform.Find("BetterFrameLeft").GetComponent<PackedSprite>().SetColor(new Color(0.5f, 0.5f, 0.5f));
                     masterSetFrame.SpecialItemList[index].transform.Find("BetterFrameRight").GetComponent<PackedSprite>().SetColor(new Color(0.5f, 0.5f, 0.5f));
                 }
@@ -259,11 +259,11 @@ public class ItemCraftMenuPopupBehaviour : GenericPopupBehaviour
             masterSetFrame.BonusInfoButton.GetComponent<UIButton>().scriptWithMethodToInvoke = this;
             for (int index = 0; index < itemTypes.Length; ++index)
             {
-                if (PremadeItem.ListOfPremades[(int)SOLNOZO.Model.Item.Rarity.Hard, (int)itemTypes[index]].Count > 0)
+                if (PremadeItem.ListOfPremades[(int)SOLNOZO.Model.Item.Rarity.BonusSpecial, (int)itemTypes[index]].Count > 0)
                 {
-                    itemAsBonus = new PremadeItem(PremadeItem.ListOfPremades[(int)SOLNOZO.Model.Item.Rarity.Hard, (int)itemTypes[index]][setId], currentHero);
+                    itemAsBonus = new PremadeItem(PremadeItem.ListOfPremades[(int)SOLNOZO.Model.Item.Rarity.BonusSpecial, (int)itemTypes[index]][setId], currentHero);
                     masterSetFrame.AttackNameText.SetText(itemAsBonus.Name);
-                    masterSetFrame.AttackNameText.SetColor(Item.TEXT_COLOR[(int)SOLNOZO.Model.Item.Rarity.Hard]);
+                    masterSetFrame.AttackNameText.SetColor(Item.TEXT_COLOR[(int)SOLNOZO.Model.Item.Rarity.BonusSpecial]);
                     masterSetFrame.BonusItemButton.SetValueChangedDelegate(OnSpecialItemClicked);
                     masterSetFrame.BonusItemButton.Data = itemAsBonus;
                     break;

@@ -79,7 +79,7 @@ public class LeagueChangePopupBehaviour : GenericPopupBehaviour
 				promotionOkButton.SetValueChangedDelegate (OnButtonOk);
 		
 		}
-        SoundManager.Instance.PlaySound(Sound.Sounds.SFX_Hero_LeagueUp);
+        SoundManager.Instance.PlaySound(SoundList.SFX_Hero_LeagueUp);
 	}
 
     public void FixedUpdate()

@@ -16,7 +16,7 @@ public class LevelSwitcherBehaviour : MonoBehaviour {
 	public int currentLevel;
 
 
-	public virtual void UpdateToLevel(int level, int frame, bool hideBuilding)
+	public virtual void UpdateToLevel(int level, int frame = 0, bool hideBuilding = false)
 	{
 		// Level must be at least 1. If Positions doesn't cover the level, the animation and
 		// position are left unchanged.
@@ -79,7 +79,7 @@ public class LevelSwitcherBehaviour : MonoBehaviour {
 		}
 	}
 
-    public void UpdateChildrenToLevel(int level, int frame, bool hideBuilding, bool recursively) {
+    public void UpdateChildrenToLevel(int level, int frame = 0, bool hideBuilding = false, bool recursively = false) {
         for (int i=0; i<transform.childCount; i++) {
             LevelSwitcherBehaviour lswitcher = transform.GetChild(i).GetComponent<LevelSwitcherBehaviour>();
             if (lswitcher!=null) {

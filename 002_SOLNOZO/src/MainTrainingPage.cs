@@ -489,9 +489,9 @@ public class MainTrainingPage : TrainingPage {
                 }
                 m_templateButtons[i].SetState(isAvailable ? (
                     canAfford ?
-                        ArmyTemplateButton.State.Normal :
-                        ArmyTemplateButton.State.NotEnoughCurrency) :
-                    ArmyTemplateButton.State.NotAvailable);
+                        ArmyTemplateButton.State.Active :
+                        ArmyTemplateButton.State.NoSpace) :
+                    ArmyTemplateButton.State.Inactive);
                 m_templateLocks[i].SetActive(!isAvailable);
             }
         }

@@ -101,7 +101,7 @@ public class Map : MonoBehaviour
 	{
 		string terrainPath = "NormalTerrain";
 		Vector3 terrainPosition = new Vector3(-44, -60, 0);
-		if (attackMode && GameManager.GetBattleContext() != null && GameManager.GetBattleContext().Defender != null && GameManager.GetBattleContext().Defender.mapType == BattleContext.MapType.UNDEAD)
+		if (attackMode && GameManager.GetBattleContext() != null && GameManager.GetBattleContext().Defender != null && GameManager.GetBattleContext().Defender.mapType == MapType.Undead)
 		{
 			terrainPath = "UndeadTerrain";
 			terrainPosition = new Vector3(-64, -46, 0);

@@ -826,7 +826,7 @@ public class MapManager : MonoBehaviour
 		CheckCameraOutOfMap();
 	}
 	
-	public static void FadeBlackBackground(float minOpacity, float maxOpacity, float timeItTakesForFade, float zorder, float stopFadeAlpha = -1f, int appear = 1,
+	public static void FadeBlackBackground(float minOpacity = -1f, float maxOpacity = -1f, float timeItTakesForFade = -1f, float zorder = -1f, float stopFadeAlpha = -1f, int appear = 1,
 		bool enableCollider = true, string text = "")
 	{
 		FadeBlackBackground(minOpacity, maxOpacity, timeItTakesForFade, zorder, stopFadeAlpha, appear, enableCollider, text, -1);
@@ -1113,10 +1113,10 @@ public class MapManager : MonoBehaviour
 		// Passing false destroys the old lines but keeps the gridType chosen just above.
 		HideGrid(false);
 		
-		// For Normal, toBeTransparent is MAX_MAP_X while index stops at MAX_MAP_X-2, so every
-		// index takes the full-line branch. The result is a complete grid from 2 to MAX_MAP_X-2.
-		int toBeTransparent = gridType != GridType.Normal ? building.GetBuildingData().GetWidth() : (int)SOLNOZO.Model.WorldStats.MAX_MAP_X;
-		int leadingBoundary = gridType != GridType.Normal ? (int)SOLNOZO.Model.WorldStats.MAX_MAP_X : (int)SOLNOZO.Model.WorldStats.MAX_MAP_X-2;
+		// For Normal, toBeTransparent is MAP_WIDTH while index stops at MAP_WIDTH-2, so every
+		// index takes the full-line branch. The result is a complete grid from 2 to MAP_WIDTH-2.
+		int toBeTransparent = gridType != GridType.Normal ? building.GetBuildingData().GetWidth() : (int)SOLNOZO.Model.WorldStats.MAP_WIDTH;
+		int leadingBoundary = gridType != GridType.Normal ? (int)SOLNOZO.Model.WorldStats.MAP_WIDTH : (int)SOLNOZO.Model.WorldStats.MAP_WIDTH-2;
 		int from = gridType != GridType.Normal ? 0 : 2;
 		
 		architectGridContainer = new GameObject();
@@ -1128,8 +1128,8 @@ public class MapManager : MonoBehaviour
 			int cornerIndentation= 7;
 			for (int index = from; index <= leadingBoundary; ++index)
 			{
-				// For example, with a width-2 building, indices 0 to 2 and MAX_MAP_X-2 to
-				// MAX_MAP_X get lines running from corner inset to corner inset. Middle indices
+				// For example, with a width-2 building, indices 0 to 2 and MAP_WIDTH-2 to
+				// MAP_WIDTH get lines running from corner inset to corner inset. Middle indices
 				// get only 2-cell stubs at each end.
 				if (index <= toBeTransparent || index >= leadingBoundary-toBeTransparent)
 				{
@@ -1182,7 +1182,7 @@ public class MapManager : MonoBehaviour
 						3, new Color(0f, 0f, 0f, 0.4f), architectGridContainer.transform, LineShaderPrefab);
 							
 					LinesLR.CreateLine(SOLNOZO.Model.WorldStats.MapToScreen(leadingBoundary-toBeTransparent, index, 0, false),
-						SOLNOZO.Model.WorldStats.MapToScreen((int)SOLNOZO.Model.WorldStats.MAX_MAP_X, index, 0, false), 
+						SOLNOZO.Model.WorldStats.MapToScreen((int)SOLNOZO.Model.WorldStats.MAP_WIDTH, index, 0, false), 
 						3, new Color(0f, 0f, 0f, 0.4f), architectGridContainer.transform, LineShaderPrefab);
 							
 					LinesLR.CreateLine(SOLNOZO.Model.WorldStats.MapToScreen(index, 0, 0, false),
@@ -1261,12 +1261,12 @@ public class MapManager : MonoBehaviour
 	{
 		List<int[]> listSquares = new List<int[]>();
 		int maxSq = 0;
-		// The copy leaves the caller's array untouched. Both loops run to MAX_MAP_X, so the input
+		// The copy leaves the caller's array untouched. Both loops run to MAP_WIDTH, so the input
 		// must be at least that size in each dimension.
 		bool [,] map = new bool[mapOriginal.GetLength(0),mapOriginal.GetLength(1)];
-		for (int i = (int)SOLNOZO.Model.WorldStats.MAX_MAP_X-1; i >= 0;--i) 
+		for (int i = (int)SOLNOZO.Model.WorldStats.MAP_WIDTH-1; i >= 0;--i) 
 		{
-			for (int j = (int)SOLNOZO.Model.WorldStats.MAX_MAP_X-1; j >= 0; --j) 
+			for (int j = (int)SOLNOZO.Model.WorldStats.MAP_WIDTH-1; j >= 0; --j) 
 			{
 				map[i,j] = mapOriginal[i,j];
 			}
@@ -1274,21 +1274,21 @@ public class MapManager : MonoBehaviour
 		
 		do
 		{
-			int [,] sq = new int[(int)SOLNOZO.Model.WorldStats.MAX_MAP_X,(int)SOLNOZO.Model.WorldStats.MAX_MAP_X];
+			int [,] sq = new int[(int)SOLNOZO.Model.WorldStats.MAP_WIDTH,(int)SOLNOZO.Model.WorldStats.MAP_WIDTH];
 			// Holds [row, column, side]; a new array each pass keeps earlier list entries from
 			// being overwritten.
 			int [] toSq = new int[3]; 
 			maxSq = 0;
 			
-			for (int i = (int)SOLNOZO.Model.WorldStats.MAX_MAP_X-1; i >= 0;--i) 
+			for (int i = (int)SOLNOZO.Model.WorldStats.MAP_WIDTH-1; i >= 0;--i) 
 			{
-				for (int j = (int)SOLNOZO.Model.WorldStats.MAX_MAP_X-1; j >= 0; --j) 
+				for (int j = (int)SOLNOZO.Model.WorldStats.MAP_WIDTH-1; j >= 0; --j) 
 				{
 					if (map[i,j] == true) 
 					{
 						// Cells on the last row or column cannot extend further, so their side is
 						// 1.
-						if (i+1 >= (int)SOLNOZO.Model.WorldStats.MAX_MAP_X || j+1 >= (int)SOLNOZO.Model.WorldStats.MAX_MAP_X) 
+						if (i+1 >= (int)SOLNOZO.Model.WorldStats.MAP_WIDTH || j+1 >= (int)SOLNOZO.Model.WorldStats.MAP_WIDTH) 
 						{
 							sq[i,j] = 1;
 						}
@@ -1465,12 +1465,12 @@ public class MapManager : MonoBehaviour
 		// Minutes since the stored tree timestamp, computed with integer division of milliseconds.
 		long timePassed = (GameManager.GetTimeNowInMiliseconds() - GameManager.GetPlayerData().treeTimestamp) / (1000*60); //minutes
 		// Exactly one duration is not enough; more than one must have passed.
-		if (timePassed > SOLNOZO.Model.ReplenishableResources.REPLENISH_DURATION_MINUTES)
+		if (timePassed > SOLNOZO.Model.BuildingStats.TREEREGROWTH)
 		{
 			// One tree per full duration, capped at 25. With a 60-minute duration, 150 minutes
 			// gives 2 trees. The leftover 30 minutes are dropped when the timestamp is reset
 			// below. TrySpawnTree needs an EditMapManager on this same object.
-			int treesToBegin = (int)Mathf.Min(timePassed/SOLNOZO.Model.ReplenishableResources.REPLENISH_DURATION_MINUTES, 25);
+			int treesToBegin = (int)Mathf.Min(timePassed/SOLNOZO.Model.BuildingStats.TREEREGROWTH, 25);
 			for (int i = 0; i < treesToBegin; ++i)
 			{			
 				this.GetComponent<EditMapManager>().TrySpawnTree();

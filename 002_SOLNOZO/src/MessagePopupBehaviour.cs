@@ -185,7 +185,7 @@ public class MessagePopupBehaviour : GenericPopupBehaviour
 	/// <param name="clickDelegate">
 	/// Callback function to do something when ok button is pressed
 	/// </param>
-	public static void DisplayMessage(string title, string body, string button, EZValueChangedDelegate clickDelegate)
+	public static void DisplayMessage(string title, string body, string button, EZValueChangedDelegate clickDelegate = null)
 	{
 		DisplayMessage(title, body, button, clickDelegate, 8, true);
 	}

@@ -330,8 +330,8 @@ public class MessagesPopup : UberInfoPage
             }  
             ShowFloatingMessage(amount, type, obj.transform);
             GameManager.GetPlayerData().StoreCurrency((type == Gift.GiftType.BeerGift) 
-                                                        ? BuildingStats.BuildingProductionType.BeerProduction 
-                                                        : BuildingStats.BuildingProductionType.GoldProduction, 
+                                                        ? BuildingStats.BuildingProductionType.Beer 
+                                                        : BuildingStats.BuildingProductionType.Gold, 
                                                         amount);
             if(editManager != null) editManager.UpdatePlayerData();   
         }

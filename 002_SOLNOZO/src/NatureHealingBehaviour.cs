@@ -2,7 +2,6 @@ using SOLNOZO.Model;
 using UnityEngine;
 using System.Collections;
 using DalviVan.SecureTypes;
-using DalviVan.SecurityManager;
 
 public class NatureHealingBehaviour : SpecialAttackBehaviour
 {
@@ -36,7 +35,7 @@ public class NatureHealingBehaviour : SpecialAttackBehaviour
 		transform.localPosition = heroPosition;
 		this.StartSecureCoroutine(AnimateCircles(hero));
 		this.StartSecureCoroutine(AnimateFlyingHero(hero.packedSprite.transform));
-		SoundManager.Instance.PlaySound((int)GlobalInterfaceScript.SoundID.SID_HERO_HEALING_EXPLOSION);
+		SoundManager.Instance.PlaySound(SoundList.SID_HERO_HEALING_EXPLOSION);
 		for(int i=0; i < WorldStats.FRAME_NUMBER_FOR_100MS; i++)
 		{
 		    yield return new WaitForFixedUpdate();

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using DalviVan.SecureTypes;
-using DalviVan.SecurityManager;
 
 public class OverchargeBehaviour : SpecialAttackBehaviour
 {
@@ -57,7 +56,7 @@ public class OverchargeBehaviour : SpecialAttackBehaviour
         GetComponent<ShockwaveWave>().AnimateShockwaveWaves(time, (int)zone);
 
         mapManager.StartShakingScreen(1f);
-        SoundManager.Instance.PlaySound((int)GlobalInterfaceScript.SoundID.SID_SKILL_0B);
+        SoundManager.Instance.PlaySound(SoundList.SID_SKILL_0B);
 
         yield return new WaitForSeconds(time/2);
 

@@ -202,7 +202,7 @@ class PetBehaviour : MonoBehaviour {
 	}
 
 	public void Appear() {
-		this.StartSecureCoroutine(AnimationManager.FadeIn(gameObject, 0.5f));
+		this.StartSecureCoroutine(AnimationManager.FadeIn(gameObject, 0.5f, 1f));
 	}
 
 	public void SetZOffset( float offset ) {

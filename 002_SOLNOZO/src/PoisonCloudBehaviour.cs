@@ -2,7 +2,6 @@ using SOLNOZO.Model;
 using UnityEngine;
 using System.Collections;
 using DalviVan.SecureTypes;
-using DalviVan.SecurityManager;
 
 public class PoisonCloudBehaviour : SpecialAttackBehaviour
 {

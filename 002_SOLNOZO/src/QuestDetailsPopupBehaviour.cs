@@ -544,7 +544,7 @@ public class QuestDetailsPopupBehaviour : GenericPopupBehaviour
         ));
 
         //Play sound effect
-        SoundManager.Instance.PlaySound(SoundType.SfxTavernRewardDisplay);
+        SoundManager.Instance.PlaySound(SoundList.SfxTavernRewardDisplay);
 
         m_currentRewardHolder.GetComponent<UIPanel>().BringIn();
         yield return new WaitForSeconds(1.0f);

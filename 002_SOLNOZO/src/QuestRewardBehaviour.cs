@@ -133,9 +133,9 @@ class QuestRewardBehaviour : MonoBehaviour
             amount = GameManager.GetPlayerData().GetCurrencyAmountFromBonus(item as CurrencyBonus);
             m_text += ((m_text != string.Empty) ? "\n" : string.Empty) + amount + " " + WorldStats.GetCurrencyCharacter(((CurrencyBonus)item).Currency);
         }
-        else if (item is MasterCraftBonus)
+        else if (item is MasterCraftingBonus)
         {
-            bool isItemToken = (item as MasterCraftBonus) is FreeHeroItemCraftBonus;
+            bool isItemToken = (item as MasterCraftingBonus) is FreeHeroItemCraftBonus;
             if (!isHeroPresent)
             {
                 tempIcon = (GameObject)Instantiate(m_currencyIconPrefab);
@@ -145,7 +145,7 @@ class QuestRewardBehaviour : MonoBehaviour
                 tempIcon.GetComponent<PackedSprite>().SetFrame(0, ((!isItemToken) ? 5 : 4));
             }
 
-            MasterCraftBonus craftToken = (MasterCraftBonus)(item as MasterCraftBonus);
+            MasterCraftingBonus craftToken = (MasterCraftingBonus)(item as MasterCraftingBonus);
             m_text += ((m_text != string.Empty) ? "\n" : string.Empty) + craftToken.Amount + "x " + ((!isItemToken) ? "{crafting_token_artifact}" : "{crafting_token_item}");
         }
         else if (item is ArtifactBonus)

@@ -201,7 +201,7 @@ public class RegainTroopsPopupBehaviour : GenericPopupBehaviour {
 		});
 		
 		foreach(KeyValuePair<int,int> troopRegained in unitListByPriority) {
-			yield return new WaitForSeconds(ConstantsManager.TIME_BETWEEN_TROOPS_IN_ANIM_POPUP);
+			yield return new WaitForSeconds(GameConstants.TIME_BETWEEN_TROOPS_IN_ANIM_POPUP);
 			yield return this.StartSecureCoroutine(UpdateTroopAnimated(troopRegained.Key, troopRegained.Value));
 		}
 	}

@@ -24,7 +24,7 @@ public class RewardBehaviour : MonoBehaviour {
 	public UIPanel animateObject;
 	public Transform cachedTransform;
 
-	public void Init(Vector3 startPoint, float extraQuantity, bool onlyFountain)
+	public void Init(Vector3 startPoint, float extraQuantity, bool onlyFountain = false)
 	{
 		if(Device.IsFeatureInstanceAvailable(Device.GameFeature.RewardBehaviourEffect))
 		{

@@ -146,7 +146,7 @@ public class SaleOfferPopupBehaviour : SpecialOfferPopupBehaviour
 		
 		if (currencyBonus != null && currencyBonus.Currency != SOLNOZO.Model.ShopStats.Currency.Gems)
 		{
-			if (currencyBonus.Currency == SOLNOZO.Model.ShopStats.Currency.Credits)
+			if (currencyBonus.Currency == SOLNOZO.Model.ShopStats.Currency.Gold)
 			{
 				banner.SetColor(new Color(0.4f, 0.32f, 0.064f));
 			}

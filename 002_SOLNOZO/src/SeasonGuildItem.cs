@@ -189,7 +189,7 @@ public class SeasonGuildItem : MonoBehaviour
 
 	private void OnWarDetails()
 	{
-		GenericPopupBehaviour popup = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Panel");
+		GameObject popup = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Panel");
 		GuildPanelPopupBehaviour guildPanelBehaviour = popup.GetComponent<GuildPanelPopupBehaviour>();
 		guildPanelBehaviour.ShowPage(GuildPanelPopupBehaviour.Page.War, true);
 	}

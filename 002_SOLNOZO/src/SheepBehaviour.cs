@@ -14,7 +14,7 @@ public class SheepBehaviour : TroopBehaviour
     private static Dictionary<int, Point> hordesTargets = new Dictionary<int, Point>();
     private static Dictionary<int, int> hordesTimers = new Dictionary<int, int>();
 
-    private static int[,] sheepsTargets = new int[WorldStats.NB_CASES_WIDTH, WorldStats.NB_CASES_HEIGHT];
+    private static int[,] sheepsTargets = new int[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
     
     public void Init(Troop troop, bool isPlaceholder, int horde, int hordeCount)
     {
@@ -29,7 +29,7 @@ public class SheepBehaviour : TroopBehaviour
         Point p = FindRandomPieceOfGrass();
         if (p != null)
         {
-            this.troop.SetScreenPosition(WorldStats.MapToScreen(p.X, p.Y));
+            this.troop.SetScreenPosition(WorldStats.MapToScreen(p.X, p.Y, 1));
 
             transform.localPosition = this.troop.GetScreenPosition();
 
@@ -52,10 +52,10 @@ public class SheepBehaviour : TroopBehaviour
     {
         Point min = new Point(0, 0);
         Point max = new Point(0, 0);
-        min.X = Mathf.Clamp(point.X - spread, 0, WorldStats.NB_CASES_WIDTH - 1);
-        min.Y = Mathf.Clamp(point.Y - spread, 0, WorldStats.NB_CASES_HEIGHT - 1);
-        max.X = Mathf.Clamp(point.X + spread, 0, WorldStats.NB_CASES_WIDTH - 1);
-        max.Y = Mathf.Clamp(point.Y + spread, 0, WorldStats.NB_CASES_HEIGHT - 1);
+        min.X = Mathf.Clamp(point.X - spread, 0, WorldStats.MAP_WIDTH - 1);
+        min.Y = Mathf.Clamp(point.Y - spread, 0, WorldStats.MAP_HEIGHT - 1);
+        max.X = Mathf.Clamp(point.X + spread, 0, WorldStats.MAP_WIDTH - 1);
+        max.Y = Mathf.Clamp(point.Y + spread, 0, WorldStats.MAP_HEIGHT - 1);
         int count = 0;
         for (int x = min.X; x < max.X; ++x)
         {
@@ -82,13 +82,13 @@ public class SheepBehaviour : TroopBehaviour
         {
             Point test = new Point(0, 0);
             Building[,] map = GameManager.GetPlayerData().GetFullMapCache();
-            int startX = (int)(UnityEngine.Random.value * WorldStats.NB_CASES_HEIGHT);
-            int startY = (int)(UnityEngine.Random.value * WorldStats.NB_CASES_HEIGHT);
-            for (int x = 0; x < WorldStats.NB_CASES_HEIGHT; ++x)
+            int startX = (int)(UnityEngine.Random.value * WorldStats.MAP_HEIGHT);
+            int startY = (int)(UnityEngine.Random.value * WorldStats.MAP_HEIGHT);
+            for (int x = 0; x < WorldStats.MAP_HEIGHT; ++x)
             {
-                for (int y = 0; y < WorldStats.NB_CASES_HEIGHT; ++y)
+                for (int y = 0; y < WorldStats.MAP_HEIGHT; ++y)
                 {
-                    test = new Point((x + startX) % WorldStats.NB_CASES_WIDTH, (y + startY) % WorldStats.NB_CASES_HEIGHT);
+                    test = new Point((x + startX) % WorldStats.MAP_WIDTH, (y + startY) % WorldStats.MAP_HEIGHT);
                     if (CheckAdjacentCells(test, spread, threshold, map))
                     {
                         hordesTargets[hordeId] = test;
@@ -127,10 +127,10 @@ public class SheepBehaviour : TroopBehaviour
     {
         Point min = new Point(0, 0);
         Point max = new Point(0, 0);
-        min.X = Mathf.Clamp(point.X - spread, 0, WorldStats.NB_CASES_WIDTH - 1);
-        min.Y = Mathf.Clamp(point.Y - spread, 0, WorldStats.NB_CASES_HEIGHT - 1);
-        max.X = Mathf.Clamp(point.X + spread + offset, 0, WorldStats.NB_CASES_WIDTH - 1);
-        max.Y = Mathf.Clamp(point.Y + spread + offset, 0, WorldStats.NB_CASES_HEIGHT - 1);
+        min.X = Mathf.Clamp(point.X - spread, 0, WorldStats.MAP_WIDTH - 1);
+        min.Y = Mathf.Clamp(point.Y - spread, 0, WorldStats.MAP_HEIGHT - 1);
+        max.X = Mathf.Clamp(point.X + spread + offset, 0, WorldStats.MAP_WIDTH - 1);
+        max.Y = Mathf.Clamp(point.Y + spread + offset, 0, WorldStats.MAP_HEIGHT - 1);
         Building[,] map = GameManager.GetPlayerData().GetFullMapCache();
 
         int startX = (int)(UnityEngine.Random.value * (spread + spread + offset));
@@ -139,8 +139,8 @@ public class SheepBehaviour : TroopBehaviour
         {
             for (int y = min.Y; y < max.Y; ++y)
             {
-                int moduloX = Mathf.Clamp((x + startX) % max.X, min.X, WorldStats.NB_CASES_WIDTH - 1);
-                int moduloY = Mathf.Clamp((y + startY) % max.Y, min.Y, WorldStats.NB_CASES_HEIGHT - 1);
+                int moduloX = Mathf.Clamp((x + startX) % max.X, min.X, WorldStats.MAP_WIDTH - 1);
+                int moduloY = Mathf.Clamp((y + startY) % max.Y, min.Y, WorldStats.MAP_HEIGHT - 1);
                 if (map[moduloX, moduloY] == null && sheepsTargets[moduloX, moduloY] == 0)
                 {
                     return new Point(moduloX, moduloY);
@@ -174,16 +174,16 @@ public class SheepBehaviour : TroopBehaviour
         if (GameManager.GetPlayerData() != null)
         {
             Building[,] map = GameManager.GetPlayerData().GetFullMapCache();
-            int startX = (int)(UnityEngine.Random.value * WorldStats.NB_CASES_WIDTH);
-            int startY = (int)(UnityEngine.Random.value * WorldStats.NB_CASES_HEIGHT);
-            for (int x = 0; x < WorldStats.NB_CASES_WIDTH; ++x)
+            int startX = (int)(UnityEngine.Random.value * WorldStats.MAP_WIDTH);
+            int startY = (int)(UnityEngine.Random.value * WorldStats.MAP_HEIGHT);
+            for (int x = 0; x < WorldStats.MAP_WIDTH; ++x)
             {
-                for (int y = 0; y < WorldStats.NB_CASES_HEIGHT; ++y)
+                for (int y = 0; y < WorldStats.MAP_HEIGHT; ++y)
                 {
-                    if (map[(x + startX) % WorldStats.NB_CASES_WIDTH, (y + startY) % WorldStats.NB_CASES_HEIGHT] == null)
+                    if (map[(x + startX) % WorldStats.MAP_WIDTH, (y + startY) % WorldStats.MAP_HEIGHT] == null)
                     {
-                        sheepsTargets[(x + startX) % WorldStats.NB_CASES_WIDTH, (y + startY) % WorldStats.NB_CASES_HEIGHT] = 1;
-                        return new Point((x + startX) % WorldStats.NB_CASES_WIDTH, (y + startY) % WorldStats.NB_CASES_HEIGHT);
+                        sheepsTargets[(x + startX) % WorldStats.MAP_WIDTH, (y + startY) % WorldStats.MAP_HEIGHT] = 1;
+                        return new Point((x + startX) % WorldStats.MAP_WIDTH, (y + startY) % WorldStats.MAP_HEIGHT);
                     }
                 }
             }

@@ -161,7 +161,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 							{
 								continue;
 							}
-							if (category == ShopStats.Category.Buildings && shopStats.GetItemID() == 42 && GameManager.GetPlayerData() != null && !GameManager.GetPlayerData().BoardGameContent)
+							if (category == ShopStats.Category.Special && shopStats.GetItemID() == 42 && GameManager.GetPlayerData() != null && !GameManager.GetPlayerData().BoardGameContent)
 							{
 								continue;
 							}

@@ -61,7 +61,7 @@ public class SiegeCannonBehaviour : SpecialAttackBehaviour
             yield return new WaitForFixedUpdate();
         }
 
-        mapManager.ReleaseTroopOnGroundWithoutCheck((int)Troop.TroopType.CelticSiegeCannon, spawnPosition, 0);
+        mapManager.ReleaseTroopOnGroundWithoutCheck(TroopType.CelticSiegeCannon, spawnPosition, 0);
         yield return null;
     }
 

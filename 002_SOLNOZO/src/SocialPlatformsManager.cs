@@ -567,7 +567,7 @@ public class SocialPlatformsManager
 								}
 								else
 								{
-									Popup.Display( true, isLinked ? SocialPlatformPopupBehaviour.State.Confirm : SocialPlatformPopupBehaviour.State.Link, 
+									Popup.Display( true, isLinked ? SocialPlatformPopupBehaviour.State.LoadWarning : SocialPlatformPopupBehaviour.State.Link, 
 											mamRequest.username, isLinked ? int.Parse( mamRequest.townhallLevel == string.Empty? "1": mamRequest.townhallLevel ) : 0, (isConfirmed) =>
 									{
 										if ( isConfirmed )
@@ -625,7 +625,7 @@ public class SocialPlatformsManager
                     {
                         if (GameManager.GetPlayerData().id != mamRequest.playerId) //kullanici bulunuyor fb de.
                         {
-                            Popup.Display(false, (!IsGuestPlayer()? SocialPlatformPopupBehaviour.State.Confirm: SocialPlatformPopupBehaviour.State.Guest), mamRequest.username,
+                            Popup.Display(false, (!IsGuestPlayer()? SocialPlatformPopupBehaviour.State.LoadWarning: SocialPlatformPopupBehaviour.State.Load), mamRequest.username,
                                 isLinked ? int.Parse(mamRequest.townhallLevel == string.Empty ? "1" : mamRequest.townhallLevel) : 0, (isConfirmed) =>
                                 {
                                     if (isConfirmed)
@@ -701,7 +701,7 @@ public class SocialPlatformsManager
                     {
                         if (GameManager.GetPlayerData().id != mamRequest.playerId)
                         {
-                            Popup.Display(true, !IsGuestPlayer() ? SocialPlatformPopupBehaviour.State.Confirm : SocialPlatformPopupBehaviour.State.Guest, mamRequest.username,
+                            Popup.Display(true, !IsGuestPlayer() ? SocialPlatformPopupBehaviour.State.LoadWarning : SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
                                               int.Parse(mamRequest.townhallLevel == string.Empty ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
                                               {
                                                   if (isConfirmed)

@@ -207,7 +207,7 @@ public class AlchemistReactionBehaviour : SpecialAttackBehaviour
 		}
 		if (m_randomAttacks.Count <= 1)
 		{
-			m_randomAttacks.Add((int)SpecialAttackStats.Id.SMASH);
+			m_randomAttacks.Add((int)SpecialAttackStats.Id.GRENDEL_SMASH);
 			m_inheritHero.Add(null);
 		}
     }

@@ -262,7 +262,7 @@ public class SpecialEventPage : Page
 
 
             gemTreeAnim.GetComponent<GemTreeAnimationBehaviour>()
-                .DisplayForEvent(GameManager.GetPlayerData().gemsToAnimateOnStart);
+                .DisplayForEvent(GameManager.GetPlayerData().gemsToAnimateOnStart, 1);
             ImportantGameObjectHolder.editUIManager.addGemTreeAnimation(1,
                 gemTreeAnim.GetComponent<GemTreeAnimationBehaviour>());
 

@@ -324,7 +324,7 @@ public class SpecialEventPopupBehaviour : GenericPopupBehaviour
 			EditMapManager editMapManager = ImportantGameObjectHolder.editMapManager;
 			tierPos -= editMapManager.transform.position;
 			GameObject gemTreeAnim = editMapManager.AddGemAnimation(new Vector3(tierPos.x, tierPos.y, tierPos.z - 2), "GUI");
-			gemTreeAnim.GetComponent<GemTreeAnimationBehaviour>().DisplayForEvent(GameManager.Instance.PlayerData.gemsToAnimateOnStart, editMapManager.GetUIManager(), 1);
+			gemTreeAnim.GetComponent<GemTreeAnimationBehaviour>().DisplayForEvent(GameManager.Instance.PlayerData.gemsToAnimateOnStart, 1);
 			editMapManager.GetUIManager().addGemTreeAnimation(1, gemTreeAnim.GetComponent<GemTreeAnimationBehaviour>());
 			GameManager.Instance.PlayerData.gemsToAnimateOnStart = 0;
 		}

@@ -106,7 +106,7 @@ public class TemplateEditTrainingPage : TrainingPage
 		int nectarCost = 0;
 		m_currentTemplate.GetCost(GameManager.GetPlayerData(), ref cost, ref nectarCost);
 		int rebuyCost = GameManager.GetPlayerData().GetTemplateCost(m_parentPanel.CurrentBuilding, m_parentPanel.CurrentTemplateId);
-		m_beerLeftLabel.Text = SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!m_isNectarTavern) ? SOLNOZO.Model.ShopStats.Currency.GOLD : SOLNOZO.Model.ShopStats.Currency.ELIXIR) + " " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(m_isNectarTavern ? nectarCost : cost);
+		m_beerLeftLabel.Text = SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!m_isNectarTavern) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar) + " " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(m_isNectarTavern ? nectarCost : cost);
 	}
 
 	private void ShowProperListOfTroops(bool isNectarTavern)
@@ -168,7 +168,7 @@ public class TemplateEditTrainingPage : TrainingPage
 				((UnityEngine.Object)child3).name = "FrameTrainUnit" + (list.Count - 1);
 				int trainingCost = GameManager.GetPlayerData().GetTroopUpgrade(data.GetType()).GetTrainingCost();
 				Transform child4 = ((Component)child2).transform.FindChild("Price");
-				((Component)child4).GetComponent<SpriteText>().Text = trainingCost + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!nectarTroops) ? SOLNOZO.Model.ShopStats.Currency.GOLD : SOLNOZO.Model.ShopStats.Currency.ELIXIR);
+				((Component)child4).GetComponent<SpriteText>().Text = trainingCost + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!nectarTroops) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar);
 				num2++;
 				if (num2 >= num6)
 				{
@@ -268,7 +268,7 @@ public class TemplateEditTrainingPage : TrainingPage
 			SOLNOZO.Model.TroopStats stats = troopStatsPerUnlockOrder[i];
 			SpriteText component = ((Component)current.transform.FindChild("Locked")).GetComponent<SpriteText>();
 			Transform child = current.transform.FindChild("TrainUnit" + i).FindChild("Price");
-			((Component)child).GetComponent<SpriteText>().Text = GameManager.GetPlayerData().GetTroopUpgrade(stats.GetType()).GetTrainingCost() + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!m_isNectarTavern) ? SOLNOZO.Model.ShopStats.Currency.GOLD : SOLNOZO.Model.ShopStats.Currency.ELIXIR);
+			((Component)child).GetComponent<SpriteText>().Text = GameManager.GetPlayerData().GetTroopUpgrade(stats.GetType()).GetTrainingCost() + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!m_isNectarTavern) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar);
 			bool flag = m_parentPanel.Restrictions != null && m_parentPanel.Restrictions.IsTroopBlocked(stats.GetType());
 			((Component)current.transform.FindChild("LockedIcon")).gameObject.SetActive(flag);
 			if (m_parentPanel.CurrentBuilding.GetLevel() < i + 1)

@@ -197,7 +197,7 @@ public class TicketsVariant : WarPageVariant
             {
                 m_compassCapLabel.gameObject.SetActive(value: true);
                 m_nextCompassProgress.gameObject.SetActive(value: false);
-                m_compassCapLabel.SetText("{guild_compasscap_label}", "$val", WarData.GetWarScoreMultiplier(usePacifismPenalty: true).ToString());
+                m_compassCapLabel.SetText("{guild_compasscap_label}", "$val", WarData.GetWarScoreMultiplier(true).ToString());
             }
             else
             {

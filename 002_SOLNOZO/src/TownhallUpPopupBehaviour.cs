@@ -88,7 +88,7 @@ public class TownhallUpPopupBehaviour:GenericPopupBehaviour
 
     private void ReinitVisuals(GameObject obj)
     {
-        if (currentLevelBuildingStats.GetType() == BuildingTypes.Barrack)
+        if (currentLevelBuildingStats.GetType() == BuildingStats.TYPE_TROUP_GATHERER)
         {
             Transform thumbTransform = obj.transform.FindChild("Thumbnail");
             thumbTransform.gameObject.layer = obj.transform.parent.gameObject.layer;

@@ -39,7 +39,7 @@ public class TransactionsHelper
     /// While a transaction is pending, later calls are ignored and their handler is never
     /// subscribed.
     /// </summary>
-    public static void StartTransaction(SOLNOZO.Model.ShopStats.Currency currency, int cost, OnTransactionFinishedHandler handler, object Data, TransactionsHelper.TransactionType type)
+    public static void StartTransaction(SOLNOZO.Model.ShopStats.Currency currency, int cost, OnTransactionFinishedHandler handler = null, object Data = null, TransactionsHelper.TransactionType type = TransactionsHelper.TransactionType.Currencies)
     {
         if (type == TransactionsHelper.TransactionType.Currencies)
         {
@@ -88,16 +88,16 @@ public class TransactionsHelper
             this.Finish();
             return;
         }
-        // For these three currencies, HardCurrency is read through the gold getters. Any other
+        // For these three currencies, Gold is read through the gold getters. Any other
         // currency goes to the final else branch and is measured against GetHardCurrency.
-        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.HardCurrency || this.Currency == SOLNOZO.Model.ShopStats.Currency.Beer || this.Currency == SOLNOZO.Model.ShopStats.Currency.Nectar)
+        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.Gold || this.Currency == SOLNOZO.Model.ShopStats.Currency.Beer || this.Currency == SOLNOZO.Model.ShopStats.Currency.Nectar)
         {
             // True only when a friend request can still be sent for this currency; for Nectar it
             // is never true.
             bool flag = this.IsRequestPossible(this.Currency);
             int num = 0;
             int num2 = 0;
-            if (currency == SOLNOZO.Model.ShopStats.Currency.HardCurrency)
+            if (currency == SOLNOZO.Model.ShopStats.Currency.Gold)
             {
                 num = playerData.GetGold();
                 num2 = playerData.GetGoldCapacity();
@@ -158,7 +158,7 @@ public class TransactionsHelper
                     this.Price = WorldStats.GetPriceForCurrencyQuantity(this.Currency, this.Needed, playerData.AbGroup, null, false);
                     // Free storage space, capacity minus current amount, for the same currency.
                     // The bundle is sized from this.
-                    int num3 = (this.Currency != SOLNOZO.Model.ShopStats.Currency.HardCurrency) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
+                    int num3 = (this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
                     this.BundlePercent = 0f;
                     // Raises the bundle share in steps of 0.05 until it reaches 5000 units or
                     // about the whole free space. Example: 20000 free stops at 0.25 with 5000
@@ -276,7 +276,7 @@ public class TransactionsHelper
     /// </summary>
     private bool IsRequestPossible(SOLNOZO.Model.ShopStats.Currency currency)
     {
-        return ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? (!GameManager.Instance.friendsManager.goldRequestSent && currency != SOLNOZO.Model.ShopStats.Currency.Nectar) : (!GameManager.Instance.friendsManager.beerRequestSent)) && GameManager.Instance.friendsManager.GetFriendsForRequest((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? FriendsManager.RequestType.GOLD : FriendsManager.RequestType.BEER, false).Count > 0;
+        return ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? (!GameManager.Instance.friendsManager.goldRequestSent && currency != SOLNOZO.Model.ShopStats.Currency.Nectar) : (!GameManager.Instance.friendsManager.beerRequestSent)) && GameManager.Instance.friendsManager.GetFriendsForRequest((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? FriendsManager.RequestType.GoldRequest : FriendsManager.RequestType.BeerRequest, false).Count > 0;
     }
 
     /// <summary>
@@ -290,13 +290,13 @@ public class TransactionsHelper
         {
             component.Close();
         }
-        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.HardCurrency || this.Currency == SOLNOZO.Model.ShopStats.Currency.Beer || this.Currency == SOLNOZO.Model.ShopStats.Currency.Nectar)
+        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.Gold || this.Currency == SOLNOZO.Model.ShopStats.Currency.Beer || this.Currency == SOLNOZO.Model.ShopStats.Currency.Nectar)
         {
             // BuyCurrency decides whether the purchase goes through. Only then is the shop item
             // recorded and the transaction finished as a success.
-            if (GameManager.GetPlayerData().BuyCurrency((this.Currency != SOLNOZO.Model.ShopStats.Currency.HardCurrency) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? SOLNOZO.Model.BuildingStats.BuildingProductionType.Nectar : SOLNOZO.Model.BuildingStats.BuildingProductionType.Beer) : SOLNOZO.Model.BuildingStats.BuildingProductionType.Gold, this.Needed))
+            if (GameManager.GetPlayerData().BuyCurrency((this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? SOLNOZO.Model.BuildingStats.BuildingProductionType.Nectar : SOLNOZO.Model.BuildingStats.BuildingProductionType.Beer) : SOLNOZO.Model.BuildingStats.BuildingProductionType.Gold, this.Needed))
             {
-                GameManager.Instance.BuyItem((this.Currency != SOLNOZO.Model.ShopStats.Currency.HardCurrency) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? WorldStats.GetInstance().GetShopStatsByShopId(47) : WorldStats.GetInstance().GetShopStatsByShopId(21)) : WorldStats.GetInstance().GetShopStatsByShopId(18), this.Needed, null);
+                GameManager.Instance.BuyItem((this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? WorldStats.GetInstance().GetShopStatsByShopId(47) : WorldStats.GetInstance().GetShopStatsByShopId(21)) : WorldStats.GetInstance().GetShopStatsByShopId(18), this.Needed, null);
                 MessagePopupBehaviour.Dismiss();
                 this.Success = true;
                 this.Finish();
@@ -371,11 +371,11 @@ public class TransactionsHelper
     public void OnBuyBundle(IUIObject button)
     {
         GenericPopupBehaviour.GetPopup("BuyMoreResources").GetComponent<BuyMoreResourcesPopupBehaviour>().Close();
-        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.HardCurrency || this.Currency == SOLNOZO.Model.ShopStats.Currency.Beer || this.Currency == SOLNOZO.Model.ShopStats.Currency.Nectar)
+        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.Gold || this.Currency == SOLNOZO.Model.ShopStats.Currency.Beer || this.Currency == SOLNOZO.Model.ShopStats.Currency.Nectar)
         {
-            if (GameManager.GetPlayerData().BuyCurrency((this.Currency != SOLNOZO.Model.ShopStats.Currency.HardCurrency) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? SOLNOZO.Model.BuildingStats.BuildingProductionType.Nectar : SOLNOZO.Model.BuildingStats.BuildingProductionType.Beer) : SOLNOZO.Model.BuildingStats.BuildingProductionType.Gold, this.BundleAmount))
+            if (GameManager.GetPlayerData().BuyCurrency((this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? SOLNOZO.Model.BuildingStats.BuildingProductionType.Nectar : SOLNOZO.Model.BuildingStats.BuildingProductionType.Beer) : SOLNOZO.Model.BuildingStats.BuildingProductionType.Gold, this.BundleAmount))
             {
-                GameManager.Instance.BuyItem((this.Currency != SOLNOZO.Model.ShopStats.Currency.HardCurrency) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? WorldStats.GetInstance().GetShopStatsByShopId(47) : WorldStats.GetInstance().GetShopStatsByShopId(21)) : WorldStats.GetInstance().GetShopStatsByShopId(18), this.BundleAmount, null);
+                GameManager.Instance.BuyItem((this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? WorldStats.GetInstance().GetShopStatsByShopId(47) : WorldStats.GetInstance().GetShopStatsByShopId(21)) : WorldStats.GetInstance().GetShopStatsByShopId(18), this.BundleAmount, null);
                 MessagePopupBehaviour.Dismiss();
                 this.Success = true;
                 this.Finish();
@@ -403,14 +403,14 @@ public class TransactionsHelper
         this.Finish();
         FriendSelectorPopup component = GenericPopupBehaviour.GetPopup("FriendSelectorPopup").GetComponent<FriendSelectorPopup>();
         FriendsManager.RequestType type;
-        // Any currency other than HardCurrency asks for beer.
-        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.HardCurrency)
+        // Any currency other than Gold asks for beer.
+        if (this.Currency == SOLNOZO.Model.ShopStats.Currency.Gold)
         {
-            type = FriendsManager.RequestType.GOLD;
+            type = FriendsManager.RequestType.GoldRequest;
         }
         else
         {
-            type = FriendsManager.RequestType.BEER;
+            type = FriendsManager.RequestType.BeerRequest;
         }
         component.Display(type);
     }

@@ -1985,7 +1985,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
             if (invisible)
             {
-                troop.Effects.Activate(TroopEffectType.Invisible);
+                troop.Effects.Activate(TroopEffectType.Invisible, GameManager.GetBattleContext().frameNumber);
             }
             else
             {
@@ -2139,7 +2139,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                         targetTroop = null;
                         lastNode = null;
                         gameObject.SetActive(false);
-                        troop.Effects.Activate(TroopEffectType.Invisible);
+                        troop.Effects.Activate(TroopEffectType.Invisible, GameManager.GetBattleContext().frameNumber);
                         troop.positionUsedNextToTarget = Vector3.zero;
                     }
                     else if (troop.positionUsedNextToTarget == Vector3.zero && troop.GetShootingRange() == 0)
@@ -4247,7 +4247,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             yield break;
         }
 
-        troop.Effects.Activate(TroopEffectType.Immobilize);
+        troop.Effects.Activate(TroopEffectType.Immobilize, GameManager.GetBattleContext().frameNumber);
         (troop as Hero).TrapMark = true;
         attack = false;
 

@@ -353,7 +353,7 @@ public class TroopBehaviour : MonoBehaviour
 
 		int direction;
 		int oppositeDirection;
-		if (troop.type == TroopTypes.DRAGON)
+		if (troop.type == TroopType.DRAGON)
 		{
 			direction = ComputeDirection(nextStepToTarget.y - troop.GetScreenPosition().y, nextStepToTarget.x - troop.GetScreenPosition().x, 16);
 			oppositeDirection = (16 - direction + 4) % 16;
@@ -486,13 +486,13 @@ public class TroopBehaviour : MonoBehaviour
 	{
 		if (troop == null) return 0;
 		
-		return (troop.type == TroopTypes.MUMMY && isAttack) ? 8 : 18;
+		return (troop.type == TroopType.MUMMY && isAttack) ? 8 : 18;
 	}
 
 	protected IEnumerator PlayVictoryAnim()
 	{
 		if (!isPlaceholder && packedSprite != null && packedSprite.animations != null && 
-			packedSprite.animations.Length > 26 && troop != null && troop.type != TroopTypes.DRAGON)
+			packedSprite.animations.Length > 26 && troop != null && troop.type != TroopType.DRAGON)
 		{
 			yield return new WaitForSeconds(UnityEngine.Random.value);
 			packedSprite.PlayAnim(26);
@@ -520,7 +520,7 @@ public class TroopBehaviour : MonoBehaviour
 	protected void PlayDeathSound(bool isHero)
 	{
 		if (isHero) SoundManager.Instance.PlaySound((int)AllSounds.Hero_Death);
-		else if (troop.type == TroopTypes.DRAGON) SoundManager.Instance.PlaySound((int)AllSounds.Dragon_Death);
+		else if (troop.type == TroopType.DRAGON) SoundManager.Instance.PlaySound((int)AllSounds.Dragon_Death);
 		else SoundManager.Instance.PlayRandomSound(deathSounds, false);
 	}
 

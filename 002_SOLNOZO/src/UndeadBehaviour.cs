@@ -37,7 +37,7 @@ public class UndeadBehaviour : TroopBehaviour
 			return;
 		}
 
-		troop.SetScreenPosition(WorldStats.MapToScreen(point.X, point.Y));
+		troop.SetScreenPosition(WorldStats.MapToScreen(point.X, point.Y, 1));
 		transform.localPosition = troop.GetScreenPosition();
 		
 		destinationGrass = FindRandomPieceOfGrass();
@@ -53,10 +53,10 @@ public class UndeadBehaviour : TroopBehaviour
 		Point offsetRightTop = new Point(0, 0);
 		
 		int range = 8 + GameManager.GetBattleContext().Defender.townHall.GetLevel();
-		offsetLeftBottom.X = Mathf.Clamp(townhallPoint.X - range, 0, WorldStats.MAP_TILES_COUNT - 1);
-		offsetLeftBottom.Y = Mathf.Clamp(townhallPoint.Y - range, 0, WorldStats.MAP_TILES_COUNT - 1);
-		offsetRightTop.X = Mathf.Clamp(townhallPoint.X + range + 4, 0, WorldStats.MAP_TILES_COUNT - 1);
-		offsetRightTop.Y = Mathf.Clamp(townhallPoint.Y + range + 4, 0, WorldStats.MAP_TILES_COUNT - 1);
+		offsetLeftBottom.X = Mathf.Clamp(townhallPoint.X - range, 0, WorldStats.MAP_WIDTH - 1);
+		offsetLeftBottom.Y = Mathf.Clamp(townhallPoint.Y - range, 0, WorldStats.MAP_WIDTH - 1);
+		offsetRightTop.X = Mathf.Clamp(townhallPoint.X + range + 4, 0, WorldStats.MAP_WIDTH - 1);
+		offsetRightTop.Y = Mathf.Clamp(townhallPoint.Y + range + 4, 0, WorldStats.MAP_WIDTH - 1);
 		Building[,] buildingsMap = GameManager.GetBattleContext().Defender.GetFullMapCache();
 		int rX = (int)(UnityEngine.Random.value * (range + range + 4));
 		int rY = (int)(UnityEngine.Random.value * (range + range + 4));
@@ -94,15 +94,15 @@ public class UndeadBehaviour : TroopBehaviour
 			return point;
 		}
 		Building[,] buildingsMap = GameManager.GetBattleContext().Defender.GetFullMapCache();
-		int rX = (int)(UnityEngine.Random.value * (float)WorldStats.MAP_TILES_COUNT);
-		int rY = (int)(UnityEngine.Random.value * (float)WorldStats.MAP_TILES_COUNT);
-		for(int posX = 0; posX < WorldStats.MAP_TILES_COUNT; ++posX)
+		int rX = (int)(UnityEngine.Random.value * (float)WorldStats.MAP_WIDTH);
+		int rY = (int)(UnityEngine.Random.value * (float)WorldStats.MAP_WIDTH);
+		for(int posX = 0; posX < WorldStats.MAP_WIDTH; ++posX)
 		{
-			for(int posY = 0; posY < WorldStats.MAP_TILES_COUNT; ++posY)
+			for(int posY = 0; posY < WorldStats.MAP_WIDTH; ++posY)
 			{
-				if(buildingsMap[(posX + rX) % WorldStats.MAP_TILES_COUNT, (posY + rY) % WorldStats.MAP_TILES_COUNT] == null)
+				if(buildingsMap[(posX + rX) % WorldStats.MAP_WIDTH, (posY + rY) % WorldStats.MAP_WIDTH] == null)
 				{
-					return new Point((posX + rX) % WorldStats.MAP_TILES_COUNT, (posY + rY) % WorldStats.MAP_TILES_COUNT);
+					return new Point((posX + rX) % WorldStats.MAP_WIDTH, (posY + rY) % WorldStats.MAP_WIDTH);
 				}
 			}
 		}

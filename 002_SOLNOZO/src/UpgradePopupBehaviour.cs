@@ -350,7 +350,7 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 		bool priceIsRed = (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Gold && nextLevelBuildingStats.GetBuildCost() > GameManager.GetPlayerData().GetGold()) 
 			|| (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer && nextLevelBuildingStats.GetBuildCost() > GameManager.GetPlayerData().GetBeer()) 
 			|| (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar && nextLevelBuildingStats.GetBuildCost() > GameManager.GetPlayerData().GetNectar()); 
-		Price.Text = (priceIsRed ? "[#D12F1FFF]" : "[#FFFFFFFF]") + nextLevelBuildingStats.GetBuildCost() + "[#FFFFFFFF] " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer ? ShopStats.Currency.BEER : (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.NECTAR : ShopStats.Currency.GOLD));
+		Price.Text = (priceIsRed ? "[#D12F1FFF]" : "[#FFFFFFFF]") + nextLevelBuildingStats.GetBuildCost() + "[#FFFFFFFF] " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer ? ShopStats.Currency.Beer : (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.Nectar : ShopStats.Currency.Gold));
 	}
 
 	private void SetTimeAndPriceForMultiselection ()
@@ -361,8 +361,8 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 			|| (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar && nextLevelBuildingStats.GetBuildCost() * listOfBuildings.Count > GameManager.GetPlayerData().GetNectar()); 
 
 		Multiplicator.GetComponent<SpriteText>().Text = "x" + listOfBuildings.Count;
-		Equation.GetComponent<SpriteText>().Text = listOfBuildings.Count.ToString() + " x "+ nextLevelBuildingStats.GetBuildCost ().ToString () +" " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer ? ShopStats.Currency.BEER : (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.NECTAR : ShopStats.Currency.GOLD)) +" =";
-		Price.Text = (priceIsRed ? "[#D12F1FFF]" : "[#FFFFFFFF]") + nextLevelBuildingStats.GetBuildCost() * listOfBuildings.Count + "[#FFFFFFFF] " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer ? ShopStats.Currency.BEER : (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.NECTAR : ShopStats.Currency.GOLD));
+		Equation.GetComponent<SpriteText>().Text = listOfBuildings.Count.ToString() + " x "+ nextLevelBuildingStats.GetBuildCost ().ToString () +" " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer ? ShopStats.Currency.Beer : (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.Nectar : ShopStats.Currency.Gold)) +" =";
+		Price.Text = (priceIsRed ? "[#D12F1FFF]" : "[#FFFFFFFF]") + nextLevelBuildingStats.GetBuildCost() * listOfBuildings.Count + "[#FFFFFFFF] " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Beer ? ShopStats.Currency.Beer : (nextLevelBuildingStats.GetBuildCurrency() == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.Nectar : ShopStats.Currency.Gold));
 	}
 
 	private void SetBuildingImages()
@@ -505,11 +505,11 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 		SoundManager.Instance.PlaySound(SoundManager.eSoundID.NOTIFICATION);
 		BuildingStats nextLevel = WorldStats.GetInstance().GetBuildingStats(buildingGameObject.GetBuildingData().GetType(), buildingGameObject.GetBuildingData().GetLevel()+1);
 
-		ShopStats.Currency type = ShopStats.Currency.GOLD;
+		ShopStats.Currency type = ShopStats.Currency.Gold;
 		if (nextLevel.GetBuildCurrency () == BuildingStats.BuildingProductionType.Gold) {
-			type = ShopStats.Currency.GOLD;
+			type = ShopStats.Currency.Gold;
 		} else {
-			type = ShopStats.Currency.BEER;
+			type = ShopStats.Currency.Beer;
 		}
 		TransactionsHelper.StartTransaction( type, nextLevel.GetBuildCost(), OnTransactionCurrencyFinishedHandler, null, TransactionsHelper.TransactionType.Builder);
 	}
@@ -526,7 +526,7 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 	{
 		Close();
 		BuildingStats nextLevel = WorldStats.GetInstance().GetBuildingStats(buildingGameObject.GetBuildingData().GetType(), buildingGameObject.GetBuildingData().GetLevel()+1);
-		TransactionsHelper.StartTransaction( nextLevel.GetBuildCurrency () == BuildingStats.BuildingProductionType.Gold ? ShopStats.Currency.GOLD : nextLevel.GetBuildCurrency () == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.NECTAR : ShopStats.Currency.BEER, !isMultiselectionActive () ? nextLevel.GetBuildCost() : nextLevel.GetBuildCost()*this.listOfBuildings.Count, OnTransactionCurrencyFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
+		TransactionsHelper.StartTransaction( nextLevel.GetBuildCurrency () == BuildingStats.BuildingProductionType.Gold ? ShopStats.Currency.Gold : nextLevel.GetBuildCurrency () == BuildingStats.BuildingProductionType.Nectar ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer, !isMultiselectionActive () ? nextLevel.GetBuildCost() : nextLevel.GetBuildCost()*this.listOfBuildings.Count, OnTransactionCurrencyFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
 	}
 	
 	public void OnTransactionCurrencyFinishedHandler(TransactionsHelper helper)

@@ -66,7 +66,7 @@ public delegate void OnSpecialEventRequestCompleteHandler(SpecialEventRequest re
 #region Delegate Implementors
 
 public delegate void OnSpriteDownloaded(UnityEngine.GameObject oldSprite, UnityEngine.GameObject newSprite);
-public delegate void OnAssetDownloaded(UnityEngine.GameObject obj, TD.Model.Building building);
+public delegate void OnAssetDownloaded(UnityEngine.GameObject obj, SOLNOZO.Model.Building building);
 
 public delegate void OnTransactionFinishedHandler(TransactionsHelper helper);
 
@@ -155,6 +155,7 @@ namespace SOLNOZO
             ChronoTriggered,
             GuildQuestDamage,
             Reflection,
+            Invincible,
         }
 
         public interface IAttackable

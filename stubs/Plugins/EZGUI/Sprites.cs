@@ -126,6 +126,9 @@ public class UVAnimation
 
 	public float GetLength() { return framerate > 0f ? frameCount / framerate : 0f; }
 
+	/// <summary>Seconds one play of the animation lasts, all loop cycles included.</summary>
+	public float GetDuration() { return GetLength() * (loopCycles + 1); }
+
 	internal UVAnimation Copy() { return (UVAnimation)MemberwiseClone(); }
 }
 

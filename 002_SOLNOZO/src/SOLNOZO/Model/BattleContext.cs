@@ -748,7 +748,7 @@ namespace SOLNOZO.Model
 		/// Only guild quest maps restrict drops; elsewhere every tile passes. On those maps only a
 		/// 2-tile band along the edges is open, and each edge follows its availableDirections flag.
 		/// </summary>
-		private bool IsMapPositionAvaliable(SOLNOZO.Helpers.Point mapPosition)
+		private bool IsMapPositionAvaliable(SOLNOZO.Model.Point mapPosition)
 		{
 			if (this.isGuildQuestMap)
 			{

@@ -64,6 +64,12 @@ namespace SOLNOZO.Model
              case Type.Artifact:
                 return new ArtifactBonus(separatedString);
 
+             case Type.SuperHeroItemCrafting:
+                return new SuperHeroItemCraftBonus(separatedString);
+
+             case Type.SuperArtifactCrafting:
+                return new SuperArtifactCraftBonus(separatedString);
+
             default :                
                   throw new Exception("Trying to parse an unknown bonus type\n" +
                                   String.Join(";", separatedString));

@@ -96,6 +96,70 @@ namespace SOLNOZO.Model
         public int ID;
         public Hero hero;
 
+        /// <summary>
+        /// Building type ids under the names the village code uses for them.
+        /// </summary>
+        public static class Type
+        {
+            public const int ArmyCamp = 6;
+            public const int BuilderHut = 8;
+            public const int Grave = 23;
+            public const int NECTAR_TANK = 31;
+            public const int PoisonArmyCamp = 34;
+            public const int TROPHY = 40;
+            public const int OPEN_BOARD_GAME = 42;
+        }
+
+        /// <summary>
+        /// Building type ids as indices of the table of buttons each building shows when selected.
+        /// </summary>
+        public enum BUILDING_TYPE
+        {
+            HABITAT_LEVEL0 = 1,
+            RESOURCE_1 = 2,
+            RESOURCE_2 = 3,
+            RESOURCE_1_UPGRADE = 4,
+            RESOURCE_2_UPGRADE = 5,
+            ARMY_CAMP = 6,
+            ARMY_CAMP_UPGRADE = 7,
+            ARMY_CAMP_EXTERNAL = 8,
+            WALL = 9,
+            TOWER_HEAVY = 10,
+            TOWER_HEAVY_UPGRADE = 11,
+            TOWER2 = 12,
+            TOWER2_UPGRADE = 13,
+            WALL_UPGRADE = 14,
+            OBSTACLE = 15,
+            RADAR = 16,
+            TRAP_FIRE = 17,
+            ARTILLERY_TOWER = 18,
+            MORTAR = 19,
+            BLACK_SMITH = 20,
+            COMMANDCENTER = 21,
+            WORKER_LODGE_UPGRADE = 22,
+            EBOLA_TOWER = 23,
+            WORKER_LODGE = 24,
+            GUILD_HALL = 25,
+            FREYA_FARM = 26,
+            GATE_BUILDING = 27,
+            RADAR_GIANT = 28,
+            GRAVEYARD = 29,
+            RESOURCE_3 = 30,
+            RESOURCE_3_UPGRADE = 31,
+            VALHALLA = 32,
+            BEER_TAP = 33,
+            COFFIN = 34,
+            ACID_POT = 35,
+            BRIMSTONE_SILO = 36,
+            ARTIFACT_FACTORY = 38,
+            CRYSTALARIUM = 39,
+            TOWNHALL = 40,
+            CATAPULT = 41,
+            TOMB_OF_RESURRECTION = 42,
+            GATE_BUILDING_UPGRADE = 43,
+            MAX_TYPE_OF_BUILDING = 44
+        }
+
         public enum BoostType
         {
             None = 0,

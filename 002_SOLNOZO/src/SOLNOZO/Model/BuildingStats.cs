@@ -140,7 +140,10 @@ namespace SOLNOZO.Model
             Gold,
             Beer,
             Experience,
-			Nectar
+			Nectar,
+            Gems,
+            Vip,
+            All
         };
 
 		public static BuildingProductionType CastToProductionType(ShopStats.Currency currency) {

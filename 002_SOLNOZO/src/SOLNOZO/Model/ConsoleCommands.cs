@@ -328,7 +328,7 @@ public class ConsoleCommands
         {
             int.TryParse(args[1], out diff);
         }
-		StartTestBattleWithPlayer(Player.FromStringV01(GameManager.GetPlayerData().SerializeToStringV01()), diff);
+		StartTestBattleWithPlayer(Player.FromStringV01(GameManager.GetPlayerData().SerializeToStringV01(), false), diff);
     }
 
     private static void ReplayBattle(string[] args)

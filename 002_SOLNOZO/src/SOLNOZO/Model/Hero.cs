@@ -368,7 +368,7 @@ namespace SOLNOZO.Model
             this.heroesThroneId = throneId;
         }
 
-        public bool IsOnThrone(bool neagate)
+        public bool IsOnThrone(bool neagate = false)
         {
             return !neagate ? GetThroneId() != -1 : GetThroneId() == -1;
         }

@@ -33,6 +33,7 @@ namespace SOLNOZO.Model
         public int lastBuildingID;
         public string pdVersion;
         public Building[,] mapCopy;
+        public SOLNOZO.Utils.PoolableArray<SOLNOZO.Utils.Tuple<int, int>> movedFromStash;
 
         public int serverLeagueType;
         public int clientLeagueType;
@@ -935,7 +936,7 @@ namespace SOLNOZO.Model
 
             if (GetBuildersAvailable() > 0)
             {
-                int nectarCost = building.GetBoostType() == Building.BoostType.Inactive ? 0 : stats.GetSwitchCost();
+                int nectarCost = building.GetBoostType() == Building.BoostType.None ? 0 : stats.GetSwitchCost();
 
                 if (SpendCurrency(BuildingStats.BuildingProductionType.Nectar, nectarCost))
                 {
@@ -1852,7 +1853,7 @@ namespace SOLNOZO.Model
                     }
 
                     if (
-                        ((targetType == TroopStats.TargetType.Random 
+                        ((targetType == TroopStats.TargetType.Random
                         || targetType == TroopStats.TargetType.RandomDefense) 
                         && !map[i, j].IsWall() 
                         && map[i, j].IsAttackable())
@@ -1875,7 +1876,7 @@ namespace SOLNOZO.Model
                     }
                     if (!isFlying && map[i, j].IsWall() && map[i, j].IsAlive())
                     {
-                        FillUpSquare(result, i, j, targetType == TroopStats.TargetType.Wall ? SOLNOZO.Pathfinder.CellContent.Easy : SOLNOZO.Pathfinder.CellContent.Hard, map[i, j]);
+                        FillUpSquare(result, i, j, targetType == TroopStats.TargetType.Wall ? SOLNOZO.Pathfinder.CellContent.Easy : SOLNOZO.Pathfinder.CellContent.HardWall, map[i, j]);
                     }
                     else if (!isFlying && map[i, j].GetType() > 0 && map[i, j].IsAlive() && !map[i, j].IsTrap() && !map[i, j].IsTroopGatherer() && !map[i, j].IsGrave())
                     {
@@ -1915,7 +1916,7 @@ namespace SOLNOZO.Model
                     }
                     if (!isFlying && map[i, j].IsWall() && map[i, j].IsAlive())
                     {
-                        FillUpSquare(result, i, j, goingThroughWalls ? SOLNOZO.Pathfinder.CellContent.Medium : SOLNOZO.Pathfinder.CellContent.Hard, map[i, j]);
+                        FillUpSquare(result, i, j, goingThroughWalls ? SOLNOZO.Pathfinder.CellContent.Wall : SOLNOZO.Pathfinder.CellContent.HardWall, map[i, j]);
                     }
                     else if (!isFlying && map[i, j].IsRenderable() && !map[i, j].IsTrap() && !map[i, j].IsTroopGatherer() && !map[i, j].IsGrave() && map[i, j].IsAlive())
                     {
@@ -1985,7 +1986,7 @@ namespace SOLNOZO.Model
                     {
                         if (i >= 42 || j >= 42)
                         {
-                            FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Unset, null);
+                            FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         }
                         else if (map[i, j] == target)
                         {
@@ -2022,7 +2023,7 @@ namespace SOLNOZO.Model
                     {
                         if (i >= 42 || j >= 42)
                         {
-                            FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Unset, null);
+                            FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         }
                         else if (map[i, j]?.IsLiveWall() == true)
                         {
@@ -2112,7 +2113,7 @@ namespace SOLNOZO.Model
 
                     if (!isFlying && map[i, j].IsWall() && map[i, j].IsAlive())
                     {
-                        FillUpSquare(result, i, j, isDefender ? SOLNOZO.Pathfinder.CellContent.DefenderWall : (canDestroyWalls ? SOLNOZO.Pathfinder.CellContent.Hard : SOLNOZO.Pathfinder.CellContent.UnbreakableWall), map[i, j]);
+                        FillUpSquare(result, i, j, isDefender ? SOLNOZO.Pathfinder.CellContent.Blocked : (canDestroyWalls ? SOLNOZO.Pathfinder.CellContent.HardWall : SOLNOZO.Pathfinder.CellContent.Blocked), map[i, j]);
                     }
                     else if (!isFlying && map[i, j].IsRenderable() && !map[i, j].IsTrap() && !map[i, j].IsTroopGatherer() && !map[i, j].IsGrave() && map[i, j].IsAlive())
                     {
@@ -5203,9 +5204,9 @@ namespace SOLNOZO.Model
 
 
             ItemPriceBasedOnHeroLevelStats priceModifier = WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(creator.GetLevel());
-            int priceInCraftingCurrency = craftingType == Craft.CraftingType.RandomHeroItem ? priceModifier.GetPriceInNectar() : priceModifier.GetPriceInGems(discEvt, isFeaturedSet);
+            int priceInCraftingCurrency = craftingType == Craft.CraftingType.BasicHeroItem ? priceModifier.GetPriceInNectar() : priceModifier.GetPriceInGems(discEvt, isFeaturedSet);
 
-            if (craftingType == Craft.CraftingType.RandomHeroItem)
+            if (craftingType == Craft.CraftingType.BasicHeroItem)
             {
                 if (SpendCurrency(BuildingStats.BuildingProductionType.Nectar, priceInCraftingCurrency))
                 {
@@ -5578,7 +5579,7 @@ namespace SOLNOZO.Model
             this.gifts = Gift.DeserializeGifts(gifts, this.giftsToIgnore);
             for (int i = 0; i < this.gifts.Count; ++i)
             {
-                if (this.gifts[i].type != Gift.GiftType.Guild)
+                if (this.gifts[i].type != Gift.GiftType.TroopsDonation)
                 {
                     continue;
                 }

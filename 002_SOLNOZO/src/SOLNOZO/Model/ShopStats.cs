@@ -19,6 +19,7 @@ namespace SOLNOZO.Model
 
         public enum Currency
         {
+            None = -1,
             Gold = 0,
             Beer = 1,
             Gems = 2,

@@ -59,6 +59,7 @@ namespace SOLNOZO.Model
             Resource = 2,
             Wall = 3,
             RandomDefense = 4,
+            Random = 5,
             SpecificBuilding = 10,
         }
 
