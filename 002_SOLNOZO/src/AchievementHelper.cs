@@ -16,7 +16,7 @@ public class AchievementHelper : MonoBehaviour
 	{
 		EditUIManager editUIManager = ImportantGameObjectHolder.editUIManager;
 	
-	    Building building = editUIManager.GetSelectedBuilding();
+	    BuildingEditBehaviour building = editUIManager.GetSelectedBuilding();
 	    if (building != null)
 	    {
 	        editUIManager.UnSelectBuilding();

@@ -71,8 +71,8 @@ public class AchievementItemBahaviour : MonoBehaviour
 		
 		// Show Me button only appear when the achievement is active, not when you can level it up
 		if (level == 0 && status > 0 &&
-			((ID >= (int) AchievementsIDs.SUBATOMIC_TO_ATOMIC && ID <= (int) AchievementsIDs.THERMONUCLEAR_TO_CRITICAL_NUCLEAR+1) || // Factory
-			ID == (int) AchievementsIDs.FIVE_EPIC_ITEMS)) { // Scientist
+			((ID >= AchievementStats.ACHIEVEMENT_UNLOCK_TOWNHALL_LEVEL_X && ID <= AchievementStats.ACHIEVEMENT_HAVE_X_BEER_FACTORY+1) || // Factory
+			ID == AchievementStats.ACHIEVEMENT_REPAIR_GUILD_HOUSE)) { // Scientist
 			// Hide progress bar
 			progress.gameObject.SetActive(false);
 			// Set callback on show me button
@@ -80,7 +80,7 @@ public class AchievementItemBahaviour : MonoBehaviour
 			showMe.SetValueChangedDelegate(OnShowMeButton);
 			showMe.Data = ID;
 		}
-		else if (status > 0 && ID > (int) AchievementsIDs.BATTLE_ARENA && ID != (int) AchievementsIDs.TOWNHALL_LVL_X && ID != (int) AchievementsIDs.FULLY_UPGURDED) {
+		else if (status > 0 && ID > AchievementStats.ACHIEVEMENT_CLEAR_TREES && ID != AchievementStats.ACHIEVEMENT_WIN_ADVENTURE_MODE && ID != AchievementStats.ACHIEVEMENT_WIN_X_PVP_BATTLES) {
 			// Hide progress bar
 			progress.gameObject.SetActive(false);
 			// Set callback on show me button
@@ -155,7 +155,7 @@ public class AchievementItemBahaviour : MonoBehaviour
 			
 				break;
 				
-			case (int) AchievementStatus.COLLECTED: // (int) AchievementsIDs.COLLECTED
+			case (int) AchievementStatus.COLLECTED: // Achievements.ACHIEVEMENT_COLLECTED
 				// show collected message
 				MakeCollected();
 					
@@ -240,7 +240,7 @@ public class AchievementItemBahaviour : MonoBehaviour
 			// find no-collected achievement
 			int conditionToShow = 0;
 			while( achievements[ID][level].GetUnlockParentCondition().Length - 1 > conditionToShow && 
-					progression[ achievements[ID][level].GetUnlockParentCondition()[ conditionToShow ] ][ 0 ] == (int) AchievementsIDs.COLLECTED  ) conditionToShow++;
+					progression[ achievements[ID][level].GetUnlockParentCondition()[ conditionToShow ] ][ 0 ] == Achievements.ACHIEVEMENT_COLLECTED  ) conditionToShow++;
 			
 			unlockConditions 				+= "'" + LanguageDictionary.Instance.GetText("Ach_"+achievements[ID][level].GetUnlockParentCondition()[ conditionToShow ].ToString()+"_name" ) + "'";
 			

@@ -251,7 +251,7 @@ public class AdXManager
 	
 	public static void OnSetReferralCompleteHandler(MobileAccountModificationRequest req)
 	{
-		if (req.Result == SOLNOZO.Request.ResultType.Success) 
+		if (req.Result == Request.ResultType.Success) 
 		{
 			PlayerPrefs.SetString(ADX_TRACKING_REFERRAL_KEY, referralToSend);
 			PlayerPrefs.Save();

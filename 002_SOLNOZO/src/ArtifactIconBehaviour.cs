@@ -51,23 +51,23 @@ public class ArtifactIconBehaviour : MonoBehaviour
     // mapping: effect ID -> Icon opponent ID
     private static readonly Dictionary<int, int> PRODUCTION_EFFECT_INDEX = new Dictionary<int, int>()
     {
-        { (int)Artifact.Effect.Origin.Ore, 0 },
-        { (int)Artifact.Effect.Origin.Rock, 1 },
-        { (int)Artifact.Effect.Origin.Drop, 2 }
+        { (int)BuildingStats.BuildingProductionType.Gold, 0 },
+        { (int)BuildingStats.BuildingProductionType.Beer, 1 },
+        { (int)BuildingStats.BuildingProductionType.Nectar, 2 }
     };
     private static readonly Dictionary<int, int> ACCELERATION_EFFECT_INDEX = new Dictionary<int, int>()
     {
-        { (int)Artifact.Effect.Speed.BattleTime, 0 },
-        { (int)Artifact.Effect.Speed.ResearchTime, 1 },
-        { (int)Artifact.Effect.Speed.SanctuaryTime, 2 }
+        { (int)AccelerationArtifact.AccType.Build, 0 },
+        { (int)AccelerationArtifact.AccType.Upgrade, 1 },
+        { (int)AccelerationArtifact.AccType.HeroXP, 2 }
     };
 
     private static readonly Dictionary<int, int> BATTLE_EFFECT_INDEX = new Dictionary<int, int>()
     {
-        {(int)Artifact.Effect.Battle.Life, 0},
-        {(int)Artifact.Effect.Battle.Defence, 1},
-        {(int) Artifact.Effect.Battle.Power, 2},
-        {(int) Artifact.Effect.Battle.Luck, 3}
+        {(int)TroopEffectType.ArtifactAttackSpeed, 0},
+        {(int)TroopEffectType.ArtifactReduction, 1},
+        {(int)TroopEffectType.ArtifactDamage, 2},
+        {(int)TroopEffectType.ArtifactWalkSpeed, 3}
     };
 
     // mapping: artifact type -> number of sprite frames per effect

@@ -449,7 +449,7 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
         
         if (ImportantGameObjectHolder.editUIManager != null)
         {
-            ImportantGameObjectHolder.editUIManager.HideHUD();
+            ImportantGameObjectHolder.editUIManager.HideHUD(false);
         }
 
         ScrollListToLastMission();

@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CommandHandler;
 using SOLNOZO;
 using SOLNOZO.Model;
 using static SOLNOZO.Model.BattleRestrictions;
-using SOLNOZO.Model.Heroes;
-using SOLNOZO.Model.TimedEffects;
 using UnityEngine;
 using static SOLNOZO.Model.BattleContext;
 

@@ -1,5 +1,4 @@
 using SOLNOZO.Model;
-using TD.Utils;
 using UnityEngine;
 
 public delegate void OnBattleReportRequestCompleteHandler(BattleReportRequest req);

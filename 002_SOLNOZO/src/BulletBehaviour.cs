@@ -292,7 +292,7 @@ public class BulletBehaviour : MonoBehaviour
 					}
 					return false;
 				});
-				if (!GameManager.GetBattleContext().isReplay && attacker.GetType() == SOLNOZO.Model.BuildingStats.Type.MortarTower)
+				if (!GameManager.GetBattleContext().isReplay && attacker.GetType() == SOLNOZO.Model.BuildingStats.TYPE_SHEEP_CANON)
 				{
 					GameManager.GetBattleContext().Defender.UpdateSpecificAchievement(8, killedCounter, true);
 				}
@@ -389,11 +389,11 @@ public class BulletBehaviour : MonoBehaviour
 
 	private bool ShouldStartImpactEffect()
 	{
-		if (attacker.GetType() == SOLNOZO.Model.BuildingStats.Type.BallistaCannon || attacker.GetType() == SOLNOZO.Model.BuildingStats.Type.GrendelTower)
+		if (attacker.GetType() == SOLNOZO.Model.BuildingStats.TYPE_CANON || attacker.GetType() == SOLNOZO.Model.BuildingStats.TYPE_GRENDEL_TOWER)
 		{
 			return Device.IsFeatureEnabled(Device.GameFeature.CannonBulletImpactEffect);
 		}
-		if (attacker.GetType() == SOLNOZO.Model.BuildingStats.Type.BallistaChicken)
+		if (attacker.GetType() == SOLNOZO.Model.BuildingStats.TYPE_CHICKEN_TOWER)
 		{
 			return Device.IsFeatureEnabled(Device.GameFeature.ChickenBulletImpactEffect);
 		}

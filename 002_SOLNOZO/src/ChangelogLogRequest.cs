@@ -1,5 +1,4 @@
 using SOLNOZO.Model;
-using TD.Utils;
 
 public delegate void OnChangelogLogRequestCompleteHandler(ChangelogLogRequest request);
 

@@ -77,7 +77,7 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
         SOLNOZO.Model.Point heroTarget = hero.GetHeroTargetBuilding() != null ? hero.GetHeroTargetBuilding().GetMapPosition() : hero.GetHeroTarget() != null ? ((Troop)hero.GetHeroTarget()).GetMapPosition() : hero.DestinationPoint;
         if (base.CanActivate(mapManager,hero))
         {
-            if (hero.heroFinalDestination == null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == (int)BuildingStats.BuildingTypeCode.MINING_TUNNEL)
+            if (hero.heroFinalDestination == null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == BuildingStats.TYPE_WALL)
             {
                 failureReason = "{HERO_SPECIAL_ATTACK-Mining Tunnel Incorrect Target}";
                 return false;
@@ -100,7 +100,7 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
         SOLNOZO.Model.Point finalPoint = hero.GetHeroTargetBuilding() != null ? hero.GetHeroTargetBuilding().GetMapPosition() : hero.GetHeroTarget() != null ? ((Troop)hero.GetHeroTarget()).GetMapPosition() : hero.DestinationPoint;
         Vector3 finalPosition = (hero.GetHeroTargetBuilding() == null ? (hero.GetHeroTarget() == null ? WorldStats.MapToScreen(finalPoint.X, finalPoint.Y, 1) : ((Troop)hero.GetHeroTarget()).GetScreenPosition()) : hero.GetHeroTargetBuilding().GetScreenPosition());
 
-        if (hero.heroFinalDestination != null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == (int)BuildingStats.BuildingTypeCode.MINING_TUNNEL)
+        if (hero.heroFinalDestination != null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == BuildingStats.TYPE_WALL)
         {
             finalPoint = hero.heroFinalDestination;
             finalPosition = WorldStats.MapToScreen(finalPoint.X, finalPoint.Y, 1);

@@ -1,7 +1,6 @@
 using SOLNOZO.Model;
 using UnityEngine;
 using System.Collections.Generic;
-using SOLNOZO.Model.Helper;
 using System;
 
 

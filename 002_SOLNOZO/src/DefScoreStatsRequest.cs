@@ -1,6 +1,5 @@
 using System;
 using SOLNOZO.Model;
-using TD.Utils;
 using UnityEngine;
 
 public class DefScoreStatsRequest : Request

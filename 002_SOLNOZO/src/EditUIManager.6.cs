@@ -572,7 +572,7 @@ public partial class EditUIManager :MonoBehaviour
 				
 				ImportantGameObjectHolder.notificationPanel.AddText(notificationText);
 				
-				ImportantGameObjectHolder.editMapManager.PointAtContainer(productionType);
+				ImportantGameObjectHolder.editMapManager.PointAtContainer(productionType, false);
 				
 				return;
 			}

@@ -67,7 +67,6 @@ public partial class EditUIManager : MonoBehaviour
     if (tavern == null || GameManager.GetPlayerData().HowManyWeCanBuild(BuildingStats.TYPE_TRAIN_CAMP) > 0)
     {
       this.ShowItemInShop(2, ShopStats.Category.Army);
-      ImportantGameObjectHolder.editUIManager.ShowShopPopup();
     }
     else
     {

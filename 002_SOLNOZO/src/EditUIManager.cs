@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UnityEngine;
-using EDi;
-using TDInfoWrapper;
 using SOLNOZO.Model;
-using TD.IAP;
 
 /* Here is the UI for the "main" screen when the player is playing.
  * It will take care of the buttons and menu of the game.

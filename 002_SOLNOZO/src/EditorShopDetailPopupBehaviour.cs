@@ -27,7 +27,7 @@ public class EditorShopDetailPopupBehaviour : GenericPopupBehaviour
 				ShopStats shopStats = items[listIndex];
 				if (shopStats != null)
 				{
-					if (shopStats.GetType() != ShopStats.Type.Building) continue;
+					if (shopStats.GetType() != ShopStats.ItemType.Building) continue;
 					
 					BuildingStats buildingStats = WorldStats.GetInstance().GetBuildingStats(shopStats.GetItemID(), 1);
                     if (buildingStats == null) continue;
@@ -80,11 +80,11 @@ public class EditorShopDetailPopupBehaviour : GenericPopupBehaviour
 		{
 			Transform projectile = obj.transform.FindChild("Thumbnail");
 			projectile.gameObject.layer = obj.transform.parent.gameObject.layer;
-			projectile.GetComponent<PackedSprite>().AdaptVisualBasedOnLevelAndQuantity(new Building(buildingNameToStats[obj.name].GetType(), buildingNameToStats[obj.name].GetLevel(), 1500, 0, 0, 0, 0, 0, false), buildingNameToStats[obj.name].GetLevel());
+			BuildingBehaviour.AdaptVisualBasedOnLevelAndQuantity(projectile.GetComponent<PackedSprite>(), new Building(buildingNameToStats[obj.name].GetType(), buildingNameToStats[obj.name].GetLevel(), 1500, 0, 0, 0, 0, 0, false), buildingNameToStats[obj.name].GetLevel());
 		}
 		else
 		{
-			obj.GetComponent<PackedSprite>().AdaptVisualBasedOnLevelAndQuantity(new Building(buildingNameToStats[obj.name].GetType(), buildingNameToStats[obj.name].GetLevel(), 1500, 0, 0, 0, 0, 0, false), buildingNameToStats[obj.name].GetLevel());
+			BuildingBehaviour.AdaptVisualBasedOnLevelAndQuantity(obj.GetComponent<PackedSprite>(), new Building(buildingNameToStats[obj.name].GetType(), buildingNameToStats[obj.name].GetLevel(), 1500, 0, 0, 0, 0, 0, false), buildingNameToStats[obj.name].GetLevel());
 			
 			for (int indexChild = 0; indexChild < obj.transform.childCount; indexChild++) 
 				obj.transform.GetChild(indexChild).gameObject.layer = obj.transform.parent.gameObject.layer;	
@@ -97,7 +97,7 @@ public class EditorShopDetailPopupBehaviour : GenericPopupBehaviour
 	{
 		UIButton button = (UIButton)obj;
 		ShopStats shopStats = (ShopStats)button.Data;
-		if (shopStats.GetType() == ShopStats.Type.Building)
+		if (shopStats.GetType() == ShopStats.ItemType.Building)
 		{
 		    base.Close();
 			ImportantGameObjectHolder.editMapManager.TryToBuyNewBuilding(shopStats, 1);

@@ -533,8 +533,8 @@ public class EventsManager
 		};
 		
 		Dictionary<string, int> attackerTroopsCountLeftPerType = new Dictionary<string, int>();
-		for (int i = (int)SOLNOZO.Model.TroopStats.Type.Barbarian; 
-		     i <= (int)SOLNOZO.Model.TroopStats.Type.BulkBoar; i++) 
+		for (int i = SOLNOZO.Model.TroopStats.TROOP_TYPE_WARRIOR; 
+		     i <= SOLNOZO.Model.TroopStats.TROOP_TYPE_PIG_TANK; i++) 
 		{
 			if (battleContext.GetAttackerTroopsCountLeftPerType().ContainsKey(i))
 			{
@@ -579,8 +579,8 @@ public class EventsManager
 
 		Dictionary<string, int> attackerTroopsCountLeftPerType = new Dictionary<string, int>();
 		Dictionary<int, int> attackerTroopsCount = battleContext.Attacker.GetTroopsCountPerType();
-		for (int i = (int)SOLNOZO.Model.TroopStats.Type.Barbarian; 
-		     i <= (int)SOLNOZO.Model.TroopStats.Type.BulkBoar; i++) 
+		for (int i = SOLNOZO.Model.TroopStats.TROOP_TYPE_WARRIOR; 
+		     i <= SOLNOZO.Model.TroopStats.TROOP_TYPE_PIG_TANK; i++) 
 		{
 			string key = "Troop " + i.ToString();
 			if(releasedTroopsPerType.ContainsKey(i))

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SOLNOZO.Model;
 using UnityEngine;
 using DalviVan.SecureTypes;
-using DalviVanUnityExtensions;
 
 public class FireBlastBehaviour : SpecialAttackBehaviour
 {
@@ -97,7 +96,7 @@ public class FireBlastBehaviour : SpecialAttackBehaviour
         Flash.GetComponent<UIPanel>().BringIn();
 
         float currExplosionRange = (float)explosionRange * 2;
-        SoundManager.Instance.PlaySound(SoundData.Sfx.FIREBLAST);
+        SoundManager.Instance.PlaySound(SoundList.FIREBLAST);
         for (int i = 0; i < framesForTriggerVisuals; i++)
             yield return new WaitForFixedUpdate();
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SOLNOZO.Model;
 using UnityEngine;
 using DalviVan.SecureTypes;
-using DalviVanUnityExtensions;
 
 public class GrendelSmashBehaviour : SpecialAttackBehaviour
 {
@@ -92,7 +91,7 @@ public class GrendelSmashBehaviour : SpecialAttackBehaviour
             for (int j = 0; j < WorldStats.FRAME_NUMBER_FOR_500MS; j++)
                 yield return new WaitForFixedUpdate();
 
-            SoundManager.Instance.PlaySound(SoundData.Sfx.GRENDEL_FLAME);
+            SoundManager.Instance.PlaySound(SoundManager.SOUND_SPECIAL_ATTACK_GRENDEL_SPIN);
         }
 
         MonoBehaviorExt.StartSecureCoroutine(this, RollBallAnimation(heroPosition, nextExplosionPos, finalExplosionPos, 0.2f), null);
@@ -114,7 +113,7 @@ public class GrendelSmashBehaviour : SpecialAttackBehaviour
                 mapManager.StartShakingScreen(1.0f);
             }
 
-            SoundManager.Instance.PlaySound(SoundData.Sfx.GRENDEL_IMPACT);
+            SoundManager.Instance.PlaySound(SoundManager.SOUND_SPECIAL_ATTACK_GRENDEL_HIT);
 
             Vector2 explosionMapPos = WorldStats.ScreenToMapVector(nextExplosionPos);
 

@@ -125,7 +125,7 @@ InitEmblemInGuildJoin);
         }
 
         if (this != null)
-            StartSecureCoroutine(FillList());
+            this.StartSecureCoroutine(FillList());
     }
 
     public IEnumerator FillList()
@@ -295,7 +295,7 @@ InitEmblemInGuildJoin);
         }
         else
         {
-            StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneWithWarBattleDataWithDelay(m_enemyId, m_war));
+            this.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneWithWarBattleDataWithDelay(m_enemyId, m_war));
             MapManager.FadeBlackBackground(-1, 0.6f, 0.2f, -3.5f, -1, 1, true, "{fade_searching}", LayerMask.NameToLayer("Top"));
         }
     }
@@ -304,7 +304,7 @@ InitEmblemInGuildJoin);
     {
         MessagePopupBehaviour.Dismiss();
 
-        StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneWithWarBattleDataWithDelay(m_enemyId, m_war));
+        this.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneWithWarBattleDataWithDelay(m_enemyId, m_war));
         MapManager.FadeBlackBackground(-1, -1, -1, -1, 0.6f, -1, true, "{fade_searching}", LayerMask.NameToLayer("Top"));
     }
 

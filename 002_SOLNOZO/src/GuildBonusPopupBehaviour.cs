@@ -129,7 +129,7 @@ internal class GuildBonusListEntity : MonoBehaviour
         m_collect.controlIsEnabled = false;
         if (base.gameObject.activeInHierarchy)
         {
-            this.StartSecureCoroutine(ImportantGameObjectHolder.editUIManager.TriggerCollectAnimationWithUpdateData(m_collect.transform.position, BuildingStats.CastToProductionType((!(m_gift.bonuses[0] is CurrencyBonus)) ? ShopStats.Currency.Gems : ((CurrencyBonus)m_gift.bonuses[0]).Currency), m_gift.bonuses[0].GetDisplayedAmount(), "GUI", showParticles: false));
+            this.StartSecureCoroutine(ImportantGameObjectHolder.editUIManager.TriggerCollectAnimationWithUpdateData(m_collect.transform.position, BuildingStats.CastToProductionType((!(m_gift.bonuses[0] is CurrencyBonus)) ? ShopStats.Currency.Gems : ((CurrencyBonus)m_gift.bonuses[0]).Currency), m_gift.bonuses[0].GetDisplayedAmount(), "GUI"));
         }
         ImportantGameObjectHolder.editUIManager.FreeGiftAcknowledged(m_gift.giftId);
         GenericPopupBehaviour.GetPopup("UberInfoPanel").GetComponent<UberInfoPopupBehaviour>().Display(UberInfoPopupBehaviour.Page.GuildBonus);

@@ -111,7 +111,7 @@ public class GuildCountryPopupBehaviour : GenericPopupBehaviour
         m_adaptCameras = false;
         Device.AdjustListCameraToDestination(list, m_countryItemsList);
         if (!m_init)
-            StartSecureCoroutine(GenerateLanguageLists());
+            this.StartSecureCoroutine(GenerateLanguageLists());
     }
 
     #region Panel events

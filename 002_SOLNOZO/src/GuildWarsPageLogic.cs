@@ -242,11 +242,11 @@ public class GuildWarsPageLogic {
     }
 
     public void OnDetailsButton(IUIObject obj) {
-        guildPanel.ClearWarList();
+        warsSelectableList.ClearList(true);
         guildPanel.CloseWithoutFading();
         
         GuildJoinPanelPopupBehaviour panel = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Join Panel").GetComponent<GuildJoinPanelPopupBehaviour>();
-        panel.Display(guildsList[(int)((IEZDragDrop)obj).Data].id, GuildJoinPanelPopupBehaviour.FROM_GUILD_WARS);
+        panel.Display(guildsList[(int)((IEZDragDrop)obj).Data].id, GuildJoinPanelPopupBehaviour.From.GuildWars);
     }
 
     public void OnFightButton(IUIObject obj) {
@@ -268,9 +268,7 @@ public class GuildWarsPageLogic {
                                  guildsList[(int)((IEZDragDrop)obj).Data].emblemId,
                                  guildsList[(int)((IEZDragDrop)obj).Data].id,
                                  guildsList[(int)((IEZDragDrop)obj).Data].score,
-                                 bucketFactorE,
-                                 guildsList[0].score,
-                                 guildsList[guildsList.Count - 1].score
+                                 null
                                  );
         } else {
             GameObject.Find("Notification").GetComponent<NotificationPanel>().AddText("Wait till the end of season to start a war");
@@ -284,7 +282,7 @@ public class GuildWarsPageLogic {
     }
     
     public void OnGuildDataRequestCompleteHandler(GuildDataRequest req) {
-        guildPanel.ClearWarList();
+        warsSelectableList.ClearList(true);
         guildPanel.CloseWithoutFading();
         MapManager.FadeBlackBackground(-1f, -1f, -1f, -1f, -1f, -1, true, string.Empty, LayerMask.NameToLayer("GUI"));
         if(req.Result == Request.ResultType.Success) {

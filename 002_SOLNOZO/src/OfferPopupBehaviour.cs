@@ -263,7 +263,7 @@ public class OfferPopupBehaviour : GenericPopupBehaviour
 			
 			for (int i = 0; i < lokiQuantity; i++)
 			{
-				Troop lokiTroop = new Troop((int)SortedTroopList.Type.Loki);
+				Troop lokiTroop = new Troop(TroopStats.TROOP_TYPE_LOKI);
 				Building tavernThatReceives = GameManager.GetPlayerData().StoreTroop(lokiTroop, true);
 				
 				if (tavernThatReceives != null)

@@ -1,4 +1,3 @@
-using EZGUI;
 using System.Collections.Generic;
 using SOLNOZO.Model;
 using UnityEngine;

@@ -238,7 +238,7 @@ public class QuestDetailsPopupBehaviour : GenericPopupBehaviour
         Quest quest = WorldStats.GetInstance().CurrentQuest;
         int chapterId = diary.ChapterId;
 
-        StartSecureCoroutine(ChapterProgress(
+        this.StartSecureCoroutine(ChapterProgress(
             m_chapterProgressBar.Value, 
             (float)diary.QuestProgress/quest.Chapters[chapterId].GetRequirements(), 
             0.5f));
@@ -532,12 +532,12 @@ public class QuestDetailsPopupBehaviour : GenericPopupBehaviour
         );
 
         //Animate the reward panel to the center of the screen
-        StartSecureCoroutine(AnimationManager.MoveToPosition(
+        this.StartSecureCoroutine(AnimationManager.MoveToPosition(
             m_currentRewardHolder,
             0.3f,
             centeredPos
         ));
-        yield return StartSecureCoroutine(AnimationManager.SetToScale(
+        yield return this.StartSecureCoroutine(AnimationManager.SetToScale(
             m_currentRewardHolder,
             0.3f,
             Vector3.one
@@ -565,7 +565,7 @@ public class QuestDetailsPopupBehaviour : GenericPopupBehaviour
                     CurrencyBonus currBonus = bonus[i] as CurrencyBonus;
                     int amount = GameManager.Instance.PlayerData.GetCurrencyAmountFromBonus(currBonus);
                     
-                    StartSecureCoroutine(uiManager.TriggerCollectAnimationWithUpdateData(
+                    this.StartSecureCoroutine(uiManager.TriggerCollectAnimationWithUpdateData(
                         worldPos,
                         BuildingStats.CastToProductionType(currBonus.Currency),
                         amount,
@@ -634,7 +634,7 @@ public class QuestDetailsPopupBehaviour : GenericPopupBehaviour
     {
         MapManager.FadeBlackBackground(-1.0f, 1f, 0.2f, -3.5f, -1.0f, 1, true, "{loading} ");
         
-        StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneForQuestWithDelay(questBattleContext));
+        this.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneForQuestWithDelay(questBattleContext));
     }
 
     private void OnImagesDownloaded()

@@ -36,7 +36,7 @@ public class QuestInfoCloudBehaviour : MonoBehaviour
         m_title.Text = "{Quest_Chapter} " + (currChapter + 1);
         m_description.SetText(chapter.GetDescription(), chapter.GetGoalTag(), chapter.GetAmountSymbolled(), false);
 
-        if (chapter.GetChapterType() == Chapter.ChapterType.PVP)
+        if (chapter.GetChapterType() == Chapter.Type.PvpLoot)
         {
             m_symbol.gameObject.SetActive(true);
             m_symbol.Text = WorldStats.GetCurrencyCharacter(BuildingStats.CastToCurrency(((PvpLootChapter)chapter).GetLootType()));

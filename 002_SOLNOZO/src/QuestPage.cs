@@ -296,7 +296,7 @@ public class QuestPage : Page
         int chapterToDisplay = diary.ChapterId;
         Chapter chapterData = diary.GetCurrentChapter();
 
-        StartSecureCoroutine(ChapterProgress(m_chapterProgressBar.Value, (float)diary.QuestProgress / (float)chapterData.GetRequirements(), 0.5f));
+        this.StartSecureCoroutine(ChapterProgress(m_chapterProgressBar.Value, (float)diary.QuestProgress / (float)chapterData.GetRequirements(), 0.5f));
         m_chapterProgressBar.Text = diary.QuestProgress + " / " + chapterData.GetRequirements();
 
         if (diary.QuestProgress == chapterData.GetRequirements())
@@ -546,9 +546,9 @@ public class QuestPage : Page
         Vector3 centeredPos = m_currentRewardHolder.transform.parent.InverseTransformPoint(worldPos);
         centeredPos.z = -20f;
         m_currentRewardHolder.transform.localPosition = new Vector3(m_currentRewardHolder.transform.localPosition.x, m_currentRewardHolder.transform.localPosition.y, -20f);
-        StartSecureCoroutine(AnimationManager.MoveToPosition(m_currentRewardHolder, .3f, centeredPos));
+        this.StartSecureCoroutine(AnimationManager.MoveToPosition(m_currentRewardHolder, .3f, centeredPos));
 
-        yield return StartSecureCoroutine(AnimationManager.SetToScale(m_currentRewardHolder, .3f, Vector3.one));
+        yield return this.StartSecureCoroutine(AnimationManager.SetToScale(m_currentRewardHolder, .3f, Vector3.one));
 
         SoundManager.Instance.PlaySound(104);
         m_currentRewardHolder.GetComponent<UIPanel>().BringIn();
@@ -570,7 +570,7 @@ public class QuestPage : Page
                     CurrencyBonus currBonus = bonus[index] as CurrencyBonus;
                     int amount = GameManager.GetPlayerData().GetCurrencyAmountFromBonus(currBonus);
 
-                    StartSecureCoroutine(uiManager.TriggerCollectAnimationWithUpdateData(worldPos, BuildingStats.CastToProductionType(currBonus.Currency), amount));
+                    this.StartSecureCoroutine(uiManager.TriggerCollectAnimationWithUpdateData(worldPos, BuildingStats.CastToProductionType(currBonus.Currency), amount));
 
                     yield return new WaitForSeconds(.3f);
                 }
@@ -602,7 +602,7 @@ public class QuestPage : Page
     {
         Parent.Close();
         MapManager.FadeBlackBackground(-1, 1.0f, 0.2f, -3.5f, -1, 1, true, "{loading} ");
-        StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneForQuestWithDelay(questBattleContext));
+        this.StartSecureCoroutine(GameManager.Instance.LoadAttackModeSceneForQuestWithDelay(questBattleContext));
     }
 
     private void OnImagesDownloaded()

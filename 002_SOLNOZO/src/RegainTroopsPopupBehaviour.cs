@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SOLNOZO.Model;
-using Sfs2X;
-using Sfs2X.Core;
-using Sfs2X.Requests;
 
 public class RegainTroopsPopupBehaviour : GenericPopupBehaviour {
 	//To prefab of each troop item.

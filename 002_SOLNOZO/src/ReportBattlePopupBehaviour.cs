@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using SOLNOZO.Model;
-using Sfs2X;
-using Sfs2X.Core;
-using Sfs2X.Requests;
 
 public class ReportBattlePopupBehaviour : GenericPopupBehaviour
 {

@@ -54,7 +54,7 @@ public class SiegeCannonBehaviour : SpecialAttackBehaviour
             GameObject.Destroy(grass);
         }
         this.StartSecureCoroutine(AnimateScaffold());
-        SoundManager.Instance.PlaySound((int)SoundManager.Sound.SOUND_CANNON);
+        SoundManager.Instance.PlaySound(SoundManager.SOUND_BUILDING_CANON_SHOT);
         int framesFor1500ms = WorldStats.FRAME_NUMBER_FOR_1000MS + WorldStats.FRAME_NUMBER_FOR_500MS;
         for (int i = 0; i < framesFor1500ms; i++)
         {

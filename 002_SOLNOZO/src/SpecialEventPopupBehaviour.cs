@@ -135,7 +135,8 @@ public class SpecialEventPopupBehaviour : GenericPopupBehaviour
 	{
 		if (req.Result == Request.ResultType.Success)
 		{
-			EventData eventData = EventData.SpecialEventDataFromString(req.ServerResponse);
+			EventData[] events = EventData.SpecialEventDataFromString(req.ServerResponse);
+			EventData eventData = events == null ? null : System.Array.Find(events, e => e != null && e.IsBattleEvent());
 			if (eventData != null && GameManager.Instance.PlayerData != null)
 			{
 				SetCurrentEvent(true);

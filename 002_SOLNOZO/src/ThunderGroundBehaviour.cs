@@ -74,7 +74,7 @@ public class ThunderGroundBehaviour : SpecialAttackBehaviour
             {
                 mapManager.StartShakingScreen(1.0f);
             }
-            SoundManager.Instance.PlaySound((int)SoundManager.Sound.SOUND_THUNDER_SINGLE);
+            SoundManager.Instance.PlaySound(SoundManager.SOUND_SPECIAL_ATTACK_THOR_1);
             Vector2 explosionMapPos = WorldStats.ScreenToMapVector(nextExplosionPos);
             base.ExecuteOnBuidlingsInRange(fullMapCache, explosionMapPos, explosionRange, (Building building) =>
             {
@@ -127,7 +127,7 @@ public class ThunderGroundBehaviour : SpecialAttackBehaviour
         zone.gameObject.SetActive(true);
         zone.Hide(true);
         lightningsContainer.SetActive(false);
-        SoundManager.Instance.PlaySound((int)SoundManager.Sound.SOUND_THUNDERGROUND);
+        SoundManager.Instance.PlaySound(SoundManager.SOUND_SPECIAL_ATTACK_THOR_2);
         yield return new WaitForSeconds(0.66f);
         lightningsContainer.SetActive(true);
         zone.Hide(false);

@@ -86,7 +86,7 @@ public class TicketsVariant : WarPageVariant
         m_guildPointsPerAttack.gameObject.SetActive(value: true);
         m_guildPointsPerAttack.Text = "?";
         m_townhallBonusPoints.SetText("{guild_ticket_thbonus}", "$val", GuildWar.GetBonusTHPoints(GameManager.GetPlayerData().GetTownhallLevel()).ToString());
-        if (!GameManager.Instance.PlayerData.AbGroup.IsEnabled(Feature.RunOldWars))
+        if (!Feature.RunOldWars.IsEnabled(GameManager.Instance.PlayerData.AbGroup))
         {
             m_participationButton.gameObject.SetActive(value: true);
             m_detailsButton.transform.localPosition = new Vector3(-230f, m_detailsButton.transform.localPosition.y, m_detailsButton.transform.localPosition.z);

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System;
 using SOLNOZO.Model;
 using SOLNOZO.Pathfinder;
-using TD.AbilitySystem;
 using DalviVan.SecureTypes;
 
 public class TroopAttackBehaviour : TroopBehaviour

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SOLNOZO.Model;
 using SOLNOZO.Pathfinder;
-using TD.Utils;
 using System;
 using System.Linq;
 
@@ -519,26 +518,26 @@ public class TroopBehaviour : MonoBehaviour
 
 	protected void PlayDeathSound(bool isHero)
 	{
-		if (isHero) SoundManager.Instance.PlaySound((int)AllSounds.Hero_Death);
-		else if (troop.type == TroopType.DRAGON) SoundManager.Instance.PlaySound((int)AllSounds.Dragon_Death);
+		if (isHero) SoundManager.Instance.PlaySound(SoundManager.SOUND_HERO_DEATH);
+		else if (troop.type == TroopType.DRAGON) SoundManager.Instance.PlaySound(SoundList.Dragon_Death);
 		else SoundManager.Instance.PlayRandomSound(deathSounds, false);
 	}
 
 	private readonly static int[] deathSounds =
 	{
-		(int)AllSounds.Soldier_Death_1, 
-		(int)AllSounds.Soldier_Death_2, 
-		(int)AllSounds.Soldier_Death_3, 
-		(int)AllSounds.Soldier_Death_4, 
-		(int)AllSounds.Soldier_Death_5, 
-		(int)AllSounds.Soldier_Death_6, 
-		(int)AllSounds.Soldier_Death_7, 
-		(int)AllSounds.Soldier_Death_8, 
-		(int)AllSounds.Soldier_Death_9, 
-		(int)AllSounds.Soldier_Death_10,
-		(int)AllSounds.Soldier_Death_11,
-		(int)AllSounds.Soldier_Death_12,
-		(int)AllSounds.Soldier_Death_13
+		SoundList.Soldier_Death_1, 
+		SoundList.Soldier_Death_2, 
+		SoundList.Soldier_Death_3, 
+		SoundList.Soldier_Death_4, 
+		SoundList.Soldier_Death_5, 
+		SoundList.Soldier_Death_6, 
+		SoundList.Soldier_Death_7, 
+		SoundList.Soldier_Death_8, 
+		SoundList.Soldier_Death_9, 
+		SoundList.Soldier_Death_10,
+		SoundList.Soldier_Death_11,
+		SoundList.Soldier_Death_12,
+		SoundList.Soldier_Death_13
 	};
 
 	public bool CanWallBreakerReachTarget(PathfindGrid pfGrid, Point position, Building[,] map)

@@ -486,7 +486,7 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 		}
 		else
 		{
-			SoundManager.Instance.PlaySound(SoundManager.eSoundID.RESOURCE_DROP);
+			SoundManager.Instance.PlaySound(SoundManager.SOUND_BUILDER_BUILD);
 			
 			if(buildingGameObject.GetBuildingData().IsTownhall())
 			{
@@ -502,7 +502,7 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 	{
 		Close();
 		
-		SoundManager.Instance.PlaySound(SoundManager.eSoundID.NOTIFICATION);
+		SoundManager.Instance.PlaySound(SoundManager.SOUND_BUILDER_BUSY);
 		BuildingStats nextLevel = WorldStats.GetInstance().GetBuildingStats(buildingGameObject.GetBuildingData().GetType(), buildingGameObject.GetBuildingData().GetLevel()+1);
 
 		ShopStats.Currency type = ShopStats.Currency.Gold;

@@ -19,6 +19,8 @@ namespace UnityEngine
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public int cullingMask { get; set; } = -1;
+		/// <summary>Where on the screen the camera draws, in viewport coordinates (0 to 1).</summary>
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }

@@ -166,6 +166,8 @@ namespace SOLNOZO
 
             UnityEngine.Vector3 GetScreenPosition();
 
+            Point GetMapPosition();
+
             bool IsFlying();
 
             bool IsAlive();

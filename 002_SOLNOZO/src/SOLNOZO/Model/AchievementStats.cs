@@ -104,6 +104,13 @@ namespace SOLNOZO.Model
 
         public const int FIRST_NEW_ACHIEVEMENT = 51;
 
+        // condition types: progress adds up, or keeps the highest value reached
+        public const int TYPE_ADDITIVE = 0;
+        public const int TYPE_HIGHEST = 1;
+
+        // an unlocked achievement's flag once the player has seen it
+        public const int ACHIEVEMENT_SEEN = 0;
+
          public enum AchievementType
          {
              None = 0,

@@ -1142,8 +1142,8 @@ namespace SOLNOZO.Model
 				if (!isMission && this.Attacker.gid != 0 && this.Attacker.guildRole != -1)
 				{
 					List<HonorStats> honors = WorldStats.GetInstance().GetHonorStats();
-					guildBonusGold += honors[this.Attacker.GetHonorLevel() - 1].GetBonus(HonorStats.HonorEffects.LootGold);
-					guildBonusBeer += honors[this.Attacker.GetHonorLevel() - 1].GetBonus(HonorStats.HonorEffects.LootBeer);
+					guildBonusGold += honors[this.Attacker.GetHonorLevel() - 1].GetBonus(HonorStats.GOLD_BONUS);
+					guildBonusBeer += honors[this.Attacker.GetHonorLevel() - 1].GetBonus(HonorStats.BEER_BONUS);
 				}
 
 				this.TotalLootedGold = Mathf.RoundToInt(goldLooted.Get() * (guildBonusGold + goldEventBonus + artifactBonusGold));
@@ -2139,7 +2139,7 @@ namespace SOLNOZO.Model
 
 			foreach(Move move in this.attackerMoves)
 			{
-				if(move.moveType == Move.MOVE_TYPE.RELEASE)
+				if(move.moveType == Move.MoveType.SpawnTroop)
 				{
 					TroopStats ts = WorldStats.GetInstance().GetTroopStats(move.troopType);
 					if (ts.IsTrainable())

@@ -310,6 +310,7 @@ namespace SOLNOZO.Model
 			public int      requestedTroopsNumber;
 			public DateTime updateTimestamp;
 			public List<int> donaters = new List<int>();
+			public bool     warBanned;
 		}
 	}
 }

@@ -339,9 +339,22 @@ namespace SOLNOZO.Model
 
         public List<HeroBonus> BonusHeroGifts = new List<HeroBonus>();
 
+        /// <summary>
+        /// Which popup helps the player has seen, by PopupHelpStats.SerializeID.
+        /// </summary>
+        public bool[] PopupHelpSeen = new bool[64];
+
         public bool IsAtWar(long timeInMiliseconds)
         {
             return (wid > 0 && warTimestamp.Ticks / 10000 - timeInMiliseconds > 0);
+        }
+
+        /// <summary>
+        /// True once the server has sent the player's war data (compasses, war score).
+        /// </summary>
+        public bool IsActiveInWar()
+        {
+            return War != null;
         }
 
         public int SecondsLeftInWar(long timeInMiliseconds)

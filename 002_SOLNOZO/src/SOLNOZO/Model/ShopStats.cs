@@ -28,6 +28,16 @@ namespace SOLNOZO.Model
             Nectar = 5
         }
 
+        /// <summary>
+        /// Building types whose capacity bars the upgrade popup scales on their own.
+        /// </summary>
+        public static class StorageBuildingID
+        {
+            public const int MINE = BuildingStats.TYPE_GOLD_CONTAINER;
+            public const int STORAGE_BUILDING = BuildingStats.TYPE_NECTAR_FACTORY;
+            public const int NECTAR_DEPOSIT = BuildingStats.TYPE_NECTAR_CONTAINER;
+        }
+
         public enum ItemType
         {
             Building = 0,

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using UnityEngine;
 
 namespace SOLNOZO.Model
@@ -12,11 +14,27 @@ namespace SOLNOZO.Model
         public int GuildQuestAttackRefillPrice { private set; get; }
         public int WarLength { private set; get; }
         public int WarCooldownLength { private set; get; }
+        /// <summary>
+        /// Gems a guild wins for its place in a guild quest's ranking: one value for each top
+        /// place, then one for every place after them.
+        /// </summary>
+        public int[] GuildQuestRewards { private set; get; }
 
         public static UncategorizedStats LoadFromResource(string path)
         {
             TextAsset text = Resources.Load(path) as TextAsset;
             return Load(text.text);
+        }
+
+        /// <summary>
+        /// The reward of a place (0 is the first) in a ranking whose first topPlaces places have a
+        /// reward each; 0 when the table has none.
+        /// </summary>
+        public int GetGuildQuestRewardForPlace(int place, int topPlaces)
+        {
+            if (GuildQuestRewards == null || GuildQuestRewards.Length == 0)
+                return 0;
+            return GuildQuestRewards[Math.Min(Math.Min(place, topPlaces), GuildQuestRewards.Length - 1)];
         }
 
         public bool IsWarSeasonLockActive()
@@ -75,6 +93,9 @@ namespace SOLNOZO.Model
 
                     if (type == "WarCooldownLength" && length >= 2)
                         stats.WarCooldownLength = int.Parse(fields[index++]);
+
+                    if (type == "GuildQuestRewards" && length >= 2)
+                        stats.GuildQuestRewards = Array.ConvertAll(fields, f => f.Trim()).Skip(1).Where(f => f.Length > 0).Select(int.Parse).ToArray();
                 }
             }
 

@@ -372,6 +372,23 @@ public class WorldStats
 
     public HelpTextsData GetHelpTextsData() { return helpTextsData; }
 
+    private Dictionary<string, PopupHelpStats> popupHelpStats;
+
+    /// <summary>
+    /// The help steps shown over a popup, by the popup's name (null when it has none), read from
+    /// the built-in PopupHelpStats table on first use.
+    /// </summary>
+    public PopupHelpStats GetPopupHelpStats(string popupName)
+    {
+        if (popupHelpStats == null)
+        {
+            popupHelpStats = PopupHelpStats.LoadFromResource("Stats/PopupHelpStats", "Stats/PopupHelp/");
+        }
+        PopupHelpStats stats;
+        popupHelpStats.TryGetValue(popupName, out stats);
+        return stats;
+    }
+
     public List<ArtifactStats> GetArtifactStats(Artifact.Type type, Artifact.Rarity rarity, int version)
     {
         return GetVersionedStats<List<ArtifactStats>>(artifactStats[(int)type, (int)rarity], version);
