@@ -638,7 +638,7 @@ public partial class EditUIManager : MonoBehaviour
     {
         for (int i = 0; i < SideOfferButtonList.Length; i++)
         {
-            if (SideOfferButtonList[i].go.activeSelf)
+            if (SideOfferButtonList[i].go != null && SideOfferButtonList[i].go.activeSelf)
                 return true;
         }
         return false;

@@ -173,7 +173,7 @@ public partial class EditUIManager : MonoBehaviour
         CrownsLabel = personalPart.Find("CrownsProgressBar").transform.Find("PlayerCrownsLabel").GetComponent<SpriteText>();
 
         Transform offerButtons = personalPart.Find("OfferButtons");
-        SideOfferButtonList = new SideOfferButtonObject[8];
+        SideOfferButtonList = new SideOfferButtonObject[9];
         SideOfferButtonList[(int)SideOfferButton.OfferHouse] = new SideOfferButtonObject() { go = offerButtons.Find("SpecialOfferButton").gameObject, sideButton = SideOfferButton.OfferHouse };
         SideOfferButtonList[(int)SideOfferButton.OfferSale] = new SideOfferButtonObject() { go = offerButtons.Find("SpecialOfferButtonSale").gameObject, sideButton = SideOfferButton.OfferSale };
         SideOfferButtonList[(int)SideOfferButton.OfferLoki] = new SideOfferButtonObject() { go = offerButtons.Find("SpecialOfferButtonLoki").gameObject, sideButton = SideOfferButton.OfferLoki };

@@ -2241,6 +2241,7 @@ public class GameManager : MonoBehaviour {
         m_jobsManager = new JobsManager();
         m_jobsManager.Start(1);
         
+        CreateConsole();
         InitLogging();
     }
 
@@ -2354,6 +2355,7 @@ public class GameManager : MonoBehaviour {
         consoleGameObject = new GameObject();
         consoleGameObject.AddComponent<EngineConsole>();
         DontDestroyOnLoad(consoleGameObject);
+        ConsoleCommands.Register();
     }
 
 	void InitLogging()

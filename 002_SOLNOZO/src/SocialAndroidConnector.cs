@@ -51,6 +51,8 @@ public class SocialAndroidConnector : MonoBehaviour {
 			}
 		} catch (Exception e) {
 			Debug.LogError("SOCIALTAG Android ConnectGoogle: "+e.Message);
+			// No plugin to answer: the connection failed.
+			GetInstance().TryConnectResponse("0");
 		}
 	}
 	

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: the bridge to Android's Java classes (no Java here: calls do nothing).
+// Stand-in for the Unity engine: the bridge to Android's Java classes. There is no Java here: a Java
+// class is never found (AndroidJavaException, as Unity throws for a missing class); objects made
+// otherwise take calls that do nothing.
 using System;
 
 namespace UnityEngine
@@ -20,6 +22,11 @@ namespace UnityEngine
 
 	public class AndroidJavaClass : AndroidJavaObject
 	{
-		public AndroidJavaClass(string className) : base(className) { }
+		public AndroidJavaClass(string className) : base(className) { throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className); }
+	}
+
+	public class AndroidJavaException : Exception
+	{
+		public AndroidJavaException(string message) : base(message) { }
 	}
 }

@@ -119,8 +119,11 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text) { TakeFocus(); return false; }
 		public static bool Button(Rect position, string text, GUIStyle style) { TakeFocus(); return false; }
 		public static bool Button(Rect position, Texture image, GUIStyle style) { TakeFocus(); return false; }
-		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
+		/// <summary>Called with the text of each label drawn; the player may show it (the console's log).</summary>
+		public static Action<string> LabelDrawn;
+
+		public static void Label(Rect position, string text) { LabelDrawn?.Invoke(text); }
+		public static void Label(Rect position, string text, GUIStyle style) { LabelDrawn?.Invoke(text); }
 		public static void DrawTexture(Rect position, Texture image) { }
 
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)

@@ -176,17 +176,21 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		/// <summary>Finds an active game object by name, or by a path of names from a root.</summary>
+		/// <summary>
+		/// Finds an active game object by name, or by a path of names: from a root if the path starts
+		/// with '/', else from any object of the first name.
+		/// </summary>
 		public static GameObject Find(string name)
 		{
 			if (name.Contains("/"))
 			{
+				bool rooted = name.StartsWith("/");
 				string path = name.TrimStart('/');
 				int slash = path.IndexOf('/');
 				string rootName = slash < 0 ? path : path.Substring(0, slash);
 				foreach (GameObject root in EngineLoop.AllGameObjects())
 				{
-					if (root.transform.parent != null || root.name != rootName || !root.activeInHierarchy)
+					if ((rooted && root.transform.parent != null) || root.name != rootName || !root.activeInHierarchy)
 						continue;
 					Transform t = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
 					if (t != null && t.gameObject.activeInHierarchy)

@@ -39,9 +39,26 @@ namespace UnityEngine
 			set { s_root = value; }
 		}
 
-		/// <summary>Loads the asset at a path without extension, as a TextAsset; null if there is none.</summary>
+		static readonly System.Collections.Generic.Dictionary<string, GameObject> s_blankPrefabs = new System.Collections.Generic.Dictionary<string, GameObject>();
+
+		/// <summary>
+		/// Loads the asset at a path without extension, as a TextAsset; null if there is none. The
+		/// prefabs (paths under Prefab/) are not in the repo: such a path gives a blank prefab, an
+		/// inactive object kept across scenes, as missing art is a blank placeholder.
+		/// </summary>
 		public static Object Load(string path)
 		{
+			if (path.StartsWith("Prefab/"))
+			{
+				if (!s_blankPrefabs.TryGetValue(path, out GameObject prefab) || prefab == null)
+				{
+					prefab = new GameObject(Path.GetFileName(path));
+					prefab.SetActive(false);
+					Object.DontDestroyOnLoad(prefab);
+					s_blankPrefabs[path] = prefab;
+				}
+				return prefab;
+			}
 			if (Root == null)
 				return null;
 			string file = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));

@@ -10,10 +10,15 @@ namespace Game.Tests
 	public class EngineConsoleTests : IDisposable
 	{
 		readonly List<string[]> m_calls = new List<string[]>();
+		readonly GameObject m_console = new GameObject("Console");
 
 		public EngineConsoleTests()
 		{
-			new GameObject("Console").AddComponent<EngineConsole>();
+			// one console at a time: the game's own (GameManager.CreateConsole) would toggle it too
+			foreach (EngineConsole other in UnityEngine.Object.FindObjectsOfType<EngineConsole>())
+				UnityEngine.Object.DestroyImmediate(other.gameObject);
+			typeof(EngineConsole).GetField("m_show", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			m_console.AddComponent<EngineConsole>();
 			EngineLoop.Step();
 			EngineConsole.RegisterCommand("echo", args => m_calls.Add(args), "Echoes its arguments");
 			Input.PressKey(KeyCode.F12);
@@ -25,7 +30,7 @@ namespace Game.Tests
 			Input.PressKey(KeyCode.Escape);
 			EngineLoop.Step();
 			EngineConsole.UnregisterCommand("echo");
-			EngineLoop.Reset();
+			UnityEngine.Object.DestroyImmediate(m_console);
 		}
 
 		static void Enter(string line)

@@ -22,6 +22,9 @@ public class UIPanelBase : MonoBehaviour, IUIObject
 
 	public object data;
 
+	/// <summary>Whether a dismissed panel's object is deactivated (set per panel in the scene).</summary>
+	public bool deactivateAllOnDismiss = true;
+
 	EZTransition[] m_transitions;
 	EZTransition m_running;
 	int m_started;
@@ -76,7 +79,8 @@ public class UIPanelBase : MonoBehaviour, IUIObject
 	public virtual void StartTransition(UIPanelManager.SHOW_MODE mode)
 	{
 		bool bringIn = mode == UIPanelManager.SHOW_MODE.BringInForward || mode == UIPanelManager.SHOW_MODE.BringInBack;
-		gameObject.SetActive(bringIn);
+		if (bringIn || deactivateAllOnDismiss)
+			gameObject.SetActive(bringIn);
 		EZTransition t = GetTransition(mode);
 		m_running = t;
 		int started = ++m_started;

@@ -2149,6 +2149,9 @@ public class WorldStats
         if (bundleInfo == null || !bundleInfo.ContainsKey(name)) {
             InitBundleInfo();
         }
+        if (!bundleInfo.ContainsKey(name)) {
+            return string.Empty; // an asset in no bundle (id -1): DownloadAssetPrefab gives it up
+        }
         return bundleInfo[name].Url;
     }
 

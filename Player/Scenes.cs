@@ -1,0 +1,284 @@
+// The scenes of the build, by index: 0 Loading, 1 Edit (the village), 2 Fight, 3 Pause. The scene
+// files are not in the repo, so each scene is built here as the set of objects that the game's code
+// finds by name or by type, with the game's components its Awake and Start need; their art and
+// prefab content stay the engine's blank placeholders. Objects are made in an order where those
+// that others refer to come first.
+using System;
+using UnityEngine;
+
+namespace GamePlayer
+{
+	public static class Scenes
+	{
+		static readonly string[] Names = { "Loading", "Edit", "Fight", "Pause" };
+
+		/// <summary>Registers the scene names and the loader with the frame loop.</summary>
+		public static void Register()
+		{
+			EngineLoop.SceneNames.Clear();
+			EngineLoop.SceneNames.AddRange(Names);
+			EngineLoop.SceneLoader = Load;
+		}
+
+		static void Load(int index, string name)
+		{
+			switch (index)
+			{
+				case GameManager.LOADING_SCENE:
+					Loading();
+					break;
+				case GameManager.EDIT_SCENE:
+					Edit();
+					GameStart.VillageToReport = true;
+					break;
+				case GameManager.FIGHT_SCENE:
+					Fight();
+					break;
+				case GameManager.PAUSE_SCENE:
+					Make("PauseScene", typeof(PauseScene));
+					break;
+			}
+			Debug.Log("Scene " + index + " (" + name + ") loaded");
+		}
+
+		/// <summary>
+		/// Makes the object at the path ("Parent/Child"), making the parents that are missing, and
+		/// adds the components to it. As in a scene file, their content is complete before their
+		/// Awake runs: the object is made inactive and activated once Complete has filled it.
+		/// </summary>
+		static GameObject Make(string path, params Type[] components)
+		{
+			Transform parent = null;
+			string[] names = path.Split('/');
+			for (int i = 0; i < names.Length - 1; i++)
+			{
+				Transform found = parent != null ? parent.Find(names[i]) : Root(names[i]);
+				if (found == null)
+				{
+					found = new GameObject(names[i]).transform;
+					found.parent = parent;
+				}
+				parent = found;
+			}
+			var go = new GameObject(names[names.Length - 1]);
+			go.transform.parent = parent;
+			go.SetActive(false);
+			foreach (Type t in components)
+				go.AddComponent(t);
+			Complete(go);
+			go.SetActive(true);
+			return go;
+		}
+
+		/// <summary>
+		/// Gives the object's components the scene content their Awake and Start use, before they
+		/// run, as the scene file does: a popup is an EZ GUI panel that stays active when dismissed,
+		/// so that the code can still find it by name, and its close button is a button; the buttons
+		/// of the sign-in choice call their methods (LocalButton plays as a guest on a device
+		/// account); the map managers have their per-building-type names and the children that the
+		/// code looks up by name under its objects are made blank.
+		/// </summary>
+		static void Complete(GameObject go)
+		{
+			if (go.GetComponent<GenericPopupBehaviour>() != null && go.GetComponent<UIPanel>() == null)
+				go.AddComponent<UIPanel>().deactivateAllOnDismiss = false;
+			foreach (GenericPopupBehaviour popup in go.GetComponents<GenericPopupBehaviour>())
+			{
+				popup.desactivateOnClose = false;
+				if (popup.CloseButton != null && popup.CloseButton.GetComponent<UIButton>() == null)
+					popup.CloseButton.AddComponent<UIButton>();
+			}
+			AuthenticationChoicePopupBehaviour choice = go.GetComponent<AuthenticationChoicePopupBehaviour>();
+			if (choice != null)
+			{
+				choice.LocalButton.methodToInvoke = "LoginByDeviceID";
+				choice.FacebookButton.methodToInvoke = "LoginByFacebook";
+				choice.SupportButton.methodToInvoke = "OpenSupportWeb";
+			}
+			SettingsPanel settings = go.GetComponent<SettingsPanel>();
+			if (settings != null)
+			{
+				Child(settings.Settings, "", typeof(GenericPopupBehaviour));
+				Child(settings.MobilePanel, "Chat Language Set", typeof(UIButton));
+			}
+			ChatPanel chat = go.GetComponent<ChatPanel>();
+			if (chat != null)
+			{
+				Child(chat.LanguageButton.gameObject, "Label", typeof(SpriteText));
+				Child(chat.OutputPrefab, "", typeof(UIListItemContainer));
+				foreach (string name in new[] { "WorldOutput", "GuildOutput", "RecruitOutput" })
+					Child(chat.OutputPrefab, name, typeof(SpriteText));
+			}
+			EditUIManager ui = go.GetComponent<EditUIManager>();
+			if (ui != null)
+			{
+				Child(ui.AchievementButton.gameObject, "AchievementStamp/AchievementStampLabel", typeof(SpriteText));
+				Child(ui.ButtonHolderPrefab, "", typeof(UIPanel));
+				ui.TopUIPanel = GameObject.Find("Top UI Panel");
+				ui.BottomUIPanel = GameObject.Find("Bottom UI Panel");
+				ui.SettingsPanel = GameObject.Find("SettingsPanel");
+				foreach (GameObject panel in new[] { ui.TopUIPanel, ui.BottomUIPanel, ui.SettingsPanel, ui.BottomCenterUIPanel })
+					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				Hud(ui.TopUIPanel, ui.BottomUIPanel);
+				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
+			}
+			AttackPanelPopupBehaviour attackPanel = go.GetComponent<AttackPanelPopupBehaviour>();
+			if (attackPanel != null)
+			{
+				attackPanel.blackStripes = new GameObject[4];
+				for (int i = 0; i < 4; i++)
+					attackPanel.blackStripes[i] = Child(go, "BlackStripe" + i);
+			}
+			MapManager map = go.GetComponent<MapManager>();
+			if (map != null)
+			{
+				go.AddComponent<BoxCollider>();
+				map.BuildingsSpritesPrefabNames = BuildingPrefabNames();
+				map.sheepGroups = new System.Collections.Generic.List<int>();
+			}
+			AttackMapManager attackMap = go.GetComponent<AttackMapManager>();
+			if (attackMap != null)
+				attackMap.BuildingsAttackBehaviourNames = new string[map.BuildingsSpritesPrefabNames.Length];
+		}
+
+		/// <summary>
+		/// The name of each building type's art (its prefab in the asset bundles), by type: the
+		/// type's name. No bundle holds them, so each is drawn by the blank placeholder.
+		/// </summary>
+		static string[] BuildingPrefabNames()
+		{
+			var names = new string[(int)SOLNOZO.Model.Building.BUILDING_TYPE.MAX_TYPE_OF_BUILDING + 1];
+			for (int i = 0; i < names.Length; i++)
+				names[i] = Enum.IsDefined(typeof(SOLNOZO.Model.Building.BUILDING_TYPE), i) ? ((SOLNOZO.Model.Building.BUILDING_TYPE)i).ToString() : "Building" + i;
+			return names;
+		}
+
+		/// <summary>The village's top and bottom bars: the bars, labels and buttons EditUIManager.Start looks up.</summary>
+		static void Hud(GameObject top, GameObject bottom)
+		{
+			GameObject resources = top.GetComponent<TopUIPanelBehaviour>().ResourcePanel;
+			foreach (string kind in new[] { "Beer", "Gold", "Nectar", "Gems" })
+			{
+				Child(resources, kind + "ProgressBar", typeof(UIProgressBar));
+				Child(resources, kind + "ProgressBar/AddCurrencyButton", typeof(UIButton));
+				if (kind != "Gems")
+					Child(resources, kind + "ProgressBar/Player" + kind + "MaxLabel", typeof(SpriteText));
+			}
+			Child(resources, "CenteredResourcesPanel/AtWarBackground/PlaceholderSprite", typeof(PackedSprite));
+			Child(resources, "CenteredResourcesPanel/AtWarBackground/Details", typeof(UIButton));
+			Child(resources, "CenteredResourcesPanel/ProtectionBar/PlayerProtectionLabel", typeof(SpriteText));
+			Child(resources, "CenteredResourcesPanel/ProtectionBar/AddCurrencyButton", typeof(UIButton));
+			Child(resources, "CenteredResourcesPanel/WorkerBar/WorkerNumberLabel", typeof(SpriteText));
+			Child(resources, "CenteredResourcesPanel/WorkerBar/AddCurrencyButton", typeof(UIButton));
+			Child(top, "BackgroundPersonal/ExpierienceProgressBar", typeof(UIProgressBar));
+			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLabel", typeof(SpriteText));
+			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLevelLabel", typeof(SpriteText));
+			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
+			foreach (string name in new[] { "SpecialOfferButton", "SpecialOfferButtonSale", "SpecialOfferButtonLoki", "BeerOfferButtonSale", "GoldOfferButtonSale", "NectarOfferButtonSale", "MasterCraftingOfferButtonSale", "MasterArtifactCraftingOfferButtonSale" })
+				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController));
+			foreach (string name in new[] { "SpecialEventButtonDiscount", "QuestButton", "BattleEventButton", "ActivitiesButton" })
+				Child(top, "BackgroundPersonal/ActivitiesButtons/" + name, typeof(UIButton), typeof(SideButtonController));
+			foreach (string name in new[] { "OrganizeButton", "BuildButton", "EventsButton", "BonusButton" })
+				Child(bottom, "ButtonsLeftPanel/" + name, typeof(UIButton));
+			Child(bottom, "ButtonsLeftPanel/BonusButton/Bar/time_text", typeof(SpriteText));
+			Child(bottom, "ButtonsLeftPanel/BonusButton/Icon", typeof(UIPanel));
+			Child(bottom, "ButtonsLeftPanel/BonusButton/SkillShining", typeof(UIPanel));
+			Child(bottom, "ButtonsLeftPanel/EventsButton/Stamp");
+			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
+			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
+				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
+		}
+
+		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>
+		static GameObject Child(GameObject root, string path, params Type[] components)
+		{
+			Transform t = root.transform;
+			foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				Transform found = t.Find(name);
+				if (found == null)
+				{
+					found = new GameObject(name).transform;
+					found.parent = t;
+				}
+				t = found;
+			}
+			bool active = t.gameObject.activeSelf;
+			t.gameObject.SetActive(false);
+			foreach (Type c in components)
+				if (t.gameObject.GetComponent(c) == null)
+					t.gameObject.AddComponent(c);
+			Complete(t.gameObject);
+			t.gameObject.SetActive(active);
+			return t.gameObject;
+		}
+
+		static Transform Root(string name)
+		{
+			GameObject go = GameObject.Find(name);
+			return go != null && go.transform.parent == null ? go.transform : null;
+		}
+
+		/// <summary>The cameras Device looks up by name, and the main one.</summary>
+		static void Cameras()
+		{
+			Make("CameraMain", typeof(Camera));
+			Make("CameraGUI", typeof(Camera));
+			Make("CameraList", typeof(Camera));
+			Make("CameraList2", typeof(Camera));
+			Make("ChatCameraInput", typeof(Camera));
+			Make("ChatCameraOutput", typeof(Camera));
+			Make("Camera Tutorial", typeof(Camera));
+		}
+
+		/// <summary>What every scene's interface holds: the EZ GUI manager, notifications, the dimmer and the message popup.</summary>
+		static void Interface()
+		{
+			Cameras();
+			Make("UIManager", typeof(UIManager));
+			Make("Notification", typeof(NotificationPanel));
+			Make("BlackBackground", typeof(FadingSprite));
+			Make("Message Panel", typeof(MessagePopupBehaviour));
+		}
+
+		static void Loading()
+		{
+			Cameras();
+			Make("Message Panel", typeof(MessagePopupBehaviour));
+			Make("Social Platform Panel Loading", typeof(SocialPlatformPopupBehaviour));
+			Make("Authentication Choice Panel", typeof(AuthenticationChoicePopupBehaviour));
+			Make("MergeAccountsChoicePanel", typeof(MergeAccountsChoicePanelBehaviour));
+			Make("PreviousErrorLabel", typeof(SpriteText));
+			Make("VersionLabel", typeof(SpriteText));
+			Make("LoadingLabel", typeof(SpriteText), typeof(LoadingBehaviour));
+		}
+
+		static void Edit()
+		{
+			Interface();
+			Make("SettingsPanel Container/SettingsPanel", typeof(SettingsPanel));
+			Make("ChatPanel Container/ChatPanel", typeof(ChatPanel));
+			Make("Top UI Panel Container/Top UI Panel", typeof(TopUIPanelBehaviour));
+			Make("Bottom UI Panel Container/Bottom UI Panel");
+			Make("Attack Panel Container/Attack Panel", typeof(AttackPanelPopupBehaviour));
+			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
+			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
+			Make("EditMapManager", typeof(EditMapManager));
+		}
+
+		static void Fight()
+		{
+			Interface();
+			Make("SettingsPanel Container/SettingsPanel", typeof(SettingsPanel));
+			Make("Top Panel/Top Left Container");
+			Make("Top Panel/Top Right Container");
+			Make("Hero Panel Container");
+			Make("Bottom Right Container/ActionsButtonsPanel");
+			Make("Countdown");
+			Make("WhiteSplash");
+			Make("Sequence Title");
+			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
+			Make("AttackMapManager", typeof(AttackMapManager));
+		}
+	}
+}

@@ -1,0 +1,190 @@
+// Stand-in for the game's server: spending and earning gems (buy, acc, agt, cim, sim, uim, bhe, btr,
+// tup, rgq, bcp, irt, cir, ret, arm, ala), purchase checks (iapac, iapc, iapkc: always unpaid), logs
+// (nlm, clm, cblm), events and offers (sed, sld, spo, cso), promo codes (rcm) and the defence score
+// table (gdss). Prices are taken from the requests and checked against the server's gem count.
+// Events, sales and promo codes are plain files under <data> an operator may fill: events.txt and
+// sale.txt (the texts EventData.SpecialEventDataFromString and SaleData read, empty = none) and
+// promocodes.txt (a line "code giftType" each; a code works once per player).
+using System;
+using System.IO;
+using System.Linq;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		private void RegisterShop()
+		{
+			On("buy acc bhe btr rgq bcp irt", Buy);
+			On("agt", AccelerateGemTree);
+			On("cim", Craft);
+			On("sim uim tup ret ala", KeepVillage);
+			On("cir", CancelInstantRecruitment);
+			On("arm", AchievementReward);
+			On("iapac iapc iapkc", Purchase);
+			On("nlm clm cblm", KeepLog);
+			On("sed sld spo cso", Offers);
+			On("rcm", RedeemCode);
+			On("gdss", DefenceScoreTable);
+		}
+
+		private string Buy(Call call)
+		{
+			Spend(call.Account, call.Int("price"));
+			if (call.Method == "buy" && call.Param("builderToken") != null)
+			{
+				call.Account.Set("builderToken", call.Int("builderToken"));
+				Store.Save("accounts", call.Account);
+			}
+			if (call.Method == "irt")
+			{
+				call.Account.Set("instantRecruitment", call.Int("price"));
+				Store.Save("accounts", call.Account);
+			}
+			SaveVillage(call);
+			return "1";
+		}
+
+		/// <summary>
+		/// Pays for the gem tree's time and gives its gems at once: a number between the two sent.
+		/// </summary>
+		private string AccelerateGemTree(Call call)
+		{
+			Spend(call.Account, call.Int("price"));
+			int min = Math.Max(0, call.Int("collectedGemsMin"));
+			int gems = random.Next(min, Math.Max(min, call.Int("collectedGemsMax")) + 1);
+			Earn(call.Account, gems);
+			SaveVillage(call);
+			return "1" + gems;
+		}
+
+		/// <summary>
+		/// Crafting: pays the gem price and answers a random hash, which the game turns into the
+		/// item or artifact (Item.generateFromHash / Artifact.GenerateFromHash).
+		/// </summary>
+		private string Craft(Call call)
+		{
+			Spend(call.Account, call.Int("gprice"));
+			SaveVillage(call);
+			byte[] hash = new byte[16];
+			random.NextBytes(hash);
+			return "1" + Convert.ToHexString(hash);
+		}
+
+		private string KeepVillage(Call call)
+		{
+			SaveVillage(call);
+			return "1";
+		}
+
+		/// <summary>
+		/// Gives back the gems of the instant recruitment paid last, once.
+		/// </summary>
+		private string CancelInstantRecruitment(Call call)
+		{
+			int paid = call.Account.GetInt("instantRecruitment");
+			if (paid <= 0)
+			{
+				throw new ErrorReply(Message, "Nothing to cancel");
+			}
+			call.Account.Set("instantRecruitment", 0);
+			Earn(call.Account, Math.Min(paid, call.Int("price")));
+			return "1";
+		}
+
+		/// <summary>
+		/// The gems of an achievement level, once per achievement and level.
+		/// </summary>
+		private string AchievementReward(Call call)
+		{
+			string key = "achievement." + call.Int("achId") + "." + call.Int("achLevel");
+			if (call.Account.GetInt(key) == 1)
+			{
+				throw new ErrorReply(Message, "Reward already taken");
+			}
+			call.Account.Set(key, 1);
+			Earn(call.Account, call.Int("reward"));
+			SaveVillage(call);
+			return "1";
+		}
+
+		/// <summary>
+		/// No purchase is ever verified here: "1#0" (not paid), the attempt kept in the log.
+		/// </summary>
+		private string Purchase(Call call)
+		{
+			Store.AppendLine("purchases", call.Account.Id, DateTime.UtcNow.ToString("o") + " " + call.Method + " price=" + call.Param("price")
+				+ " currency=" + call.Param("currency") + " quantity=" + call.Param("quantity") + " unpaid");
+			return "1#0";
+		}
+
+		private string KeepLog(Call call)
+		{
+			string line = call.Method + " " + string.Join(" ", call.Query.Where(p => p.Key != "sid" && p.Key != "m").Select(p => p.Key + "=" + p.Value));
+			Store.AppendLine("logs", call.Account.Id, DateTime.UtcNow.ToString("o") + " " + line);
+			return "1";
+		}
+
+		private string DataFile(string name)
+		{
+			string file = Path.Combine(Store.Root, name);
+			return File.Exists(file) ? File.ReadAllText(file).Trim() : string.Empty;
+		}
+
+		/// <summary>
+		/// sed and sld: the operator's events.txt and sale.txt; spo: no special offer unless
+		/// offer.txt holds one; cso: the closed offer is remembered.
+		/// </summary>
+		private string Offers(Call call)
+		{
+			switch (call.Method)
+			{
+				case "sed":
+					return "1" + DataFile("events.txt");
+				case "sld":
+					return "1" + DataFile("sale.txt");
+				case "spo":
+					string offer = DataFile("offer.txt");
+					if (offer.Length == 0)
+					{
+						throw new ErrorReply(NoData, "No special offer");
+					}
+					return "1" + offer;
+				default:
+					call.Account.Set("closedOffer." + call.Int("offerId"), 1);
+					Store.Save("accounts", call.Account);
+					return "1";
+			}
+		}
+
+		/// <summary>
+		/// "1code#giftType" for a code of promocodes.txt not yet used by the player, else
+		/// "1code#-1" (wrong code).
+		/// </summary>
+		private string RedeemCode(Call call)
+		{
+			string code = Clean(call.Param("code"));
+			string[] line = DataFile("promocodes.txt").Split('\n').Select(l => l.Trim().Split(' ')).FirstOrDefault(l => l.Length == 2 && l[0] == code);
+			if (code.Length == 0 || line == null || call.Account.GetInt("code." + code) == 1)
+			{
+				return "1" + code + "#-1";
+			}
+			call.Account.Set("code." + code, 1);
+			Store.Save("accounts", call.Account);
+			return "1" + code + "#" + line[1];
+		}
+
+		/// <summary>
+		/// The defence score table (DefScoreMMStats) from Resources/Stats/DefScoreMMStats.txt.
+		/// </summary>
+		private string DefenceScoreTable(Call call)
+		{
+			string file = ResourceFile(Path.Combine("Stats", "DefScoreMMStats.txt"));
+			if (file == null)
+			{
+				throw new ErrorReply(NoData, "No defence score table");
+			}
+			return "1" + File.ReadAllText(file);
+		}
+	}
+}

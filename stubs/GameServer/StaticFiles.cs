@@ -1,0 +1,116 @@
+// Stand-in for the game's server: the files under static/ (the game's CDN part). Built at start in
+// <data>/static: the gateway list pointing at this server, the bundle list of the current bundle
+// version and the two bundles the loader reads (a zip of the text tables in Resources/Stats and one
+// of the maps in Resources/Maps, an entry per file named by the file name without extension), and
+// empty-but-valid small texts (changelog, cross-promotion, shop extra, promo code) unless the
+// folder already holds them.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		private string StaticDir
+		{
+			get { return Path.Combine(Store.Root, "static"); }
+		}
+
+		/// <summary>
+		/// The bundle version the game asks for (Resources/BundleVersion), "1" when there is none.
+		/// </summary>
+		public string BundleVersion
+		{
+			get
+			{
+				string file = ResourceFile("BundleVersion.txt");
+				return file == null ? "1" : File.ReadAllText(file).Replace("\r", string.Empty).Replace("\n", string.Empty).Trim();
+			}
+		}
+
+		public string ResourceFile(string relative)
+		{
+			if (ResourcesDir == null)
+			{
+				return null;
+			}
+			string file = Path.Combine(ResourcesDir, relative);
+			return File.Exists(file) ? file : null;
+		}
+
+		private void BuildStaticFiles()
+		{
+			WriteStatic("loader/gameadress.txt", Encoding.UTF8.GetBytes(Url));
+
+			string version = BundleVersion;
+			StringBuilder list = new StringBuilder();
+			AddBundle(list, version, (int)BundleNames.DataBundle, "Stats");
+			AddBundle(list, version, (int)BundleNames.MapBundle, "Maps");
+			WriteStatic("versions/" + version + "/BundlesInfo_Android_ATC.txt", Encoding.UTF8.GetBytes(list.ToString()));
+
+			foreach (string text in new string[] { "changelog/changelog_android.txt", "crosspromo/crosspromo_android.txt",
+				"shopextra/shopextra_android.txt", "promocode/promocode_android.txt" })
+			{
+				if (!File.Exists(Path.Combine(StaticDir, text)))
+				{
+					WriteStatic(text, new byte[0]);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Zips the .txt files of a Resources folder as a bundle and adds its line "name,url,version"
+		/// to the list; the version is taken from the content, so a changed table is downloaded again.
+		/// </summary>
+		private void AddBundle(StringBuilder list, string version, int name, string folder)
+		{
+			string dir = ResourcesDir == null ? null : Path.Combine(ResourcesDir, folder);
+			MemoryStream zipped = new MemoryStream();
+			using (ZipArchive zip = new ZipArchive(zipped, ZipArchiveMode.Create, true))
+			{
+				if (dir != null && Directory.Exists(dir))
+				{
+					List<string> files = new List<string>(Directory.GetFiles(dir, "*.txt"));
+					files.Sort(StringComparer.Ordinal);
+					foreach (string file in files)
+					{
+						ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileNameWithoutExtension(file));
+						entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
+						using (Stream s = entry.Open())
+						{
+							byte[] data = File.ReadAllBytes(file);
+							s.Write(data, 0, data.Length);
+						}
+					}
+				}
+			}
+			byte[] bytes = zipped.ToArray();
+			string url = version + "/" + name + ".zip";
+			WriteStatic("versions/" + url, bytes);
+			int contentVersion = BitConverter.ToInt32(SHA1.HashData(bytes), 0) & 0x7fffffff;
+			list.Append(name).Append(',').Append(url).Append(',').Append(contentVersion).Append('\n');
+		}
+
+		private void WriteStatic(string relative, byte[] data)
+		{
+			string file = Path.Combine(StaticDir, relative);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllBytes(file, data);
+		}
+
+		private byte[] ReadStatic(string relative)
+		{
+			relative = Uri.UnescapeDataString(relative);
+			if (relative.Contains(".."))
+			{
+				return null;
+			}
+			string file = Path.Combine(StaticDir, relative);
+			return File.Exists(file) ? File.ReadAllBytes(file) : null;
+		}
+	}
+}

@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using SOLNOZO.Model;
+using TD.Session;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The game's own requests, sent through its NetworkManager and HTTPProtocol to the server
+	/// stand-in started in this process on a free loopback port.
+	/// </summary>
+	public class GameServerTests : IDisposable
+	{
+		private readonly string data = Path.Combine(Path.GetTempPath(), "gs-test-" + Guid.NewGuid().ToString("N"));
+		private readonly string resources;
+		private readonly GameServer.Server server;
+		private readonly NetworkManager network;
+
+		public GameServerTests()
+		{
+			resources = Path.Combine(data, "resources");
+			Directory.CreateDirectory(resources);
+			EnsureWorldStats();
+			// The village's leading fields in the game's format (version|id|name|gems|xp|level|crowns|
+			// shield|map version|map width|map height|...), read back by the game's own Player.
+			Player start = Player.FromStringV01("V0.1|0|Newcomer|250|0|1|0|0|V0.21|0|0|0|0|0|0|0|", false);
+			File.WriteAllText(Path.Combine(resources, "NewPlayer.txt"), start.SerializeToStringV01());
+
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = new GameServer.Server(port, Path.Combine(data, "state"), resources);
+			server.Start();
+			GameManager.BaseUrl = server.Url;
+			network = GameManager.Instance.GetNetworkManager();
+		}
+
+		public void Dispose()
+		{
+			// the game's own objects (GameManager and its NetworkManager) stay, as they do in the game
+			server.Dispose();
+			Directory.Delete(data, true);
+		}
+
+		/// <summary>
+		/// The requests read the game's version from WorldStats; while the tables are not in
+		/// Resources, an empty WorldStats with a version stands in.
+		/// </summary>
+		private static void EnsureWorldStats()
+		{
+			FieldInfo instance = typeof(WorldStats).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+			if (instance.GetValue(null) != null || UnityEngine.Resources.Load("Stats/TroopStats") != null)
+			{
+				return;
+			}
+			WorldStats stats = (WorldStats)RuntimeHelpers.GetUninitializedObject(typeof(WorldStats));
+			typeof(WorldStats).GetField("version", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stats, "1.0");
+			instance.SetValue(null, stats);
+		}
+
+		private static void Wait(Func<bool> done)
+		{
+			Assert.True(EngineLoop.Run(done, 20), "no reply in time");
+		}
+
+		private AuthRequest Login(string device)
+		{
+			AuthRequest reply = null;
+			network.LoginUserByDeviceId(device, null, "t", r => reply = r);
+			Wait(() => reply != null);
+			Assert.Equal(Request.ResultType.Success, reply.Result);
+			return reply;
+		}
+
+		[Fact]
+		public void ServerInfoNamesTheServerItselfAndTheLocalChat()
+		{
+			ServerInfoRequest reply = null;
+			network.GetServerInfo(r => reply = r);
+			Wait(() => reply != null);
+			Assert.Equal(Request.ResultType.Success, reply.Result);
+			Assert.Equal(server.Url, reply.GameServerURL);
+			Assert.Equal("127.0.0.1", reply.ChatServerIP);
+			Assert.NotEqual("prod", reply.ServerEnvironment);
+		}
+
+		[Fact]
+		public void DeviceLoginCreatesTheAccountOnceAndANewSessionEachTime()
+		{
+			AuthRequest first = Login("device-a");
+			AuthRequest second = Login("device-a");
+			AuthRequest other = Login("device-b");
+			Assert.Equal(first.Token.UserID, second.Token.UserID);
+			Assert.NotEqual(first.Token.SessionID, second.Token.SessionID);
+			Assert.NotEqual(first.Token.UserID, other.Token.UserID);
+		}
+
+		[Fact]
+		public void SavedVillageComesBackWithTheServersGems()
+		{
+			int id = Login("device-a").Token.UserID;
+			PlayerDataRequest loaded = null;
+			network.GetPlayerData(id, r => loaded = r);
+			Wait(() => loaded != null);
+			Assert.Equal(Request.ResultType.Success, loaded.Result);
+			Assert.Equal(id, loaded.PlayerData.id);
+			Assert.Equal(250, loaded.PlayerData.GetHardCurrency());
+
+			Player village = loaded.PlayerData;
+			village.pseudo = "Builder";
+			village.StoreHardCurrency(99999);
+			PlayerDataRequest saved = null;
+			network.UpdatePlayerData(village, r => saved = r);
+			Wait(() => saved != null);
+			Assert.Equal(Request.ResultType.Success, saved.Result);
+
+			PlayerDataRequest again = null;
+			network.GetPlayerData("Builder", r => again = r);
+			Wait(() => again != null);
+			Assert.Equal(id, again.PlayerData.id);
+			Assert.Equal(250, again.PlayerData.GetHardCurrency());
+		}
+
+		[Fact]
+		public void CreatedGuildHasItsFounderAsMaster()
+		{
+			int id = Login("device-a").Token.UserID;
+			GuildDataRequest created = null;
+			network.CreateGuild("Northmen", 3, 0, false, 0, r => created = r);
+			Wait(() => created != null);
+			Assert.Equal(Request.ResultType.Success, created.Result);
+
+			GuildDataRequest loaded = null;
+			network.GetGuildData(created.GuildId, r => loaded = r);
+			Wait(() => loaded != null);
+			Assert.Equal("Northmen", loaded.GuildData.Name);
+			Assert.Single(loaded.GuildData.Members);
+			Assert.Equal(id, loaded.GuildData.Members[0].id);
+			Assert.Equal(Guild.GUILD_MASTER, loaded.GuildData.Members[0].guildRole);
+		}
+
+		[Fact]
+		public void RandomOpponentIsAnotherStoredPlayer()
+		{
+			int defender = Login("device-b").Token.UserID;
+			Login("device-a");
+			BattleDataRequest battle = null;
+			network.GetRandomBattleData(0, 1, 1, r => battle = r);
+			Wait(() => battle != null);
+			Assert.Equal(Request.ResultType.Success, battle.Result);
+			Assert.Equal(defender, battle.Battle.Defender.id);
+		}
+
+		[Fact]
+		public void RandomOpponentWithNobodyElseIsNoData()
+		{
+			Login("device-a");
+			BattleDataRequest battle = null;
+			network.GetRandomBattleData(0, 1, 1, r => battle = r);
+			Wait(() => battle != null);
+			Assert.Equal(Request.ResultType.Error, battle.Result);
+			Assert.Equal(Request.ERROR_NO_DATA, battle.ErrorCode);
+		}
+
+		[Fact]
+		public void WrongSessionIsSessionExpired()
+		{
+			AuthRequest login = Login("device-a");
+			login.Token.SessionID = "not-the-session";
+			PlayerDataRequest loaded = null;
+			network.GetPlayerData(login.Token.UserID, r => loaded = r);
+			Wait(() => loaded != null);
+			Assert.Equal(Request.ResultType.Error, loaded.Result);
+			Assert.True(loaded.SessionExpired);
+		}
+	}
+}

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using GamePlayer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The start as the README runs it: the program against the game-server stand-in, in this process.</summary>
+	public class PlayerBootTests : IDisposable
+	{
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "player-boot-" + Guid.NewGuid().ToString("N"));
+
+		public PlayerBootTests()
+		{
+			StopGame();
+		}
+
+		/// <summary>
+		/// Ends the game another test of this process may have left, as quitting the program does: the
+		/// game's manager (a lazy singleton) is destroyed the way the game's restart destroys it, the
+		/// objects and the player's scenes go and the first server address is forgotten.
+		/// </summary>
+		static void StopGame()
+		{
+			var instance = (GameManager)typeof(GameManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			if (instance != null)
+				typeof(GameManager).GetMethod("DestroyInstance", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, null);
+			EngineLoop.Reset();
+			EngineLoop.SceneLoader = null;
+			EngineLoop.SceneNames.Clear();
+			GameManager.InitialBaseUrl = null;
+		}
+
+		public void Dispose()
+		{
+			StopGame();
+			try
+			{
+				Directory.Delete(m_dir, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		/// <summary>The ids of the buildings of a village map that the village scene shows.</summary>
+		static List<int> Shown(SOLNOZO.Model.Building[,] map)
+		{
+			var ids = new HashSet<int>();
+			foreach (SOLNOZO.Model.Building b in map)
+				if (b != null && b.IsRenderable() && !b.IsGrave())
+					ids.Add(b.ID);
+			return ids.OrderBy(id => id).ToList();
+		}
+
+		static bool Run(Func<bool> until, double seconds)
+		{
+			return EngineLoop.Run(until, seconds, false);
+		}
+
+		/// <summary>
+		/// First start: the sign-in choice is answered as a guest (a new device account) and the new
+		/// player's data loads. The new player begins with the tutorial battle; the test has the
+		/// server keep the player past it and restarts the game, which logs the account in again and
+		/// builds the village. The console then answers a typed command.
+		/// </summary>
+		[Fact]
+		public void BootEntersTheVillageOfTheStoredPlayerAndTheConsoleAnswers()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				server.Start();
+				Application.persistentDataPath = Path.Combine(m_dir, "player");
+				GameStart.Boot(server.Url);
+
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<AuthenticationChoicePopupBehaviour>()?.isVisible == true, 60), "no sign-in choice");
+				GameStart.Perform("tap LocalButton");
+				Assert.True(Run(() => GameManager.GetPlayerData() != null && Application.loadedLevel != GameManager.LOADING_SCENE, 60), "the new player was not loaded");
+				SOLNOZO.Model.Player player = GameManager.GetPlayerData();
+				if (player.IsInTutorial())
+				{
+					SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
+					stored.tutorialStep = -1;
+					server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
+					GameManager.RestartGame();
+					Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+				}
+
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+					&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+				player = GameManager.GetPlayerData();
+				List<int> shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>()
+					.Where(b => !b.GetBuildingData().IsGrave())
+					.Select(b => b.GetBuildingData().ID).OrderBy(id => id).ToList();
+				Assert.NotEmpty(shown);
+				Assert.Equal(Shown(player.map), shown);
+				Assert.Equal(Shown(SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).map), shown);
+
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				string before = ConsoleEcho.Text;
+				Assert.True(GameStart.Perform("help"));
+				GameStart.Frame(true);
+				string answer = ConsoleEcho.Added(before);
+				Assert.Contains("Commands List:", answer);
+				Assert.Contains("getserverinfo", answer);
+				GameStart.Perform("key Escape");
+				GameStart.Frame(false);
+			}
+		}
+
+		/// <summary>Assets are in no bundle here (id -1): asking for that bundle's address gave KeyNotFoundException and stopped the village's start.</summary>
+		[Fact]
+		public void BundleOfNoAssetHasNoAddress()
+		{
+			Application.persistentDataPath = Path.Combine(m_dir, "player");
+			Assert.Equal(string.Empty, SOLNOZO.Model.WorldStats.GetInstance().GetBundleInfoURL("-1"));
+		}
+
+		/// <summary>Without the Java plugin no answer came and the first sign-in waited for ever; now it ends as not connected.</summary>
+		[Fact]
+		public void GoogleSignInWithoutThePluginEndsNotConnected()
+		{
+			bool? connected = null;
+			SocialAndroidConnector.Connect(ok => connected = ok);
+			Assert.False(connected);
+		}
+	}
+}
