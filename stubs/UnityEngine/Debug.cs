@@ -32,6 +32,9 @@ namespace UnityEngine
 			lock (s_lock)
 			{
 				Console.Out.WriteLine(type == LogType.Log ? text : type + ": " + text);
+				// as in Unity's log, an exception comes with its stack trace
+				if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace))
+					Console.Out.WriteLine(stackTrace);
 				Console.Out.Flush();
 			}
 			Application.Report(text, stackTrace ?? string.Empty, type);
