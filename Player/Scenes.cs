@@ -135,10 +135,20 @@ namespace GamePlayer
 				go.AddComponent<BoxCollider>();
 				map.BuildingsSpritesPrefabNames = BuildingPrefabNames();
 				map.sheepGroups = new System.Collections.Generic.List<int>();
+				// the grass under a building shows its scaffold while it is built or upgraded
+				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
+					Child(grass, "Scaffold", typeof(PackedSprite));
 			}
 			AttackMapManager attackMap = go.GetComponent<AttackMapManager>();
 			if (attackMap != null)
+			{
 				attackMap.BuildingsAttackBehaviourNames = new string[map.BuildingsSpritesPrefabNames.Length];
+				// a building's life bar
+				Child(attackMap.LifebarPrefab, "", typeof(HealthBar));
+				Child(attackMap.DefendersLifebarPrefab, "", typeof(HealthBar));
+				// the marker a tower shows when its ability fires
+				Child(attackMap.AbilityMarkerPrefab, "", typeof(SpriteText), typeof(AbilityMarker));
+			}
 		}
 
 		/// <summary>
@@ -237,7 +247,7 @@ namespace GamePlayer
 			Cameras();
 			Make("UIManager", typeof(UIManager));
 			Make("Notification", typeof(NotificationPanel));
-			Make("BlackBackground", typeof(FadingSprite));
+			Make("BlackBackground", typeof(MeshRenderer), typeof(FadingSprite));
 			Make("Message Panel", typeof(MessagePopupBehaviour));
 		}
 
@@ -277,6 +287,7 @@ namespace GamePlayer
 			Make("Countdown");
 			Make("WhiteSplash");
 			Make("Sequence Title");
+			Make("Report Battle Panel", typeof(ReportBattlePopupBehaviour));
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
 			Make("AttackMapManager", typeof(AttackMapManager));
 		}

@@ -69,25 +69,44 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject, ITappable
 		set { m_controlIsEnabled = value; }
 	}
 
-	/// <summary>The label of the control (the text of its SpriteText when it has one).</summary>
-	public SpriteText spriteText { get; set; }
+	SpriteText m_spriteText;
+
+	/// <summary>
+	/// The label of the control: a SpriteText child, made with the control's text the first time
+	/// it is asked for, as EZ GUI makes a control's text object.
+	/// </summary>
+	public SpriteText spriteText
+	{
+		get
+		{
+			if (m_spriteText == null && gameObject != null)
+			{
+				GameObject label = new GameObject("Text");
+				label.transform.parent = transform;
+				m_spriteText = label.AddComponent<SpriteText>();
+				m_spriteText.Text = m_text;
+			}
+			return m_spriteText;
+		}
+		set { m_spriteText = value; }
+	}
 
 	public virtual string Text
 	{
-		get { return spriteText != null ? spriteText.Text : m_text; }
+		get { return m_spriteText != null ? m_spriteText.Text : m_text; }
 		set
 		{
 			m_text = value ?? string.Empty;
-			if (spriteText != null)
-				spriteText.Text = value;
+			if (m_spriteText != null)
+				m_spriteText.Text = value;
 		}
 	}
 
 	public override void Hide(bool tf)
 	{
 		base.Hide(tf);
-		if (spriteText != null)
-			spriteText.Hide(tf);
+		if (m_spriteText != null)
+			m_spriteText.Hide(tf);
 	}
 
 	public void SetInputDelegate(EZInputDelegate del) { inputDelegate = del; }
