@@ -1,7 +1,8 @@
 // Stand-in for the game's server: battles (grbd, gsbd, gwbd, ubd, gbr), missions and quest maps
 // (gmb, umd, gqm, gmm) and battle reports (sbr, cbr, sbl). An opponent is another stored player; a
 // finished battle (BattleContext.SerializeToStringV02) is kept in <data>/battles/<id>.dat and
-// becomes a line of the defender's replays; mission maps are the texts of Resources/Maps.
+// becomes a line of the defender's replays; mission and quest maps are the texts of Resources/Maps,
+// solo quests the lines of Resources/Quests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -177,11 +178,47 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Solo quests need quest definitions the server does not hold.
+		/// "1start#end#now#quest": the player's solo quest, the line of Resources/Quests/&lt;id&gt;.txt
+		/// in the game's format (Quest.FromString). A quest runs for the hours of its chapters from
+		/// the time the player first got it (account fields quest and questStart); once it has
+		/// ended, the definition with the next id follows, after the last one the first again.
 		/// </summary>
 		private string Quest(Call call)
 		{
-			throw new ErrorReply(NoData, "No quest");
+			Record account = call.Account;
+			int id = account.GetInt("quest", -1);
+			string quest = Definition("Quests", id);
+			DateTime start = new DateTime(account.GetLong("questStart"), DateTimeKind.Utc);
+			if (quest == null || start.AddHours(QuestHours(quest)) <= DateTime.UtcNow)
+			{
+				List<int> ids = DefinitionIds("Quests");
+				if (ids.Count == 0)
+				{
+					throw new ErrorReply(NoData, "No quest");
+				}
+				id = ids.FirstOrDefault(i => i > id, ids[0]);
+				quest = Definition("Quests", id);
+				start = DateTime.UtcNow;
+				account.Set("quest", id);
+				account.Set("questStart", start.Ticks);
+				Store.Save("accounts", account);
+			}
+			return "1" + Date(start) + "#" + Date(start.AddHours(QuestHours(quest))) + "#" + Now() + "#" + quest;
+		}
+
+		/// <summary>
+		/// The hours of a quest: the durations of its chapters (the first '^' field of each).
+		/// </summary>
+		private static int QuestHours(string quest)
+		{
+			string[] fields = quest.Split('|');
+			int count = int.Parse(fields[15]);
+			int hours = 0;
+			for (int i = 0; i < count; i++)
+			{
+				hours += int.Parse(fields[16 + i].Split('^')[0]);
+			}
+			return hours;
 		}
 
 		/// <summary>

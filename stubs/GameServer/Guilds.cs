@@ -561,14 +561,35 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Guild quests (expeditions) need quest definitions the server does not hold: the lists
-		/// (chronicles, attacks, map locks) are empty, a lock cancel or a map's end is taken, and
-		/// the rest answer "no data".
+		/// Guild quests (expeditions). The quests are the lines of Resources/GuildQuests/&lt;id&gt;.txt
+		/// in the game's format (GuildQuestInfo.fromString): ggql lists them all for a guild with
+		/// the guild's best difficulty per quest (guild field "questBest", "id|difficulty" rows
+		/// joined by '%'), ggqi answers one of them. The lists (chronicles, attacks, map locks) are
+		/// empty, a lock cancel or a map's end is taken, and the rest answer "no data".
 		/// </summary>
 		private string GuildQuests(Call call)
 		{
 			switch (call.Method)
 			{
+				case "ggql":
+				{
+					Record guild = Guild(call.Int("gid"));
+					List<string> quests = DefinitionIds("GuildQuests").Select(id => Definition("GuildQuests", id)).Where(q => !string.IsNullOrEmpty(q)).ToList();
+					if (quests.Count == 0)
+					{
+						throw new ErrorReply(NoData, "No guild quest");
+					}
+					return "1" + string.Join("%", quests) + "#" + guild.Get("questBest");
+				}
+				case "ggqi":
+				{
+					string quest = Definition("GuildQuests", call.Int("qid", -1));
+					if (string.IsNullOrEmpty(quest))
+					{
+						throw new ErrorReply(NoData, "No such guild quest");
+					}
+					return "1" + quest;
+				}
 				case "ggqcl":
 				case "ggqal":
 				case "ggqmll":

@@ -42,6 +42,43 @@ namespace GameServer
 			return File.Exists(file) ? file : null;
 		}
 
+		/// <summary>
+		/// The ids of the definitions in Resources/&lt;folder&gt; (files &lt;id&gt;.txt), lowest first.
+		/// </summary>
+		public List<int> DefinitionIds(string folder)
+		{
+			List<int> ids = new List<int>();
+			string dir = ResourcesDir == null ? null : Path.Combine(ResourcesDir, folder);
+			if (dir == null || !Directory.Exists(dir))
+			{
+				return ids;
+			}
+			foreach (string file in Directory.GetFiles(dir, "*.txt"))
+			{
+				int id;
+				if (int.TryParse(Path.GetFileNameWithoutExtension(file), out id))
+				{
+					ids.Add(id);
+				}
+			}
+			ids.Sort();
+			return ids;
+		}
+
+		/// <summary>
+		/// The first line of Resources/&lt;folder&gt;/&lt;id&gt;.txt, or null.
+		/// </summary>
+		public string Definition(string folder, int id)
+		{
+			string file = id < 0 ? null : ResourceFile(Path.Combine(folder, id + ".txt"));
+			if (file == null)
+			{
+				return null;
+			}
+			string[] lines = File.ReadAllLines(file);
+			return lines.Length == 0 ? null : lines[0].Trim();
+		}
+
 		private void BuildStaticFiles()
 		{
 			WriteStatic("loader/gameadress.txt", Encoding.UTF8.GetBytes(Url));

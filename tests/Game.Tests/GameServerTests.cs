@@ -170,6 +170,47 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CurrentQuestIsReadByTheGamesQuestWithItsChaptersAndItsMap()
+		{
+			foreach (string folder in new[] { "Quests", "Maps" })
+			{
+				Directory.CreateDirectory(Path.Combine(resources, folder));
+				foreach (string file in Directory.GetFiles(Path.Combine(Resources.Root, folder), "*.txt"))
+				{
+					File.Copy(file, Path.Combine(resources, folder, Path.GetFileName(file)));
+				}
+			}
+			Login("device-a");
+			QuestRequest first = null;
+			network.GetQuest(r => first = r);
+			Wait(() => first != null);
+			Assert.Equal(Request.ResultType.Success, first.Result);
+			Quest quest = first.RecievedData;
+			Assert.Equal(1, quest.Id);
+			Assert.Equal(3, quest.Chapters.Count);
+			Assert.Equal(Chapter.Type.Training, quest.Chapters[0].GetChapter(0).GetChapterType());
+			Assert.Equal(2, quest.Chapters[0].GetChapter(0).GetRequirements());
+			Assert.Equal(4, quest.Chapters[0].GetChapter(5).GetRequirements());
+			Assert.Equal(Chapter.Type.PvpStar, quest.Chapters[1].GetChapter(0).GetChapterType());
+			Assert.Equal(24, quest.Chapters[1].TimeToEnter);
+			Assert.Equal(TimeSpan.FromHours(96), quest.EndDate - quest.StartDate);
+			Assert.False(quest.HasEnded());
+
+			QuestRequest again = null;
+			network.GetQuest(r => again = r);
+			Wait(() => again != null);
+			Assert.Equal(quest.StartDate, again.RecievedData.StartDate);
+
+			AdventureChapter adventure = (AdventureChapter)quest.Chapters[2].GetChapter(0);
+			QuestRequest map = null;
+			network.GetMap(adventure.GetMapId(), r => map = r);
+			Wait(() => map != null);
+			Assert.Equal(Request.ResultType.Success, map.Result);
+			Assert.True(map.ReceivedBattle.isQuestMap);
+			Assert.Equal(adventure.GetMapId(), map.ReceivedBattle.Defender.id);
+		}
+
+		[Fact]
 		public void WrongSessionIsSessionExpired()
 		{
 			AuthRequest login = Login("device-a");
