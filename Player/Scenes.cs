@@ -129,6 +129,9 @@ namespace GamePlayer
 				for (int i = 0; i < 4; i++)
 					attackPanel.blackStripes[i] = Child(go, "BlackStripe" + i);
 			}
+			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
+			if (tutorial != null)
+				Child(tutorial.SpriteText, "", typeof(SpriteText));
 			MapManager map = go.GetComponent<MapManager>();
 			if (map != null)
 			{
@@ -290,6 +293,36 @@ namespace GamePlayer
 			Make("Report Battle Panel", typeof(ReportBattlePopupBehaviour));
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
 			Make("AttackMapManager", typeof(AttackMapManager));
+			Tutorial();
+		}
+
+		/// <summary>
+		/// The tutorial's engine (it destroys itself when the player is past the tutorial) and the
+		/// content of its cutscene prefab: the text the cutscene shows is a SpriteText.
+		/// </summary>
+		static void Tutorial()
+		{
+			Make("TutorialEngine", typeof(TutorialEngine));
+			TutorialCutscene();
+		}
+
+		/// <summary>
+		/// The "TutorialCutscene" prefab: a Cutscene whose panels, character and cloud are blank
+		/// sprites, and the children TutorialEngine finds by name (PointAt, TextPanel). As a prefab it
+		/// sits under an inactive holder, so it does not run itself; a copy of it is active.
+		/// </summary>
+		internal static GameObject TutorialCutscene()
+		{
+			GameObject holder = new GameObject("Prefabs");
+			holder.SetActive(false);
+			GameObject prefab = new GameObject("TutorialCutscene");
+			prefab.transform.parent = holder.transform;
+			Cutscene cutscene = prefab.AddComponent<Cutscene>();
+			Child(cutscene.Character.gameObject, "", typeof(PackedSprite));
+			Child(cutscene.TextPanel.gameObject, "", typeof(PackedSprite));
+			Child(cutscene.Area.gameObject, "", typeof(UIPanel));
+			Child(prefab, "PointAt", typeof(PackedSprite), typeof(UIPanel));
+			return prefab;
 		}
 	}
 }
