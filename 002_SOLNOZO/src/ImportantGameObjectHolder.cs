@@ -21,82 +21,45 @@ public static class ImportantGameObjectHolder
 
 	public static EditUIManager editUIManager
 	{
-		get
-		{
-			if (cachedEditUIManager == null)
-			{
-				cachedEditUIManager = Object.FindObjectOfType(typeof(EditUIManager)) as EditUIManager;
-			}
-			return cachedEditUIManager;
-		}
-		set
-		{
-			cachedEditUIManager = value;
-		}
+		get { return Live(ref cachedEditUIManager); }
+		set { cachedEditUIManager = value; }
 	}
 
 	public static EditMapManager editMapManager
 	{
-		get
-		{
-			if (cachedEditMapManager == null)
-			{
-				cachedEditMapManager = Object.FindObjectOfType(typeof(EditMapManager)) as EditMapManager;
-			}
-			return cachedEditMapManager;
-		}
-		set
-		{
-			cachedEditMapManager = value;
-		}
+		get { return Live(ref cachedEditMapManager); }
+		set { cachedEditMapManager = value; }
 	}
 
 	public static AttackUIManager attackUIManager
 	{
-		get
-		{
-			if (cachedAttackUIManager == null)
-			{
-				cachedAttackUIManager = Object.FindObjectOfType(typeof(AttackUIManager)) as AttackUIManager;
-			}
-			return cachedAttackUIManager;
-		}
-		set
-		{
-			cachedAttackUIManager = value;
-		}
+		get { return Live(ref cachedAttackUIManager); }
+		set { cachedAttackUIManager = value; }
 	}
 
 	public static AttackMapManager attackMapManager
 	{
-		get
-		{
-			if (cachedAttackMapManager == null)
-			{
-				cachedAttackMapManager = Object.FindObjectOfType(typeof(AttackMapManager)) as AttackMapManager;
-			}
-			return cachedAttackMapManager;
-		}
-		set
-		{
-			cachedAttackMapManager = value;
-		}
+		get { return Live(ref cachedAttackMapManager); }
+		set { cachedAttackMapManager = value; }
 	}
 
 	public static NotificationPanel notificationPanel
 	{
-		get
+		get { return Live(ref cachedNotificationPanel); }
+		set { cachedNotificationPanel = value; }
+	}
+
+	/// <summary>
+	/// The cached object, or the scene's live instance of its type when none is cached or the
+	/// cached one was destroyed; the instance found is kept for the next calls.
+	/// </summary>
+	private static T Live<T>(ref T cached) where T : Object
+	{
+		if (cached == null)
 		{
-			if (cachedNotificationPanel == null)
-			{
-				cachedNotificationPanel = Object.FindObjectOfType(typeof(NotificationPanel)) as NotificationPanel;
-			}
-			return cachedNotificationPanel;
+			cached = Object.FindObjectOfType(typeof(T)) as T;
 		}
-		set
-		{
-			cachedNotificationPanel = value;
-		}
+		return cached;
 	}
 
 	public static void Clear()
