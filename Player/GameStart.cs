@@ -2,6 +2,7 @@
 // registered by index and name, the first scene loaded, frames run, and the keyboard and taps of
 // standard input given to the game.
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace GamePlayer
@@ -21,8 +22,9 @@ namespace GamePlayer
 
 		/// <summary>
 		/// Gives one line of standard input to the game: "key NAME" presses a key (KeyCode name, e.g.
-		/// F12), "tap NAME" taps the active widget of that object name, anything else is typed as text
-		/// followed by Return. True if the line was typed.
+		/// F12), "tap NAME" taps the active widget of that object name, "click X Y" taps the screen at
+		/// that point (pixels from the bottom left; the map and other colliders take it), anything else
+		/// is typed as text followed by Return. True if the line was typed.
 		/// </summary>
 		public static bool Perform(string line)
 		{
@@ -40,6 +42,16 @@ namespace GamePlayer
 				string name = line.Substring(4).Trim();
 				if (!UIManager.Tap(name))
 					Console.Out.WriteLine("no active widget named " + name);
+				return false;
+			}
+			if (line.StartsWith("click "))
+			{
+				string[] xy = line.Substring(6).Trim().Split(' ');
+				float x, y;
+				if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+					Input.Click(new Vector2(x, y));
+				else
+					Console.Out.WriteLine("click takes a screen point: click X Y");
 				return false;
 			}
 			Input.TypeText(line);

@@ -18,6 +18,7 @@ namespace GamePlayer
 			EngineLoop.SceneNames.Clear();
 			EngineLoop.SceneNames.AddRange(Names);
 			EngineLoop.SceneLoader = Load;
+			TutorialCutscene();
 		}
 
 		static void Load(int index, string name)
@@ -135,7 +136,9 @@ namespace GamePlayer
 			MapManager map = go.GetComponent<MapManager>();
 			if (map != null)
 			{
-				go.AddComponent<BoxCollider>();
+				// the map's collider spans its terrain, which keeps the camera on the map: wide
+				// enough that the battle's intro scroll (from x 2048 to 0) is not clamped
+				go.AddComponent<BoxCollider>().size = new Vector3(8192f, 4096f, 0f);
 				map.BuildingsSpritesPrefabNames = BuildingPrefabNames();
 				map.sheepGroups = new System.Collections.Generic.List<int>();
 				// the grass under a building shows its scaffold while it is built or upgraded
@@ -252,6 +255,7 @@ namespace GamePlayer
 			Make("Notification", typeof(NotificationPanel));
 			Make("BlackBackground", typeof(MeshRenderer), typeof(FadingSprite));
 			Make("Message Panel", typeof(MessagePopupBehaviour));
+			Make("LoadingPanel", typeof(LoadingPanel));
 		}
 
 		static void Loading()
@@ -277,6 +281,7 @@ namespace GamePlayer
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
+			Tutorial();
 		}
 
 		static void Fight()
@@ -291,32 +296,37 @@ namespace GamePlayer
 			Make("WhiteSplash");
 			Make("Sequence Title");
 			Make("Report Battle Panel", typeof(ReportBattlePopupBehaviour));
+			Tutorial();
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
 			Make("AttackMapManager", typeof(AttackMapManager));
-			Tutorial();
 		}
 
 		/// <summary>
-		/// The tutorial's engine (it destroys itself when the player is past the tutorial) and the
-		/// content of its cutscene prefab: the text the cutscene shows is a SpriteText.
+		/// The tutorial's engine (it destroys itself when the player is past the tutorial); the
+		/// text the cutscene shows is a SpriteText. It starts before the map, so the map's loading
+		/// panel shows while the tutorial's cutscene downloads and tells it when it closes.
 		/// </summary>
 		static void Tutorial()
 		{
 			Make("TutorialEngine", typeof(TutorialEngine));
-			TutorialCutscene();
 		}
 
 		/// <summary>
-		/// The "TutorialCutscene" prefab: a Cutscene whose panels, character and cloud are blank
-		/// sprites, and the children TutorialEngine finds by name (PointAt, TextPanel). As a prefab it
-		/// sits under an inactive holder, so it does not run itself; a copy of it is active.
+		/// The content of the "TutorialCutscene" prefab that the tutorial loads from its art bundle:
+		/// a Cutscene whose panels, character and cloud are blank sprites, and the children
+		/// TutorialEngine finds by name (PointAt, TextPanel). The prefab sits under an inactive
+		/// holder kept across scenes, so it does not run itself; a copy of it is active.
 		/// </summary>
 		internal static GameObject TutorialCutscene()
 		{
+			GameObject prefab = Resources.Load("Prefab/TutorialCutscene") as GameObject;
+			if (prefab.GetComponent<Cutscene>() != null)
+				return prefab;
 			GameObject holder = new GameObject("Prefabs");
 			holder.SetActive(false);
-			GameObject prefab = new GameObject("TutorialCutscene");
+			UnityEngine.Object.DontDestroyOnLoad(holder);
 			prefab.transform.parent = holder.transform;
+			prefab.SetActive(true);
 			Cutscene cutscene = prefab.AddComponent<Cutscene>();
 			Child(cutscene.Character.gameObject, "", typeof(PackedSprite));
 			Child(cutscene.TextPanel.gameObject, "", typeof(PackedSprite));

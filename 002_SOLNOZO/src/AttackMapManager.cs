@@ -1,8 +1,9 @@
 /*
  * The battle map, the sibling of EditMapManager on the battle side. Start builds the defender's
  * village from the battle context, one BuildingAttackBehaviour per building, and starts the
- * scouting countdown. A tap on the map releases the selected troop or hero through BattleContext,
- * or, once the hero is out, gives it a building to attack or a tile to walk to; every released
+ * scouting countdown; the scene's loading panel shows until the resource manager has its
+ * downloads. A tap on the map releases the selected troop or hero through BattleContext, or, once
+ * the hero is out, gives it a building to attack or a tile to walk to; every released
  * unit gets a TroopAttackBehaviour that this map keeps in its lists until the unit is freed.
  * FixedUpdate advances the battle frame and, in a replay, plays the recorded moves at their frames.
  * It also runs the hero's special attack and its cooldown, the units spawned by effects (dragons,
@@ -110,6 +111,12 @@ public class AttackMapManager : MapManager
 	private bool shaking;
 	private bool initialized;
 
+	/// <summary>
+	/// The scene's loading panel, shown from Start while the resource manager downloads and
+	/// closed by Update once it is ready, as EditMapManager does in the village.
+	/// </summary>
+	private LoadingPanel loadingPanel;
+
 	public Hero ReleasedHero
 	{
 		get { return releasedHero; }
@@ -181,6 +188,22 @@ public class AttackMapManager : MapManager
 
 		this.StartSecureCoroutine(PlayScrollingIntroTransition());
 		FadeBlackBackground(-1f, -1f, 0.4f, -1f, -1f, 0, false, string.Empty);
+
+		if (GameObject.Find("LoadingPanel"))
+		{
+			loadingPanel = GameObject.Find("LoadingPanel").GetComponent<LoadingPanel>();
+			loadingPanel.Display();
+		}
+	}
+
+	public new void Update()
+	{
+		if (loadingPanel != null && GameManager.Instance.resourceManager.IsReady())
+		{
+			loadingPanel.Close();
+			loadingPanel = null;
+		}
+		base.Update();
 	}
 
 	void OnEnable()

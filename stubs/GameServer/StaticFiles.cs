@@ -1,8 +1,9 @@
 // Stand-in for the game's server: the files under static/ (the game's CDN part). Built at start in
 // <data>/static: the gateway list pointing at this server, the bundle list of the current bundle
 // version and the two bundles the loader reads (a zip of the text tables in Resources/Stats and one
-// of the maps in Resources/Maps, an entry per file named by the file name without extension), and
-// empty-but-valid small texts (changelog, cross-promotion, shop extra, promo code) unless the
+// of the maps in Resources/Maps, an entry per file named by the file name without extension), the
+// art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
+// holds no art, each asset loads as its blank prefab), and empty-but-valid small texts (changelog, cross-promotion, shop extra, promo code) unless the
 // folder already holds them.
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
+using SOLNOZO.Model;
 
 namespace GameServer
 {
@@ -87,6 +89,7 @@ namespace GameServer
 			StringBuilder list = new StringBuilder();
 			AddBundle(list, version, (int)BundleNames.DataBundle, "Stats");
 			AddBundle(list, version, (int)BundleNames.MapBundle, "Maps");
+			AddArtBundles(list, version);
 			WriteStatic("versions/" + version + "/BundlesInfo_Android_ATC.txt", Encoding.UTF8.GetBytes(list.ToString()));
 
 			foreach (string text in new string[] { "changelog/changelog_android.txt", "crosspromo/crosspromo_android.txt",
@@ -106,22 +109,30 @@ namespace GameServer
 		private void AddBundle(StringBuilder list, string version, int name, string folder)
 		{
 			string dir = ResourcesDir == null ? null : Path.Combine(ResourcesDir, folder);
+			List<string> files = dir != null && Directory.Exists(dir) ? new List<string>(Directory.GetFiles(dir, "*.txt")) : new List<string>();
+			files.Sort(StringComparer.Ordinal);
+			AddZip(list, version, name, files, File.ReadAllBytes);
+		}
+
+		/// <summary>
+		/// Writes versions/&lt;version&gt;/&lt;name&gt;.zip with an entry per item (named by the item
+		/// without folder and extension, content from the function) and adds its line
+		/// "name,url,version" to the list; the version is taken from the content, so a changed
+		/// bundle is downloaded again.
+		/// </summary>
+		private void AddZip(StringBuilder list, string version, int name, List<string> items, Func<string, byte[]> content)
+		{
 			MemoryStream zipped = new MemoryStream();
 			using (ZipArchive zip = new ZipArchive(zipped, ZipArchiveMode.Create, true))
 			{
-				if (dir != null && Directory.Exists(dir))
+				foreach (string item in items)
 				{
-					List<string> files = new List<string>(Directory.GetFiles(dir, "*.txt"));
-					files.Sort(StringComparer.Ordinal);
-					foreach (string file in files)
+					ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileNameWithoutExtension(item));
+					entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
+					using (Stream s = entry.Open())
 					{
-						ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileNameWithoutExtension(file));
-						entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
-						using (Stream s = entry.Open())
-						{
-							byte[] data = File.ReadAllBytes(file);
-							s.Write(data, 0, data.Length);
-						}
+						byte[] data = content(item);
+						s.Write(data, 0, data.Length);
 					}
 				}
 			}
@@ -130,6 +141,32 @@ namespace GameServer
 			WriteStatic("versions/" + url, bytes);
 			int contentVersion = BitConverter.ToInt32(SHA1.HashData(bytes), 0) & 0x7fffffff;
 			list.Append(name).Append(',').Append(url).Append(',').Append(contentVersion).Append('\n');
+		}
+
+		/// <summary>
+		/// The bundles ResourceManager.PreloadBundlesForTutorial downloads whether or not an asset
+		/// of the table lies in them.
+		/// </summary>
+		private static readonly int[] TutorialBundles = { 0, 1, 2, 3, 5, 7, 18, 23, 100 };
+
+		/// <summary>
+		/// Adds the art bundles: those the asset table names and those the tutorial preloads, each a
+		/// zip with an empty entry per asset of the table in it.
+		/// </summary>
+		private void AddArtBundles(StringBuilder list, string version)
+		{
+			string table = ResourceFile(Path.Combine("Stats", "AssetBundlesStats.txt"));
+			AssetBundlesStats stats = AssetBundlesStats.Load(table == null ? string.Empty : File.ReadAllText(table));
+			for (int id = 0; id <= AssetBundlesStats.MAX_ID; id++)
+			{
+				List<string> assets = stats.GetAssetsForBundleId(id);
+				if (assets.Count == 0 && Array.IndexOf(TutorialBundles, id) < 0)
+				{
+					continue;
+				}
+				assets.Sort(StringComparer.Ordinal);
+				AddZip(list, version, id, assets, delegate(string asset) { return new byte[0]; });
+			}
 		}
 
 		private void WriteStatic(string relative, byte[] data)

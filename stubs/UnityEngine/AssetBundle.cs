@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: asset bundles (a bundle is a zip of text assets) and their cache.
+// Stand-in for the Unity engine: asset bundles (a bundle is a zip whose entries load as text assets or
+// as the player's prefabs) and their cache.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,9 +54,15 @@ namespace UnityEngine
 		/// <summary>The named asset as a TextAsset, or null if the bundle does not hold it.</summary>
 		public Object Load(string name) { return Load(name, typeof(TextAsset)); }
 
-		/// <summary>The named asset when a TextAsset is of the type asked for, else null.</summary>
+		/// <summary>
+		/// The named asset: asked as a GameObject, the prefab the player holds under Prefab/name (a
+		/// blank one, as the player holds no art); else as a TextAsset when that is of the type
+		/// asked for; null otherwise.
+		/// </summary>
 		public Object Load(string name, Type type)
 		{
+			if (Contains(name) && type == typeof(GameObject))
+				return Resources.Load("Prefab/" + name);
 			if (!Contains(name) || (type != null && !type.IsAssignableFrom(typeof(TextAsset))))
 				return null;
 			var asset = new TextAsset(name, m_entries[name]);

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the attributes the game's scripts are marked with; they change nothing.
+// Stand-in for the Unity engine: the attributes the game's scripts are marked with; they change nothing
+// but RequireComponent, whose component AddComponent adds first.
 using System;
 
 namespace UnityEngine
@@ -14,6 +15,8 @@ namespace UnityEngine
 		readonly Type m_type;
 
 		public RequireComponent(Type requiredComponent) { m_type = requiredComponent; }
+
+		internal Type Required { get { return m_type; } }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]

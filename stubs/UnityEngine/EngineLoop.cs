@@ -380,6 +380,8 @@ namespace UnityEngine
 				Call(mb, "Start");
 			}
 
+			Pointer();
+
 			foreach (MonoBehaviour mb in Running())
 				Call(mb, "FixedUpdate");
 			ResumeCoroutines(0);
@@ -408,6 +410,62 @@ namespace UnityEngine
 
 			ResumeCoroutines(2);
 			EndFrame();
+		}
+
+		static GameObject s_pressed;
+
+		/// <summary>
+		/// Sends the mouse messages of a tap to the collider under it: OnMouseDown when the finger
+		/// touches, OnMouseUp (and OnMouseUpAsButton) when it lifts.
+		/// </summary>
+		static void Pointer()
+		{
+			if (Input.PointerDown)
+			{
+				s_pressed = ColliderUnder(Input.mousePosition);
+				if (s_pressed != null)
+					s_pressed.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
+			}
+			else if (Input.PointerUp && s_pressed != null)
+			{
+				GameObject pressed = s_pressed;
+				s_pressed = null;
+				if (pressed)
+				{
+					pressed.SendMessage("OnMouseUp", null, SendMessageOptions.DontRequireReceiver);
+					if (pressed && ColliderUnder(Input.mousePosition) == pressed)
+						pressed.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The object of the enabled box collider that holds the screen point as the main camera
+		/// sees it, the nearest to the camera (lowest z) when several do; null when none does.
+		/// </summary>
+		static GameObject ColliderUnder(Vector3 screen)
+		{
+			Camera camera = Camera.main;
+			if (camera == null)
+				return null;
+			Vector3 point = camera.ScreenToWorldPoint(screen);
+			GameObject found = null;
+			float nearest = float.MaxValue;
+			foreach (BoxCollider box in Object.AllOfType(typeof(BoxCollider)))
+			{
+				if (!box.enabled || !box.gameObject.activeInHierarchy)
+					continue;
+				Vector3 centre = box.transform.position;
+				Vector3 scale = box.transform.lossyScale;
+				if (Mathf.Abs(point.x - centre.x) * 2f > Mathf.Abs(box.size.x * scale.x) || Mathf.Abs(point.y - centre.y) * 2f > Mathf.Abs(box.size.y * scale.y))
+					continue;
+				if (centre.z < nearest)
+				{
+					nearest = centre.z;
+					found = box.gameObject;
+				}
+			}
+			return found;
 		}
 
 		static void EndFrame()

@@ -54,6 +54,9 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(require.Required) == null)
+					AddComponent(require.Required);
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.Attach(this);
 			m_components.Add(c);

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: keyboard input, fed by the player (keys and typed text). There is
-// no mouse or touch screen: touches are none and the pointer stays at the origin.
+// Stand-in for the Unity engine: keyboard and touch input, fed by the player (keys, typed text and
+// taps at a screen point; a tap is one finger that touches on a frame and lifts on the next).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -69,8 +69,37 @@ namespace UnityEngine
 					s_pending.Enqueue(new Event { type = EventType.KeyDown, character = c });
 		}
 
+		static readonly Queue<Vector3> s_clicks = new Queue<Vector3>();
+		static int s_touchPhase; // 0 none, 1 began this frame, 2 ends this frame
+		static Vector3 s_pointer;
+
+		/// <summary>
+		/// Queues a tap at a screen point (pixels from the bottom left): the finger touches it on
+		/// the next frame and lifts on the frame after.
+		/// </summary>
+		public static void Click(Vector2 position)
+		{
+			lock (s_lock)
+				s_clicks.Enqueue(new Vector3(position.x, position.y, 0f));
+		}
+
+		internal static bool PointerDown { get { return s_touchPhase == 1; } }
+		internal static bool PointerUp { get { return s_touchPhase == 2; } }
+
 		internal static void BeginFrame()
 		{
+			if (s_touchPhase == 1)
+				s_touchPhase = 2;
+			else
+			{
+				s_touchPhase = 0;
+				lock (s_lock)
+					if (s_clicks.Count > 0)
+					{
+						s_pointer = s_clicks.Dequeue();
+						s_touchPhase = 1;
+					}
+			}
 			s_frame.Clear();
 			lock (s_lock)
 				while (s_pending.Count > 0)
@@ -90,6 +119,9 @@ namespace UnityEngine
 				s_pending.Clear();
 			s_frame.Clear();
 			s_down.Clear();
+			lock (s_lock)
+				s_clicks.Clear();
+			s_touchPhase = 0;
 		}
 
 		public static string inputString { get; private set; } = string.Empty;
@@ -97,11 +129,12 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_down.Contains(key); }
 		public static bool GetKey(KeyCode key) { return s_down.Contains(key); }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && PointerDown; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && PointerUp; }
 		public static float GetAxis(string axisName) { return 0f; }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static int touchCount { get { return 0; } }
-		public static Touch[] touches { get { return new Touch[0]; } }
+		public static Vector3 mousePosition { get { return s_pointer; } }
+		/// <summary>One finger while a tap lasts (its last frame included), else none.</summary>
+		public static int touchCount { get { return s_touchPhase == 0 ? 0 : 1; } }
+		public static Touch[] touches { get { return s_touchPhase == 0 ? new Touch[0] : new[] { new Touch { position = s_pointer } }; } }
 	}
 }

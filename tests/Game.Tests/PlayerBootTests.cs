@@ -75,8 +75,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// First start: the sign-in choice is answered as a guest (a new device account) and the new
-		/// player's data loads. The new player begins with the tutorial battle; the test has the
-		/// server keep the player past it and restarts the game, which logs the account in again and
+		/// player's data loads. The new player begins with the tutorial battle, whose cutscene is
+		/// tapped away; the test has the server keep the player past it and restarts the game, which logs the account in again and
 		/// builds the village. The console then answers a typed command.
 		/// </summary>
 		[Fact]
@@ -94,6 +94,11 @@ namespace Game.Tests
 				SOLNOZO.Model.Player player = GameManager.GetPlayerData();
 				if (player.IsInTutorial())
 				{
+					// the tutorial's cutscene comes from its art bundle once the battle's loading panel closes; its button blinks when
+					// its text is shown, and a tap on it then lets the battle begin
+					Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<Cutscene>()?.button.GetComponent<FadingSprite>() != null, 60), "no tutorial cutscene");
+					GameStart.Perform("tap button");
+					Assert.True(Run(() => GameManager.Instance.GetTutorialCommandNumber() == 3, 30), "the tutorial did not reach its battle");
 					SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
 					stored.tutorialStep = -1;
 					server.Store.WriteText("players", player.id, stored.SerializeToStringV01());

@@ -7,6 +7,7 @@ using UnityEngine;
 /// A text label. Text is kept as given; "[#RRGGBB]"-style colour tags are part of it and left out of
 /// PlainText. Sizes are measured as if each character were characterSize wide (there is no font).
 /// </summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class SpriteText : MonoBehaviour
 {
 	static readonly Regex s_colourTag = new Regex(@"\[#[0-9A-Fa-f]*\]");

@@ -9,6 +9,7 @@ public enum RuntimeAtlasMode
 }
 
 /// <summary>A sprite: keeps its colour, size, offset, anchor and hidden state and draws nothing.</summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class SpriteRoot : MonoBehaviour
 {
 	public enum ANCHOR_METHOD
