@@ -189,9 +189,10 @@ public class AttackMapManager : MapManager
 		this.StartSecureCoroutine(PlayScrollingIntroTransition());
 		FadeBlackBackground(-1f, -1f, 0.4f, -1f, -1f, 0, false, string.Empty);
 
-		if (GameObject.Find("LoadingPanel"))
+		GameObject panel = GameObject.Find("LoadingPanel");
+		if (panel)
 		{
-			loadingPanel = GameObject.Find("LoadingPanel").GetComponent<LoadingPanel>();
+			loadingPanel = panel.GetComponent<LoadingPanel>();
 			loadingPanel.Display();
 		}
 	}

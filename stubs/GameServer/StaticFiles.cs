@@ -3,8 +3,8 @@
 // version and the two bundles the loader reads (a zip of the text tables in Resources/Stats and one
 // of the maps in Resources/Maps, an entry per file named by the file name without extension), the
 // art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
-// holds no art, each asset loads as its blank prefab), and empty-but-valid small texts (changelog, cross-promotion, shop extra, promo code) unless the
-// folder already holds them.
+// holds no art, each asset loads as its blank prefab), and empty-but-valid small texts (changelog,
+// cross-promotion, shop extra, promo code) unless the folder already holds them.
 using System;
 using System.Collections.Generic;
 using System.IO;
