@@ -76,8 +76,9 @@ namespace GamePlayer
 		/// run, as the scene file does: a popup is an EZ GUI panel that stays active when dismissed,
 		/// so that the code can still find it by name, and its close button is a button; the buttons
 		/// of the sign-in choice call their methods (LocalButton plays as a guest on a device
-		/// account); the map managers have their per-building-type names and the children that the
-		/// code looks up by name under its objects are made blank.
+		/// account); the map managers have their per-building-type names, the battle's map is
+		/// AttackUIManager's prefab, and the children that the code looks up by name under its
+		/// objects are made blank.
 		/// </summary>
 		static void Complete(GameObject go)
 		{
@@ -130,6 +131,37 @@ namespace GamePlayer
 				for (int i = 0; i < 4; i++)
 					attackPanel.blackStripes[i] = Child(go, "BlackStripe" + i);
 			}
+			AttackUIManager attackUI = go.GetComponent<AttackUIManager>();
+			if (attackUI != null)
+			{
+				// the battle map is a prefab that AttackUIManager instantiates for the defender's map
+				GameObject holder = new GameObject("Prefabs");
+				holder.SetActive(false);
+				attackUI.VikingsMapManager = attackUI.UndeadsMapManager = Child(holder, "AttackMapManager", typeof(AttackMapManager));
+				Child(go, "m_worthyOpponnentIcon", typeof(UIPanel)); // a private serialized field: its placeholder child
+				// the top panel and the summary switch their layout by level
+				attackUI.TopPanels = new[] { Child(GameObject.Find("Top Panel"), "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>() };
+				Child(attackUI.SummaryScreen.gameObject, "", typeof(LevelSwitcherBehaviour));
+				// a troop's button: its count, its icon, its lock and the wall breaker's target icon
+				Child(attackUI.ActionsButtonsPanel.gameObject, "TroopButtonsContainer", typeof(CenteredButtonLayout));
+				attackUI.AddUnitButtonPrefab = Child(holder, "AddUnitButton", typeof(UIRadioBtn));
+				Child(attackUI.AddUnitButtonPrefab, "Left", typeof(SpriteText));
+				Child(attackUI.AddUnitButtonPrefab, "Icon", typeof(PackedSprite));
+				Child(attackUI.AddUnitButtonPrefab, "SpecialTargetIcon", typeof(PackedSprite));
+				Child(attackUI.AddUnitButtonPrefab, "Locked").SetActive(false);
+				// the three hero buttons: face, name, level, health, lock and special attack
+				for (int i = 0; i < attackUI.heroButtons.Length; i++)
+				{
+					GameObject hero = Child(GameObject.Find("Hero Panel Container"), "HeroButton" + i, typeof(UIRadioBtn));
+					Child(hero, "Hero Face", typeof(PackedSprite), typeof(FadingSprite));
+					Child(hero, "Hero Name", typeof(SpriteText));
+					Child(hero, "Hero Level", typeof(SpriteText));
+					Child(hero, "Hero Health", typeof(UIProgressBar));
+					Child(hero, "Locked");
+					Child(hero, "SpecialAttack").AddComponent("MiniSpecialAttackRestrictionItem"); // an internal class of the game
+					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
+				}
+			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
 				Child(tutorial.SpriteText, "", typeof(SpriteText));
@@ -159,7 +191,7 @@ namespace GamePlayer
 
 		/// <summary>
 		/// The name of each building type's art (its prefab in the asset bundles), by type: the
-		/// type's name. No bundle holds them, so each is drawn by the blank placeholder.
+		/// type's name. The asset table puts them in the base bundle; each loads as its blank prefab.
 		/// </summary>
 		static string[] BuildingPrefabNames()
 		{
@@ -292,13 +324,15 @@ namespace GamePlayer
 			Make("Top Panel/Top Right Container");
 			Make("Hero Panel Container");
 			Make("Bottom Right Container/ActionsButtonsPanel");
-			Make("Countdown");
+			Make("Countdown", typeof(UIPanel), typeof(SpriteText));
 			Make("WhiteSplash");
 			Make("Sequence Title");
 			Make("Report Battle Panel", typeof(ReportBattlePopupBehaviour));
-			Tutorial();
+			Make("ReplayRecording", typeof(ReplayRecording));
+			Make("Troops Regained Panel", typeof(RegainTroopsPopupBehaviour));
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
-			Make("AttackMapManager", typeof(AttackMapManager));
+			// after AttackUIManager: the map it makes clears the resource manager's registrations
+			Tutorial();
 		}
 
 		/// <summary>

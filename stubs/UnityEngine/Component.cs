@@ -45,7 +45,7 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
 
-		internal Component ShallowCopy() { return (Component)MemberwiseClone(); }
+		internal Component ShallowCopy() { return (Component)((Object)MemberwiseClone()).Copied(); }
 
 		/// <summary>Points this copy's fields that referred into the copied tree at the copies.</summary>
 		internal void RemapReferences(Dictionary<Object, Object> map)

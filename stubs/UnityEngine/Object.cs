@@ -9,9 +9,17 @@ namespace UnityEngine
 	{
 		static int s_nextId = 1;
 		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Object, object> s_all = new System.Runtime.CompilerServices.ConditionalWeakTable<Object, object>();
-		readonly int m_id = s_nextId++;
+		int m_id = s_nextId++;
 
 		public Object() { s_all.Add(this, null); }
+
+		/// <summary>A member-wise copy is a new object: it gets its own id and is counted among the live ones.</summary>
+		internal Object Copied()
+		{
+			m_id = s_nextId++;
+			s_all.Add(this, null);
+			return this;
+		}
 
 		/// <summary>Every live object of the type, assets and inactive ones included.</summary>
 		internal static Object[] AllOfType(Type type)
@@ -101,7 +109,7 @@ namespace UnityEngine
 				int index = c.gameObject.m_components.IndexOf(c);
 				return copy.m_components[index];
 			}
-			Object o = (Object)original.MemberwiseClone();
+			Object o = ((Object)original.MemberwiseClone()).Copied();
 			o.m_name = original.m_name + "(Clone)";
 			return o;
 		}

@@ -76,7 +76,8 @@ namespace Game.Tests
 		/// <summary>
 		/// First start: the sign-in choice is answered as a guest (a new device account) and the new
 		/// player's data loads. The new player begins with the tutorial battle, whose cutscene is
-		/// tapped away; the test has the server keep the player past it and restarts the game, which logs the account in again and
+		/// tapped away; a tap on the map releases one of its ten warriors. The test has the server
+		/// keep the player past the tutorial and restarts the game, which logs the account in again and
 		/// builds the village. The console then answers a typed command.
 		/// </summary>
 		[Fact]
@@ -99,6 +100,10 @@ namespace Game.Tests
 					Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<Cutscene>()?.button.GetComponent<FadingSprite>() != null, 60), "no tutorial cutscene");
 					GameStart.Perform("tap button");
 					Assert.True(Run(() => GameManager.Instance.GetTutorialCommandNumber() == 3, 30), "the tutorial did not reach its battle");
+					// a tap on the map outside the village releases the selected troop (the first), which starts the battle
+					GameStart.Perform("click 40 40");
+					Assert.True(Run(() => GameManager.GetBattleContext().State == SOLNOZO.Model.BattleContext.BattleState.Attacking, 5), "no troop was released");
+					Assert.Equal(9, GameManager.GetBattleContext().GetAttackerTroopsCountLeftPerType()[1]);
 					SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
 					stored.tutorialStep = -1;
 					server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
