@@ -142,6 +142,14 @@ namespace GamePlayer
 				// the top panel and the summary switch their layout by level
 				attackUI.TopPanels = new[] { Child(GameObject.Find("Top Panel"), "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>() };
 				Child(attackUI.SummaryScreen.gameObject, "", typeof(LevelSwitcherBehaviour));
+				// the summary comes in when the battle ends; its buttons: back to the village, or an instant battle
+				attackUI.SummaryScreen.gameObject.SetActive(false);
+				foreach (string press in new[] { "LeaveBattleButtonPress", "InstantBattleButtonPress" })
+				{
+					UIButton button = Child(attackUI.SummaryScreen.gameObject, press.Replace("Press", ""), typeof(UIButton)).GetComponent<UIButton>();
+					button.scriptWithMethodToInvoke = attackUI;
+					button.methodToInvoke = press;
+				}
 				// a troop's button: its count, its icon, its lock and the wall breaker's target icon
 				Child(attackUI.ActionsButtonsPanel.gameObject, "TroopButtonsContainer", typeof(CenteredButtonLayout));
 				attackUI.AddUnitButtonPrefab = Child(holder, "AddUnitButton", typeof(UIRadioBtn));
@@ -173,6 +181,13 @@ namespace GamePlayer
 				go.AddComponent<BoxCollider>().size = new Vector3(8192f, 4096f, 0f);
 				map.BuildingsSpritesPrefabNames = BuildingPrefabNames();
 				map.sheepGroups = new System.Collections.Generic.List<int>();
+				// the weapon and the explosion that the tables' index 0 names; the other explosions are
+				// absent, which the code allows for
+				GameObject prefabs = new GameObject("Prefabs");
+				prefabs.SetActive(false);
+				map.WeaponsPrefab = new[] { Child(prefabs, "Weapon", typeof(BulletBehaviour)) };
+				map.ExplosionPrefab = new GameObject[22];
+				map.ExplosionPrefab[0] = Child(prefabs, "Explosion", typeof(ExplosionGenerator));
 				// the grass under a building shows its scaffold while it is built or upgraded
 				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
 					Child(grass, "Scaffold", typeof(PackedSprite));

@@ -5,7 +5,8 @@
  * downloads. A tap on the map releases the selected troop or hero through BattleContext, or, once
  * the hero is out, gives it a building to attack or a tile to walk to; every released
  * unit gets a TroopAttackBehaviour that this map keeps in its lists until the unit is freed.
- * FixedUpdate advances the battle frame and, in a replay, plays the recorded moves at their frames.
+ * FixedUpdate advances the battle frame, ends a live battle once the village is destroyed or no
+ * troop is left, and in a replay plays the recorded moves at their frames.
  * It also runs the hero's special attack and its cooldown, the units spawned by effects (dragons,
  * eggs, clones, zombies, subunits, guild defenders), the graves of the dead, the screen shakes, the
  * star sequences and the summary shown when the battle ends.
@@ -226,6 +227,14 @@ public class AttackMapManager : MapManager
 		}
 
 		context.increaseFrameNumber();
+
+		// A live battle ends once the village is destroyed, or once no troop is left to release or alive;
+		// AttackUIManager ends it when the time is up and a replay when its moves are played.
+		if (!context.isReplay && context.State == BattleContext.BattleState.Attacking
+			&& (context.star100PercentEarned || (context.GetAttackerTotalTroopsCountLeft() == 0 && !context.IsOneTroopStillAlive())))
+		{
+			context.FinishBattle();
+		}
 
 		if (specialAttackCooldownFrames > 0)
 		{

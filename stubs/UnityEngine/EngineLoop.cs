@@ -272,7 +272,13 @@ namespace UnityEngine
 
 		static IEnumerable<MonoBehaviour> Running()
 		{
-			return s_behaviours.Where(mb => !mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy).ToList();
+			return s_behaviours.Where(Live).ToList();
+		}
+
+		/// <summary>Not destroyed, disabled or deactivated, also by an earlier call of the same frame.</summary>
+		static bool Live(MonoBehaviour mb)
+		{
+			return !mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy;
 		}
 
 		/// <summary>Runs the coroutine until it waits on something; finished coroutines are dropped.</summary>
@@ -383,17 +389,18 @@ namespace UnityEngine
 			Pointer();
 
 			foreach (MonoBehaviour mb in Running())
-				Call(mb, "FixedUpdate");
+				if (Live(mb))
+					Call(mb, "FixedUpdate");
 			ResumeCoroutines(0);
 
 			foreach (MonoBehaviour mb in Running())
-				if (mb.m_started)
+				if (mb.m_started && Live(mb))
 					Call(mb, "Update");
 			ResumeCoroutines(1);
 			RunInvokes();
 
 			foreach (MonoBehaviour mb in Running())
-				if (mb.m_started)
+				if (mb.m_started && Live(mb))
 					Call(mb, "LateUpdate");
 
 			foreach (Event e in Input.FrameEvents())

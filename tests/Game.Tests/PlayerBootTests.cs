@@ -76,9 +76,9 @@ namespace Game.Tests
 		/// <summary>
 		/// First start: the sign-in choice is answered as a guest (a new device account) and the new
 		/// player's data loads. The new player begins with the tutorial battle, whose cutscene is
-		/// tapped away; a tap on the map releases one of its ten warriors. The test has the server
-		/// keep the player past the tutorial and restarts the game, which logs the account in again and
-		/// builds the village. The console then answers a typed command.
+		/// tapped away; a tap on the map releases one of its ten warriors, which destroys the village, and
+		/// the summary's button leads to the player's village, where the tutorial ends. A restart logs
+		/// the account in again and builds the village. The console then answers a typed command.
 		/// </summary>
 		[Fact]
 		public void BootEntersTheVillageOfTheStoredPlayerAndTheConsoleAnswers()
@@ -104,9 +104,11 @@ namespace Game.Tests
 					GameStart.Perform("click 40 40");
 					Assert.True(Run(() => GameManager.GetBattleContext().State == SOLNOZO.Model.BattleContext.BattleState.Attacking, 5), "no troop was released");
 					Assert.Equal(9, GameManager.GetBattleContext().GetAttackerTroopsCountLeftPerType()[1]);
-					SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
-					stored.tutorialStep = -1;
-					server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
+					// the warrior destroys the tutorial's village; the summary's button leads home, where the tutorial ends and is saved
+					Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 60), "no battle summary");
+					GameStart.Perform("tap LeaveBattleButton");
+					Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && GameManager.GetPlayerData()?.IsInTutorial() == false, 60), "the tutorial did not end in the village");
+					Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).tutorialStep == -1, 30), "the end of the tutorial was not saved");
 					GameManager.RestartGame();
 					Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
 				}

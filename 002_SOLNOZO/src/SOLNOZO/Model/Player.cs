@@ -1867,7 +1867,8 @@ namespace SOLNOZO.Model
 
                     if (
                         ((targetType == TroopStats.TargetType.Random
-                        || targetType == TroopStats.TargetType.RandomDefense) 
+                        || targetType == TroopStats.TargetType.RandomDefense
+                        || targetType == TroopStats.TargetType.All) 
                         && !map[i, j].IsWall() 
                         && map[i, j].IsAttackable())
                         || (targetType == TroopStats.TargetType.Wall 
