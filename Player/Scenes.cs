@@ -170,6 +170,13 @@ namespace GamePlayer
 					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
 				}
 			}
+			CreateNicknamePopupBehaviour nickname = go.GetComponent<CreateNicknamePopupBehaviour>();
+			if (nickname != null)
+			{
+				// the suggested names
+				Child(nickname.Proposition1Button.gameObject, "Proposition1", typeof(SpriteText));
+				Child(nickname.Proposition2Button.gameObject, "Proposition2", typeof(SpriteText));
+			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
 				Child(tutorial.SpriteText, "", typeof(SpriteText));
@@ -326,6 +333,7 @@ namespace GamePlayer
 			Make("Bottom UI Panel Container/Bottom UI Panel");
 			Make("Attack Panel Container/Attack Panel", typeof(AttackPanelPopupBehaviour));
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
+			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -54,17 +54,20 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The stored village of a player with the server's gem count, or null.
+		/// The stored village of a player with the server's gem count, or null; read between requests.
 		/// </summary>
 		public string Village(int id)
 		{
-			string village = Store.ReadText("players", id);
-			Record account = Store.Get("accounts", id);
-			if (village == null || account == null)
+			lock (gate)
 			{
-				return null;
+				string village = Store.ReadText("players", id);
+				Record account = Store.Get("accounts", id);
+				if (village == null || account == null)
+				{
+					return null;
+				}
+				return WithHeader(village, HeaderGems, account.GetInt("gems").ToString());
 			}
-			return WithHeader(village, HeaderGems, account.GetInt("gems").ToString());
 		}
 
 		public string PlayerName(int id)

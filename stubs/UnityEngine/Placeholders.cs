@@ -16,7 +16,9 @@ namespace UnityEngine
 	///   gets the scene's instance of that type if there is one (other than the component itself),
 	///   else stays null: the game's own scripts are never made as placeholders;
 	/// - a null array or List of components or game objects becomes empty.
-	/// A placeholder's own fields are filled in turn, but no deeper than that.
+	/// A placeholder's own fields are filled in turn, but no deeper than that. A component added to an
+	/// active object kept across scenes (DontDestroyOnLoad, as the game's managers are) is no scene
+	/// content: its fields keep their defaults.
 	/// </summary>
 	internal static class Placeholders
 	{
@@ -27,7 +29,7 @@ namespace UnityEngine
 
 		internal static void Fill(Component component)
 		{
-			if (s_depth >= MaxDepth || component is Transform)
+			if (s_depth >= MaxDepth || component is Transform || (s_depth == 0 && component.gameObject.m_keepOnLoad && component.gameObject.activeInHierarchy))
 				return;
 			for (Type t = component.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
 			{

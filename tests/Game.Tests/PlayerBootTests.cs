@@ -85,14 +85,7 @@ namespace Game.Tests
 		{
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
-				server.Start();
-				Application.persistentDataPath = Path.Combine(m_dir, "player");
-				GameStart.Boot(server.Url);
-
-				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<AuthenticationChoicePopupBehaviour>()?.isVisible == true, 60), "no sign-in choice");
-				GameStart.Perform("tap LocalButton");
-				Assert.True(Run(() => GameManager.GetPlayerData() != null && Application.loadedLevel != GameManager.LOADING_SCENE, 60), "the new player was not loaded");
-				SOLNOZO.Model.Player player = GameManager.GetPlayerData();
+				SOLNOZO.Model.Player player = SignInAsGuest(server);
 				if (player.IsInTutorial())
 				{
 					// the tutorial's cutscene comes from its art bundle once the battle's loading panel closes; its button blinks when
@@ -133,6 +126,47 @@ namespace Game.Tests
 				Assert.Contains("getserverinfo", answer);
 				GameStart.Perform("key Escape");
 				GameStart.Frame(false);
+			}
+		}
+
+		/// <summary>Starts the server and the program against it; the sign-in choice is answered as a guest, and the new player loads.</summary>
+		SOLNOZO.Model.Player SignInAsGuest(GameServer.Server server)
+		{
+			server.Start();
+			Application.persistentDataPath = Path.Combine(m_dir, "player");
+			GameStart.Boot(server.Url);
+			Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<AuthenticationChoicePopupBehaviour>()?.isVisible == true, 60), "no sign-in choice");
+			GameStart.Perform("tap LocalButton");
+			Assert.True(Run(() => GameManager.GetPlayerData() != null && Application.loadedLevel != GameManager.LOADING_SCENE, 60), "the new player was not loaded");
+			return GameManager.GetPlayerData();
+		}
+
+		/// <summary>
+		/// Signs in as a guest and enters the village: the new player is kept past the tutorial on
+		/// the server and the game restarted.
+		/// </summary>
+		SOLNOZO.Model.Player EnterVillage(GameServer.Server server)
+		{
+			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
+			stored.tutorialStep = -1;
+			server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+			return GameManager.GetPlayerData();
+		}
+
+		/// <summary>A5: the chat's arrow asks a player without a nickname for one; the typed name is sent and kept.</summary>
+		[Fact]
+		public void NicknameTypedInTheVillageIsStored()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameStart.Perform("tap ArrowButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<CreateNicknamePopupBehaviour>().isVisible && UIManager.instance.FocusObject is UITextField, 10), "no nickname popup");
+				GameStart.Perform("olafson");
+				Assert.True(Run(() => GameManager.GetPlayerData().pseudoChanged && SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).pseudo == "Olafson", 30), "the nickname was not stored");
 			}
 		}
 

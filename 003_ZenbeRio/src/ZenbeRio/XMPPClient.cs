@@ -356,7 +356,7 @@ namespace ZenbeRio
           InitStream();
         }
       }
-			while (isNewReaderStreamData == true || IsDataAvailable == true);
+			while ((isNewReaderStreamData == true || IsDataAvailable == true) && m_exitEvent.WaitOne(0) == false);
     }
 
     private void ProcessNetwork()

@@ -50,14 +50,13 @@ public class UIManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>Replaces the text of the focused control, as the on-screen keyboard would.</summary>
+	/// <summary>
+	/// Sets the text of the on-screen keyboard, which the validation delegates call with the text they
+	/// return to the field. There is no on-screen keyboard here (typed text comes from
+	/// Input.inputString), so there is nothing to set.
+	/// </summary>
 	public void SetKeyboardText(string text)
 	{
-		if (m_focus is IKeyFocusable focused)
-		{
-			int insertion = (text ?? string.Empty).Length;
-			focused.SetInputText(text, ref insertion);
-		}
 	}
 
 	void Awake()
