@@ -1,6 +1,6 @@
 /*
  * Checks whether a bundled resource file is current. The request sends a hash of the local
- * TextAsset, either "ItemSetStats" or "HelpTextsData", chosen by the method signature. A reply
+ * TextAsset, "Stats/ItemSetStats" or "Stats/HelpTextsData" by the method signature. A reply
  * starting with '1' means the file is current. A reply starting with '2' carries new content after
  * that character, which replaces the matching data in WorldStats. Any other reply goes to
  * HandleError. In every case the handler from the constructor then gets true only when Result is
@@ -81,9 +81,9 @@ public class ResourceFileCheckerRequest : Request
 		// The sha parameter is the hash of the bundled text, so the server can compare it with its
 		// own copy.
 		if(Method == GET_ITEM_SET_METHOD_SIGNATURE)
-			return "m=" + this.Method + "&sha=" + HashManager.GetHash(GetItemSetStats("ItemSetStats"));
+			return "m=" + this.Method + "&sha=" + HashManager.GetHash(GetItemSetStats("Stats/ItemSetStats"));
 		else
-			return "m=" + this.Method + "&sha=" + HashManager.GetHash(GetItemSetStats("HelpTextsData"));
+			return "m=" + this.Method + "&sha=" + HashManager.GetHash(GetItemSetStats("Stats/HelpTextsData"));
 	}
 
 	public override string GetRequestPOSTData()

@@ -99,6 +99,7 @@ namespace GameServer
 			RegisterGuilds();
 			RegisterSocial();
 			RegisterShop();
+			RegisterTables();
 			listener.Prefixes.Add(Url);
 		}
 

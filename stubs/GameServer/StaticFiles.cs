@@ -4,7 +4,8 @@
 // of the maps in Resources/Maps, an entry per file named by the file name without extension), the
 // art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
 // holds no art, each asset loads as its blank prefab), and empty-but-valid small texts (changelog,
-// cross-promotion, shop extra, promo code) unless the folder already holds them.
+// cross-promotion, shop extra, promo code) unless the folder already holds them. It also answers the
+// game's checks of its built-in tables (isr, hlt) from the same Resources/Stats tables.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,6 +80,26 @@ namespace GameServer
 			}
 			string[] lines = File.ReadAllLines(file);
 			return lines.Length == 0 ? null : lines[0].Trim();
+		}
+
+		private void RegisterTables()
+		{
+			On("isr hlt", CheckTable, false);
+		}
+
+		/// <summary>
+		/// isr (Stats/ItemSetStats), hlt (Stats/HelpTextsData): "1" when sha is the table's hash as
+		/// the game's HashManager computes it, else "2" and the table's text.
+		/// </summary>
+		private string CheckTable(Call call)
+		{
+			string file = ResourceFile(Path.Combine("Stats", call.Method == "isr" ? "ItemSetStats.txt" : "HelpTextsData.txt"));
+			if (file == null)
+			{
+				throw new ErrorReply(NoData, "No such table");
+			}
+			string text = Encoding.UTF8.GetString(File.ReadAllBytes(file));
+			return HashManager.GetHash(text) == call.Param("sha") ? "1" : "2" + text;
 		}
 
 		private void BuildStaticFiles()
