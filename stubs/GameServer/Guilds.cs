@@ -1,6 +1,6 @@
 // Stand-in for the game's server: guilds (ggd, ggl, cgd, ugd, jg, lg, fg, dg, ag, dong, gdt, sgm,
 // spp, gmlg, gghf, gst, gls, gglog, grfw, gsw, ggr), guild wars (cgw, gaw, ggw, ggmwd, gwmp, gsmp,
-// gtw) and guild quests (ggql ... ggqal). A guild is a record in <data>/guilds; its members are the
+// gtw); guild quests are in GuildQuests.cs. A guild is a record in <data>/guilds; its members are the
 // accounts whose "gid" names it ("role": 1 master, 2 officer, 0 member, -1 asking to join); its log
 // is <data>/guildlogs/<id>.lst (GuildLog.Entity lines); a war is a record in <data>/wars.
 using System;
@@ -25,7 +25,7 @@ namespace GameServer
 			On("gglog", GuildLogText);
 			On("gst gls gsw gghf ggr", Seasons);
 			On("cgw gaw ggw ggmwd gwmp gsmp gtw", Wars);
-			On("ggql sgq cgq gcgqp ggqp ggqd ggqm ggqmv fgqm cgqml ggqmll ggqi ggqcl ggqal", GuildQuests);
+			RegisterGuildQuests();
 		}
 
 		private Record Guild(int id)
@@ -79,6 +79,7 @@ namespace GameServer
 		{
 			List<Record> members = Members(guild.Id, true);
 			Record war = guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
+			Record run = ActiveRun(guild);
 			string enemy = string.Empty;
 			if (war != null)
 			{
@@ -95,7 +96,7 @@ namespace GameServer
 				guild.GetInt("donLevel.0").ToString(), guild.GetInt("donLevel.1").ToString(), guild.GetInt("donLevel.2").ToString(),
 				guild.Get("message"), guild.GetInt("score").ToString(), "0", GuildCrowns(guild.Id).ToString(),
 				guild.GetInt("war").ToString(), GuildRank(guild.Id).ToString(), "0", "0", guild.GetInt("country").ToString(), "0", "0",
-				"0", "0", "1", guild.GetInt("ready").ToString(), enemy,
+				run != null ? run.Get("quest") : "0", "0", "1", guild.GetInt("ready").ToString(), enemy,
 				war != null ? Date(new DateTime(war.GetLong("end"))) : Now()
 			};
 			return string.Join("^", fields);
@@ -557,49 +558,6 @@ namespace GameServer
 						g.GetInt("emblem") + "^" + g.Id + "^" + g.Get("name") + "^" + g.GetInt("score") + "^0^0^0^" + Members(g.Id, false).Count
 						+ "^" + MaxMembers() + "^" + Members(g.Id, true).Count(m => m.GetInt("role") < 0) + "^" + GuildRank(g.Id)));
 				}
-			}
-		}
-
-		/// <summary>
-		/// Guild quests (expeditions). The quests are the lines of Resources/GuildQuests/&lt;id&gt;.txt
-		/// in the game's format (GuildQuestInfo.fromString): ggql lists them all for a guild with
-		/// the guild's best difficulty per quest (guild field "questBest", "id|difficulty" rows
-		/// joined by '%'), ggqi answers one of them. The lists (chronicles, attacks, map locks) are
-		/// empty, a lock cancel or a map's end is taken, and the rest answer "no data".
-		/// </summary>
-		private string GuildQuests(Call call)
-		{
-			switch (call.Method)
-			{
-				case "ggql":
-				{
-					Record guild = Guild(call.Int("gid"));
-					List<string> quests = DefinitionIds("GuildQuests").Select(id => Definition("GuildQuests", id)).Where(q => !string.IsNullOrEmpty(q)).ToList();
-					if (quests.Count == 0)
-					{
-						throw new ErrorReply(NoData, "No guild quest");
-					}
-					return "1" + string.Join("%", quests) + "#" + guild.Get("questBest");
-				}
-				case "ggqi":
-				{
-					string quest = Definition("GuildQuests", call.Int("qid", -1));
-					if (string.IsNullOrEmpty(quest))
-					{
-						throw new ErrorReply(NoData, "No such guild quest");
-					}
-					return "1" + quest;
-				}
-				case "ggqcl":
-				case "ggqal":
-				case "ggqmll":
-				case "cgqml":
-				case "cgq":
-					return "1";
-				case "fgqm":
-					return "1" + Now() + "#0#0";
-				default:
-					throw new ErrorReply(NoData, "No guild quest");
 			}
 		}
 	}

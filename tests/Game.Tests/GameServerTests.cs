@@ -169,10 +169,12 @@ namespace Game.Tests
 			Assert.Equal(Request.ERROR_NO_DATA, battle.ErrorCode);
 		}
 
-		[Fact]
-		public void CurrentQuestIsReadByTheGamesQuestWithItsChaptersAndItsMap()
+		/// <summary>
+		/// Gives the server the game's own definitions of these Resources folders.
+		/// </summary>
+		private void CopyResources(params string[] folders)
 		{
-			foreach (string folder in new[] { "Quests", "Maps" })
+			foreach (string folder in folders)
 			{
 				Directory.CreateDirectory(Path.Combine(resources, folder));
 				foreach (string file in Directory.GetFiles(Path.Combine(Resources.Root, folder), "*.txt"))
@@ -180,6 +182,12 @@ namespace Game.Tests
 					File.Copy(file, Path.Combine(resources, folder, Path.GetFileName(file)));
 				}
 			}
+		}
+
+		[Fact]
+		public void CurrentQuestIsReadByTheGamesQuestWithItsChaptersAndItsMap()
+		{
+			CopyResources("Quests", "Maps");
 			Login("device-a");
 			QuestRequest first = null;
 			network.GetQuest(r => first = r);
@@ -220,6 +228,85 @@ namespace Game.Tests
 			Wait(() => loaded != null);
 			Assert.Equal(Request.ResultType.Error, loaded.Result);
 			Assert.True(loaded.SessionExpired);
+		}
+		private GuildQuestRequest GuildQuest(Action<OnGuildQuestRequestCompleteHandler> send)
+		{
+			GuildQuestRequest reply = null;
+			send(r => reply = r);
+			Wait(() => reply != null);
+			return reply;
+		}
+
+		private int CreateGuild()
+		{
+			GuildDataRequest created = null;
+			network.CreateGuild("Northmen", 3, 0, false, 0, r => created = r);
+			Wait(() => created != null);
+			return created.GuildId;
+		}
+
+		[Fact]
+		public void GuildQuestMapWonInBattleIsFinishedInTheQuestsProgress()
+		{
+			CopyResources("GuildQuests");
+			int defender = Login("device-b").Token.UserID;
+			int attacker = Login("device-a").Token.UserID;
+			int guild = CreateGuild();
+			Assert.Equal(1, GuildQuest(r => network.StartGuildQuests(guild, 1, 0, r)).m_questId);
+			GuildQuestProgress progress = GuildQuest(r => network.GetCurrentGuildQuestsProgress(guild, null, r)).m_questProgress;
+			GuildQuestMap map = GuildQuest(r => network.GetGuildQuestsData(progress.m_questId, r)).m_guildQuest.m_map;
+			GuildQuestMap.Node node = map.m_nodes[map.GetListOfAttackableMapIds(progress)[0]];
+
+			GuildQuestRequest battle = GuildQuest(r => network.GetGuildQuestsMap(progress.m_id, node.m_mapIndex, node.m_id, r));
+			Assert.Equal(Request.ResultType.Success, battle.Result);
+			Assert.Equal(defender, battle.m_BattleContext.Defender.id);
+			PlayerDataRequest own = null;
+			network.GetPlayerData(attacker, r => own = r);
+			Wait(() => own != null);
+			battle.m_BattleContext.Attacker = own.PlayerData;
+			GuildQuestRequest finished = GuildQuest(r => network.FinishGuildQuestsMap(progress.m_id, node.m_mapIndex, node.m_id, guild, 0, battle.m_BattleContext, r));
+			Assert.Equal(Request.ResultType.Success, finished.Result);
+
+			GuildQuestProgress after = GuildQuest(r => network.GetGuildQuestsProgress(progress.m_id, null, r)).m_questProgress;
+			Assert.True(after.m_mapsProgresses[node.m_id].IsFinished());
+			Assert.Equal(1, after.CountMapsAttacks());
+			Assert.Single(GuildQuest(r => network.GetGuildQuestsAttacks(progress.m_id, r)).m_attacksDictionary[node.m_id]);
+		}
+
+		[Fact]
+		public void GuildQuestProgressWithNoQuestStartedIsNoData()
+		{
+			CopyResources("GuildQuests");
+			Login("device-a");
+			int guild = CreateGuild();
+			GuildQuestRequest progress = GuildQuest(r => network.GetCurrentGuildQuestsProgress(guild, null, r));
+			Assert.Equal(Request.ResultType.Error, progress.Result);
+			Assert.Equal(Request.ERROR_NO_DATA, progress.ErrorCode);
+		}
+
+		[Fact]
+		public void HelpTextsCheckSendsTheServersTextOnlyWhenTheGamesDiffers()
+		{
+			string table = Path.Combine(resources, "Stats", "HelpTextsData.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(table));
+			File.Copy(Path.Combine(Resources.Root, "Stats", "HelpTextsData.txt"), table);
+			ResourceFileCheckerRequest same = CheckTable();
+			Assert.Equal(Request.ResultType.Success, same.Result);
+			Assert.Null(same.ServerResponse);
+
+			File.AppendAllText(table, "99\t0\thelp_title_99\thelp_text_99\n");
+			ResourceFileCheckerRequest other = CheckTable();
+			Assert.Equal(Request.ResultType.Success, other.Result);
+			Assert.Equal(File.ReadAllText(table), other.ServerResponse);
+		}
+
+		private ResourceFileCheckerRequest CheckTable()
+		{
+			bool done = false;
+			ResourceFileCheckerRequest request = new ResourceFileCheckerRequest(ok => done = true, ResourceFileCheckerRequest.DownloadableFiles.HelpTexts);
+			network.StartCoroutine(new HTTPProtocol(request, null).SendRequest());
+			Wait(() => done);
+			return request;
 		}
 	}
 }
