@@ -1,7 +1,10 @@
 // Stand-in for the Unity engine: the bridge to Android's Java classes. There is no Java here: a Java
-// class is never found (AndroidJavaException, as Unity throws for a missing class); objects made
-// otherwise take calls that do nothing.
+// class is found only where a stand-in assembly holds a C# class of the same full name, whose public
+// static methods take the static calls; any other is never found (AndroidJavaException, as Unity
+// throws for a missing class). Objects made otherwise take calls that do nothing.
 using System;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -13,7 +16,7 @@ namespace UnityEngine
 
 		public T Call<T>(string methodName, params object[] args) { return default(T); }
 
-		public void CallStatic(string methodName, params object[] args) { }
+		public virtual void CallStatic(string methodName, params object[] args) { }
 
 		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
 
@@ -22,7 +25,24 @@ namespace UnityEngine
 
 	public class AndroidJavaClass : AndroidJavaObject
 	{
-		public AndroidJavaClass(string className) : base(className) { throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className); }
+		readonly Type m_standIn;
+
+		public AndroidJavaClass(string className) : base(className)
+		{
+			m_standIn = AppDomain.CurrentDomain.GetAssemblies()
+				.Where(a => EngineLoop.StandInAssemblies.Contains(a.GetName().Name))
+				.Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
+			if (m_standIn == null)
+				throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
+		}
+
+		public override void CallStatic(string methodName, params object[] args)
+		{
+			MethodInfo method = m_standIn.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static);
+			if (method == null)
+				throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
+			method.Invoke(null, args);
+		}
 	}
 
 	public class AndroidJavaException : Exception

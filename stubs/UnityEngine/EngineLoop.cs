@@ -372,19 +372,24 @@ namespace UnityEngine
 			}
 		}
 
+		static void StartNew()
+		{
+			foreach (MonoBehaviour mb in Running())
+			{
+				if (mb.m_started || !Live(mb))
+					continue;
+				mb.m_started = true;
+				Call(mb, "Start");
+			}
+		}
+
 		/// <summary>Runs one frame.</summary>
 		public static void Step()
 		{
 			Time.Advance(FrameTime);
 			Input.BeginFrame();
 
-			foreach (MonoBehaviour mb in Running())
-			{
-				if (mb.m_started || mb.m_destroyed)
-					continue;
-				mb.m_started = true;
-				Call(mb, "Start");
-			}
+			StartNew();
 
 			Pointer();
 
@@ -398,6 +403,7 @@ namespace UnityEngine
 					Call(mb, "Update");
 			ResumeCoroutines(1);
 			RunInvokes();
+			StartNew(); // behaviours made during Update start before LateUpdate, as in Unity
 
 			foreach (MonoBehaviour mb in Running())
 				if (mb.m_started && Live(mb))

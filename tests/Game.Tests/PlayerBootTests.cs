@@ -35,6 +35,11 @@ namespace Game.Tests
 			EngineLoop.SceneLoader = null;
 			EngineLoop.SceneNames.Clear();
 			GameManager.InitialBaseUrl = null;
+			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting
+			typeof(SystemAlertPopup).GetField("isShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
+			GameManager.lastError = string.Empty;
+			GameManager.isQuitting = false;
 		}
 
 		public void Dispose()
@@ -167,6 +172,42 @@ namespace Game.Tests
 				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<CreateNicknamePopupBehaviour>().isVisible && UIManager.instance.FocusObject is UITextField, 10), "no nickname popup");
 				GameStart.Perform("olafson");
 				Assert.True(Run(() => GameManager.GetPlayerData().pseudoChanged && SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).pseudo == "Olafson", 30), "the nickname was not stored");
+			}
+		}
+
+		/// <summary>A10: the settings' logout asks in the device's alert; its yes quits the game, which ends the session on the server.</summary>
+		[Fact]
+		public void LogoutConfirmedQuitsAndEndsTheSession()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameStart.Perform("tap LogoutButton");
+				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 5), "no logout alert");
+				GameStart.Perform("tap Yes");
+				Assert.True(Run(() => EngineLoop.QuitRequested, 5), "the game did not quit");
+				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("session") == string.Empty, 10), "the session was not ended");
+			}
+		}
+
+		/// <summary>
+		/// A8: the session ends on the server; the next save is refused, the game restarts and the
+		/// device's alert offers to reconnect, which logs the account in again with a new session.
+		/// </summary>
+		[Fact]
+		public void ExpiredSessionRestartsAndReconnectLogsInAgain()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameServer.Record account = server.Store.Get("accounts", player.id);
+				account.Set("session", "ended");
+				server.Store.Save("accounts", account);
+				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 60), "no reconnect alert");
+				GameStart.Perform("tap Native notifications reconnect");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0
+					&& GameObject.Find("Native Alert") == null, 60), "the village was not entered again");
+				Assert.NotEqual("ended", account.Get("session"));
 			}
 		}
 
