@@ -71,5 +71,19 @@ namespace Game.Tests
 			AssertWalkable(grid, path, start, new Point(8, 4));
 			Assert.DoesNotContain(path, n => n.X == 30 && n.Y == 30);
 		}
+
+		/// <summary>Troops that take any building (target type All, the default) had a grid without targets and stood idle.</summary>
+		[Fact]
+		public void AnyBuildingGridTargetsTheVillagesBuildingsButNotItsWalls()
+		{
+			Player village = Player.FromStringV01(System.IO.File.ReadAllText(System.IO.Path.Combine(UnityEngine.Resources.Root, "NewPlayer.txt")), false);
+
+			PathfindGrid grid = village.GetPathfindGrid(TroopStats.TargetType.All, false);
+
+			Assert.True(grid.TargetsCount > 0);
+			Assert.Equal(village.GetPathfindGrid(TroopStats.TargetType.Random, false).TargetsCount, grid.TargetsCount);
+			foreach (Building wall in village.map.Cast<Building>().Where(b => b != null && b.IsWall()))
+				Assert.NotEqual((byte)CellContent.Target, grid.grid[wall.GetMapPosition().X][wall.GetMapPosition().Y]);
+		}
 	}
 }
