@@ -175,6 +175,28 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A8: the server goes into maintenance; the next save is refused, the game restarts to its
+		/// loading screen and the device's alert gives the message with the time left. Once the
+		/// maintenance ends, reconnect enters the village again.
+		/// </summary>
+		[Fact]
+		public void MaintenanceStopsTheGameWithItsEndUntilReconnect()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				string maintenance = Path.Combine(server.Store.Root, "maintenance.txt");
+				File.WriteAllLines(maintenance, new[] { DateTime.UtcNow.AddHours(2).ToString("u", System.Globalization.CultureInfo.InvariantCulture), "Back soon" });
+				Assert.True(Run(() => GameObject.Find("Native Alert") != null && Application.loadedLevel == GameManager.LOADING_SCENE, 60), "no maintenance alert");
+				Assert.StartsWith("Back soon#", GameManager.lastError);
+				Assert.StartsWith("Back soon 1", LoadingBehaviour.CalculateMaintenenceEnd(GameManager.lastError));
+				File.Delete(maintenance);
+				GameStart.Perform("tap Native notifications reconnect");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
+			}
+		}
+
 		/// <summary>A10: the settings' logout asks in the device's alert; its yes quits the game, which ends the session on the server.</summary>
 		[Fact]
 		public void LogoutConfirmedQuitsAndEndsTheSession()
