@@ -134,13 +134,19 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>Starts the server and the program against it; the sign-in choice is answered as a guest, and the new player loads.</summary>
-		SOLNOZO.Model.Player SignInAsGuest(GameServer.Server server)
+		/// <summary>Starts the server and the program against it, which shows its sign-in choice.</summary>
+		void BootToSignInChoice(GameServer.Server server)
 		{
 			server.Start();
 			Application.persistentDataPath = Path.Combine(m_dir, "player");
 			GameStart.Boot(server.Url);
 			Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<AuthenticationChoicePopupBehaviour>()?.isVisible == true, 60), "no sign-in choice");
+		}
+
+		/// <summary>Boots; the sign-in choice is answered as a guest, and the new player loads.</summary>
+		SOLNOZO.Model.Player SignInAsGuest(GameServer.Server server)
+		{
+			BootToSignInChoice(server);
 			GameStart.Perform("tap LocalButton");
 			Assert.True(Run(() => GameManager.GetPlayerData() != null && Application.loadedLevel != GameManager.LOADING_SCENE, 60), "the new player was not loaded");
 			return GameManager.GetPlayerData();
@@ -194,6 +200,21 @@ namespace Game.Tests
 				File.Delete(maintenance);
 				GameStart.Perform("tap Native notifications reconnect");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
+			}
+		}
+
+		/// <summary>A3: Facebook is not connected here (its sign-in ends cancelled); the game's branch for that registers a device account instead.</summary>
+		[Fact]
+		public void FacebookNotConnectedRegistersADeviceAccount()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				BootToSignInChoice(server);
+				GameStart.Perform("tap FacebookButton");
+				Assert.True(Run(() => GameManager.GetPlayerData() != null && Application.loadedLevel != GameManager.LOADING_SCENE, 60), "no player was loaded");
+				GameServer.Record account = server.Store.All("accounts").Single();
+				Assert.Equal(GameManager.GetPlayerData().id, account.Id);
+				Assert.True(string.IsNullOrEmpty(account.Get("fbid")));
 			}
 		}
 
