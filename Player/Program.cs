@@ -70,6 +70,8 @@ namespace GamePlayer
 				if (sleep > 0)
 					Thread.Sleep(sleep);
 			}
+			// as the player quits, every object is destroyed (their OnDestroy runs: the chat logs out)
+			EngineLoop.Reset();
 			return 0;
 		}
 	}
