@@ -81,6 +81,34 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The '='-separated groups of a battle (BattleContext.SerializeToStringV02) that the caller
+		/// fought.
+		/// </summary>
+		private string[] OwnBattle(Call call, string data)
+		{
+			string[] groups = data.Split('=');
+			if (groups.Length < 13 || Header(groups[4], HeaderId) != call.Account.Id.ToString())
+			{
+				throw new ErrorReply(Message, "Bad battle data");
+			}
+			return groups;
+		}
+
+		/// <summary>
+		/// Where a battle's results (gold, beer, nectar, then the three stars) begin: after its moves.
+		/// </summary>
+		private static int ResultsAt(string[] groups)
+		{
+			return 7 + int.Parse(groups[6]);
+		}
+
+		private static int Stars(string[] groups)
+		{
+			int at = ResultsAt(groups);
+			return int.Parse(groups[at + 3]) + int.Parse(groups[at + 4]) + int.Parse(groups[at + 5]);
+		}
+
+		/// <summary>
 		/// Keeps the battle, writes the defender's replay line and, in a guild war, adds the stars to
 		/// the attacker's guild and member scores. "1" + "0" + "time#chance#unitsType": no random
 		/// reward is given (chance 0).
@@ -93,17 +121,12 @@ namespace GameServer
 			{
 				return "10" + Now() + "#0#0";
 			}
-			string[] groups = data.Split('=');
-			if (groups.Length < 13 || Header(groups[4], HeaderId) != call.Account.Id.ToString())
-			{
-				throw new ErrorReply(Message, "Bad battle data");
-			}
-			int moves = int.Parse(groups[6]);
-			int at = 7 + moves;
+			string[] groups = OwnBattle(call, data);
+			int at = ResultsAt(groups);
 			int gold = int.Parse(groups[at]);
 			int beer = int.Parse(groups[at + 1]);
 			int nectar = int.Parse(groups[at + 2]);
-			int stars = int.Parse(groups[at + 3]) + int.Parse(groups[at + 4]) + int.Parse(groups[at + 5]);
+			int stars = Stars(groups);
 
 			long battleId = Store.NextId("battles");
 			Store.WriteText("battles", battleId, data);

@@ -286,13 +286,8 @@ namespace GameServer
 			{
 				throw new ErrorReply(Message, "The map is locked");
 			}
-			string[] groups = (call.Param("data") ?? string.Empty).Split('=');
-			if (groups.Length < 13 || Header(groups[4], HeaderId) != call.Account.Id.ToString())
-			{
-				throw new ErrorReply(Message, "Bad battle data");
-			}
-			int at = 7 + int.Parse(groups[6]);
-			int stars = int.Parse(groups[at + 3]) + int.Parse(groups[at + 4]) + int.Parse(groups[at + 5]);
+			string[] groups = OwnBattle(call, call.Param("data") ?? string.Empty);
+			int stars = Stars(groups);
 			List<string> destroyed = new List<string>();
 			int share = DestroyedShare(groups[3], destroyed);
 			int before = run.GetInt("pct." + node);
