@@ -33,6 +33,7 @@ public class GuildDataRequest : Request
     public const string GET_BUCKET_SIZE_INFO = "gls";
     public const string GET_GUILD_LOG = "gglog";
     public const string SET_GUILD_READY_FOR_WAR = "grfw";
+    public const string GET_GUILD_QUEST_RANK_TABLE = "ggqrt";
     #endregion
 
     #region Guild find constants
@@ -128,6 +129,29 @@ public class GuildDataRequest : Request
         public int Rank { get; set; }
         public int Difficulty { get; set; }
         public int Time { get; set; }
+
+        /// <summary>
+        /// Reads '%'-separated records of '^'-separated fields: guild id, name, emblem, rank,
+        /// difficulty and time in seconds.
+        /// </summary>
+        public static List<ExpeditionRecord> listFromString(string text)
+        {
+            List<ExpeditionRecord> list = new List<ExpeditionRecord>();
+            foreach (string entry in text.Split(new char[] { '%' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = entry.Split('^');
+                int i = 0;
+                ExpeditionRecord record = new ExpeditionRecord();
+                record.GuildID = int.Parse(fields[i++]);
+                record.Name = fields[i++];
+                record.EmblemId = int.Parse(fields[i++]);
+                record.Rank = int.Parse(fields[i++]);
+                record.Difficulty = int.Parse(fields[i++]);
+                record.Time = int.Parse(fields[i++]);
+                list.Add(record);
+            }
+            return list;
+        }
     }
     public List<ExpeditionRecord> ExpeditionRanking;
 
@@ -286,6 +310,9 @@ public short bucketID;
                 break;
             case GuildDataRequest.Action.GetGuildLog:
                 Method = GET_GUILD_LOG;
+                break;
+            case GuildDataRequest.Action.GetQuestRankTable:
+                Method = GET_GUILD_QUEST_RANK_TABLE;
                 break;
         }
         this.m_OnComplete += handler;
@@ -482,6 +509,12 @@ public short bucketID;
             {
                 this.guildLog = GuildLog.FromString(responseWithoutFirstOption);
             }
+            else if (Method == GET_GUILD_QUEST_RANK_TABLE)
+            {
+                string[] pieces = responseWithoutFirstOption.Split('#');
+                this.bucketID = short.Parse(pieces[0]);
+                this.ExpeditionRanking = ExpeditionRecord.listFromString(pieces[1]);
+            }
         }
         if (this.m_OnComplete != null)
         {
@@ -665,7 +698,8 @@ public short bucketID;
         GetBucketList,
         GetAllWars,
         SetReadyForWarStatus,
-        GetGuildLog
+        GetGuildLog,
+        GetQuestRankTable
     }
 
     public enum SearchGuildResponse
@@ -835,7 +869,7 @@ public short bucketID;
             return "m=" + Method + "&bucketId="
                 + this.bucketID;
         }
-        if (Method == GET_BUCKET_SIZE_INFO)
+        if (Method == GET_BUCKET_SIZE_INFO || Method == GET_GUILD_QUEST_RANK_TABLE)
         {
             return "m=" + Method;
         }

@@ -1,13 +1,14 @@
 // Stand-in for the game's server: guild quests (ggql, ggqi, ggqd, sgq, cgq, gcgqp, ggqp, ggqm,
-// ggqmv, fgqm, cgqml, ggqmll, ggqcl, ggqal). A quest is defined in Resources/GuildQuests/<id>.txt:
-// its first line as GuildQuestInfo.fromString reads it, its second the map as
-// GuildQuestMap.FromString reads it (nodes "x:y:type:experience:mapIndex..." joined by '$', '|',
-// the connections). A started quest (a run) is a record in <data>/guildquests: guild, quest,
-// difficulty, state (GuildQuestProgress.State), start, end and, per map node n, its defender (a
-// stored player outside the guild, chosen at the start), attacks, best stars, destroyed share,
+// ggqmv, fgqm, cgqml, ggqmll, ggqcl, ggqal, ggqrt). A quest is defined in
+// Resources/GuildQuests/<id>.txt: its first line as GuildQuestInfo.fromString reads it, its second
+// the map as GuildQuestMap.FromString reads it (nodes "x:y:type:experience:mapIndex..." joined by
+// '$', '|', the connections). A started quest (a run) is a record in <data>/guildquests: guild,
+// quest, difficulty, state (GuildQuestProgress.State), start, end and, per map node n, its defender
+// (a stored player outside the guild, chosen at the start), attacks, best stars, destroyed share,
 // finished flag, destroyed buildings and lock (player, end). The guild's "questRun" names its
-// active run, its "questBest" the highest difficulty open per quest. The attacks on a run are the
-// lines of <data>/guildquestattacks/<run>.lst (GuildQuestAttack.FromString).
+// active run, its "questBest" the highest difficulty open per quest, its "xp" the experience of
+// its finished quests. The attacks on a run are the lines of <data>/guildquestattacks/<run>.lst
+// (GuildQuestAttack.FromString). The members get a run's start and end as gifts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +30,7 @@ namespace GameServer
 			On("cgqml ggqmll", GuildQuestLocks);
 			On("ggqcl", GuildQuestChronicles);
 			On("ggqal", GuildQuestAttacks);
+			On("ggqrt", GuildQuestRanking);
 		}
 
 		/// <summary>
@@ -120,7 +122,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Ends a run as finished or canceled; a finished one opens the next difficulty of its quest.
+		/// Ends a run as finished or canceled; a finished one opens the next difficulty of its quest
+		/// and gives the guild the quest's experience. Every member gets the end as a gift.
 		/// </summary>
 		private void EndRun(Record guild, Record run, GuildQuestProgress.State state)
 		{
@@ -129,12 +132,40 @@ namespace GameServer
 			Store.Save("guildquests", run);
 			guild.Set("questRun", 0);
 			int questId = run.GetInt("quest");
-			if (state == GuildQuestProgress.State.Finished && BestDifficulty(guild, questId) <= run.GetInt("difficulty"))
+			bool win = state == GuildQuestProgress.State.Finished;
+			int experience = win ? GuildQuest.GetExperienceForQuest(int.Parse(Definition("GuildQuests", questId).Split('|')[4]), run.GetInt("difficulty")) : 0;
+			guild.Set("xp", guild.GetLong("xp") + experience);
+			if (win && BestDifficulty(guild, questId) <= run.GetInt("difficulty"))
 			{
 				IEnumerable<string> rows = guild.Get("questBest").Split('%').Where(r => r.Length > 0 && !r.StartsWith(questId + "|"));
 				guild.Set("questBest", string.Join("%", rows.Concat(new string[] { questId + "|" + (run.GetInt("difficulty") + 1) })));
 			}
 			Store.Save("guilds", guild);
+			List<int> nodes = QuestNodes(questId).Keys.ToList();
+			string end = Gift.SerializeGuildQuestEndString(questId, RunSeconds(run), nodes.Count(n => run.GetInt("done." + n) == 1), nodes.Count,
+				nodes.Sum(n => run.GetInt("att." + n)), experience, win, run.GetInt("difficulty"));
+			foreach (Record member in Members(guild.Id, false))
+			{
+				AddGift(member.Id, 0, Gift.GiftType.GuildQuestEnd, end);
+			}
+		}
+
+		private static int RunSeconds(Record run)
+		{
+			return (int)TimeSpan.FromTicks(run.GetLong("end") - run.GetLong("start")).TotalSeconds;
+		}
+
+		/// <summary>
+		/// The level a guild's experience reaches, by the game's own experience per level.
+		/// </summary>
+		private static int GuildLevel(long experience)
+		{
+			int level = 1;
+			while (WorldStats.GetGuildXpNeededForLevel(level + 1) <= experience)
+			{
+				level++;
+			}
+			return level;
 		}
 
 		/// <summary>
@@ -208,6 +239,10 @@ namespace GameServer
 			Store.Save("guildquests", run);
 			guild.Set("questRun", run.Id);
 			Store.Save("guilds", guild);
+			foreach (Record member in Members(guild.Id, false))
+			{
+				AddGift(member.Id, call.Account.Id, Gift.GiftType.GuildQuestStart, Gift.SerializeGuildQuestStartString(questId, guild.Id));
+			}
 			return "1" + questId;
 		}
 
@@ -388,6 +423,23 @@ namespace GameServer
 		private string GuildQuestAttacks(Call call)
 		{
 			return "1" + string.Join("%", Store.ReadList("guildquestattacks", Run(call.Int("qid")).Id));
+		}
+
+		/// <summary>
+		/// ggqrt: the guilds that finished a quest, best first (highest difficulty, then shortest
+		/// time), as "bucket#" and rows "guild^name^emblem^rank^difficulty^seconds" joined by '%'.
+		/// </summary>
+		private string GuildQuestRanking(Call call)
+		{
+			var best = Store.All("guildquests").Where(r => r.GetInt("state") == (int)GuildQuestProgress.State.Finished)
+				.GroupBy(r => r.GetInt("guild")).Select(g => g.OrderByDescending(r => r.GetInt("difficulty")).ThenBy(RunSeconds).First())
+				.Where(r => Store.Get("guilds", r.GetInt("guild")) != null)
+				.OrderByDescending(r => r.GetInt("difficulty")).ThenBy(RunSeconds).ToList();
+			return "10#" + string.Join("%", best.Select((r, rank) =>
+			{
+				Record guild = Store.Get("guilds", r.GetInt("guild"));
+				return guild.Id + "^" + guild.Get("name") + "^" + guild.GetInt("emblem") + "^" + rank + "^" + r.GetInt("difficulty") + "^" + RunSeconds(r);
+			}));
 		}
 	}
 }

@@ -96,7 +96,7 @@ namespace GameServer
 				guild.GetInt("donLevel.0").ToString(), guild.GetInt("donLevel.1").ToString(), guild.GetInt("donLevel.2").ToString(),
 				guild.Get("message"), guild.GetInt("score").ToString(), "0", GuildCrowns(guild.Id).ToString(),
 				guild.GetInt("war").ToString(), GuildRank(guild.Id).ToString(), "0", "0", guild.GetInt("country").ToString(), "0", "0",
-				run != null ? run.Get("quest") : "0", "0", "1", guild.GetInt("ready").ToString(), enemy,
+				run != null ? run.Get("quest") : "0", guild.GetLong("xp").ToString(), GuildLevel(guild.GetLong("xp")).ToString(), guild.GetInt("ready").ToString(), enemy,
 				war != null ? Date(new DateTime(war.GetLong("end"))) : Now()
 			};
 			return string.Join("^", fields);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -245,6 +246,23 @@ namespace Game.Tests
 			return created.GuildId;
 		}
 
+		/// <summary>
+		/// Attacks a node of the run and ends the battle as the map gave it (the defender's village
+		/// unchanged); the reply of the map names its defender.
+		/// </summary>
+		private int WinGuildQuestMap(GuildQuestProgress progress, GuildQuestMap.Node node, int guild, int attacker)
+		{
+			GuildQuestRequest battle = GuildQuest(r => network.GetGuildQuestsMap(progress.m_id, node.m_mapIndex, node.m_id, r));
+			Assert.Equal(Request.ResultType.Success, battle.Result);
+			PlayerDataRequest own = null;
+			network.GetPlayerData(attacker, r => own = r);
+			Wait(() => own != null);
+			battle.m_BattleContext.Attacker = own.PlayerData;
+			GuildQuestRequest finished = GuildQuest(r => network.FinishGuildQuestsMap(progress.m_id, node.m_mapIndex, node.m_id, guild, 0, battle.m_BattleContext, r));
+			Assert.Equal(Request.ResultType.Success, finished.Result);
+			return battle.m_BattleContext.Defender.id;
+		}
+
 		[Fact]
 		public void GuildQuestMapWonInBattleIsFinishedInTheQuestsProgress()
 		{
@@ -257,20 +275,43 @@ namespace Game.Tests
 			GuildQuestMap map = GuildQuest(r => network.GetGuildQuestsData(progress.m_questId, r)).m_guildQuest.m_map;
 			GuildQuestMap.Node node = map.m_nodes[map.GetListOfAttackableMapIds(progress)[0]];
 
-			GuildQuestRequest battle = GuildQuest(r => network.GetGuildQuestsMap(progress.m_id, node.m_mapIndex, node.m_id, r));
-			Assert.Equal(Request.ResultType.Success, battle.Result);
-			Assert.Equal(defender, battle.m_BattleContext.Defender.id);
-			PlayerDataRequest own = null;
-			network.GetPlayerData(attacker, r => own = r);
-			Wait(() => own != null);
-			battle.m_BattleContext.Attacker = own.PlayerData;
-			GuildQuestRequest finished = GuildQuest(r => network.FinishGuildQuestsMap(progress.m_id, node.m_mapIndex, node.m_id, guild, 0, battle.m_BattleContext, r));
-			Assert.Equal(Request.ResultType.Success, finished.Result);
+			Assert.Equal(defender, WinGuildQuestMap(progress, node, guild, attacker));
 
 			GuildQuestProgress after = GuildQuest(r => network.GetGuildQuestsProgress(progress.m_id, null, r)).m_questProgress;
 			Assert.True(after.m_mapsProgresses[node.m_id].IsFinished());
 			Assert.Equal(1, after.CountMapsAttacks());
 			Assert.Single(GuildQuest(r => network.GetGuildQuestsAttacks(progress.m_id, r)).m_attacksDictionary[node.m_id]);
+		}
+
+		[Fact]
+		public void GuildQuestWonGivesTheGuildExperienceTheMembersItsGiftsAndAPlaceInTheRanking()
+		{
+			CopyResources("GuildQuests");
+			Login("device-b");
+			int attacker = Login("device-a").Token.UserID;
+			int guild = CreateGuild();
+			GuildQuest(r => network.StartGuildQuests(guild, 1, 0, r));
+			GuildQuestProgress progress = GuildQuest(r => network.GetCurrentGuildQuestsProgress(guild, null, r)).m_questProgress;
+			GuildQuest quest = GuildQuest(r => network.GetGuildQuestsData(progress.m_questId, r)).m_guildQuest;
+			foreach (GuildQuestMap.Node node in quest.m_map.m_nodes.Where(n => n.m_type == GuildQuestMap.Node.VillageType.stronghold))
+			{
+				WinGuildQuestMap(progress, node, guild, attacker);
+			}
+
+			GuildDataRequest head = null;
+			network.GetGuildData(guild, r => head = r);
+			Wait(() => head != null);
+			Assert.Equal(quest.GetExperienceForQuest(0), head.GuildData.experience);
+			PlayerDataRequest member = null;
+			network.GetPlayerData(attacker, r => member = r);
+			Wait(() => member != null);
+			Assert.Contains(member.PlayerData.gifts, g => g.type == Gift.GiftType.GuildQuestStart && g.gid == guild);
+			Assert.Contains(member.PlayerData.gifts, g => g.type == Gift.GiftType.GuildQuestEnd && g.win && g.questId == 1);
+
+			GuildDataRequest ranking = null;
+			network.GetGuildQuestRankTable(r => ranking = r);
+			Wait(() => ranking != null);
+			Assert.Equal(guild, Assert.Single(ranking.ExpeditionRanking).GuildID);
 		}
 
 		[Fact]

@@ -650,13 +650,9 @@ namespace TD.Session
 			Send(new GuildDataRequest(GuildDataRequest.Action.GetBucketList, handler));
 		}
 
-		/// <summary>
-		/// GuildDataRequest has no method of its own for the guild quest ranking, so this asks for
-		/// the season table, the ranking of the guilds of a bucket.
-		/// </summary>
 		public void GetGuildQuestRankTable(OnGuildDataRequestCompleteHandler handler)
 		{
-			Send(new GuildDataRequest(GuildDataRequest.Action.GetSeasonTable, handler));
+			Send(new GuildDataRequest(GuildDataRequest.Action.GetQuestRankTable, handler));
 		}
 
 		#endregion
