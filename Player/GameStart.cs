@@ -23,8 +23,9 @@ namespace GamePlayer
 		/// <summary>
 		/// Gives one line of standard input to the game: "key NAME" presses a key (KeyCode name, e.g.
 		/// F12), "tap NAME" taps the active widget of that object name, "click X Y" taps the screen at
-		/// that point (pixels from the bottom left; the map and other colliders take it), anything else
-		/// is typed as text followed by Return. True if the line was typed.
+		/// that point (pixels from the bottom left; the map and other colliders take it), "pause" and
+		/// "resume" send the game to the background and back, anything else is typed as text followed
+		/// by Return. True if the line was typed.
 		/// </summary>
 		public static bool Perform(string line)
 		{
@@ -52,6 +53,11 @@ namespace GamePlayer
 					Input.Click(new Vector2(x, y));
 				else
 					Console.Out.WriteLine("click takes a screen point: click X Y");
+				return false;
+			}
+			if (line == "pause" || line == "resume")
+			{
+				EngineLoop.Broadcast("OnApplicationPause", line == "pause");
 				return false;
 			}
 			Input.TypeText(line);

@@ -102,6 +102,18 @@ namespace GamePlayer
 			{
 				Child(settings.Settings, "", typeof(GenericPopupBehaviour));
 				Child(settings.MobilePanel, "Chat Language Set", typeof(UIButton));
+				foreach (string row in new[] { "Game Language Set", "Chat Language Set" })
+				{
+					Child(settings.MobilePanel, row + "/Name", typeof(SpriteText));
+					Child(settings.MobilePanel, row + "/Value/Label", typeof(SpriteText));
+				}
+				Child(settings.MobilePanel, "GALabel", typeof(SpriteText));
+				Child(settings.MobilePanel, "FBLabel", typeof(SpriteText));
+				Child(settings.GAConnectionButton.gameObject, "Frame/GADisable", typeof(PackedSprite));
+				Child(settings.GAConnectionButton.gameObject, "Frame/Icon", typeof(PackedSprite));
+				Child(settings.FBConnectionButton.gameObject, "Frame/FBDisable", typeof(PackedSprite));
+				settings.GAConnectionButton.methodToInvoke = "ConnectToGA";
+				settings.FBConnectionButton.methodToInvoke = "ConnectToFB";
 			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)

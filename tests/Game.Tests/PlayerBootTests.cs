@@ -35,8 +35,9 @@ namespace Game.Tests
 			EngineLoop.SceneLoader = null;
 			EngineLoop.SceneNames.Clear();
 			GameManager.InitialBaseUrl = null;
-			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting
+			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token
 			typeof(SystemAlertPopup).GetField("isShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(AndroidNativeNotivication).GetField("tokenData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
 			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
 			GameManager.lastError = string.Empty;
 			GameManager.isQuitting = false;
@@ -251,6 +252,59 @@ namespace Game.Tests
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0
 					&& GameObject.Find("Native Alert") == null, 60), "the village was not entered again");
 				Assert.NotEqual("ended", account.Get("session"));
+			}
+		}
+
+		/// <summary>
+		/// A7: the game sent to the background saves the player; brought back to the village it
+		/// restarts and logs the account in again with a new session.
+		/// </summary>
+		[Fact]
+		public void ResumeInTheVillageRestartsAndLogsInAgain()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameServer.Record account = server.Store.Get("accounts", player.id);
+				string session = account.Get("session");
+				GameStart.Perform("pause");
+				GameStart.Perform("resume");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60),
+					"the village was not entered again");
+				Assert.NotEqual(session, server.Store.Get("accounts", player.id).Get("session"));
+			}
+		}
+
+		/// <summary>
+		/// A9: the settings' Facebook button starts a Facebook login; the Facebook stand-in is never
+		/// connected, so the account stays unlinked and the settings open again showing it disconnected.
+		/// </summary>
+		[Fact]
+		public void FacebookLinkInTheSettingsEndsNotConnected()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameStart.Perform("tap SettingsButton");
+				SpriteText label = GameObject.Find("FBLabel").GetComponent<SpriteText>();
+				label.Text = string.Empty;
+				GameStart.Perform("tap FBConnectionButton");
+				Assert.True(Run(() => label.Text == "{settings_disconnected}", 10), "the settings did not show the login's end");
+				Assert.True(UnityEngine.Object.FindObjectOfType<SettingsPanel>().Settings.GetComponent<GenericPopupBehaviour>().isVisible);
+				Assert.Equal(0, PlayerPrefs.GetInt(SocialPlatformsManager.FB_FORCE_LOGIN_KEY));
+				Assert.Equal(string.Empty, server.Store.Get("accounts", player.id).Get("fbid"));
+			}
+		}
+
+		/// <summary>A11: once the player is loaded, the device's push registration reaches the server as the account's token.</summary>
+		[Fact]
+		public void PushRegistrationIsStoredAsTheAccountsDeviceToken()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("deviceToken").StartsWith("AND@"), 10), "no device token stored");
 			}
 		}
 
