@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using GamePlayer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// A test of the program as the README runs it, against the game-server stand-in, in this process:
+	/// each test starts a new game and ends it.
+	/// </summary>
+	public abstract class GameRun : IDisposable
+	{
+		protected readonly string m_dir = Path.Combine(Path.GetTempPath(), "player-boot-" + Guid.NewGuid().ToString("N"));
+
+		protected GameRun()
+		{
+			StopGame();
+		}
+
+		/// <summary>
+		/// Ends the game another test of this process may have left, as quitting the program does: the
+		/// game's manager (a lazy singleton) is destroyed the way the game's restart destroys it, the
+		/// objects and the player's scenes go and the first server address is forgotten.
+		/// </summary>
+		static void StopGame()
+		{
+			var instance = (GameManager)typeof(GameManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			if (instance != null)
+				typeof(GameManager).GetMethod("DestroyInstance", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, null);
+			EngineLoop.Reset();
+			EngineLoop.SceneLoader = null;
+			EngineLoop.SceneNames.Clear();
+			GameManager.InitialBaseUrl = null;
+			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token
+			typeof(SystemAlertPopup).GetField("isShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(AndroidNativeNotivication).GetField("tokenData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
+			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
+			GameManager.lastError = string.Empty;
+			GameManager.isQuitting = false;
+		}
+
+		public void Dispose()
+		{
+			StopGame();
+			try
+			{
+				Directory.Delete(m_dir, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+		protected static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		protected static bool Run(Func<bool> until, double seconds)
+		{
+			return EngineLoop.Run(until, seconds, false);
+		}
+
+		/// <summary>Starts the server and the program against it, which shows its sign-in choice.</summary>
+		protected void BootToSignInChoice(GameServer.Server server)
+		{
+			server.Start();
+			Application.persistentDataPath = Path.Combine(m_dir, "player");
+			GameStart.Boot(server.Url);
+			Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<AuthenticationChoicePopupBehaviour>()?.isVisible == true, 60), "no sign-in choice");
+		}
+
+		/// <summary>Boots; the sign-in choice is answered as a guest, and the new player loads.</summary>
+		protected SOLNOZO.Model.Player SignInAsGuest(GameServer.Server server)
+		{
+			BootToSignInChoice(server);
+			GameStart.Perform("tap LocalButton");
+			Assert.True(Run(() => GameManager.GetPlayerData() != null && Application.loadedLevel != GameManager.LOADING_SCENE, 60), "the new player was not loaded");
+			return GameManager.GetPlayerData();
+		}
+
+		/// <summary>
+		/// Signs in as a guest and enters the village: the new player is kept past the tutorial on
+		/// the server and the game restarted.
+		/// </summary>
+		protected SOLNOZO.Model.Player EnterVillage(GameServer.Server server)
+		{
+			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
+			stored.tutorialStep = -1;
+			server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+			return GameManager.GetPlayerData();
+		}
+	}
+}
