@@ -346,6 +346,7 @@ namespace GamePlayer
 			Make("Attack Panel Container/Attack Panel", typeof(AttackPanelPopupBehaviour));
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
+			Make("Chat Lock Info Panel", typeof(ChatLockBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -76,7 +76,7 @@ namespace GameServer
 			Record account = Store.Create("accounts");
 			account.Set("deviceid", Secret());
 			account.Set("locale", locale ?? string.Empty);
-			account.Set("gender", "m");
+			account.Set("gender", "male");
 			account.Set("created", DateTime.UtcNow.Ticks);
 			string start = NewPlayerVillage();
 			if (start != null)

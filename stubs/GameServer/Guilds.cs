@@ -64,7 +64,7 @@ namespace GameServer
 
 		private void Log(int guildId, GuildLog.Entity.EventType type, Record who, params string[] arguments)
 		{
-			GuildLog.Entity.Gender gender = who.Get("gender") == "f" ? GuildLog.Entity.Gender.Female : GuildLog.Entity.Gender.Male;
+			GuildLog.Entity.Gender gender = who.Get("gender") == "female" ? GuildLog.Entity.Gender.Female : GuildLog.Entity.Gender.Male;
 			string[] all = new string[] { PlayerName(who.Id) }.Concat(arguments).ToArray();
 			GuildLog.Entity entry = new GuildLog.Entity(type, DateTime.UtcNow, gender, all);
 			List<string> lines = Store.ReadList("guildlogs", guildId);

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Chat jobs (J) from the village, against the chat server on this machine.</summary>
+	public class ChatJobsTests : GameRun
+	{
+		/// <summary>
+		/// Enters the village as a player with a chosen nickname whose account is that many days
+		/// old, kept so on the server before a restart.
+		/// </summary>
+		SOLNOZO.Model.Player EnterVillageWithNickname(GameServer.Server server, string pseudo, int daysOld)
+		{
+			SOLNOZO.Model.Player player = EnterVillage(server);
+			GameServer.Record account = server.Store.Get("accounts", player.id);
+			account.Set("created", DateTime.UtcNow.AddDays(-daysOld).Ticks);
+			account.Set("pseudoChanged", 1);
+			server.Store.Save("accounts", account);
+			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
+			stored.pseudo = pseudo;
+			server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
+			return GameManager.GetPlayerData();
+		}
+
+		/// <summary>
+		/// J1, J2: the village connects the chat and joins its world room; a line typed in the open
+		/// chat goes to the room and comes back from it into the world output, under the nickname.
+		/// </summary>
+		[Fact]
+		public void WorldChatLineComesBackFromTheRoomIntoTheOutput()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillageWithNickname(server, "Olafson", 11);
+				// the chat joins its rooms in the background; a line sent before that is lost, as on a phone
+				Run(() => false, 3);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				Assert.True(ChatPanel.FindChatPanel().IsChatVisible(), "the chat did not open");
+				GameStart.Perform("tap InputField");
+				GameStart.Perform("hello vikings");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>()
+					.Any(t => t.name == "WorldOutput" && t.Text.Contains("Olafson") && t.Text.Contains("hello vikings")), 20), "the line did not come back");
+			}
+		}
+
+		/// <summary>J5: an account younger than ten days may not write: opening the chat shows the lock's countdown instead.</summary>
+		[Fact]
+		public void NewAccountsChatShowsTheWriteLockCountdown()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillageWithNickname(server, "Olafson", 2);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				ChatLockBehaviour chatLock = null;
+				Assert.True(Run(() => (chatLock = UnityEngine.Object.FindObjectOfType<ChatLockBehaviour>())?.isVisible == true, 10), "no chat lock");
+				Assert.True(Run(() => chatLock.bodyText.Text.StartsWith("You need to wait\n7"), 5), chatLock.bodyText.Text);
+			}
+		}
+	}
+}
