@@ -1,7 +1,8 @@
 // Stand-in for the game's server: server info, logins, sessions and linked accounts
 // (gsi, abd, abf, abga, abu, abi, lou, kp, rmp, mmf, sdt, scamp, cfb, agl, lga, cgl, lsa).
 // An account is a record in <data>/accounts: device id, linked Facebook id and game-account logins
-// with their session secrets, the current session, gems and the server-side player values.
+// with their session secrets, the current session, gems, the server-side player values and the end
+// of a lock while another player attacks it.
 using System;
 using System.Linq;
 using TD.Encryption;
@@ -116,10 +117,16 @@ namespace GameServer
 		/// <summary>
 		/// abd finds the account of the device id or creates it with the starting village; abf and
 		/// abga need a linked Facebook id or game-account login and its session secret; abu and abi
-		/// (user name and password) match no account, as none is ever given one.
+		/// (user name and password) match no account, as none is ever given one. A game below the
+		/// version the settings require is refused, and a locked account gets the lock error.
 		/// </summary>
 		private string Login(Call call)
 		{
+			string required = Store.Setting("requiredClientVersion", string.Empty);
+			if (required.Length > 0 && CompareVersions(call.Param("v") ?? string.Empty, required) < 0)
+			{
+				throw new ErrorReply(Message, "Wrong game version");
+			}
 			Record account = null;
 			if (call.Method == "abd")
 			{
@@ -161,6 +168,7 @@ namespace GameServer
 				throw new ErrorReply(BadLogin, "Wrong user name or password");
 			}
 
+			CheckLock(account);
 			if (call.Param("locale") != null)
 			{
 				account.Set("locale", call.Param("locale"));
@@ -173,6 +181,33 @@ namespace GameServer
 			return "1" + account.Id + "#" + account.Get("session") + "#" + Now() + "#" + account.Get("gender") + "#"
 				+ account.GetInt("chatBan") + "#" + account.GetInt("buys") + "#" + gifts + "#" + account.Get("locale") + "#"
 				+ Date(SeasonEnd()) + "#" + GameParams();
+		}
+
+		/// <summary>
+		/// A player is locked while another attacks it: the attack's start (ubd in state Attacking,
+		/// sent again every 30 s of the battle) locks the defender for the seconds set in the
+		/// settings, its end lets go.
+		/// </summary>
+		private void LockDefender(int id, bool attacking)
+		{
+			Record defender = Store.Get("accounts", id);
+			if (defender != null)
+			{
+				defender.Set("lockedUntil", attacking ? DateTime.UtcNow.AddSeconds(int.Parse(Store.Setting("attackLockSeconds", "60"))).Ticks : 0);
+				Store.Save("accounts", defender);
+			}
+		}
+
+		/// <summary>
+		/// Until the lock's end, the account's logins and requests get the lock error "serverTime#expiry".
+		/// </summary>
+		private void CheckLock(Record account)
+		{
+			DateTime until = new DateTime(account.GetLong("lockedUntil"), DateTimeKind.Utc);
+			if (until > DateTime.UtcNow)
+			{
+				throw new ErrorReply(Locked, Now() + "#" + Date(until));
+			}
 		}
 
 		/// <summary>

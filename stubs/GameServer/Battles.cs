@@ -1,8 +1,8 @@
 // Stand-in for the game's server: battles (grbd, gsbd, gwbd, ubd, gbr), missions and quest maps
-// (gmb, umd, gqm, gmm) and battle reports (sbr, cbr, sbl). An opponent is another stored player; a
-// finished battle (BattleContext.SerializeToStringV02) is kept in <data>/battles/<id>.dat and
-// becomes a line of the defender's replays; mission and quest maps are the texts of Resources/Maps,
-// solo quests the lines of Resources/Quests.
+// (gmb, umd, gqm, gmm) and battle reports (sbr, cbr, sbl). An opponent is another stored player,
+// locked while the attack goes on; a finished battle (BattleContext.SerializeToStringV02) is kept
+// in <data>/battles/<id>.dat and becomes a line of the defender's replays; mission and quest maps
+// are the texts of Resources/Maps, solo quests the lines of Resources/Quests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -109,13 +109,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Keeps the battle, writes the defender's replay line and, in a guild war, adds the stars to
-		/// the attacker's guild and member scores. "1" + "0" + "time#chance#unitsType": no random
-		/// reward is given (chance 0).
+		/// Locks the defender while the battle goes on (LockDefender); keeps the battle, writes the
+		/// defender's replay line and, in a guild war, adds the stars to the attacker's guild and
+		/// member scores. "1" + "0" + "time#chance#unitsType": no random reward is given (chance 0).
 		/// </summary>
 		private string SaveBattle(Call call)
 		{
 			int defenderId = call.Int("pid");
+			LockDefender(defenderId, call.Int("state") == (int)SOLNOZO.Model.BattleContext.BattleState.Attacking);
 			string data = call.Param("data") ?? string.Empty;
 			if (data.Length == 0)
 			{

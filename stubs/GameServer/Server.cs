@@ -226,6 +226,10 @@ namespace GameServer
 					{
 						throw new ErrorReply(SessionExpired, "Session expired");
 					}
+					if (call.Account != null)
+					{
+						CheckLock(call.Account);
+					}
 					return handler(call);
 				}
 				catch (ErrorReply e)

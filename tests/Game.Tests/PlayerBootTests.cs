@@ -254,6 +254,54 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A8: another player's attack (its start as the game sends it) locks the player for a few
+		/// seconds; the game started as that player shows the lock with the time left and, once it
+		/// ends, logs in again by itself and enters the village.
+		/// </summary>
+		[Fact]
+		public void AccountLockedByAnAttackWaitsForItsEndThenEntersTheVillage()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				File.AppendAllText(Path.Combine(server.Store.Root, "settings.txt"), "attackLockSeconds=5\n");
+				var attacker = new GameObject("Attacker").AddComponent<TD.Session.NetworkManager>();
+				AuthRequest login = null;
+				attacker.LoginUserByDeviceId("attacker-device", null, "t", r => login = r);
+				Assert.True(Run(() => login != null, 10), "the attacker was not logged in");
+				BattleDataRequest found = null;
+				attacker.GetRandomBattleData(0, 1, 1, r => found = r);
+				Assert.True(Run(() => found != null, 10), "no opponent");
+				Assert.Equal(player.id, found.Battle.Defender.id);
+				found.Battle.State = SOLNOZO.Model.BattleContext.BattleState.Attacking;
+				BattleDataRequest started = null;
+				attacker.UpdateBattleData(found.Battle, false, 0, null, r => started = r);
+				Assert.True(Run(() => started?.Result == Request.ResultType.Success, 10), "the attack did not start");
+
+				// in real time from here, as the game's wait for the lock's end is timed by its own clock
+				GameManager.RestartGame();
+				Assert.True(EngineLoop.Run(() => GameObject.Find("PreviousErrorLabel")?.GetComponent<SpriteText>().Text == "{loading_under_attack}", 30), "no lock shown");
+				Assert.Matches("^[1-5][^0-9]", GameObject.Find("LoadingLabel").GetComponent<SpriteText>().Text);
+				Assert.True(EngineLoop.Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 30), "the village was not entered after the lock");
+			}
+		}
+
+		/// <summary>A8: a server that requires a newer game refuses its login as a wrong version; the update popup shows.</summary>
+		[Fact]
+		public void WrongGameVersionShowsTheUpdatePopup()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				File.WriteAllText(Path.Combine(server.Store.Root, "settings.txt"), "requiredClientVersion=99\n");
+				BootToSignInChoice(server);
+				GameStart.Perform("tap LocalButton");
+				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 60), "no alert");
+				Assert.NotNull(GameObject.Find("Native notifications update"));
+				Assert.Null(GameManager.GetPlayerData());
+			}
+		}
+
 		/// <summary>Assets are in no bundle here (id -1): asking for that bundle's address gave KeyNotFoundException and stopped the village's start.</summary>
 		[Fact]
 		public void BundleOfNoAssetHasNoAddress()
