@@ -12,14 +12,22 @@ namespace Game.Tests
 	{
 		/// <summary>
 		/// Enters the village as a player with a chosen nickname whose account is that many days
-		/// old, kept so on the server before a restart.
+		/// old, the master of a guild if asked, kept so on the server before a restart.
 		/// </summary>
-		SOLNOZO.Model.Player EnterVillageWithNickname(GameServer.Server server, string pseudo, int daysOld)
+		SOLNOZO.Model.Player EnterVillageWithNickname(GameServer.Server server, string pseudo, int daysOld, bool inGuild = false)
 		{
 			SOLNOZO.Model.Player player = EnterVillage(server);
 			GameServer.Record account = server.Store.Get("accounts", player.id);
 			account.Set("created", DateTime.UtcNow.AddDays(-daysOld).Ticks);
 			account.Set("pseudoChanged", 1);
+			if (inGuild)
+			{
+				GameServer.Record guild = server.Store.Create("guilds");
+				guild.Set("name", "Northmen");
+				server.Store.Save("guilds", guild);
+				account.Set("gid", guild.Id);
+				account.Set("role", 1);
+			}
 			server.Store.Save("accounts", account);
 			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
 			stored.pseudo = pseudo;
@@ -34,6 +42,7 @@ namespace Game.Tests
 		/// <summary>
 		/// J1, J2: the village connects the chat and joins its world room; a line typed in the open
 		/// chat goes to the room and comes back from it into the world output, under the nickname.
+		/// J6: the game sent to the background logs the chat out and clears it.
 		/// </summary>
 		[Fact]
 		public void WorldChatLineComesBackFromTheRoomIntoTheOutput()
@@ -50,6 +59,25 @@ namespace Game.Tests
 				GameStart.Perform("hello vikings");
 				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>()
 					.Any(t => t.name == "WorldOutput" && t.Text.Contains("Olafson") && t.Text.Contains("hello vikings")), 20), "the line did not come back");
+				GameStart.Perform("pause");
+				Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<SpriteText>(), t => t.name == "WorldOutput" && t.Text.Contains("hello vikings"));
+			}
+		}
+
+		/// <summary>J3: a guild's member joins its guild room, which the chat opens on; a line typed there comes back into the guild output.</summary>
+		[Fact]
+		public void GuildChatLineComesBackFromTheGuildRoom()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillageWithNickname(server, "Olafson", 11, true);
+				Run(() => false, 3);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				GameStart.Perform("tap InputField");
+				GameStart.Perform("skål");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>()
+					.Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains("skål")), 20), "the line did not come back");
 			}
 		}
 
