@@ -3,7 +3,8 @@
 // XOR with GameSettings.PostXorKey and base64, or "p" plain; the body "key>value&key>value") and
 // hands it to the handler of its code. Replies are text, status character first, and errors are in
 // the game's format (Request.HandleError): '0', the error digit, then the message.
-// Files under static/ are served from <data>/static (see StaticFiles).
+// Files under static/ are served from <data>/static (see StaticFiles). The game's error reports
+// (posted to reports/, its log reporter's address) are kept each as a text in <data>/reports.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -169,6 +170,10 @@ namespace GameServer
 						body = Encoding.UTF8.GetBytes("not found");
 					}
 				}
+				else if (path.StartsWith("/reports/"))
+				{
+					body = Encoding.UTF8.GetBytes(StoreReport(context.Request));
+				}
 				else
 				{
 					string form = null;
@@ -198,6 +203,30 @@ namespace GameServer
 			catch (Exception)
 			{
 			}
+		}
+
+		/// <summary>
+		/// Keeps an error report: the query (platform, environment, game, version), then the posted
+		/// "content" field.
+		/// </summary>
+		private string StoreReport(HttpListenerRequest request)
+		{
+			string content = string.Empty;
+			using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
+			{
+				foreach (string pair in reader.ReadToEnd().Split('&'))
+				{
+					if (pair.StartsWith("content="))
+					{
+						content = WebUtility.UrlDecode(pair.Substring("content=".Length));
+					}
+				}
+			}
+			lock (gate)
+			{
+				Store.WriteText("reports", Store.NextId("reports"), request.Url.Query.TrimStart('?') + "\n" + content);
+			}
+			return "1";
 		}
 
 		/// <summary>

@@ -56,11 +56,11 @@ namespace Game.Tests
 				GameStart.Perform("tap ArrowButton");
 				Assert.True(ChatPanel.FindChatPanel().IsChatVisible(), "the chat did not open");
 				GameStart.Perform("tap InputField");
-				GameStart.Perform("hello vikings");
+				GameStart.Perform("hello north");
 				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>()
-					.Any(t => t.name == "WorldOutput" && t.Text.Contains("Olafson") && t.Text.Contains("hello vikings")), 20), "the line did not come back");
+					.Any(t => t.name == "WorldOutput" && t.Text.Contains("Olafson") && t.Text.Contains("hello north")), 20), "the line did not come back");
 				GameStart.Perform("pause");
-				Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<SpriteText>(), t => t.name == "WorldOutput" && t.Text.Contains("hello vikings"));
+				Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<SpriteText>(), t => t.name == "WorldOutput" && t.Text.Contains("hello north"));
 			}
 		}
 

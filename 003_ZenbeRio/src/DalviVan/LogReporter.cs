@@ -2,7 +2,8 @@
  * Posts log text to a reporting service, sending each distinct text at most once per reporter. The
  * request URL carries platform, environment, game and version as query values and is rebuilt
  * whenever the environment changes. The text goes in a content form field, and requests run as
- * coroutines on the owner MonoBehaviour.
+ * coroutines on the owner MonoBehaviour. The service's address is a setting (ServiceUrl) that the
+ * program points at its server.
  */
 using UnityEngine;
 using System.Collections;
@@ -13,7 +14,7 @@ namespace DalviVan
 {
 	public class LogReporter
 	{
-		private const string SERVICE_URL = "https://reports.example/";
+		public static string ServiceUrl = "https://reports.example/";
 		private const float REQUEST_COOLDOWN = 0f;
 
 		private string m_clientPlatform;
@@ -72,7 +73,7 @@ namespace DalviVan
 		private void RefreshUrl()
 		{
 			StringBuilder sb = new StringBuilder(100);
-			sb.Append(SERVICE_URL);
+			sb.Append(ServiceUrl);
 			sb.Append("?platform=");
 			sb.Append(m_clientPlatform);
 			sb.Append("&env=");

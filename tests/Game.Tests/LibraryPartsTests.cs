@@ -1,0 +1,25 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The library parts (M) where the running game uses them.</summary>
+	public class LibraryPartsTests : GameRun
+	{
+		/// <summary>M11: an error the running game logs goes through its log reporter to the reports address, this machine's server.</summary>
+		[Fact]
+		public void ErrorLoggedInTheGameIsReportedToTheServer()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				UnityEngine.Debug.LogError("the longship sank");
+				string reports = Path.Combine(server.Store.Root, "reports");
+				Assert.True(Run(() => Directory.Exists(reports) && Directory.GetFiles(reports).Any(f => File.ReadAllText(f).Contains("the longship sank")), 10), "no report stored");
+				Assert.Contains(Directory.GetFiles(reports).Select(File.ReadAllText), r => r.StartsWith("platform=") && r.Contains("&game="));
+			}
+		}
+	}
+}
