@@ -44,7 +44,8 @@ namespace UnityEngine
 		/// <summary>
 		/// Loads the asset at a path without extension, as a TextAsset; null if there is none. The
 		/// prefabs (paths under Prefab/) are not in the repo: such a path gives a blank prefab, an
-		/// inactive object kept across scenes, as missing art is a blank placeholder.
+		/// inactive object kept across scenes, as missing art is a blank placeholder. The sounds (paths
+		/// under Sounds/) are not in the repo either: such a path gives a blank clip of that name.
 		/// </summary>
 		public static Object Load(string path)
 		{
@@ -59,6 +60,8 @@ namespace UnityEngine
 				}
 				return prefab;
 			}
+			if (path.StartsWith("Sounds/"))
+				return new AudioClip { name = Path.GetFileName(path) };
 			if (Root == null)
 				return null;
 			string file = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));

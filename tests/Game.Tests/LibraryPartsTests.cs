@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using GamePlayer;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,28 @@ namespace Game.Tests
 				string reports = Path.Combine(server.Store.Root, "reports");
 				Assert.True(Run(() => Directory.Exists(reports) && Directory.GetFiles(reports).Any(f => File.ReadAllText(f).Contains("the longship sank")), 10), "no report stored");
 				Assert.Contains(Directory.GetFiles(reports).Select(File.ReadAllText), r => r.StartsWith("platform=") && r.Contains("&game="));
+			}
+		}
+
+		static bool Playing(string clip)
+		{
+			return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.clip.name == clip);
+		}
+
+		/// <summary>
+		/// M13, M14: the village's music plays through the sound manager (its clip by the sound
+		/// table); the settings' Music button turns it off, and it fades out.
+		/// </summary>
+		[Fact]
+		public void VillageMusicPlaysUntilTheMusicSettingTurnsItOff()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				Assert.True(Run(() => Playing("music_edit_mode"), 10), "no village music");
+				GameStart.Perform("tap SettingsButton");
+				GameStart.Perform("tap MusicButton");
+				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
 			}
 		}
 	}
