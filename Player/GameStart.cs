@@ -9,13 +9,14 @@ namespace GamePlayer
 {
 	public static class GameStart
 	{
-		/// <summary>Sets the server address (the error reports go there too), registers the scenes and loads scene 0 (Loading).</summary>
+		/// <summary>Sets the server address (the error reports and analytics events go there too), registers the scenes and loads scene 0 (Loading).</summary>
 		public static void Boot(string serverUrl)
 		{
 			if (!serverUrl.EndsWith("/"))
 				serverUrl += "/";
 			GameManager.BaseUrl = serverUrl;
 			DalviVan.LogReporter.ServiceUrl = serverUrl + "reports/";
+			HoneyTracks.Config.DefaultTrackerUrl = serverUrl + "analytics/";
 			Scenes.Register();
 			GUI.LabelDrawn = ConsoleEcho.LabelDrawn;
 			EngineLoop.LoadFirstScene(GameManager.LOADING_SCENE);

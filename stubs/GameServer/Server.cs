@@ -4,7 +4,8 @@
 // hands it to the handler of its code. Replies are text, status character first, and errors are in
 // the game's format (Request.HandleError): '0', the error digit, then the message.
 // Files under static/ are served from <data>/static (see StaticFiles). The game's error reports
-// (posted to reports/, its log reporter's address) are kept each as a text in <data>/reports.
+// and analytics events (posted to reports/ and analytics/, the addresses the program sets) are
+// kept each post as a text in <data>/reports and <data>/analytics.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -170,9 +171,9 @@ namespace GameServer
 						body = Encoding.UTF8.GetBytes("not found");
 					}
 				}
-				else if (path.StartsWith("/reports/"))
+				else if (path.StartsWith("/reports/") || path.StartsWith("/analytics/"))
 				{
-					body = Encoding.UTF8.GetBytes(StoreReport(context.Request));
+					body = Encoding.UTF8.GetBytes(KeepPost(path.Split('/')[1], context.Request));
 				}
 				else
 				{
@@ -206,25 +207,22 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Keeps an error report: the query (platform, environment, game, version), then the posted
-		/// "content" field.
+		/// Keeps a post of the game's error reports or analytics events as a text in <data>/<kind>:
+		/// the query, then each posted field "key=value" on a line of its own.
 		/// </summary>
-		private string StoreReport(HttpListenerRequest request)
+		private string KeepPost(string kind, HttpListenerRequest request)
 		{
-			string content = string.Empty;
+			StringBuilder text = new StringBuilder(request.Url.Query.TrimStart('?'));
 			using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
 			{
 				foreach (string pair in reader.ReadToEnd().Split('&'))
 				{
-					if (pair.StartsWith("content="))
-					{
-						content = WebUtility.UrlDecode(pair.Substring("content=".Length));
-					}
+					text.Append('\n').Append(WebUtility.UrlDecode(pair));
 				}
 			}
 			lock (gate)
 			{
-				Store.WriteText("reports", Store.NextId("reports"), request.Url.Query.TrimStart('?') + "\n" + content);
+				Store.WriteText(kind, Store.NextId(kind), text.ToString());
 			}
 			return "1";
 		}

@@ -36,9 +36,10 @@ namespace Game.Tests
 			EngineLoop.SceneLoader = null;
 			EngineLoop.SceneNames.Clear();
 			GameManager.InitialBaseUrl = null;
-			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token
+			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token, the analytics hub
 			typeof(SystemAlertPopup).GetField("isShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(AndroidNativeNotivication).GetField("tokenData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
+			typeof(EventsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
 			GameManager.lastError = string.Empty;
 			GameManager.isQuitting = false;

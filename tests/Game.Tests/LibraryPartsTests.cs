@@ -23,6 +23,22 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// M18, M26: the analytics hub tracks the login through HoneyTracks; its Transport posts the
+		/// event, with the player as the customer, to the tracker's address, this machine's server.
+		/// </summary>
+		[Fact]
+		public void LoginIsTrackedToTheAnalyticsAddress()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				string posts = Path.Combine(server.Store.Root, "analytics");
+				Assert.True(Run(() => Directory.Exists(posts) && Directory.GetFiles(posts).Select(File.ReadAllText)
+					.Any(p => p.Contains("][Action]=Login") && p.Contains("][UniqueCustomerIdentifier]=" + player.id)), 10), "no login event stored");
+			}
+		}
+
 		static bool Playing(string clip)
 		{
 			return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.clip.name == clip);

@@ -1,18 +1,26 @@
-// Stand-in for the HoneyTracks SDK (Tracking, Config, Item): takes the tracking calls and sends nothing. Its Transport is the game's own.
+// Stand-in for the HoneyTracks SDK (Tracking, Config, Item): each tracking call becomes an event of
+// the SDK's Transport, which the game holds as its own code (002_SOLNOZO/src/HoneyTracks) and which
+// posts the events through the game to the tracker's address. That address is a setting
+// (Config.DefaultTrackerUrl) that the program points at its server. Built into the game's assembly,
+// as the SDK's sources were, since the Transport is internal to it.
 using System.Collections.Generic;
+using HoneyTracks.Helper;
 
 namespace HoneyTracks
 {
 	/// <summary>What the tracker is set up with.</summary>
 	public class Config
 	{
+		/// <summary>Where the events go unless a config says otherwise.</summary>
+		public static string DefaultTrackerUrl = string.Empty;
+
 		public string ApiKey { get; set; } = string.Empty;
 		public string Language { get; set; } = string.Empty;
 		public string Space { get; set; } = string.Empty;
 		public string UniqueCustomerIdentifier { get; set; } = string.Empty;
 		public string Version { get; set; } = string.Empty;
 		public int AutoCommitCycle { get; set; }
-		public string TrackerUrl { get; set; } = string.Empty;
+		public string TrackerUrl { get; set; } = DefaultTrackerUrl;
 		/// <summary>Folder where unsent events are kept; empty for none.</summary>
 		public string BackupPath { get; set; } = string.Empty;
 
@@ -46,39 +54,90 @@ namespace HoneyTracks
 		public string Category { get; private set; }
 	}
 
-	/// <summary>The tracker: every call is taken and nothing is sent.</summary>
+	/// <summary>
+	/// The tracker: each call queues an event named by the call, with its arguments, on the
+	/// Transport. The queue is sent on the first call after every AutoCommitCycle seconds, and at
+	/// once when it is full.
+	/// </summary>
 	public class Tracking
 	{
 		readonly Config m_config;
+		readonly Transport m_transport;
+		long m_lastCommit = long.MinValue / 2;
 
-		Tracking(Config config) { m_config = config; }
+		Tracking(Config config)
+		{
+			m_config = config;
+			m_transport = new Transport(config) { Tracking = this };
+		}
 
 		public static Tracking Create(Config config) { return new Tracking(config ?? new Config()); }
 
 		public Config GetConfig() { return m_config; }
 
-		public void SetInstantCommit() { }
+		public void SetInstantCommit()
+		{
+			m_lastCommit = TimeHelper.GetCurrentTimestampMilliseconds();
+			do
+			{
+				m_transport.Commit();
+			}
+			while (m_transport.NeedRetransmit);
+		}
 
-		public void BackupEvents(List<List<KeyValuePair<string, string>>> events) { }
+		public void BackupEvents(List<List<KeyValuePair<string, string>>> events) { m_transport.Backup(events); }
 
-		public void TrackLogin() { }
+		void Track(string action, params string[] keysAndValues)
+		{
+			long now = TimeHelper.GetCurrentTimestampMilliseconds();
+			var data = new List<KeyValuePair<string, string>>();
+			for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+				data.Add(new KeyValuePair<string, string>(keysAndValues[i], keysAndValues[i + 1]));
+			m_transport.setTimestamp(now);
+			m_transport.AddEvent(action, data);
+			if (now - m_lastCommit >= m_config.AutoCommitCycle * 1000L)
+				SetInstantCommit();
+		}
 
-		public void TrackLogout() { }
+		public void TrackLogin() { Track("Login"); }
 
-		public void TrackSignup(string source) { }
+		public void TrackLogout() { Track("Logout"); }
 
-		public void TrackLevelup(int level) { }
+		public void TrackSignup(string source) { Track("Signup", "Source", source); }
 
-		public void TrackFeatureUsage(string feature, string action, string value, int count) { }
+		public void TrackLevelup(int level) { Track("Levelup", "Level", level.ToString()); }
 
-		public void TrackViralityInvitation(string channel, string type, int count) { }
+		public void TrackFeatureUsage(string feature, string action, string value, int count)
+		{
+			Track("FeatureUsage", "Feature", feature, "FeatureAction", action, "Value", value, "Count", count.ToString());
+		}
 
-		public void TrackViralityInviteAcceptance(string channel, string type, string sender) { }
+		public void TrackViralityInvitation(string channel, string type, int count)
+		{
+			Track("ViralityInvitation", "Channel", channel, "Type", type, "Count", count.ToString());
+		}
 
-		public void TrackVirtualCurrencyPurchase(int amount, string virtualCurrency, string name, float price, string currency, float payout, string payoutCurrency) { }
+		public void TrackViralityInviteAcceptance(string channel, string type, string sender)
+		{
+			Track("ViralityInviteAcceptance", "Channel", channel, "Type", type, "Sender", sender);
+		}
 
-		public void TrackVirtualGoodsFeaturePurchase(string feature, string name, float price, string virtualCurrency, string category, int quantity, bool gift) { }
+		public void TrackVirtualCurrencyPurchase(int amount, string virtualCurrency, string name, float price, string currency, float payout, string payoutCurrency)
+		{
+			Track("VirtualCurrencyPurchase", "Amount", amount.ToString(), "VirtualCurrency", virtualCurrency, "Name", name, "Price", price.ToString(),
+				"Currency", currency, "Payout", payout.ToString(), "PayoutCurrency", payoutCurrency);
+		}
 
-		public void TrackVirtualGoodsItemPurchase(string feature, Item item, float price, string virtualCurrency, string category, int quantity, bool gift) { }
+		public void TrackVirtualGoodsFeaturePurchase(string feature, string name, float price, string virtualCurrency, string category, int quantity, bool gift)
+		{
+			Track("VirtualGoodsPurchase", "Feature", feature, "Name", name, "Price", price.ToString(), "VirtualCurrency", virtualCurrency,
+				"Category", category, "Quantity", quantity.ToString(), "Gift", gift ? "1" : "0");
+		}
+
+		public void TrackVirtualGoodsItemPurchase(string feature, Item item, float price, string virtualCurrency, string category, int quantity, bool gift)
+		{
+			Track("VirtualGoodsPurchase", "Feature", feature, "ItemId", item.Id, "Name", item.Name, "ItemCategory", item.Category, "Price", price.ToString(),
+				"VirtualCurrency", virtualCurrency, "Category", category, "Quantity", quantity.ToString(), "Gift", gift ? "1" : "0");
+		}
 	}
 }
