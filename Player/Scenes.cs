@@ -115,6 +115,37 @@ namespace GamePlayer
 				settings.GAConnectionButton.methodToInvoke = "ConnectToGA";
 				settings.FBConnectionButton.methodToInvoke = "ConnectToFB";
 			}
+			LeaguesPopupBehaviour leagues = go.GetComponent<LeaguesPopupBehaviour>();
+			if (leagues != null)
+			{
+				foreach (string league in new[] { "Rookie", "Advanced", "Hard", "Rock", "Invincible", "Mighty" })
+				{
+					Child(leagues.LeagueIcon, league + "LeagueIcon");
+					Child(leagues.NextLeague, league + "LeagueIconSmall");
+				}
+				Child(leagues.LeagueIcon, "InfoButton", typeof(UIButton));
+				Child(leagues.LeagueIcon, "LeagueIconBanner/LeagueLabelBaner", typeof(SpriteText));
+				foreach (string label in new[] { "CongratsLabel", "Congrats2Label", "NextLeagueLabel", "NextLeagueCrownsLabel", "InLeagueLabel" })
+					Child(leagues.NextLeague, label, typeof(SpriteText));
+				GameObject row = leagues.ListLeagueItemPrefab;
+				Child(row, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "Rank", "Reward", "Crowns", "Name", "LevelStar/Level", "GuildName", "Progress" })
+					Child(row, label, typeof(SpriteText));
+				foreach (string sprite in new[] { "RankShining", "BlueStripe", "GreenArrow", "OrangeArrow", "RedArrow", "Sprite" })
+					Child(row, sprite, typeof(PackedSprite));
+				Child(row, "Details", typeof(UIButton));
+			}
+			HallOfFamePanelPopupBehaviour hallOfFame = go.GetComponent<HallOfFamePanelPopupBehaviour>();
+			if (hallOfFame != null)
+			{
+				GameObject row = hallOfFame.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "Rank", "Crowns", "PlayerName", "GuildName", "LevelStar/Level", "Progress" })
+					Child(row, label, typeof(SpriteText));
+				foreach (string sprite in new[] { "LeagueIcon", "BlueStripe", "GreenArrow", "RedArrow", "Sprite" })
+					Child(row, sprite, typeof(PackedSprite));
+				Child(row, "DetailsButton", typeof(UIButton));
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -269,6 +300,7 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
+			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 		}
 
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>
@@ -347,6 +379,8 @@ namespace GamePlayer
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
 			Make("Chat Lock Info Panel", typeof(ChatLockBehaviour));
+			Make("League Panel", typeof(LeaguesPopupBehaviour));
+			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();
