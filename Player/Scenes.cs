@@ -146,6 +146,19 @@ namespace GamePlayer
 					Child(row, sprite, typeof(PackedSprite));
 				Child(row, "DetailsButton", typeof(UIButton));
 			}
+			HelpPopupBehaviour help = go.GetComponent<HelpPopupBehaviour>();
+			if (help != null)
+			{
+				GameObject item = Serialized<GameObject>(help, "m_helpItemPrefab");
+				Child(item, "", typeof(UIListItemContainer));
+				Child(item, "DescriptionTitle", typeof(SpriteText));
+				Child(item, "Selection");
+				Child(item, "AxeIcon");
+				foreach (string icon in new[] { "IconUI2", "HeroIcon", "CharacterIcon", "NectarIcon", "GuildIcon" })
+					Child(item, icon, typeof(PackedSprite), typeof(LevelSwitcherBehaviour));
+				Child(item, "Button", typeof(UIRadioBtn));
+				Child(Serialized<GameObject>(help, "m_textPrefab"), "", typeof(SpriteText));
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -303,6 +316,12 @@ namespace GamePlayer
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 		}
 
+		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
+		static T Serialized<T>(Component component, string field)
+		{
+			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>
 		static GameObject Child(GameObject root, string path, params Type[] components)
 		{
@@ -381,6 +400,7 @@ namespace GamePlayer
 			Make("Chat Lock Info Panel", typeof(ChatLockBehaviour));
 			Make("League Panel", typeof(LeaguesPopupBehaviour));
 			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
+			Make("Help Panel", typeof(HelpPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

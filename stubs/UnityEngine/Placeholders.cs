@@ -15,7 +15,7 @@ namespace UnityEngine
 	/// - a field of one of the game's own MonoBehaviours (a type outside EngineLoop.StandInAssemblies)
 	///   gets the scene's instance of that type if there is one (other than the component itself),
 	///   else stays null: the game's own scripts are never made as placeholders;
-	/// - a null array or List of components or game objects becomes empty.
+	/// - a null array or List (of components, game objects or values) becomes empty, as Unity keeps them.
 	/// A placeholder's own fields are filled in turn, but no deeper than that. A component added to an
 	/// active object kept across scenes (DontDestroyOnLoad, as the game's managers are) is no scene
 	/// content: its fields keep their defaults.
@@ -56,9 +56,9 @@ namespace UnityEngine
 		static object ValueFor(FieldInfo field, Component owner)
 		{
 			Type type = field.FieldType;
-			if (type.IsArray && type.GetArrayRank() == 1 && IsObjectType(type.GetElementType()))
+			if (type.IsArray && type.GetArrayRank() == 1)
 				return Array.CreateInstance(type.GetElementType(), 0);
-			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && IsObjectType(type.GetGenericArguments()[0]))
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 				return Activator.CreateInstance(type);
 			if (!IsObjectType(type))
 				return null;

@@ -46,7 +46,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// M13, M14: the village's music plays through the sound manager (its clip by the sound
-		/// table); the settings' Music button turns it off, and it fades out.
+		/// table); the settings' Music button turns it off, and it fades out, also on the next start.
 		/// </summary>
 		[Fact]
 		public void VillageMusicPlaysUntilTheMusicSettingTurnsItOff()
@@ -58,6 +58,11 @@ namespace Game.Tests
 				GameStart.Perform("tap SettingsButton");
 				GameStart.Perform("tap MusicButton");
 				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
+				// K11: the setting is kept; the next start plays no music
+				GameManager.RestartGame();
+				Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
+				Assert.False(Run(() => Playing("music_edit_mode"), 3), "the music played again");
 			}
 		}
 	}
