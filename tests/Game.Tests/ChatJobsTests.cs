@@ -33,10 +33,7 @@ namespace Game.Tests
 			stored.pseudo = pseudo;
 			server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
 			GameManager.RestartGame();
-			Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
-			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
-				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
-			return GameManager.GetPlayerData();
+			return WaitForRestartIntoVillage();
 		}
 
 		/// <summary>

@@ -99,8 +99,15 @@ namespace Game.Tests
 			stored.tutorialStep = -1;
 			server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
 			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		/// <summary>Waits for the game's restart (the loading scene) and its entry into the village again.</summary>
+		protected static SOLNOZO.Model.Player WaitForRestartIntoVillage()
+		{
+			Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
 			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
-				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
 			return GameManager.GetPlayerData();
 		}
 	}

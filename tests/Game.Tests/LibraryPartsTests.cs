@@ -60,8 +60,7 @@ namespace Game.Tests
 				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
 				// K11: the setting is kept; the next start plays no music
 				GameManager.RestartGame();
-				Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
-				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not entered again");
+				WaitForRestartIntoVillage();
 				Assert.False(Run(() => Playing("music_edit_mode"), 3), "the music played again");
 			}
 		}

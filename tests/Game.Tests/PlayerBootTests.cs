@@ -178,9 +178,7 @@ namespace Game.Tests
 				string session = account.Get("session");
 				GameStart.Perform("pause");
 				GameStart.Perform("resume");
-				Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
-				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60),
-					"the village was not entered again");
+				WaitForRestartIntoVillage();
 				Assert.NotEqual(session, server.Store.Get("accounts", player.id).Get("session"));
 			}
 		}
