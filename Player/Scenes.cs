@@ -135,6 +135,7 @@ namespace GamePlayer
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
+				BuildingButtons(ui);
 			}
 			AttackPanelPopupBehaviour attackPanel = go.GetComponent<AttackPanelPopupBehaviour>();
 			if (attackPanel != null)
@@ -207,6 +208,13 @@ namespace GamePlayer
 				map.WeaponsPrefab = new[] { Child(prefabs, "Weapon", typeof(BulletBehaviour)) };
 				map.ExplosionPrefab = new GameObject[22];
 				map.ExplosionPrefab[0] = Child(prefabs, "Explosion", typeof(ExplosionGenerator));
+				// the collected rewards that fly to the top bar, by index: gold, beer, experience, nectar, gems, honor, crowns
+				map.RewardsPrefab = new GameObject[7];
+				for (int i = 0; i < map.RewardsPrefab.Length; i++)
+				{
+					map.RewardsPrefab[i] = Child(prefabs, "Reward" + i, typeof(PackedSprite), typeof(RewardBehaviour));
+					Child(map.RewardsPrefab[i], "Count Label", typeof(SpriteText));
+				}
 				// the grass under a building shows its scaffold while it is built or upgraded
 				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
 					Child(grass, "Scaffold", typeof(PackedSprite));
@@ -241,7 +249,9 @@ namespace GamePlayer
 			GameObject resources = top.GetComponent<TopUIPanelBehaviour>().ResourcePanel;
 			foreach (string kind in new[] { "Beer", "Gold", "Nectar", "Gems" })
 			{
-				Child(resources, kind + "ProgressBar", typeof(UIProgressBar));
+				// the bar counts up to the resource's new amount when a collected reward reaches it
+				Child(resources, kind + "ProgressBar", typeof(UIProgressBar), typeof(ProgressBarBehaviour)).GetComponent<ProgressBarBehaviour>().resourceType =
+					(SOLNOZO.Model.BuildingStats.BuildingProductionType)Enum.Parse(typeof(SOLNOZO.Model.BuildingStats.BuildingProductionType), kind);
 				Child(resources, kind + "ProgressBar/AddCurrencyButton", typeof(UIButton));
 				if (kind != "Gems")
 					Child(resources, kind + "ProgressBar/Player" + kind + "MaxLabel", typeof(SpriteText));
@@ -269,6 +279,36 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
+		}
+
+		/// <summary>
+		/// The buttons a selected building shows (EditUIManager's button prefabs): each a button that
+		/// calls its EditUIManager method, with the children RefreshCurrentButtons looks up by name.
+		/// </summary>
+		static void BuildingButtons(EditUIManager ui)
+		{
+			var buttons = new (GameObject prefab, string method)[]
+			{
+				(ui.InfoButtonPrefab, "DisplayInfoPopup"), (ui.UpgradeButtonPrefab, "DisplayUpgradePopup"), (ui.RepairButtonPrefab, "DisplayRepairUpgradePopup"),
+				(ui.CollectGoldButtonPrefab, "Collect"), (ui.CollectBeerButtonPrefab, "Collect"), (ui.CollectNectarButtonPrefab, "Collect"),
+				(ui.DeleteButtonPrefab, "Delete"), (ui.AccelerateButtonPrefab, "Accelerate"), (ui.CancelButtonPrefab, "CancelAction"),
+				(ui.TrainButtonPrefab, "DisplayTrainPopup"), (ui.ImproveButtonPrefab, "DisplayImprovePopup"), (ui.SelectRowOfWallPrefab, "SelectRowOfWalls"),
+				(ui.RearmMenuButtonPrefab, "DisplayRearmButtons"), (ui.RearmButtonPrefab, "InstantRearmSelectedTrap"), (ui.AutoRearmButtonPrefab, "AutoRearmAllTraps"),
+				(ui.BoostButtonPrefab, "DisplayBoostButtons"), (ui.BoostCritButtonPrefab, "OnBoostCrit"), (ui.BoostDmgButtonPrefab, "OnBoostDmg"), (ui.BoostProtButtonPrefab, "OnBoostProt"),
+				(ui.CraftButtonPrefab, "DisplayCraftingPopup"), (ui.ArtifactsButtonPrefab, "DisplayArtifactStoragePopup"), (ui.HeroButtonPrefab, "DisplayHeroInfoPopup"),
+				(ui.TrainHeroButtonPrefab, "DisplayTrainHeroPopup"), (ui.SummonHeroButtonPrefab, "DisplaySummonHeroPopup"), (ui.GuildButtonPrefab, "DisplayGuildPopup"),
+				(ui.ShowImprovesButtonPrefab, ""), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, ""), (ui.RearmAllButtonPrefab, ""),
+			};
+			foreach (var (prefab, method) in buttons)
+			{
+				Child(prefab, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
+				foreach (string child in new[] { "control_text", "left_text", "cost_text" })
+					Child(prefab, child, typeof(SpriteText));
+				foreach (string child in new[] { "Arrow", "Icon" })
+					Child(prefab, child, typeof(PackedSprite));
+				Child(prefab, "discount");
+				Child(prefab, "oldPrice");
+			}
 		}
 
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>

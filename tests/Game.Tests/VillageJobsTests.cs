@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The village's jobs (area B), from the program's start against the game-server stand-in.</summary>
+	public class VillageJobsTests : GameRun
+	{
+		GameServer.Server m_server;
+
+		GameServer.Server NewServer()
+		{
+			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>The village the server stand-in holds for the player.</summary>
+		Player Stored(int id)
+		{
+			return Player.FromStringV01(m_server.Village(id), false);
+		}
+
+		/// <summary>The server's village of the player changed as given; the game then logs in again.</summary>
+		Player StoreAndLogIn(int id, Action<Player> change)
+		{
+			Player stored = Stored(id);
+			change(stored);
+			m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+			return LogInAgain();
+		}
+
+		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
+		static Player LogInAgain()
+		{
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+			return GameManager.GetPlayerData();
+		}
+
+		static Building First(Player player, Building.BUILDING_TYPE type)
+		{
+			return player.map.Cast<Building>().First(b => b != null && b.GetType() == (int)type);
+		}
+
+		static Building ById(Player player, int id)
+		{
+			return player.map.Cast<Building>().FirstOrDefault(b => b != null && b.ID == id);
+		}
+
+		/// <summary>A tap on the building where the screen shows it: the map selects it and its buttons come in.</summary>
+		static void TapBuilding(Building building)
+		{
+			BuildingEditBehaviour shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData() == building);
+			Vector3 point = Camera.main.WorldToScreenPoint(shown.transform.position);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+			Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.GetSelectedBuilding() == shown, 5), "the building was not selected");
+		}
+
+		/// <summary>The autosave's next village on the server stand-in.</summary>
+		bool Saved(Func<Player, bool> holds, int id)
+		{
+			return Run(() => holds(Stored(id)), 60);
+		}
+
+		/// <summary>
+		/// B6: a gold mine that has produced for two hours (full) is tapped; its collect button adds what it
+		/// made to the player's gold, the top bar shows it, the autosave stores it and a later login
+		/// gets it back.
+		/// </summary>
+		[Fact]
+		public void CollectAddsTheMinesGoldWhichALaterLoginGetsBack()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => typeof(Building).GetField("lastCollectedTimestampInMilliseconds", BindingFlags.NonPublic | BindingFlags.Instance)
+					.SetValue(First(v, Building.BUILDING_TYPE.RESOURCE_1), GameManager.GetTimeNowInMiliseconds() - 2 * 3600000));
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				int gold = player.GetGold(), made = mine.GetCurrentProductionQuantity(null);
+				Assert.Equal(mine.GetCapacity(), made);
+				TapBuilding(mine);
+				GameStart.Perform("tap CollectGoldButtonPrefab(Clone)");
+				Assert.True(Run(() => player.GetGold() >= gold + made, 5), "no gold collected");
+				Assert.Equal(0, mine.GetCurrentProductionQuantity(null));
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<EditUIManager>().GoldProgressBar.Text.Replace(" ", "") == player.GetGold().ToString(), 10), "the top bar does not show the gold");
+				Assert.True(Saved(v => v.GetGold() == player.GetGold(), id), "the gold was not saved");
+				Assert.Equal(gold + made, LogInAgain().GetGold());
+			}
+		}
+	}
+}
