@@ -215,6 +215,9 @@ namespace GamePlayer
 					map.RewardsPrefab[i] = Child(prefabs, "Reward" + i, typeof(PackedSprite), typeof(RewardBehaviour));
 					Child(map.RewardsPrefab[i], "Count Label", typeof(SpriteText));
 				}
+				// the gems a cut gem tree gives, shown over it
+				if (map is EditMapManager editMap)
+					editMap.GemTreeAnimPrefab = Child(prefabs, "GemTreeAnim", typeof(UIPanel), typeof(GemTreeAnimationBehaviour));
 				// the grass under a building shows its scaffold while it is built or upgraded
 				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
 					Child(grass, "Scaffold", typeof(PackedSprite));

@@ -94,5 +94,33 @@ namespace Game.Tests
 				Assert.Equal(gold + made, LogInAgain().GetGold());
 			}
 		}
+
+		/// <summary>
+		/// B7, B8: a gem tree beside the village (moved on screen in the stored village) is tapped;
+		/// its remove button takes its cost and a builder, and once its time is up the tree is gone
+		/// from the map and the scene and its gems come in. The saved village has it no more at the
+		/// next login.
+		/// </summary>
+		[Fact]
+		public void RemovedGemTreeGivesGemsAndIsGoneAtTheNextLogin()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => Assert.True(v.MoveBuilding(ById(v, 13).GetMapPosition(), new Point(27, 27))));
+				Building tree = ById(player, 13);
+				int gold = player.GetGold(), builders = player.GetBuildersAvailable();
+				TapBuilding(tree);
+				GameStart.Perform("tap DeleteButtonPrefab(Clone)");
+				Assert.Equal(Building.BuildingState.Deleting, tree.GetState());
+				Assert.Equal(gold - WorldStats.GetInstance().GetBuildingStats(tree.GetType(), tree.GetLevel()).GetDeleteCost(), player.GetGold());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Run(() => ById(player, 13) == null && !UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.GetBuildingData() == tree), 30), "the tree was not removed");
+				// B8: a gem tree cut down gives the gems the server drew (ctg), which the account keeps
+				Assert.True(Run(() => player.GetHardCurrency() > 0 && m_server.Store.Get("accounts", id).GetInt("gems") == player.GetHardCurrency(), 20), "the tree gave no gems");
+				Assert.True(Saved(v => ById(v, 13) == null, id), "the village without the tree was not saved");
+				Assert.Null(ById(LogInAgain(), 13));
+			}
+		}
 	}
 }
