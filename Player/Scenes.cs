@@ -183,6 +183,30 @@ namespace GamePlayer
 					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
 				}
 			}
+			UpgradePopupBehaviour upgrade = go.GetComponent<UpgradePopupBehaviour>();
+			if (upgrade != null)
+			{
+				// a building's bars (production or damage, capacity or range, health), the list of what a town hall level unlocks, the upgrade button
+				upgrade.ProgressBars = new UIProgressBar[3];
+				upgrade.ProgressBarUpgrades = new UIProgressBar[3];
+				upgrade.ProgressBarLabels = new SpriteText[3];
+				for (int i = 0; i < 3; i++)
+				{
+					upgrade.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					upgrade.ProgressBarUpgrades[i] = Child(go, "ProgressBarUpgrade" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					upgrade.ProgressBarLabels[i] = Child(go, "ProgressBarLabel" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+				}
+				upgrade.UnlockList = Child(go, "UnlockList", typeof(UnlockListBehaviour)).GetComponent<UnlockListBehaviour>();
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "", typeof(UIListItemContainer));
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "TitleFrame");
+				Child(upgrade.NotAvailableFrame, "Message Label", typeof(SpriteText));
+				Child(upgrade.Multiplicator, "", typeof(SpriteText));
+				Child(upgrade.Equation, "", typeof(SpriteText));
+				upgrade.UpgradeButton.scriptWithMethodToInvoke = upgrade;
+				upgrade.UpgradeButton.methodToInvoke = "ValidateUpgrade";
+			}
 			CreateNicknamePopupBehaviour nickname = go.GetComponent<CreateNicknamePopupBehaviour>();
 			if (nickname != null)
 			{
@@ -389,6 +413,8 @@ namespace GamePlayer
 			Make("Attack Panel Container/Attack Panel", typeof(AttackPanelPopupBehaviour));
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
+			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
+			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

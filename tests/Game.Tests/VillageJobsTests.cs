@@ -58,7 +58,10 @@ namespace Game.Tests
 		static void TapBuilding(Building building)
 		{
 			BuildingEditBehaviour shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData() == building);
-			Vector3 point = Camera.main.WorldToScreenPoint(shown.transform.position);
+			// the middle of the ground it stands on
+			Point at = building.GetMapPosition();
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2, 1)
+				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
 			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
 			Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.GetSelectedBuilding() == shown, 5), "the building was not selected");
 		}
@@ -120,6 +123,53 @@ namespace Game.Tests
 				Assert.True(Run(() => player.GetHardCurrency() > 0 && m_server.Store.Get("accounts", id).GetInt("gems") == player.GetHardCurrency(), 20), "the tree gave no gems");
 				Assert.True(Saved(v => ById(v, 13) == null, id), "the village without the tree was not saved");
 				Assert.Null(ById(LogInAgain(), 13));
+			}
+		}
+
+		/// <summary>
+		/// B3, B4: a gold mine at the town hall's highest level for it shows in the upgrade popup that
+		/// it can't go further, with no upgrade button. The town hall's upgrade button pays the next
+		/// level's cost and starts its upgrade with a builder (tup), which the autosave stores. The
+		/// speed-up button it then shows ends it at once (acc; under a quarter of an hour it costs no
+		/// gems): the town hall is at its new level, and a later login gets that level.
+		/// </summary>
+		[Fact]
+		public void UpgradeThenSpeedUpEndsTheUpgradeAtOnce()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				GameServer.Record account = m_server.Store.Get("accounts", id);
+				account.Set("gems", 100);
+				m_server.Store.Save("accounts", account);
+				Player player = LogInAgain();
+				UpgradePopupBehaviour popup = UnityEngine.Object.FindObjectOfType<UpgradePopupBehaviour>();
+				TapBuilding(First(player, Building.BUILDING_TYPE.RESOURCE_1));
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				Assert.True(popup.isVisible && popup.NotAvailableFrame.activeSelf && !popup.UpgradeButton.gameObject.activeSelf, "the mine's upgrade was offered");
+				popup.Close();
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+
+				Building hall = First(player, Building.BUILDING_TYPE.HABITAT_LEVEL0);
+				BuildingStats next = WorldStats.GetInstance().GetBuildingStats(hall.GetType(), 2);
+				int gold = player.GetGold(), builders = player.GetBuildersAvailable();
+				TapBuilding(hall);
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				Assert.True(popup.isVisible && popup.UpgradeButton.gameObject.activeSelf, "no upgrade offered");
+				GameStart.Perform("tap UpgradeButton");
+				Assert.Equal(Building.BuildingState.Upgrading, hall.GetState());
+				Assert.Equal(gold - next.GetBuildCost(), player.GetGold());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).GetState() == Building.BuildingState.Upgrading, id), "the upgrade was not saved");
+
+				// what is left of a building's time under a quarter of an hour is sped up for free
+				Assert.Equal(0, WorldStats.GetPriceForAccelerationInSeconds(hall, hall.GetCurrentActionTimeLeftInSeconds(), null));
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "AccelerateButtonPrefab(Clone)"), 5), "no speed-up button");
+				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
+				Assert.True(Run(() => hall.GetLevel() == 2 && hall.GetState() == Building.BuildingState.Normal, 5), "the upgrade did not end");
+				Assert.Equal(100, player.GetHardCurrency());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).GetLevel() == 2, id), "the new level was not saved");
+				Assert.Equal(2, First(LogInAgain(), Building.BUILDING_TYPE.HABITAT_LEVEL0).GetLevel());
 			}
 		}
 	}
