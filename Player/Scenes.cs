@@ -207,6 +207,18 @@ namespace GamePlayer
 				upgrade.UpgradeButton.scriptWithMethodToInvoke = upgrade;
 				upgrade.UpgradeButton.methodToInvoke = "ValidateUpgrade";
 			}
+			InfoPopupBehaviour info = go.GetComponent<InfoPopupBehaviour>();
+			if (info != null)
+			{
+				// a building's bars (up to four for a boost tower) and the list of the troops a camp holds
+				info.ProgressBars = new UIProgressBar[4];
+				for (int i = 0; i < info.ProgressBars.Length; i++)
+					info.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+				info.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
+				Child(info.troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
+				Child(info.troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
+				Child(info.troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+			}
 			CreateNicknamePopupBehaviour nickname = go.GetComponent<CreateNicknamePopupBehaviour>();
 			if (nickname != null)
 			{
@@ -415,6 +427,7 @@ namespace GamePlayer
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
+			Make("Info Panel", typeof(InfoPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

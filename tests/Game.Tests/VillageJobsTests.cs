@@ -73,9 +73,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B6: a gold mine that has produced for two hours (full) is tapped; its collect button adds what it
-		/// made to the player's gold, the top bar shows it, the autosave stores it and a later login
-		/// gets it back.
+		/// B6: a gold mine that has produced for two hours (full) is tapped, which collects it
+		/// (EditUIManager.Collect, as its collect button does): what it made is added to the player's
+		/// gold, the top bar counts up to it, the autosave stores it and a later login gets it back.
 		/// </summary>
 		[Fact]
 		public void CollectAddsTheMinesGoldWhichALaterLoginGetsBack()
@@ -89,7 +89,6 @@ namespace Game.Tests
 				int gold = player.GetGold(), made = mine.GetCurrentProductionQuantity(null);
 				Assert.Equal(mine.GetCapacity(), made);
 				TapBuilding(mine);
-				GameStart.Perform("tap CollectGoldButtonPrefab(Clone)");
 				Assert.True(Run(() => player.GetGold() >= gold + made, 5), "no gold collected");
 				Assert.Equal(0, mine.GetCurrentProductionQuantity(null));
 				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<EditUIManager>().GoldProgressBar.Text.Replace(" ", "") == player.GetGold().ToString(), 10), "the top bar does not show the gold");
@@ -170,6 +169,28 @@ namespace Game.Tests
 				Assert.Equal(100, player.GetHardCurrency());
 				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).GetLevel() == 2, id), "the new level was not saved");
 				Assert.Equal(2, First(LogInAgain(), Building.BUILDING_TYPE.HABITAT_LEVEL0).GetLevel());
+			}
+		}
+
+		/// <summary>
+		/// B13: a building's info button shows the info popup with the building's bars: a mine its
+		/// production per hour, its capacity and its health.
+		/// </summary>
+		[Fact]
+		public void InfoButtonShowsTheBuildingsFigures()
+		{
+			using (NewServer())
+			{
+				Player player = EnterVillage(m_server);
+				InfoPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<InfoPopupBehaviour>();
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				TapBuilding(mine);
+				GameStart.Perform("tap InfoButtonPrefab(Clone)");
+				Assert.True(popup.isVisible, "no info popup");
+				Assert.Contains(mine.GetProductionRatePerHour().ToString(), popup.ProgressBars[0].Text);
+				Assert.Equal("{info_building_cap} (" + mine.GetCapacity() + ")", popup.ProgressBars[1].Text);
+				Assert.StartsWith("{info_building_hp} (", popup.ProgressBars[2].Text);
+				Assert.False(popup.troopList.gameObject.activeSelf);
 			}
 		}
 	}
