@@ -193,5 +193,29 @@ namespace Game.Tests
 				Assert.False(popup.troopList.gameObject.activeSelf);
 			}
 		}
+
+		/// <summary>B7's rule: with less gold than a tree's removal costs, its remove button leaves the tree, the gold and the builders as they were.</summary>
+		[Fact]
+		public void TreeStaysWithoutTheGoldForItsRemoval()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					Assert.True(v.MoveBuilding(ById(v, 13).GetMapPosition(), new Point(27, 27)));
+					v.SpendCurrency(BuildingStats.BuildingProductionType.Gold, v.GetGold() - 5);
+				});
+				Building tree = ById(player, 13);
+				int builders = player.GetBuildersAvailable();
+				Assert.True(WorldStats.GetInstance().GetBuildingStats(tree.GetType(), tree.GetLevel()).GetDeleteCost() > 5);
+				TapBuilding(tree);
+				GameStart.Perform("tap DeleteButtonPrefab(Clone)");
+				Run(() => false, 1);
+				Assert.Equal(Building.BuildingState.Normal, tree.GetState());
+				Assert.Equal(5, player.GetGold());
+				Assert.Equal(builders, player.GetBuildersAvailable());
+			}
+		}
 	}
 }
