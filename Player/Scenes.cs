@@ -179,6 +179,7 @@ namespace GamePlayer
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
+				BuildingButtons(ui);
 			}
 			AttackPanelPopupBehaviour attackPanel = go.GetComponent<AttackPanelPopupBehaviour>();
 			if (attackPanel != null)
@@ -226,6 +227,42 @@ namespace GamePlayer
 					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
 				}
 			}
+			UpgradePopupBehaviour upgrade = go.GetComponent<UpgradePopupBehaviour>();
+			if (upgrade != null)
+			{
+				// a building's bars (production or damage, capacity or range, health), the list of what a town hall level unlocks, the upgrade button
+				upgrade.ProgressBars = new UIProgressBar[3];
+				upgrade.ProgressBarUpgrades = new UIProgressBar[3];
+				upgrade.ProgressBarLabels = new SpriteText[3];
+				for (int i = 0; i < 3; i++)
+				{
+					upgrade.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					upgrade.ProgressBarUpgrades[i] = Child(go, "ProgressBarUpgrade" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					upgrade.ProgressBarLabels[i] = Child(go, "ProgressBarLabel" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+				}
+				upgrade.UnlockList = Child(go, "UnlockList", typeof(UnlockListBehaviour)).GetComponent<UnlockListBehaviour>();
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "", typeof(UIListItemContainer));
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
+				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "TitleFrame");
+				Child(upgrade.NotAvailableFrame, "Message Label", typeof(SpriteText));
+				Child(upgrade.Multiplicator, "", typeof(SpriteText));
+				Child(upgrade.Equation, "", typeof(SpriteText));
+				upgrade.UpgradeButton.scriptWithMethodToInvoke = upgrade;
+				upgrade.UpgradeButton.methodToInvoke = "ValidateUpgrade";
+			}
+			InfoPopupBehaviour info = go.GetComponent<InfoPopupBehaviour>();
+			if (info != null)
+			{
+				// a building's bars (up to four for a boost tower) and the list of the troops a camp holds
+				info.ProgressBars = new UIProgressBar[4];
+				for (int i = 0; i < info.ProgressBars.Length; i++)
+					info.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+				info.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
+				Child(info.troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
+				Child(info.troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
+				Child(info.troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+			}
 			CreateNicknamePopupBehaviour nickname = go.GetComponent<CreateNicknamePopupBehaviour>();
 			if (nickname != null)
 			{
@@ -251,6 +288,16 @@ namespace GamePlayer
 				map.WeaponsPrefab = new[] { Child(prefabs, "Weapon", typeof(BulletBehaviour)) };
 				map.ExplosionPrefab = new GameObject[22];
 				map.ExplosionPrefab[0] = Child(prefabs, "Explosion", typeof(ExplosionGenerator));
+				// the collected rewards that fly to the top bar, by index: gold, beer, experience, nectar, gems, honor, crowns
+				map.RewardsPrefab = new GameObject[7];
+				for (int i = 0; i < map.RewardsPrefab.Length; i++)
+				{
+					map.RewardsPrefab[i] = Child(prefabs, "Reward" + i, typeof(PackedSprite), typeof(RewardBehaviour));
+					Child(map.RewardsPrefab[i], "Count Label", typeof(SpriteText));
+				}
+				// the gems a cut gem tree gives, shown over it
+				if (map is EditMapManager editMap)
+					editMap.GemTreeAnimPrefab = Child(prefabs, "GemTreeAnim", typeof(UIPanel), typeof(GemTreeAnimationBehaviour));
 				// the grass under a building shows its scaffold while it is built or upgraded
 				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
 					Child(grass, "Scaffold", typeof(PackedSprite));
@@ -285,7 +332,9 @@ namespace GamePlayer
 			GameObject resources = top.GetComponent<TopUIPanelBehaviour>().ResourcePanel;
 			foreach (string kind in new[] { "Beer", "Gold", "Nectar", "Gems" })
 			{
-				Child(resources, kind + "ProgressBar", typeof(UIProgressBar));
+				// the bar counts up to the resource's new amount when a collected reward reaches it
+				Child(resources, kind + "ProgressBar", typeof(UIProgressBar), typeof(ProgressBarBehaviour)).GetComponent<ProgressBarBehaviour>().resourceType =
+					(SOLNOZO.Model.BuildingStats.BuildingProductionType)Enum.Parse(typeof(SOLNOZO.Model.BuildingStats.BuildingProductionType), kind);
 				Child(resources, kind + "ProgressBar/AddCurrencyButton", typeof(UIButton));
 				if (kind != "Gems")
 					Child(resources, kind + "ProgressBar/Player" + kind + "MaxLabel", typeof(SpriteText));
@@ -320,6 +369,36 @@ namespace GamePlayer
 		static T Serialized<T>(Component component, string field)
 		{
 			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
+		/// <summary>
+		/// The buttons a selected building shows (EditUIManager's button prefabs): each a button that
+		/// calls its EditUIManager method, with the children RefreshCurrentButtons looks up by name.
+		/// </summary>
+		static void BuildingButtons(EditUIManager ui)
+		{
+			var buttons = new (GameObject prefab, string method)[]
+			{
+				(ui.InfoButtonPrefab, "DisplayInfoPopup"), (ui.UpgradeButtonPrefab, "DisplayUpgradePopup"), (ui.RepairButtonPrefab, "DisplayRepairUpgradePopup"),
+				(ui.CollectGoldButtonPrefab, "Collect"), (ui.CollectBeerButtonPrefab, "Collect"), (ui.CollectNectarButtonPrefab, "Collect"),
+				(ui.DeleteButtonPrefab, "Delete"), (ui.AccelerateButtonPrefab, "Accelerate"), (ui.CancelButtonPrefab, "CancelAction"),
+				(ui.TrainButtonPrefab, "DisplayTrainPopup"), (ui.ImproveButtonPrefab, "DisplayImprovePopup"), (ui.SelectRowOfWallPrefab, "SelectRowOfWalls"),
+				(ui.RearmMenuButtonPrefab, "DisplayRearmButtons"), (ui.RearmButtonPrefab, "InstantRearmSelectedTrap"), (ui.AutoRearmButtonPrefab, "AutoRearmAllTraps"),
+				(ui.BoostButtonPrefab, "DisplayBoostButtons"), (ui.BoostCritButtonPrefab, "OnBoostCrit"), (ui.BoostDmgButtonPrefab, "OnBoostDmg"), (ui.BoostProtButtonPrefab, "OnBoostProt"),
+				(ui.CraftButtonPrefab, "DisplayCraftingPopup"), (ui.ArtifactsButtonPrefab, "DisplayArtifactStoragePopup"), (ui.HeroButtonPrefab, "DisplayHeroInfoPopup"),
+				(ui.TrainHeroButtonPrefab, "DisplayTrainHeroPopup"), (ui.SummonHeroButtonPrefab, "DisplaySummonHeroPopup"), (ui.GuildButtonPrefab, "DisplayGuildPopup"),
+				(ui.ShowImprovesButtonPrefab, ""), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, ""), (ui.RearmAllButtonPrefab, ""),
+			};
+			foreach (var (prefab, method) in buttons)
+			{
+				Child(prefab, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
+				foreach (string child in new[] { "control_text", "left_text", "cost_text" })
+					Child(prefab, child, typeof(SpriteText));
+				foreach (string child in new[] { "Arrow", "Icon" })
+					Child(prefab, child, typeof(PackedSprite));
+				Child(prefab, "discount");
+				Child(prefab, "oldPrice");
+			}
 		}
 
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>
@@ -401,6 +480,9 @@ namespace GamePlayer
 			Make("League Panel", typeof(LeaguesPopupBehaviour));
 			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
 			Make("Help Panel", typeof(HelpPopupBehaviour));
+			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
+			Make("Update Panel", typeof(UpgradePopupBehaviour));
+			Make("Info Panel", typeof(InfoPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

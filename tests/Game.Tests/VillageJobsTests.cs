@@ -1,0 +1,221 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The village's jobs (area B), from the program's start against the game-server stand-in.</summary>
+	public class VillageJobsTests : GameRun
+	{
+		GameServer.Server m_server;
+
+		GameServer.Server NewServer()
+		{
+			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>The village the server stand-in holds for the player.</summary>
+		Player Stored(int id)
+		{
+			return Player.FromStringV01(m_server.Village(id), false);
+		}
+
+		/// <summary>The server's village of the player changed as given; the game then logs in again.</summary>
+		Player StoreAndLogIn(int id, Action<Player> change)
+		{
+			Player stored = Stored(id);
+			change(stored);
+			m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+			return LogInAgain();
+		}
+
+		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
+		static Player LogInAgain()
+		{
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+			return GameManager.GetPlayerData();
+		}
+
+		static Building First(Player player, Building.BUILDING_TYPE type)
+		{
+			return player.map.Cast<Building>().First(b => b != null && b.GetType() == (int)type);
+		}
+
+		static Building ById(Player player, int id)
+		{
+			return player.map.Cast<Building>().FirstOrDefault(b => b != null && b.ID == id);
+		}
+
+		/// <summary>A tap on the building where the screen shows it: the map selects it and its buttons come in.</summary>
+		static void TapBuilding(Building building)
+		{
+			BuildingEditBehaviour shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData() == building);
+			// the middle of the ground it stands on
+			Point at = building.GetMapPosition();
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2, 1)
+				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+			Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.GetSelectedBuilding() == shown, 5), "the building was not selected");
+		}
+
+		/// <summary>The autosave's next village on the server stand-in.</summary>
+		bool Saved(Func<Player, bool> holds, int id)
+		{
+			return Run(() => holds(Stored(id)), 60);
+		}
+
+		/// <summary>
+		/// B6: a gold mine that has produced for two hours (full) is tapped, which collects it
+		/// (EditUIManager.Collect, as its collect button does): what it made is added to the player's
+		/// gold, the top bar counts up to it, the autosave stores it and a later login gets it back.
+		/// </summary>
+		[Fact]
+		public void CollectAddsTheMinesGoldWhichALaterLoginGetsBack()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => typeof(Building).GetField("lastCollectedTimestampInMilliseconds", BindingFlags.NonPublic | BindingFlags.Instance)
+					.SetValue(First(v, Building.BUILDING_TYPE.RESOURCE_1), GameManager.GetTimeNowInMiliseconds() - 2 * 3600000));
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				int gold = player.GetGold(), made = mine.GetCurrentProductionQuantity(null);
+				Assert.Equal(mine.GetCapacity(), made);
+				TapBuilding(mine);
+				Assert.True(Run(() => player.GetGold() >= gold + made, 5), "no gold collected");
+				Assert.Equal(0, mine.GetCurrentProductionQuantity(null));
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<EditUIManager>().GoldProgressBar.Text.Replace(" ", "") == player.GetGold().ToString(), 10), "the top bar does not show the gold");
+				Assert.True(Saved(v => v.GetGold() == player.GetGold(), id), "the gold was not saved");
+				Assert.Equal(gold + made, LogInAgain().GetGold());
+			}
+		}
+
+		/// <summary>
+		/// B7, B8: a gem tree beside the village (moved on screen in the stored village) is tapped;
+		/// its remove button takes its cost and a builder, and once its time is up the tree is gone
+		/// from the map and the scene and its gems come in. The saved village has it no more at the
+		/// next login.
+		/// </summary>
+		[Fact]
+		public void RemovedGemTreeGivesGemsAndIsGoneAtTheNextLogin()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => Assert.True(v.MoveBuilding(ById(v, 13).GetMapPosition(), new Point(27, 27))));
+				Building tree = ById(player, 13);
+				int gold = player.GetGold(), builders = player.GetBuildersAvailable();
+				TapBuilding(tree);
+				GameStart.Perform("tap DeleteButtonPrefab(Clone)");
+				Assert.Equal(Building.BuildingState.Deleting, tree.GetState());
+				Assert.Equal(gold - WorldStats.GetInstance().GetBuildingStats(tree.GetType(), tree.GetLevel()).GetDeleteCost(), player.GetGold());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Run(() => ById(player, 13) == null && !UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.GetBuildingData() == tree), 30), "the tree was not removed");
+				// B8: a gem tree cut down gives the gems the server drew (ctg), which the account keeps
+				Assert.True(Run(() => player.GetHardCurrency() > 0 && m_server.Store.Get("accounts", id).GetInt("gems") == player.GetHardCurrency(), 20), "the tree gave no gems");
+				Assert.True(Saved(v => ById(v, 13) == null, id), "the village without the tree was not saved");
+				Assert.Null(ById(LogInAgain(), 13));
+			}
+		}
+
+		/// <summary>
+		/// B3, B4: a gold mine at the town hall's highest level for it shows in the upgrade popup that
+		/// it can't go further, with no upgrade button. The town hall's upgrade button pays the next
+		/// level's cost and starts its upgrade with a builder (tup), which the autosave stores. The
+		/// speed-up button it then shows ends it at once (acc; under a quarter of an hour it costs no
+		/// gems): the town hall is at its new level, and a later login gets that level.
+		/// </summary>
+		[Fact]
+		public void UpgradeThenSpeedUpEndsTheUpgradeAtOnce()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				GameServer.Record account = m_server.Store.Get("accounts", id);
+				account.Set("gems", 100);
+				m_server.Store.Save("accounts", account);
+				Player player = LogInAgain();
+				UpgradePopupBehaviour popup = UnityEngine.Object.FindObjectOfType<UpgradePopupBehaviour>();
+				TapBuilding(First(player, Building.BUILDING_TYPE.RESOURCE_1));
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				Assert.True(popup.isVisible && popup.NotAvailableFrame.activeSelf && !popup.UpgradeButton.gameObject.activeSelf, "the mine's upgrade was offered");
+				popup.Close();
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+
+				Building hall = First(player, Building.BUILDING_TYPE.HABITAT_LEVEL0);
+				BuildingStats next = WorldStats.GetInstance().GetBuildingStats(hall.GetType(), 2);
+				int gold = player.GetGold(), builders = player.GetBuildersAvailable();
+				TapBuilding(hall);
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				Assert.True(popup.isVisible && popup.UpgradeButton.gameObject.activeSelf, "no upgrade offered");
+				GameStart.Perform("tap UpgradeButton");
+				Assert.Equal(Building.BuildingState.Upgrading, hall.GetState());
+				Assert.Equal(gold - next.GetBuildCost(), player.GetGold());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).GetState() == Building.BuildingState.Upgrading, id), "the upgrade was not saved");
+
+				// what is left of a building's time under a quarter of an hour is sped up for free
+				Assert.Equal(0, WorldStats.GetPriceForAccelerationInSeconds(hall, hall.GetCurrentActionTimeLeftInSeconds(), null));
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "AccelerateButtonPrefab(Clone)"), 5), "no speed-up button");
+				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
+				Assert.True(Run(() => hall.GetLevel() == 2 && hall.GetState() == Building.BuildingState.Normal, 5), "the upgrade did not end");
+				Assert.Equal(100, player.GetHardCurrency());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).GetLevel() == 2, id), "the new level was not saved");
+				Assert.Equal(2, First(LogInAgain(), Building.BUILDING_TYPE.HABITAT_LEVEL0).GetLevel());
+			}
+		}
+
+		/// <summary>
+		/// B13: a building's info button shows the info popup with the building's bars: a mine its
+		/// production per hour, its capacity and its health.
+		/// </summary>
+		[Fact]
+		public void InfoButtonShowsTheBuildingsFigures()
+		{
+			using (NewServer())
+			{
+				Player player = EnterVillage(m_server);
+				InfoPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<InfoPopupBehaviour>();
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				TapBuilding(mine);
+				GameStart.Perform("tap InfoButtonPrefab(Clone)");
+				Assert.True(popup.isVisible, "no info popup");
+				Assert.Contains(mine.GetProductionRatePerHour().ToString(), popup.ProgressBars[0].Text);
+				Assert.Equal("{info_building_cap} (" + mine.GetCapacity() + ")", popup.ProgressBars[1].Text);
+				Assert.StartsWith("{info_building_hp} (", popup.ProgressBars[2].Text);
+				Assert.False(popup.troopList.gameObject.activeSelf);
+			}
+		}
+
+		/// <summary>B7's rule: with less gold than a tree's removal costs, its remove button leaves the tree, the gold and the builders as they were.</summary>
+		[Fact]
+		public void TreeStaysWithoutTheGoldForItsRemoval()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					Assert.True(v.MoveBuilding(ById(v, 13).GetMapPosition(), new Point(27, 27)));
+					v.SpendCurrency(BuildingStats.BuildingProductionType.Gold, v.GetGold() - 5);
+				});
+				Building tree = ById(player, 13);
+				int builders = player.GetBuildersAvailable();
+				Assert.True(WorldStats.GetInstance().GetBuildingStats(tree.GetType(), tree.GetLevel()).GetDeleteCost() > 5);
+				TapBuilding(tree);
+				GameStart.Perform("tap DeleteButtonPrefab(Clone)");
+				Run(() => false, 1);
+				Assert.Equal(Building.BuildingState.Normal, tree.GetState());
+				Assert.Equal(5, player.GetGold());
+				Assert.Equal(builders, player.GetBuildersAvailable());
+			}
+		}
+	}
+}
