@@ -193,5 +193,42 @@ namespace Game.Tests
 				Assert.Equal(other, GameManager.BaseUrl);
 			}
 		}
+
+		/// <summary>
+		/// b_selfattack starts a test battle against a copy of the player's own village; b_replay
+		/// answers that no battle is stored or that it is not finished, and b_replay -id asks the
+		/// server for a battle: a stored one is replayed, a missing one gives the server's message.
+		/// </summary>
+		[Fact]
+		public void BattleCommandsAttackTheOwnVillageAndReplayStoredBattles()
+		{
+			using (var server = NewServer())
+			{
+				SOLNOZO.Model.Player player = ConsoleInVillage(server);
+				Assert.Contains("No battle stored currently.", Type("b_replay"));
+				Type("b_selfattack 1");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE, 10), "no battle");
+				SOLNOZO.Model.BattleContext battle = GameManager.GetBattleContext();
+				Assert.True(battle.isTestBattle && battle.isFakeBattle);
+				Assert.Equal(1, battle.guildBattleDifficulty);
+				Assert.Equal(-player.id, battle.Defender.id);
+				Assert.Equal(Buildings(player, 1), Buildings(battle.Defender, 1));
+				Assert.Contains("Current battle is not finished.", Type("b_replay"));
+				Assert.Contains("Wrong arguments", Type("b_replay x"));
+				Assert.Contains("This is avaliable only in Unity Editor", Type("b_replay -f"));
+
+				Type("b_replay -id 404");
+				MessagePopupBehaviour message = GameObject.Find("Message Panel").GetComponent<MessagePopupBehaviour>();
+				Assert.True(Run(() => message.isVisible, 10), "no message");
+				Assert.Equal("Replay not available", message.bodyText.Text);
+
+				long id = server.Store.NextId("battles");
+				server.Store.WriteText("battles", id, battle.SerializeToStringV02());
+				Type("b_replay -id " + id);
+				Assert.True(Run(() => GameManager.GetBattleContext() != battle && GameManager.GetBattleContext().isReplay, 10), "no replay");
+				Assert.Equal(-player.id, GameManager.GetBattleContext().Defender.id);
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 10), "the replay did not load");
+			}
+		}
 	}
 }
