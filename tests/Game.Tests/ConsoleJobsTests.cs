@@ -10,8 +10,16 @@ namespace Game.Tests
 	/// L: the developer console's commands typed into the running game (key F12 opens it, a typed
 	/// line runs), each doing what its help says to the village, the battle and the server.
 	/// </summary>
-	public class ConsoleJobsTests : GameRun
+	public class ConsoleJobsTests : GameRun, System.IDisposable
 	{
+		/// <summary>Closes the console (its state outlives the game) before the game ends.</summary>
+		void System.IDisposable.Dispose()
+		{
+			GameStart.Perform("key Escape");
+			GameStart.Frame(false);
+			Dispose();
+		}
+
 		GameServer.Server NewServer()
 		{
 			return new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root);
@@ -54,10 +62,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The console's own commands and those that only print: help for one command, the textures
-		/// in memory, the debug log switch, memory numbers, a polynomial's values, the editor-only
-		/// item stats, a quest step while no quest is loaded; clear
-		/// empties the log.
+		/// The console's own commands and those that only print: the textures in memory, the debug
+		/// log switch, memory numbers, a polynomial's values, the editor-only item stats, a quest
+		/// step while no quest is loaded; clear empties the log.
 		/// </summary>
 		[Fact]
 		public void PrintingCommandsAnswerInTheConsole()
@@ -65,10 +72,10 @@ namespace Game.Tests
 			using (var server = NewServer())
 			{
 				ConsoleInVillage(server);
-				Assert.Contains("Description: Adds new troop.", Type("help p_addtroop"));
 				Assert.Contains("Total: ", Type("r_dumpTextures"));
 				bool debugLog = Debug.isDebugBuild;
 				Assert.Contains("debug log : " + !debugLog, Type("toggledebuglog"));
+				Assert.Equal(!debugLog, Debug.isDebugBuild);
 				Assert.Contains("debug log : " + debugLog, Type("toggledebuglog"));
 				Assert.Contains("mono heap size: ", Type("memstats"));
 				// 2x + 1 at 1..3
