@@ -4,6 +4,7 @@
 // prefab content stay the engine's blank placeholders. Objects are made in an order where those
 // that others refer to come first.
 using System;
+using System.Reflection;
 using UnityEngine;
 
 namespace GamePlayer
@@ -19,6 +20,7 @@ namespace GamePlayer
 			EngineLoop.SceneNames.AddRange(Names);
 			EngineLoop.SceneLoader = Load;
 			TutorialCutscene();
+			TroopGathererPrefab();
 		}
 
 		static void Load(int index, string name)
@@ -142,6 +144,44 @@ namespace GamePlayer
 				attackPanel.blackStripes = new GameObject[4];
 				for (int i = 0; i < 4; i++)
 					attackPanel.blackStripes[i] = Child(go, "BlackStripe" + i);
+				// the campaign's map is the list's one item; its levels go under Levels, sixty of them, one above the other
+				GameObject campaign = Child(go, "Map", typeof(UIListItemContainer));
+				Child(campaign, "Levels");
+				attackPanel.selectableList.AddItem(campaign);
+				attackPanel.levelPositions = new AttackPanelPopupBehaviour.LevelPosition[60];
+				for (int i = 0; i < 60; i++)
+					attackPanel.levelPositions[i] = new AttackPanelPopupBehaviour.LevelPosition { xy = new[] { i % 2 * 200f - 100f, i * 120f } };
+				// a level: its flag (a button, over the stars it won) and the skull of a level not reached
+				GameObject holder = new GameObject("Prefabs");
+				holder.SetActive(false);
+				attackPanel.LevelPrefab = Child(holder, "Level");
+				attackPanel.LastUnlockedLevelPrefab = Child(holder, "LastUnlockedLevel");
+				foreach (GameObject level in new[] { attackPanel.LevelPrefab, attackPanel.LastUnlockedLevelPrefab })
+				{
+					Child(level, "Flag", typeof(UIButton)).GetComponent<UIButton>().controlIsEnabled = false;
+					for (int star = 0; star < 3; star++)
+						Child(level, "Flag/Stars/Star" + star, typeof(PackedSprite));
+					Child(level, "Flag/Stars", typeof(PackedSprite));
+					Child(level, "Skull");
+				}
+				Child(attackPanel.QuestDetailsPanel.gameObject, "CloseButtonContainer/Close Button", typeof(UIButton));
+				// the pages of PvP (its fight button attacks a random player) and of the guild war: private serialized fields
+				BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+				GameObject pvp = Child(go, "PvpPage", typeof(AttackPanelPvpPageBehaviour));
+				typeof(AttackPanelPopupBehaviour).GetField("m_pvpPage", field).SetValue(attackPanel, pvp.GetComponent<AttackPanelPvpPageBehaviour>());
+				typeof(AttackPanelPopupBehaviour).GetField("m_warPage", field).SetValue(attackPanel, Child(go, "WarPage", typeof(AttackPanelWarPageBehaviour)).GetComponent<AttackPanelWarPageBehaviour>());
+			}
+			AttackPanelPvpPageBehaviour pvpPage = go.GetComponent<AttackPanelPvpPageBehaviour>();
+			if (pvpPage != null)
+			{
+				BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+				GameObject attackButton = (GameObject)typeof(AttackPanelPvpPageBehaviour).GetField("m_attackButton", field).GetValue(pvpPage);
+				UIButton fight = Child(attackButton, "ButtonFight", typeof(UIButton)).GetComponent<UIButton>();
+				Child(fight.gameObject, "ButtonStamp");
+				fight.scriptWithMethodToInvoke = go.transform.parent.GetComponent<AttackPanelPopupBehaviour>();
+				fight.methodToInvoke = "PvPAttackButtonCallback";
+				Child((GameObject)typeof(AttackPanelPvpPageBehaviour).GetField("m_leagueNotAvailableHolder", field).GetValue(pvpPage), "Label", typeof(SpriteText));
+				Child((GameObject)typeof(AttackPanelPvpPageBehaviour).GetField("m_leagueIconHolder", field).GetValue(pvpPage), "LeagueIcon", typeof(PackedSprite));
 			}
 			AttackUIManager attackUI = go.GetComponent<AttackUIManager>();
 			if (attackUI != null)
@@ -269,6 +309,7 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
+			Child(bottom, "ButtonsRightPanel/AttackButton").GetComponent<UIButton>().methodToInvoke = "GoToAttackMode";
 		}
 
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>
@@ -378,6 +419,16 @@ namespace GamePlayer
 		static void Tutorial()
 		{
 			Make("TutorialEngine", typeof(TutorialEngine));
+		}
+
+		/// <summary>
+		/// The troop gatherer's art (a building placed on the map's edge): the battle map finds its boat
+		/// by name and puts it beside the building.
+		/// </summary>
+		static void TroopGathererPrefab()
+		{
+			GameObject prefab = Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARMY_CAMP_UPGRADE]) as GameObject;
+			Child(prefab, "Boat", typeof(PackedSprite));
 		}
 
 		/// <summary>

@@ -1,0 +1,149 @@
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Area F, battles: the attack panel, campaign missions and PvP, from the village's attack button.</summary>
+	public class BattleJobsTests : GameRun
+	{
+		/// <summary>
+		/// Enters the village as a new player past the tutorial who has won the first missions with
+		/// three stars each; with an opponent, another stored player with a copy of that village.
+		/// Returns the opponent's id, or 0.
+		/// </summary>
+		int EnterVillageAfterMissions(GameServer.Server server, int missionsWon, bool opponent)
+		{
+			Player me = Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
+			me.tutorialStep = -1;
+			server.Store.WriteText("players", me.id, me.SerializeToStringV01());
+			var missions = new Missions();
+			for (int level = 1; level <= missionsWon; level++)
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+			missions.SetLastLevel(missionsWon);
+			server.Store.WriteText("missions", me.id, missions.SerializeToStringV01());
+			int opponentId = 0;
+			if (opponent)
+			{
+				opponentId = server.Store.Create("accounts").Id;
+				me.id = opponentId;
+				me.pseudo = "Sigrid";
+				server.Store.WriteText("players", opponentId, me.SerializeToStringV01());
+			}
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+			return opponentId;
+		}
+
+		static AttackPanelPopupBehaviour OpenAttackPanel()
+		{
+			GameStart.Perform("tap ButtonsRightPanel/AttackButton");
+			AttackPanelPopupBehaviour panel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+			Assert.True(Run(() => panel.isVisible, 5), "no attack panel");
+			return panel;
+		}
+
+		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
+		static BattleContext FightToTheSummary()
+		{
+			Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+			// the map takes taps once its intro has scrolled it into place
+			BattleContext battle = GameManager.GetBattleContext();
+			Assert.True(Run(() =>
+			{
+				GameStart.Perform("click 40 40");
+				return battle.State == BattleContext.BattleState.Attacking;
+			}, 10), "no troop was released");
+			foreach (int x in new[] { 60, 80, 100, 120 })
+				GameStart.Perform("click " + x + " 40");
+			Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 90), "no battle summary");
+			return battle;
+		}
+
+		/// <summary>
+		/// F1: the village's attack button opens the attack panel. A player who has won no mission
+		/// yet sees the campaign with its first level's flag open, the later ones hidden behind
+		/// skulls, and PvP locked.
+		/// </summary>
+		[Fact]
+		public void AttackButtonOpensTheCampaignWithTheFirstLevelOpen()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				AttackPanelPopupBehaviour panel = OpenAttackPanel();
+				Assert.Equal(AttackPanelPopupBehaviour.AttackPanelState.NoPvp, panel.state);
+				UIButton first = GameObject.Find("LevelFlag1").GetComponent<UIButton>();
+				UIButton second = GameObject.Find("LevelFlag2").GetComponent<UIButton>();
+				Assert.False(first.IsHidden());
+				Assert.True(second.IsHidden());
+				Assert.False(GameObject.Find("LevelOnMap1").transform.Find("Skull").gameObject.activeSelf);
+				Assert.True(GameObject.Find("LevelOnMap2").transform.Find("Skull").gameObject.activeSelf);
+				Assert.False(GameObject.Find("ButtonFight") != null);
+			}
+		}
+
+		/// <summary>
+		/// F6: the first level's flag shows the mission's details; its attack button loads the
+		/// mission's map from the server. Troops released on the map destroy it; the summary leads
+		/// home, and the mission's three stars are the player's, kept on the server, and open the
+		/// second level on the attack panel.
+		/// </summary>
+		[Fact]
+		public void CampaignMissionWonIsStoredWithItsStars()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				OpenAttackPanel();
+				GameStart.Perform("tap LevelFlag1");
+				Assert.Equal("1", GameObject.Find("QuestNumberLabel").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap QButton");
+				BattleContext battle = FightToTheSummary();
+				Assert.True(battle.isMission);
+				Assert.Equal(3, battle.GetNumberOfStarsEarned());
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
+				Assert.Equal(3, GameManager.Instance.MissionsData.GetLevelInfo(1).stars);
+				Missions stored = Missions.FromStringV01(server.Store.ReadText("missions", player.id));
+				Assert.Equal(1, stored.GetLastLevel());
+				Assert.Equal(3, stored.GetLevelInfo(1).stars);
+				Assert.True(Run(() => Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 30), "the village was not built");
+				AttackPanelPopupBehaviour panel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+				Assert.False(panel.selectableList.GetItem(0).transform.Find("Levels/LevelOnMap2/LevelFlag2").GetComponent<UIButton>().IsHidden());
+			}
+		}
+
+		/// <summary>
+		/// F2, F5: after two missions PvP opens; its fight button finds another stored player by the
+		/// game's own request. Troops released on that village destroy it: the summary shows, the
+		/// player wins crowns, and the server keeps the battle and gives the defender its replay line.
+		/// </summary>
+		[Fact]
+		public void RandomOpponentAttackedGivesCrownsAndTheDefenderItsReplay()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				int opponent = EnterVillageAfterMissions(server, 2, true);
+				OpenAttackPanel();
+				GameStart.Perform("tap ButtonFight");
+				BattleContext battle = FightToTheSummary();
+				Assert.Equal(opponent, battle.Defender.id);
+				Assert.False(battle.isMission);
+				Assert.True(battle.GetNumberOfStarsEarned() > 0);
+				int crowns = battle.GetAttackerTotalCrownsWon();
+				Assert.True(crowns > 0);
+				Assert.Equal(crowns, GameManager.GetPlayerData().GetCrowns());
+				Assert.True(Run(() => server.Store.ReadList("replays", opponent).Count == 1, 10), "no replay for the defender");
+				Replay replay = Replay.FromStringV01(server.Store.ReadList("replays", opponent).Single());
+				Assert.Equal(GameManager.GetPlayerData().id, replay.opponentId);
+				Assert.Equal(battle.GetNumberOfStarsEarned(), replay.starsEarned);
+				Assert.NotNull(server.Store.ReadText("battles", replay.battleId));
+			}
+		}
+	}
+}
