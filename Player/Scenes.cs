@@ -202,6 +202,8 @@ namespace GamePlayer
 					button.scriptWithMethodToInvoke = attackUI;
 					button.methodToInvoke = press;
 				}
+				// the next opponent's button (PvP, before the first troop is released)
+				attackUI.NextButton.methodToInvoke = "NextBattle";
 				// a troop's button: its count, its icon, its lock and the wall breaker's target icon
 				Child(attackUI.ActionsButtonsPanel.gameObject, "TroopButtonsContainer", typeof(CenteredButtonLayout));
 				attackUI.AddUnitButtonPrefab = Child(holder, "AddUnitButton", typeof(UIRadioBtn));
@@ -247,6 +249,8 @@ namespace GamePlayer
 				map.WeaponsPrefab = new[] { Child(prefabs, "Weapon", typeof(BulletBehaviour)) };
 				map.ExplosionPrefab = new GameObject[22];
 				map.ExplosionPrefab[0] = Child(prefabs, "Explosion", typeof(ExplosionGenerator));
+				// a square of the zone where no troop may be dropped
+				Child(map.AttackSquare, "", typeof(MeshFilter), typeof(IsometricSolidRect));
 				// the grass under a building shows its scaffold while it is built or upgraded
 				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
 					Child(grass, "Scaffold", typeof(PackedSprite));

@@ -145,5 +145,77 @@ namespace Game.Tests
 				Assert.NotNull(server.Store.ReadText("battles", replay.battleId));
 			}
 		}
+			/// <summary>
+		/// F4: before the first troop is released, the battle's next button pays the town hall's
+		/// price in gold and the game's request finds an opponent again, whose village is loaded.
+		/// </summary>
+		[Fact]
+		public void NextOpponentCostsGoldAndLoadsAnotherBattle()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillageAfterMissions(server, 2, true);
+				OpenAttackPanel();
+				GameStart.Perform("tap ButtonFight");
+				Assert.True(Run(() => ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				BattleContext first = GameManager.GetBattleContext();
+				Player player = GameManager.GetPlayerData();
+				int gold = player.GetGold();
+				int price = WorldStats.GetPriceForNextOpponent(player.GetTownhallLevel());
+				Assert.True(price > 0 && price <= gold);
+				GameStart.Perform("tap NextButton");
+				Assert.Equal(gold - price, player.GetGold());
+				Assert.Equal(BattleContext.BattleState.Canceled, first.State);
+				Assert.True(Run(() => GameManager.GetBattleContext() != first && ImportantGameObjectHolder.attackMapManager != null
+					&& Application.loadedLevel == GameManager.FIGHT_SCENE, 30), "no next battle");
+				Assert.Equal(1, player.ConsecutiveNextBattles);
+			}
+		}
+
+		/// <summary>
+		/// F14: the console's b_selfattack fights a copy of the player's own village (the copy's id
+		/// negated, as the game marks it); a test battle ends with its summary and gives no one a replay.
+		/// </summary>
+		[Fact]
+		public void SelfAttackFromTheConsoleFightsACopyOfTheOwnVillage()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				GameStart.Perform("b_selfattack");
+				GameStart.Perform("key Escape");
+				BattleContext battle = FightToTheSummary();
+				Assert.True(battle.isTestBattle);
+				Assert.Equal(-player.id, battle.Defender.id);
+				Assert.Empty(server.Store.ReadList("replays", player.id));
+			}
+		}
+			/// <summary>
+		/// F3: a tap on the village itself releases no troop; the battle shows the zone where troops
+		/// may not be dropped instead, and a tap outside it then releases one.
+		/// </summary>
+		[Fact]
+		public void TapOnTheVillageShowsTheForbiddenZoneAndReleasesNothing()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				OpenAttackPanel();
+				GameStart.Perform("tap LevelFlag1");
+				GameStart.Perform("tap QButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Run(() => false, 1);
+				BattleContext battle = GameManager.GetBattleContext();
+				GameStart.Perform("click 700 300");
+				Run(() => false, 0.2);
+				Assert.Equal(BattleContext.BattleState.Scooting, battle.State);
+				Assert.Empty(battle.attackerMoves);
+				Assert.NotEmpty(GameObject.FindGameObjectsWithTag("att"));
+				GameStart.Perform("click 40 40");
+				Assert.True(Run(() => battle.State == BattleContext.BattleState.Attacking, 5), "no troop was released");
+			}
+		}
 	}
 }
