@@ -204,6 +204,9 @@ namespace GamePlayer
 				}
 				// the next opponent's button (PvP, before the first troop is released)
 				attackUI.NextButton.methodToInvoke = "NextBattle";
+				// the report of a bad battle
+				attackUI.ReportBattleButton.scriptWithMethodToInvoke = attackUI;
+				attackUI.ReportBattleButton.methodToInvoke = "DisplayReportBattle";
 				// a troop's button: its count, its icon, its lock and the wall breaker's target icon
 				Child(attackUI.ActionsButtonsPanel.gameObject, "TroopButtonsContainer", typeof(CenteredButtonLayout));
 				attackUI.AddUnitButtonPrefab = Child(holder, "AddUnitButton", typeof(UIRadioBtn));

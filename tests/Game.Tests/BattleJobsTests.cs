@@ -47,6 +47,15 @@ namespace Game.Tests
 			return panel;
 		}
 
+		/// <summary>Types b_selfattack in the console, which starts a battle against a copy of the own village.</summary>
+		static void SelfAttackFromTheConsole()
+		{
+			GameStart.Perform("key F12");
+			GameStart.Frame(false);
+			GameStart.Perform("b_selfattack");
+			GameStart.Perform("key Escape");
+		}
+
 		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
 		static BattleContext FightToTheSummary()
 		{
@@ -182,10 +191,7 @@ namespace Game.Tests
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player player = EnterVillage(server);
-				GameStart.Perform("key F12");
-				GameStart.Frame(false);
-				GameStart.Perform("b_selfattack");
-				GameStart.Perform("key Escape");
+				SelfAttackFromTheConsole();
 				BattleContext battle = FightToTheSummary();
 				Assert.True(battle.isTestBattle);
 				Assert.Equal(-player.id, battle.Defender.id);
@@ -215,6 +221,34 @@ namespace Game.Tests
 				Assert.NotEmpty(GameObject.FindGameObjectsWithTag("att"));
 				GameStart.Perform("click 40 40");
 				Assert.True(Run(() => battle.State == BattleContext.BattleState.Attacking, 5), "no troop was released");
+			}
+		}
+			/// <summary>
+		/// F11: in a battle the report button opens the report form once the server allows one; a
+		/// title and a description typed in it are sent as typed and kept, and the form closes. The
+		/// form's fields hide the phone keyboard's own input line, which once showed their text as stars.
+		/// </summary>
+		[Fact]
+		public void BattleReportTypedInTheBattleIsKept()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				SelfAttackFromTheConsole();
+				Assert.True(Run(() => ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				GameStart.Perform("tap ReportBattleButton");
+				ReportBattlePopupBehaviour report = Object.FindObjectOfType<ReportBattlePopupBehaviour>();
+				Assert.True(Run(() => report.isVisible, 10), "no report form");
+				GameStart.Perform("tap titleTextField");
+				GameStart.Perform("Troops walk through walls");
+				GameStart.Frame(false);
+				GameStart.Perform("tap descriptionTextField");
+				GameStart.Perform("The warriors passed the wall without breaking it");
+				GameStart.Frame(false);
+				GameStart.Frame(false);
+				GameStart.Perform("tap SendButton");
+				Assert.True(Run(() => server.Store.ReadList("reports", player.id).Count == 1 && !report.isVisible, 10), "the report was not kept");
+				Assert.EndsWith("report Troops walk through walls The warriors passed the wall without breaking it", server.Store.ReadList("reports", player.id)[0]);
 			}
 		}
 	}

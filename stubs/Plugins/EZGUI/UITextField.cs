@@ -14,6 +14,7 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 
 	public int maxLength;
 	public bool multiline;
+	/// <summary>Hides the on-screen keyboard's own input line (the field still shows its text); there is no on-screen keyboard here.</summary>
 	public bool hideInput;
 	public bool showCaretOnMobile;
 
@@ -33,7 +34,7 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 				m_text = m_text.Substring(0, maxLength);
 			m_insertion = m_text.Length;
 			if (spriteText != null)
-				spriteText.Text = hideInput ? new string('*', m_text.Length) : m_text;
+				spriteText.Text = m_text;
 		}
 	}
 
