@@ -109,8 +109,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Keeps the battle, writes the defender's replay line and, in a guild war, adds the stars to
-		/// the attacker's guild and member scores. "1" + "0" + "time#chance#unitsType": no random
+		/// Keeps the battle, changes the defender's crowns, writes the defender's replay line and, in a
+		/// guild war, adds the stars to the attacker's guild and member scores. "1" + "0" + "time#chance#unitsType": no random
 		/// reward is given (chance 0).
 		/// </summary>
 		private string SaveBattle(Call call)
@@ -143,6 +143,13 @@ namespace GameServer
 				war.Set("att." + call.Account.Id, war.GetInt("att." + call.Account.Id) + stars);
 				war.Set("used." + call.Account.Id, war.GetInt("used." + call.Account.Id) + 1);
 				Store.Save("wars", war);
+			}
+			// the defender's crowns change by the battle's difference for it (lost when the attacker wins)
+			string defenderVillage = Store.ReadText("players", defenderId);
+			if (defenderVillage != null)
+			{
+				int crowns = Math.Max(0, PlayerCrowns(defenderId) + int.Parse(groups[at + 7]));
+				Store.WriteText("players", defenderId, WithHeader(defenderVillage, HeaderCrowns, crowns.ToString()));
 			}
 			if (defender != null)
 			{

@@ -12,7 +12,7 @@ namespace Game.Tests
 	{
 		/// <summary>
 		/// Enters the village as a new player past the tutorial who has won the first missions with
-		/// three stars each; with an opponent, another stored player with a copy of that village.
+		/// three stars each; with an opponent, another stored player with a copy of that village and 100 crowns.
 		/// Returns the opponent's id, or 0.
 		/// </summary>
 		int EnterVillageAfterMissions(GameServer.Server server, int missionsWon, bool opponent)
@@ -31,6 +31,7 @@ namespace Game.Tests
 				opponentId = server.Store.Create("accounts").Id;
 				me.id = opponentId;
 				me.pseudo = "Sigrid";
+				me.AddCrowns(100);
 				server.Store.WriteText("players", opponentId, me.SerializeToStringV01());
 			}
 			GameManager.RestartGame();
@@ -130,7 +131,8 @@ namespace Game.Tests
 		/// <summary>
 		/// F2, F5: after two missions PvP opens; its fight button finds another stored player by the
 		/// game's own request. Troops released on that village destroy it: the summary shows, the
-		/// player wins crowns, and the server keeps the battle and gives the defender its replay line.
+		/// player wins crowns, and the server keeps the battle, takes the defender's lost crowns and
+		/// gives it its replay line.
 		/// </summary>
 		[Fact]
 		public void RandomOpponentAttackedGivesCrownsAndTheDefenderItsReplay()
@@ -152,6 +154,8 @@ namespace Game.Tests
 				Assert.Equal(GameManager.GetPlayerData().id, replay.opponentId);
 				Assert.Equal(battle.GetNumberOfStarsEarned(), replay.starsEarned);
 				Assert.NotNull(server.Store.ReadText("battles", replay.battleId));
+				Assert.True(battle.defenderCrownsDiff.Get() < 0);
+				Assert.Equal(100 + battle.defenderCrownsDiff.Get(), server.PlayerCrowns(opponent));
 			}
 		}
 			/// <summary>
