@@ -113,8 +113,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// p_addtroop stores troops in the taverns and shows them in the village; a guild house
-		/// (added with p_addbuilding) takes p_addguildtroop's troops; p_updatetemplates sets a
+		/// p_addtroop stores troops in the taverns and shows them in the village; the guild house
+		/// takes p_addguildtroop's troops; p_updatetemplates sets a
 		/// tavern's army template. All of it reaches the server with the next save.
 		/// </summary>
 		[Fact]
@@ -131,8 +131,7 @@ namespace Game.Tests
 				Assert.Contains("Troop ID unsupported", Type("p_addtroop 99"));
 				Assert.Contains("Syntax error", Type("p_addtroop"));
 
-				Assert.Contains("No guildhouse or no space left", Type("p_addguildtroop 1"));
-				Type("p_addbuilding 24");
+				// the new village has a guild house
 				Assert.Contains("Troop succesfully added to guildhouse", Type("p_addguildtroop 1"));
 				Assert.Equal(1, player.GetGuildTroopsCountPerType()[1]);
 

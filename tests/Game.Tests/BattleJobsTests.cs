@@ -1,0 +1,259 @@
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Area F, battles: the attack panel, campaign missions and PvP, from the village's attack button.</summary>
+	public class BattleJobsTests : GameRun
+	{
+		/// <summary>
+		/// Enters the village as a new player past the tutorial who has won the first missions with
+		/// three stars each; with an opponent, another stored player with a copy of that village and 100 crowns.
+		/// Returns the opponent's id, or 0.
+		/// </summary>
+		int EnterVillageAfterMissions(GameServer.Server server, int missionsWon, bool opponent)
+		{
+			Player me = Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
+			me.tutorialStep = -1;
+			server.Store.WriteText("players", me.id, me.SerializeToStringV01());
+			var missions = new Missions();
+			for (int level = 1; level <= missionsWon; level++)
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+			missions.SetLastLevel(missionsWon);
+			server.Store.WriteText("missions", me.id, missions.SerializeToStringV01());
+			int opponentId = 0;
+			if (opponent)
+			{
+				opponentId = server.Store.Create("accounts").Id;
+				me.id = opponentId;
+				me.pseudo = "Sigrid";
+				me.AddCrowns(100);
+				server.Store.WriteText("players", opponentId, me.SerializeToStringV01());
+			}
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+			return opponentId;
+		}
+
+		static AttackPanelPopupBehaviour OpenAttackPanel()
+		{
+			GameStart.Perform("tap ButtonsRightPanel/AttackButton");
+			AttackPanelPopupBehaviour panel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+			Assert.True(Run(() => panel.isVisible, 5), "no attack panel");
+			return panel;
+		}
+
+		/// <summary>Types b_selfattack in the console, which starts a battle against a copy of the own village.</summary>
+		static void SelfAttackFromTheConsole()
+		{
+			GameStart.Perform("key F12");
+			GameStart.Frame(false);
+			GameStart.Perform("b_selfattack");
+			GameStart.Perform("key Escape");
+		}
+
+		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
+		static BattleContext FightToTheSummary()
+		{
+			Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+			// the map takes taps once its intro has scrolled it into place
+			BattleContext battle = GameManager.GetBattleContext();
+			Assert.True(Run(() =>
+			{
+				GameStart.Perform("click 40 40");
+				return battle.State == BattleContext.BattleState.Attacking;
+			}, 10), "no troop was released");
+			foreach (int x in new[] { 60, 80, 100, 120 })
+				GameStart.Perform("click " + x + " 40");
+			Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 90), "no battle summary");
+			return battle;
+		}
+
+		/// <summary>
+		/// F1: the village's attack button opens the attack panel. A player who has won no mission
+		/// yet sees the campaign with its first level's flag open, the later ones hidden behind
+		/// skulls, and PvP locked.
+		/// </summary>
+		[Fact]
+		public void AttackButtonOpensTheCampaignWithTheFirstLevelOpen()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				AttackPanelPopupBehaviour panel = OpenAttackPanel();
+				Assert.Equal(AttackPanelPopupBehaviour.AttackPanelState.NoPvp, panel.state);
+				UIButton first = GameObject.Find("LevelFlag1").GetComponent<UIButton>();
+				UIButton second = GameObject.Find("LevelFlag2").GetComponent<UIButton>();
+				Assert.False(first.IsHidden());
+				Assert.True(second.IsHidden());
+				Assert.False(GameObject.Find("LevelOnMap1").transform.Find("Skull").gameObject.activeSelf);
+				Assert.True(GameObject.Find("LevelOnMap2").transform.Find("Skull").gameObject.activeSelf);
+				Assert.False(GameObject.Find("ButtonFight") != null);
+			}
+		}
+
+		/// <summary>
+		/// F6: the first level's flag shows the mission's details; its attack button loads the
+		/// mission's map from the server. Troops released on the map destroy it; the summary leads
+		/// home, and the mission's three stars are the player's, kept on the server, and open the
+		/// second level on the attack panel.
+		/// </summary>
+		[Fact]
+		public void CampaignMissionWonIsStoredWithItsStars()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				OpenAttackPanel();
+				GameStart.Perform("tap LevelFlag1");
+				Assert.Equal("1", GameObject.Find("QuestNumberLabel").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap QButton");
+				BattleContext battle = FightToTheSummary();
+				Assert.True(battle.isMission);
+				Assert.Equal(3, battle.GetNumberOfStarsEarned());
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
+				Assert.Equal(3, GameManager.Instance.MissionsData.GetLevelInfo(1).stars);
+				Missions stored = Missions.FromStringV01(server.Store.ReadText("missions", player.id));
+				Assert.Equal(1, stored.GetLastLevel());
+				Assert.Equal(3, stored.GetLevelInfo(1).stars);
+				Assert.True(Run(() => Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 30), "the village was not built");
+				AttackPanelPopupBehaviour panel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+				Assert.False(panel.selectableList.GetItem(0).transform.Find("Levels/LevelOnMap2/LevelFlag2").GetComponent<UIButton>().IsHidden());
+			}
+		}
+
+		/// <summary>
+		/// F2, F5: after two missions PvP opens; its fight button finds another stored player by the
+		/// game's own request. Troops released on that village destroy it: the summary shows, the
+		/// player wins crowns, and the server keeps the battle, takes the defender's lost crowns and
+		/// gives it its replay line.
+		/// </summary>
+		[Fact]
+		public void RandomOpponentAttackedGivesCrownsAndTheDefenderItsReplay()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				int opponent = EnterVillageAfterMissions(server, 2, true);
+				OpenAttackPanel();
+				GameStart.Perform("tap ButtonFight");
+				BattleContext battle = FightToTheSummary();
+				Assert.Equal(opponent, battle.Defender.id);
+				Assert.False(battle.isMission);
+				Assert.True(battle.GetNumberOfStarsEarned() > 0);
+				int crowns = battle.GetAttackerTotalCrownsWon();
+				Assert.True(crowns > 0);
+				Assert.Equal(crowns, GameManager.GetPlayerData().GetCrowns());
+				Assert.True(Run(() => server.Store.ReadList("replays", opponent).Count == 1, 10), "no replay for the defender");
+				Replay replay = Replay.FromStringV01(server.Store.ReadList("replays", opponent).Single());
+				Assert.Equal(GameManager.GetPlayerData().id, replay.opponentId);
+				Assert.Equal(battle.GetNumberOfStarsEarned(), replay.starsEarned);
+				Assert.NotNull(server.Store.ReadText("battles", replay.battleId));
+				Assert.True(battle.defenderCrownsDiff.Get() < 0);
+				Assert.Equal(100 + battle.defenderCrownsDiff.Get(), server.PlayerCrowns(opponent));
+			}
+		}
+			/// <summary>
+		/// F4: before the first troop is released, the battle's next button pays the town hall's
+		/// price in gold and the game's request finds an opponent again, whose village is loaded.
+		/// </summary>
+		[Fact]
+		public void NextOpponentCostsGoldAndLoadsAnotherBattle()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillageAfterMissions(server, 2, true);
+				OpenAttackPanel();
+				GameStart.Perform("tap ButtonFight");
+				Assert.True(Run(() => ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				BattleContext first = GameManager.GetBattleContext();
+				Player player = GameManager.GetPlayerData();
+				int gold = player.GetGold();
+				int price = WorldStats.GetPriceForNextOpponent(player.GetTownhallLevel());
+				Assert.True(price > 0 && price <= gold);
+				GameStart.Perform("tap NextButton");
+				Assert.Equal(gold - price, player.GetGold());
+				Assert.Equal(BattleContext.BattleState.Canceled, first.State);
+				Assert.True(Run(() => GameManager.GetBattleContext() != first && ImportantGameObjectHolder.attackMapManager != null
+					&& Application.loadedLevel == GameManager.FIGHT_SCENE, 30), "no next battle");
+				Assert.Equal(1, player.ConsecutiveNextBattles);
+			}
+		}
+
+		/// <summary>
+		/// F14: the console's b_selfattack fights a copy of the player's own village (the copy's id
+		/// negated, as the game marks it); a test battle ends with its summary and gives no one a replay.
+		/// </summary>
+		[Fact]
+		public void SelfAttackFromTheConsoleFightsACopyOfTheOwnVillage()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				SelfAttackFromTheConsole();
+				BattleContext battle = FightToTheSummary();
+				Assert.True(battle.isTestBattle);
+				Assert.Equal(-player.id, battle.Defender.id);
+				Assert.Empty(server.Store.ReadList("replays", player.id));
+			}
+		}
+			/// <summary>
+		/// F3: a tap on the village itself releases no troop; the battle shows the zone where troops
+		/// may not be dropped instead, and a tap outside it then releases one.
+		/// </summary>
+		[Fact]
+		public void TapOnTheVillageShowsTheForbiddenZoneAndReleasesNothing()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				OpenAttackPanel();
+				GameStart.Perform("tap LevelFlag1");
+				GameStart.Perform("tap QButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Run(() => false, 1);
+				BattleContext battle = GameManager.GetBattleContext();
+				GameStart.Perform("click 700 300");
+				Run(() => false, 0.2);
+				Assert.Equal(BattleContext.BattleState.Scooting, battle.State);
+				Assert.Empty(battle.attackerMoves);
+				Assert.NotEmpty(GameObject.FindGameObjectsWithTag("att"));
+				GameStart.Perform("click 40 40");
+				Assert.True(Run(() => battle.State == BattleContext.BattleState.Attacking, 5), "no troop was released");
+			}
+		}
+			/// <summary>
+		/// F11: in a battle the report button opens the report form once the server allows one; a
+		/// title and a description typed in it are sent as typed and kept, and the form closes. The
+		/// form's fields hide the phone keyboard's own input line, which once showed their text as stars.
+		/// </summary>
+		[Fact]
+		public void BattleReportTypedInTheBattleIsKept()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				SelfAttackFromTheConsole();
+				Assert.True(Run(() => ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				GameStart.Perform("tap ReportBattleButton");
+				ReportBattlePopupBehaviour report = Object.FindObjectOfType<ReportBattlePopupBehaviour>();
+				Assert.True(Run(() => report.isVisible, 10), "no report form");
+				GameStart.Perform("tap titleTextField");
+				GameStart.Perform("Troops walk through walls");
+				GameStart.Frame(false);
+				GameStart.Perform("tap descriptionTextField");
+				GameStart.Perform("The warriors passed the wall without breaking it");
+				GameStart.Frame(false);
+				GameStart.Frame(false);
+				GameStart.Perform("tap SendButton");
+				Assert.True(Run(() => server.Store.ReadList("reports", player.id).Count == 1 && !report.isVisible, 10), "the report was not kept");
+				Assert.EndsWith("report Troops walk through walls The warriors passed the wall without breaking it", server.Store.ReadList("reports", player.id)[0]);
+			}
+		}
+	}
+}
