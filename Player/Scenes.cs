@@ -135,6 +135,36 @@ namespace GamePlayer
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
+				// the army camp's buttons: its info, its upgrade, and its training, which shows the training popup
+				foreach (GameObject prefab in new[] { ui.InfoButtonPrefab, ui.UpgradeButtonPrefab, ui.TrainButtonPrefab })
+					Child(prefab, "", typeof(UIButton));
+				ui.TrainButtonPrefab.GetComponent<UIButton>().methodToInvoke = "DisplayTrainPopup";
+			}
+			TrainingPopupBehaviour training = go.GetComponent<TrainingPopupBehaviour>();
+			if (training != null)
+			{
+				// its page of the tavern's troops and queue
+				MainTrainingPage main = Child(go, "MainTrainingPage", typeof(MainTrainingPage)).GetComponent<MainTrainingPage>();
+				Serialized(training, "m_mainTrainingPage", main);
+				Serialized(main, "m_parentPanel", training);
+			}
+			MainTrainingPage trainingPage = go.GetComponent<MainTrainingPage>();
+			if (trainingPage != null)
+			{
+				// a troop to train: its picture, its train button and price, its frame, its info buttons, its lock; the prefabs stay hidden
+				GameObject troop = Child(go, "m_troopSelectableListTemplatePrefab", typeof(UIListItemContainer), typeof(PackedSprite));
+				troop.SetActive(false);
+				Child(troop, "BigThumbTroops", typeof(PackedSprite));
+				Child(troop, "ButtonAddTroop/Price", typeof(SpriteText));
+				Child(troop, "ButtonAddTroop", typeof(UIActionBtn));
+				foreach (string button in new[] { "Frame", "InfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButtonBlack" })
+					Child(troop, button, typeof(UIButton));
+				Child(troop, "QuestionMark").SetActive(false);
+				Child(troop, "Locked", typeof(SpriteText));
+				Child(troop, "LockedIcon");
+				// a queued troop's row
+				Child(go, "m_troopQueuedListTemplatePrefab", typeof(UIListItemContainer), typeof(QueuedTroopItemBehaviour)).SetActive(false);
+				Child(go, "m_messageFrame/Message Label", typeof(SpriteText));
 			}
 			AttackPanelPopupBehaviour attackPanel = go.GetComponent<AttackPanelPopupBehaviour>();
 			if (attackPanel != null)
@@ -271,6 +301,21 @@ namespace GamePlayer
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 		}
 
+		/// <summary>Sets a field that the scene file sets, a private one too (declared in the component's class or a base).</summary>
+		static void Serialized(Component component, string field, object value)
+		{
+			for (Type t = component.GetType(); t != null; t = t.BaseType)
+			{
+				System.Reflection.FieldInfo f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (f != null)
+				{
+					f.SetValue(component, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(component.GetType().Name, field);
+		}
+
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>
 		static GameObject Child(GameObject root, string path, params Type[] components)
 		{
@@ -346,6 +391,7 @@ namespace GamePlayer
 			Make("Attack Panel Container/Attack Panel", typeof(AttackPanelPopupBehaviour));
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
+			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

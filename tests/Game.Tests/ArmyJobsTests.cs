@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Area C (army): the tavern's training, as a player reaches it in the village, against the game-server stand-in.</summary>
+	public class ArmyJobsTests : GameRun
+	{
+		/// <summary>The village's army camp is tapped on the map and its train button shows the training popup.</summary>
+		static Building ShowTraining()
+		{
+			BuildingEditBehaviour camp = Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData().GetType() == (int)Building.BUILDING_TYPE.ARMY_CAMP);
+			Vector3 screen = Camera.main.WorldToScreenPoint(camp.transform.position);
+			GameStart.Perform("click " + (int)screen.x + " " + (int)screen.y);
+			Assert.True(Run(() => GameObject.Find("TrainButtonPrefab(Clone)") != null, 5), "no train button on the army camp");
+			GameStart.Perform("tap TrainButtonPrefab(Clone)");
+			Assert.True(Run(() => Object.FindObjectOfType<TrainingPopupBehaviour>().isVisible, 5), "no training popup");
+			return camp.GetBuildingData();
+		}
+
+		/// <summary>Warriors queued, and trained, in the tavern: the troops a player has, counting the queue.</summary>
+		static int Warriors(Player player)
+		{
+			Dictionary<int, int> stored = player.GetTroopsCountPerType();
+			int queued = player.GetTaverns().Sum(t => t.GetTrainingQueue().Where(q => q[0].Get() == 1).Sum(q => q[1].Get()));
+			return (stored.ContainsKey(1) ? stored[1] : 0) + queued;
+		}
+
+		/// <summary>
+		/// C1: two taps on the warrior in the army camp's training popup queue two warriors for their
+		/// beer; the queue's list shows them. The autosave stores them (queued or trained) on the
+		/// server, and the next login gets them back.
+		/// </summary>
+		[Fact]
+		public void TroopsTrainedInTheArmyCampComeBackAtTheNextLogin()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				int beer = player.GetBeer(), warriors = Warriors(player);
+				Building camp = ShowTraining();
+				GameStart.Perform("tap TrainUnit0");
+				GameStart.Perform("tap TrainUnit0");
+				Assert.True(Run(() => Warriors(GameManager.GetPlayerData()) == warriors + 2, 5), "no warrior queued");
+				int cost = player.GetTroopUpgrade(1).GetTrainingCost();
+				Assert.Equal(beer - 2 * cost, GameManager.GetPlayerData().GetBeer());
+				UIScrollList queue = GameObject.Find("Training Panel/MainTrainingPage/m_queuedList").GetComponent<UIScrollList>();
+				Assert.Equal(1, queue.Count);
+				Assert.Equal("x2", queue.GetItem(0).gameObject.GetComponent<QueuedTroopItemBehaviour>().TroopCountLabel.Text);
+
+				Assert.True(Run(() => Warriors(Player.FromStringV01(server.Village(player.id), false)) == warriors + 2, 60), "the training was not saved");
+				GameManager.RestartGame();
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+				Assert.Equal(warriors + 2, Warriors(GameManager.GetPlayerData()));
+				Assert.Equal(beer - 2 * cost, GameManager.GetPlayerData().GetBeer());
+			}
+		}
+	}
+}
