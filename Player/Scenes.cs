@@ -363,7 +363,7 @@ namespace GamePlayer
 		{
 			Cameras();
 			Make("UIManager", typeof(UIManager));
-			Make("Notification", typeof(NotificationPanel));
+			Make("Notification", typeof(SpriteText), typeof(NotificationPanel));
 			Make("BlackBackground", typeof(MeshRenderer), typeof(FadingSprite));
 			Make("Message Panel", typeof(MessagePopupBehaviour));
 			Make("LoadingPanel", typeof(LoadingPanel));

@@ -60,5 +60,50 @@ namespace Game.Tests
 				Assert.Equal(beer - 2 * cost, GameManager.GetPlayerData().GetBeer());
 			}
 		}
+
+		/// <summary>
+		/// C2: the training popup's gem button trains the whole queue at once: the troops join the
+		/// boats, the gems go, and the server (acc) keeps both.
+		/// </summary>
+		[Fact]
+		public void QueueTrainedAtOnceForGems()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = EnterVillage(server);
+				int gems = player.GetHardCurrency(), stored = player.GetTotalStoredTroopsSpaceUsage();
+				Building camp = ShowTraining();
+				for (int i = 0; i < 5; i++)
+					GameStart.Perform("tap TrainUnit0");
+				Assert.True(Run(() => camp.GetTrainingQueueSpaceUsage() == 5, 5), "no warriors queued");
+				int price = WorldStats.GetPriceForAccelerationInSeconds(camp.GetTotalTrainingTimeLeftInSeconds());
+				Assert.True(price > 0);
+				GameStart.Perform("tap m_buyButton");
+				Assert.True(Run(() => camp.GetTrainingQueueSpaceUsage() == 0, 5), "the queue was not trained");
+				Assert.Equal(stored + 5, GameManager.GetPlayerData().GetTotalStoredTroopsSpaceUsage());
+				Assert.Equal(gems - price, GameManager.GetPlayerData().GetHardCurrency());
+				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).GetTotalStoredTroopsSpaceUsage() == stored + 5, 10), "the trained troops were not stored");
+				Assert.Equal(gems - price, Player.FromStringV01(server.Village(player.id), false).GetHardCurrency());
+			}
+		}
+
+		/// <summary>A tavern's queue holds its capacity: a troop more is refused with the notification, for no beer.</summary>
+		[Fact]
+		public void FullQueueRefusesATroopMore()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				Building camp = ShowTraining();
+				for (int i = 0; i < camp.GetCapacity(); i++)
+					GameStart.Perform("tap TrainUnit0");
+				Assert.True(Run(() => camp.GetTrainingQueueSpaceUsage() == camp.GetCapacity(), 5), "the queue was not filled");
+				int beer = GameManager.GetPlayerData().GetBeer();
+				GameStart.Perform("tap TrainUnit0");
+				Assert.True(Run(() => GameObject.Find("Notification").GetComponent<SpriteText>().Text.Contains("{notification_queuefull}"), 5), "no notification");
+				Assert.Equal(camp.GetCapacity(), camp.GetTrainingQueueSpaceUsage());
+				Assert.Equal(beer, GameManager.GetPlayerData().GetBeer());
+			}
+		}
 	}
 }
