@@ -143,13 +143,53 @@ namespace GamePlayer
 			TrainingPopupBehaviour training = go.GetComponent<TrainingPopupBehaviour>();
 			if (training != null)
 			{
-				// its page of the tavern's troops and queue
+				// its pages: the tavern's troops and queue, the army templates, a template's troops; the first
+				// page's button shows the templates, the last page's button saves its template
 				MainTrainingPage main = Child(go, "MainTrainingPage", typeof(MainTrainingPage)).GetComponent<MainTrainingPage>();
+				TemplatesTrainingPage templates = Child(go, "TemplatesTrainingPage", typeof(TemplatesTrainingPage)).GetComponent<TemplatesTrainingPage>();
+				TemplateEditTrainingPage edit = Child(go, "TemplateEditTrainingPage", typeof(TemplateEditTrainingPage)).GetComponent<TemplateEditTrainingPage>();
+				foreach (TrainingPage page in new TrainingPage[] { main, templates, edit })
+					Serialized(page, "m_parentPanel", training);
 				Serialized(training, "m_mainTrainingPage", main);
-				Serialized(main, "m_parentPanel", training);
+				Serialized(training, "m_templatesTrainingPage", templates);
+				Serialized(training, "m_templateEditTrainingPage", edit);
+				templates.gameObject.SetActive(false);
+				edit.gameObject.SetActive(false);
+				Button(main.gameObject, "TemplatesButton", training, "DisplayTemplates");
+				Button(edit.gameObject, "SaveButton", edit, "SaveTemplateAndClose");
+				training.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
+				// the window that buys a template, over the popup
+				Serialized(templates, "m_buyTemplatePanel", Child(go, "BuyTemplatePanel", typeof(UIPanel), typeof(BuyArmyTemplatePopupBehaviour)).GetComponent<UIPanel>());
+				Button(go, "BuyTemplatePanel/m_buySingle", templates, "BuyArmyTemplate");
 			}
 			MainTrainingPage trainingPage = go.GetComponent<MainTrainingPage>();
 			if (trainingPage != null)
+			{
+				// the buttons that apply the tavern's five templates, and their locks
+				var templateButtons = new ArmyTemplateButton[5];
+				var templateLocks = new GameObject[5];
+				for (int i = 0; i < 5; i++)
+				{
+					templateButtons[i] = Child(go, "TemplateButton" + i, typeof(ArmyTemplateButton)).GetComponent<ArmyTemplateButton>();
+					templateLocks[i] = Child(go, "TemplateLock" + i);
+				}
+				Serialized(trainingPage, "m_templateButtons", templateButtons);
+				Serialized(trainingPage, "m_templateLocks", templateLocks);
+			}
+			TemplatesTrainingPage templatesPage = go.GetComponent<TemplatesTrainingPage>();
+			if (templatesPage != null)
+			{
+				// a template's row: its icon, the prefab of its troops' icons, its discount stamp
+				GameObject row = Child(go, "m_templatePrefab", typeof(UIListItemContainer), typeof(ArmyTemplateListItemBehaviour));
+				row.SetActive(false);
+				Serialized(row.GetComponent<ArmyTemplateListItemBehaviour>(), "m_icon", Child(row, "m_icon", typeof(ArmyTemplateButton)).GetComponent<ArmyTemplateButton>());
+				Child(row, "m_troopIconPrefab", typeof(ArmyTemplateButton)).SetActive(false);
+				Child(row, "m_discountStamp/Text", typeof(SpriteText));
+				// the icons to choose from
+				Child(go, "m_setIconPrefab", typeof(UIButton), typeof(ArmyTemplateButton)).SetActive(false);
+				Child(go, "m_setIconPanel/ButtonsHolder");
+			}
+			if (go.GetComponent<MainTrainingPage>() != null || go.GetComponent<TemplateEditTrainingPage>() != null)
 			{
 				// a troop to train: its picture, its train button and price, its frame, its info buttons, its lock; the prefabs stay hidden
 				GameObject troop = Child(go, "m_troopSelectableListTemplatePrefab", typeof(UIListItemContainer), typeof(PackedSprite));
@@ -299,6 +339,14 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
+		}
+
+		/// <summary>A button at the path under the object that calls the script's method when tapped.</summary>
+		static void Button(GameObject root, string path, MonoBehaviour script, string method)
+		{
+			UIButton button = Child(root, path, typeof(UIButton)).GetComponent<UIButton>();
+			button.scriptWithMethodToInvoke = script;
+			button.methodToInvoke = method;
 		}
 
 		/// <summary>Sets a field that the scene file sets, a private one too (declared in the component's class or a base).</summary>

@@ -244,7 +244,7 @@ public class BuyRequest : Request
                 }
                 else if (itemToBuy.GetShopId() == 60)
                 {
-                    neededGems = WorldStats.GetInstance().GetPriceForArmyTemplate(playerData.ArmyTemplates[quantity]);
+                    neededGems = WorldStats.GetInstance().GetPriceForArmyTemplate(playerData.ArmyTemplates[quantity], true);
                 }
                 else if (itemToBuy.GetShopId() == 61)
                 {

@@ -105,5 +105,54 @@ namespace Game.Tests
 				Assert.Equal(beer, GameManager.GetPlayerData().GetBeer());
 			}
 		}
+
+		/// <summary>
+		/// C3: in a tavern of level 6 the training popup's templates page buys the first template for
+		/// gems (buy, shop 60); its page takes two warriors and is saved; back on the first page the
+		/// template's button queues them for their beer. The server keeps the template and the gems
+		/// paid, and the next login gets the template back.
+		/// </summary>
+		[Fact]
+		public void ArmyTemplateBoughtFilledAndAppliedComesBackAtTheNextLogin()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player stored = Player.FromStringV01(server.Village(EnterVillage(server).id), false);
+				stored.GetTavern(0).level = new SOLNOZO.Helpers.IntProtected(6);
+				server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
+				GameManager.RestartGame();
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && GameManager.GetPlayerData()?.GetTavern(0).GetLevel() == 6
+					&& Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+				Player player = GameManager.GetPlayerData();
+				int gems = player.GetHardCurrency(), beer = player.GetBeer();
+				Building camp = ShowTraining();
+				int price = WorldStats.GetInstance().GetPriceForArmyTemplate(player.ArmyTemplates[camp.ID], false);
+
+				GameStart.Perform("tap TemplatesButton");
+				const string row = "Training Panel/TemplatesTrainingPage/m_selectableList/m_templatePrefab(Clone)/";
+				Assert.True(Run(() => GameObject.Find(row + "m_unlockButton") != null, 5), "no templates page");
+				GameStart.Perform("tap " + row + "m_unlockButton");
+				GameStart.Perform("tap m_buySingle");
+				Assert.True(Run(() => player.ArmyTemplates[camp.ID].Count == 1 && GameObject.Find(row + "m_detailsButton") != null, 10), "no template bought");
+				Assert.Equal(gems - price, player.GetHardCurrency());
+				GameStart.Perform("tap " + row + "m_detailsButton");
+				Assert.True(Run(() => GameObject.Find("Training Panel/TemplateEditTrainingPage") != null, 5), "no template page");
+				GameStart.Perform("tap TrainUnit0");
+				GameStart.Perform("tap TrainUnit0");
+				GameStart.Perform("tap SaveButton");
+				Assert.True(Run(() => GameObject.Find(row + "m_detailsButton") != null, 5), "the template was not saved");
+				Assert.Equal(2, player.ArmyTemplates[camp.ID][0].GetSize());
+				GameStart.Perform("tap Training Panel/CloseButton");
+				GameStart.Perform("tap Training Panel/MainTrainingPage/TemplateButton0/m_button");
+				Assert.True(Run(() => camp.GetTrainingQueueSpaceUsage() == 2, 5), "the template was not applied");
+				Assert.Equal(beer - 2 * player.GetTroopUpgrade(1).GetTrainingCost(), player.GetBeer());
+
+				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).ArmyTemplates[camp.ID].Count == 1, 60), "the template was not saved on the server");
+				Assert.Equal(gems - price, Player.FromStringV01(server.Village(player.id), false).GetHardCurrency());
+				GameManager.RestartGame();
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+				Assert.Equal(2, GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].GetSize());
+			}
+		}
 	}
 }
