@@ -161,6 +161,10 @@ namespace GamePlayer
 				// the window that buys a template, over the popup
 				Serialized(templates, "m_buyTemplatePanel", Child(go, "BuyTemplatePanel", typeof(UIPanel), typeof(BuyArmyTemplatePopupBehaviour)).GetComponent<UIPanel>());
 				Button(go, "BuyTemplatePanel/m_buySingle", templates, "BuyArmyTemplate");
+				// and the window that names a template
+				ArmyTemplateSetNamePopupBehaviour name = Child(go, "TemplateNamePanel", typeof(UIPanel), typeof(ArmyTemplateSetNamePopupBehaviour)).GetComponent<ArmyTemplateSetNamePopupBehaviour>();
+				Serialized(name, "m_parent", templates);
+				Serialized(templates, "m_setNamePanel", name);
 			}
 			MainTrainingPage trainingPage = go.GetComponent<MainTrainingPage>();
 			if (trainingPage != null)

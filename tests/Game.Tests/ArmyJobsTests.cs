@@ -108,7 +108,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C3: in a tavern of level 6 the training popup's templates page buys the first template for
-		/// gems (buy, shop 60); its page takes two warriors and is saved; back on the first page the
+		/// gems (buy, shop 60) and names it; its page takes two warriors and is saved; back on the first page the
 		/// template's button queues them for their beer. The server keeps the template and the gems
 		/// paid, and the next login gets the template back.
 		/// </summary>
@@ -135,6 +135,12 @@ namespace Game.Tests
 				GameStart.Perform("tap m_buySingle");
 				Assert.True(Run(() => player.ArmyTemplates[camp.ID].Count == 1 && GameObject.Find(row + "m_detailsButton") != null, 10), "no template bought");
 				Assert.Equal(gems - price, player.GetHardCurrency());
+				// the template's name button asks for its name: the default one is deleted and a new one typed
+				GameStart.Perform("tap " + row + "m_nameButton");
+				Assert.True(Run(() => GameObject.Find("Training Panel/TemplateNamePanel/m_textField")?.GetComponent<UITextField>().Text == player.ArmyTemplates[camp.ID][0].Name, 5), "no name window");
+				GameStart.Perform("tap Training Panel/TemplateNamePanel/m_textField");
+				Assert.True(GameStart.Perform(new string('\b', player.ArmyTemplates[camp.ID][0].Name.Length) + "Raiders"));
+				Assert.True(Run(() => player.ArmyTemplates[camp.ID][0].Name == "Raiders" && GameObject.Find(row + "m_detailsButton") != null, 5), "the template was not named");
 				GameStart.Perform("tap " + row + "m_detailsButton");
 				Assert.True(Run(() => GameObject.Find("Training Panel/TemplateEditTrainingPage") != null, 5), "no template page");
 				GameStart.Perform("tap TrainUnit0");
@@ -152,6 +158,7 @@ namespace Game.Tests
 				GameManager.RestartGame();
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
 				Assert.Equal(2, GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].GetSize());
+				Assert.Equal("Raiders", GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].Name);
 			}
 		}
 	}
