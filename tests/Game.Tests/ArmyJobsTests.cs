@@ -108,7 +108,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C3: in a tavern of level 6 the training popup's templates page buys the first template for
-		/// gems (buy, shop 60) and names it; its page takes two warriors and is saved; back on the first page the
+		/// gems (buy, shop 60), which applied empty queues nothing, and names it; its page takes two warriors and is saved; back on the first page the
 		/// template's button queues them for their beer. The server keeps the template and the gems
 		/// paid, and the next login gets the template back.
 		/// </summary>
@@ -135,6 +135,12 @@ namespace Game.Tests
 				GameStart.Perform("tap m_buySingle");
 				Assert.True(Run(() => player.ArmyTemplates[camp.ID].Count == 1 && GameObject.Find(row + "m_detailsButton") != null, 10), "no template bought");
 				Assert.Equal(gems - price, player.GetHardCurrency());
+				// an empty template applied on the first page queues nothing and says so
+				GameStart.Perform("tap Training Panel/CloseButton");
+				GameStart.Perform("tap Training Panel/MainTrainingPage/TemplateButton0/m_button");
+				Assert.True(Run(() => GameObject.Find("Notification").GetComponent<SpriteText>().Text.Contains("{notification_templateempty}"), 5), "no notification");
+				Assert.Equal(0, camp.GetTrainingQueueSpaceUsage());
+				GameStart.Perform("tap TemplatesButton");
 				// the template's name button asks for its name: the default one is deleted and a new one typed
 				GameStart.Perform("tap " + row + "m_nameButton");
 				Assert.True(Run(() => GameObject.Find("Training Panel/TemplateNamePanel/m_textField")?.GetComponent<UITextField>().Text == player.ArmyTemplates[camp.ID][0].Name, 5), "no name window");
