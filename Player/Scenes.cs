@@ -161,6 +161,29 @@ namespace GamePlayer
 				Child(item, "Button", typeof(UIRadioBtn));
 				Child(Serialized<GameObject>(help, "m_textPrefab"), "", typeof(SpriteText));
 			}
+			AchievementPopupBehaviour achievements = go.GetComponent<AchievementPopupBehaviour>();
+			if (achievements != null)
+			{
+				AchievementItemBahaviour row = Child(achievements.achievementTemplatePrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(AchievementItemBahaviour)).GetComponent<AchievementItemBahaviour>();
+				// its collect and show-me buttons are action buttons, whose data is the achievement
+				foreach (UIButton placeholder in new[] { row.collect, row.showMe })
+					UnityEngine.Object.Destroy(placeholder.gameObject);
+				row.collect = Child(row.gameObject, "CollectButton", typeof(UIActionBtn)).GetComponent<UIActionBtn>();
+				row.showMe = Child(row.gameObject, "ShowMeButton", typeof(UIActionBtn)).GetComponent<UIActionBtn>();
+				// a star per level (up to six), full and empty
+				row.specialStars = new GameObject[6];
+				row.specialStarEmpty = new GameObject[6];
+				for (int i = 0; i < 6; i++)
+				{
+					row.specialStars[i] = Child(row.gameObject, "Star" + i);
+					row.specialStarEmpty[i] = Child(row.gameObject, "StarEmpty" + i);
+				}
+				Child(achievements.Counter, "", typeof(SpriteText));
+				// the row template is a prefab, not a row of the scene: kept under an inactive holder
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				row.transform.parent = templates.transform;
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -173,6 +196,8 @@ namespace GamePlayer
 			if (ui != null)
 			{
 				Child(ui.AchievementButton.gameObject, "AchievementStamp/AchievementStampLabel", typeof(SpriteText));
+				ui.AchievementButton.scriptWithMethodToInvoke = ui;
+				ui.AchievementButton.methodToInvoke = "DisplayAchievementPopup";
 				Child(ui.ButtonHolderPrefab, "", typeof(UIPanel));
 				ui.TopUIPanel = GameObject.Find("Top UI Panel");
 				ui.BottomUIPanel = GameObject.Find("Bottom UI Panel");
@@ -621,6 +646,7 @@ namespace GamePlayer
 			Make("League Panel", typeof(LeaguesPopupBehaviour));
 			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
 			Make("Help Panel", typeof(HelpPopupBehaviour));
+			Make("Achievements Panel", typeof(AchievementPopupBehaviour));
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
