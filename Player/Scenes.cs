@@ -196,6 +196,9 @@ namespace GamePlayer
 			if (ui != null)
 			{
 				Child(ui.AchievementButton.gameObject, "AchievementStamp/AchievementStampLabel", typeof(SpriteText));
+				// the right-hand HUD buttons are found by Start in the bottom bar; no placeholder of the same name stands beside them
+				foreach (UIButton placeholder in new[] { ui.GuildButton, ui.LeaguesButton, ui.AttackButton, ui.CrossPromoButton, ui.RedeemCodeButton })
+					UnityEngine.Object.Destroy(placeholder.gameObject);
 				ui.AchievementButton.scriptWithMethodToInvoke = ui;
 				ui.AchievementButton.methodToInvoke = "DisplayAchievementPopup";
 				Child(ui.ButtonHolderPrefab, "", typeof(UIPanel));
