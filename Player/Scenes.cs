@@ -270,6 +270,57 @@ namespace GamePlayer
 				Child(nickname.Proposition1Button.gameObject, "Proposition1", typeof(SpriteText));
 				Child(nickname.Proposition2Button.gameObject, "Proposition2", typeof(SpriteText));
 			}
+			ArtifactCraftingPopupBehaviour artifactCrafting = go.GetComponent<ArtifactCraftingPopupBehaviour>();
+			if (artifactCrafting != null)
+			{
+				// the basic artifact's picture comes from the art bundles; the buy buttons show their price
+				artifactCrafting.BasicPicture = Child(go, "BasicPicture", typeof(SpriteLoader)).GetComponent<SpriteLoader>();
+				SetSerialized(artifactCrafting.BasicPicture, "m_prefabName", "ArtifactBasicPicture");
+				GameObject picture = Resources.Load("Prefab/ArtifactBasicPicture") as GameObject;
+				Child(picture, "", typeof(PackedSprite));
+				Child(picture, "Front", typeof(PackedSprite));
+				foreach (var (button, method) in new[] { (artifactCrafting.BasicItemBuyButton, "OnCraftClicked"), (artifactCrafting.MasterItemBuyButton, "OnGemCraftClicked"), (artifactCrafting.BasicItemShowButton, "OnShowMeNectarClicked") })
+				{
+					Child(button, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
+					Child(button, "Price", typeof(SpriteText));
+				}
+			}
+			ItemCraftPopupBehaviour crafting = go.GetComponent<ItemCraftPopupBehaviour>();
+			if (crafting != null)
+			{
+				// the crafting's title, its four stage buttons (a sprite with a label), the icons it shows and the collider that takes the hammer's taps
+				Child(Serialized<PackedSprite>(crafting, "m_TitleBanner").gameObject, "Label", typeof(SpriteText));
+				crafting.StageButton = new GameObject[4];
+				for (int i = 0; i < crafting.StageButton.Length; i++)
+					crafting.StageButton[i] = Child(Child(go, "StageButton" + i, typeof(UIPanel)), "Sprite/Label", typeof(SpriteText)).transform.parent.gameObject.AddComponent<PackedSprite>().transform.parent.gameObject;
+				ArtifactIcon(Serialized<GameObject>(crafting, "m_ArtifactIcon"));
+				Child(Serialized<GameObject>(crafting, "m_ArtifactShadow"), "", typeof(PackedSprite));
+				Child(crafting.ItemIcon, "", typeof(HeroItemIcon));
+				Child(crafting.ItemShadow, "", typeof(PackedSprite));
+				Child(crafting.StageText, "", typeof(SpriteText));
+				Child(crafting.ItemShining, "", typeof(UIPanel));
+				Child(crafting.ClickCollider.gameObject, "", typeof(ClickableBlockCollider));
+			}
+			ArtifactStoragePopupBehaviour storage = go.GetComponent<ArtifactStoragePopupBehaviour>();
+			if (storage != null)
+			{
+				// the selected artifact's details, a frame per artifact type for the active ones, and the list's frame and icon
+				ArtifactInfoBehaviour details = Child(go, "ArtifactInfo", typeof(ArtifactInfoBehaviour)).GetComponent<ArtifactInfoBehaviour>();
+				SetSerialized(storage, "m_artifactInfo", details);
+				SetSerialized(details, "m_artifactIconLoader", ArtifactIcon(Child(details.gameObject, "Icon")).GetComponent<SpriteLoader>());
+				SetSerialized(details, "m_iconFrame", Child(details.gameObject, "Frame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+				var active = new ActiveArtifactBehaviour[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
+				for (int i = 0; i < active.Length; i++)
+				{
+					active[i] = Child(go, "ActiveArtifact" + i, typeof(ActiveArtifactBehaviour)).GetComponent<ActiveArtifactBehaviour>();
+					SetSerialized(active[i], "m_artifactIconLoader", ArtifactIcon(Child(active[i].gameObject, "Icon")).GetComponent<SpriteLoader>());
+				}
+				SetSerialized(storage, "m_activeArtifacts", active);
+				foreach (string button in new[] { "Craft", "Activate", "Deactivate", "Sell", "Help" })
+					Serialized<UIButton>(storage, "m_" + button.ToLower() + "Button").methodToInvoke = "On" + button + "Button";
+				Child(Serialized<GameObject>(storage, "m_artifactFramePrefab"), "", typeof(UIButton), typeof(ItemFrameBehaviour));
+				ArtifactIcon(Serialized<GameObject>(storage, "m_artifactIconPrefab"));
+			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
 				Child(tutorial.SpriteText, "", typeof(SpriteText));
@@ -330,6 +381,8 @@ namespace GamePlayer
 		static void Hud(GameObject top, GameObject bottom)
 		{
 			GameObject resources = top.GetComponent<TopUIPanelBehaviour>().ResourcePanel;
+			// the bar switches its layout to show nectar once the village has a nectar container
+			Child(resources, "", typeof(LevelSwitcherBehaviour));
 			foreach (string kind in new[] { "Beer", "Gold", "Nectar", "Gems" })
 			{
 				// the bar counts up to the resource's new amount when a collected reward reaches it
@@ -363,6 +416,34 @@ namespace GamePlayer
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
+		}
+
+		/// <summary>Sets a private serialized field of a component, as the scene file does.</summary>
+		static void SetSerialized(Component component, string field, object value)
+		{
+			component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(component, value);
+		}
+
+		/// <summary>
+		/// An artifact's icon: a loader of the art bundles' "ArtifactIcon", whose prefab shows a
+		/// group of sprites (an effect and its parts) per artifact type.
+		/// </summary>
+		static GameObject ArtifactIcon(GameObject go)
+		{
+			Child(go, "", typeof(SpriteLoader), typeof(ArtifactIconLoader));
+			SetSerialized(go.GetComponent<SpriteLoader>(), "m_prefabName", "ArtifactIcon");
+			GameObject icon = Resources.Load("Prefab/ArtifactIcon") as GameObject;
+			if (icon.GetComponent<ArtifactIconBehaviour>() == null)
+			{
+				var groups = new GameObject[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
+				for (int i = 0; i < groups.Length; i++)
+				{
+					groups[i] = Child(icon, "Type" + i + "/Parts").transform.parent.gameObject;
+					Child(groups[i], "Effect", typeof(PackedSprite));
+				}
+				SetSerialized(icon.AddComponent<ArtifactIconBehaviour>(), "m_nonSpecial", groups);
+			}
+			return go;
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
@@ -483,6 +564,11 @@ namespace GamePlayer
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
+			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));
+			Make("Artifact Crafting Panel", typeof(ArtifactCraftingPopupBehaviour));
+			Make("ArtifactStoragePanel", typeof(ArtifactStoragePopupBehaviour));
+			Make("Artifact Details Panel", typeof(ArtifactDetailsPopupBehaviour));
+			Make("ArtifactConfirmationPanel", typeof(ArtifactConfirmationPanelBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The jobs of heroes, items and artifacts (areas D, E), from the program's start against the game-server stand-in.</summary>
+	public class HeroJobsTests : GameRun
+	{
+		GameServer.Server m_server;
+
+		/// <summary>
+		/// Enters the village with the buildings of the given types and levels added to the stored
+		/// village beside it (a new village has none of them), and the gems and nectar given.
+		/// </summary>
+		Player EnterWith(int gems, string artifact, params (int type, int level, int quantity, int x, int y)[] buildings)
+		{
+			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+			int id = EnterVillage(m_server).id;
+			Player stored = Player.FromStringV01(m_server.Village(id), false);
+			foreach (var b in buildings)
+				Assert.NotNull(stored.InsertBuilding(new Building(b.type, b.level, b.quantity, b.x, b.y, 0, 0, 0, false)));
+			if (artifact != null)
+			{
+				// a crafted artifact, as the server's hash makes it
+				stored.Artifacts.Add(new Artifact(Craft.CraftingType.BasicArtifact, -1));
+				Artifact.GenerateFromHash(artifact, stored.Artifacts);
+			}
+			m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+			GameServer.Record account = m_server.Store.Get("accounts", id);
+			account.Set("gems", gems);
+			m_server.Store.Save("accounts", account);
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		/// <summary>The village the server stand-in holds for the player.</summary>
+		Player Stored()
+		{
+			return Player.FromStringV01(m_server.Village(GameManager.GetPlayerData().id), false);
+		}
+
+		/// <summary>A tap on the building where the screen shows it: the map selects it and its buttons come in.</summary>
+		static void Tap(Building building)
+		{
+			Point at = building.GetMapPosition();
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2, 1)
+				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+			Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.GetSelectedBuilding()?.GetBuildingData() == building, 5), "the building was not selected");
+		}
+
+		/// <summary>
+		/// E1: the hall of ancestors' craft button opens the artifact crafting; its basic craft pays
+		/// the nectar and asks the server (cim) for the artifact's hash, from which the artifact is
+		/// made and put in the storage; the crafting's hammer popup shows it, and the autosave
+		/// stores it on the server.
+		/// </summary>
+		[Fact]
+		public void CraftedArtifactIsMadeFromTheServersHashAndStored()
+		{
+			Player player = EnterWith(0, null, (40, 1, 0, 30, 30), (31, 1, 100, 25, 30));
+			using (m_server)
+			{
+				Tap(player.hallOfAncestors);
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactCraftingPopupBehaviour>().isVisible, "no artifact crafting");
+				GameStart.Perform("tap BasicItemBuyButton");
+				Assert.Equal(0, player.GetNectar());
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible, 10), "the crafting did not show");
+				Artifact crafted = player.Artifacts.GetList().Single();
+				Assert.Equal(32, crafted.Hash.Length);
+				Assert.True(Run(() => Stored().Artifacts.GetList().Any(a => a.Hash == crafted.Hash), 60), "the artifact was not saved");
+			}
+		}
+
+		/// <summary>E1's rule: with less nectar than the basic artifact costs, its craft keeps the nectar, makes no artifact and offers to buy the nectar.</summary>
+		[Fact]
+		public void ArtifactIsNotCraftedWithoutTheNectar()
+		{
+			Player player = EnterWith(0, null, (40, 1, 0, 30, 30), (31, 1, 50, 25, 30));
+			using (m_server)
+			{
+				Tap(player.hallOfAncestors);
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				ArtifactCraftingPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<ArtifactCraftingPopupBehaviour>();
+				Assert.True(popup.isVisible, "no artifact crafting");
+				GameStart.Perform("tap BasicItemBuyButton");
+				Run(() => false, 1);
+				// the crafting gives way to the offer to buy what is missing
+				Assert.False(popup.isVisible);
+				Assert.Equal(50, player.GetNectar());
+				Assert.Empty(player.Artifacts.GetList());
+				Assert.False(UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible);
+			}
+		}
+
+		/// <summary>
+		/// E2: the hall of ancestors' artifacts button shows the storage with its artifact selected;
+		/// its activate button activates it (saved, upd), its deactivate button asks and on yes
+		/// deactivates it, and its sell button asks and on yes takes it out of the storage for its
+		/// nectar; the server's village follows each step.
+		/// </summary>
+		[Fact]
+		public void StoredArtifactIsActivatedDeactivatedAndSold()
+		{
+			Player player = EnterWith(0, "0AE01991001C9472625928C1175A407D", (40, 1, 0, 30, 30), (31, 1, 0, 25, 30));
+			using (m_server)
+			{
+				Artifact artifact = player.Artifacts.GetList().Single();
+				Assert.False(artifact.IsSpecial());
+				Tap(player.hallOfAncestors);
+				GameStart.Perform("tap ArtifactsButtonPrefab(Clone)");
+				ArtifactStoragePopupBehaviour popup = UnityEngine.Object.FindObjectOfType<ArtifactStoragePopupBehaviour>();
+				Assert.True(popup.isVisible, "no artifact storage");
+				GameStart.Perform("tap m_activateButton");
+				Assert.True(artifact.IsActive(GameManager.GetTimeNowInMiliseconds()));
+				Assert.True(Run(() => Stored().Artifacts.GetSpecific(artifact.StorageID).IsActive(GameManager.GetTimeNowInMiliseconds()), 20), "the activation was not saved");
+				GameStart.Perform("tap m_deactivateButton");
+				GameStart.Perform("tap ArtifactConfirmationPanel/OKButton");
+				Assert.False(artifact.IsActive(GameManager.GetTimeNowInMiliseconds()));
+				Assert.True(Run(() => !Stored().Artifacts.GetSpecific(artifact.StorageID).IsActive(GameManager.GetTimeNowInMiliseconds()), 20), "the deactivation was not saved");
+				int price = WorldStats.GetInstance().GetArtifactSellPriceInNectar(artifact);
+				GameStart.Perform("tap m_sellButton");
+				GameStart.Perform("tap ArtifactConfirmationPanel/OKButton");
+				Assert.Empty(player.Artifacts.GetList());
+				Assert.Equal(price, player.GetNectar());
+				Assert.True(Run(() => Stored().Artifacts.GetList().Count == 0 && Stored().GetNectar() == price, 60), "the sale was not saved");
+			}
+		}
+	}
+}
