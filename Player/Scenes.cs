@@ -321,6 +321,17 @@ namespace GamePlayer
 				Child(Serialized<GameObject>(storage, "m_artifactFramePrefab"), "", typeof(UIButton), typeof(ItemFrameBehaviour));
 				ArtifactIcon(Serialized<GameObject>(storage, "m_artifactIconPrefab"));
 			}
+			HeroHotelPopupBehaviour hotel = go.GetComponent<HeroHotelPopupBehaviour>();
+			if (hotel != null)
+			{
+				// a hero's icon in the list is a button; the popup, the icon and the unlock button show a discount's stamp and old price
+				Child(hotel.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));
+				foreach (GameObject discounted in new[] { go, hotel.heroIconPrefab, hotel.unlockButton.gameObject })
+				{
+					Child(discounted, "discount");
+					Child(discounted, "oldPrice");
+				}
+			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
 				Child(tutorial.SpriteText, "", typeof(SpriteText));
@@ -468,7 +479,7 @@ namespace GamePlayer
 				(ui.BoostButtonPrefab, "DisplayBoostButtons"), (ui.BoostCritButtonPrefab, "OnBoostCrit"), (ui.BoostDmgButtonPrefab, "OnBoostDmg"), (ui.BoostProtButtonPrefab, "OnBoostProt"),
 				(ui.CraftButtonPrefab, "DisplayCraftingPopup"), (ui.ArtifactsButtonPrefab, "DisplayArtifactStoragePopup"), (ui.HeroButtonPrefab, "DisplayHeroInfoPopup"),
 				(ui.TrainHeroButtonPrefab, "DisplayTrainHeroPopup"), (ui.SummonHeroButtonPrefab, "DisplaySummonHeroPopup"), (ui.GuildButtonPrefab, "DisplayGuildPopup"),
-				(ui.ShowImprovesButtonPrefab, ""), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, ""), (ui.RearmAllButtonPrefab, ""),
+				(ui.ShowImprovesButtonPrefab, ""), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, "DisplayAsgardGatePopup"), (ui.RearmAllButtonPrefab, ""),
 			};
 			foreach (var (prefab, method) in buttons)
 			{
@@ -569,6 +580,7 @@ namespace GamePlayer
 			Make("ArtifactStoragePanel", typeof(ArtifactStoragePopupBehaviour));
 			Make("Artifact Details Panel", typeof(ArtifactDetailsPopupBehaviour));
 			Make("ArtifactConfirmationPanel", typeof(ArtifactConfirmationPanelBehaviour));
+			Make("Asgard Gate Panel", typeof(HeroHotelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

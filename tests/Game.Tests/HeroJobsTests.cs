@@ -132,5 +132,50 @@ namespace Game.Tests
 				Assert.True(Run(() => Stored().Artifacts.GetList().Count == 0 && Stored().GetNectar() == price, 60), "the sale was not saved");
 			}
 		}
+
+		/// <summary>
+		/// D1: the Asgard gate's button shows the heroes with the first selected; its unlock button
+		/// pays the hero's gems and the hero is the player's (bhe), which the server's village keeps.
+		/// </summary>
+		[Fact]
+		public void UnlockedHeroIsBoughtAndKept()
+		{
+			Player player = EnterWith(100, null, (33, 1, 0, 30, 30));
+			using (m_server)
+			{
+				HeroStats.Type type = HeroStats.HeroOrder[0];
+				int price = HeroStats.GetPriceForHero(type, null);
+				Assert.Equal(ShopStats.Currency.Gems, WorldStats.GetInstance().GetHeroStats(type).GetCurrType());
+				Tap(player.asgardGate);
+				GameStart.Perform("tap AsgardButtonPrefab(Clone)");
+				HeroHotelPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<HeroHotelPopupBehaviour>();
+				Assert.True(popup.isVisible, "no heroes");
+				Assert.True(Run(() => popup.heroName.Text == "{Troop_Name_" + WorldStats.GetInstance().GetHeroStats(type).GetTroopType() + "}", 5), "the first hero was not selected");
+				Assert.True(popup.unlockButton.gameObject.activeSelf, "no unlock offered");
+				GameStart.Perform("tap unlockButton");
+				Assert.NotNull(player.GetHero(type));
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("gems") == 100 - price && Stored().GetHero(type) != null, 60), "the hero was not saved");
+			}
+		}
+
+		/// <summary>D1's rule: with fewer gems than the hero costs, the unlock button buys nothing and gives way to the offer to buy gems.</summary>
+		[Fact]
+		public void HeroIsNotBoughtWithoutTheGems()
+		{
+			Player player = EnterWith(10, null, (33, 1, 0, 30, 30));
+			using (m_server)
+			{
+				HeroStats.Type type = HeroStats.HeroOrder[0];
+				Tap(player.asgardGate);
+				GameStart.Perform("tap AsgardButtonPrefab(Clone)");
+				HeroHotelPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<HeroHotelPopupBehaviour>();
+				Assert.True(Run(() => popup.heroName.Text.Length > 0, 5), "no hero selected");
+				GameStart.Perform("tap unlockButton");
+				Assert.Null(player.GetHero(type));
+				Assert.Equal(10, player.GetHardCurrency());
+				Assert.False(popup.isVisible);
+			}
+		}
 	}
 }
