@@ -159,6 +159,21 @@ namespace GamePlayer
 				Child(item, "Button", typeof(UIRadioBtn));
 				Child(Serialized<GameObject>(help, "m_textPrefab"), "", typeof(SpriteText));
 			}
+			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
+			if (guildPanel != null)
+			{
+				// the guilds list: a guild's row and the private guilds filter
+				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
+				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
+				GameObject row = guilds.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "Name", "Crowns", "Members", "MinCrowns", "GuildType" })
+					Child(row, label, typeof(SpriteText));
+				Child(row, "Details", typeof(UIButton));
+				Child(row, "Sprite", typeof(PackedSprite));
+				Child(guilds.MoreGuildsItemPrefab, "", typeof(UIListItemContainer));
+				Child(guilds.MoreGuildsItemPrefab, "ButtonMore", typeof(UIButton));
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -363,6 +378,7 @@ namespace GamePlayer
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
+			Child(bottom, "ButtonsRightPanel/GuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayGuildPopup";
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
@@ -483,6 +499,8 @@ namespace GamePlayer
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
+			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
+			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

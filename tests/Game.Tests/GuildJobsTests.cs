@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The guilds' jobs (area G), from the program's start against the game-server stand-in.</summary>
+	public class GuildJobsTests : GameRun
+	{
+		GameServer.Server m_server;
+
+		GameServer.Server NewServer()
+		{
+			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>
+		/// Enters the village, whose stored copy is then given a guild house of the level (level 1 is
+		/// its ruin) before the game logs in again.
+		/// </summary>
+		Player EnterWithGuildHouse(int level)
+		{
+			Player player = EnterVillage(m_server);
+			Player stored = Player.FromStringV01(m_server.Village(player.id), false);
+			stored.InsertBuilding(new Building(24, level, 0, 27, 27, 0, 0, 0, false));
+			m_server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		static T Popup<T>() where T : GenericPopupBehaviour
+		{
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		/// <summary>G1: with the guild house in ruins (level 1) the guild button tells the castle is not repaired.</summary>
+		[Fact]
+		public void GuildButtonWithoutAGuildHouseShowsTheCastleNotRepaired()
+		{
+			using (NewServer())
+			{
+				EnterWithGuildHouse(1);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ButtonsRightPanel/GuildButton");
+				Assert.True(Popup<GuildCastleIsNotBuiltBehaviour>().isVisible, "no castle popup");
+				Assert.False(Popup<GuildPanelPopupBehaviour>().isPanelVisible);
+			}
+		}
+
+		GameServer.Record StoreGuild(string name)
+		{
+			GameServer.Record guild = m_server.Store.Create("guilds");
+			guild.Set("name", name);
+			m_server.Store.Save("guilds", guild);
+			return guild;
+		}
+
+		/// <summary>The names the guild list's rows show.</summary>
+		static string[] ListedGuilds(GuildsPage page)
+		{
+			return System.Linq.Enumerable.Range(0, page.selectableList.Count).Select(i => page.selectableList.GetItem(i).gameObject.transform.FindChild("Name"))
+				.Where(n => n != null).Select(n => n.GetComponent<SpriteText>().Text).ToArray();
+		}
+
+		/// <summary>Opens the guild panel from the village's guild button.</summary>
+		static GuildPanelPopupBehaviour OpenGuildPanel()
+		{
+			Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+			GameStart.Perform("tap ButtonsRightPanel/GuildButton");
+			GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+			Assert.True(panel.isPanelVisible, "no guild panel");
+			return panel;
+		}
+
+		/// <summary>
+		/// G1, G2: a player with a guild house and no guild gets the guild panel on its Guilds page,
+		/// which lists the stored guilds (ggl); a name typed in the search field finds the guilds
+		/// of that name (fg).
+		/// </summary>
+		[Fact]
+		public void GuildButtonListsTheGuildsAndTheSearchFindsOne()
+		{
+			using (NewServer())
+			{
+				StoreGuild("Northmen");
+				StoreGuild("Southmen");
+				EnterWithGuildHouse(2);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.Equal(GuildPanelPopupBehaviour.Page.Guilds, panel.activePage);
+				GuildsPage page = panel.PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => ListedGuilds(page).Length == 2, 10), "the guilds were not listed");
+				Assert.Equal(new[] { "Northmen", "Southmen" }, ListedGuilds(page).OrderBy(n => n));
+				GameStart.Perform("tap SearchInputField");
+				GameStart.Perform("North");
+				Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the search found nothing");
+				Assert.Equal("Northmen", ListedGuilds(page)[0]);
+			}
+		}
+	}
+}
