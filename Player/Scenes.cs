@@ -162,6 +162,18 @@ namespace GamePlayer
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{
+				// the lobby: the guild's name and emblem, a member's row
+				Child(guildPanel.PageLobby, "GuildNameBackground/GuildNameLabel", typeof(SpriteText));
+				Child(guildPanel.PageLobby, "GuildNameBackground/Sprite", typeof(PackedSprite));
+				GameObject member = guildPanel.ListItemPrefab;
+				Child(member, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "HonorTitle", "Crowns", "Rank", "Name", "StateLabel", "ThanksLabel" })
+					Child(member, label, typeof(SpriteText));
+				foreach (string sprite in new[] { "RankIcon", "OnlineStatus", "LeagueIcon" })
+					Child(member, sprite, typeof(PackedSprite));
+				foreach (string button in new[] { "Details", "RequestButton", "DonateButton", "AcceptButton", "DenyButton" })
+					Child(member, button, typeof(UIButton));
+				Child(member, "OfficerIcon");
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
@@ -173,6 +185,14 @@ namespace GamePlayer
 				Child(row, "Sprite", typeof(PackedSprite));
 				Child(guilds.MoreGuildsItemPrefab, "", typeof(UIListItemContainer));
 				Child(guilds.MoreGuildsItemPrefab, "ButtonMore", typeof(UIButton));
+			}
+			CreateGuildPanelPopupBehaviour createGuild = go.GetComponent<CreateGuildPanelPopupBehaviour>();
+			if (createGuild != null)
+			{
+				// the emblems to choose from, the ticks of the private and war switches
+				createGuild.NumberOfIcons = 20;
+				Child(createGuild.PrivateGuildButton.gameObject, "Select");
+				Child(createGuild.WarParticipationButton.gameObject, "Select");
 			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
@@ -501,6 +521,7 @@ namespace GamePlayer
 			Make("Info Panel", typeof(InfoPopupBehaviour));
 			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
+			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -22,11 +22,14 @@ namespace Game.Tests
 		/// Enters the village, whose stored copy is then given a guild house of the level (level 1 is
 		/// its ruin) before the game logs in again.
 		/// </summary>
-		Player EnterWithGuildHouse(int level)
+		Player EnterWithGuildHouse(int level, int goldContainers = 0)
 		{
 			Player player = EnterVillage(m_server);
 			Player stored = Player.FromStringV01(m_server.Village(player.id), false);
 			stored.InsertBuilding(new Building(24, level, 0, 27, 27, 0, 0, 0, false));
+			// full gold containers at their top level beside the village
+			for (int i = 0; i < goldContainers; i++)
+				stored.InsertBuilding(new Building(4, 3, 3000, 30 + 3 * (i % 3), 30 + 3 * (i / 3), 0, 0, 0, false));
 			m_server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
 			GameManager.RestartGame();
 			return WaitForRestartIntoVillage();
@@ -57,6 +60,48 @@ namespace Game.Tests
 			guild.Set("name", name);
 			m_server.Store.Save("guilds", guild);
 			return guild;
+		}
+
+		/// <summary>
+		/// G4: the guilds page's create button opens the guild creation, where a name typed in and
+		/// the create button make the guild for 20000 gold (cgd): the player is its master, the
+		/// server keeps it and, once the success message is closed, the panel shows its lobby.
+		/// </summary>
+		[Fact]
+		public void CreatedGuildHasThePlayerAsItsMaster()
+		{
+			using (NewServer())
+			{
+				Player player = EnterWithGuildHouse(2, 7);
+				int gold = player.GetGold();
+				GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => page.selectableList.gameObject.activeSelf, 10), "no guilds list");
+				GameStart.Perform("tap PageGuilds/CreateGuildButton");
+				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "no guild creation");
+				GameStart.Perform("tap GuildNameInputField");
+				GameStart.Perform("Vikings");
+				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().CreateGuildButton.controlIsEnabled, 5), "the name did not enable the create button");
+				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
+				Assert.True(Run(() => player.gid > 0, 10), "no guild made");
+				GameServer.Record guild = m_server.Store.Get("guilds", player.gid);
+				Assert.Equal("Vikings", guild.Get("name"));
+				GameServer.Record account = m_server.Store.Get("accounts", player.id);
+				Assert.Equal(guild.Id, account.GetInt("gid"));
+				Assert.Equal(1, account.GetInt("role"));
+				Assert.Equal(1, player.guildRole);
+				Assert.Equal(gold - 20000, player.GetGold());
+				GameStart.Perform("tap OkButton");
+				GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+				Assert.True(Run(() => panel.isPanelVisible && panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && panel.selectableList.gameObject.activeSelf, 10), "no lobby");
+				Assert.Equal("Vikings", panel.PageLobby.transform.FindChild("GuildNameBackground/GuildNameLabel").GetComponent<SpriteText>().Text);
+				Assert.Equal(new[] { player.pseudo }, LobbyMembers(panel));
+			}
+		}
+
+		/// <summary>The names the lobby's member rows show.</summary>
+		static string[] LobbyMembers(GuildPanelPopupBehaviour panel)
+		{
+			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Select(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("Name").GetComponent<SpriteText>().Text).ToArray();
 		}
 
 		/// <summary>The names the guild list's rows show.</summary>
