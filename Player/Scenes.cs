@@ -194,6 +194,17 @@ namespace GamePlayer
 				Child(createGuild.PrivateGuildButton.gameObject, "Select");
 				Child(createGuild.WarParticipationButton.gameObject, "Select");
 			}
+			GuildJoinPanelPopupBehaviour joinGuild = go.GetComponent<GuildJoinPanelPopupBehaviour>();
+			if (joinGuild != null)
+			{
+				// a member's row
+				GameObject row = joinGuild.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer));
+				foreach (string label in new[] { "Rank", "Crowns", "Name", "Level" })
+					Child(row, label, typeof(SpriteText));
+				Child(row, "Details", typeof(UIButton));
+				Child(row, "LeagueIcon", typeof(PackedSprite));
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -522,6 +533,7 @@ namespace GamePlayer
 			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
+			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -93,7 +93,7 @@ namespace GameServer
 				members.Count(a => a.GetInt("role") >= 0).ToString(), members.Count(a => a.GetInt("role") < 0).ToString(),
 				Now(), Now(),
 				guild.GetLong("don.0").ToString(), guild.GetLong("don.1").ToString(), guild.GetLong("don.2").ToString(),
-				guild.GetInt("donLevel.0").ToString(), guild.GetInt("donLevel.1").ToString(), guild.GetInt("donLevel.2").ToString(),
+				Math.Max(1, guild.GetInt("donLevel.0")).ToString(), Math.Max(1, guild.GetInt("donLevel.1")).ToString(), Math.Max(1, guild.GetInt("donLevel.2")).ToString(),
 				guild.Get("message"), guild.GetInt("score").ToString(), "0", GuildCrowns(guild.Id).ToString(),
 				guild.GetInt("war").ToString(), GuildRank(guild.Id).ToString(), "0", "0", guild.GetInt("country").ToString(), "0", "0",
 				run != null ? run.Get("quest") : "0", guild.GetLong("xp").ToString(), GuildLevel(guild.GetLong("xp")).ToString(), guild.GetInt("ready").ToString(), enemy,

@@ -98,6 +98,67 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G3: a listed guild's details show its members; the join button there joins the public
+		/// guild (jg): the server keeps the player as a member and, once the message is closed, the
+		/// panel shows the guild's lobby with both members.
+		/// </summary>
+		[Fact]
+		public void JoiningAListedGuildShowsItsLobby()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2);
+				StoreMembers(guild, 1);
+				GuildJoinPanelPopupBehaviour join = ShowListedGuild(1);
+				Assert.False(join.JoinGuildButton.IsHidden());
+				GameStart.Perform("tap JoinGuildButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("gid") == guild.Id, 10), "not joined on the server");
+				Assert.Equal(0, m_server.Store.Get("accounts", player.id).GetInt("role"));
+				Assert.True(Run(() => Popup<MessagePopupBehaviour>().isVisible, 5), "no message");
+				GameStart.Perform("tap OkButton");
+				Assert.Equal(guild.Id, player.gid);
+				GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && LobbyMembers(panel).Length == 2, 10), "no lobby");
+			}
+		}
+
+		/// <summary>G3's rule: a guild as full as its size level allows (10 at level 1) offers no join button.</summary>
+		[Fact]
+		public void FullGuildOffersNoJoin()
+		{
+			using (NewServer())
+			{
+				StoreMembers(StoreGuild("Northmen"), 10);
+				EnterWithGuildHouse(2);
+				Assert.True(ShowListedGuild(10).JoinGuildButton.IsHidden(), "a full guild offered to join");
+			}
+		}
+
+		/// <summary>Other stored players in the guild, its master first.</summary>
+		void StoreMembers(GameServer.Record guild, int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				GameServer.Record member = m_server.Store.Create("accounts");
+				member.Set("gid", guild.Id);
+				member.Set("role", i == 0 ? 1 : 0);
+				m_server.Store.Save("accounts", member);
+			}
+		}
+
+		/// <summary>Opens the guild panel and the details of the one guild listed, which has that many members.</summary>
+		static GuildJoinPanelPopupBehaviour ShowListedGuild(int members)
+		{
+			GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+			Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the guild was not listed");
+			GameStart.Perform("tap ListItemPrefab(Clone)/Details");
+			GuildJoinPanelPopupBehaviour join = Popup<GuildJoinPanelPopupBehaviour>();
+			Assert.True(Run(() => join.isVisible && join.Title.Text == ListedGuilds(page)[0] && join.selectableList.Count == members, 10), "no guild details");
+			return join;
+		}
+
 		/// <summary>The names the lobby's member rows show.</summary>
 		static string[] LobbyMembers(GuildPanelPopupBehaviour panel)
 		{
