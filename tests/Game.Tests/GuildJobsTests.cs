@@ -22,9 +22,16 @@ namespace Game.Tests
 		/// Enters the village, whose stored copy is then given a guild house of the level (level 1 is
 		/// its ruin) before the game logs in again.
 		/// </summary>
-		Player EnterWithGuildHouse(int level, int goldContainers = 0)
+		Player EnterWithGuildHouse(int level, int goldContainers = 0, GameServer.Record guild = null, int role = 0)
 		{
 			Player player = EnterVillage(m_server);
+			if (guild != null)
+			{
+				GameServer.Record account = m_server.Store.Get("accounts", player.id);
+				account.Set("gid", guild.Id);
+				account.Set("role", role);
+				m_server.Store.Save("accounts", account);
+			}
 			Player stored = Player.FromStringV01(m_server.Village(player.id), false);
 			stored.InsertBuilding(new Building(24, level, 0, 27, 27, 0, 0, 0, false));
 			// full gold containers at their top level beside the village
@@ -121,6 +128,32 @@ namespace Game.Tests
 				Assert.Equal(guild.Id, player.gid);
 				GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
 				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && LobbyMembers(panel).Length == 2, 10), "no lobby");
+			}
+		}
+
+		/// <summary>
+		/// G5: a member's guild button opens the guild's lobby; its leave button asks to confirm,
+		/// and yes leaves the guild (lg): the server and the game have the player in no guild, and
+		/// the game says so.
+		/// </summary>
+		[Fact]
+		public void LeavingTheGuildFromItsLobby()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 1);
+				Player player = EnterWithGuildHouse(2, 0, guild, 0);
+				Assert.Equal(guild.Id, player.gid);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && LobbyMembers(panel).Length == 2, 10), "no lobby");
+				GameStart.Perform("tap leaveGuild");
+				ConfirmationPopupBehaviour confirm = Popup<ConfirmationPopupBehaviour>();
+				Assert.True(confirm.isVisible, "no confirmation");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => player.gid == 0, 10), "the guild was not left");
+				Assert.Equal(0, m_server.Store.Get("accounts", player.id).GetInt("gid"));
+				Assert.Equal("{guild_left_guild}", Popup<MessagePopupBehaviour>().bodyText.Text);
 			}
 		}
 
