@@ -157,6 +157,61 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G6: the master's lobby shows a player asking to join with accept and deny buttons;
+		/// accept (ag) makes the player a member on the server, and the lobby comes back without
+		/// the buttons.
+		/// </summary>
+		[Fact]
+		public void MasterAcceptsAPlayerAskingToJoin()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record asking = m_server.Store.Create("accounts");
+				asking.Set("gid", guild.Id);
+				asking.Set("role", -1);
+				m_server.Store.Save("accounts", asking);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 2, 10), "no lobby");
+				Assert.True(AcceptButtonShown(panel), "no accept button");
+				GameStart.Perform("tap ListItemPrefab(Clone)/AcceptButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", asking.Id).GetInt("role") == 0, 10), "not accepted on the server");
+				Assert.True(Run(() => !AcceptButtonShown(panel) && LobbyMembers(panel).Length == 2, 10), "the lobby still asks");
+			}
+		}
+
+		static bool AcceptButtonShown(GuildPanelPopupBehaviour panel)
+		{
+			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Any(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("AcceptButton").gameObject.activeSelf);
+		}
+
+		/// <summary>
+		/// G7: the master's edit button in the lobby opens the guild message; a typed message and
+		/// OK store it (sgm), and the lobby's message board shows it.
+		/// </summary>
+		[Fact]
+		public void MastersMessageShowsOnTheLobbysBoard()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				Assert.Equal("{guild_no_message}", panel.messageBoard.Text);
+				GameStart.Perform("tap Guild Panel/EditButton");
+				Assert.True(Popup<CreateMessagePopupBehaviour>().isVisible, "no message popup");
+				GameStart.Perform("tap CreateMessage/TextField");
+				GameStart.Perform("Meet at dawn");
+				Run(() => false, 0.2);
+				GameStart.Perform("tap CreateMessage/OKButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).Get("message") == "Meet at dawn", 10), "the message was not stored");
+				Assert.True(Run(() => panel.messageBoard.Text == "Meet at dawn", 10), "the board does not show the message");
+			}
+		}
+
 		/// <summary>G3's rule: a guild as full as its size level allows (10 at level 1) offers no join button.</summary>
 		[Fact]
 		public void FullGuildOffersNoJoin()

@@ -33,7 +33,7 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 				m_text = m_text.Substring(0, maxLength);
 			m_insertion = m_text.Length;
 			if (spriteText != null)
-				spriteText.Text = hideInput ? new string('*', m_text.Length) : m_text;
+				spriteText.Text = m_text;
 		}
 	}
 
