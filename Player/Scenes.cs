@@ -174,6 +174,19 @@ namespace GamePlayer
 				foreach (string button in new[] { "Details", "RequestButton", "DonateButton", "AcceptButton", "DenyButton" })
 					Child(member, button, typeof(UIButton));
 				Child(member, "OfficerIcon");
+				// the guild log over the panel: its text and its three filters (a tick each)
+				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour)).GetComponent<GuildLogPopupBehaviour>();
+				guildPanel.GuildLogPopup = log;
+				Child(Serialized<GameObject>(log, "OutputPrefab"), "", typeof(UIListItemContainer));
+				Child(Serialized<GameObject>(log, "OutputPrefab"), "Output", typeof(SpriteText));
+				var filters = new UIButton[3];
+				for (int i = 0; i < filters.Length; i++)
+				{
+					filters[i] = Child(go, "GuildLogFilter" + i, typeof(UIButton)).GetComponent<UIButton>();
+					Child(filters[i].gameObject, "Tick");
+				}
+				SetSerialized(log, "m_settingsButtons", filters);
+				SetSerialized(log, "m_parent", guildPanel);
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
@@ -416,6 +429,12 @@ namespace GamePlayer
 		static T Serialized<T>(Component component, string field)
 		{
 			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
+		/// <summary>Sets a private serialized field of a component, as the scene file does.</summary>
+		static void SetSerialized(Component component, string field, object value)
+		{
+			component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(component, value);
 		}
 
 		/// <summary>

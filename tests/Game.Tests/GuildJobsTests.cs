@@ -212,6 +212,36 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G8: the lobby's log button shows the guild's log (gglog); its filters take out the
+		/// messages' and then the joins' lines, which leaves the log telling there is nothing.
+		/// </summary>
+		[Fact]
+		public void GuildLogFiltersTakeOutItsLines()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				m_server.Store.WriteList("guildlogs", guild.Id, new[]
+				{
+					new GuildLog.Entity(GuildLog.Entity.EventType.Join, DateTime.UtcNow, GuildLog.Entity.Gender.Male, new[] { "Olaf" }).SerializeToString(),
+					new GuildLog.Entity(GuildLog.Entity.EventType.WriteMessage, DateTime.UtcNow, GuildLog.Entity.Gender.Male, new[] { "Olaf" }).SerializeToString(),
+				});
+				EnterWithGuildHouse(2, 0, guild, 0);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/GuildLogButton");
+				SpriteText output = null;
+				Assert.True(Run(() => (output = UnityEngine.Object.FindObjectsOfType<SpriteText>().FirstOrDefault(t => t.name == "Output" && t.transform.parent.name == "OutputPrefab(Clone)")) != null, 10), "no log");
+				Assert.True(Run(() => output.Text.Split("$nl").Length == 2, 10), "the log does not show both lines");
+				GameStart.Perform("tap GuildLogFilter2");
+				Assert.Single(output.Text.Split("$nl"));
+				GameStart.Perform("tap GuildLogFilter0");
+				Assert.Equal(string.Empty, output.Text);
+				Assert.True(panel.GuildLogPopup.transform.FindChild("m_noLogsInfo").gameObject.activeSelf, "no word of an empty log");
+			}
+		}
+
 		/// <summary>G3's rule: a guild as full as its size level allows (10 at level 1) offers no join button.</summary>
 		[Fact]
 		public void FullGuildOffersNoJoin()
