@@ -218,6 +218,20 @@ namespace GamePlayer
 				Child(row, "Details", typeof(UIButton));
 				Child(row, "LeagueIcon", typeof(PackedSprite));
 			}
+			GuildHallOfFamePanelPopupBehaviour guildHallOfFame = go.GetComponent<GuildHallOfFamePanelPopupBehaviour>();
+			if (guildHallOfFame != null)
+			{
+				// a guild's row: its data, or the dots between the top and the player's guild
+				GameObject row = guildHallOfFame.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				Child(row, "Dots");
+				foreach (string label in new[] { "Rank", "Name", "Members", "Crowns", "Progress" })
+					Child(row, "Data/" + label, typeof(SpriteText));
+				foreach (string sprite in new[] { "Sprite", "BlueStripe", "GreenArrow", "RedArrow" })
+					Child(row, "Data/" + sprite, typeof(PackedSprite));
+				Child(row, "Data/CrownsIcon");
+				Child(row, "Data/Details", typeof(UIButton));
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -555,6 +569,7 @@ namespace GamePlayer
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
+			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -242,6 +242,44 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G10: the hall of fame's guilds tab lists the guilds (ggh) with the player's own; its sort
+		/// button ranks them by war score instead.
+		/// </summary>
+		[Fact]
+		public void GuildHallOfFameListsTheGuildsAndSortsByWarScore()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record south = StoreGuild("Southmen");
+				south.Set("score", 7);
+				m_server.Store.Save("guilds", south);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap HallOfFameButton");
+				GameStart.Perform("tap League Panel/ButtonGuilds");
+				GuildHallOfFamePanelPopupBehaviour hall = Popup<GuildHallOfFamePanelPopupBehaviour>();
+				Assert.True(hall.isVisible, "no guild hall of fame");
+				Assert.True(Run(() => HallRows(hall).Length == 2, 10), "the guilds are not listed");
+				Assert.Equal(new[] { "Northmen", "Southmen" }, HallRows(hall).OrderBy(n => n));
+				GameStart.Perform("tap Guild Hall Of Fame Panel/ButtonSort");
+				Assert.Equal("{war_score}", hall.SortHeaderText.Text);
+				Assert.True(Run(() => HallRows(hall)[0] == "Southmen" && FirstRowScore(hall) == "7", 10), "the guilds are not listed by war score");
+			}
+		}
+
+		static string FirstRowScore(GuildHallOfFamePanelPopupBehaviour hall)
+		{
+			return hall.selectableList.GetItem(0).gameObject.transform.FindChild("Data/Crowns").GetComponent<SpriteText>().Text;
+		}
+
+		static string[] HallRows(GuildHallOfFamePanelPopupBehaviour hall)
+		{
+			return System.Linq.Enumerable.Range(0, hall.selectableList.Count).Select(i => hall.selectableList.GetItem(i).gameObject.transform.FindChild("Data"))
+				.Where(d => d.gameObject.activeSelf).Select(d => d.FindChild("Name").GetComponent<SpriteText>().Text).ToArray();
+		}
+
 		/// <summary>G3's rule: a guild as full as its size level allows (10 at level 1) offers no join button.</summary>
 		[Fact]
 		public void FullGuildOffersNoJoin()
