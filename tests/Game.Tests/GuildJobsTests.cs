@@ -315,6 +315,33 @@ namespace Game.Tests
 			return join;
 		}
 
+		/// <summary>
+		/// G4's rule: a village whose gold storage holds less than the guild's 20000 gold can't buy
+		/// the rest: the create button makes no guild, and the creation shows again.
+		/// </summary>
+		[Fact]
+		public void NoGuildWithoutTheStorageForItsGold()
+		{
+			using (NewServer())
+			{
+				Player player = EnterWithGuildHouse(2);
+				int gold = player.GetGold();
+				Assert.True(player.GetGoldCapacity() < 20000);
+				GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => page.selectableList.gameObject.activeSelf, 10), "no guilds list");
+				GameStart.Perform("tap PageGuilds/CreateGuildButton");
+				GameStart.Perform("tap GuildNameInputField");
+				GameStart.Perform("Vikings");
+				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().CreateGuildButton.controlIsEnabled, 5), "the name did not enable the create button");
+				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
+				Run(() => false, 1);
+				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "the creation did not show again");
+				Assert.Empty(m_server.Store.All("guilds"));
+				Assert.Equal(0, player.gid);
+				Assert.Equal(gold, player.GetGold());
+			}
+		}
+
 		/// <summary>The names the lobby's member rows show.</summary>
 		static string[] LobbyMembers(GuildPanelPopupBehaviour panel)
 		{
