@@ -184,6 +184,79 @@ namespace GamePlayer
 				templates.SetActive(false);
 				row.transform.parent = templates.transform;
 			}
+			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
+			if (guildPanel != null)
+			{
+				// the lobby: the guild's name and emblem, a member's row
+				Child(guildPanel.PageLobby, "GuildNameBackground/GuildNameLabel", typeof(SpriteText));
+				Child(guildPanel.PageLobby, "GuildNameBackground/Sprite", typeof(PackedSprite));
+				GameObject member = guildPanel.ListItemPrefab;
+				Child(member, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "HonorTitle", "Crowns", "Rank", "Name", "StateLabel", "ThanksLabel" })
+					Child(member, label, typeof(SpriteText));
+				foreach (string sprite in new[] { "RankIcon", "OnlineStatus", "LeagueIcon" })
+					Child(member, sprite, typeof(PackedSprite));
+				foreach (string button in new[] { "Details", "RequestButton", "DonateButton", "AcceptButton", "DenyButton" })
+					Child(member, button, typeof(UIButton));
+				Child(member, "OfficerIcon");
+				// the guild log over the panel: its text and its three filters (a tick each)
+				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour)).GetComponent<GuildLogPopupBehaviour>();
+				guildPanel.GuildLogPopup = log;
+				Child(Serialized<GameObject>(log, "OutputPrefab"), "", typeof(UIListItemContainer));
+				Child(Serialized<GameObject>(log, "OutputPrefab"), "Output", typeof(SpriteText));
+				var filters = new UIButton[3];
+				for (int i = 0; i < filters.Length; i++)
+				{
+					filters[i] = Child(go, "GuildLogFilter" + i, typeof(UIButton)).GetComponent<UIButton>();
+					Child(filters[i].gameObject, "Tick");
+				}
+				Serialized(log, "m_settingsButtons", filters);
+				Serialized(log, "m_parent", guildPanel);
+				// the guilds list: a guild's row and the private guilds filter
+				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
+				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
+				GameObject row = guilds.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "Name", "Crowns", "Members", "MinCrowns", "GuildType" })
+					Child(row, label, typeof(SpriteText));
+				Child(row, "Details", typeof(UIButton));
+				Child(row, "Sprite", typeof(PackedSprite));
+				Child(guilds.MoreGuildsItemPrefab, "", typeof(UIListItemContainer));
+				Child(guilds.MoreGuildsItemPrefab, "ButtonMore", typeof(UIButton));
+			}
+			CreateGuildPanelPopupBehaviour createGuild = go.GetComponent<CreateGuildPanelPopupBehaviour>();
+			if (createGuild != null)
+			{
+				// the emblems to choose from, the ticks of the private and war switches
+				createGuild.NumberOfIcons = 20;
+				Child(createGuild.PrivateGuildButton.gameObject, "Select");
+				Child(createGuild.WarParticipationButton.gameObject, "Select");
+			}
+			GuildJoinPanelPopupBehaviour joinGuild = go.GetComponent<GuildJoinPanelPopupBehaviour>();
+			if (joinGuild != null)
+			{
+				// a member's row
+				GameObject row = joinGuild.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer));
+				foreach (string label in new[] { "Rank", "Crowns", "Name", "Level" })
+					Child(row, label, typeof(SpriteText));
+				Child(row, "Details", typeof(UIButton));
+				Child(row, "LeagueIcon", typeof(PackedSprite));
+			}
+			GuildHallOfFamePanelPopupBehaviour guildHallOfFame = go.GetComponent<GuildHallOfFamePanelPopupBehaviour>();
+			if (guildHallOfFame != null)
+			{
+				// a guild's row: its data, or the dots between the top and the player's guild
+				GameObject row = guildHallOfFame.ListItemPrefab;
+				Child(row, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				Child(row, "Dots");
+				foreach (string label in new[] { "Rank", "Name", "Members", "Crowns", "Progress" })
+					Child(row, "Data/" + label, typeof(SpriteText));
+				foreach (string sprite in new[] { "Sprite", "BlueStripe", "GreenArrow", "RedArrow" })
+					Child(row, "Data/" + sprite, typeof(PackedSprite));
+				Child(row, "Data/CrownsIcon");
+				Child(row, "Data/Details", typeof(UIButton));
+			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
 			{
@@ -418,7 +491,7 @@ namespace GamePlayer
 			{
 				// the basic artifact's picture comes from the art bundles; the buy buttons show their price
 				artifactCrafting.BasicPicture = Child(go, "BasicPicture", typeof(SpriteLoader)).GetComponent<SpriteLoader>();
-				SetSerialized(artifactCrafting.BasicPicture, "m_prefabName", "ArtifactBasicPicture");
+				Serialized(artifactCrafting.BasicPicture, "m_prefabName", "ArtifactBasicPicture");
 				GameObject picture = Resources.Load("Prefab/ArtifactBasicPicture") as GameObject;
 				Child(picture, "", typeof(PackedSprite));
 				Child(picture, "Front", typeof(PackedSprite));
@@ -449,16 +522,16 @@ namespace GamePlayer
 			{
 				// the selected artifact's details, a frame per artifact type for the active ones, and the list's frame and icon
 				ArtifactInfoBehaviour details = Child(go, "ArtifactInfo", typeof(ArtifactInfoBehaviour)).GetComponent<ArtifactInfoBehaviour>();
-				SetSerialized(storage, "m_artifactInfo", details);
-				SetSerialized(details, "m_artifactIconLoader", ArtifactIcon(Child(details.gameObject, "Icon")).GetComponent<SpriteLoader>());
-				SetSerialized(details, "m_iconFrame", Child(details.gameObject, "Frame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+				Serialized(storage, "m_artifactInfo", details);
+				Serialized(details, "m_artifactIconLoader", ArtifactIcon(Child(details.gameObject, "Icon")).GetComponent<SpriteLoader>());
+				Serialized(details, "m_iconFrame", Child(details.gameObject, "Frame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
 				var active = new ActiveArtifactBehaviour[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
 				for (int i = 0; i < active.Length; i++)
 				{
 					active[i] = Child(go, "ActiveArtifact" + i, typeof(ActiveArtifactBehaviour)).GetComponent<ActiveArtifactBehaviour>();
-					SetSerialized(active[i], "m_artifactIconLoader", ArtifactIcon(Child(active[i].gameObject, "Icon")).GetComponent<SpriteLoader>());
+					Serialized(active[i], "m_artifactIconLoader", ArtifactIcon(Child(active[i].gameObject, "Icon")).GetComponent<SpriteLoader>());
 				}
-				SetSerialized(storage, "m_activeArtifacts", active);
+				Serialized(storage, "m_activeArtifacts", active);
 				foreach (string button in new[] { "Craft", "Activate", "Deactivate", "Sell", "Help" })
 					Serialized<UIButton>(storage, "m_" + button.ToLower() + "Button").methodToInvoke = "On" + button + "Button";
 				Child(Serialized<GameObject>(storage, "m_artifactFramePrefab"), "", typeof(UIButton), typeof(ItemFrameBehaviour));
@@ -573,12 +646,7 @@ namespace GamePlayer
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 			Child(bottom, "ButtonsRightPanel/AttackButton").GetComponent<UIButton>().methodToInvoke = "GoToAttackMode";
-		}
-
-		/// <summary>Sets a private serialized field of a component, as the scene file does.</summary>
-		static void SetSerialized(Component component, string field, object value)
-		{
-			component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(component, value);
+			Child(bottom, "ButtonsRightPanel/GuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayGuildPopup";
 		}
 
 		/// <summary>
@@ -588,7 +656,7 @@ namespace GamePlayer
 		static GameObject ArtifactIcon(GameObject go)
 		{
 			Child(go, "", typeof(SpriteLoader), typeof(ArtifactIconLoader));
-			SetSerialized(go.GetComponent<SpriteLoader>(), "m_prefabName", "ArtifactIcon");
+			Serialized(go.GetComponent<SpriteLoader>(), "m_prefabName", "ArtifactIcon");
 			GameObject icon = Resources.Load("Prefab/ArtifactIcon") as GameObject;
 			if (icon.GetComponent<ArtifactIconBehaviour>() == null)
 			{
@@ -598,7 +666,7 @@ namespace GamePlayer
 					groups[i] = Child(icon, "Type" + i + "/Parts").transform.parent.gameObject;
 					Child(groups[i], "Effect", typeof(PackedSprite));
 				}
-				SetSerialized(icon.AddComponent<ArtifactIconBehaviour>(), "m_nonSpecial", groups);
+				Serialized(icon.AddComponent<ArtifactIconBehaviour>(), "m_nonSpecial", groups);
 			}
 			return go;
 		}
@@ -752,6 +820,13 @@ namespace GamePlayer
 			Make("Artifact Details Panel", typeof(ArtifactDetailsPopupBehaviour));
 			Make("ArtifactConfirmationPanel", typeof(ArtifactConfirmationPanelBehaviour));
 			Make("Asgard Gate Panel", typeof(HeroHotelPopupBehaviour));
+			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
+			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
+			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
+			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
+			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
+			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
+			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

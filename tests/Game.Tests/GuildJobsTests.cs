@@ -1,0 +1,393 @@
+using System;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The guilds' jobs (area G), from the program's start against the game-server stand-in.</summary>
+	public class GuildJobsTests : GameRun
+	{
+		GameServer.Server m_server;
+
+		GameServer.Server NewServer()
+		{
+			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>
+		/// Enters the village, whose stored copy is then given a guild house of the level (level 1 is
+		/// its ruin) before the game logs in again.
+		/// </summary>
+		Player EnterWithGuildHouse(int level, int goldContainers = 0, GameServer.Record guild = null, int role = 0)
+		{
+			Player player = EnterVillage(m_server);
+			if (guild != null)
+			{
+				GameServer.Record account = m_server.Store.Get("accounts", player.id);
+				account.Set("gid", guild.Id);
+				account.Set("role", role);
+				m_server.Store.Save("accounts", account);
+			}
+			Player stored = Player.FromStringV01(m_server.Village(player.id), false);
+			stored.InsertBuilding(new Building(24, level, 0, 27, 27, 0, 0, 0, false));
+			// full gold containers at their top level beside the village
+			for (int i = 0; i < goldContainers; i++)
+				stored.InsertBuilding(new Building(4, 3, 3000, 30 + 3 * (i % 3), 30 + 3 * (i / 3), 0, 0, 0, false));
+			m_server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		static T Popup<T>() where T : GenericPopupBehaviour
+		{
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		/// <summary>G1: with the guild house in ruins (level 1) the guild button tells the castle is not repaired.</summary>
+		[Fact]
+		public void GuildButtonWithoutAGuildHouseShowsTheCastleNotRepaired()
+		{
+			using (NewServer())
+			{
+				EnterWithGuildHouse(1);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ButtonsRightPanel/GuildButton");
+				Assert.True(Popup<GuildCastleIsNotBuiltBehaviour>().isVisible, "no castle popup");
+				Assert.False(Popup<GuildPanelPopupBehaviour>().isPanelVisible);
+			}
+		}
+
+		GameServer.Record StoreGuild(string name)
+		{
+			GameServer.Record guild = m_server.Store.Create("guilds");
+			guild.Set("name", name);
+			m_server.Store.Save("guilds", guild);
+			return guild;
+		}
+
+		/// <summary>
+		/// G4: the guilds page's create button opens the guild creation, where a name typed in and
+		/// the create button make the guild for 20000 gold (cgd): the player is its master, the
+		/// server keeps it and, once the success message is closed, the panel shows its lobby.
+		/// </summary>
+		[Fact]
+		public void CreatedGuildHasThePlayerAsItsMaster()
+		{
+			using (NewServer())
+			{
+				Player player = EnterWithGuildHouse(2, 7);
+				int gold = player.GetGold();
+				GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => page.selectableList.gameObject.activeSelf, 10), "no guilds list");
+				GameStart.Perform("tap PageGuilds/CreateGuildButton");
+				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "no guild creation");
+				GameStart.Perform("tap GuildNameInputField");
+				GameStart.Perform("Vikings");
+				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().CreateGuildButton.controlIsEnabled, 5), "the name did not enable the create button");
+				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
+				Assert.True(Run(() => player.gid > 0, 10), "no guild made");
+				GameServer.Record guild = m_server.Store.Get("guilds", player.gid);
+				Assert.Equal("Vikings", guild.Get("name"));
+				GameServer.Record account = m_server.Store.Get("accounts", player.id);
+				Assert.Equal(guild.Id, account.GetInt("gid"));
+				Assert.Equal(1, account.GetInt("role"));
+				Assert.Equal(1, player.guildRole);
+				Assert.Equal(gold - 20000, player.GetGold());
+				GameStart.Perform("tap OkButton");
+				GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+				Assert.True(Run(() => panel.isPanelVisible && panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && panel.selectableList.gameObject.activeSelf, 10), "no lobby");
+				Assert.Equal("Vikings", panel.PageLobby.transform.FindChild("GuildNameBackground/GuildNameLabel").GetComponent<SpriteText>().Text);
+				Assert.Equal(new[] { player.pseudo }, LobbyMembers(panel));
+			}
+		}
+
+		/// <summary>
+		/// G3: a listed guild's details show its members; the join button there joins the public
+		/// guild (jg): the server keeps the player as a member and, once the message is closed, the
+		/// panel shows the guild's lobby with both members.
+		/// </summary>
+		[Fact]
+		public void JoiningAListedGuildShowsItsLobby()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2);
+				StoreMembers(guild, 1);
+				GuildJoinPanelPopupBehaviour join = ShowListedGuild(1);
+				Assert.False(join.JoinGuildButton.IsHidden());
+				GameStart.Perform("tap JoinGuildButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("gid") == guild.Id, 10), "not joined on the server");
+				Assert.Equal(0, m_server.Store.Get("accounts", player.id).GetInt("role"));
+				Assert.True(Run(() => Popup<MessagePopupBehaviour>().isVisible, 5), "no message");
+				GameStart.Perform("tap OkButton");
+				Assert.Equal(guild.Id, player.gid);
+				GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && LobbyMembers(panel).Length == 2, 10), "no lobby");
+			}
+		}
+
+		/// <summary>
+		/// G5: a member's guild button opens the guild's lobby; its leave button asks to confirm,
+		/// and yes leaves the guild (lg): the server and the game have the player in no guild, and
+		/// the game says so.
+		/// </summary>
+		[Fact]
+		public void LeavingTheGuildFromItsLobby()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 1);
+				Player player = EnterWithGuildHouse(2, 0, guild, 0);
+				Assert.Equal(guild.Id, player.gid);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Lobby && LobbyMembers(panel).Length == 2, 10), "no lobby");
+				GameStart.Perform("tap leaveGuild");
+				ConfirmationPopupBehaviour confirm = Popup<ConfirmationPopupBehaviour>();
+				Assert.True(confirm.isVisible, "no confirmation");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => player.gid == 0, 10), "the guild was not left");
+				Assert.Equal(0, m_server.Store.Get("accounts", player.id).GetInt("gid"));
+				Assert.Equal("{guild_left_guild}", Popup<MessagePopupBehaviour>().bodyText.Text);
+			}
+		}
+
+		/// <summary>
+		/// G6: the master's lobby shows a player asking to join with accept and deny buttons;
+		/// accept (ag) makes the player a member on the server, and the lobby comes back without
+		/// the buttons.
+		/// </summary>
+		[Fact]
+		public void MasterAcceptsAPlayerAskingToJoin()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record asking = m_server.Store.Create("accounts");
+				asking.Set("gid", guild.Id);
+				asking.Set("role", -1);
+				m_server.Store.Save("accounts", asking);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 2, 10), "no lobby");
+				Assert.True(AcceptButtonShown(panel), "no accept button");
+				GameStart.Perform("tap ListItemPrefab(Clone)/AcceptButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", asking.Id).GetInt("role") == 0, 10), "not accepted on the server");
+				Assert.True(Run(() => !AcceptButtonShown(panel) && LobbyMembers(panel).Length == 2, 10), "the lobby still asks");
+			}
+		}
+
+		static bool AcceptButtonShown(GuildPanelPopupBehaviour panel)
+		{
+			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Any(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("AcceptButton").gameObject.activeSelf);
+		}
+
+		/// <summary>
+		/// G7: the master's edit button in the lobby opens the guild message; a typed message and
+		/// OK store it (sgm), and the lobby's message board shows it.
+		/// </summary>
+		[Fact]
+		public void MastersMessageShowsOnTheLobbysBoard()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				Assert.Equal("{guild_no_message}", panel.messageBoard.Text);
+				GameStart.Perform("tap Guild Panel/EditButton");
+				Assert.True(Popup<CreateMessagePopupBehaviour>().isVisible, "no message popup");
+				GameStart.Perform("tap CreateMessage/TextField");
+				GameStart.Perform("Meet at dawn");
+				Run(() => false, 0.2);
+				GameStart.Perform("tap CreateMessage/OKButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).Get("message") == "Meet at dawn", 10), "the message was not stored");
+				Assert.True(Run(() => panel.messageBoard.Text == "Meet at dawn", 10), "the board does not show the message");
+			}
+		}
+
+		/// <summary>
+		/// G8: the lobby's log button shows the guild's log (gglog); its filters take out the
+		/// messages' and then the joins' lines, which leaves the log telling there is nothing.
+		/// </summary>
+		[Fact]
+		public void GuildLogFiltersTakeOutItsLines()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				m_server.Store.WriteList("guildlogs", guild.Id, new[]
+				{
+					new GuildLog.Entity(GuildLog.Entity.EventType.Join, DateTime.UtcNow, GuildLog.Entity.Gender.Male, new[] { "Olaf" }).SerializeToString(),
+					new GuildLog.Entity(GuildLog.Entity.EventType.WriteMessage, DateTime.UtcNow, GuildLog.Entity.Gender.Male, new[] { "Olaf" }).SerializeToString(),
+				});
+				EnterWithGuildHouse(2, 0, guild, 0);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/GuildLogButton");
+				SpriteText output = null;
+				Assert.True(Run(() => (output = UnityEngine.Object.FindObjectsOfType<SpriteText>().FirstOrDefault(t => t.name == "Output" && t.transform.parent.name == "OutputPrefab(Clone)")) != null, 10), "no log");
+				Assert.True(Run(() => output.Text.Split("$nl").Length == 2, 10), "the log does not show both lines");
+				GameStart.Perform("tap GuildLogFilter2");
+				Assert.Single(output.Text.Split("$nl"));
+				GameStart.Perform("tap GuildLogFilter0");
+				Assert.Equal(string.Empty, output.Text);
+				Assert.True(panel.GuildLogPopup.transform.FindChild("m_noLogsInfo").gameObject.activeSelf, "no word of an empty log");
+			}
+		}
+
+		/// <summary>
+		/// G10: the hall of fame's guilds tab lists the guilds (ggh) with the player's own; its sort
+		/// button ranks them by war score instead.
+		/// </summary>
+		[Fact]
+		public void GuildHallOfFameListsTheGuildsAndSortsByWarScore()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record south = StoreGuild("Southmen");
+				south.Set("score", 7);
+				m_server.Store.Save("guilds", south);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap HallOfFameButton");
+				GameStart.Perform("tap League Panel/ButtonGuilds");
+				GuildHallOfFamePanelPopupBehaviour hall = Popup<GuildHallOfFamePanelPopupBehaviour>();
+				Assert.True(hall.isVisible, "no guild hall of fame");
+				Assert.True(Run(() => HallRows(hall).Length == 2, 10), "the guilds are not listed");
+				Assert.Equal(new[] { "Northmen", "Southmen" }, HallRows(hall).OrderBy(n => n));
+				GameStart.Perform("tap Guild Hall Of Fame Panel/ButtonSort");
+				Assert.Equal("{war_score}", hall.SortHeaderText.Text);
+				Assert.True(Run(() => HallRows(hall)[0] == "Southmen" && FirstRowScore(hall) == "7", 10), "the guilds are not listed by war score");
+			}
+		}
+
+		static string FirstRowScore(GuildHallOfFamePanelPopupBehaviour hall)
+		{
+			return hall.selectableList.GetItem(0).gameObject.transform.FindChild("Data/Crowns").GetComponent<SpriteText>().Text;
+		}
+
+		static string[] HallRows(GuildHallOfFamePanelPopupBehaviour hall)
+		{
+			return System.Linq.Enumerable.Range(0, hall.selectableList.Count).Select(i => hall.selectableList.GetItem(i).gameObject.transform.FindChild("Data"))
+				.Where(d => d.gameObject.activeSelf).Select(d => d.FindChild("Name").GetComponent<SpriteText>().Text).ToArray();
+		}
+
+		/// <summary>G3's rule: a guild as full as its size level allows (10 at level 1) offers no join button.</summary>
+		[Fact]
+		public void FullGuildOffersNoJoin()
+		{
+			using (NewServer())
+			{
+				StoreMembers(StoreGuild("Northmen"), 10);
+				EnterWithGuildHouse(2);
+				Assert.True(ShowListedGuild(10).JoinGuildButton.IsHidden(), "a full guild offered to join");
+			}
+		}
+
+		/// <summary>Other stored players in the guild, its master first.</summary>
+		void StoreMembers(GameServer.Record guild, int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				GameServer.Record member = m_server.Store.Create("accounts");
+				member.Set("gid", guild.Id);
+				member.Set("role", i == 0 ? 1 : 0);
+				m_server.Store.Save("accounts", member);
+			}
+		}
+
+		/// <summary>Opens the guild panel and the details of the one guild listed, which has that many members.</summary>
+		static GuildJoinPanelPopupBehaviour ShowListedGuild(int members)
+		{
+			GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+			Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the guild was not listed");
+			GameStart.Perform("tap ListItemPrefab(Clone)/Details");
+			GuildJoinPanelPopupBehaviour join = Popup<GuildJoinPanelPopupBehaviour>();
+			Assert.True(Run(() => join.isVisible && join.Title.Text == ListedGuilds(page)[0] && join.selectableList.Count == members, 10), "no guild details");
+			return join;
+		}
+
+		/// <summary>
+		/// G4's rule: a village whose gold storage holds less than the guild's 20000 gold can't buy
+		/// the rest: the create button makes no guild, and the creation shows again.
+		/// </summary>
+		[Fact]
+		public void NoGuildWithoutTheStorageForItsGold()
+		{
+			using (NewServer())
+			{
+				Player player = EnterWithGuildHouse(2);
+				int gold = player.GetGold();
+				Assert.True(player.GetGoldCapacity() < 20000);
+				GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => page.selectableList.gameObject.activeSelf, 10), "no guilds list");
+				GameStart.Perform("tap PageGuilds/CreateGuildButton");
+				GameStart.Perform("tap GuildNameInputField");
+				GameStart.Perform("Vikings");
+				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().CreateGuildButton.controlIsEnabled, 5), "the name did not enable the create button");
+				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
+				Run(() => false, 1);
+				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "the creation did not show again");
+				Assert.Empty(m_server.Store.All("guilds"));
+				Assert.Equal(0, player.gid);
+				Assert.Equal(gold, player.GetGold());
+			}
+		}
+
+		/// <summary>The names the lobby's member rows show.</summary>
+		static string[] LobbyMembers(GuildPanelPopupBehaviour panel)
+		{
+			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Select(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("Name").GetComponent<SpriteText>().Text).ToArray();
+		}
+
+		/// <summary>The names the guild list's rows show.</summary>
+		static string[] ListedGuilds(GuildsPage page)
+		{
+			return System.Linq.Enumerable.Range(0, page.selectableList.Count).Select(i => page.selectableList.GetItem(i).gameObject.transform.FindChild("Name"))
+				.Where(n => n != null).Select(n => n.GetComponent<SpriteText>().Text).ToArray();
+		}
+
+		/// <summary>Opens the guild panel from the village's guild button.</summary>
+		static GuildPanelPopupBehaviour OpenGuildPanel()
+		{
+			Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+			GameStart.Perform("tap ButtonsRightPanel/GuildButton");
+			GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+			Assert.True(panel.isPanelVisible, "no guild panel");
+			return panel;
+		}
+
+		/// <summary>
+		/// G1, G2: a player with a guild house and no guild gets the guild panel on its Guilds page,
+		/// which lists the stored guilds (ggl); a name typed in the search field finds the guilds
+		/// of that name (fg).
+		/// </summary>
+		[Fact]
+		public void GuildButtonListsTheGuildsAndTheSearchFindsOne()
+		{
+			using (NewServer())
+			{
+				StoreGuild("Northmen");
+				StoreGuild("Southmen");
+				EnterWithGuildHouse(2);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.Equal(GuildPanelPopupBehaviour.Page.Guilds, panel.activePage);
+				GuildsPage page = panel.PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => ListedGuilds(page).Length == 2, 10), "the guilds were not listed");
+				Assert.Equal(new[] { "Northmen", "Southmen" }, ListedGuilds(page).OrderBy(n => n));
+				GameStart.Perform("tap SearchInputField");
+				GameStart.Perform("North");
+				Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the search found nothing");
+				Assert.Equal("Northmen", ListedGuilds(page)[0]);
+			}
+		}
+	}
+}
