@@ -180,6 +180,14 @@ namespace GamePlayer
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
 				BuildingButtons(ui);
+				// the bar of the buy mode: place the new building or give it up
+				Child(ui.BuyUIPanel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				foreach (var (button, method) in new[] { ("AcceptBuyButton", "AcceptBuy"), ("RefuseBackModeButton", "CancelBuy") })
+				{
+					UIButton buy = Child(ui.BuyUIPanel, button, typeof(UIButton)).GetComponent<UIButton>();
+					buy.scriptWithMethodToInvoke = ui;
+					buy.methodToInvoke = method;
+				}
 			}
 			AttackPanelPopupBehaviour attackPanel = go.GetComponent<AttackPanelPopupBehaviour>();
 			if (attackPanel != null)
@@ -270,6 +278,35 @@ namespace GamePlayer
 				Child(nickname.Proposition1Button.gameObject, "Proposition1", typeof(SpriteText));
 				Child(nickname.Proposition2Button.gameObject, "Proposition2", typeof(SpriteText));
 			}
+			ShopMenuPopupBehaviour shopMenu = go.GetComponent<ShopMenuPopupBehaviour>();
+			if (shopMenu != null)
+			{
+				// the shop's categories, each opening its list; the stamps count what can still be built
+				string[] opens = { "OpenResources", "OpenDefenses", "OpenArmy", "OpenCurrencies", "OpenShields", "OpenShopExtra" };
+				UIButton[] options = { shopMenu.option1, shopMenu.option2, shopMenu.option3, shopMenu.option4, shopMenu.option5, shopMenu.option6 };
+				for (int i = 0; i < options.Length; i++)
+					Child(options[i].gameObject, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = opens[i];
+				Child(shopMenu.option6.gameObject, "control_text", typeof(SpriteText));
+				shopMenu.stamps = new GameObject[5];
+				for (int i = 0; i < shopMenu.stamps.Length; i++)
+					Child(shopMenu.stamps[i] = Child(go, "Stamp" + i), "Label", typeof(SpriteText));
+				shopMenu.detailPopup = GameObject.Find("Shop Details Panel").GetComponent<ShopDetailPopupBehaviour>();
+			}
+			ShopDetailPopupBehaviour shopDetail = go.GetComponent<ShopDetailPopupBehaviour>();
+			if (shopDetail != null)
+			{
+				// a shop item: its buy button (with the building's price on it), its name, picture and texts
+				foreach (GameObject item in new[] { shopDetail.buildingTemplatePrefab, shopDetail.currencyTemplatePrefab, shopDetail.shieldTemplatePrefab })
+				{
+					Child(item, "", typeof(UIListItemContainer), typeof(PackedSprite));
+					Child(item, "ButtonBuy", typeof(UIButton));
+					foreach (string label in new[] { "ButtonBuy/Price", "Name", "Time", "Quantity", "Stamp/Label", "Locked", "Label", "Price", "Price/oldPrice", "Price/discount" })
+						Child(item, label, typeof(SpriteText));
+					foreach (string sprite in new[] { "Image", "Banner" })
+						Child(item, sprite, typeof(PackedSprite));
+					Child(item, "InfoButtonContainer/InfoButton", typeof(UIButton));
+				}
+			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
 				Child(tutorial.SpriteText, "", typeof(SpriteText));
@@ -297,7 +334,11 @@ namespace GamePlayer
 				}
 				// the gems a cut gem tree gives, shown over it
 				if (map is EditMapManager editMap)
+				{
 					editMap.GemTreeAnimPrefab = Child(prefabs, "GemTreeAnim", typeof(UIPanel), typeof(GemTreeAnimationBehaviour));
+					// the price a new building cost, shown over it
+					Child(editMap.FloatingCashPrefab, "", typeof(SpriteText), typeof(UIPanel));
+				}
 				// the grass under a building shows its scaffold while it is built or upgraded
 				foreach (GameObject grass in new[] { map.Grass2x2Prefab, map.Grass3x3Prefab, map.Grass4x4Prefab })
 					Child(grass, "Scaffold", typeof(PackedSprite));
@@ -335,16 +376,16 @@ namespace GamePlayer
 				// the bar counts up to the resource's new amount when a collected reward reaches it
 				Child(resources, kind + "ProgressBar", typeof(UIProgressBar), typeof(ProgressBarBehaviour)).GetComponent<ProgressBarBehaviour>().resourceType =
 					(SOLNOZO.Model.BuildingStats.BuildingProductionType)Enum.Parse(typeof(SOLNOZO.Model.BuildingStats.BuildingProductionType), kind);
-				Child(resources, kind + "ProgressBar/AddCurrencyButton", typeof(UIButton));
+				Child(resources, kind + "ProgressBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "Add" + kind;
 				if (kind != "Gems")
 					Child(resources, kind + "ProgressBar/Player" + kind + "MaxLabel", typeof(SpriteText));
 			}
 			Child(resources, "CenteredResourcesPanel/AtWarBackground/PlaceholderSprite", typeof(PackedSprite));
 			Child(resources, "CenteredResourcesPanel/AtWarBackground/Details", typeof(UIButton));
 			Child(resources, "CenteredResourcesPanel/ProtectionBar/PlayerProtectionLabel", typeof(SpriteText));
-			Child(resources, "CenteredResourcesPanel/ProtectionBar/AddCurrencyButton", typeof(UIButton));
+			Child(resources, "CenteredResourcesPanel/ProtectionBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddProtection";
 			Child(resources, "CenteredResourcesPanel/WorkerBar/WorkerNumberLabel", typeof(SpriteText));
-			Child(resources, "CenteredResourcesPanel/WorkerBar/AddCurrencyButton", typeof(UIButton));
+			Child(resources, "CenteredResourcesPanel/WorkerBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddWorker";
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar", typeof(UIProgressBar));
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLevelLabel", typeof(SpriteText));
@@ -363,6 +404,7 @@ namespace GamePlayer
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
+			Child(bottom, "ButtonsLeftPanel/BuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayShopPopup";
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
@@ -483,6 +525,8 @@ namespace GamePlayer
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
+			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
+			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

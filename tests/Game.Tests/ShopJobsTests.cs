@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The shop's jobs (area I, and the village's B2 and B12), from the program's start against the game-server stand-in.</summary>
+	public class ShopJobsTests : GameRun
+	{
+		readonly GameServer.Server m_server;
+
+		public ShopJobsTests()
+		{
+			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
+		static Player LogInAgain()
+		{
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		static T Shown<T>() where T : UnityEngine.Object
+		{
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		/// <summary>The names of the buy buttons the shop's list shows.</summary>
+		static string[] Items(ShopDetailPopupBehaviour shop)
+		{
+			return System.Linq.Enumerable.Range(0, shop.selectableList.Count)
+				.Select(i => ((Component)shop.selectableList.GetItem(i)).transform.GetComponentsInChildren<UIButton>().First().name).ToArray();
+		}
+
+		/// <summary>A tap on the map at the middle of the ground of that width at the point.</summary>
+		static void TapMap(int x, int y, int width)
+		{
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(x + width / 2, y + width / 2, 1)
+				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+		}
+
+		static int Breweries(Player player)
+		{
+			return player.GetBuildingQuantityOfBuildedBuildingsFromCache((int)Building.BUILDING_TYPE.RESOURCE_2, false);
+		}
+
+		/// <summary>
+		/// I1, B2: the build button opens the shop's menu; its first option the list of resource
+		/// buildings, each with its price and how many stand of how many allowed. The brewery's buy
+		/// button closes the shop and puts a new brewery on the map in buy mode; a tap on free ground
+		/// moves it there and the accept button builds it: its gold is paid, a builder starts on it,
+		/// the autosave stores it and a later login gets it back.
+		/// </summary>
+		[Fact]
+		public void ShopBuildsANewBreweryWhichALaterLoginGetsBack()
+		{
+			using (m_server)
+			{
+				Player player = EnterVillage(m_server);
+				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				GameStart.Perform("tap BuildButton");
+				Assert.True(menu.isVisible, "no shop");
+				GameStart.Perform("tap option1");
+				Assert.True(shop.isVisible && !menu.isVisible, "no list of resource buildings");
+				Assert.Equal("{Shop_Option1}", shop.title.Text);
+				Assert.Equal(new[] { "ResourcesShop0", "ResourcesShop1", "ResourcesShop2", "ResourcesShop3", "ResourcesShop4", "ResourcesShop5", "ResourcesShop6" }, Items(shop));
+				Transform brewery = ((Component)shop.selectableList.GetItem(1)).transform;
+				int breweries = Breweries(player), gold = player.GetGold(), builders = player.GetBuildersAvailable();
+				int cost = (int)WorldStats.GetInstance().GetBuildingStats((int)Building.BUILDING_TYPE.RESOURCE_2, 1).GetBuildCost();
+				Assert.Equal("[#FFFFFFFF]" + cost + "[#FFFFFFFF] " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gold), brewery.Find("ResourcesShop1/Price").GetComponent<SpriteText>().Text);
+				Assert.StartsWith(breweries + "/", brewery.Find("Quantity").GetComponent<SpriteText>().Text);
+
+				GameStart.Perform("tap ResourcesShop1");
+				BuildingEditBehaviour added = ImportantGameObjectHolder.editMapManager.GetSelectedBuilding();
+				Assert.True(ImportantGameObjectHolder.editUIManager.IsBuyMode() && !shop.isVisible && !menu.isVisible, "not in buy mode");
+				Assert.Equal((int)Building.BUILDING_TYPE.RESOURCE_2, added.GetBuildingData().GetType());
+				TapMap(27, 27, 3);
+				Assert.True(Run(() => added.GetBuildingData().GetMapPosition().X == 27 && added.GetBuildingData().GetMapPosition().Y == 27, 5), "the brewery was not moved");
+				GameStart.Perform("tap AcceptBuyButton");
+				Assert.False(ImportantGameObjectHolder.editUIManager.IsBuyMode());
+				Assert.Equal(breweries + 1, Breweries(player));
+				Assert.Equal(Building.BuildingState.Building, added.GetBuildingData().GetState());
+				Assert.Equal(gold - cost, player.GetGold());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Run(() => Breweries(Player.FromStringV01(m_server.Village(player.id), false)) == breweries + 1, 60), "the new brewery was not saved");
+				Player later = LogInAgain();
+				Assert.Equal(breweries + 1, Breweries(later));
+				Assert.Equal(gold - cost, later.GetGold());
+			}
+		}
+
+		/// <summary>The player's gems on the server stand-in are set; the game then logs in again.</summary>
+		Player WithGems(int id, int gems)
+		{
+			GameServer.Record account = m_server.Store.Get("accounts", id);
+			account.Set("gems", gems);
+			m_server.Store.Save("accounts", account);
+			return LogInAgain();
+		}
+
+		int ServerGems(int id)
+		{
+			return m_server.Store.Get("accounts", id).GetInt("gems");
+		}
+
+		/// <summary>
+		/// B12, I3: the top bar's protection button shows the shop's shields; the first one's buy
+		/// button pays its gems (buy), which the server takes, and protects the village for a day;
+		/// the shop closes, and a later login gets the gems and the protection back.
+		/// </summary>
+		[Fact]
+		public void ShieldBoughtWithGemsProtectsTheVillage()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = WithGems(id, 100);
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				Assert.True(shop.isVisible, "no shop");
+				Assert.Equal("{Shop_Option5}", shop.title.Text);
+				Assert.Equal(new[] { "ShieldsShop0", "ShieldsShop1" }, Items(shop));
+				ShopStats shield = WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Shields)[0];
+				Assert.Equal("10 " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems), ((Component)shop.selectableList.GetItem(0)).transform.Find("Price").GetComponent<SpriteText>().Text);
+
+				GameStart.Perform("tap ShieldsShop0");
+				Assert.False(shop.isVisible, "the shop stayed");
+				Assert.Equal(90, player.GetHardCurrency());
+				long day = 24 * 3600 * 1000L, left = player.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds();
+				Assert.InRange(left, day - 60000, day);
+				Assert.True(Run(() => ServerGems(id) == 90, 10), "the server did not take the gems");
+				Player later = LogInAgain();
+				Assert.Equal(90, later.GetHardCurrency());
+				Assert.InRange(later.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds(), day - 120000, day);
+			}
+		}
+
+		/// <summary>I3's rule: with fewer gems than the shield costs, its buy button says so and nothing is bought.</summary>
+		[Fact]
+		public void ShieldIsNotBoughtWithoutTheGems()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = WithGems(id, 5);
+				long protection = player.GetProtectionExpirationInMilliseconds();
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop0");
+				MessagePopupBehaviour message = Shown<MessagePopupBehaviour>();
+				Assert.True(message.isVisible && message.title.Text == "{shopdetail_missing_gems}", "no message");
+				Assert.Equal(5, player.GetHardCurrency());
+				Assert.Equal(protection, player.GetProtectionExpirationInMilliseconds());
+				Run(() => false, 1);
+				Assert.Equal(5, ServerGems(id));
+			}
+		}
+	}
+}
