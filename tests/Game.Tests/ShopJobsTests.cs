@@ -161,5 +161,103 @@ namespace Game.Tests
 				Assert.Equal(5, ServerGems(id));
 			}
 		}
+
+		/// <summary>
+		/// B12, I2: each of the top bar's add buttons shows its shop list: the gold, beer and nectar
+		/// buttons the currencies, the builder button the resource buildings. The store (the billing
+		/// stand-in) has no product to sell, so no gem pack paid with money is offered there, and the
+		/// gems button is greyed and takes no tap.
+		/// </summary>
+		[Fact]
+		public void TopBarButtonsShowTheirShopLists()
+		{
+			using (m_server)
+			{
+				EnterVillage(m_server);
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				UIButton gems = GameObject.Find("GemsProgressBar/AddCurrencyButton").GetComponent<UIButton>();
+				Assert.False(gems.controlIsEnabled);
+				Assert.Equal(Color.grey, gems.Color);
+				GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+				Assert.False(shop.isVisible, "the gems button showed the shop");
+				foreach (var (button, title) in new[] { ("Gold", 4), ("Beer", 4), ("Nectar", 4), ("CenteredResourcesPanel/WorkerBar", 1) })
+				{
+					GameStart.Perform("tap " + (button.Contains("/") ? button : button + "ProgressBar") + "/AddCurrencyButton");
+					Assert.True(shop.isVisible, button + " shows no shop");
+					Assert.Equal("{Shop_Option" + title + "}", shop.title.Text);
+					if (title == 4)
+						Assert.DoesNotContain(Items(shop), item => InAppPurchaseManager.IsInAppProduct(WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Currencies)[int.Parse(item.Substring("CurrenciesShop".Length))]));
+					else
+						Assert.Contains("ResourcesShop4", Items(shop));
+					shop.Close();
+					Assert.True(Run(() => !shop.isVisible, 5), "the shop stayed");
+				}
+			}
+		}
+
+		/// <summary>
+		/// I3: the top bar's gold button shows the currencies; the gold refill's buy button fills the
+		/// gold stores for the gems its label gives, which the server takes (buy); the top bar shows
+		/// the new gold and a later login gets the gold and the gems back.
+		/// </summary>
+		[Fact]
+		public void GoldBoughtWithGemsFillsTheStores()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = WithGems(id, 100);
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				int gold = player.GetGold(), missing = player.GetGoldCapacity() - gold;
+				int price = WorldStats.GetPriceForCurrencyQuantity(ShopStats.Currency.Gold, missing, player.AbGroup);
+				Assert.InRange(price, 1, 99);
+				GameStart.Perform("tap GoldProgressBar/AddCurrencyButton");
+				Assert.Contains("CurrenciesShop4", Items(shop));
+				GameStart.Perform("tap CurrenciesShop4");
+				Assert.False(shop.isVisible, "the shop stayed");
+				Assert.Equal(gold + missing, player.GetGold());
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+				Assert.True(Run(() => ImportantGameObjectHolder.editUIManager.GoldProgressBar.Text.Replace(" ", "") == player.GetGold().ToString(), 10), "the top bar does not show the gold");
+				Player later = LogInAgain();
+				Assert.Equal(gold + missing, later.GetGold());
+				Assert.Equal(100 - price, later.GetHardCurrency());
+			}
+		}
+
+		/// <summary>
+		/// I1: the shop's extra option takes its text and link from the server's shop-extra file
+		/// (static/shopextra), downloaded when the village opens; its tap closes the shop and opens
+		/// the link.
+		/// </summary>
+		[Fact]
+		public void ShopExtraOptionOpensTheServersLink()
+		{
+			using (m_server)
+			{
+				string file = Path.Combine(m_dir, "server", "static", "shopextra", "shopextra_android.txt");
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, "https://example.com/extra^-1^More to build");
+				EnterVillage(m_server);
+				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
+				Assert.True(Run(() => WorldStats.GetInstance().ShopExtraStatsInst != null, 10), "no shop extra");
+				GameStart.Perform("tap BuildButton");
+				Assert.True(menu.option6.controlIsEnabled);
+				Assert.Equal("More to build", menu.option6.Text);
+				TextWriter output = Console.Out;
+				var log = new StringWriter();
+				Console.SetOut(log);
+				try
+				{
+					GameStart.Perform("tap option6");
+				}
+				finally
+				{
+					Console.SetOut(output);
+				}
+				Assert.False(menu.isVisible, "the shop stayed");
+				Assert.Contains("OpenURL: https://example.com/extra", log.ToString());
+			}
+		}
 	}
 }
