@@ -96,9 +96,10 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>The player's gems on the server stand-in are set; the game then logs in again.</summary>
-		Player WithGems(int id, int gems)
+		/// <summary>A new player enters the village; its gems on the server stand-in are set and the game logs in again.</summary>
+		Player WithGems(int gems)
 		{
+			int id = EnterVillage(m_server).id;
 			GameServer.Record account = m_server.Store.Get("accounts", id);
 			account.Set("gems", gems);
 			m_server.Store.Save("accounts", account);
@@ -120,14 +121,13 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				int id = EnterVillage(m_server).id;
-				Player player = WithGems(id, 100);
+				Player player = WithGems(100);
+				int id = player.id;
 				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
 				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
 				Assert.True(shop.isVisible, "no shop");
 				Assert.Equal("{Shop_Option5}", shop.title.Text);
 				Assert.Equal(new[] { "ShieldsShop0", "ShieldsShop1" }, Items(shop));
-				ShopStats shield = WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Shields)[0];
 				Assert.Equal("10 " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems), ((Component)shop.selectableList.GetItem(0)).transform.Find("Price").GetComponent<SpriteText>().Text);
 
 				GameStart.Perform("tap ShieldsShop0");
@@ -148,8 +148,8 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				int id = EnterVillage(m_server).id;
-				Player player = WithGems(id, 5);
+				Player player = WithGems(5);
+				int id = player.id;
 				long protection = player.GetProtectionExpirationInMilliseconds();
 				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
 				GameStart.Perform("tap ShieldsShop0");
@@ -205,8 +205,8 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				int id = EnterVillage(m_server).id;
-				Player player = WithGems(id, 100);
+				Player player = WithGems(100);
+				int id = player.id;
 				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
 				int gold = player.GetGold(), missing = player.GetGoldCapacity() - gold;
 				int price = WorldStats.GetPriceForCurrencyQuantity(ShopStats.Currency.Gold, missing, player.AbGroup);
@@ -240,7 +240,7 @@ namespace Game.Tests
 				File.WriteAllText(file, "https://example.com/extra^-1^More to build");
 				EnterVillage(m_server);
 				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
-				Assert.True(Run(() => WorldStats.GetInstance().ShopExtraStatsInst != null, 10), "no shop extra");
+				Assert.True(Run(() => WorldStats.GetInstance().ShopExtraStatsInst?.Link == "https://example.com/extra", 10), "no shop extra");
 				GameStart.Perform("tap BuildButton");
 				Assert.True(menu.option6.controlIsEnabled);
 				Assert.Equal("More to build", menu.option6.Text);
