@@ -177,7 +177,7 @@ namespace GameServer
 				war != null ? Date(new DateTime(war.GetLong("start"))) : Now(),
 				string.Empty,
 				PlayerName(id),
-				"0",
+				account.GetInt("abGroup").ToString(),
 				account.Get("gameLanguage"),
 				"0",
 				"0",

@@ -99,7 +99,11 @@ namespace Game.Tests
 		/// <summary>A new player enters the village; its gems on the server stand-in are set and the game logs in again.</summary>
 		Player WithGems(int gems)
 		{
-			int id = EnterVillage(m_server).id;
+			return WithGems(EnterVillage(m_server).id, gems);
+		}
+
+		Player WithGems(int id, int gems)
+		{
 			GameServer.Record account = m_server.Store.Get("accounts", id);
 			account.Set("gems", gems);
 			m_server.Store.Save("accounts", account);
@@ -257,6 +261,72 @@ namespace Game.Tests
 				}
 				Assert.False(menu.isVisible, "the shop stayed");
 				Assert.Contains("OpenURL: https://example.com/extra", log.ToString());
+			}
+		}
+
+		/// <summary>
+		/// I3: a player of the group that confirms gem spending gets the confirmation before the
+		/// shield is paid; its "don't show again" box and OK button buy it and log the choice (cblm);
+		/// the next shield is then bought at once.
+		/// </summary>
+		[Fact]
+		public void GemSpendingIsConfirmedUntilTheBoxIsTicked()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				GameServer.Record account = m_server.Store.Get("accounts", id);
+				account.Set("abGroup", (int)AbTest.Group.GemsConfirmationGroupA);
+				m_server.Store.Save("accounts", account);
+				Player player = WithGems(id, 100);
+				NewConfirmationPopupBehaviour confirmation = Shown<NewConfirmationPopupBehaviour>();
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop0");
+				Assert.True(confirmation.isVisible, "no confirmation");
+				Assert.Equal(100, player.GetHardCurrency());
+				GameStart.Perform("tap NewConfirmationPanel/ConfirmationButton");
+				Assert.True(confirmation.Tick.activeSelf);
+				GameStart.Perform("tap NewConfirmationPanel/OKButton");
+				Assert.False(confirmation.isVisible, "the confirmation stayed");
+				Assert.Equal(90, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.ReadList("logs", player.id).Any(l => l.Contains("cblm")), 10), "the choice was not logged");
+
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop0");
+				Assert.False(confirmation.isVisible, "asked again");
+				Assert.Equal(80, player.GetHardCurrency());
+				Assert.True(Run(() => ServerGems(player.id) == 80, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
+		/// I3, B12: the top bar's builder button shows the resource buildings, where the second
+		/// builder's hut is free (a hut is paid with gems): bought and placed, it gives a builder
+		/// more for no gold and no gems, the autosave stores it and a later login gets it back.
+		/// </summary>
+		[Fact]
+		public void SecondBuildersHutIsFree()
+		{
+			using (m_server)
+			{
+				Player player = EnterVillage(m_server);
+				int builders = player.GetBuildersMaxCount(), gold = player.GetGold(), gems = player.GetHardCurrency();
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				GameStart.Perform("tap WorkerBar/AddCurrencyButton");
+				Assert.Equal("{free}", ((Component)shop.selectableList.GetItem(4)).transform.Find("ResourcesShop4/Price").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap ResourcesShop4");
+				BuildingEditBehaviour hut = ImportantGameObjectHolder.editMapManager.GetSelectedBuilding();
+				Assert.True(hut.GetBuildingData().IsBuilder(), "no hut to place");
+				int width = hut.GetBuildingData().GetWidth();
+				TapMap(27, 27, width);
+				// a small building stands where the tap is, its corner under the finger
+				Assert.True(Run(() => hut.GetBuildingData().GetMapPosition().X == 27 + width / 2 && hut.GetBuildingData().GetMapPosition().Y == 27 + width / 2, 5), "the hut was not moved");
+				GameStart.Perform("tap AcceptBuyButton");
+				Assert.Equal(builders + 1, player.GetBuildersMaxCount());
+				Assert.Equal(gold, player.GetGold());
+				Assert.Equal(gems, player.GetHardCurrency());
+				Assert.True(Run(() => Player.FromStringV01(m_server.Village(player.id), false).GetBuildersMaxCount() == builders + 1, 30), "the hut was not saved");
+				Assert.Equal(builders + 1, LogInAgain().GetBuildersMaxCount());
 			}
 		}
 	}
