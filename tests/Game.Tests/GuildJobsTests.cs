@@ -334,8 +334,7 @@ namespace Game.Tests
 				GameStart.Perform("Vikings");
 				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().CreateGuildButton.controlIsEnabled, 5), "the name did not enable the create button");
 				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
-				Run(() => false, 1);
-				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "the creation did not show again");
+				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().isVisible, 5), "the creation did not show again");
 				Assert.Empty(m_server.Store.All("guilds"));
 				Assert.Equal(0, player.gid);
 				Assert.Equal(gold, player.GetGold());

@@ -1,0 +1,333 @@
+using System;
+using System.IO;
+using System.Linq;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The shop's jobs (area I, and the village's B2 and B12), from the program's start against the game-server stand-in.</summary>
+	public class ShopJobsTests : GameRun
+	{
+		readonly GameServer.Server m_server;
+
+		public ShopJobsTests()
+		{
+			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
+		static Player LogInAgain()
+		{
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		static T Shown<T>() where T : UnityEngine.Object
+		{
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		/// <summary>The names of the buy buttons the shop's list shows.</summary>
+		static string[] Items(ShopDetailPopupBehaviour shop)
+		{
+			return System.Linq.Enumerable.Range(0, shop.selectableList.Count)
+				.Select(i => ((Component)shop.selectableList.GetItem(i)).transform.GetComponentsInChildren<UIButton>().First().name).ToArray();
+		}
+
+		/// <summary>A tap on the map at the middle of the ground of that width at the point.</summary>
+		static void TapMap(int x, int y, int width)
+		{
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(x + width / 2, y + width / 2, 1)
+				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+		}
+
+		static int Breweries(Player player)
+		{
+			return player.GetBuildingQuantityOfBuildedBuildingsFromCache((int)Building.BUILDING_TYPE.RESOURCE_2, false);
+		}
+
+		/// <summary>
+		/// I1, B2: the build button opens the shop's menu; its first option the list of resource
+		/// buildings, each with its price and how many stand of how many allowed. The brewery's buy
+		/// button closes the shop and puts a new brewery on the map in buy mode; a tap on free ground
+		/// moves it there and the accept button builds it: its gold is paid, a builder starts on it,
+		/// the autosave stores it and a later login gets it back.
+		/// </summary>
+		[Fact]
+		public void ShopBuildsANewBreweryWhichALaterLoginGetsBack()
+		{
+			using (m_server)
+			{
+				Player player = EnterVillage(m_server);
+				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				GameStart.Perform("tap BuildButton");
+				Assert.True(menu.isVisible, "no shop");
+				GameStart.Perform("tap option1");
+				Assert.True(shop.isVisible && !menu.isVisible, "no list of resource buildings");
+				Assert.Equal("{Shop_Option1}", shop.title.Text);
+				Assert.Equal(new[] { "ResourcesShop0", "ResourcesShop1", "ResourcesShop2", "ResourcesShop3", "ResourcesShop4", "ResourcesShop5", "ResourcesShop6" }, Items(shop));
+				Transform brewery = ((Component)shop.selectableList.GetItem(1)).transform;
+				int breweries = Breweries(player), gold = player.GetGold(), builders = player.GetBuildersAvailable();
+				int cost = (int)WorldStats.GetInstance().GetBuildingStats((int)Building.BUILDING_TYPE.RESOURCE_2, 1).GetBuildCost();
+				Assert.Equal("[#FFFFFFFF]" + cost + "[#FFFFFFFF] " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gold), brewery.Find("ResourcesShop1/Price").GetComponent<SpriteText>().Text);
+				Assert.StartsWith(breweries + "/", brewery.Find("Quantity").GetComponent<SpriteText>().Text);
+
+				GameStart.Perform("tap ResourcesShop1");
+				BuildingEditBehaviour added = ImportantGameObjectHolder.editMapManager.GetSelectedBuilding();
+				Assert.True(ImportantGameObjectHolder.editUIManager.IsBuyMode() && !shop.isVisible && !menu.isVisible, "not in buy mode");
+				Assert.Equal((int)Building.BUILDING_TYPE.RESOURCE_2, added.GetBuildingData().GetType());
+				TapMap(27, 27, 3);
+				Assert.True(Run(() => added.GetBuildingData().GetMapPosition().X == 27 && added.GetBuildingData().GetMapPosition().Y == 27, 5), "the brewery was not moved");
+				GameStart.Perform("tap AcceptBuyButton");
+				Assert.False(ImportantGameObjectHolder.editUIManager.IsBuyMode());
+				Assert.Equal(breweries + 1, Breweries(player));
+				Assert.Equal(Building.BuildingState.Building, added.GetBuildingData().GetState());
+				Assert.Equal(gold - cost, player.GetGold());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Run(() => Breweries(Player.FromStringV01(m_server.Village(player.id), false)) == breweries + 1, 60), "the new brewery was not saved");
+				Player later = LogInAgain();
+				Assert.Equal(breweries + 1, Breweries(later));
+				Assert.Equal(gold - cost, later.GetGold());
+			}
+		}
+
+		/// <summary>A new player enters the village; its gems on the server stand-in are set and the game logs in again.</summary>
+		Player WithGems(int gems)
+		{
+			return WithGems(EnterVillage(m_server).id, gems);
+		}
+
+		Player WithGems(int id, int gems)
+		{
+			GameServer.Record account = m_server.Store.Get("accounts", id);
+			account.Set("gems", gems);
+			m_server.Store.Save("accounts", account);
+			return LogInAgain();
+		}
+
+		int ServerGems(int id)
+		{
+			return m_server.Store.Get("accounts", id).GetInt("gems");
+		}
+
+		/// <summary>
+		/// B12, I3: the top bar's protection button shows the shop's shields; the first one's buy
+		/// button pays its gems (buy), which the server takes, and protects the village for a day;
+		/// the shop closes, and a later login gets the gems and the protection back.
+		/// </summary>
+		[Fact]
+		public void ShieldBoughtWithGemsProtectsTheVillage()
+		{
+			using (m_server)
+			{
+				Player player = WithGems(100);
+				int id = player.id;
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				Assert.True(shop.isVisible, "no shop");
+				Assert.Equal("{Shop_Option5}", shop.title.Text);
+				Assert.Equal(new[] { "ShieldsShop0", "ShieldsShop1" }, Items(shop));
+				Assert.Equal("10 " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems), ((Component)shop.selectableList.GetItem(0)).transform.Find("Price").GetComponent<SpriteText>().Text);
+
+				GameStart.Perform("tap ShieldsShop0");
+				Assert.False(shop.isVisible, "the shop stayed");
+				Assert.Equal(90, player.GetHardCurrency());
+				long day = 24 * 3600 * 1000L, left = player.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds();
+				Assert.InRange(left, day - 60000, day);
+				Assert.True(Run(() => ServerGems(id) == 90, 10), "the server did not take the gems");
+				Player later = LogInAgain();
+				Assert.Equal(90, later.GetHardCurrency());
+				Assert.InRange(later.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds(), day - 120000, day);
+			}
+		}
+
+		/// <summary>I3's rule: with fewer gems than the shield costs, its buy button says so and nothing is bought.</summary>
+		[Fact]
+		public void ShieldIsNotBoughtWithoutTheGems()
+		{
+			using (m_server)
+			{
+				Player player = WithGems(5);
+				int id = player.id;
+				long protection = player.GetProtectionExpirationInMilliseconds();
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop0");
+				MessagePopupBehaviour message = Shown<MessagePopupBehaviour>();
+				Assert.True(message.isVisible && message.title.Text == "{shopdetail_missing_gems}", "no message");
+				Assert.Equal(5, player.GetHardCurrency());
+				Assert.Equal(protection, player.GetProtectionExpirationInMilliseconds());
+				Run(() => false, 1);
+				Assert.Equal(5, ServerGems(id));
+			}
+		}
+
+		/// <summary>
+		/// B12, I2: each of the top bar's add buttons shows its shop list: the gold, beer and nectar
+		/// buttons the currencies, the builder button the resource buildings. The store (the billing
+		/// stand-in) has no product to sell, so no gem pack paid with money is offered there, and the
+		/// gems button is greyed and takes no tap.
+		/// </summary>
+		[Fact]
+		public void TopBarButtonsShowTheirShopLists()
+		{
+			using (m_server)
+			{
+				EnterVillage(m_server);
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				UIButton gems = GameObject.Find("GemsProgressBar/AddCurrencyButton").GetComponent<UIButton>();
+				Assert.False(gems.controlIsEnabled);
+				Assert.Equal(Color.grey, gems.Color);
+				GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+				Assert.False(shop.isVisible, "the gems button showed the shop");
+				foreach (var (button, title) in new[] { ("Gold", 4), ("Beer", 4), ("Nectar", 4), ("CenteredResourcesPanel/WorkerBar", 1) })
+				{
+					GameStart.Perform("tap " + (button.Contains("/") ? button : button + "ProgressBar") + "/AddCurrencyButton");
+					Assert.True(shop.isVisible, button + " shows no shop");
+					Assert.Equal("{Shop_Option" + title + "}", shop.title.Text);
+					if (title == 4)
+						Assert.DoesNotContain(Items(shop), item => InAppPurchaseManager.IsInAppProduct(WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Currencies)[int.Parse(item.Substring("CurrenciesShop".Length))]));
+					else
+						Assert.Contains("ResourcesShop4", Items(shop));
+					shop.Close();
+					Assert.True(Run(() => !shop.isVisible, 5), "the shop stayed");
+				}
+			}
+		}
+
+		/// <summary>
+		/// I3: the top bar's gold button shows the currencies; the gold refill's buy button fills the
+		/// gold stores for the gems its label gives, which the server takes (buy); the top bar shows
+		/// the new gold and a later login gets the gold and the gems back.
+		/// </summary>
+		[Fact]
+		public void GoldBoughtWithGemsFillsTheStores()
+		{
+			using (m_server)
+			{
+				Player player = WithGems(100);
+				int id = player.id;
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				int gold = player.GetGold(), missing = player.GetGoldCapacity() - gold;
+				int price = WorldStats.GetPriceForCurrencyQuantity(ShopStats.Currency.Gold, missing, player.AbGroup);
+				Assert.InRange(price, 1, 99);
+				GameStart.Perform("tap GoldProgressBar/AddCurrencyButton");
+				Assert.Contains("CurrenciesShop4", Items(shop));
+				GameStart.Perform("tap CurrenciesShop4");
+				Assert.False(shop.isVisible, "the shop stayed");
+				Assert.Equal(gold + missing, player.GetGold());
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+				Assert.True(Run(() => ImportantGameObjectHolder.editUIManager.GoldProgressBar.Text.Replace(" ", "") == player.GetGold().ToString(), 10), "the top bar does not show the gold");
+				Player later = LogInAgain();
+				Assert.Equal(gold + missing, later.GetGold());
+				Assert.Equal(100 - price, later.GetHardCurrency());
+			}
+		}
+
+		/// <summary>
+		/// I1: the shop's extra option takes its text and link from the server's shop-extra file
+		/// (static/shopextra), downloaded when the village opens; its tap closes the shop and opens
+		/// the link.
+		/// </summary>
+		[Fact]
+		public void ShopExtraOptionOpensTheServersLink()
+		{
+			using (m_server)
+			{
+				string file = Path.Combine(m_dir, "server", "static", "shopextra", "shopextra_android.txt");
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, "https://example.com/extra^-1^More to build");
+				EnterVillage(m_server);
+				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
+				Assert.True(Run(() => WorldStats.GetInstance().ShopExtraStatsInst?.Link == "https://example.com/extra", 10), "no shop extra");
+				GameStart.Perform("tap BuildButton");
+				Assert.True(menu.option6.controlIsEnabled);
+				Assert.Equal("More to build", menu.option6.Text);
+				TextWriter output = Console.Out;
+				var log = new StringWriter();
+				Console.SetOut(log);
+				try
+				{
+					GameStart.Perform("tap option6");
+				}
+				finally
+				{
+					Console.SetOut(output);
+				}
+				Assert.False(menu.isVisible, "the shop stayed");
+				Assert.Contains("OpenURL: https://example.com/extra", log.ToString());
+			}
+		}
+
+		/// <summary>
+		/// I3: a player of the group that confirms gem spending gets the confirmation before the
+		/// shield is paid; its "don't show again" box and OK button buy it and log the choice (cblm);
+		/// the next shield is then bought at once.
+		/// </summary>
+		[Fact]
+		public void GemSpendingIsConfirmedUntilTheBoxIsTicked()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				GameServer.Record account = m_server.Store.Get("accounts", id);
+				account.Set("abGroup", (int)AbTest.Group.GemsConfirmationGroupA);
+				m_server.Store.Save("accounts", account);
+				Player player = WithGems(id, 100);
+				NewConfirmationPopupBehaviour confirmation = Shown<NewConfirmationPopupBehaviour>();
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop0");
+				Assert.True(confirmation.isVisible, "no confirmation");
+				Assert.Equal(100, player.GetHardCurrency());
+				GameStart.Perform("tap NewConfirmationPanel/ConfirmationButton");
+				Assert.True(confirmation.Tick.activeSelf);
+				GameStart.Perform("tap NewConfirmationPanel/OKButton");
+				Assert.False(confirmation.isVisible, "the confirmation stayed");
+				Assert.Equal(90, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.ReadList("logs", player.id).Any(l => l.Contains("cblm")), 10), "the choice was not logged");
+
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop0");
+				Assert.False(confirmation.isVisible, "asked again");
+				Assert.Equal(80, player.GetHardCurrency());
+				Assert.True(Run(() => ServerGems(player.id) == 80, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
+		/// I3, B12: the top bar's builder button shows the resource buildings, where the second
+		/// builder's hut is free (a hut is paid with gems): bought and placed, it gives a builder
+		/// more for no gold and no gems, the autosave stores it and a later login gets it back.
+		/// </summary>
+		[Fact]
+		public void SecondBuildersHutIsFree()
+		{
+			using (m_server)
+			{
+				Player player = EnterVillage(m_server);
+				int builders = player.GetBuildersMaxCount(), gold = player.GetGold(), gems = player.GetHardCurrency();
+				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+				GameStart.Perform("tap WorkerBar/AddCurrencyButton");
+				Assert.Equal("{free}", ((Component)shop.selectableList.GetItem(4)).transform.Find("ResourcesShop4/Price").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap ResourcesShop4");
+				BuildingEditBehaviour hut = ImportantGameObjectHolder.editMapManager.GetSelectedBuilding();
+				Assert.True(hut.GetBuildingData().IsBuilder(), "no hut to place");
+				int width = hut.GetBuildingData().GetWidth();
+				TapMap(27, 27, width);
+				// a small building stands where the tap is, its corner under the finger
+				Assert.True(Run(() => hut.GetBuildingData().GetMapPosition().X == 27 + width / 2 && hut.GetBuildingData().GetMapPosition().Y == 27 + width / 2, 5), "the hut was not moved");
+				GameStart.Perform("tap AcceptBuyButton");
+				Assert.Equal(builders + 1, player.GetBuildersMaxCount());
+				Assert.Equal(gold, player.GetGold());
+				Assert.Equal(gems, player.GetHardCurrency());
+				Assert.True(Run(() => Player.FromStringV01(m_server.Village(player.id), false).GetBuildersMaxCount() == builders + 1, 30), "the hut was not saved");
+				Assert.Equal(builders + 1, LogInAgain().GetBuildersMaxCount());
+			}
+		}
+	}
+}
