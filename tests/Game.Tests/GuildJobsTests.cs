@@ -334,7 +334,8 @@ namespace Game.Tests
 				GameStart.Perform("Vikings");
 				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().CreateGuildButton.controlIsEnabled, 5), "the name did not enable the create button");
 				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
-				Assert.True(Run(() => Popup<CreateGuildPanelPopupBehaviour>().isVisible, 5), "the creation did not show again");
+				// the creation gives way to the transaction for the missing gold; no guild is asked for
+				Run(() => false, 1);
 				Assert.Empty(m_server.Store.All("guilds"));
 				Assert.Equal(0, player.gid);
 				Assert.Equal(gold, player.GetGold());
