@@ -317,7 +317,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// G4's rule: a village whose gold storage holds less than the guild's 20000 gold can't buy
-		/// the rest: the create button makes no guild, and the creation shows again.
+		/// the rest: the create button makes no guild and takes no gold.
 		/// </summary>
 		[Fact]
 		public void NoGuildWithoutTheStorageForItsGold()
