@@ -34,9 +34,7 @@ namespace Game.Tests
 				me.AddCrowns(100);
 				server.Store.WriteText("players", opponentId, me.SerializeToStringV01());
 			}
-			GameManager.RestartGame();
-			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
-				&& Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
+			LogInAgain();
 			return opponentId;
 		}
 
@@ -82,7 +80,7 @@ namespace Game.Tests
 		[Fact]
 		public void AttackButtonOpensTheCampaignWithTheFirstLevelOpen()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				EnterVillage(server);
 				AttackPanelPopupBehaviour panel = OpenAttackPanel();
@@ -106,7 +104,7 @@ namespace Game.Tests
 		[Fact]
 		public void CampaignMissionWonIsStoredWithItsStars()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				Player player = EnterVillage(server);
 				OpenAttackPanel();
@@ -137,7 +135,7 @@ namespace Game.Tests
 		[Fact]
 		public void RandomOpponentAttackedGivesCrownsAndTheDefenderItsReplay()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				int opponent = EnterVillageAfterMissions(server, 2, true);
 				OpenAttackPanel();
@@ -165,7 +163,7 @@ namespace Game.Tests
 		[Fact]
 		public void NextOpponentCostsGoldAndLoadsAnotherBattle()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				EnterVillageAfterMissions(server, 2, true);
 				OpenAttackPanel();
@@ -192,7 +190,7 @@ namespace Game.Tests
 		[Fact]
 		public void SelfAttackFromTheConsoleFightsACopyOfTheOwnVillage()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				Player player = EnterVillage(server);
 				SelfAttackFromTheConsole();
@@ -209,7 +207,7 @@ namespace Game.Tests
 		[Fact]
 		public void TapOnTheVillageShowsTheForbiddenZoneAndReleasesNothing()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				EnterVillage(server);
 				OpenAttackPanel();
@@ -235,7 +233,7 @@ namespace Game.Tests
 		[Fact]
 		public void BattleReportTypedInTheBattleIsKept()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				Player player = EnterVillage(server);
 				SelfAttackFromTheConsole();

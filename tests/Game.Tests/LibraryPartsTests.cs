@@ -13,7 +13,7 @@ namespace Game.Tests
 		[Fact]
 		public void ErrorLoggedInTheGameIsReportedToTheServer()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				EnterVillage(server);
 				UnityEngine.Debug.LogError("the longship sank");
@@ -30,7 +30,7 @@ namespace Game.Tests
 		[Fact]
 		public void LoginIsTrackedToTheAnalyticsAddress()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				string posts = Path.Combine(server.Store.Root, "analytics");
@@ -51,7 +51,7 @@ namespace Game.Tests
 		[Fact]
 		public void VillageMusicPlaysUntilTheMusicSettingTurnsItOff()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				EnterVillage(server);
 				Assert.True(Run(() => Playing("music_edit_mode"), 10), "no village music");
@@ -59,8 +59,7 @@ namespace Game.Tests
 				GameStart.Perform("tap MusicButton");
 				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
 				// K11: the setting is kept; the next start plays no music
-				GameManager.RestartGame();
-				WaitForRestartIntoVillage();
+				LogInAgain();
 				Assert.False(Run(() => Playing("music_edit_mode"), 3), "the music played again");
 			}
 		}

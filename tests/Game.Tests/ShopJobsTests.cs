@@ -15,14 +15,7 @@ namespace Game.Tests
 
 		public ShopJobsTests()
 		{
-			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
-		}
-
-		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
-		static Player LogInAgain()
-		{
-			GameManager.RestartGame();
-			return WaitForRestartIntoVillage();
+			m_server = NewServer();
 		}
 
 		static T Shown<T>() where T : UnityEngine.Object

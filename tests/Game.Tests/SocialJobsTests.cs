@@ -17,7 +17,7 @@ namespace Game.Tests
 		[Fact]
 		public void LeaguePanelListsTheLeaguesPlayers()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var server = NewServer())
 			{
 				EnterVillage(server);
 				var other = new GameObject("Other player").AddComponent<TD.Session.NetworkManager>();
