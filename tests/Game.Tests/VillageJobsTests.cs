@@ -14,9 +14,9 @@ namespace Game.Tests
 	{
 		GameServer.Server m_server;
 
-		GameServer.Server NewServer()
+		new GameServer.Server NewServer()
 		{
-			return m_server = NewServer();
+			return m_server = base.NewServer();
 		}
 
 		/// <summary>The village the server stand-in holds for the player.</summary>
