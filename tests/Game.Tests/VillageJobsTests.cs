@@ -14,9 +14,9 @@ namespace Game.Tests
 	{
 		GameServer.Server m_server;
 
-		new GameServer.Server NewServer()
+		GameServer.Server NewServer()
 		{
-			return m_server = base.NewServer();
+			return m_server = NewServer();
 		}
 
 		/// <summary>The village the server stand-in holds for the player.</summary>
