@@ -39,7 +39,7 @@ namespace Game.Tests
 		[Fact]
 		public void TroopsTrainedInTheArmyCampComeBackAtTheNextLogin()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player player = EnterVillage(server);
 				int beer = player.GetBeer(), warriors = Warriors(player);
@@ -54,7 +54,8 @@ namespace Game.Tests
 				Assert.Equal("x2", queue.GetItem(0).gameObject.GetComponent<QueuedTroopItemBehaviour>().TroopCountLabel.Text);
 
 				Assert.True(Run(() => Warriors(Player.FromStringV01(server.Village(player.id), false)) == warriors + 2, 60), "the training was not saved");
-				LogInAgain();
+				GameManager.RestartGame();
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
 				Assert.Equal(warriors + 2, Warriors(GameManager.GetPlayerData()));
 				Assert.Equal(beer - 2 * cost, GameManager.GetPlayerData().GetBeer());
 			}
@@ -67,7 +68,7 @@ namespace Game.Tests
 		[Fact]
 		public void QueueTrainedAtOnceForGems()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player player = EnterVillage(server);
 				int gems = player.GetHardCurrency(), stored = player.GetTotalStoredTroopsSpaceUsage();
@@ -90,7 +91,7 @@ namespace Game.Tests
 		[Fact]
 		public void FullQueueRefusesATroopMore()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				Building camp = ShowTraining();
@@ -114,7 +115,7 @@ namespace Game.Tests
 		[Fact]
 		public void ArmyTemplateBoughtFilledAndAppliedComesBackAtTheNextLogin()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player stored = Player.FromStringV01(server.Village(EnterVillage(server).id), false);
 				stored.GetTavern(0).level = new SOLNOZO.Helpers.IntProtected(6);
@@ -160,7 +161,8 @@ namespace Game.Tests
 
 				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).ArmyTemplates[camp.ID].Count == 1, 60), "the template was not saved on the server");
 				Assert.Equal(gems - price, Player.FromStringV01(server.Village(player.id), false).GetHardCurrency());
-				LogInAgain();
+				GameManager.RestartGame();
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
 				Assert.Equal(2, GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].GetSize());
 				Assert.Equal("Raiders", GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].Name);
 			}

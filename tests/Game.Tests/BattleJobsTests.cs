@@ -34,7 +34,9 @@ namespace Game.Tests
 				me.AddCrowns(100);
 				server.Store.WriteText("players", opponentId, me.SerializeToStringV01());
 			}
-			LogInAgain();
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
 			return opponentId;
 		}
 
@@ -80,7 +82,7 @@ namespace Game.Tests
 		[Fact]
 		public void AttackButtonOpensTheCampaignWithTheFirstLevelOpen()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				AttackPanelPopupBehaviour panel = OpenAttackPanel();
@@ -104,7 +106,7 @@ namespace Game.Tests
 		[Fact]
 		public void CampaignMissionWonIsStoredWithItsStars()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player player = EnterVillage(server);
 				OpenAttackPanel();
@@ -135,7 +137,7 @@ namespace Game.Tests
 		[Fact]
 		public void RandomOpponentAttackedGivesCrownsAndTheDefenderItsReplay()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				int opponent = EnterVillageAfterMissions(server, 2, true);
 				OpenAttackPanel();
@@ -163,7 +165,7 @@ namespace Game.Tests
 		[Fact]
 		public void NextOpponentCostsGoldAndLoadsAnotherBattle()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillageAfterMissions(server, 2, true);
 				OpenAttackPanel();
@@ -190,7 +192,7 @@ namespace Game.Tests
 		[Fact]
 		public void SelfAttackFromTheConsoleFightsACopyOfTheOwnVillage()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player player = EnterVillage(server);
 				SelfAttackFromTheConsole();
@@ -207,7 +209,7 @@ namespace Game.Tests
 		[Fact]
 		public void TapOnTheVillageShowsTheForbiddenZoneAndReleasesNothing()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				OpenAttackPanel();
@@ -233,7 +235,7 @@ namespace Game.Tests
 		[Fact]
 		public void BattleReportTypedInTheBattleIsKept()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				Player player = EnterVillage(server);
 				SelfAttackFromTheConsole();

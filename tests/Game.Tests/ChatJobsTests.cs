@@ -32,7 +32,8 @@ namespace Game.Tests
 			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false);
 			stored.pseudo = pseudo;
 			server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
-			return LogInAgain();
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
 		}
 
 		/// <summary>
@@ -43,7 +44,7 @@ namespace Game.Tests
 		[Fact]
 		public void WorldChatLineComesBackFromTheRoomIntoTheOutput()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillageWithNickname(server, "Olafson", 11);
 				// the chat joins its rooms in the background; a line sent before that is lost, as on a phone
@@ -64,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void GuildChatLineComesBackFromTheGuildRoom()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillageWithNickname(server, "Olafson", 11, true);
 				Run(() => false, 3);
@@ -81,7 +82,7 @@ namespace Game.Tests
 		[Fact]
 		public void NewAccountsChatShowsTheWriteLockCountdown()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillageWithNickname(server, "Olafson", 2);
 				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");

@@ -20,6 +20,11 @@ namespace Game.Tests
 			Dispose();
 		}
 
+		GameServer.Server NewServer()
+		{
+			return new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root);
+		}
+
 		/// <summary>Enters the village and opens the console (Escape first closes one left open).</summary>
 		SOLNOZO.Model.Player ConsoleInVillage(GameServer.Server server)
 		{

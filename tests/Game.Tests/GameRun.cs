@@ -66,12 +66,6 @@ namespace Game.Tests
 			return port;
 		}
 
-		/// <summary>A game-server stand-in on a free port, its data under this test's folder, its resources the repo's.</summary>
-		protected GameServer.Server NewServer()
-		{
-			return new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root);
-		}
-
 		protected static bool Run(Func<bool> until, double seconds)
 		{
 			return EngineLoop.Run(until, seconds, false);
@@ -104,12 +98,6 @@ namespace Game.Tests
 			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
 			stored.tutorialStep = -1;
 			server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
-			return LogInAgain();
-		}
-
-		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
-		protected static SOLNOZO.Model.Player LogInAgain()
-		{
 			GameManager.RestartGame();
 			return WaitForRestartIntoVillage();
 		}

@@ -13,9 +13,9 @@ namespace Game.Tests
 	{
 		GameServer.Server m_server;
 
-		new GameServer.Server NewServer()
+		GameServer.Server NewServer()
 		{
-			return m_server = base.NewServer();
+			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
 		}
 
 		/// <summary>
@@ -38,7 +38,8 @@ namespace Game.Tests
 			for (int i = 0; i < goldContainers; i++)
 				stored.InsertBuilding(new Building(4, 3, 3000, 30 + 3 * (i % 3), 30 + 3 * (i / 3), 0, 0, 0, false));
 			m_server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
-			return LogInAgain();
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
 		}
 
 		static T Popup<T>() where T : GenericPopupBehaviour

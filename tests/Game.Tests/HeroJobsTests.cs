@@ -19,7 +19,7 @@ namespace Game.Tests
 		/// </summary>
 		Player EnterWith(int gems, string artifact, params (int type, int level, int quantity, int x, int y)[] buildings)
 		{
-			m_server = NewServer();
+			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
 			int id = EnterVillage(m_server).id;
 			Player stored = Player.FromStringV01(m_server.Village(id), false);
 			foreach (var b in buildings)
@@ -34,7 +34,8 @@ namespace Game.Tests
 			GameServer.Record account = m_server.Store.Get("accounts", id);
 			account.Set("gems", gems);
 			m_server.Store.Save("accounts", account);
-			return LogInAgain();
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
 		}
 
 		/// <summary>The village the server stand-in holds for the player.</summary>

@@ -13,7 +13,7 @@ namespace Game.Tests
 		[Fact]
 		public void ErrorLoggedInTheGameIsReportedToTheServer()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				UnityEngine.Debug.LogError("the longship sank");
@@ -30,7 +30,7 @@ namespace Game.Tests
 		[Fact]
 		public void LoginIsTrackedToTheAnalyticsAddress()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				string posts = Path.Combine(server.Store.Root, "analytics");
@@ -51,7 +51,7 @@ namespace Game.Tests
 		[Fact]
 		public void VillageMusicPlaysUntilTheMusicSettingTurnsItOff()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				Assert.True(Run(() => Playing("music_edit_mode"), 10), "no village music");
@@ -59,7 +59,8 @@ namespace Game.Tests
 				GameStart.Perform("tap MusicButton");
 				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
 				// K11: the setting is kept; the next start plays no music
-				LogInAgain();
+				GameManager.RestartGame();
+				WaitForRestartIntoVillage();
 				Assert.False(Run(() => Playing("music_edit_mode"), 3), "the music played again");
 			}
 		}

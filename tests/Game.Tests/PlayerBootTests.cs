@@ -31,7 +31,7 @@ namespace Game.Tests
 		[Fact]
 		public void BootEntersTheVillageOfTheStoredPlayerAndTheConsoleAnswers()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = SignInAsGuest(server);
 				if (player.IsInTutorial())
@@ -81,7 +81,7 @@ namespace Game.Tests
 		[Fact]
 		public void NicknameTypedInTheVillageIsStored()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				GameStart.Perform("tap ArrowButton");
@@ -99,7 +99,7 @@ namespace Game.Tests
 		[Fact]
 		public void MaintenanceStopsTheGameWithItsEndUntilReconnect()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				string maintenance = Path.Combine(server.Store.Root, "maintenance.txt");
@@ -117,7 +117,7 @@ namespace Game.Tests
 		[Fact]
 		public void FacebookNotConnectedRegistersADeviceAccount()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				BootToSignInChoice(server);
 				GameStart.Perform("tap FacebookButton");
@@ -132,7 +132,7 @@ namespace Game.Tests
 		[Fact]
 		public void LogoutConfirmedQuitsAndEndsTheSession()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				GameStart.Perform("tap LogoutButton");
@@ -150,7 +150,7 @@ namespace Game.Tests
 		[Fact]
 		public void ExpiredSessionRestartsAndReconnectLogsInAgain()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				GameServer.Record account = server.Store.Get("accounts", player.id);
@@ -171,7 +171,7 @@ namespace Game.Tests
 		[Fact]
 		public void ResumeInTheVillageRestartsAndLogsInAgain()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				GameServer.Record account = server.Store.Get("accounts", player.id);
@@ -190,7 +190,7 @@ namespace Game.Tests
 		[Fact]
 		public void FacebookLinkInTheSettingsEndsNotConnected()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				GameStart.Perform("tap SettingsButton");
@@ -208,7 +208,7 @@ namespace Game.Tests
 		[Fact]
 		public void PushRegistrationIsStoredAsTheAccountsDeviceToken()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("deviceToken").StartsWith("AND@"), 10), "no device token stored");
@@ -223,7 +223,7 @@ namespace Game.Tests
 		[Fact]
 		public void AccountLockedByAnAttackWaitsForItsEndThenEntersTheVillage()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				File.AppendAllText(Path.Combine(server.Store.Root, "settings.txt"), "attackLockSeconds=5\n");
@@ -252,7 +252,7 @@ namespace Game.Tests
 		[Fact]
 		public void WrongGameVersionShowsTheUpdatePopup()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				File.WriteAllText(Path.Combine(server.Store.Root, "settings.txt"), "requiredClientVersion=99\n");
 				BootToSignInChoice(server);

@@ -15,7 +15,14 @@ namespace Game.Tests
 
 		public ShopJobsTests()
 		{
-			m_server = NewServer();
+			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
+		static Player LogInAgain()
+		{
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
 		}
 
 		static T Shown<T>() where T : UnityEngine.Object

@@ -17,7 +17,7 @@ namespace Game.Tests
 		[Fact]
 		public void LeaguePanelListsTheLeaguesPlayers()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				var other = new GameObject("Other player").AddComponent<TD.Session.NetworkManager>();

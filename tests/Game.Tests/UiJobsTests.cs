@@ -13,7 +13,7 @@ namespace Game.Tests
 		[Fact]
 		public void HelpOpensOnTheBasicsPageWithEveryPageListed()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				EnterVillage(server);
 				GameStart.Perform("tap SettingsButton");
@@ -34,7 +34,7 @@ namespace Game.Tests
 		[Fact]
 		public void AchievementCollectedGivesItsGemsOnTheServer()
 		{
-			using (var server = NewServer())
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");

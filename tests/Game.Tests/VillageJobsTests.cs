@@ -16,7 +16,7 @@ namespace Game.Tests
 
 		GameServer.Server NewServer()
 		{
-			return m_server = NewServer();
+			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
 		}
 
 		/// <summary>The village the server stand-in holds for the player.</summary>
@@ -32,6 +32,16 @@ namespace Game.Tests
 			change(stored);
 			m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
 			return LogInAgain();
+		}
+
+		/// <summary>A later login: the game restarts and enters the village the server gives back.</summary>
+		static Player LogInAgain()
+		{
+			GameManager.RestartGame();
+			Assert.True(Run(() => Application.loadedLevel == GameManager.LOADING_SCENE, 10), "no restart");
+			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
+				&& UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+			return GameManager.GetPlayerData();
 		}
 
 		static Building First(Player player, Building.BUILDING_TYPE type)
