@@ -159,10 +159,10 @@ namespace Game.Tests
 				Assert.True(Run(() => camp.GetTrainingQueueSpaceUsage() == 2, 5), "the template was not applied");
 				Assert.Equal(beer - 2 * player.GetTroopUpgrade(1).GetTrainingCost(), player.GetBeer());
 
-				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).ArmyTemplates[camp.ID].Count == 1, 60), "the template was not saved on the server");
+				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).ArmyTemplates[camp.ID][0].GetSize() == 2, 60), "the template was not saved on the server");
 				Assert.Equal(gems - price, Player.FromStringV01(server.Village(player.id), false).GetHardCurrency());
 				GameManager.RestartGame();
-				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built again");
+				WaitForRestartIntoVillage();
 				Assert.Equal(2, GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].GetSize());
 				Assert.Equal("Raiders", GameManager.GetPlayerData().ArmyTemplates[camp.ID][0].Name);
 			}
