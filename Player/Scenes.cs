@@ -265,9 +265,38 @@ namespace GamePlayer
 				foreach (string name in new[] { "WorldOutput", "GuildOutput", "RecruitOutput" })
 					Child(chat.OutputPrefab, name, typeof(SpriteText));
 			}
+			QuestIntroPopupBehaviour questIntro = go.GetComponent<QuestIntroPopupBehaviour>();
+			if (questIntro != null)
+			{
+				Serialized(questIntro, "m_questRewardPrefab", QuestReward());
+				Child(Serialized<PackedSprite>(questIntro, "m_titleBanner").gameObject, "Title", typeof(SpriteText));
+			}
+			TabbedPopupBehaviour activities = go.GetComponent<TabbedPopupBehaviour>();
+			if (activities != null)
+			{
+				// the pages and their tabs, prefabs the popup copies on its first display
+				GameObject holder = new GameObject("Prefabs");
+				holder.SetActive(false);
+				activities.PagePrefabs = new[]
+				{
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Quest, Page = Child(holder, "QuestPage", typeof(QuestPage)), Tab = Child(holder, "QuestTab", typeof(UIButton)) },
+				};
+				// the quest page: where its panels stand in each of its three variants (intro, details, finished), and its rewards
+				QuestPage quest = activities.PagePrefabs[0].Page.GetComponent<QuestPage>();
+				foreach (string positions in new[] { "m_objectivePanelPositions", "m_timeLeftPositions", "m_questTitlePositions" })
+					Serialized(quest, positions, new Vector3[3]);
+				Serialized(quest, "m_questRewardPrefab", QuestReward());
+				Child(Serialized<GameObject>(quest, "m_currentRewardHolder"), "", typeof(UIPanel));
+				QuestProgressBarBehaviour bar = Child(quest.gameObject, "QuestProgressBar", typeof(UIProgressBar), typeof(QuestProgressBarBehaviour)).GetComponent<QuestProgressBarBehaviour>();
+				Serialized(quest, "m_questProgressBar", bar);
+				// a chapter's totem on the bar, a button
+				Serialized(bar, "m_chapterTotemPrefab", Child(holder, "ChapterTotem", typeof(UIButton), typeof(WarTotemBehaviour)).GetComponent<WarTotemBehaviour>());
+			}
 			EditUIManager ui = go.GetComponent<EditUIManager>();
 			if (ui != null)
 			{
+				ui.ActivitiesPanel = GameObject.Find("ActivitiesPanel").GetComponent<TabbedPopupBehaviour>();
+				Serialized<UIButton>(ui.ActivitiesPanel.PagePrefabs[0].Page.GetComponent<QuestPage>(), "m_buttonCollect").AddValueChangedDelegate(ui.CollectChapterReward);
 				Child(ui.AchievementButton.gameObject, "AchievementStamp/AchievementStampLabel", typeof(SpriteText));
 				// the right-hand HUD buttons are found by Start in the bottom bar; no placeholder of the same name stands beside them
 				foreach (UIButton placeholder in new[] { ui.GuildButton, ui.LeaguesButton, ui.AttackButton, ui.CrossPromoButton, ui.RedeemCodeButton })
@@ -674,8 +703,14 @@ namespace GamePlayer
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
 			foreach (string name in new[] { "SpecialOfferButton", "SpecialOfferButtonSale", "SpecialOfferButtonLoki", "BeerOfferButtonSale", "GoldOfferButtonSale", "NectarOfferButtonSale", "MasterCraftingOfferButtonSale", "MasterArtifactCraftingOfferButtonSale" })
 				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController));
-			foreach (string name in new[] { "SpecialEventButtonDiscount", "QuestButton", "BattleEventButton", "ActivitiesButton" })
-				Child(top, "BackgroundPersonal/ActivitiesButtons/" + name, typeof(UIButton), typeof(SideButtonController));
+			// the activity side buttons, each with the popup it opens: hidden until the rotation of activities shows one
+			foreach (var side in new[] { ("SpecialEventButtonDiscount", typeof(EventDiscoutButtonController), "DisplayCurrentDiscount"), ("QuestButton", typeof(QuestSideButtonController), "DisplayQuestPopup"),
+				("BattleEventButton", typeof(SideButtonController), "DisplaySpecialEventPopup"), ("ActivitiesButton", typeof(SideButtonController), "DisplayActivitiesPopup") })
+			{
+				GameObject button = Child(top, "BackgroundPersonal/ActivitiesButtons/" + side.Item1, typeof(UIButton), typeof(UIPanel), side.Item2);
+				button.GetComponent<UIButton>().methodToInvoke = side.Item3;
+				button.SetActive(false);
+			}
 			foreach (string name in new[] { "OrganizeButton", "BuildButton", "EventsButton", "BonusButton" })
 				Child(bottom, "ButtonsLeftPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Bar/time_text", typeof(SpriteText));
@@ -711,6 +746,26 @@ namespace GamePlayer
 				Serialized(icon.AddComponent<ArtifactIconBehaviour>(), "m_nonSpecial", groups);
 			}
 			return go;
+		}
+
+		/// <summary>
+		/// A quest's reward (a prefab, parked): its shine, and the icons of its kinds of reward: hero,
+		/// troop (the troop's thumb), currency or token (a sprite), artifact and the artifact's frame.
+		/// </summary>
+		static GameObject QuestReward()
+		{
+			GameObject holder = new GameObject("Prefabs");
+			holder.SetActive(false);
+			GameObject reward = Child(holder, "QuestReward", typeof(QuestRewardBehaviour));
+			Child(reward, "Glow/Shine", typeof(PackedSprite));
+			Child(reward, "Glow", typeof(PackedSprite));
+			QuestRewardBehaviour behaviour = reward.GetComponent<QuestRewardBehaviour>();
+			Serialized(behaviour, "m_heroIconPrefab", Child(holder, "HeroIcon", typeof(UIButton), typeof(HeroIconBehaviour)));
+			Serialized(behaviour, "m_troopIconPrefab", Child(holder, "TroopIcon/SmallThumbTroop", typeof(PackedSprite)).transform.parent.gameObject);
+			Serialized(behaviour, "m_currencyIconPrefab", Child(holder, "CurrencyIcon", typeof(PackedSprite)));
+			Serialized(behaviour, "m_artifactIconPrefab", ArtifactIcon(Child(holder, "ArtifactIcon")));
+			Serialized(behaviour, "m_artifactFramePrefab", Child(holder, "ArtifactFrame", typeof(UIButton), typeof(ItemFrameBehaviour)));
+			return reward;
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
@@ -872,6 +927,9 @@ namespace GamePlayer
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
+			Make("Quest Introduction Panel", typeof(QuestIntroPopupBehaviour));
+			Make("QuestInfoCloud", typeof(UIPanel), typeof(QuestInfoCloudBehaviour));
+			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

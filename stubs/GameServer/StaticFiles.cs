@@ -3,7 +3,7 @@
 // version and the two bundles the loader reads (a zip of the text tables in Resources/Stats and one
 // of the maps in Resources/Maps, an entry per file named by the file name without extension), the
 // art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
-// holds no art, each asset loads as its blank prefab), and empty-but-valid small texts (changelog,
+// holds no art, each asset loads as its blank prefab, and an empty .png per solo quest image), and empty-but-valid small texts (changelog,
 // cross-promotion, shop extra, promo code) unless the folder already holds them. It also answers the
 // game's checks of its built-in tables (isr, hlt) from the same Resources/Stats tables.
 using System;
@@ -136,8 +136,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Writes versions/&lt;version&gt;/&lt;name&gt;.zip with an entry per item (named by the item
-		/// without folder and extension, content from the function) and adds its line
+		/// Writes versions/&lt;version&gt;/&lt;name&gt;.zip with an entry per item (named by the item's
+		/// file name, content from the function) and adds its line
 		/// "name,url,version" to the list; the version is taken from the content, so a changed
 		/// bundle is downloaded again.
 		/// </summary>
@@ -148,7 +148,7 @@ namespace GameServer
 			{
 				foreach (string item in items)
 				{
-					ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileNameWithoutExtension(item));
+					ZipArchiveEntry entry = zip.CreateEntry(Path.GetFileName(item));
 					entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
 					using (Stream s = entry.Open())
 					{
@@ -172,15 +172,31 @@ namespace GameServer
 
 		/// <summary>
 		/// Adds the art bundles: those the asset table names and those the tutorial preloads, each a
-		/// zip with an empty entry per asset of the table in it.
+		/// zip with an empty entry per asset of the table in it, and per solo quest its intro, main
+		/// and icon images (Quest.FromString's fields) as empty .png entries of the quest's bundle.
 		/// </summary>
 		private void AddArtBundles(StringBuilder list, string version)
 		{
 			string table = ResourceFile(Path.Combine("Stats", "AssetBundlesStats.txt"));
 			AssetBundlesStats stats = AssetBundlesStats.Load(table == null ? string.Empty : File.ReadAllText(table));
+			Dictionary<int, List<string>> images = new Dictionary<int, List<string>>();
+			foreach (int quest in DefinitionIds("Quests"))
+			{
+				string[] fields = Definition("Quests", quest).Split('|');
+				int bundle = int.Parse(fields[2]);
+				if (!images.ContainsKey(bundle))
+				{
+					images[bundle] = new List<string>();
+				}
+				images[bundle].AddRange(new[] { fields[3] + ".png", fields[4] + ".png", fields[5] + ".png" });
+			}
 			for (int id = 0; id <= AssetBundlesStats.MAX_ID; id++)
 			{
 				List<string> assets = stats.GetAssetsForBundleId(id);
+				if (images.ContainsKey(id))
+				{
+					assets.AddRange(images[id]);
+				}
 				if (assets.Count == 0 && Array.IndexOf(TutorialBundles, id) < 0)
 				{
 					continue;

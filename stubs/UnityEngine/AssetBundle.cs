@@ -10,12 +10,14 @@ using System.Text;
 namespace UnityEngine
 {
 	/// <summary>
-	/// A bundle file is a zip archive; each entry is a text asset named like the entry's file name
-	/// without its folder and extension (names compare case-insensitively).
+	/// A bundle file is a zip archive; each entry is a text asset, or an image where its file is a
+	/// .png, named like the entry's file name without its folder and extension (names compare
+	/// case-insensitively).
 	/// </summary>
 	public sealed class AssetBundle : Object
 	{
 		readonly Dictionary<string, byte[]> m_entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+		readonly HashSet<string> m_images = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		readonly List<Object> m_loaded = new List<Object>();
 
 		AssetBundle() { }
@@ -37,6 +39,8 @@ namespace UnityEngine
 						{
 							s.CopyTo(data);
 							bundle.m_entries[Path.GetFileNameWithoutExtension(entry.Name)] = data.ToArray();
+							if (Path.GetExtension(entry.Name).Equals(".png", StringComparison.OrdinalIgnoreCase))
+								bundle.m_images.Add(Path.GetFileNameWithoutExtension(entry.Name));
 						}
 					}
 				}
@@ -51,18 +55,20 @@ namespace UnityEngine
 
 		public bool Contains(string name) { return this && name != null && m_entries.ContainsKey(name); }
 
-		/// <summary>The named asset as a TextAsset, or null if the bundle does not hold it.</summary>
-		public Object Load(string name) { return Load(name, typeof(TextAsset)); }
+		/// <summary>The named asset as a TextAsset or, for an image, a Texture2D; null if the bundle does not hold it.</summary>
+		public Object Load(string name) { return Load(name, m_images.Contains(name ?? string.Empty) ? typeof(Texture2D) : typeof(TextAsset)); }
 
 		/// <summary>
 		/// The named asset: asked as a GameObject, the prefab the player holds under Prefab/name (a
-		/// blank one, as the player holds no art); else as a TextAsset when that is of the type
-		/// asked for; null otherwise.
+		/// blank one, as the player holds no art); an image as a blank 8 by 8 texture; else as a
+		/// TextAsset when that is of the type asked for; null otherwise.
 		/// </summary>
 		public Object Load(string name, Type type)
 		{
 			if (Contains(name) && type == typeof(GameObject))
 				return Resources.Load("Prefab/" + name);
+			if (Contains(name) && m_images.Contains(name) && (type == null || type.IsAssignableFrom(typeof(Texture2D))))
+				return new Texture2D(8, 8);
 			if (!Contains(name) || (type != null && !type.IsAssignableFrom(typeof(TextAsset))))
 				return null;
 			var asset = new TextAsset(name, m_entries[name]);

@@ -48,5 +48,67 @@ namespace Game.Tests
 				Assert.True(Run(() => server.Store.Get("accounts", player.id).GetInt("gems") == player.GetHardCurrency(), 10), "the server does not have the gems");
 			}
 		}
+	
+		/// <summary>
+		/// Enters the village of a level-5 player (the level at which the game asks for the solo
+		/// quest), with the diary given (null: the stored one).
+		/// </summary>
+		SOLNOZO.Model.Player EnterAtQuestLevel(GameServer.Server server, SOLNOZO.Model.QuestDiary diary)
+		{
+			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(EnterVillage(server).id), false);
+			stored.level = new SOLNOZO.Helpers.IntProtected(5);
+			if (diary != null)
+				typeof(SOLNOZO.Model.Player).GetProperty("Diary").SetValue(stored, diary);
+			server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
+			GameManager.RestartGame();
+			return WaitForRestartIntoVillage();
+		}
+
+		/// <summary>
+		/// K1: at level 5 the game asks the server for its solo quest (gqm); the diary begins the
+		/// quest, its introduction shows, and the activities popup opens on the quest page with the
+		/// first chapter, its story and the shortcut to its goal (training).
+		/// </summary>
+		[Fact]
+		public void SoloQuestBeginsAndShowsItsFirstChapter()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterAtQuestLevel(server, null);
+				Assert.True(Run(() => Object.FindObjectOfType<QuestIntroPopupBehaviour>().isVisible, 20), "no quest introduction");
+				Assert.Contains(Object.FindObjectsOfType<SpriteText>(), t => t.name == "Title" && t.Text == "The Frozen Fjord");
+				GameStart.Perform("tap Quest Introduction Panel/m_buttonOk");
+				Assert.True(Run(() => Object.FindObjectsOfType<QuestPage>().Any(page => page.gameObject.activeInHierarchy), 20), "no quest page");
+				Assert.Equal(1, player.Diary.QuestId);
+				Assert.Equal(0, player.Diary.ChapterId);
+				SpriteText[] texts = Object.FindObjectsOfType<SpriteText>();
+				Assert.Contains(texts, t => t.name == "m_titleMain" && t.Text == "The Frozen Fjord");
+				Assert.Contains(texts, t => t.name == "m_chapterDescriptionMain" && t.Text == "Train your warriors for the journey north.");
+				Assert.True(GameObject.Find("m_buttonTrain")?.activeInHierarchy == true, "no training shortcut");
+				Assert.Null(GameObject.Find("m_buttonCollect"));
+				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).Diary.QuestId == 1, 60), "the diary was not saved");
+			}
+		}
+
+		/// <summary>
+		/// K2: a chapter whose goal is reached shows its collect button on the quest page; collecting
+		/// gives its reward (500 gold) and the server (pqm) keeps the village with the gold and the
+		/// diary with the reward taken.
+		/// </summary>
+		[Fact]
+		public void FinishedChapterRewardIsCollectedAndKept()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 2, 0, false));
+				Assert.True(Run(() => GameObject.Find("m_buttonCollect")?.activeInHierarchy == true, 20), "no collect button");
+				int gold = player.GetGold();
+				GameStart.Perform("tap m_buttonCollect");
+				Assert.True(Run(() => player.Diary.IsChapterRewardTaken(), 5), "the reward was not taken");
+				Assert.Equal(gold + 500, player.GetGold());
+				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false) is var stored
+					&& stored.Diary.ChapterRewardRedeemed && stored.GetGold() == gold + 500, 60), "the server does not keep the reward");
+			}
+		}
 	}
 }
