@@ -303,6 +303,9 @@ namespace UnityEngine
 					co.Stop();
 					break;
 				}
+				// a coroutine may have been stopped by its own step (StopAllCoroutines, StopCoroutine)
+				if (co.done)
+					break;
 				if (!more)
 				{
 					co.stack.Pop();

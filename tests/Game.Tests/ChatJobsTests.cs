@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Linq;
 using GamePlayer;
 using UnityEngine;
@@ -90,6 +92,51 @@ namespace Game.Tests
 				ChatLockBehaviour chatLock = null;
 				Assert.True(Run(() => (chatLock = UnityEngine.Object.FindObjectOfType<ChatLockBehaviour>())?.isVisible == true, 10), "no chat lock");
 				Assert.True(Run(() => chatLock.bodyText.Text.StartsWith("You need to wait\n7"), 5), chatLock.bodyText.Text);
+			}
+		}
+	
+		/// <summary>
+		/// J4: a line of another player in the world room, tapped in the open chat, opens the context
+		/// menu on its sender; muting them (confirmed) puts them in the player's muted list.
+		/// </summary>
+		[Fact]
+		public void TappedLinesSenderIsMuted()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillageWithNickname(server, "Olafson", 11);
+				Run(() => false, 3);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				// another player enters the game's world room (as the game's chat client names it) and writes in it
+				object chatClient = typeof(ChatPanel).GetField("CC", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ChatPanel.FindChatPanel());
+				var room = (ZenbeRio.JId)typeof(ChatClient).GetField("globalJid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chatClient);
+				var joined = new ManualResetEventSlim();
+				var configuration = new ZenbeRio.XMPPClientConfiguration { Host = "127.0.0.1", VirtualHost = "chat.example", MucVirtualHost = room.Domain, UseAnonymousAuthorization = true };
+				configuration.Connected += (c, jid) => c.EnterRoom(room.Node, "ROOM_PASSWORD", "Sigrid");
+				configuration.PresenceReceived += (c, from, to, type) => { if (from.ToString().EndsWith("/Sigrid")) joined.Set(); };
+				var other = new ZenbeRio.XMPPClient(configuration);
+				try
+				{
+					Assert.True(joined.Wait(10000), "the other player did not enter the room");
+					// the game's XMPP client may keep the last stanza it got until more data comes: the line is written again until it shows
+					bool shown = false;
+					for (int i = 0; i < 4 && !shown; i++)
+					{
+						other.SendRoomChatMessage(room.Node, "skål");
+						shown = Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "WorldOutput" && t.Text.Contains("skål")), 5);
+					}
+					Assert.True(shown, "the line did not come");
+				}
+				finally
+				{
+					other.Close();
+				}
+				GameStart.Perform("tap ChatPanel Container/ChatPanel/ScrollList");
+				Assert.Equal("Sigrid", ChatPanel.FindChatPanel().contextMenuName.Text);
+				GameStart.Perform("tap contextMenuMuteButton");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.Contains("Sigrid", player.ignoredOnChat);
 			}
 		}
 	}

@@ -12,12 +12,17 @@ internal interface ITappable
 /// <summary>What the controls share: data, enabled state, input and value-changed delegates.</summary>
 internal static class EZControl
 {
-	/// <summary>Sends a press and a tap to the input delegates, as a finger put down and lifted on the control.</summary>
+	/// <summary>
+	/// Sends a press and a tap to the input delegates, as a finger put down and lifted on the control:
+	/// the pointer's screen point is the control's position as the main camera shows it.
+	/// </summary>
 	internal static void SendTap(IUIObject control, EZInputDelegate input)
 	{
 		if (input == null)
 			return;
-		var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, targetObj = control, active = true, devicePos = control.transform.position };
+		Camera camera = Camera.main;
+		Vector3 screen = camera != null ? camera.WorldToScreenPoint(control.transform.position) : control.transform.position;
+		var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, targetObj = control, active = true, devicePos = screen };
 		input(ref ptr);
 		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
 		ptr.isTap = true;

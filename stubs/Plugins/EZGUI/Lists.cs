@@ -53,7 +53,7 @@ public class UIListItemFixedContainer : UIListItemContainer
 /// A scrolling list: keeps its items in order (each made a child of the list and numbered by Index),
 /// its scroll position and its delegates. Nothing scrolls on screen.
 /// </summary>
-public class UIScrollList : MonoBehaviour, IUIObject
+public class UIScrollList : MonoBehaviour, IUIObject, ITappable
 {
 	public bool touchScroll = true;
 	public bool repositionOnEnable = true;
@@ -205,6 +205,15 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	public void AddValueChangedDelegate(EZValueChangedDelegate del) { m_changed += del; }
 
 	public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { m_changed -= del; }
+
+	/// <summary>A tap on the list itself, at its position: its input delegates get it.</summary>
+	bool ITappable.TakeTap()
+	{
+		if (!m_controlIsEnabled)
+			return false;
+		EZControl.SendTap(this, m_input);
+		return true;
+	}
 
 	internal void ItemTapped(IUIObject item)
 	{

@@ -101,7 +101,17 @@ public class SpriteText : MonoBehaviour
 	/// <summary>Index in PlainText of a position in the text as shown (which is PlainText itself).</summary>
 	public int DisplayIndexToPlainIndex(int index) { return Mathf.Clamp(index, 0, PlainText.Length); }
 
-	public int GetNearestInsertionPoint(Vector3 point) { return PlainText.Length; }
+	/// <summary>The index in the text shown nearest to a world point: the line under it, then the column across it.</summary>
+	public int GetNearestInsertionPoint(Vector3 point)
+	{
+		Vector3 local = point - (transform.position + offset);
+		string[] lines = PlainText.Split('\n');
+		int line = Mathf.Clamp(Mathf.RoundToInt(-local.y / (characterSize * lineSpacing)), 0, lines.Length - 1);
+		int index = 0;
+		for (int i = 0; i < line; i++)
+			index += lines[i].Length + 1;
+		return index + Mathf.Clamp(Mathf.RoundToInt(local.x / (characterSize * characterSpacing)), 0, lines[line].Length);
+	}
 
 	public Vector3 GetInsertionPointPos(int index)
 	{
