@@ -265,6 +265,49 @@ namespace GamePlayer
 				foreach (string name in new[] { "WorldOutput", "GuildOutput", "RecruitOutput" })
 					Child(chat.OutputPrefab, name, typeof(SpriteText));
 			}
+			UberInfoPopupBehaviour uberInfo = go.GetComponent<UberInfoPopupBehaviour>();
+			if (uberInfo != null)
+			{
+				// its pages (each a private serialized field, with the popup as its parent) and the left menu's stamps
+				var pages = new (string field, Type type)[]
+				{
+					("m_messagePopup", typeof(MessagesPopup)), ("m_promoCodePopup", typeof(PromoCodePopupBehaviour)), ("m_whatsNewPopup", typeof(ChangelogPopupBehaviour)),
+					("m_battlePopup", typeof(ReplayPopupBehaviour)), ("m_warLogPopup", typeof(WarLogPopupBehaviour)), ("m_guildBonusPopup", typeof(GuildBonusPopupBehaviour)),
+				};
+				foreach (var (field, type) in pages)
+				{
+					GameObject page = new GameObject(type.Name);
+					page.transform.parent = go.transform;
+					page.SetActive(false);
+					Serialized(page.AddComponent(type), "m_parentPanel", uberInfo);
+					Complete(page);
+					page.SetActive(true);
+					Serialized(uberInfo, field, page.GetComponent(type));
+				}
+				PopupLeftMenuBehaviour menu = Child(go, "PopupLeftMenuPrefab", typeof(PopupLeftMenuBehaviour)).GetComponent<PopupLeftMenuBehaviour>();
+				foreach (string stamp in new[] { "m_changelogStamp", "m_replaysStamp", "m_warLogStamp", "m_guildBonusStamp" })
+					Child(Serialized<GameObject>(menu, stamp), "Label", typeof(SpriteText));
+				// a button per page
+				foreach (string page in new[] { "Gifts", "News", "Replays", "WarLog", "GuildBonus" })
+					Button(menu.gameObject, page + "Button", menu, "On" + page + "Button");
+				Serialized<UIButton>(menu, "m_promoCodeButton").methodToInvoke = "OnPromoCodeButton";
+				Serialized<UIButton>(menu, "m_promoCodeButton").scriptWithMethodToInvoke = menu;
+				uberInfo.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
+			}
+			ReplayPopupBehaviour replays = go.GetComponent<ReplayPopupBehaviour>();
+			if (replays != null)
+			{
+				// a replay's row (PvP, with nectar, guild battle): its buttons, labels and three stars; the templates stay hidden
+				foreach (GameObject row in new[] { replays.replayTemplatePrefab, replays.nectarReplayTemplatePrefab, replays.guildReplayTemplatePrefab })
+				{
+					row.SetActive(false);
+					ReplayInfo line = Child(row, "", typeof(UIListItemContainer), typeof(ReplayInfo)).GetComponent<ReplayInfo>();
+					var stars = new GameObject[3];
+					for (int i = 0; i < stars.Length; i++)
+						stars[i] = Child(row, "Star" + i);
+					Serialized(line, "m_stars", stars);
+				}
+			}
 			EditUIManager ui = go.GetComponent<EditUIManager>();
 			if (ui != null)
 			{
@@ -281,6 +324,7 @@ namespace GamePlayer
 				foreach (GameObject panel in new[] { ui.TopUIPanel, ui.BottomUIPanel, ui.SettingsPanel, ui.BottomCenterUIPanel })
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
+				ui.NotificationStamp = ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/EventsButton/Stamp").gameObject;
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
 				BuildingButtons(ui);
 				// the bar of the buy mode: place the new building or give it up
@@ -681,10 +725,11 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Bar/time_text", typeof(SpriteText));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Icon", typeof(UIPanel));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/SkillShining", typeof(UIPanel));
-			Child(bottom, "ButtonsLeftPanel/EventsButton/Stamp");
+			Child(bottom, "ButtonsLeftPanel/EventsButton/Stamp/Label", typeof(SpriteText));
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
+			Child(bottom, "ButtonsRightPanel/RedeemCodeButton", typeof(UIPanel));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 			Child(bottom, "ButtonsRightPanel/AttackButton").GetComponent<UIButton>().methodToInvoke = "GoToAttackMode";
 			Child(bottom, "ButtonsRightPanel/GuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayGuildPopup";
@@ -872,6 +917,7 @@ namespace GamePlayer
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
+			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

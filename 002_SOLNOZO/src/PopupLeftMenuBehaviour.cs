@@ -2,7 +2,7 @@
  * The left menu of the info popups (news, replays, war log, guild bonus, promo code). ShowStamps puts
  * on each menu entry a stamp with the number of new things on that page (the same counts as the
  * village's notification stamp), hidden when there are none; UnlockPromoCode shows or hides the promo
- * code entry.
+ * code entry. Its buttons switch the open popup to their pages.
  */
 using System.Collections.Generic;
 using SOLNOZO.Model;
@@ -48,6 +48,42 @@ public class PopupLeftMenuBehaviour : MonoBehaviour
 	public void UnlockPromoCode(bool enable)
 	{
 		m_promoCodeButton.gameObject.SetActive(enable);
+	}
+
+	// the menu's buttons: each shows its page in the open popup
+	public void OnGiftsButton()
+	{
+		SwitchPage(UberInfoPopupBehaviour.Page.Gifts);
+	}
+
+	public void OnNewsButton()
+	{
+		SwitchPage(UberInfoPopupBehaviour.Page.Changelog);
+	}
+
+	public void OnReplaysButton()
+	{
+		SwitchPage(UberInfoPopupBehaviour.Page.Replays);
+	}
+
+	public void OnWarLogButton()
+	{
+		SwitchPage(UberInfoPopupBehaviour.Page.Wars);
+	}
+
+	public void OnGuildBonusButton()
+	{
+		SwitchPage(UberInfoPopupBehaviour.Page.GuildBonus);
+	}
+
+	public void OnPromoCodeButton()
+	{
+		SwitchPage(UberInfoPopupBehaviour.Page.PromoCode);
+	}
+
+	private void SwitchPage(UberInfoPopupBehaviour.Page page)
+	{
+		ImportantGameObjectHolder.editUIManager.uberInfoPopup.SwitchPage(page);
 	}
 
 	private void SetStamp(GameObject stamp, int number)

@@ -3,8 +3,10 @@
 // version and the two bundles the loader reads (a zip of the text tables in Resources/Stats and one
 // of the maps in Resources/Maps, an entry per file named by the file name without extension), the
 // art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
-// holds no art, each asset loads as its blank prefab), and empty-but-valid small texts (changelog,
-// cross-promotion, shop extra, promo code) unless the folder already holds them. It also answers the
+// holds no art, each asset loads as its blank prefab), the promo code's and the news' picture bundles
+// (the blank pictures of Resources/PromoCode and News), and the small texts unless the folder already
+// holds them: the news of Resources/Changelog.txt, empty-but-valid cross-promotion, shop extra and
+// promo code texts. It also answers the
 // game's checks of its built-in tables (isr, hlt) from the same Resources/Stats tables.
 using System;
 using System.Collections.Generic;
@@ -111,6 +113,8 @@ namespace GameServer
 			AddBundle(list, version, (int)BundleNames.DataBundle, "Stats");
 			AddBundle(list, version, (int)BundleNames.MapBundle, "Maps");
 			AddArtBundles(list, version);
+			AddBundle(list, version, BundlesWithoutPlatfoms.PROMO_CODE, "PromoCode", "*.png");
+			AddBundle(list, version, BundlesWithoutPlatfoms.NEWS_RESOURCE_BUNDLE, "News", "*.png");
 			WriteStatic("versions/" + version + "/BundlesInfo_Android_ATC.txt", Encoding.UTF8.GetBytes(list.ToString()));
 
 			foreach (string text in new string[] { "changelog/changelog_android.txt", "crosspromo/crosspromo_android.txt",
@@ -118,19 +122,21 @@ namespace GameServer
 			{
 				if (!File.Exists(Path.Combine(StaticDir, text)))
 				{
-					WriteStatic(text, new byte[0]);
+					string shipped = text.StartsWith("changelog/") ? ResourceFile("Changelog.txt") : null;
+					WriteStatic(text, shipped != null ? File.ReadAllBytes(shipped) : new byte[0]);
 				}
 			}
 		}
 
 		/// <summary>
-		/// Zips the .txt files of a Resources folder as a bundle and adds its line "name,url,version"
-		/// to the list; the version is taken from the content, so a changed table is downloaded again.
+		/// Zips the .txt files (or those of the pattern) of a Resources folder as a bundle and adds its
+		/// line "name,url,version" to the list; the version is taken from the content, so a changed
+		/// table is downloaded again.
 		/// </summary>
-		private void AddBundle(StringBuilder list, string version, int name, string folder)
+		private void AddBundle(StringBuilder list, string version, int name, string folder, string pattern = "*.txt")
 		{
 			string dir = ResourcesDir == null ? null : Path.Combine(ResourcesDir, folder);
-			List<string> files = dir != null && Directory.Exists(dir) ? new List<string>(Directory.GetFiles(dir, "*.txt")) : new List<string>();
+			List<string> files = dir != null && Directory.Exists(dir) ? new List<string>(Directory.GetFiles(dir, pattern)) : new List<string>();
 			files.Sort(StringComparer.Ordinal);
 			AddZip(list, version, name, files, File.ReadAllBytes);
 		}

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: asset bundles (a bundle is a zip whose entries load as text assets or
-// as the player's prefabs) and their cache.
+// Stand-in for the Unity engine: asset bundles (a bundle is a zip whose entries load as text assets,
+// pictures or the player's prefabs) and their cache.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,8 +51,39 @@ namespace UnityEngine
 
 		public bool Contains(string name) { return this && name != null && m_entries.ContainsKey(name); }
 
-		/// <summary>The named asset as a TextAsset, or null if the bundle does not hold it.</summary>
-		public Object Load(string name) { return Load(name, typeof(TextAsset)); }
+		/// <summary>
+		/// The named asset: a picture (a PNG) as a Texture2D of its size, else a TextAsset; null if the
+		/// bundle does not hold it.
+		/// </summary>
+		public Object Load(string name)
+		{
+			if (Contains(name) && IsPng(m_entries[name]))
+			{
+				byte[] png = m_entries[name];
+				var texture = new Texture2D(BigEndian(png, 16), BigEndian(png, 20)) { name = name };
+				m_loaded.Add(texture);
+				return texture;
+			}
+			return Load(name, typeof(TextAsset));
+		}
+
+		static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+
+		static bool IsPng(byte[] data)
+		{
+			if (data.Length < 24)
+				return false;
+			for (int i = 0; i < PngSignature.Length; i++)
+				if (data[i] != PngSignature[i])
+					return false;
+			return true;
+		}
+
+		/// <summary>The PNG header's width (at 16) or height (at 20).</summary>
+		static int BigEndian(byte[] data, int at)
+		{
+			return data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+		}
 
 		/// <summary>
 		/// The named asset: asked as a GameObject, the prefab the player holds under Prefab/name (a
