@@ -39,10 +39,11 @@ namespace GameServer
 			return "1?" + env + "#" + Url + "#" + (update ? 1 : 0) + "#127.0.0.1";
 		}
 
+		/// <summary>Compares versions such as "V1.2" or "1.2" by their numbers.</summary>
 		private static int CompareVersions(string a, string b)
 		{
-			string[] x = a.Split('.');
-			string[] y = b.Split('.');
+			string[] x = a.TrimStart('V').Split('.');
+			string[] y = b.TrimStart('V').Split('.');
 			for (int i = 0; i < Math.Max(x.Length, y.Length); i++)
 			{
 				int p = 0;
@@ -175,6 +176,8 @@ namespace GameServer
 			}
 			account.Set("session", Secret());
 			account.Set("lastLogin", DateTime.UtcNow.Ticks);
+			// the game's version, which the replays of the player's attacks carry
+			account.Set("version", call.Param("v") ?? string.Empty);
 			Store.Save("accounts", account);
 
 			int gifts = Store.ReadList("gifts", account.Id).Count;

@@ -156,7 +156,7 @@ namespace GameServer
 			if (defender != null)
 			{
 				Replay replay = new Replay(battleId, call.Account.Id, stars == 0, DateTime.UtcNow.Ticks / 10000, gold, beer, nectar, stars,
-					PlayerName(call.Account.Id), PlayerCrowns(call.Account.Id), groups[0], LeagueOf(call.Account.Id), PlayerCrowns(defenderId),
+					PlayerName(call.Account.Id), PlayerCrowns(call.Account.Id), call.Account.Get("version"), LeagueOf(call.Account.Id), PlayerCrowns(defenderId),
 					0, PlayerLevel(call.Account.Id), warBattle ? Replay.ReplayType.GuildBattle : Replay.ReplayType.Normal,
 					attackerGuild != null ? attackerGuild.Get("name") : string.Empty, attackerGuild != null ? attackerGuild.GetInt("emblem") : 0, 0);
 				replay.replayAvailable = true;

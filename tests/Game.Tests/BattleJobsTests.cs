@@ -58,7 +58,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
-		static BattleContext FightToTheSummary()
+		internal static BattleContext FightToTheSummary()
 		{
 			Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 			// the map takes taps once its intro has scrolled it into place

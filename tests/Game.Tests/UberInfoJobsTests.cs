@@ -1,0 +1,140 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using GamePlayer;
+using SOLNOZO.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// K7 and the jobs that run through it: the village's uber info popup (news, replays, war log,
+	/// guild bonus, promo code), the defence replays listed there (watched, revenged) and the promo
+	/// code redeemed on its page; the console's replay of a finished battle.
+	/// </summary>
+	public class UberInfoJobsTests : GameRun
+	{
+		GameServer.Server NewServer()
+		{
+			return new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
+		}
+
+		/// <summary>
+		/// Whether the village's start may still open the popup by itself: once per run of the game
+		/// (a static of EditUIManager), so a test sets it.
+		/// </summary>
+		static void PopupAtStart(bool shows)
+		{
+			typeof(EditUIManager).GetField("joinedPopupShownAtStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, !shows);
+		}
+
+		static UberInfoPopupBehaviour Popup
+		{
+			get { return ImportantGameObjectHolder.editUIManager.uberInfoPopup; }
+		}
+
+		/// <summary>The village's notification button, once the popup has its pages ready: the popup opens.</summary>
+		static void TapNotificationButton()
+		{
+			Assert.True(Run(() =>
+			{
+				GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
+				return Popup.isVisible;
+			}, 20), "no uber info popup");
+		}
+
+		/// <summary>
+		/// Signs in as a guest past the tutorial whom another stored player, Sigrid (a copy of the
+		/// village), has attacked: the server holds that attack's replay line for the player, with
+		/// no battle to watch. Enters the village; returns Sigrid's id.
+		/// </summary>
+		int EnterVillageAttackedBySigrid(GameServer.Server server)
+		{
+			Player me = Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
+			int id = me.id;
+			me.tutorialStep = -1;
+			server.Store.WriteText("players", id, me.SerializeToStringV01());
+			me.id = server.Store.Create("accounts").Id;
+			me.pseudo = "Sigrid";
+			server.Store.WriteText("players", me.id, me.SerializeToStringV01());
+			var attack = new Replay(0, me.id, false, GameManager.GetTimeNowInMiliseconds() - 60000, 100, 200, 0, 2, "Sigrid", 10,
+				WorldStats.GetInstance().GetVersion(), 0, 0, 60, 1, Replay.ReplayType.Normal, string.Empty, 0, 0);
+			var line = new StringBuilder();
+			attack.SerializeToStringV01(line);
+			server.Store.WriteList("replays", id, new[] { line.ToString() });
+			GameManager.RestartGame();
+			WaitForRestartIntoVillage();
+			return me.id;
+		}
+
+		/// <summary>The notification button opens the popup; its menu shows the replays page, where the replay lines come.</summary>
+		static ReplayPopupBehaviour OpenReplays(int lines)
+		{
+			TapNotificationButton();
+			GameStart.Perform("tap ReplaysButton");
+			ReplayPopupBehaviour replays = Popup.ReplayPopup;
+			Assert.True(Run(() => replays.selectableList.Count == lines, 10), "no replay lines");
+			return replays;
+		}
+
+		/// <summary>Revenge on Sigrid from her replay line: the battle against her village is fought to its summary.</summary>
+		static BattleContext Revenge()
+		{
+			OpenReplays(1);
+			GameStart.Perform("tap m_buttonRevenge");
+			return BattleJobsTests.FightToTheSummary();
+		}
+
+		/// <summary>
+		/// K7: at the village's start the popup opens by itself on the news (the server's changelog);
+		/// its menu switches to the replays page, which says there are none. Closed, the notification
+		/// button opens it again on the replays, the news being seen. The start reports no exception.
+		/// </summary>
+		[Fact]
+		public void VillageStartShowsTheNewsAndTheMenuSwitchesPages()
+		{
+			using (var server = NewServer())
+			{
+				PopupAtStart(true);
+				EnterVillage(server);
+				Assert.True(Run(() => Popup.isVisible, 20), "the popup did not open at the start");
+				Assert.True(Popup.ChangelogPopup.gameObject.activeSelf);
+				Assert.Equal("News", Popup.ChangelogPopup.m_pageTitle.Text);
+				GameStart.Perform("tap ReplaysButton");
+				Assert.True(Popup.ReplayPopup.gameObject.activeSelf && !Popup.ChangelogPopup.gameObject.activeSelf);
+				Assert.False(Popup.ReplayPopup.NoMessages.IsHidden());
+				GameStart.Perform("tap UberInfoPanel/CloseButton");
+				Assert.False(Popup.isVisible);
+				TapNotificationButton();
+				Assert.True(Popup.ReplayPopup.gameObject.activeSelf);
+				string reports = Path.Combine(server.Store.Root, "reports");
+				Assert.DoesNotContain(Directory.GetFiles(reports).Select(File.ReadAllText), r => r.Contains("Exception"));
+			}
+		}
+
+		/// <summary>
+		/// F7: an attack's replay line offers revenge; it attacks the attacker's village (the battle
+		/// is a revenge, against Sigrid), the server marks the line revenged and, the battle saved,
+		/// gives Sigrid its replay line.
+		/// </summary>
+		[Fact]
+		public void RevengeFromAReplayLineAttacksTheAttacker()
+		{
+			using (var server = NewServer())
+			{
+				PopupAtStart(false);
+				int sigrid = EnterVillageAttackedBySigrid(server);
+				int me = GameManager.GetPlayerData().id;
+				Assert.Equal("2", ImportantGameObjectHolder.editUIManager.NotificationStamp.transform.Find("Label").GetComponent<SpriteText>().Text);
+				BattleContext battle = Revenge();
+				Assert.True(battle.isRevenge);
+				Assert.Equal(sigrid, battle.Defender.id);
+				Assert.True(Replay.FromStringV01(server.Store.ReadList("replays", me).Single()).revenged);
+				Assert.True(Run(() => server.Store.ReadList("replays", sigrid).Count == 1, 10), "no replay for Sigrid");
+				Assert.Equal(me, Replay.FromStringV01(server.Store.ReadList("replays", sigrid)[0]).opponentId);
+			}
+		}
+	}
+}
