@@ -136,5 +136,41 @@ namespace Game.Tests
 				Assert.Equal(me, Replay.FromStringV01(server.Store.ReadList("replays", sigrid)[0]).opponentId);
 			}
 		}
+		/// <summary>
+		/// H6, F8: the player's revenge on Sigrid is fought; back home, the phone becomes Sigrid's
+		/// (her account takes the device) and the game logs in again. Her replays list the attack;
+		/// its replay button loads the battle from the server and plays it: the attacker's troops
+		/// are released again where they were.
+		/// </summary>
+		[Fact]
+		public void DefenderWatchesTheReplayOfTheAttack()
+		{
+			using (var server = NewServer())
+			{
+				PopupAtStart(false);
+				int sigrid = EnterVillageAttackedBySigrid(server);
+				int me = GameManager.GetPlayerData().id;
+				string name = GameManager.GetPlayerData().pseudo;
+				BattleContext attack = Revenge();
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => server.Store.ReadList("replays", sigrid).Count == 1, 10), "no replay for Sigrid");
+				GameServer.Record mine = server.Store.Get("accounts", me), hers = server.Store.Get("accounts", sigrid);
+				hers.Set("deviceid", mine.Get("deviceid"));
+				mine.Set("deviceid", "another phone");
+				server.Store.Save("accounts", hers);
+				server.Store.Save("accounts", mine);
+				GameManager.RestartGame();
+				Assert.Equal(sigrid, WaitForRestartIntoVillage().id);
+				ReplayPopupBehaviour replays = OpenReplays(1);
+				Assert.Equal(name, replays.selectableList.GetItem(0).transform.Find("m_playerName").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap m_buttonReplay");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no replay");
+				BattleContext replay = GameManager.GetBattleContext();
+				Assert.True(replay.isReplay);
+				Assert.Equal(me, replay.Attacker.id);
+
+				Assert.True(Run(() => replay.GetReleasedTroops().Count == attack.GetReleasedTroops().Count, 30), "the troops were not released");
+			}
+		}
 	}
 }

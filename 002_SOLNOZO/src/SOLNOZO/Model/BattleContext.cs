@@ -1806,13 +1806,23 @@ namespace SOLNOZO.Model
 			if (nextIndex + 1 < groups.Length)
 			{
 				int availableTroopsCount = int.Parse(groups[nextIndex++]);
-				// Replaces the snapshot built by the Attacker setter; troopsAvailable is not
-				// rebuilt from it.
+				// Replaces the snapshot built by the Attacker setter (the attacker as the battle
+				// ended); the attacker gets back the troops it released and troopsAvailable is
+				// rebuilt from the start counts, so that a replay releases them again.
 				result.troopsAvailableOnStart = new Dictionary<int, int>();
 				for (int c = 0; c < availableTroopsCount; c++)
 				{
 					result.troopsAvailableOnStart.Add(int.Parse(groups[nextIndex++]), int.Parse(groups[nextIndex++]));
 				}
+				Dictionary<int, int> left = result.Attacker.GetTroopsCountPerType();
+				foreach (KeyValuePair<int, int> start in result.troopsAvailableOnStart)
+				{
+					for (int n = left.ContainsKey(start.Key) ? left[start.Key] : 0; n < start.Value; n++)
+					{
+						result.Attacker.StoreTroop(new Troop(start.Key), false);
+					}
+				}
+				result.troopsAvailable = new Dictionary<int, int>(result.troopsAvailableOnStart);
 			}
 
 			return result;
