@@ -49,7 +49,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Types b_selfattack in the console, which starts a battle against a copy of the own village.</summary>
-		static void SelfAttackFromTheConsole()
+		internal static void SelfAttackFromTheConsole()
 		{
 			GameStart.Perform("key F12");
 			GameStart.Frame(false);

@@ -172,5 +172,32 @@ namespace Game.Tests
 				Assert.True(Run(() => replay.GetReleasedTroops().Count == attack.GetReleasedTroops().Count, 30), "the troops were not released");
 			}
 		}
+		/// <summary>
+		/// L (b_replay): after a battle has ended (the console's test battle against the own
+		/// village), the console's b_replay plays it again: a replay of the same defender whose
+		/// troops are released again.
+		/// </summary>
+		[Fact]
+		public void ConsoleReplaysTheBattleJustFinished()
+		{
+			using (var server = NewServer())
+			{
+				PopupAtStart(false);
+				EnterVillage(server);
+				BattleJobsTests.SelfAttackFromTheConsole();
+				BattleContext battle = BattleJobsTests.FightToTheSummary();
+				Assert.Equal(BattleContext.BattleState.Finished, battle.State);
+				int defender = battle.Defender.id, released = battle.GetReleasedTroops().Count;
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				GameStart.Perform("b_replay");
+				GameStart.Perform("key Escape");
+				Assert.True(Run(() => GameManager.GetBattleContext() != battle && ImportantGameObjectHolder.attackMapManager != null, 30), "no replay");
+				BattleContext replay = GameManager.GetBattleContext();
+				Assert.True(replay.isReplay);
+				Assert.Equal(defender, replay.Defender.id);
+				Assert.True(Run(() => replay.GetReleasedTroops().Count == released, 30), "the troops were not released");
+			}
+		}
 	}
 }

@@ -372,7 +372,7 @@ public class ConsoleCommands
                 req.Result = Request.ResultType.Success;
                 req.Battle = BattleContext.FromString(GameManager.GetBattleContext().SerializeToStringV02());
                 req.Battle.isReplay = true;
-                GameManager.Instance.OnGetBattleRequestCompleteHandler(req);
+                GameManager.Instance.OnGetBattleReplayRequestCompleteHandler(req);
             }
         }        
     }
