@@ -293,6 +293,8 @@ namespace GamePlayer
 				Serialized<UIButton>(menu, "m_promoCodeButton").methodToInvoke = "OnPromoCodeButton";
 				Serialized<UIButton>(menu, "m_promoCodeButton").scriptWithMethodToInvoke = menu;
 				uberInfo.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
+				// the promo code page's button sends the code typed
+				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
 			}
 			ReplayPopupBehaviour replays = go.GetComponent<ReplayPopupBehaviour>();
 			if (replays != null)
@@ -324,7 +326,9 @@ namespace GamePlayer
 				foreach (GameObject panel in new[] { ui.TopUIPanel, ui.BottomUIPanel, ui.SettingsPanel, ui.BottomCenterUIPanel })
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
+				// the notification stamp and the redeem button, which the uber info popup's pages use before Start finds them
 				ui.NotificationStamp = ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/EventsButton/Stamp").gameObject;
+				ui.RedeemCodeButton = ui.BottomUIPanel.transform.Find("ButtonsRightPanel/RedeemCodeButton").GetComponent<UIButton>();
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
 				BuildingButtons(ui);
 				// the bar of the buy mode: place the new building or give it up

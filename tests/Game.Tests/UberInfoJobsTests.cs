@@ -199,5 +199,37 @@ namespace Game.Tests
 				Assert.True(Run(() => replay.GetReleasedTroops().Count == released, 30), "the troops were not released");
 			}
 		}
+		/// <summary>
+		/// I7: where the server offers a promo code (its environment "ha", the promo text switched
+		/// on), the village's redeem button opens the popup's promo code page; the code typed there
+		/// is redeemed by the server once, and its gift, the exclusive board game building, is the
+		/// player's to place; the redeem button goes.
+		/// </summary>
+		[Fact]
+		public void PromoCodeRedeemedOnItsPageGivesTheExclusiveBuilding()
+		{
+			using (var server = NewServer())
+			{
+				Directory.CreateDirectory(Path.Combine(server.Store.Root, "static", "promocode"));
+				File.WriteAllText(Path.Combine(server.Store.Root, "static", "promocode", "promocode_android.txt"), "1|{Promo_code_content_text}|promocode_Main");
+				File.WriteAllText(Path.Combine(server.Store.Root, "settings.txt"), "environment=ha\n");
+				File.WriteAllText(Path.Combine(server.Store.Root, "promocodes.txt"), "boardgame 0\n");
+				PopupAtStart(false);
+				Player player = EnterVillage(server);
+				UIButton redeem = ImportantGameObjectHolder.editUIManager.RedeemCodeButton;
+				Assert.True(Run(() => redeem.gameObject.activeInHierarchy, 20), "no redeem button");
+				GameStart.Perform("tap ButtonsRightPanel/RedeemCodeButton");
+				Assert.True(Run(() => Popup.isVisible && Popup.PromoCodePopup.gameObject.activeSelf, 10), "no promo code page");
+				GameStart.Perform("tap PromoCodePopupBehaviour/InputField");
+				GameStart.Perform("BoardGame");
+				GameStart.Frame(false);
+				GameStart.Perform("tap PromoCodePopupBehaviour/m_okButton");
+				Assert.True(Run(() => player.BoardGameContent, 10), "the code was not redeemed");
+				Assert.Equal(1, server.Store.Get("accounts", player.id).GetInt("code.boardgame"));
+				Assert.True(ImportantGameObjectHolder.editUIManager.IsBuyMode());
+				Assert.Equal(42, ImportantGameObjectHolder.editMapManager.GetSelectedBuilding().GetBuildingData().GetType());
+				Assert.False(redeem.gameObject.activeSelf);
+			}
+		}
 	}
 }
