@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: asset bundles (a bundle is a zip whose entries load as text assets or
-// as the player's prefabs) and their cache.
+// Stand-in for the Unity engine: asset bundles (a bundle is a zip whose entries load as text assets,
+// pictures or the player's prefabs) and their cache.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,14 +10,12 @@ using System.Text;
 namespace UnityEngine
 {
 	/// <summary>
-	/// A bundle file is a zip archive; each entry is a text asset, or an image where its file is a
-	/// .png, named like the entry's file name without its folder and extension (names compare
-	/// case-insensitively).
+	/// A bundle file is a zip archive; each entry is a text asset or a picture (PNG) named like the
+	/// entry's file name without its folder and extension (names compare case-insensitively).
 	/// </summary>
 	public sealed class AssetBundle : Object
 	{
 		readonly Dictionary<string, byte[]> m_entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
-		readonly HashSet<string> m_images = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		readonly List<Object> m_loaded = new List<Object>();
 
 		AssetBundle() { }
@@ -39,8 +37,6 @@ namespace UnityEngine
 						{
 							s.CopyTo(data);
 							bundle.m_entries[Path.GetFileNameWithoutExtension(entry.Name)] = data.ToArray();
-							if (Path.GetExtension(entry.Name).Equals(".png", StringComparison.OrdinalIgnoreCase))
-								bundle.m_images.Add(Path.GetFileNameWithoutExtension(entry.Name));
 						}
 					}
 				}
@@ -55,20 +51,49 @@ namespace UnityEngine
 
 		public bool Contains(string name) { return this && name != null && m_entries.ContainsKey(name); }
 
-		/// <summary>The named asset as a TextAsset or, for an image, a Texture2D; null if the bundle does not hold it.</summary>
-		public Object Load(string name) { return Load(name, m_images.Contains(name ?? string.Empty) ? typeof(Texture2D) : typeof(TextAsset)); }
+		/// <summary>
+		/// The named asset: a picture (a PNG) as a Texture2D of its size, else a TextAsset; null if the
+		/// bundle does not hold it.
+		/// </summary>
+		public Object Load(string name)
+		{
+			if (Contains(name) && IsPng(m_entries[name]))
+			{
+				byte[] png = m_entries[name];
+				var texture = new Texture2D(BigEndian(png, 16), BigEndian(png, 20)) { name = name };
+				m_loaded.Add(texture);
+				return texture;
+			}
+			return Load(name, typeof(TextAsset));
+		}
+
+		static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+
+		static bool IsPng(byte[] data)
+		{
+			if (data.Length < 24)
+				return false;
+			for (int i = 0; i < PngSignature.Length; i++)
+				if (data[i] != PngSignature[i])
+					return false;
+			return true;
+		}
+
+		/// <summary>The PNG header's width (at 16) or height (at 20).</summary>
+		static int BigEndian(byte[] data, int at)
+		{
+			return data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+		}
 
 		/// <summary>
 		/// The named asset: asked as a GameObject, the prefab the player holds under Prefab/name (a
-		/// blank one, as the player holds no art); an image as a blank 8 by 8 texture; else as a
+		/// blank one, as the player holds no art); else as a
 		/// TextAsset when that is of the type asked for; null otherwise.
 		/// </summary>
 		public Object Load(string name, Type type)
 		{
 			if (Contains(name) && type == typeof(GameObject))
 				return Resources.Load("Prefab/" + name);
-			if (Contains(name) && m_images.Contains(name) && (type == null || type.IsAssignableFrom(typeof(Texture2D))))
-				return new Texture2D(8, 8);
 			if (!Contains(name) || (type != null && !type.IsAssignableFrom(typeof(TextAsset))))
 				return null;
 			var asset = new TextAsset(name, m_entries[name]);

@@ -49,7 +49,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Types b_selfattack in the console, which starts a battle against a copy of the own village.</summary>
-		static void SelfAttackFromTheConsole()
+		internal static void SelfAttackFromTheConsole()
 		{
 			GameStart.Perform("key F12");
 			GameStart.Frame(false);
@@ -58,7 +58,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
-		static BattleContext FightToTheSummary()
+		internal static BattleContext FightToTheSummary()
 		{
 			Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 			// the map takes taps once its intro has scrolled it into place
