@@ -41,6 +41,8 @@ namespace Game.Tests
 			typeof(AndroidNativeNotivication).GetField("tokenData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
 			typeof(EventsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
+			// the popup the village opens by itself once a run (the uber info) counts as seen: its own tests open it
+			typeof(EditUIManager).GetField("joinedPopupShownAtStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			GameManager.lastError = string.Empty;
 			GameManager.isQuitting = false;
 		}
