@@ -184,6 +184,19 @@ namespace GamePlayer
 				templates.SetActive(false);
 				row.transform.parent = templates.transform;
 			}
+			OnlineBonusPopupBehaviour onlineBonus = go.GetComponent<OnlineBonusPopupBehaviour>();
+			if (onlineBonus != null)
+			{
+				// the column of the bonuses and a bonus's row (its icons, an artifact's from the art bundles, and texts); the row is a prefab, kept out of the scene
+				Serialized(onlineBonus, "m_bonusContainer", Child(go, "BonusContainer").AddComponent("VerticalLayout"));
+				GameObject row = Serialized<GameObject>(onlineBonus, "m_bonusItemPrefab");
+				Component item = row.AddComponent("BonusItem");
+				Serialized(item, "m_artifactIcon", ArtifactIcon(Child(row, "ArtifactIcon")).GetComponent<ArtifactIconLoader>());
+				Serialized(item, "m_artifactFrame", Child(row, "ArtifactFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				row.transform.parent = templates.transform;
+			}
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{

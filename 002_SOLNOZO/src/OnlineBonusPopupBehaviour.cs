@@ -46,8 +46,10 @@ public class OnlineBonusPopupBehaviour : GenericPopupBehaviour
 			m_bonusContainer.Refresh();
 
 			EditUIManager editUIManager = ImportantGameObjectHolder.editUIManager;
-			m_collectButton.scriptWithMethodToInvoke = editUIManager;
-			m_collectButton.methodToInvoke = Bonus.IsTroopBonusPresent(new System.Collections.Generic.List<Bonus>(bonusStats.Bonuses), false) ? "CollectOnlineTroopBonus" : "CollectOnlineBonus";
+			if (Bonus.IsTroopBonusPresent(new System.Collections.Generic.List<Bonus>(bonusStats.Bonuses), false))
+				m_collectButton.SetValueChangedDelegate(editUIManager.CollectOnlineTroopBonus);
+			else
+				m_collectButton.SetValueChangedDelegate(editUIManager.CollectOnlineBonus);
 			UpdateTimeText(GameManager.GetPlayerData().BonusTimestampInMiliseconds + bonusStats.GetCooldownInMilis());
 		}
 		else

@@ -217,5 +217,30 @@ namespace Game.Tests
 				Assert.Equal(builders, player.GetBuildersAvailable());
 			}
 		}
+
+		/// <summary>
+		/// B14: the online bonus button shows the day's next bonus (the gems of the table's first
+		/// one, whose wait is over); its collect button gives them: the server adds them to the
+		/// account (cbg) and the saved village is at the day's next bonus.
+		/// </summary>
+		[Fact]
+		public void OnlineBonusGivesItsGemsAndMovesToTheNextBonus()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				OnlineBonusStats first = WorldStats.GetInstance().GetOnlineBonusStats(0, 1, false);
+				Player player = StoreAndLogIn(id, v => typeof(Player).GetProperty("BonusTimestampInMiliseconds").SetValue(v, GameManager.GetTimeNowInMiliseconds() - first.GetCooldownInMilis()));
+				int gems = player.GetHardCurrency();
+				GameStart.Perform("tap BonusButton");
+				OnlineBonusPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<OnlineBonusPopupBehaviour>();
+				Assert.True(popup.isVisible, "no bonus popup");
+				GameStart.Perform("tap m_collectButton");
+				Assert.Equal(gems + 5, player.GetHardCurrency());
+				Assert.Equal(1, player.BonusCurrent);
+				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == gems + 5, 10), "the server did not add the gems");
+				Assert.True(Saved(v => v.BonusCurrent == 1, id), "the next bonus was not saved");
+			}
+		}
 	}
 }
