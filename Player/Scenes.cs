@@ -760,6 +760,14 @@ namespace GamePlayer
 				Child(prefab, "discount");
 				Child(prefab, "oldPrice");
 			}
+			// a boost's button: its gain, its price and switch time, the mark of the boost in effect, where its icon goes
+			foreach (GameObject boost in new[] { ui.BoostCritButtonPrefab, ui.BoostDmgButtonPrefab, ui.BoostProtButtonPrefab })
+			{
+				foreach (string label in new[] { "BoostPercent", "BoostPrice", "TimeCircle/Time" })
+					Child(boost, label, typeof(SpriteText));
+				Child(boost, "BoostActive");
+				Child(boost, "IconPosition");
+			}
 		}
 
 		/// <summary>A button at the path under the object that calls the script's method when tapped.</summary>

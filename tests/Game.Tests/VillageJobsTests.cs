@@ -242,5 +242,30 @@ namespace Game.Tests
 				Assert.True(Saved(v => v.BonusCurrent == 1, id), "the next bonus was not saved");
 			}
 		}
+
+		/// <summary>
+		/// B10: a boost tower's boost button shows its three boosts; the critical one, confirmed,
+		/// starts the first switch (free, and over at once): the tower gives the critical boost, its
+		/// builder is free again and the autosave stores the boost.
+		/// </summary>
+		[Fact]
+		public void BoostTowerSwitchesToTheChosenBoost()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.CRYSTALARIUM, 1, 0, 27, 27, 0, 0, 0, false))));
+				Building tower = First(player, Building.BUILDING_TYPE.CRYSTALARIUM);
+				int builders = player.GetBuildersAvailable();
+				TapBuilding(tower);
+				GameStart.Perform("tap BoostButtonPrefab(Clone)");
+				GameStart.Perform("tap BoostCritButtonPrefab(Clone)");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.Equal(Building.BuildingState.SwitchingBoost, tower.GetState());
+				Assert.True(Run(() => tower.GetBoostType() == Building.BoostType.Critical, 10), "the boost did not switch");
+				Assert.Equal(builders, player.GetBuildersAvailable());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.CRYSTALARIUM).GetBoostType() == Building.BoostType.Critical, id), "the boost was not saved");
+			}
+		}
 	}
 }
