@@ -296,6 +296,19 @@ namespace GamePlayer
 				Hud(ui.TopUIPanel, ui.BottomUIPanel);
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
 				BuildingButtons(ui);
+				// the architect mode's panel: its hint, its buttons by step (a level each), its save and exit
+				Child(ui.ArchitectUIPanel, "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				Child(ui.ArchitectUIPanel, "BuildingNameLabel", typeof(SpriteText));
+				foreach (UIButton walls in new[] { ui.AMSelectRowButton, ui.AMFlipRowButton })
+				{
+					Child(walls.gameObject, "", typeof(LevelSwitcherBehaviour));
+					Child(walls.gameObject, "control_text", typeof(SpriteText));
+				}
+				foreach (var (button, method) in new[] { (ui.AMSaveButton, "SaveMap"), (ui.OrganizeButton, "ToggleArchitectMode") })
+				{
+					button.scriptWithMethodToInvoke = ui;
+					button.methodToInvoke = method;
+				}
 				// the bar of the buy mode: place the new building or give it up
 				Child(ui.BuyUIPanel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				foreach (var (button, method) in new[] { ("AcceptBuyButton", "AcceptBuy"), ("RefuseBackModeButton", "CancelBuy") })
@@ -695,6 +708,7 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Icon", typeof(UIPanel));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/SkillShining", typeof(UIPanel));
 			Child(bottom, "ButtonsLeftPanel/EventsButton/Stamp");
+			Child(bottom, "ButtonsLeftPanel/OrganizeButton/ShowMeArrow", typeof(PackedSprite));
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));

@@ -60,10 +60,15 @@ namespace Game.Tests
 			BuildingEditBehaviour shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData() == building);
 			// the middle of the ground it stands on
 			Point at = building.GetMapPosition();
-			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2, 1)
-				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
-			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+			Click(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2);
 			Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.GetSelectedBuilding() == shown, 5), "the building was not selected");
+		}
+
+		/// <summary>A tap on the screen where it shows the village's map square.</summary>
+		static void Click(int x, int y)
+		{
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(x, y, 1) + ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
 		}
 
 		/// <summary>The autosave's next village on the server stand-in.</summary>
@@ -265,6 +270,33 @@ namespace Game.Tests
 				Assert.True(Run(() => tower.GetBoostType() == Building.BoostType.Critical, 10), "the boost did not switch");
 				Assert.Equal(builders, player.GetBuildersAvailable());
 				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.CRYSTALARIUM).GetBoostType() == Building.BoostType.Critical, id), "the boost was not saved");
+			}
+		}
+
+		/// <summary>
+		/// B5: the organize button starts the architect mode; a building tapped there, then a free
+		/// square tapped, moves it there; the save button keeps the new map and ends the mode, and the
+		/// autosave (organizing=1) stores the moved building.
+		/// </summary>
+		[Fact]
+		public void ArchitectModeMovesABuildingWhichTheSaveKeeps()
+		{
+			using (NewServer())
+			{
+				Player player = EnterVillage(m_server);
+				EditUIManager ui = UnityEngine.Object.FindObjectOfType<EditUIManager>();
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				GameStart.Perform("tap OrganizeButton");
+				Assert.True(ui.IsArchitectMode(), "no architect mode");
+				// the architect's selection takes the tapped building; the next tap is where it goes
+				Point at = mine.GetMapPosition();
+				Click(at.X + mine.GetWidth() / 2, at.Y + mine.GetWidth() / 2);
+				Assert.True(Run(() => ui.GetWholeSelection() != null && ui.GetWholeSelection().Any(b => b.GetBuildingData() == mine), 5), "the mine was not selected");
+				Click(27 + mine.GetWidth() / 2, 27 + mine.GetWidth() / 2);
+				Assert.True(Run(() => mine.GetMapPosition().X == 27 && mine.GetMapPosition().Y == 27, 5), "the mine was not moved");
+				GameStart.Perform("tap AMSaveButton");
+				Assert.False(ui.IsArchitectMode(), "the architect mode did not end");
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.RESOURCE_1).GetMapPosition().X == 27, player.id), "the moved mine was not saved");
 			}
 		}
 	}
