@@ -284,9 +284,9 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				Player player = EnterVillage(m_server);
-				EditUIManager ui = UnityEngine.Object.FindObjectOfType<EditUIManager>();
 				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
 				GameStart.Perform("tap OrganizeButton");
+				EditUIManager ui = UnityEngine.Object.FindObjectOfType<EditUIManager>();
 				Assert.True(ui.IsArchitectMode(), "no architect mode");
 				// the architect's selection takes the tapped building; the next tap is where it goes
 				Point at = mine.GetMapPosition();
