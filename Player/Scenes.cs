@@ -490,17 +490,16 @@ namespace GamePlayer
 					upgrade.ProgressBarUpgrades[i] = Child(go, "ProgressBarUpgrade" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
 					upgrade.ProgressBarLabels[i] = Child(go, "ProgressBarLabel" + i, typeof(SpriteText)).GetComponent<SpriteText>();
 				}
-				upgrade.UnlockList = Child(go, "UnlockList", typeof(UnlockListBehaviour)).GetComponent<UnlockListBehaviour>();
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "", typeof(UIListItemContainer));
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "TitleFrame");
+				upgrade.UnlockList = UnlockList(go);
 				Child(upgrade.NotAvailableFrame, "Message Label", typeof(SpriteText));
 				Child(upgrade.Multiplicator, "", typeof(SpriteText));
 				Child(upgrade.Equation, "", typeof(SpriteText));
 				upgrade.UpgradeButton.scriptWithMethodToInvoke = upgrade;
 				upgrade.UpgradeButton.methodToInvoke = "ValidateUpgrade";
 			}
+			TownhallUpPopupBehaviour townhallUp = go.GetComponent<TownhallUpPopupBehaviour>();
+			if (townhallUp != null)
+				townhallUp.UnlockList = UnlockList(go);
 			InfoPopupBehaviour info = go.GetComponent<InfoPopupBehaviour>();
 			if (info != null)
 			{
@@ -740,6 +739,17 @@ namespace GamePlayer
 			return go;
 		}
 
+		/// <summary>The list of what a town hall level unlocks, under the popup: a row per building type, its count and level.</summary>
+		static UnlockListBehaviour UnlockList(GameObject popup)
+		{
+			UnlockListBehaviour list = Child(popup, "UnlockList", typeof(UnlockListBehaviour)).GetComponent<UnlockListBehaviour>();
+			Child(list.unlockItemTemplatePrefab, "", typeof(UIListItemContainer));
+			Child(list.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
+			Child(list.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
+			Child(list.unlockItemTemplatePrefab, "TitleFrame");
+			return list;
+		}
+
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
 		static T Serialized<T>(Component component, string field)
 		{
@@ -890,6 +900,7 @@ namespace GamePlayer
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
+			Make("Townhall Up Panel", typeof(TownhallUpPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));
 			Make("Artifact Crafting Panel", typeof(ArtifactCraftingPopupBehaviour));

@@ -299,5 +299,25 @@ namespace Game.Tests
 				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.RESOURCE_1).GetMapPosition().X == 27, player.id), "the moved mine was not saved");
 			}
 		}
+
+		/// <summary>
+		/// B15: a town hall whose upgrade ends shows, once the screen is free, the town hall popup
+		/// with its new level and the list of what the level unlocks; its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void EndedTownhallUpgradeShowsTheNewLevelAndItsUnlocks()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				StoreAndLogIn(id, v => Assert.Equal(1, v.UpgradeBuilding(First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0))));
+				TownhallUpPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<TownhallUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 60), "no town hall popup");
+				Assert.Equal("2", popup.Level.Text);
+				Assert.True(popup.UnlockList.selectableList.Count > 0, "no unlocks listed");
+				GameStart.Perform("tap Townhall Up Panel/ButtonOk");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+			}
+		}
 	}
 }
