@@ -497,6 +497,26 @@ namespace GamePlayer
 				upgrade.UpgradeButton.scriptWithMethodToInvoke = upgrade;
 				upgrade.UpgradeButton.methodToInvoke = "ValidateUpgrade";
 			}
+			BuyMoreResourcesPopupBehaviour buyMore = go.GetComponent<BuyMoreResourcesPopupBehaviour>();
+			if (buyMore != null)
+			{
+				// its five offers (the missing amount, a fill-up, asking friends, a builder, a speed-up): each a frame with a picture, a text and a button showing its price
+				buyMore.Frames = new GameObject[5];
+				buyMore.Images = new PackedSprite[5];
+				buyMore.ItemLabel = new SpriteText[5];
+				buyMore.Buttons = new UIButton[5];
+				buyMore.ButtonLabel = new SpriteText[5];
+				for (int i = 0; i < 5; i++)
+				{
+					buyMore.Frames[i] = Child(go, "Frame" + i);
+					buyMore.Images[i] = Child(buyMore.Frames[i], "Image", typeof(PackedSprite)).GetComponent<PackedSprite>();
+					buyMore.ItemLabel[i] = Child(buyMore.Frames[i], "Label", typeof(SpriteText)).GetComponent<SpriteText>();
+					buyMore.Buttons[i] = Child(buyMore.Frames[i], "Button", typeof(UIButton)).GetComponent<UIButton>();
+					foreach (string label in new[] { "Price", "discount", "oldPrice" })
+						Child(buyMore.Buttons[i].gameObject, label, typeof(SpriteText));
+					buyMore.ButtonLabel[i] = buyMore.Buttons[i].transform.Find("Price").GetComponent<SpriteText>();
+				}
+			}
 			TownhallUpPopupBehaviour townhallUp = go.GetComponent<TownhallUpPopupBehaviour>();
 			if (townhallUp != null)
 				townhallUp.UnlockList = UnlockList(go);
@@ -901,6 +921,7 @@ namespace GamePlayer
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
 			Make("Townhall Up Panel", typeof(TownhallUpPopupBehaviour));
+			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));
 			Make("Artifact Crafting Panel", typeof(ArtifactCraftingPopupBehaviour));

@@ -319,5 +319,37 @@ namespace Game.Tests
 				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
 			}
 		}
+
+		/// <summary>
+		/// B11: a town hall upgrade without the gold for it offers to buy what is missing; its button
+		/// buys the gold for gems, which the server takes (buy, the gold refill's shop id), and the
+		/// upgrade starts with that gold.
+		/// </summary>
+		[Fact]
+		public void MissingGoldIsBoughtWithGemsAndTheUpgradeStarts()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				GameServer.Record account = m_server.Store.Get("accounts", id);
+				account.Set("gems", 100);
+				m_server.Store.Save("accounts", account);
+				Player player = StoreAndLogIn(id, v => v.SpendCurrency(BuildingStats.BuildingProductionType.Gold, v.GetGold()));
+				Building hall = First(player, Building.BUILDING_TYPE.HABITAT_LEVEL0);
+				int cost = WorldStats.GetInstance().GetBuildingStats(hall.GetType(), 2).GetBuildCost();
+				int price = WorldStats.GetPriceForCurrencyQuantity(ShopStats.Currency.Gold, cost, player.AbGroup);
+				TapBuilding(hall);
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButton");
+				BuyMoreResourcesPopupBehaviour offer = UnityEngine.Object.FindObjectOfType<BuyMoreResourcesPopupBehaviour>();
+				Assert.True(offer.isVisible, "nothing offered");
+				Assert.Equal(Building.BuildingState.Normal, hall.GetState());
+				GameStart.Perform("tap BuyMoreResources/Frame0/Button");
+				Assert.Equal(Building.BuildingState.Upgrading, hall.GetState());
+				Assert.Equal(0, player.GetGold());
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == 100 - price, 10), "the server did not take the gems");
+			}
+		}
 	}
 }
