@@ -25,6 +25,14 @@ namespace Game.Tests
 			return Player.FromStringV01(m_server.Village(id), false);
 		}
 
+		/// <summary>The server's gem count of the player's account.</summary>
+		void SetGems(int id, int gems)
+		{
+			GameServer.Record account = m_server.Store.Get("accounts", id);
+			account.Set("gems", gems);
+			m_server.Store.Save("accounts", account);
+		}
+
 		/// <summary>The server's village of the player changed as given; the game then logs in again.</summary>
 		Player StoreAndLogIn(int id, Action<Player> change)
 		{
@@ -143,9 +151,7 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				int id = EnterVillage(m_server).id;
-				GameServer.Record account = m_server.Store.Get("accounts", id);
-				account.Set("gems", 100);
-				m_server.Store.Save("accounts", account);
+				SetGems(id, 100);
 				Player player = LogInAgain();
 				UpgradePopupBehaviour popup = UnityEngine.Object.FindObjectOfType<UpgradePopupBehaviour>();
 				TapBuilding(First(player, Building.BUILDING_TYPE.RESOURCE_1));
@@ -331,9 +337,7 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				int id = EnterVillage(m_server).id;
-				GameServer.Record account = m_server.Store.Get("accounts", id);
-				account.Set("gems", 100);
-				m_server.Store.Save("accounts", account);
+				SetGems(id, 100);
 				Player player = StoreAndLogIn(id, v => v.SpendCurrency(BuildingStats.BuildingProductionType.Gold, v.GetGold()));
 				Building hall = First(player, Building.BUILDING_TYPE.HABITAT_LEVEL0);
 				int cost = WorldStats.GetInstance().GetBuildingStats(hall.GetType(), 2).GetBuildCost();
