@@ -804,6 +804,9 @@ namespace GamePlayer
 				Child(prefab, "discount");
 				Child(prefab, "oldPrice");
 			}
+			// a trap's rearm button pays in gold or nectar
+			foreach (string icon in new[] { "IconGold", "IconNectar" })
+				Child(ui.RearmButtonPrefab, icon, typeof(PackedSprite));
 			// a boost's button: its gain, its price and switch time, the mark of the boost in effect, where its icon goes
 			foreach (GameObject boost in new[] { ui.BoostCritButtonPrefab, ui.BoostDmgButtonPrefab, ui.BoostProtButtonPrefab })
 			{

@@ -355,5 +355,27 @@ namespace Game.Tests
 				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == 100 - price, 10), "the server did not take the gems");
 			}
 		}
+
+		/// <summary>
+		/// B9: a trap that has gone off (a hammer trap put in the stored village unarmed) shows its
+		/// rearm buttons; the rearm button pays its gold and arms it, which the autosave stores.
+		/// </summary>
+		[Fact]
+		public void RearmButtonPaysTheGoldAndArmsTheTrap()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.BLACK_SMITH, 1, 0, 27, 27, 0, 0, 0, false) { LivesCounter = -1 })));
+				Building trap = First(player, Building.BUILDING_TYPE.BLACK_SMITH);
+				int gold = player.GetGold();
+				TapBuilding(trap);
+				GameStart.Perform("tap RearmMenuButtonPrefab(Clone)");
+				GameStart.Perform("tap RearmButtonPrefab(Clone)");
+				Assert.Equal(0, trap.LivesCounter);
+				Assert.Equal(gold - WorldStats.GetInstance().GetRearmBuildingStats(trap.GetType()).GetBuildCost(), player.GetGold());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.BLACK_SMITH).LivesCounter == 0, id), "the armed trap was not saved");
+			}
+		}
 	}
 }
