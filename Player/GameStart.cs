@@ -25,7 +25,8 @@ namespace GamePlayer
 		/// <summary>
 		/// Gives one line of standard input to the game: "key NAME" presses a key (KeyCode name, e.g.
 		/// F12), "tap NAME" taps the active widget of that object name, "click X Y" taps the screen at
-		/// that point (pixels from the bottom left; the map and other colliders take it), "pause" and
+		/// that point (pixels from the bottom left; the map and other colliders take it), "drag X1 Y1
+		/// X2 Y2" touches the first point and moves the finger to the second, "pause" and
 		/// "resume" send the game to the background and back, anything else is typed as text followed
 		/// by Return. True if the line was typed.
 		/// </summary>
@@ -47,14 +48,21 @@ namespace GamePlayer
 					Console.Out.WriteLine("no active widget named " + name);
 				return false;
 			}
+			float[] xy;
 			if (line.StartsWith("click "))
 			{
-				string[] xy = line.Substring(6).Trim().Split(' ');
-				float x, y;
-				if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
-					Input.Click(new Vector2(x, y));
+				if (Numbers(line.Substring(6), 2, out xy))
+					Input.Click(new Vector2(xy[0], xy[1]));
 				else
 					Console.Out.WriteLine("click takes a screen point: click X Y");
+				return false;
+			}
+			if (line.StartsWith("drag "))
+			{
+				if (Numbers(line.Substring(5), 4, out xy))
+					Input.Drag(new Vector2(xy[0], xy[1]), new Vector2(xy[2], xy[3]), DragSteps);
+				else
+					Console.Out.WriteLine("drag takes two screen points: drag X1 Y1 X2 Y2");
 				return false;
 			}
 			if (line == "pause" || line == "resume")
@@ -65,6 +73,20 @@ namespace GamePlayer
 			Input.TypeText(line);
 			Input.PressKey(KeyCode.Return);
 			return true;
+		}
+
+		/// <summary>The frames a drag takes to move from its first point to its last.</summary>
+		const int DragSteps = 10;
+
+		/// <summary>The given count of numbers, separated by spaces, in the text.</summary>
+		static bool Numbers(string text, int count, out float[] numbers)
+		{
+			string[] parts = text.Trim().Split(' ');
+			numbers = new float[parts.Length];
+			for (int i = 0; i < parts.Length; i++)
+				if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i]))
+					return false;
+			return parts.Length == count;
 		}
 
 		/// <summary>Set when the village scene loads, until its village is reported.</summary>

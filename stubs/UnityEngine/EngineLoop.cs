@@ -429,7 +429,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Sends the mouse messages of a tap to the collider under it: OnMouseDown when the finger
-		/// touches, OnMouseUp (and OnMouseUpAsButton) when it lifts.
+		/// touches, OnMouseDrag while it moves, OnMouseUp (and OnMouseUpAsButton) when it lifts.
 		/// </summary>
 		static void Pointer()
 		{
@@ -439,6 +439,8 @@ namespace UnityEngine
 				if (s_pressed != null)
 					s_pressed.SendMessage("OnMouseDown", null, SendMessageOptions.DontRequireReceiver);
 			}
+			else if (Input.PointerMoved && s_pressed != null)
+				s_pressed.SendMessage("OnMouseDrag", null, SendMessageOptions.DontRequireReceiver);
 			else if (Input.PointerUp && s_pressed != null)
 			{
 				GameObject pressed = s_pressed;

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: keyboard and touch input, fed by the player (keys, typed text and
-// taps at a screen point; a tap is one finger that touches on a frame and lifts on the next).
+// Stand-in for the Unity engine: keyboard and touch input, fed by the player (keys, typed text, taps
+// and drags at screen points; a tap is one finger that touches on a frame and lifts on the next, a
+// drag one that moves a step a frame in between).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -69,8 +70,10 @@ namespace UnityEngine
 					s_pending.Enqueue(new Event { type = EventType.KeyDown, character = c });
 		}
 
-		static readonly Queue<Vector3> s_clicks = new Queue<Vector3>();
-		static int s_touchPhase; // 0 none, 1 began this frame, 2 ends this frame
+		// the points of each queued touch: where the finger lands, then where it moves, a frame each
+		static readonly Queue<Queue<Vector3>> s_clicks = new Queue<Queue<Vector3>>();
+		static Queue<Vector3> s_moves = new Queue<Vector3>();
+		static int s_touchPhase; // 0 none, 1 began this frame, 2 ends this frame, 3 moved this frame
 		static Vector3 s_pointer;
 
 		/// <summary>
@@ -79,16 +82,37 @@ namespace UnityEngine
 		/// </summary>
 		public static void Click(Vector2 position)
 		{
+			Drag(position, position, 0);
+		}
+
+		/// <summary>
+		/// Queues a drag between two screen points: the finger touches the first on the next frame,
+		/// moves a step toward the second on each of the following frames and lifts there.
+		/// </summary>
+		public static void Drag(Vector2 from, Vector2 to, int steps)
+		{
+			var points = new Queue<Vector3>();
+			for (int i = 0; i <= steps; i++)
+			{
+				float t = steps == 0 ? 0f : (float)i / steps;
+				points.Enqueue(new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, 0f));
+			}
 			lock (s_lock)
-				s_clicks.Enqueue(new Vector3(position.x, position.y, 0f));
+				s_clicks.Enqueue(points);
 		}
 
 		internal static bool PointerDown { get { return s_touchPhase == 1; } }
 		internal static bool PointerUp { get { return s_touchPhase == 2; } }
+		internal static bool PointerMoved { get { return s_touchPhase == 3; } }
 
 		internal static void BeginFrame()
 		{
-			if (s_touchPhase == 1)
+			if ((s_touchPhase == 1 || s_touchPhase == 3) && s_moves.Count > 0)
+			{
+				s_pointer = s_moves.Dequeue();
+				s_touchPhase = 3;
+			}
+			else if (s_touchPhase == 1 || s_touchPhase == 3)
 				s_touchPhase = 2;
 			else
 			{
@@ -96,7 +120,8 @@ namespace UnityEngine
 				lock (s_lock)
 					if (s_clicks.Count > 0)
 					{
-						s_pointer = s_clicks.Dequeue();
+						s_moves = s_clicks.Dequeue();
+						s_pointer = s_moves.Dequeue();
 						s_touchPhase = 1;
 					}
 			}
@@ -121,6 +146,7 @@ namespace UnityEngine
 			s_down.Clear();
 			lock (s_lock)
 				s_clicks.Clear();
+			s_moves.Clear();
 			s_touchPhase = 0;
 		}
 

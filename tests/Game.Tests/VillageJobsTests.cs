@@ -377,5 +377,24 @@ namespace Game.Tests
 				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.BLACK_SMITH).LivesCounter == 0, id), "the armed trap was not saved");
 			}
 		}
+
+		/// <summary>
+		/// B1: a finger dragged across the village scrolls it: the map moves with the finger (at
+		/// least as far, as it glides on once let go) and the tap selects nothing.
+		/// </summary>
+		[Fact]
+		public void DragScrollsTheVillage()
+		{
+			using (NewServer())
+			{
+				EnterVillage(m_server);
+				Transform map = ImportantGameObjectHolder.editMapManager.transform;
+				Vector3 before = map.position;
+				float moved = (Camera.main.ScreenToWorldPoint(new Vector3(600, 300, 0)) - Camera.main.ScreenToWorldPoint(new Vector3(500, 300, 0))).x;
+				GameStart.Perform("drag 600 300 500 300");
+				Assert.True(Run(() => before.x - map.position.x >= moved, 5), "the village did not scroll");
+				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
+			}
+		}
 	}
 }
