@@ -184,6 +184,19 @@ namespace GamePlayer
 				templates.SetActive(false);
 				row.transform.parent = templates.transform;
 			}
+			OnlineBonusPopupBehaviour onlineBonus = go.GetComponent<OnlineBonusPopupBehaviour>();
+			if (onlineBonus != null)
+			{
+				// the column of the bonuses and a bonus's row (its icons, an artifact's from the art bundles, and texts); the row is a prefab, kept out of the scene
+				Serialized(onlineBonus, "m_bonusContainer", Child(go, "BonusContainer").AddComponent("VerticalLayout"));
+				GameObject row = Serialized<GameObject>(onlineBonus, "m_bonusItemPrefab");
+				Component item = row.AddComponent("BonusItem");
+				Serialized(item, "m_artifactIcon", ArtifactIcon(Child(row, "ArtifactIcon")).GetComponent<ArtifactIconLoader>());
+				Serialized(item, "m_artifactFrame", Child(row, "ArtifactFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				row.transform.parent = templates.transform;
+			}
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{
@@ -360,6 +373,19 @@ namespace GamePlayer
 				ui.RedeemCodeButton = ui.BottomUIPanel.transform.Find("ButtonsRightPanel/RedeemCodeButton").GetComponent<UIButton>();
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
 				BuildingButtons(ui);
+				// the architect mode's panel: its hint, its buttons by step (a level each), its save and exit
+				Child(ui.ArchitectUIPanel, "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				Child(ui.ArchitectUIPanel, "BuildingNameLabel", typeof(SpriteText));
+				foreach (UIButton walls in new[] { ui.AMSelectRowButton, ui.AMFlipRowButton })
+				{
+					Child(walls.gameObject, "", typeof(LevelSwitcherBehaviour));
+					Child(walls.gameObject, "control_text", typeof(SpriteText));
+				}
+				foreach (var (button, method) in new[] { (ui.AMSaveButton, "SaveMap"), (ui.OrganizeButton, "ToggleArchitectMode") })
+				{
+					button.scriptWithMethodToInvoke = ui;
+					button.methodToInvoke = method;
+				}
 				// the bar of the buy mode: place the new building or give it up
 				Child(ui.BuyUIPanel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				foreach (var (button, method) in new[] { ("AcceptBuyButton", "AcceptBuy"), ("RefuseBackModeButton", "CancelBuy") })
@@ -541,17 +567,36 @@ namespace GamePlayer
 					upgrade.ProgressBarUpgrades[i] = Child(go, "ProgressBarUpgrade" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
 					upgrade.ProgressBarLabels[i] = Child(go, "ProgressBarLabel" + i, typeof(SpriteText)).GetComponent<SpriteText>();
 				}
-				upgrade.UnlockList = Child(go, "UnlockList", typeof(UnlockListBehaviour)).GetComponent<UnlockListBehaviour>();
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "", typeof(UIListItemContainer));
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
-				Child(upgrade.UnlockList.unlockItemTemplatePrefab, "TitleFrame");
+				upgrade.UnlockList = UnlockList(go);
 				Child(upgrade.NotAvailableFrame, "Message Label", typeof(SpriteText));
 				Child(upgrade.Multiplicator, "", typeof(SpriteText));
 				Child(upgrade.Equation, "", typeof(SpriteText));
 				upgrade.UpgradeButton.scriptWithMethodToInvoke = upgrade;
 				upgrade.UpgradeButton.methodToInvoke = "ValidateUpgrade";
 			}
+			BuyMoreResourcesPopupBehaviour buyMore = go.GetComponent<BuyMoreResourcesPopupBehaviour>();
+			if (buyMore != null)
+			{
+				// its five offers (the missing amount, a fill-up, asking friends, a builder, a speed-up): each a frame with a picture, a text and a button showing its price
+				buyMore.Frames = new GameObject[5];
+				buyMore.Images = new PackedSprite[5];
+				buyMore.ItemLabel = new SpriteText[5];
+				buyMore.Buttons = new UIButton[5];
+				buyMore.ButtonLabel = new SpriteText[5];
+				for (int i = 0; i < 5; i++)
+				{
+					buyMore.Frames[i] = Child(go, "Frame" + i);
+					buyMore.Images[i] = Child(buyMore.Frames[i], "Image", typeof(PackedSprite)).GetComponent<PackedSprite>();
+					buyMore.ItemLabel[i] = Child(buyMore.Frames[i], "Label", typeof(SpriteText)).GetComponent<SpriteText>();
+					buyMore.Buttons[i] = Child(buyMore.Frames[i], "Button", typeof(UIButton)).GetComponent<UIButton>();
+					foreach (string label in new[] { "Price", "discount", "oldPrice" })
+						Child(buyMore.Buttons[i].gameObject, label, typeof(SpriteText));
+					buyMore.ButtonLabel[i] = buyMore.Buttons[i].transform.Find("Price").GetComponent<SpriteText>();
+				}
+			}
+			TownhallUpPopupBehaviour townhallUp = go.GetComponent<TownhallUpPopupBehaviour>();
+			if (townhallUp != null)
+				townhallUp.UnlockList = UnlockList(go);
 			InfoPopupBehaviour info = go.GetComponent<InfoPopupBehaviour>();
 			if (info != null)
 			{
@@ -765,6 +810,7 @@ namespace GamePlayer
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Icon", typeof(UIPanel));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/SkillShining", typeof(UIPanel));
 			Child(bottom, "ButtonsLeftPanel/EventsButton/Stamp/Label", typeof(SpriteText));
+			Child(bottom, "ButtonsLeftPanel/OrganizeButton/ShowMeArrow", typeof(PackedSprite));
 			Child(bottom, "ButtonsLeftPanel/BuildButton/ButtonStamp/control_text", typeof(SpriteText));
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
@@ -817,6 +863,17 @@ namespace GamePlayer
 			return reward;
 		}
 
+		/// <summary>The list of what a town hall level unlocks, under the popup: a row per building type, its count and level.</summary>
+		static UnlockListBehaviour UnlockList(GameObject popup)
+		{
+			UnlockListBehaviour list = Child(popup, "UnlockList", typeof(UnlockListBehaviour)).GetComponent<UnlockListBehaviour>();
+			Child(list.unlockItemTemplatePrefab, "", typeof(UIListItemContainer));
+			Child(list.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
+			Child(list.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
+			Child(list.unlockItemTemplatePrefab, "TitleFrame");
+			return list;
+		}
+
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
 		static T Serialized<T>(Component component, string field)
 		{
@@ -850,6 +907,17 @@ namespace GamePlayer
 					Child(prefab, child, typeof(PackedSprite));
 				Child(prefab, "discount");
 				Child(prefab, "oldPrice");
+			}
+			// a trap's rearm button pays in gold or nectar
+			foreach (string icon in new[] { "IconGold", "IconNectar" })
+				Child(ui.RearmButtonPrefab, icon, typeof(PackedSprite));
+			// a boost's button: its gain, its price and switch time, the mark of the boost in effect, where its icon goes
+			foreach (GameObject boost in new[] { ui.BoostCritButtonPrefab, ui.BoostDmgButtonPrefab, ui.BoostProtButtonPrefab })
+			{
+				foreach (string label in new[] { "BoostPercent", "BoostPrice", "TimeCircle/Time" })
+					Child(boost, label, typeof(SpriteText));
+				Child(boost, "BoostActive");
+				Child(boost, "IconPosition");
 			}
 		}
 
@@ -959,6 +1027,8 @@ namespace GamePlayer
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
+			Make("Townhall Up Panel", typeof(TownhallUpPopupBehaviour));
+			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));
 			Make("Artifact Crafting Panel", typeof(ArtifactCraftingPopupBehaviour));

@@ -14,6 +14,12 @@ namespace Game.Tests
 	{
 		GameServer.Server m_server;
 
+		public VillageJobsTests()
+		{
+			// what a new process starts without: a transaction that another game of this process left waiting
+			typeof(TransactionsHelper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
 		GameServer.Server NewServer()
 		{
 			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
@@ -23,6 +29,14 @@ namespace Game.Tests
 		Player Stored(int id)
 		{
 			return Player.FromStringV01(m_server.Village(id), false);
+		}
+
+		/// <summary>The server's gem count of the player's account.</summary>
+		void SetGems(int id, int gems)
+		{
+			GameServer.Record account = m_server.Store.Get("accounts", id);
+			account.Set("gems", gems);
+			m_server.Store.Save("accounts", account);
 		}
 
 		/// <summary>The server's village of the player changed as given; the game then logs in again.</summary>
@@ -60,10 +74,15 @@ namespace Game.Tests
 			BuildingEditBehaviour shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData() == building);
 			// the middle of the ground it stands on
 			Point at = building.GetMapPosition();
-			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2, 1)
-				+ ImportantGameObjectHolder.editMapManager.transform.localPosition);
-			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+			Click(at.X + building.GetWidth() / 2, at.Y + building.GetWidth() / 2);
 			Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.GetSelectedBuilding() == shown, 5), "the building was not selected");
+		}
+
+		/// <summary>A tap on the screen where it shows the village's map square.</summary>
+		static void Click(int x, int y)
+		{
+			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(x, y, 1) + ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
 		}
 
 		/// <summary>The autosave's next village on the server stand-in.</summary>
@@ -138,9 +157,7 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				int id = EnterVillage(m_server).id;
-				GameServer.Record account = m_server.Store.Get("accounts", id);
-				account.Set("gems", 100);
-				m_server.Store.Save("accounts", account);
+				SetGems(id, 100);
 				Player player = LogInAgain();
 				UpgradePopupBehaviour popup = UnityEngine.Object.FindObjectOfType<UpgradePopupBehaviour>();
 				TapBuilding(First(player, Building.BUILDING_TYPE.RESOURCE_1));
@@ -215,6 +232,174 @@ namespace Game.Tests
 				Assert.Equal(Building.BuildingState.Normal, tree.GetState());
 				Assert.Equal(5, player.GetGold());
 				Assert.Equal(builders, player.GetBuildersAvailable());
+			}
+		}
+
+		/// <summary>
+		/// B14: the online bonus button shows the day's next bonus (the gems of the table's first
+		/// one, whose wait is over); its collect button gives them: the server adds them to the
+		/// account (cbg) and the saved village is at the day's next bonus.
+		/// </summary>
+		[Fact]
+		public void OnlineBonusGivesItsGemsAndMovesToTheNextBonus()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				OnlineBonusStats first = WorldStats.GetInstance().GetOnlineBonusStats(0, 1, false);
+				Player player = StoreAndLogIn(id, v => typeof(Player).GetProperty("BonusTimestampInMiliseconds").SetValue(v, GameManager.GetTimeNowInMiliseconds() - first.GetCooldownInMilis()));
+				int gems = player.GetHardCurrency();
+				GameStart.Perform("tap BonusButton");
+				OnlineBonusPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<OnlineBonusPopupBehaviour>();
+				Assert.True(popup.isVisible, "no bonus popup");
+				GameStart.Perform("tap m_collectButton");
+				Assert.Equal(gems + 5, player.GetHardCurrency());
+				Assert.Equal(1, player.BonusCurrent);
+				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == gems + 5, 10), "the server did not add the gems");
+				Assert.True(Saved(v => v.BonusCurrent == 1, id), "the next bonus was not saved");
+			}
+		}
+
+		/// <summary>
+		/// B10: a boost tower's boost button shows its three boosts; the critical one, confirmed,
+		/// starts the first switch (free, and over at once): the tower gives the critical boost, its
+		/// builder is free again and the autosave stores the boost.
+		/// </summary>
+		[Fact]
+		public void BoostTowerSwitchesToTheChosenBoost()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.CRYSTALARIUM, 1, 0, 27, 27, 0, 0, 0, false))));
+				Building tower = First(player, Building.BUILDING_TYPE.CRYSTALARIUM);
+				int builders = player.GetBuildersAvailable();
+				TapBuilding(tower);
+				GameStart.Perform("tap BoostButtonPrefab(Clone)");
+				GameStart.Perform("tap BoostCritButtonPrefab(Clone)");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.Equal(Building.BuildingState.SwitchingBoost, tower.GetState());
+				Assert.True(Run(() => tower.GetBoostType() == Building.BoostType.Critical, 10), "the boost did not switch");
+				Assert.Equal(builders, player.GetBuildersAvailable());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.CRYSTALARIUM).GetBoostType() == Building.BoostType.Critical, id), "the boost was not saved");
+			}
+		}
+
+		/// <summary>
+		/// B5: the organize button starts the architect mode; a building tapped there, then a free
+		/// square tapped, moves it there; the save button keeps the new map and ends the mode, and the
+		/// autosave (organizing=1) stores the moved building.
+		/// </summary>
+		[Fact]
+		public void ArchitectModeMovesABuildingWhichTheSaveKeeps()
+		{
+			using (NewServer())
+			{
+				Player player = EnterVillage(m_server);
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				GameStart.Perform("tap OrganizeButton");
+				EditUIManager ui = UnityEngine.Object.FindObjectOfType<EditUIManager>();
+				Assert.True(ui.IsArchitectMode(), "no architect mode");
+				// the architect's selection takes the tapped building; the next tap is where it goes
+				Point at = mine.GetMapPosition();
+				Click(at.X + mine.GetWidth() / 2, at.Y + mine.GetWidth() / 2);
+				Assert.True(Run(() => ui.GetWholeSelection() != null && ui.GetWholeSelection().Any(b => b.GetBuildingData() == mine), 5), "the mine was not selected");
+				Click(27 + mine.GetWidth() / 2, 27 + mine.GetWidth() / 2);
+				Assert.True(Run(() => mine.GetMapPosition().X == 27 && mine.GetMapPosition().Y == 27, 5), "the mine was not moved");
+				GameStart.Perform("tap AMSaveButton");
+				Assert.False(ui.IsArchitectMode(), "the architect mode did not end");
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.RESOURCE_1).GetMapPosition().X == 27, player.id), "the moved mine was not saved");
+			}
+		}
+
+		/// <summary>
+		/// B15: a town hall whose upgrade ends shows, once the screen is free, the town hall popup
+		/// with its new level and the list of what the level unlocks; its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void EndedTownhallUpgradeShowsTheNewLevelAndItsUnlocks()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				StoreAndLogIn(id, v => Assert.Equal(1, v.UpgradeBuilding(First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0))));
+				TownhallUpPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<TownhallUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 60), "no town hall popup");
+				Assert.Equal("2", popup.Level.Text);
+				Assert.True(popup.UnlockList.selectableList.Count > 0, "no unlocks listed");
+				GameStart.Perform("tap Townhall Up Panel/ButtonOk");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+			}
+		}
+
+		/// <summary>
+		/// B11: a town hall upgrade without the gold for it offers to buy what is missing; its button
+		/// buys the gold for gems, which the server takes (buy, the gold refill's shop id), and the
+		/// upgrade starts with that gold.
+		/// </summary>
+		[Fact]
+		public void MissingGoldIsBoughtWithGemsAndTheUpgradeStarts()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				SetGems(id, 100);
+				Player player = StoreAndLogIn(id, v => v.SpendCurrency(BuildingStats.BuildingProductionType.Gold, v.GetGold()));
+				Building hall = First(player, Building.BUILDING_TYPE.HABITAT_LEVEL0);
+				int cost = WorldStats.GetInstance().GetBuildingStats(hall.GetType(), 2).GetBuildCost();
+				int price = WorldStats.GetPriceForCurrencyQuantity(ShopStats.Currency.Gold, cost, player.AbGroup);
+				TapBuilding(hall);
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButton");
+				BuyMoreResourcesPopupBehaviour offer = UnityEngine.Object.FindObjectOfType<BuyMoreResourcesPopupBehaviour>();
+				Assert.True(offer.isVisible, "nothing offered");
+				Assert.Equal(Building.BuildingState.Normal, hall.GetState());
+				GameStart.Perform("tap BuyMoreResources/Frame0/Button");
+				Assert.Equal(Building.BuildingState.Upgrading, hall.GetState());
+				Assert.Equal(0, player.GetGold());
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == 100 - price, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
+		/// B9: a trap that has gone off (a hammer trap put in the stored village unarmed) shows its
+		/// rearm buttons; the rearm button pays its gold and arms it, which the autosave stores.
+		/// </summary>
+		[Fact]
+		public void RearmButtonPaysTheGoldAndArmsTheTrap()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v => Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.BLACK_SMITH, 1, 0, 27, 27, 0, 0, 0, false) { LivesCounter = -1 })));
+				Building trap = First(player, Building.BUILDING_TYPE.BLACK_SMITH);
+				int gold = player.GetGold();
+				TapBuilding(trap);
+				GameStart.Perform("tap RearmMenuButtonPrefab(Clone)");
+				GameStart.Perform("tap RearmButtonPrefab(Clone)");
+				Assert.Equal(0, trap.LivesCounter);
+				Assert.Equal(gold - WorldStats.GetInstance().GetRearmBuildingStats(trap.GetType()).GetBuildCost(), player.GetGold());
+				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.BLACK_SMITH).LivesCounter == 0, id), "the armed trap was not saved");
+			}
+		}
+
+		/// <summary>
+		/// B1: a finger dragged across the village scrolls it: the map moves with the finger (at
+		/// least as far, as it glides on once let go) and the tap selects nothing.
+		/// </summary>
+		[Fact]
+		public void DragScrollsTheVillage()
+		{
+			using (NewServer())
+			{
+				EnterVillage(m_server);
+				Transform map = ImportantGameObjectHolder.editMapManager.transform;
+				Vector3 before = map.position;
+				float moved = (Camera.main.ScreenToWorldPoint(new Vector3(600, 300, 0)) - Camera.main.ScreenToWorldPoint(new Vector3(500, 300, 0))).x;
+				GameStart.Perform("drag 600 300 500 300");
+				Assert.True(Run(() => before.x - map.position.x >= moved, 5), "the village did not scroll");
+				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
 			}
 		}
 	}
