@@ -556,6 +556,27 @@ namespace GamePlayer
 					Child(discounted, "oldPrice");
 				}
 			}
+			HeroInfoPopupBehaviour heroInfo = go.GetComponent<HeroInfoPopupBehaviour>();
+			if (heroInfo != null)
+			{
+				// a stat's row (its icon and labels), the equipped items' slots, an item's frame (a button with its level) and icon, the skill boxes' labels
+				foreach (GameObject stat in new[] { heroInfo.HeroBigStatPrefab, heroInfo.HeroSmallStatPrefab })
+				{
+					Child(stat, "Thumb", typeof(PackedSprite));
+					Child(stat, "Title Label", typeof(SpriteText));
+					Child(stat, "Value Label", typeof(SpriteText));
+				}
+				foreach (GameObject slot in new[] { heroInfo.equipedItemHolder1, heroInfo.equipedItemHolder2, heroInfo.equipedItemHolder3 })
+					Child(slot, "", typeof(PackedSprite));
+				Child(heroInfo.itemFramePrefab, "", typeof(UIButton), typeof(ItemFrameBehaviour));
+				Child(heroInfo.itemFramePrefab, "Thumbnail", typeof(SpriteText));
+				Child(heroInfo.itemIconPrefab, "", typeof(HeroItemIcon));
+				Child(heroInfo.specialAttackActivationBox.gameObject, "SpecialAttackLabel", typeof(SpriteText));
+				Child(heroInfo.specialAttackUnlockBox.gameObject, "ProgressLabel", typeof(SpriteText));
+			}
+			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
+			if (summon != null)
+				Child(summon.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));
 			ShopMenuPopupBehaviour shopMenu = go.GetComponent<ShopMenuPopupBehaviour>();
 			if (shopMenu != null)
 			{
@@ -862,6 +883,13 @@ namespace GamePlayer
 			Make("Artifact Details Panel", typeof(ArtifactDetailsPopupBehaviour));
 			Make("ArtifactConfirmationPanel", typeof(ArtifactConfirmationPanelBehaviour));
 			Make("Asgard Gate Panel", typeof(HeroHotelPopupBehaviour));
+			Make("Skill Unlocked Panel", typeof(NewSkillPopupBehaviour));
+			Make("Item Details Panel", typeof(ItemDetailsPopupBehaviour));
+			Make("Item Craft Menu Panel", typeof(ItemCraftMenuPopupBehaviour));
+			Make("Hero Train Panel", typeof(HeroTrainPopupBehaviour));
+			Make("Summon Hero Panel", typeof(SummonHeroPopupBehaviour));
+			Make("Hero Info Panel", typeof(HeroInfoPopupBehaviour));
+			Make("Improve Panel", typeof(ImprovePopupBehaviour));
 			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));

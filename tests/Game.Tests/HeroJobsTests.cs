@@ -19,17 +19,28 @@ namespace Game.Tests
 		/// </summary>
 		Player EnterWith(int gems, string artifact, params (int type, int level, int quantity, int x, int y)[] buildings)
 		{
+			return EnterChanged(gems, stored =>
+			{
+				if (artifact != null)
+				{
+					// a crafted artifact, as the server's hash makes it
+					stored.Artifacts.Add(new Artifact(Craft.CraftingType.BasicArtifact, -1));
+					Artifact.GenerateFromHash(artifact, stored.Artifacts);
+				}
+			}, buildings);
+		}
+
+		/// <summary>As above; the stored village is changed as given once the buildings are in.</summary>
+		Player EnterChanged(int gems, Action<Player> change, params (int type, int level, int quantity, int x, int y)[] buildings)
+		{
 			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
 			int id = EnterVillage(m_server).id;
 			Player stored = Player.FromStringV01(m_server.Village(id), false);
 			foreach (var b in buildings)
 				Assert.NotNull(stored.InsertBuilding(new Building(b.type, b.level, b.quantity, b.x, b.y, 0, 0, 0, false)));
-			if (artifact != null)
-			{
-				// a crafted artifact, as the server's hash makes it
-				stored.Artifacts.Add(new Artifact(Craft.CraftingType.BasicArtifact, -1));
-				Artifact.GenerateFromHash(artifact, stored.Artifacts);
-			}
+			stored.ClearBuildingsCache();
+			stored.ClearGridCache();
+			change(stored);
 			m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
 			GameServer.Record account = m_server.Store.Get("accounts", id);
 			account.Set("gems", gems);
@@ -175,6 +186,49 @@ namespace Game.Tests
 				Assert.Null(player.GetHero(type));
 				Assert.Equal(10, player.GetHardCurrency());
 				Assert.False(popup.isVisible);
+			}
+		}
+
+		/// <summary>
+		/// Enters the village with a hero throne holding Thor, an Asgard gate, and the heroes given
+		/// unlocked beside (on no throne), with the beer and gems given.
+		/// </summary>
+		Player EnterWithThrone(int gems, int beer, params HeroStats.Type[] heroes)
+		{
+			return EnterChanged(gems, stored =>
+			{
+				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
+				foreach (HeroStats.Type type in heroes)
+					stored.AddHero(type);
+				stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, beer);
+			}, (32, 1, 0, 30, 30), (33, 1, 0, 24, 30));
+		}
+
+		/// <summary>
+		/// D2: the throne's hero button shows Thor's info; its switch button shows the heroes on no
+		/// throne; the one tapped is summoned on the throne in Thor's place, which the server's
+		/// village keeps.
+		/// </summary>
+		[Fact]
+		public void HeroIsSummonedOnTheThrone()
+		{
+			Player player = EnterWithThrone(0, 0, HeroStats.Type.Fenrir);
+			using (m_server)
+			{
+				Building throne = player.GetHeroThroneById(player.GetHero(HeroStats.Type.Thor).GetThroneId());
+				Tap(throne);
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>().isVisible, "no hero info");
+				GameStart.Perform("tap switchHeroButton");
+				SummonHeroPopupBehaviour summon = UnityEngine.Object.FindObjectOfType<SummonHeroPopupBehaviour>();
+				Assert.True(summon.isVisible, "no heroes to summon");
+				Assert.True(Run(() => summon.selectableList.Count == 1, 5), "Fenrir is not offered");
+				GameStart.Perform("tap heroIconPrefab(Clone)");
+				Assert.True(Run(() => summon.summonButton.controlIsEnabled, 5), "Fenrir was not chosen");
+				GameStart.Perform("tap summonButton");
+				Assert.Equal(HeroStats.Type.Fenrir, throne.hero.GetHeroType());
+				Assert.Equal(-1, player.GetHero(HeroStats.Type.Thor).GetThroneId());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Fenrir).GetThroneId() == throne.ID, 60), "the summon was not saved");
 			}
 		}
 	}
