@@ -574,6 +574,14 @@ namespace GamePlayer
 				Child(heroInfo.specialAttackActivationBox.gameObject, "SpecialAttackLabel", typeof(SpriteText));
 				Child(heroInfo.specialAttackUnlockBox.gameObject, "ProgressLabel", typeof(SpriteText));
 			}
+			HeroTrainPopupBehaviour heroTrain = go.GetComponent<HeroTrainPopupBehaviour>();
+			if (heroTrain != null)
+			{
+				// the bars of the hero's level, its level cap, the next cap and the highest
+				heroTrain.progressbars = new UIProgressBar[4];
+				for (int i = 0; i < heroTrain.progressbars.Length; i++)
+					heroTrain.progressbars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+			}
 			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
 			if (summon != null)
 				Child(summon.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));

@@ -231,5 +231,34 @@ namespace Game.Tests
 				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Fenrir).GetThroneId() == throne.ID, 60), "the summon was not saved");
 			}
 		}
+
+		/// <summary>
+		/// D3: the throne's train button shows the hero's training; its basic training starts on the
+		/// throne with a builder (saved); the speed-up button ends it at once (acc) and the hero's
+		/// level cap rises, which the server's village keeps.
+		/// </summary>
+		[Fact]
+		public void HeroIsTrainedAndTheTrainingSpedUp()
+		{
+			Player player = EnterWithThrone(0, 0);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Building throne = player.GetHeroThroneById(thor.GetThroneId());
+				int builders = player.GetBuildersAvailable();
+				Tap(throne);
+				GameStart.Perform("tap TrainHeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroTrainPopupBehaviour>().isVisible, "no hero training");
+				GameStart.Perform("tap trainButtonBasic");
+				Assert.Equal(Building.BuildingState.TrainingHeroBasic, throne.GetState());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Run(() => Stored().GetHeroThroneById(throne.ID).GetState() == Building.BuildingState.TrainingHeroBasic, 60), "the training was not saved");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "AccelerateButtonPrefab(Clone)"), 5), "no speed-up button");
+				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
+				Assert.True(Run(() => throne.GetState() == Building.BuildingState.Normal, 5), "the training did not end");
+				Assert.Equal(1, thor.GetHeroLevelCapIndex());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetHeroLevelCapIndex() == 1, 60), "the trained hero was not saved");
+			}
+		}
 	}
 }
