@@ -21,6 +21,7 @@ namespace GamePlayer
 			EngineLoop.SceneLoader = Load;
 			TutorialCutscene();
 			TroopGathererPrefab();
+			ItemPlaceholder();
 		}
 
 		static void Load(int index, string name)
@@ -582,6 +583,39 @@ namespace GamePlayer
 				for (int i = 0; i < heroTrain.progressbars.Length; i++)
 					heroTrain.progressbars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
 			}
+			ItemCraftMenuPopupBehaviour itemCrafting = go.GetComponent<ItemCraftMenuPopupBehaviour>();
+			if (itemCrafting != null)
+			{
+				// the buy buttons show their price (their first child), the basic item's frame is a sprite
+				foreach (var (button, method) in new[] { (itemCrafting.BasicItemBuyButton, "OnCraftClicked"), (itemCrafting.MasterItemBuyButton, "OnGemCraftClicked"), (itemCrafting.BasicItemShowButton, "OnShowMeNectarClicked") })
+				{
+					Child(button, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
+					Child(button, "Price", typeof(SpriteText));
+				}
+				Child(itemCrafting.BasicItemFrame, "", typeof(PackedSprite));
+				// the chosen set's frame: the set's item for each of the hero's three item types (an icon in a button, its frame and lock) and its bonus
+				ItemSetFrameContainer set = Child(go, "masterSetFrame", typeof(ItemSetFrameContainer)).GetComponent<ItemSetFrameContainer>();
+				Serialized(itemCrafting, "masterSetFrame", set);
+				var items = new GameObject[3];
+				var locks = new GameObject[3];
+				for (int i = 0; i < items.Length; i++)
+				{
+					items[i] = Child(set.gameObject, "SpecialItem" + i, typeof(UIButton));
+					Child(items[i], "Hero Item Icon", typeof(HeroItemIcon));
+					Child(items[i], "BetterFrameLeft", typeof(PackedSprite));
+					Child(items[i], "BetterFrameRight", typeof(PackedSprite));
+					locks[i] = Child(set.gameObject, "Lock" + i);
+				}
+				Serialized(set, "m_specialItemList", items);
+				Serialized(set, "m_locks", locks);
+				Child(set.BonusItemIcon, "Hero Item Icon", typeof(HeroItemIcon));
+				Child(set.BonusSkillIcon, "", typeof(UIButton));
+				Child(set.BonusInfoButton, "", typeof(UIButton));
+				// a set's button in the list, with the tint that marks the chosen one
+				GameObject setButton = Child(Serialized<GameObject>(itemCrafting, "m_setIconPrefab"), "", typeof(UIButton));
+				setButton.AddComponent("ItemSetButtonContainer"); // an internal class of the game
+				Child(setButton, "ItemSpecial/ItemSpecialTint", typeof(PackedSprite));
+			}
 			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
 			if (summon != null)
 				Child(summon.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));
@@ -950,6 +984,12 @@ namespace GamePlayer
 		{
 			GameObject prefab = Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARMY_CAMP_UPGRADE]) as GameObject;
 			Child(prefab, "Boat", typeof(PackedSprite));
+		}
+
+		/// <summary>The art an item's icon shows until the item's own art is downloaded: a sprite.</summary>
+		static void ItemPlaceholder()
+		{
+			Child(Resources.Load("Prefab/Placeholders/Item") as GameObject, "", typeof(PackedSprite));
 		}
 
 		/// <summary>

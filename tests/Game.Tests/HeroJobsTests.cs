@@ -190,18 +190,17 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Enters the village with a hero throne holding Thor, an Asgard gate, and the heroes given
-		/// unlocked beside (on no throne), with the beer and gems given.
+		/// Enters the village with a hero throne holding Thor, an Asgard gate, a nectar container with
+		/// the nectar given, and the heroes given unlocked beside (on no throne).
 		/// </summary>
-		Player EnterWithThrone(int gems, int beer, params HeroStats.Type[] heroes)
+		Player EnterWithThrone(int gems, int nectar, params HeroStats.Type[] heroes)
 		{
 			return EnterChanged(gems, stored =>
 			{
 				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
 				foreach (HeroStats.Type type in heroes)
 					stored.AddHero(type);
-				stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, beer);
-			}, (32, 1, 0, 30, 30), (33, 1, 0, 24, 30));
+			}, (32, 1, 0, 30, 30), (33, 1, 0, 24, 30), (31, 1, nectar, 30, 24));
 		}
 
 		/// <summary>
@@ -258,6 +257,32 @@ namespace Game.Tests
 				Assert.True(Run(() => throne.GetState() == Building.BuildingState.Normal, 5), "the training did not end");
 				Assert.Equal(1, thor.GetHeroLevelCapIndex());
 				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetHeroLevelCapIndex() == 1, 60), "the trained hero was not saved");
+			}
+		}
+
+		/// <summary>
+		/// D5: the throne's craft button shows the item crafting for its hero; the basic craft pays
+		/// the nectar (logged, nlm) and asks the server (cim) for the item's hash, from which the item
+		/// is made in the hero's inventory; the crafting popup shows it and the autosave keeps it.
+		/// </summary>
+		[Fact]
+		public void CraftedItemIsMadeFromTheServersHashAndKept()
+		{
+			int price = WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(1).GetPriceInNectar();
+			Player player = EnterWithThrone(0, price);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemCraftMenuPopupBehaviour>().isVisible, "no item crafting");
+				GameStart.Perform("tap Item Craft Menu Panel/BasicItemBuyButton");
+				Assert.Equal(0, player.GetNectar());
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible, 10), "the crafting did not show");
+				Item crafted = thor.GetInventory().Single();
+				Assert.Equal(32, crafted.hash.Length);
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Any(i => i.hash == crafted.hash), 60), "the item was not saved");
+				Assert.True(Run(() => m_server.Store.ReadList("logs", player.id).Any(l => l.Contains(" nlm ")), 10), "the nectar was not logged");
 			}
 		}
 	}

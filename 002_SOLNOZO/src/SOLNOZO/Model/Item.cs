@@ -345,7 +345,7 @@ namespace SOLNOZO.Model
 		{
 			for (int i = 0; i < PARTS_COUNT; i++)
 			{
-				Parts[i] = new Part((int)Craft.GetNumberFromHex(hash.Substring(26 + 2 * i, 1)), (int)(Craft.GetNumberFromHex(hash.Substring(27 + 2 * i, 1)) % COLORS_COUNT));
+				Parts[i] = new Part((int)Craft.GetNumberFromHex(hash.Substring(24 + 2 * i, 1)), (int)(Craft.GetNumberFromHex(hash.Substring(25 + 2 * i, 1)) % COLORS_COUNT));
 			}
 		}
 	}
