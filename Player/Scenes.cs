@@ -561,12 +561,9 @@ namespace GamePlayer
 			if (heroInfo != null)
 			{
 				// a stat's row (its icon and labels), the equipped items' slots, an item's frame (a button with its level) and icon, the skill boxes' labels
-				foreach (GameObject stat in new[] { heroInfo.HeroBigStatPrefab, heroInfo.HeroSmallStatPrefab })
-				{
-					Child(stat, "Thumb", typeof(PackedSprite));
-					Child(stat, "Title Label", typeof(SpriteText));
-					Child(stat, "Value Label", typeof(SpriteText));
-				}
+				heroInfo.equipmentPage.SetActive(false); // the stats page shows first
+				StatRow(heroInfo.HeroBigStatPrefab);
+				StatRow(heroInfo.HeroSmallStatPrefab);
 				foreach (GameObject slot in new[] { heroInfo.equipedItemHolder1, heroInfo.equipedItemHolder2, heroInfo.equipedItemHolder3 })
 					Child(slot, "", typeof(PackedSprite));
 				Child(heroInfo.itemFramePrefab, "", typeof(UIButton), typeof(ItemFrameBehaviour));
@@ -615,6 +612,22 @@ namespace GamePlayer
 				GameObject setButton = Child(Serialized<GameObject>(itemCrafting, "m_setIconPrefab"), "", typeof(UIButton));
 				setButton.AddComponent("ItemSetButtonContainer"); // an internal class of the game
 				Child(setButton, "ItemSpecial/ItemSpecialTint", typeof(PackedSprite));
+			}
+			ItemDetailsPopupBehaviour itemDetails = go.GetComponent<ItemDetailsPopupBehaviour>();
+			if (itemDetails != null)
+			{
+				// its own item icon and frame, a bonus's row, and the buttons (with their labels) that equip on a hero's first or second slot of a type
+				itemDetails.ItemIcon = Child(go, "ItemIcon", typeof(HeroItemIcon)).GetComponent<HeroItemIcon>();
+				itemDetails.itemFrame = Child(go, "itemFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>();
+				StatRow(itemDetails.ItemStatPrefab);
+				itemDetails.equipOnSlotsButtons = new UIButton[2];
+				itemDetails.equipOnSlotsLabels = new SpriteText[2];
+				for (int i = 0; i < 2; i++)
+				{
+					Button(go, "EquipOnSlot" + (i + 1), itemDetails, "OnEquipItemOnSlot" + (i + 1));
+					itemDetails.equipOnSlotsButtons[i] = go.transform.Find("EquipOnSlot" + (i + 1)).GetComponent<UIButton>();
+					itemDetails.equipOnSlotsLabels[i] = Child(itemDetails.equipOnSlotsButtons[i].gameObject, "Label", typeof(SpriteText)).GetComponent<SpriteText>();
+				}
 			}
 			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
 			if (summon != null)
@@ -984,6 +997,14 @@ namespace GamePlayer
 		{
 			GameObject prefab = Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARMY_CAMP_UPGRADE]) as GameObject;
 			Child(prefab, "Boat", typeof(PackedSprite));
+		}
+
+		/// <summary>A stat's row in the hero and item popups: its icon and its name and value labels.</summary>
+		static void StatRow(GameObject row)
+		{
+			Child(row, "Thumb", typeof(PackedSprite));
+			Child(row, "Title Label", typeof(SpriteText));
+			Child(row, "Value Label", typeof(SpriteText));
 		}
 
 		/// <summary>The art an item's icon shows until the item's own art is downloaded: a sprite.</summary>

@@ -195,11 +195,28 @@ namespace Game.Tests
 		/// </summary>
 		Player EnterWithThrone(int gems, int nectar, params HeroStats.Type[] heroes)
 		{
+			return EnterWithThrone(gems, nectar, null, false, heroes);
+		}
+
+		/// <summary>
+		/// As above, with a basic item in Thor's inventory made from the hash given (as the
+		/// server's hash makes it), which Thor has seen or not.
+		/// </summary>
+		Player EnterWithThrone(int gems, int nectar, string item, bool seen, params HeroStats.Type[] heroes)
+		{
 			return EnterChanged(gems, stored =>
 			{
 				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
 				foreach (HeroStats.Type type in heroes)
 					stored.AddHero(type);
+				if (item != null)
+				{
+					Hero thor = stored.GetHero(HeroStats.Type.Thor);
+					thor.InsertItemInInventory(new Item(Craft.CraftingType.BasicHeroItem));
+					Item.generateFromHash(item, Craft.CraftingType.BasicHeroItem, thor, 0);
+					if (seen)
+						thor.PeekOnNewItem();
+				}
 			}, (32, 1, 0, 30, 30), (33, 1, 0, 24, 30), (31, 1, nectar, 30, 24));
 		}
 
@@ -283,6 +300,66 @@ namespace Game.Tests
 				Assert.Equal(32, crafted.hash.Length);
 				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Any(i => i.hash == crafted.hash), 60), "the item was not saved");
 				Assert.True(Run(() => m_server.Store.ReadList("logs", player.id).Any(l => l.Contains(" nlm ")), 10), "the nectar was not logged");
+			}
+		}
+
+		/// <summary>
+		/// D4: the throne's hero button shows the hero's stats; the equipment tab shows the hero's
+		/// item in the inventory's first frame, and a tap on it shows the item's details.
+		/// </summary>
+		[Fact]
+		public void HeroInfoShowsTheStatsAndTheInventorysItem()
+		{
+			Player player = EnterWithThrone(0, 0, "0AE01991001C9472625928C1175A407D", true);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				HeroInfoPopupBehaviour info = UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>();
+				Assert.True(info.isVisible, "no hero info");
+				Assert.Equal("{Troop_Name_" + thor.type + "}", info.heroNameLabel.Text);
+				Assert.True(info.statsPage.activeSelf && !info.equipmentPage.activeSelf, "the stats were not shown first");
+				GameStart.Perform("tap equipmentButton");
+				Assert.True(info.equipmentPage.activeSelf, "no equipment shown");
+				Item item = thor.GetInventory().Single();
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "itemFramePrefab(Clone)0" && b.Data == item), 5), "the item is not in the inventory");
+				GameStart.Perform("tap itemFramePrefab(Clone)0");
+				ItemDetailsPopupBehaviour details = UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>();
+				Assert.True(details.isVisible, "no item details");
+				Assert.Equal("{level} " + item.Level, details.ItemLevel.Text);
+			}
+		}
+
+		/// <summary>
+		/// D6: a new item shows its details when the hero's info is asked for; its equip button
+		/// equips it (uim) and the hero's equipment shows it, which the server keeps; tapped there,
+		/// its details' sell button takes it from the hero for its nectar, which the server keeps.
+		/// </summary>
+		[Fact]
+		public void ItemIsEquippedThenSold()
+		{
+			Player player = EnterWithThrone(0, 0, "0AE01991001C9472625928C1175A407D", false);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Item item = thor.GetInventory().Single();
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				ItemDetailsPopupBehaviour details = UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>();
+				Assert.True(details.isVisible, "the new item was not shown");
+				GameStart.Perform("tap Item Details Panel/equipButton");
+				Assert.True(thor.IsItemEquiped(item));
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>().equipmentPage.activeSelf, "the equipment was not shown");
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetEquippedItems().Any(i => i.hash == item.hash), 60), "the equipped item was not saved");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.Data == item && b.controlIsEnabled), 5), "the equipped item is not shown");
+				GameStart.Perform("tap " + UnityEngine.Object.FindObjectsOfType<UIButton>().First(b => b.Data == item).name);
+				Assert.True(details.isVisible, "no item details");
+				int price = item.GetSellPrice(true);
+				GameStart.Perform("tap Item Details Panel/sellButton");
+				Assert.Empty(thor.GetInventory());
+				Assert.Equal(price, player.GetNectar());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Count == 0 && Stored().GetNectar() == price, 60), "the sale was not saved");
 			}
 		}
 	}
