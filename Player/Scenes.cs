@@ -21,6 +21,7 @@ namespace GamePlayer
 			EngineLoop.SceneLoader = Load;
 			TutorialCutscene();
 			TroopGathererPrefab();
+			ForgePrefab();
 			ItemPlaceholder();
 		}
 
@@ -629,6 +630,48 @@ namespace GamePlayer
 					itemDetails.equipOnSlotsLabels[i] = Child(itemDetails.equipOnSlotsButtons[i].gameObject, "Label", typeof(SpriteText)).GetComponent<SpriteText>();
 				}
 			}
+			ImprovePopupBehaviour improve = go.GetComponent<ImprovePopupBehaviour>();
+			if (improve != null)
+			{
+				// a troop's button in the list: its picture, its radio button, its in-progress mark and lock label
+				GameObject troop = improve.troopSelectableListTemplatePrefab;
+				Child(troop, "BigThumbTroops", typeof(PackedSprite));
+				Child(troop, "RadioButton", typeof(UIRadioBtn));
+				Child(troop, "InProgress");
+				Child(troop, "Locked", typeof(SpriteText));
+				// an upgrade's leaf in the tree: a button with its icon and labels, its halo (done) and sandglass (under way)
+				Child(improve.leafTemplatePrefab, "", typeof(UIButton));
+				StatRow(improve.leafTemplatePrefab);
+				Child(improve.leafTemplatePrefab, "Halo", typeof(MeshRenderer));
+				Child(improve.leafTemplatePrefab, "Sandglass").SetActive(false);
+				// the troop levels' titles and bands (with their title strip), the locked columns' text and shade
+				Child(Serialized<GameObject>(improve, "m_levelTitlePrefab"), "", typeof(SpriteText));
+				Child(Child(Serialized<GameObject>(improve, "m_levelBgPrefab"), "", typeof(MeshRenderer), typeof(MeshFilter), typeof(GradientRect)), "TitleStrip", typeof(MeshFilter), typeof(SolidRect));
+				Child(Serialized<GameObject>(improve, "m_lockedTextPrefab"), "", typeof(SpriteText));
+				Child(Serialized<GameObject>(improve, "m_lockedBgPrefab"), "", typeof(MeshFilter), typeof(GradientRect));
+				// the troop list's frame in four pieces, the tree's completion
+				var frame = new PackedSprite[4];
+				for (int i = 0; i < frame.Length; i++)
+					frame[i] = Child(go, "TroopsFrame" + i, typeof(PackedSprite)).GetComponent<PackedSprite>();
+				Serialized(improve, "m_selectableTroopFame", frame);
+				Child(go, "TreeCompletion/ProgressBarLabel", typeof(SpriteText));
+				// the chosen upgrade's details: a panel with its title, its speed-up price and its arrows' two texts each; its buy button buys
+				ImproveDetailsBehaviour details = Child(go, "DetailPanel", typeof(UIPanel), typeof(ImproveDetailsBehaviour)).GetComponent<ImproveDetailsBehaviour>();
+				improve.detailPanel = details;
+				Child(details.gameObject, "Title", typeof(SpriteText));
+				Child(Serialized<Transform>(details, "m_accelerateButton").gameObject, "control_text", typeof(SpriteText));
+				foreach (string arrows in new[] { "m_singleArrowTexts", "m_firstArrowTexts", "m_secondArrowTexts", "m_doubleArrowTitle" })
+				{
+					var texts = new SpriteText[2];
+					for (int i = 0; i < texts.Length; i++)
+						texts[i] = Child(details.gameObject, arrows + "/Text" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+					Serialized(details, arrows, texts);
+				}
+				improve.detailPanelBuyButton = Serialized<UIButton>(details, "m_buyButton");
+				improve.detailPanelBuyButton.methodToInvoke = "Buy";
+				improve.detailPanelCloseButton.methodToInvoke = "CloseDetailPanel";
+				improve.beerButton.methodToInvoke = improve.nectarButton.methodToInvoke = "SwitchMode";
+			}
 			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
 			if (summon != null)
 				Child(summon.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));
@@ -713,13 +756,16 @@ namespace GamePlayer
 
 		/// <summary>
 		/// The name of each building type's art (its prefab in the asset bundles), by type: the
-		/// type's name. The asset table puts them in the base bundle; each loads as its blank prefab.
+		/// type's name, but "Forge" for the forge, whose art the improve popup finds by that name
+		/// under the building. The asset table puts them in the base bundle; each loads as its
+		/// blank prefab.
 		/// </summary>
 		static string[] BuildingPrefabNames()
 		{
 			var names = new string[(int)SOLNOZO.Model.Building.BUILDING_TYPE.MAX_TYPE_OF_BUILDING + 1];
 			for (int i = 0; i < names.Length; i++)
 				names[i] = Enum.IsDefined(typeof(SOLNOZO.Model.Building.BUILDING_TYPE), i) ? ((SOLNOZO.Model.Building.BUILDING_TYPE)i).ToString() : "Building" + i;
+			names[(int)SOLNOZO.Model.Building.BUILDING_TYPE.RADAR] = "Forge";
 			return names;
 		}
 
@@ -997,6 +1043,12 @@ namespace GamePlayer
 		{
 			GameObject prefab = Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARMY_CAMP_UPGRADE]) as GameObject;
 			Child(prefab, "Boat", typeof(PackedSprite));
+		}
+
+		/// <summary>The forge's art: its smith, who works when an improvement is bought.</summary>
+		static void ForgePrefab()
+		{
+			Child(Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.RADAR]) as GameObject, "Forgerer", typeof(PackedSprite));
 		}
 
 		/// <summary>A stat's row in the hero and item popups: its icon and its name and value labels.</summary>

@@ -362,5 +362,31 @@ namespace Game.Tests
 				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Count == 0 && Stored().GetNectar() == price, 60), "the sale was not saved");
 			}
 		}
+
+		/// <summary>
+		/// C4: the forge's improve button shows its troops and the first troop's upgrade tree; the
+		/// first upgrade's leaf shows its details, whose buy button pays its beer and starts the
+		/// upgrade in the forge (its smith at work), which the server's village keeps.
+		/// </summary>
+		[Fact]
+		public void TroopUpgradeIsBoughtAtTheForge()
+		{
+			Player player = EnterChanged(0, stored => stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, 1000), (16, 1, 0, 30, 30));
+			using (m_server)
+			{
+				Building forge = player.forges.Single();
+				int beer = player.GetBeer();
+				Tap(forge);
+				GameStart.Perform("tap ImproveButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ImprovePopupBehaviour>().isVisible, "no improvements");
+				GameStart.Perform("tap leafTemplatePrefab(Clone)");
+				UpgradeStats upgrade = WorldStats.GetInstance().GetTroopUpgradeStats(1)[1];
+				GameStart.Perform("tap Improve Panel/DetailPanel/m_buyButton");
+				Assert.Equal(Building.BuildingState.UpgradingTroop, forge.GetState());
+				Assert.Same(upgrade, forge.GetCurrentUpgradeStat());
+				Assert.Equal(beer - upgrade.GetUpgradeCost(), player.GetBeer());
+				Assert.True(Run(() => Stored().GetForgeWithId(forge.ID).GetState() == Building.BuildingState.UpgradingTroop, 60), "the upgrade was not saved");
+			}
+		}
 	}
 }
