@@ -428,6 +428,10 @@ namespace GamePlayer
 					button.scriptWithMethodToInvoke = attackUI;
 					button.methodToInvoke = press;
 				}
+				// the bonus of the attacker's battle artifact, brought in when the battle starts; the top panel's
+				// war part, which leaves with the banner of a PvP battle when the battle starts
+				Child(attackUI.BattleArtifactInfo.gameObject, "", typeof(UIPanel));
+				Child(GameObject.Find("Top Panel"), "Panel", typeof(UIPanel));
 				// the next opponent's button (PvP, before the first troop is released)
 				attackUI.NextButton.methodToInvoke = "NextBattle";
 				// the report of a bad battle

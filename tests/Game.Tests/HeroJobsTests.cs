@@ -388,5 +388,38 @@ namespace Game.Tests
 				Assert.True(Run(() => Stored().GetForgeWithId(forge.ID).GetState() == Building.BuildingState.UpgradingTroop, 60), "the upgrade was not saved");
 			}
 		}
+
+		/// <summary>
+		/// E3: with a battle artifact active, the battle shows the artifact's bonus (its description)
+		/// once the first troop is released, not before.
+		/// </summary>
+		[Fact]
+		public void ActiveBattleArtifactsBonusIsShownAndGivenInTheBattle()
+		{
+			Player player = EnterChanged(0, stored =>
+			{
+				stored.Artifacts.Add(new Artifact(Craft.CraftingType.MasterArtifact, (int)Artifact.Type.Battle));
+				stored.Artifacts.Activate(stored, Artifact.GenerateFromHash("0AE01991001C9472625928C1175A407D", stored.Artifacts));
+			});
+			using (m_server)
+			{
+				BattleArtifact artifact = player.Artifacts.GetActiveBattle();
+				Assert.NotNull(artifact);
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				GameStart.Perform("b_selfattack");
+				GameStart.Perform("key Escape");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				AttackUIManager ui = UnityEngine.Object.FindObjectOfType<AttackUIManager>();
+				Assert.False(ui.BattleArtifactInfo.GetComponent<UIPanel>().gameObject.activeSelf && ui.BattleArtifactInfo.Text.Length > 0, "the bonus was shown before the battle");
+				Assert.True(Run(() =>
+				{
+					GameStart.Perform("click 40 40");
+					return GameManager.GetBattleContext().State == BattleContext.BattleState.Attacking;
+				}, 10), "no troop was released");
+				Assert.True(Run(() => ui.BattleArtifactInfo.Text.Contains("{Loot_Artifact_Bonus}"), 5), "no bonus shown");
+				Assert.Contains(artifact.GetDescription(), ui.BattleArtifactInfo.Text);
+			}
+		}
 	}
 }
