@@ -248,6 +248,21 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>D2's rule: with every hero on a throne, the hero's info offers no switch.</summary>
+		[Fact]
+		public void NoSwitchIsOfferedWithoutAHeroOffTheThrone()
+		{
+			Player player = EnterWithThrone(0, 0);
+			using (m_server)
+			{
+				Tap(player.GetHeroThroneById(player.GetHero(HeroStats.Type.Thor).GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				HeroInfoPopupBehaviour info = UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>();
+				Assert.True(info.isVisible, "no hero info");
+				Assert.False(info.switchHeroButton.gameObject.activeSelf);
+			}
+		}
+
 		/// <summary>
 		/// D3: the throne's train button shows the hero's training; its basic training starts on the
 		/// throne with a builder (saved); the speed-up button ends it at once (acc) and the hero's
@@ -364,6 +379,29 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// D6's rule: with the nectar containers full, the sale asks first; only on yes is the item
+		/// taken from the hero.
+		/// </summary>
+		[Fact]
+		public void ItemSaleWithFullContainersAsksFirst()
+		{
+			Player player = EnterWithThrone(0, WorldStats.GetInstance().GetBuildingStats(31, 1).GetCapacity(), "0AE01991001C9472625928C1175A407D", false);
+			using (m_server)
+			{
+				Assert.Equal(player.GetNectarCapacity(), player.GetNectar());
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>().isVisible, "the new item was not shown");
+				GameStart.Perform("tap Item Details Panel/sellButton");
+				Assert.Single(thor.GetInventory());
+				Assert.Equal("{message_containersfull_title}", UnityEngine.Object.FindObjectOfType<MessagePopupBehaviour>().title.Text);
+				GameStart.Perform("tap Message Panel/OkButton");
+				Assert.Empty(thor.GetInventory());
+			}
+		}
+
+		/// <summary>
 		/// C4: the forge's improve button shows its troops and the first troop's upgrade tree; the
 		/// first upgrade's leaf shows its details, whose buy button pays its beer and starts the
 		/// upgrade in the forge (its smith at work), which the server's village keeps.
@@ -394,7 +432,7 @@ namespace Game.Tests
 		/// once the first troop is released, not before.
 		/// </summary>
 		[Fact]
-		public void ActiveBattleArtifactsBonusIsShownAndGivenInTheBattle()
+		public void ActiveBattleArtifactsBonusIsShownWhenTheBattleStarts()
 		{
 			Player player = EnterChanged(0, stored =>
 			{
