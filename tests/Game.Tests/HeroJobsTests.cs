@@ -189,6 +189,9 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>A basic common belt of level 1, crafted from a hash as the server's.</summary>
+		const string BasicBelt = "0AE01991001C9472625928C1175A407D:0:0:0:1:-1:-1";
+
 		/// <summary>
 		/// Enters the village with a hero throne holding Thor, an Asgard gate, a nectar container with
 		/// the nectar given, and the heroes given unlocked beside (on no throne).
@@ -199,8 +202,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// As above, with a basic item in Thor's inventory made from the hash given (as the
-		/// server's hash makes it), which Thor has seen or not.
+		/// As above, with an item in Thor's inventory (given as the village stores it: hash,
+		/// crafting type, rarity, type, level, set and premade index), which Thor has seen or not.
 		/// </summary>
 		Player EnterWithThrone(int gems, int nectar, string item, bool seen, params HeroStats.Type[] heroes)
 		{
@@ -212,8 +215,7 @@ namespace Game.Tests
 				if (item != null)
 				{
 					Hero thor = stored.GetHero(HeroStats.Type.Thor);
-					thor.InsertItemInInventory(new Item(Craft.CraftingType.BasicHeroItem));
-					Item.generateFromHash(item, Craft.CraftingType.BasicHeroItem, thor, 0);
+					thor.InsertItemInInventory(Item.FromString(item, thor, null));
 					if (seen)
 						thor.PeekOnNewItem();
 				}
@@ -325,7 +327,7 @@ namespace Game.Tests
 		[Fact]
 		public void HeroInfoShowsTheStatsAndTheInventorysItem()
 		{
-			Player player = EnterWithThrone(0, 0, "0AE01991001C9472625928C1175A407D", true);
+			Player player = EnterWithThrone(0, 0, BasicBelt, true);
 			using (m_server)
 			{
 				Hero thor = player.GetHero(HeroStats.Type.Thor);
@@ -354,7 +356,7 @@ namespace Game.Tests
 		[Fact]
 		public void ItemIsEquippedThenSold()
 		{
-			Player player = EnterWithThrone(0, 0, "0AE01991001C9472625928C1175A407D", false);
+			Player player = EnterWithThrone(0, 0, BasicBelt, false);
 			using (m_server)
 			{
 				Hero thor = player.GetHero(HeroStats.Type.Thor);
@@ -385,7 +387,7 @@ namespace Game.Tests
 		[Fact]
 		public void ItemSaleWithFullContainersAsksFirst()
 		{
-			Player player = EnterWithThrone(0, WorldStats.GetInstance().GetBuildingStats(31, 1).GetCapacity(), "0AE01991001C9472625928C1175A407D", false);
+			Player player = EnterWithThrone(0, WorldStats.GetInstance().GetBuildingStats(31, 1).GetCapacity(), BasicBelt, false);
 			using (m_server)
 			{
 				Assert.Equal(player.GetNectarCapacity(), player.GetNectar());
@@ -398,6 +400,24 @@ namespace Game.Tests
 				Assert.Equal("{message_containersfull_title}", UnityEngine.Object.FindObjectOfType<MessagePopupBehaviour>().title.Text);
 				GameStart.Perform("tap Message Panel/OkButton");
 				Assert.Empty(thor.GetInventory());
+			}
+		}
+
+		/// <summary>D6's branch: a set item's sale is sent to the server (sim), whose village no longer holds it.</summary>
+		[Fact]
+		public void SetItemSaleIsSentToTheServer()
+		{
+			Player player = EnterWithThrone(0, 0, "0AE01991001C9472625928C1175A407D:1:4:0:1:0:-1", false);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Assert.Equal(Item.Rarity.Special, thor.GetInventory().Single().ItemRarity);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>().isVisible, "the new item was not shown");
+				GameStart.Perform("tap Item Details Panel/sellButton");
+				Assert.Empty(thor.GetInventory());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Count == 0, 10), "the sale was not sent");
 			}
 		}
 
