@@ -321,6 +321,30 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// D5's master craft: it pays the chosen set's price in gems, which the server takes (cim),
+		/// and the item is made from the server's hash.
+		/// </summary>
+		[Fact]
+		public void MasterCraftedItemIsPaidInGems()
+		{
+			Player player = EnterWithThrone(1000, 0);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemCraftMenuPopupBehaviour>().isVisible, "no item crafting");
+				WorldStats stats = WorldStats.GetInstance();
+				int price = stats.GetItemPriceStatsByHeroLevel(1).GetPriceInGems(null, stats.IsItemSetFeatured(stats.ChosenSetOfferId));
+				Assert.True(price > 0);
+				GameStart.Perform("tap Item Craft Menu Panel/MasterItemBuyButton");
+				Assert.Equal(1000 - price, player.GetHardCurrency());
+				Assert.True(Run(() => thor.GetInventory().SingleOrDefault()?.hash.Length == 32, 10), "the item was not made");
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("gems") == 1000 - price, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
 		/// D4: the throne's hero button shows the hero's stats; the equipment tab shows the hero's
 		/// item in the inventory's first frame, and a tap on it shows the item's details.
 		/// </summary>
