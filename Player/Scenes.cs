@@ -21,6 +21,8 @@ namespace GamePlayer
 			EngineLoop.SceneLoader = Load;
 			TutorialCutscene();
 			TroopGathererPrefab();
+			ForgePrefab();
+			ItemPlaceholder();
 		}
 
 		static void Load(int index, string name)
@@ -529,6 +531,10 @@ namespace GamePlayer
 					button.scriptWithMethodToInvoke = attackUI;
 					button.methodToInvoke = press;
 				}
+				// the bonus of the attacker's battle artifact, brought in when the battle starts; the top panel's
+				// war part, which leaves with the banner of a PvP battle when the battle starts
+				Child(attackUI.BattleArtifactInfo.gameObject, "", typeof(UIPanel));
+				Child(GameObject.Find("Top Panel"), "Panel", typeof(UIPanel));
 				// the next opponent's button (PvP, before the first troop is released)
 				attackUI.NextButton.methodToInvoke = "NextBattle";
 				// the report of a bad battle
@@ -678,6 +684,123 @@ namespace GamePlayer
 					Child(discounted, "oldPrice");
 				}
 			}
+			HeroInfoPopupBehaviour heroInfo = go.GetComponent<HeroInfoPopupBehaviour>();
+			if (heroInfo != null)
+			{
+				// a stat's row (its icon and labels), the equipped items' slots, an item's frame (a button with its level) and icon, the skill boxes' labels
+				heroInfo.equipmentPage.SetActive(false); // the stats page shows first
+				StatRow(heroInfo.HeroBigStatPrefab);
+				StatRow(heroInfo.HeroSmallStatPrefab);
+				foreach (GameObject slot in new[] { heroInfo.equipedItemHolder1, heroInfo.equipedItemHolder2, heroInfo.equipedItemHolder3 })
+					Child(slot, "", typeof(PackedSprite));
+				Child(heroInfo.itemFramePrefab, "", typeof(UIButton), typeof(ItemFrameBehaviour));
+				Child(heroInfo.itemFramePrefab, "Thumbnail", typeof(SpriteText));
+				Child(heroInfo.itemIconPrefab, "", typeof(HeroItemIcon));
+				Child(heroInfo.specialAttackActivationBox.gameObject, "SpecialAttackLabel", typeof(SpriteText));
+				Child(heroInfo.specialAttackUnlockBox.gameObject, "ProgressLabel", typeof(SpriteText));
+			}
+			HeroTrainPopupBehaviour heroTrain = go.GetComponent<HeroTrainPopupBehaviour>();
+			if (heroTrain != null)
+			{
+				// the bars of the hero's level, its level cap, the next cap and the highest
+				heroTrain.progressbars = new UIProgressBar[4];
+				for (int i = 0; i < heroTrain.progressbars.Length; i++)
+					heroTrain.progressbars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+			}
+			ItemCraftMenuPopupBehaviour itemCrafting = go.GetComponent<ItemCraftMenuPopupBehaviour>();
+			if (itemCrafting != null)
+			{
+				// the buy buttons show their price (their first child), the basic item's frame is a sprite
+				foreach (var (button, method) in new[] { (itemCrafting.BasicItemBuyButton, "OnCraftClicked"), (itemCrafting.MasterItemBuyButton, "OnGemCraftClicked"), (itemCrafting.BasicItemShowButton, "OnShowMeNectarClicked") })
+				{
+					Child(button, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
+					Child(button, "Price", typeof(SpriteText));
+				}
+				Child(itemCrafting.BasicItemFrame, "", typeof(PackedSprite));
+				// the chosen set's frame: the set's item for each of the hero's three item types (an icon in a button, its frame and lock) and its bonus
+				ItemSetFrameContainer set = Child(go, "masterSetFrame", typeof(ItemSetFrameContainer)).GetComponent<ItemSetFrameContainer>();
+				Serialized(itemCrafting, "masterSetFrame", set);
+				var items = new GameObject[3];
+				var locks = new GameObject[3];
+				for (int i = 0; i < items.Length; i++)
+				{
+					items[i] = Child(set.gameObject, "SpecialItem" + i, typeof(UIButton));
+					Child(items[i], "Hero Item Icon", typeof(HeroItemIcon));
+					Child(items[i], "BetterFrameLeft", typeof(PackedSprite));
+					Child(items[i], "BetterFrameRight", typeof(PackedSprite));
+					locks[i] = Child(set.gameObject, "Lock" + i);
+				}
+				Serialized(set, "m_specialItemList", items);
+				Serialized(set, "m_locks", locks);
+				Child(set.BonusItemIcon, "Hero Item Icon", typeof(HeroItemIcon));
+				Child(set.BonusSkillIcon, "", typeof(UIButton));
+				Child(set.BonusInfoButton, "", typeof(UIButton));
+				// a set's button in the list, with the tint that marks the chosen one
+				GameObject setButton = Child(Serialized<GameObject>(itemCrafting, "m_setIconPrefab"), "", typeof(UIButton));
+				setButton.AddComponent("ItemSetButtonContainer"); // an internal class of the game
+				Child(setButton, "ItemSpecial/ItemSpecialTint", typeof(PackedSprite));
+			}
+			ItemDetailsPopupBehaviour itemDetails = go.GetComponent<ItemDetailsPopupBehaviour>();
+			if (itemDetails != null)
+			{
+				// its own item icon and frame, a bonus's row, and the buttons (with their labels) that equip on a hero's first or second slot of a type
+				itemDetails.ItemIcon = Child(go, "ItemIcon", typeof(HeroItemIcon)).GetComponent<HeroItemIcon>();
+				itemDetails.itemFrame = Child(go, "itemFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>();
+				StatRow(itemDetails.ItemStatPrefab);
+				itemDetails.equipOnSlotsButtons = new UIButton[2];
+				itemDetails.equipOnSlotsLabels = new SpriteText[2];
+				for (int i = 0; i < 2; i++)
+				{
+					Button(go, "EquipOnSlot" + (i + 1), itemDetails, "OnEquipItemOnSlot" + (i + 1));
+					itemDetails.equipOnSlotsButtons[i] = go.transform.Find("EquipOnSlot" + (i + 1)).GetComponent<UIButton>();
+					itemDetails.equipOnSlotsLabels[i] = Child(itemDetails.equipOnSlotsButtons[i].gameObject, "Label", typeof(SpriteText)).GetComponent<SpriteText>();
+				}
+			}
+			ImprovePopupBehaviour improve = go.GetComponent<ImprovePopupBehaviour>();
+			if (improve != null)
+			{
+				// a troop's button in the list: its picture, its radio button, its in-progress mark and lock label
+				GameObject troop = improve.troopSelectableListTemplatePrefab;
+				Child(troop, "BigThumbTroops", typeof(PackedSprite));
+				Child(troop, "RadioButton", typeof(UIRadioBtn));
+				Child(troop, "InProgress");
+				Child(troop, "Locked", typeof(SpriteText));
+				// an upgrade's leaf in the tree: a button with its icon and labels, its halo (done) and sandglass (under way)
+				Child(improve.leafTemplatePrefab, "", typeof(UIButton));
+				StatRow(improve.leafTemplatePrefab);
+				Child(improve.leafTemplatePrefab, "Halo", typeof(MeshRenderer));
+				Child(improve.leafTemplatePrefab, "Sandglass").SetActive(false);
+				// the troop levels' titles and bands (with their title strip), the locked columns' text and shade
+				Child(Serialized<GameObject>(improve, "m_levelTitlePrefab"), "", typeof(SpriteText));
+				Child(Child(Serialized<GameObject>(improve, "m_levelBgPrefab"), "", typeof(MeshRenderer), typeof(MeshFilter), typeof(GradientRect)), "TitleStrip", typeof(MeshFilter), typeof(SolidRect));
+				Child(Serialized<GameObject>(improve, "m_lockedTextPrefab"), "", typeof(SpriteText));
+				Child(Serialized<GameObject>(improve, "m_lockedBgPrefab"), "", typeof(MeshFilter), typeof(GradientRect));
+				// the troop list's frame in four pieces, the tree's completion
+				var frame = new PackedSprite[4];
+				for (int i = 0; i < frame.Length; i++)
+					frame[i] = Child(go, "TroopsFrame" + i, typeof(PackedSprite)).GetComponent<PackedSprite>();
+				Serialized(improve, "m_selectableTroopFame", frame);
+				Child(go, "TreeCompletion/ProgressBarLabel", typeof(SpriteText));
+				// the chosen upgrade's details: a panel with its title, its speed-up price and its arrows' two texts each; its buy button buys
+				ImproveDetailsBehaviour details = Child(go, "DetailPanel", typeof(UIPanel), typeof(ImproveDetailsBehaviour)).GetComponent<ImproveDetailsBehaviour>();
+				improve.detailPanel = details;
+				Child(details.gameObject, "Title", typeof(SpriteText));
+				Child(Serialized<Transform>(details, "m_accelerateButton").gameObject, "control_text", typeof(SpriteText));
+				foreach (string arrows in new[] { "m_singleArrowTexts", "m_firstArrowTexts", "m_secondArrowTexts", "m_doubleArrowTitle" })
+				{
+					var texts = new SpriteText[2];
+					for (int i = 0; i < texts.Length; i++)
+						texts[i] = Child(details.gameObject, arrows + "/Text" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+					Serialized(details, arrows, texts);
+				}
+				improve.detailPanelBuyButton = Serialized<UIButton>(details, "m_buyButton");
+				improve.detailPanelBuyButton.methodToInvoke = "Buy";
+				improve.detailPanelCloseButton.methodToInvoke = "CloseDetailPanel";
+				improve.beerButton.methodToInvoke = improve.nectarButton.methodToInvoke = "SwitchMode";
+			}
+			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
+			if (summon != null)
+				Child(summon.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));
 			ShopMenuPopupBehaviour shopMenu = go.GetComponent<ShopMenuPopupBehaviour>();
 			if (shopMenu != null)
 			{
@@ -759,13 +882,16 @@ namespace GamePlayer
 
 		/// <summary>
 		/// The name of each building type's art (its prefab in the asset bundles), by type: the
-		/// type's name. The asset table puts them in the base bundle; each loads as its blank prefab.
+		/// type's name, but "Forge" for the forge, whose art the improve popup finds by that name
+		/// under the building. The asset table puts them in the base bundle; each loads as its
+		/// blank prefab.
 		/// </summary>
 		static string[] BuildingPrefabNames()
 		{
 			var names = new string[(int)SOLNOZO.Model.Building.BUILDING_TYPE.MAX_TYPE_OF_BUILDING + 1];
 			for (int i = 0; i < names.Length; i++)
 				names[i] = Enum.IsDefined(typeof(SOLNOZO.Model.Building.BUILDING_TYPE), i) ? ((SOLNOZO.Model.Building.BUILDING_TYPE)i).ToString() : "Building" + i;
+			names[(int)SOLNOZO.Model.Building.BUILDING_TYPE.RADAR] = "Forge";
 			return names;
 		}
 
@@ -1036,6 +1162,13 @@ namespace GamePlayer
 			Make("Artifact Details Panel", typeof(ArtifactDetailsPopupBehaviour));
 			Make("ArtifactConfirmationPanel", typeof(ArtifactConfirmationPanelBehaviour));
 			Make("Asgard Gate Panel", typeof(HeroHotelPopupBehaviour));
+			Make("Skill Unlocked Panel", typeof(NewSkillPopupBehaviour));
+			Make("Item Details Panel", typeof(ItemDetailsPopupBehaviour));
+			Make("Item Craft Menu Panel", typeof(ItemCraftMenuPopupBehaviour));
+			Make("Hero Train Panel", typeof(HeroTrainPopupBehaviour));
+			Make("Summon Hero Panel", typeof(SummonHeroPopupBehaviour));
+			Make("Hero Info Panel", typeof(HeroInfoPopupBehaviour));
+			Make("Improve Panel", typeof(ImprovePopupBehaviour));
 			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
@@ -1092,6 +1225,26 @@ namespace GamePlayer
 		{
 			GameObject prefab = Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARMY_CAMP_UPGRADE]) as GameObject;
 			Child(prefab, "Boat", typeof(PackedSprite));
+		}
+
+		/// <summary>The forge's art: its smith, who works when an improvement is bought.</summary>
+		static void ForgePrefab()
+		{
+			Child(Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.RADAR]) as GameObject, "Forgerer", typeof(PackedSprite));
+		}
+
+		/// <summary>A stat's row in the hero and item popups: its icon and its name and value labels.</summary>
+		static void StatRow(GameObject row)
+		{
+			Child(row, "Thumb", typeof(PackedSprite));
+			Child(row, "Title Label", typeof(SpriteText));
+			Child(row, "Value Label", typeof(SpriteText));
+		}
+
+		/// <summary>The art an item's icon shows until the item's own art is downloaded: a sprite.</summary>
+		static void ItemPlaceholder()
+		{
+			Child(Resources.Load("Prefab/Placeholders/Item") as GameObject, "", typeof(PackedSprite));
 		}
 
 		/// <summary>

@@ -19,17 +19,28 @@ namespace Game.Tests
 		/// </summary>
 		Player EnterWith(int gems, string artifact, params (int type, int level, int quantity, int x, int y)[] buildings)
 		{
+			return EnterChanged(gems, stored =>
+			{
+				if (artifact != null)
+				{
+					// a crafted artifact, as the server's hash makes it
+					stored.Artifacts.Add(new Artifact(Craft.CraftingType.BasicArtifact, -1));
+					Artifact.GenerateFromHash(artifact, stored.Artifacts);
+				}
+			}, buildings);
+		}
+
+		/// <summary>As above; the stored village is changed as given once the buildings are in.</summary>
+		Player EnterChanged(int gems, Action<Player> change, params (int type, int level, int quantity, int x, int y)[] buildings)
+		{
 			m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
 			int id = EnterVillage(m_server).id;
 			Player stored = Player.FromStringV01(m_server.Village(id), false);
 			foreach (var b in buildings)
 				Assert.NotNull(stored.InsertBuilding(new Building(b.type, b.level, b.quantity, b.x, b.y, 0, 0, 0, false)));
-			if (artifact != null)
-			{
-				// a crafted artifact, as the server's hash makes it
-				stored.Artifacts.Add(new Artifact(Craft.CraftingType.BasicArtifact, -1));
-				Artifact.GenerateFromHash(artifact, stored.Artifacts);
-			}
+			stored.ClearBuildingsCache();
+			stored.ClearGridCache();
+			change(stored);
 			m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
 			GameServer.Record account = m_server.Store.Get("accounts", id);
 			account.Set("gems", gems);
@@ -175,6 +186,321 @@ namespace Game.Tests
 				Assert.Null(player.GetHero(type));
 				Assert.Equal(10, player.GetHardCurrency());
 				Assert.False(popup.isVisible);
+			}
+		}
+
+		/// <summary>A basic common belt of level 1, crafted from a hash as the server's.</summary>
+		const string BasicBelt = "0AE01991001C9472625928C1175A407D:0:0:0:1:-1:-1";
+
+		/// <summary>
+		/// Enters the village with a hero throne holding Thor, an Asgard gate, a nectar container with
+		/// the nectar given, and the heroes given unlocked beside (on no throne).
+		/// </summary>
+		Player EnterWithThrone(int gems, int nectar, params HeroStats.Type[] heroes)
+		{
+			return EnterWithThrone(gems, nectar, null, false, heroes);
+		}
+
+		/// <summary>
+		/// As above, with an item in Thor's inventory (given as the village stores it: hash,
+		/// crafting type, rarity, type, level, set and premade index), which Thor has seen or not.
+		/// </summary>
+		Player EnterWithThrone(int gems, int nectar, string item, bool seen, params HeroStats.Type[] heroes)
+		{
+			return EnterChanged(gems, stored =>
+			{
+				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
+				foreach (HeroStats.Type type in heroes)
+					stored.AddHero(type);
+				if (item != null)
+				{
+					Hero thor = stored.GetHero(HeroStats.Type.Thor);
+					thor.InsertItemInInventory(Item.FromString(item, thor, null));
+					if (seen)
+						thor.PeekOnNewItem();
+				}
+			}, (32, 1, 0, 30, 30), (33, 1, 0, 24, 30), (31, 1, nectar, 30, 24));
+		}
+
+		/// <summary>
+		/// D2: the throne's hero button shows Thor's info; its switch button shows the heroes on no
+		/// throne; the one tapped is summoned on the throne in Thor's place, which the server's
+		/// village keeps.
+		/// </summary>
+		[Fact]
+		public void HeroIsSummonedOnTheThrone()
+		{
+			Player player = EnterWithThrone(0, 0, HeroStats.Type.Fenrir);
+			using (m_server)
+			{
+				Building throne = player.GetHeroThroneById(player.GetHero(HeroStats.Type.Thor).GetThroneId());
+				Tap(throne);
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>().isVisible, "no hero info");
+				GameStart.Perform("tap switchHeroButton");
+				SummonHeroPopupBehaviour summon = UnityEngine.Object.FindObjectOfType<SummonHeroPopupBehaviour>();
+				Assert.True(summon.isVisible, "no heroes to summon");
+				Assert.True(Run(() => summon.selectableList.Count == 1, 5), "Fenrir is not offered");
+				GameStart.Perform("tap heroIconPrefab(Clone)");
+				Assert.True(Run(() => summon.summonButton.controlIsEnabled, 5), "Fenrir was not chosen");
+				GameStart.Perform("tap summonButton");
+				Assert.Equal(HeroStats.Type.Fenrir, throne.hero.GetHeroType());
+				Assert.Equal(-1, player.GetHero(HeroStats.Type.Thor).GetThroneId());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Fenrir).GetThroneId() == throne.ID, 60), "the summon was not saved");
+			}
+		}
+
+		/// <summary>D2's rule: with every hero on a throne, the hero's info offers no switch.</summary>
+		[Fact]
+		public void NoSwitchIsOfferedWithoutAHeroOffTheThrone()
+		{
+			Player player = EnterWithThrone(0, 0);
+			using (m_server)
+			{
+				Tap(player.GetHeroThroneById(player.GetHero(HeroStats.Type.Thor).GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				HeroInfoPopupBehaviour info = UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>();
+				Assert.True(info.isVisible, "no hero info");
+				Assert.False(info.switchHeroButton.gameObject.activeSelf);
+			}
+		}
+
+		/// <summary>
+		/// D3: the throne's train button shows the hero's training; its basic training starts on the
+		/// throne with a builder (saved); the speed-up button ends it at once (acc) and the hero's
+		/// level cap rises, which the server's village keeps.
+		/// </summary>
+		[Fact]
+		public void HeroIsTrainedAndTheTrainingSpedUp()
+		{
+			Player player = EnterWithThrone(0, 0);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Building throne = player.GetHeroThroneById(thor.GetThroneId());
+				int builders = player.GetBuildersAvailable();
+				Tap(throne);
+				GameStart.Perform("tap TrainHeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroTrainPopupBehaviour>().isVisible, "no hero training");
+				GameStart.Perform("tap trainButtonBasic");
+				Assert.Equal(Building.BuildingState.TrainingHeroBasic, throne.GetState());
+				Assert.Equal(builders - 1, player.GetBuildersAvailable());
+				Assert.True(Run(() => Stored().GetHeroThroneById(throne.ID).GetState() == Building.BuildingState.TrainingHeroBasic, 60), "the training was not saved");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "AccelerateButtonPrefab(Clone)"), 5), "no speed-up button");
+				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
+				Assert.True(Run(() => throne.GetState() == Building.BuildingState.Normal, 5), "the training did not end");
+				Assert.Equal(1, thor.GetHeroLevelCapIndex());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetHeroLevelCapIndex() == 1, 60), "the trained hero was not saved");
+			}
+		}
+
+		/// <summary>
+		/// D5: the throne's craft button shows the item crafting for its hero; the basic craft pays
+		/// the nectar (logged, nlm) and asks the server (cim) for the item's hash, from which the item
+		/// is made in the hero's inventory; the crafting popup shows it and the autosave keeps it.
+		/// </summary>
+		[Fact]
+		public void CraftedItemIsMadeFromTheServersHashAndKept()
+		{
+			int price = WorldStats.GetInstance().GetItemPriceStatsByHeroLevel(1).GetPriceInNectar();
+			Player player = EnterWithThrone(0, price);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemCraftMenuPopupBehaviour>().isVisible, "no item crafting");
+				GameStart.Perform("tap Item Craft Menu Panel/BasicItemBuyButton");
+				Assert.Equal(0, player.GetNectar());
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible, 10), "the crafting did not show");
+				Item crafted = thor.GetInventory().Single();
+				Assert.Equal(32, crafted.hash.Length);
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Any(i => i.hash == crafted.hash), 60), "the item was not saved");
+				Assert.True(Run(() => m_server.Store.ReadList("logs", player.id).Any(l => l.Contains(" nlm ")), 10), "the nectar was not logged");
+			}
+		}
+
+		/// <summary>
+		/// D5's master craft: it pays the chosen set's price in gems, which the server takes (cim),
+		/// and the item is made from the server's hash.
+		/// </summary>
+		[Fact]
+		public void MasterCraftedItemIsPaidInGems()
+		{
+			Player player = EnterWithThrone(1000, 0);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemCraftMenuPopupBehaviour>().isVisible, "no item crafting");
+				WorldStats stats = WorldStats.GetInstance();
+				int price = stats.GetItemPriceStatsByHeroLevel(1).GetPriceInGems(null, stats.IsItemSetFeatured(stats.ChosenSetOfferId));
+				Assert.True(price > 0);
+				GameStart.Perform("tap Item Craft Menu Panel/MasterItemBuyButton");
+				Assert.Equal(1000 - price, player.GetHardCurrency());
+				Assert.True(Run(() => thor.GetInventory().SingleOrDefault()?.hash.Length == 32, 10), "the item was not made");
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("gems") == 1000 - price, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
+		/// D4: the throne's hero button shows the hero's stats; the equipment tab shows the hero's
+		/// item in the inventory's first frame, and a tap on it shows the item's details.
+		/// </summary>
+		[Fact]
+		public void HeroInfoShowsTheStatsAndTheInventorysItem()
+		{
+			Player player = EnterWithThrone(0, 0, BasicBelt, true);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				HeroInfoPopupBehaviour info = UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>();
+				Assert.True(info.isVisible, "no hero info");
+				Assert.Equal("{Troop_Name_" + thor.type + "}", info.heroNameLabel.Text);
+				Assert.True(info.statsPage.activeSelf && !info.equipmentPage.activeSelf, "the stats were not shown first");
+				GameStart.Perform("tap equipmentButton");
+				Assert.True(info.equipmentPage.activeSelf, "no equipment shown");
+				Item item = thor.GetInventory().Single();
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "itemFramePrefab(Clone)0" && b.Data == item), 5), "the item is not in the inventory");
+				GameStart.Perform("tap itemFramePrefab(Clone)0");
+				ItemDetailsPopupBehaviour details = UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>();
+				Assert.True(details.isVisible, "no item details");
+				Assert.Equal("{level} " + item.Level, details.ItemLevel.Text);
+			}
+		}
+
+		/// <summary>
+		/// D6: a new item shows its details when the hero's info is asked for; its equip button
+		/// equips it (uim) and the hero's equipment shows it, which the server keeps; tapped there,
+		/// its details' sell button takes it from the hero for its nectar, which the server keeps.
+		/// </summary>
+		[Fact]
+		public void ItemIsEquippedThenSold()
+		{
+			Player player = EnterWithThrone(0, 0, BasicBelt, false);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Item item = thor.GetInventory().Single();
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				ItemDetailsPopupBehaviour details = UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>();
+				Assert.True(details.isVisible, "the new item was not shown");
+				GameStart.Perform("tap Item Details Panel/equipButton");
+				Assert.True(thor.IsItemEquiped(item));
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>().equipmentPage.activeSelf, "the equipment was not shown");
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetEquippedItems().Any(i => i.hash == item.hash), 60), "the equipped item was not saved");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.Data == item && b.controlIsEnabled), 5), "the equipped item is not shown");
+				GameStart.Perform("tap " + UnityEngine.Object.FindObjectsOfType<UIButton>().First(b => b.Data == item).name);
+				Assert.True(details.isVisible, "no item details");
+				int price = item.GetSellPrice(true);
+				GameStart.Perform("tap Item Details Panel/sellButton");
+				Assert.Empty(thor.GetInventory());
+				Assert.Equal(price, player.GetNectar());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Count == 0 && Stored().GetNectar() == price, 60), "the sale was not saved");
+			}
+		}
+
+		/// <summary>
+		/// D6's rule: with the nectar containers full, the sale asks first; only on yes is the item
+		/// taken from the hero.
+		/// </summary>
+		[Fact]
+		public void ItemSaleWithFullContainersAsksFirst()
+		{
+			Player player = EnterWithThrone(0, WorldStats.GetInstance().GetBuildingStats(31, 1).GetCapacity(), BasicBelt, false);
+			using (m_server)
+			{
+				Assert.Equal(player.GetNectarCapacity(), player.GetNectar());
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>().isVisible, "the new item was not shown");
+				GameStart.Perform("tap Item Details Panel/sellButton");
+				Assert.Single(thor.GetInventory());
+				Assert.Equal("{message_containersfull_title}", UnityEngine.Object.FindObjectOfType<MessagePopupBehaviour>().title.Text);
+				GameStart.Perform("tap Message Panel/OkButton");
+				Assert.Empty(thor.GetInventory());
+			}
+		}
+
+		/// <summary>D6's branch: a set item's sale is sent to the server (sim), whose village no longer holds it.</summary>
+		[Fact]
+		public void SetItemSaleIsSentToTheServer()
+		{
+			Player player = EnterWithThrone(0, 0, "0AE01991001C9472625928C1175A407D:1:4:0:1:0:-1", false);
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Assert.Equal(Item.Rarity.Special, thor.GetInventory().Single().ItemRarity);
+				Tap(player.GetHeroThroneById(thor.GetThroneId()));
+				GameStart.Perform("tap HeroButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ItemDetailsPopupBehaviour>().isVisible, "the new item was not shown");
+				GameStart.Perform("tap Item Details Panel/sellButton");
+				Assert.Empty(thor.GetInventory());
+				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetInventory().Count == 0, 10), "the sale was not sent");
+			}
+		}
+
+		/// <summary>
+		/// C4: the forge's improve button shows its troops and the first troop's upgrade tree; the
+		/// first upgrade's leaf shows its details, whose buy button pays its beer and starts the
+		/// upgrade in the forge (its smith at work), which the server's village keeps.
+		/// </summary>
+		[Fact]
+		public void TroopUpgradeIsBoughtAtTheForge()
+		{
+			Player player = EnterChanged(0, stored => stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, 1000), (16, 1, 0, 30, 30));
+			using (m_server)
+			{
+				Building forge = player.forges.Single();
+				int beer = player.GetBeer();
+				Tap(forge);
+				GameStart.Perform("tap ImproveButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ImprovePopupBehaviour>().isVisible, "no improvements");
+				GameStart.Perform("tap leafTemplatePrefab(Clone)");
+				UpgradeStats upgrade = WorldStats.GetInstance().GetTroopUpgradeStats(1)[1];
+				GameStart.Perform("tap Improve Panel/DetailPanel/m_buyButton");
+				Assert.Equal(Building.BuildingState.UpgradingTroop, forge.GetState());
+				Assert.Same(upgrade, forge.GetCurrentUpgradeStat());
+				Assert.Equal(beer - upgrade.GetUpgradeCost(), player.GetBeer());
+				Assert.True(Run(() => Stored().GetForgeWithId(forge.ID).GetState() == Building.BuildingState.UpgradingTroop, 60), "the upgrade was not saved");
+			}
+		}
+
+		/// <summary>
+		/// E3: with a battle artifact active, the battle shows the artifact's bonus (its description)
+		/// once the first troop is released, not before.
+		/// </summary>
+		[Fact]
+		public void ActiveBattleArtifactsBonusIsShownWhenTheBattleStarts()
+		{
+			Player player = EnterChanged(0, stored =>
+			{
+				stored.Artifacts.Add(new Artifact(Craft.CraftingType.MasterArtifact, (int)Artifact.Type.Battle));
+				stored.Artifacts.Activate(stored, Artifact.GenerateFromHash("0AE01991001C9472625928C1175A407D", stored.Artifacts));
+			});
+			using (m_server)
+			{
+				BattleArtifact artifact = player.Artifacts.GetActiveBattle();
+				Assert.NotNull(artifact);
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				GameStart.Perform("b_selfattack");
+				GameStart.Perform("key Escape");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				AttackUIManager ui = UnityEngine.Object.FindObjectOfType<AttackUIManager>();
+				Assert.False(ui.BattleArtifactInfo.GetComponent<UIPanel>().gameObject.activeSelf && ui.BattleArtifactInfo.Text.Length > 0, "the bonus was shown before the battle");
+				Assert.True(Run(() =>
+				{
+					GameStart.Perform("click 40 40");
+					return GameManager.GetBattleContext().State == BattleContext.BattleState.Attacking;
+				}, 10), "no troop was released");
+				Assert.True(Run(() => ui.BattleArtifactInfo.Text.Contains("{Loot_Artifact_Bonus}"), 5), "no bonus shown");
+				Assert.Contains(artifact.GetDescription(), ui.BattleArtifactInfo.Text);
 			}
 		}
 	}
