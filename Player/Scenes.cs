@@ -483,9 +483,31 @@ namespace GamePlayer
 				for (int i = 0; i < info.ProgressBars.Length; i++)
 					info.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
 				info.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
-				Child(info.troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
-				Child(info.troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
-				Child(info.troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+			}
+			TroopListBehaviour troopList = go.GetComponent<TroopListBehaviour>();
+			if (troopList != null)
+			{
+				// a troop's row: its picture and count
+				Child(troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
+				Child(troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
+				Child(troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+			}
+			RegainTroopsPopupBehaviour regain = go.GetComponent<RegainTroopsPopupBehaviour>();
+			if (regain != null)
+			{
+				// a regained troop's row: its picture and count; the buttons take the troops or leave them
+				Child(regain.regainedTroopsListObjectPrefab, "", typeof(UIListItemContainer));
+				Child(regain.regainedTroopsListObjectPrefab, "BigThumbTroops", typeof(PackedSprite));
+				Child(regain.regainedTroopsListObjectPrefab, "TroopsNumber", typeof(SpriteText));
+				regain.collectButton.methodToInvoke = "CollectTroops";
+				regain.noButton.methodToInvoke = regain.closeButton.methodToInvoke = "Rejected";
+			}
+			InstantBattlePopupBehaviour instantBattle = go.GetComponent<InstantBattlePopupBehaviour>();
+			if (instantBattle != null)
+			{
+				// the troops to recruit again and the button that pays for them and the next battle
+				instantBattle.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
+				instantBattle.buyButton.methodToInvoke = "BuyInstantBattle";
 			}
 			CreateNicknamePopupBehaviour nickname = go.GetComponent<CreateNicknamePopupBehaviour>();
 			if (nickname != null)
@@ -891,6 +913,7 @@ namespace GamePlayer
 			Make("Report Battle Panel", typeof(ReportBattlePopupBehaviour));
 			Make("ReplayRecording", typeof(ReplayRecording));
 			Make("Troops Regained Panel", typeof(RegainTroopsPopupBehaviour));
+			Make("Instant Battle Panel", typeof(InstantBattlePopupBehaviour));
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
 			// after AttackUIManager: the map it makes clears the resource manager's registrations
 			Tutorial();

@@ -111,8 +111,7 @@ namespace GameServer
 		/// <summary>
 		/// Locks the defender while the battle goes on (LockDefender); keeps the battle, changes the
 		/// defender's crowns, writes the defender's replay line and, in a guild war, adds the stars to
-		/// the attacker's guild and member scores. "1" + "0" + "time#chance#unitsType": no random
-		/// reward is given (chance 0).
+		/// the attacker's guild and member scores. "1" + "0" + "time#chance#unitsType" (RegainRoll).
 		/// </summary>
 		private string SaveBattle(Call call)
 		{
@@ -167,7 +166,27 @@ namespace GameServer
 				int keep = int.Parse(Store.Setting("replaysKept", "20"));
 				Store.WriteList("replays", defenderId, lines.Skip(Math.Max(0, lines.Count - keep)));
 			}
-			return "10" + Now() + "#0#0";
+			return "10" + Now() + "#" + RegainRoll(call);
+		}
+
+		/// <summary>
+		/// "chance#unitsType" of a finished battle: the roll (1-99) that decides whether and how many
+		/// of the troops used come back (the game's RegainTroopsStats), and how many of the troop
+		/// types used (unitUsed) they are of. The roll is settings.txt's regainRoll: 0 (never, the
+		/// default), a number, or "random". The offer is kept on the account until ret takes it.
+		/// </summary>
+		private string RegainRoll(Call call)
+		{
+			string setting = Store.Setting("regainRoll", "0");
+			int types = call.Int("unitUsed");
+			int roll = setting == "random" ? random.Next(1, 100) : int.Parse(setting);
+			if (call.Int("state") != (int)SOLNOZO.Model.BattleContext.BattleState.Finished || types <= 0 || roll <= 0)
+			{
+				return "0#0";
+			}
+			call.Account.Set("regainOffered", roll);
+			Store.Save("accounts", call.Account);
+			return roll + "#" + random.Next(1, types + 1);
 		}
 
 		private string BattleReplay(Call call)
@@ -197,7 +216,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Keeps the missions progress (Missions.SerializeToStringV01) the game sends with a mission
-		/// battle's end; "1time#chance#unitsType" with no random reward.
+		/// battle's end; "1time#chance#unitsType" (RegainRoll).
 		/// </summary>
 		private string SaveMission(Call call)
 		{
@@ -206,7 +225,7 @@ namespace GameServer
 			{
 				Store.WriteText("missions", call.Account.Id, missions);
 			}
-			return "1" + Now() + "#0#0";
+			return "1" + Now() + "#" + RegainRoll(call);
 		}
 
 		/// <summary>

@@ -18,7 +18,8 @@ namespace GameServer
 			On("buy acc bhe btr rgq bcp irt", Buy);
 			On("agt", AccelerateGemTree);
 			On("cim", Craft);
-			On("sim uim tup ret ala", KeepVillage);
+			On("sim uim tup ala", KeepVillage);
+			On("ret", RegainTroops);
 			On("cir", CancelInstantRecruitment);
 			On("arm", AchievementReward);
 			On("iapac iapc iapkc", Purchase);
@@ -74,6 +75,20 @@ namespace GameServer
 		private string KeepVillage(Call call)
 		{
 			SaveVillage(call);
+			return "1";
+		}
+
+		/// <summary>
+		/// Takes the troops a finished battle offered back (RegainRoll), once.
+		/// </summary>
+		private string RegainTroops(Call call)
+		{
+			if (call.Account.GetInt("regainOffered") <= 0)
+			{
+				throw new ErrorReply(Message, "Nothing to regain");
+			}
+			call.Account.Set("regainOffered", 0);
+			Store.Save("accounts", call.Account);
 			return "1";
 		}
 

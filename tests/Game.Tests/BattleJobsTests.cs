@@ -255,5 +255,43 @@ namespace Game.Tests
 				Assert.EndsWith("report Troops walk through walls The warriors passed the wall without breaking it", server.Store.ReadList("reports", player.id)[0]);
 			}
 		}
+
+		/// <summary>Enters the village and fights the first campaign mission to its summary, the server rolling the given regain chance.</summary>
+		BattleContext MissionToTheSummary(GameServer.Server server, int regainRoll)
+		{
+			Directory.CreateDirectory(server.Store.Root);
+			File.AppendAllText(Path.Combine(server.Store.Root, "settings.txt"), "regainRoll=" + regainRoll + "\n");
+			EnterVillage(server);
+			OpenAttackPanel();
+			GameStart.Perform("tap LevelFlag1");
+			GameStart.Perform("tap QButton");
+			return FightToTheSummary();
+		}
+
+		/// <summary>
+		/// C7: after a mission whose end the server answers with a good roll, leaving the battle shows
+		/// the troops won back (the game's share of those used); collecting them tells the server,
+		/// adds them to the camps and goes home.
+		/// </summary>
+		[Fact]
+		public void TroopsRegainedAfterABattleAreCollected()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				BattleContext battle = MissionToTheSummary(server, 90);
+				Player player = GameManager.GetPlayerData();
+				Assert.True(Run(() => battle.randomChance == 90, 10), "no roll from the server");
+				int troops = player.GetTotalTroopsCountThatCanFight();
+				GameStart.Perform("tap LeaveBattleButton");
+				RegainTroopsPopupBehaviour popup = Object.FindObjectOfType<RegainTroopsPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 10), "no regained troops");
+				int regained = battle.regainedTroops.Values.Sum();
+				Assert.True(regained > 0);
+				GameStart.Perform("tap collectButton");
+				Assert.Equal(troops + regained, player.GetTotalTroopsCountThatCanFight());
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
+				Assert.Equal(0, server.Store.Get("accounts", player.id).GetInt("regainOffered"));
+			}
+		}
 	}
 }
