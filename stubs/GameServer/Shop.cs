@@ -1,7 +1,7 @@
 // Stand-in for the game's server: spending and earning gems (buy, acc, agt, cim, sim, uim, bhe, btr,
-// tup, rgq, bcp, irt, cir, ret, arm, ala), purchase checks (iapac, iapc, iapkc: always unpaid), logs
-// (nlm, clm, cblm), events and offers (sed, sld, spo, cso), promo codes (rcm) and the defence score
-// table (gdss). Prices are taken from the requests and checked against the server's gem count.
+// tup, rgq, bcp, irt, ret, arm, ala), purchase checks (iapac, iapc, iapkc: always unpaid), logs
+// (nlm, clm, cblm, cir: an instant recruitment offered and declined), events and offers (sed, sld,
+// spo, cso), promo codes (rcm) and the defence score table (gdss). Prices are taken from the requests and checked against the server's gem count.
 // Events, sales and promo codes are plain files under <data> an operator may fill: events.txt and
 // sale.txt (the texts EventData.SpecialEventDataFromString and SaleData read, empty = none) and
 // promocodes.txt (a line "code giftType" each; a code works once per player).
@@ -20,10 +20,9 @@ namespace GameServer
 			On("cim", Craft);
 			On("sim uim tup ala", KeepVillage);
 			On("ret", RegainTroops);
-			On("cir", CancelInstantRecruitment);
 			On("arm", AchievementReward);
 			On("iapac iapc iapkc", Purchase);
-			On("nlm clm cblm", KeepLog);
+			On("nlm clm cblm cir", KeepLog);
 			On("sed sld spo cso", Offers);
 			On("rcm", RedeemCode);
 			On("gdss", DefenceScoreTable);
@@ -35,11 +34,6 @@ namespace GameServer
 			if (call.Method == "buy" && call.Param("builderToken") != null)
 			{
 				call.Account.Set("builderToken", call.Int("builderToken"));
-				Store.Save("accounts", call.Account);
-			}
-			if (call.Method == "irt")
-			{
-				call.Account.Set("instantRecruitment", call.Int("price"));
 				Store.Save("accounts", call.Account);
 			}
 			SaveVillage(call);
@@ -89,21 +83,6 @@ namespace GameServer
 			}
 			call.Account.Set("regainOffered", 0);
 			Store.Save("accounts", call.Account);
-			return "1";
-		}
-
-		/// <summary>
-		/// Gives back the gems of the instant recruitment paid last, once.
-		/// </summary>
-		private string CancelInstantRecruitment(Call call)
-		{
-			int paid = call.Account.GetInt("instantRecruitment");
-			if (paid <= 0)
-			{
-				throw new ErrorReply(Message, "Nothing to cancel");
-			}
-			call.Account.Set("instantRecruitment", 0);
-			Earn(call.Account, Math.Min(paid, call.Int("price")));
 			return "1";
 		}
 

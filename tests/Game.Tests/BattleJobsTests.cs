@@ -293,5 +293,33 @@ namespace Game.Tests
 				Assert.Equal(0, server.Store.Get("accounts", player.id).GetInt("regainOffered"));
 			}
 		}
+
+		/// <summary>
+		/// C8: the summary's instant battle button offers the troops used again for gems; buying
+		/// them pays the server (irt), puts them back in the camps and starts the next mission.
+		/// </summary>
+		[Fact]
+		public void InstantBattleRecruitsTheTroopsUsedAndStartsTheNextMission()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				BattleContext battle = MissionToTheSummary(server, 0);
+				Player player = GameManager.GetPlayerData();
+				int gems = player.GetHardCurrency();
+				int troops = player.GetTotalTroopsCountThatCanFight();
+				GameStart.Perform("tap InstantBattleButton");
+				InstantBattlePopupBehaviour popup = Object.FindObjectOfType<InstantBattlePopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 10), "no instant battle offer");
+				int beer = 0, nectar = 0;
+				int price = player.GetInstantBattleCostInGems(battle.GetRerecruitableTroopsList(), ref beer, ref nectar);
+				GameStart.Perform("tap Instant Battle Panel/buyButton");
+				Assert.Equal(troops + battle.GetRerecruitableTroopsList().Values.Sum(), player.GetTotalTroopsCountThatCanFight());
+				Assert.True(Run(() => GameManager.GetBattleContext() != battle && ImportantGameObjectHolder.attackMapManager != null
+					&& Application.loadedLevel == GameManager.FIGHT_SCENE, 30), "no next battle");
+				Assert.True(GameManager.GetBattleContext().isMission);
+				Assert.Equal(2, GameManager.GetBattleContext().Defender.id);
+				Assert.Equal(gems - price, server.Store.Get("accounts", player.id).GetInt("gems"));
+			}
+		}
 	}
 }
