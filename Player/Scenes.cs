@@ -595,14 +595,15 @@ namespace GamePlayer
 			ShopDetailPopupBehaviour shopDetail = go.GetComponent<ShopDetailPopupBehaviour>();
 			if (shopDetail != null)
 			{
-				// a shop item: its buy button (with the building's price on it), its name, picture and texts
+				// a shop item: its buy button (with the building's price on it), its name, picture and texts; a gem pack's amounts
 				foreach (GameObject item in new[] { shopDetail.buildingTemplatePrefab, shopDetail.currencyTemplatePrefab, shopDetail.shieldTemplatePrefab })
 				{
 					Child(item, "", typeof(UIListItemContainer), typeof(PackedSprite));
 					Child(item, "ButtonBuy", typeof(UIButton));
-					foreach (string label in new[] { "ButtonBuy/Price", "Name", "Time", "Quantity", "Stamp/Label", "Locked", "Label", "Price", "Price/oldPrice", "Price/discount" })
+					foreach (string label in new[] { "ButtonBuy/Price", "Name", "Time", "Quantity", "Stamp/Label", "Locked", "Label", "Price", "Price/oldPrice", "Price/discount", "GemAmount", "OldAmount", "ExtraText", "TextBestValue", "RedDotLabel" })
 						Child(item, label, typeof(SpriteText));
-					foreach (string sprite in new[] { "Image", "Banner" })
+					// a gem pack's background, the old amount's line, the extra's back, its shines and blinks
+					foreach (string sprite in new[] { "Image", "Banner", "GemBackground", "OldAmountLine", "ExtraBack", "Shine", "Shine2", "Blink1", "Blink2", "Blink3" })
 						Child(item, sprite, typeof(PackedSprite));
 					Child(item, "InfoButtonContainer/InfoButton", typeof(UIButton));
 				}

@@ -3,8 +3,8 @@
  * offers need (a shop item paid with money is "shop_item_<shopId>", a special offer option is
  * "special_offer_<price>" with the price's point turned into an underscore), asks the store for their
  * data and keeps the products the store answers with, formats their prices, and buys one. The store
- * is the billing stand-in, which sells nothing and completes no purchase: a product data request
- * ends with no product, and a purchase reports failure to its callback. While a special offer is
+ * is Google Play's billing; a purchase it answers with a receipt counts only once the server has
+ * checked the receipt (InAppPurchaseRequest, iapac). While a special offer is
  * being bought, its offer, option and guildmate bonus are kept for the purchase confirmation
  * (GetSpecialOfferId and the like answer -1 for any other product).
  */
@@ -108,8 +108,7 @@ public class InAppPurchaseManager
 	}
 
 	/// <summary>
-	/// Asks the store for the data of the gathered product ids. The billing stand-in sells none of
-	/// them, so the answer holds no product.
+	/// Asks the store for the data of the gathered product ids.
 	/// </summary>
 	public void RequestProductData()
 	{
@@ -118,7 +117,12 @@ public class InAppPurchaseManager
 			return;
 		}
 		m_productsRequestInProgress = true;
-		OnProductsReceived(new List<IAPProduct>());
+		List<IAPProduct> products = new List<IAPProduct>();
+		foreach (KeyValuePair<string, string> product in GooglePlay.Billing.QueryProducts(m_productIds))
+		{
+			products.Add(new IAPProduct(product.Key, string.Empty, product.Value));
+		}
+		OnProductsReceived(products);
 	}
 
 	private void OnProductsReceived(List<IAPProduct> products)
@@ -150,12 +154,11 @@ public class InAppPurchaseManager
 	}
 
 	/// <summary>
-	/// Buys a shop item with money; the callback is told whether the purchase went through. The
-	/// billing stand-in completes none.
+	/// Buys a shop item with money (its gems); the callback is told whether the purchase went through.
 	/// </summary>
 	public void PurchaseConsumableProduct(ShopStats item, Action<bool> callback)
 	{
-		Purchase(InAppProductId(item.GetShopId()), callback);
+		Purchase(InAppProductId(item.GetShopId()), item.GetPrice().ToString("0.00", CultureInfo.InvariantCulture), item.GetItemID(), callback);
 	}
 
 	/// <summary>
@@ -170,7 +173,7 @@ public class InAppPurchaseManager
 		purchase.optionId = optionId;
 		purchase.guildBonusClaimed = guildBonusClaimed ? 1 : 0;
 		s_specialOfferPurchase = purchase;
-		Purchase(purchase.productId, delegate(bool didSucceed)
+		Purchase(purchase.productId, offer.Options[optionId].Price, 0, delegate(bool didSucceed)
 		{
 			s_specialOfferPurchase = null;
 			if (callback != null)
@@ -180,13 +183,30 @@ public class InAppPurchaseManager
 		});
 	}
 
-	private void Purchase(string productId, Action<bool> callback)
+	/// <summary>
+	/// Buys the product in the store; the store's receipt is sent to the server, whose check decides
+	/// whether the purchase went through.
+	/// </summary>
+	private void Purchase(string productId, string price, int hcQuantity, Action<bool> callback)
 	{
-		// The store has no product to sell, so the purchase ends unpaid.
-		if (callback != null)
+		GooglePlay.Billing.Purchase(productId, delegate(string purchaseData, string signature)
 		{
-			callback(false);
-		}
+			InAppPurchaseRequest request = InAppPurchaseRequest.VerifyTransaction(GameManager.GetPlayerData().id, price, CurrencyCode,
+				new GoogleTransaction(purchaseData, signature), hcQuantity, false);
+			GameManager.Instance.GetNetworkManager().VerifyInAppPurchase(request, delegate(InAppPurchaseRequest req)
+			{
+				if (callback != null)
+				{
+					callback(req.Result == Request.ResultType.Success && req.transactionSuccessfull);
+				}
+			});
+		}, delegate(string reason)
+		{
+			if (callback != null)
+			{
+				callback(false);
+			}
+		});
 	}
 
 	public static string FormatPrice(IAPProduct product, float price)

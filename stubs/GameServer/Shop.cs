@@ -1,13 +1,18 @@
 // Stand-in for the game's server: spending and earning gems (buy, acc, agt, cim, sim, uim, bhe, btr,
-// tup, rgq, bcp, irt, ret, arm, ala), purchase checks (iapac, iapc, iapkc: always unpaid), logs
-// (nlm, clm, cblm, cir: an instant recruitment offered and declined), events and offers (sed, sld,
-// spo, cso), promo codes (rcm) and the defence score table (gdss). Prices are taken from the requests and checked against the server's gem count.
+// tup, rgq, bcp, irt, ret, arm, ala), purchase checks (iapac, iapc, iapkc: a store's signed receipt,
+// unpaid without one), logs (nlm, clm, cblm, cir: an instant recruitment offered and declined),
+// events and offers (sed, sld, spo, cso), promo codes (rcm) and the defence score table (gdss).
+// Prices are taken from the requests and checked against the server's gem count.
 // Events, sales and promo codes are plain files under <data> an operator may fill: events.txt and
 // sale.txt (the texts EventData.SpecialEventDataFromString and SaleData read, empty = none) and
 // promocodes.txt (a line "code giftType" each; a code works once per player).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 
 namespace GameServer
 {
@@ -103,13 +108,51 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// No purchase is ever verified here: "1#0" (not paid), the attempt kept in the log.
+		/// A purchase counts only with a receipt of the store: its data signed with the store's key
+		/// (RSA, SHA-1), whose public half is settings.txt's billingKey (base64; none by default, so
+		/// nothing is ever paid), and a purchase token not taken before. Then its gems (quantity) are
+		/// the player's: "1#1#gems"; else "1#0". Each attempt is kept in the log.
 		/// </summary>
 		private string Purchase(Call call)
 		{
+			string token = Receipt(call.Param("data"), call.Param("signature"));
+			bool paid = token != null && !Store.ReadList("receipts", 0).Contains(token);
+			if (paid)
+			{
+				Store.AppendLine("receipts", 0, token);
+				Earn(call.Account, call.Int("quantity"));
+			}
 			Store.AppendLine("purchases", call.Account.Id, DateTime.UtcNow.ToString("o") + " " + call.Method + " price=" + call.Param("price")
-				+ " currency=" + call.Param("currency") + " quantity=" + call.Param("quantity") + " unpaid");
-			return "1#0";
+				+ " currency=" + call.Param("currency") + " quantity=" + call.Param("quantity") + (paid ? " paid" : " unpaid"));
+			return paid ? "1#1#" + call.Int("quantity") : "1#0";
+		}
+
+		/// <summary>
+		/// The purchase token of a receipt whose signature the store's key verifies, else null.
+		/// </summary>
+		private string Receipt(string data, string signature)
+		{
+			string key = Store.Setting("billingKey", string.Empty);
+			if (key.Length == 0 || string.IsNullOrEmpty(data) || string.IsNullOrEmpty(signature))
+			{
+				return null;
+			}
+			try
+			{
+				using (RSA rsa = RSA.Create())
+				{
+					rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(key), out _);
+					if (!rsa.VerifyData(Encoding.UTF8.GetBytes(data), Convert.FromBase64String(signature), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1))
+					{
+						return null;
+					}
+				}
+				return JsonDocument.Parse(data).RootElement.GetProperty("purchaseToken").GetString();
+			}
+			catch (Exception e) when (e is FormatException || e is CryptographicException || e is JsonException || e is KeyNotFoundException)
+			{
+				return null;
+			}
 		}
 
 		private string KeepLog(Call call)

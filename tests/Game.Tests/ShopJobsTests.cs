@@ -329,5 +329,53 @@ namespace Game.Tests
 				Assert.Equal(builders + 1, LogInAgain().GetBuildersMaxCount());
 			}
 		}
+
+		/// <summary>Opens the store (the billing stand-in) with the key, or shuts it (null), and drops the products the game knew.</summary>
+		static void Store(System.Security.Cryptography.RSA key)
+		{
+			GooglePlay.Billing.SigningKey = key;
+			GooglePlay.Billing.Currency = "EUR";
+			typeof(InAppPurchaseManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		}
+
+		/// <summary>
+		/// I2: with the store open, the gems button lists the gem packs; a pack bought in the store
+		/// counts only once the server has checked the store's receipt (iapac): while the server
+		/// knows no store key it gives nothing, with the key its gems are the player's, on the server too.
+		/// </summary>
+		[Fact]
+		public void GemsBoughtWithMoneyCountOnceTheServerHasCheckedTheReceipt()
+		{
+			using (m_server)
+			using (var key = System.Security.Cryptography.RSA.Create(2048))
+			{
+				Store(key);
+				try
+				{
+					Player player = EnterVillage(m_server);
+					int gems = player.GetHardCurrency();
+					ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+					GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+					Assert.True(shop.isVisible, "no gem packs");
+					ShopStats pack = WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Currencies)[1];
+					Assert.True(InAppPurchaseManager.IsInAppProduct(pack));
+					GameStart.Perform("tap CurrenciesShop1");
+					Assert.True(Run(() => m_server.Store.ReadList("purchases", player.id).Count == 1, 10), "no receipt sent");
+					Run(() => false, 1);
+					Assert.Equal(gems, player.GetHardCurrency());
+					Assert.Equal(gems, ServerGems(player.id));
+
+					File.AppendAllText(Path.Combine(m_server.Store.Root, "settings.txt"), "billingKey=" + Convert.ToBase64String(key.ExportSubjectPublicKeyInfo()) + "\n");
+					GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+					GameStart.Perform("tap CurrenciesShop1");
+					Assert.True(Run(() => player.GetHardCurrency() == gems + pack.GetItemID(), 10), "the gems were not given");
+					Assert.Equal(gems + pack.GetItemID(), ServerGems(player.id));
+				}
+				finally
+				{
+					Store(null);
+				}
+			}
+		}
 	}
 }

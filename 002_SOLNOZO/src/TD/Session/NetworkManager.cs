@@ -955,6 +955,15 @@ namespace TD.Session
 			Send(new SaleDataRequest(handler));
 		}
 
+		/// <summary>
+		/// The store's receipt of a purchase, for the server to check.
+		/// </summary>
+		public void VerifyInAppPurchase(InAppPurchaseRequest request, OnInAppPurchaseRequestCompleteHandler handler)
+		{
+			request.RequestCompletedEvent += handler;
+			Send(request);
+		}
+
 		public void CloseSpecialOfferPopup(int offerId)
 		{
 			Send(new CloseSpecialOfferPopupRequest(offerId));
