@@ -608,6 +608,28 @@ namespace GamePlayer
 					Child(item, "InfoButtonContainer/InfoButton", typeof(UIButton));
 				}
 			}
+			SaleOfferPopupBehaviour sale = go.GetComponent<SaleOfferPopupBehaviour>();
+			if (sale != null)
+			{
+				// the offer's three options: each a frame with its amounts, title and price, its buy button and its guildmate bonus
+				var frames = new GameObject[3];
+				var buttons = new UIButton[3];
+				var bonuses = new GuildmateBonusFrameBehaviour[3];
+				for (int i = 0; i < frames.Length; i++)
+				{
+					frames[i] = Child(go, "Offer" + i);
+					foreach (string label in new[] { "AmountBackground/OldAmount", "AmountBackground/Amount", "OfferTitleBackground/OfferLabel", "Price" })
+						Child(frames[i], label, typeof(SpriteText));
+					buttons[i] = Child(frames[i], "OfferBuyButton" + i, typeof(UIButton)).GetComponent<UIButton>();
+					bonuses[i] = Child(frames[i], "GuildmateBonus", typeof(GuildmateBonusFrameBehaviour)).GetComponent<GuildmateBonusFrameBehaviour>();
+					foreach (string claim in new[] { "m_resourcesClaimButton", "m_noResourcesClaimButton" })
+						Child(Serialized<UIButton>(bonuses[i], claim).gameObject, "Select");
+				}
+				sale.singleOffer = frames;
+				Serialized(sale, "m_items", Array.ConvertAll(frames, f => f.transform));
+				Serialized(sale, "m_buyButtons", buttons);
+				Serialized(sale, "m_guildmateBonus", bonuses);
+			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
 				Child(tutorial.SpriteText, "", typeof(SpriteText));
@@ -895,6 +917,7 @@ namespace GamePlayer
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
+			Make("Sale Offer Panel", typeof(SaleOfferPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

@@ -173,7 +173,7 @@ public class InAppPurchaseManager
 		purchase.optionId = optionId;
 		purchase.guildBonusClaimed = guildBonusClaimed ? 1 : 0;
 		s_specialOfferPurchase = purchase;
-		Purchase(purchase.productId, offer.Options[optionId].Price, 0, delegate(bool didSucceed)
+		Purchase(purchase.productId, offer.Options[optionId].Price, offer.Options[optionId].OfferedGems, delegate(bool didSucceed)
 		{
 			s_specialOfferPurchase = null;
 			if (callback != null)

@@ -117,13 +117,13 @@ namespace GameServer
 		{
 			string token = Receipt(call.Param("data"), call.Param("signature"));
 			bool paid = token != null && !Store.ReadList("receipts", 0).Contains(token);
+			Store.AppendLine("purchases", call.Account.Id, DateTime.UtcNow.ToString("o") + " " + call.Method + " price=" + call.Param("price")
+				+ " currency=" + call.Param("currency") + " quantity=" + call.Param("quantity") + (paid ? " paid" : " unpaid"));
 			if (paid)
 			{
 				Store.AppendLine("receipts", 0, token);
 				Earn(call.Account, call.Int("quantity"));
 			}
-			Store.AppendLine("purchases", call.Account.Id, DateTime.UtcNow.ToString("o") + " " + call.Method + " price=" + call.Param("price")
-				+ " currency=" + call.Param("currency") + " quantity=" + call.Param("quantity") + (paid ? " paid" : " unpaid"));
 			return paid ? "1#1#" + call.Int("quantity") : "1#0";
 		}
 

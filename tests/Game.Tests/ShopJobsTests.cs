@@ -330,12 +330,18 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>Opens the store (the billing stand-in) with the key, or shuts it (null), and drops the products the game knew.</summary>
+		/// <summary>
+		/// Opens the store (the billing stand-in) with the key, or shuts it (null), and drops what a
+		/// new process would not know: the store's products and the sale asked for.
+		/// </summary>
 		static void Store(System.Security.Cryptography.RSA key)
 		{
 			GooglePlay.Billing.SigningKey = key;
 			GooglePlay.Billing.Currency = "EUR";
-			typeof(InAppPurchaseManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			var field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			typeof(InAppPurchaseManager).GetField("instance", field).SetValue(null, null);
+			typeof(SpecialOfferPopupBehaviour).GetField("s_saleDataRequested", field).SetValue(null, false);
+			SpecialOfferPopupBehaviour.CachedSaleData = null;
 		}
 
 		/// <summary>
@@ -370,6 +376,39 @@ namespace Game.Tests
 					GameStart.Perform("tap CurrenciesShop1");
 					Assert.True(Run(() => player.GetHardCurrency() == gems + pack.GetItemID(), 10), "the gems were not given");
 					Assert.Equal(gems + pack.GetItemID(), ServerGems(player.id));
+				}
+				finally
+				{
+					Store(null);
+				}
+			}
+		}
+
+		/// <summary>
+		/// I5: the server's one-time sale (sld) opens by itself in the village with its three
+		/// options priced by the store; an option bought in the store is checked by the server, and
+		/// its gems are the player's there.
+		/// </summary>
+		[Fact]
+		public void OneTimeSaleOpensByItselfAndItsOptionIsBought()
+		{
+			using (m_server)
+			using (var key = System.Security.Cryptography.RSA.Create(2048))
+			{
+				Directory.CreateDirectory(m_server.Store.Root);
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "sale.txt"), "7#1#0#4.99|9.99|19.99#100|250|600#80|200|500###Small|Medium|Large#0#-1#0#Gems sale#Sale#More gems#For a day only#0");
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "settings.txt"), "billingKey=" + Convert.ToBase64String(key.ExportSubjectPublicKeyInfo()) + "\n");
+				Store(key);
+				try
+				{
+					Player player = EnterVillage(m_server);
+					int gems = ServerGems(player.id);
+					SaleOfferPopupBehaviour sale = Shown<SaleOfferPopupBehaviour>();
+					Assert.True(Run(() => sale.isVisible, 10), "no sale");
+					Assert.Equal("250 " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems), GameObject.Find("Offer1/AmountBackground/Amount").GetComponent<SpriteText>().Text);
+					GameStart.Perform("tap OfferBuyButton1");
+					Assert.True(Run(() => ServerGems(player.id) == gems + 250, 10), "the option's gems were not given");
+					Assert.EndsWith("quantity=250 paid", m_server.Store.ReadList("purchases", player.id).Single());
 				}
 				finally
 				{
