@@ -236,5 +236,30 @@ namespace Game.Tests
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 10), "the replay did not load");
 			}
 		}
+
+		/// <summary>
+		/// o_getpackoffer asks the server for the offer (sld) and the game keeps what it answers as
+		/// the current sale, for the sale popup to show.
+		/// </summary>
+		[Fact]
+		public void PackOfferCommandFetchesTheServersOffer()
+		{
+			using (var server = NewServer())
+			{
+				ConsoleInVillage(server);
+				File.WriteAllText(Path.Combine(server.Store.Root, "sale.txt"), "9#1#1#1.99|2.99|4.99#50|100|200#40|80|160###S|M|L#0#-1#30#Pack#Pack#Gems#Now#0");
+				try
+				{
+					Type("o_getpackoffer 101");
+					Assert.True(Run(() => SpecialOfferPopupBehaviour.CachedSaleData?.Id == 9, 10), "no offer");
+					Assert.Equal(SpecialOffer.OfferType.BonusOffer, SpecialOfferPopupBehaviour.CachedSaleData.Type);
+					Assert.Equal(100, SpecialOfferPopupBehaviour.CachedSaleData.Options[1].OfferedGems);
+				}
+				finally
+				{
+					SpecialOfferPopupBehaviour.CachedSaleData = null;
+				}
+			}
+		}
 	}
 }
