@@ -280,7 +280,7 @@ namespace GamePlayer
 				ui.SettingsPanel = GameObject.Find("SettingsPanel");
 				foreach (GameObject panel in new[] { ui.TopUIPanel, ui.BottomUIPanel, ui.SettingsPanel, ui.BottomCenterUIPanel })
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
-				Hud(ui.TopUIPanel, ui.BottomUIPanel);
+				Hud(ui.TopUIPanel, ui.BottomUIPanel, ui);
 				ui.RotateActivities = Child(ui.gameObject, "RotateActivities", typeof(RotateActivities)).GetComponent<RotateActivities>();
 				BuildingButtons(ui);
 				// the bar of the buy mode: place the new building or give it up
@@ -608,6 +608,17 @@ namespace GamePlayer
 					Child(item, "InfoButtonContainer/InfoButton", typeof(UIButton));
 				}
 			}
+			TabbedPopupBehaviour activities = go.GetComponent<TabbedPopupBehaviour>();
+			if (activities != null)
+			{
+				// the activities' pages (prefabs the popup copies): the discount event's, with its crafting pack page and buy button
+				GameObject holder = Child(go, "Prefabs");
+				holder.SetActive(false);
+				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
+				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
+				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
+				activities.PagePrefabs = new[] { new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Discount, Page = discount.gameObject, Tab = Child(holder, "DiscountTab", typeof(UIButton)) } };
+			}
 			SaleOfferPopupBehaviour sale = go.GetComponent<SaleOfferPopupBehaviour>();
 			if (sale != null)
 			{
@@ -693,7 +704,7 @@ namespace GamePlayer
 		}
 
 		/// <summary>The village's top and bottom bars: the bars, labels and buttons EditUIManager.Start looks up.</summary>
-		static void Hud(GameObject top, GameObject bottom)
+		static void Hud(GameObject top, GameObject bottom, EditUIManager ui)
 		{
 			GameObject resources = top.GetComponent<TopUIPanelBehaviour>().ResourcePanel;
 			// the bar switches its layout to show nectar once the village has a nectar container
@@ -719,8 +730,11 @@ namespace GamePlayer
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
 			foreach (string name in new[] { "SpecialOfferButton", "SpecialOfferButtonSale", "SpecialOfferButtonLoki", "BeerOfferButtonSale", "GoldOfferButtonSale", "NectarOfferButtonSale", "MasterCraftingOfferButtonSale", "MasterArtifactCraftingOfferButtonSale" })
 				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController));
-			foreach (string name in new[] { "SpecialEventButtonDiscount", "QuestButton", "BattleEventButton", "ActivitiesButton" })
+			foreach (string name in new[] { "QuestButton", "BattleEventButton", "ActivitiesButton" })
 				Child(top, "BackgroundPersonal/ActivitiesButtons/" + name, typeof(UIButton), typeof(SideButtonController));
+			// the discount event's button shows the event's icon and opens its page
+			Child(top, "BackgroundPersonal/ActivitiesButtons/SpecialEventButtonDiscount", typeof(EventDiscoutButtonController));
+			Button(top, "BackgroundPersonal/ActivitiesButtons/SpecialEventButtonDiscount", ui, "DisplayCurrentDiscount");
 			foreach (string name in new[] { "OrganizeButton", "BuildButton", "EventsButton", "BonusButton" })
 				Child(bottom, "ButtonsLeftPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Bar/time_text", typeof(SpriteText));
@@ -918,6 +932,7 @@ namespace GamePlayer
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
 			Make("Sale Offer Panel", typeof(SaleOfferPopupBehaviour));
+			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

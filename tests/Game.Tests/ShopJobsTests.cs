@@ -416,5 +416,36 @@ namespace Game.Tests
 				}
 			}
 		}
+
+		/// <summary>
+		/// I6: the server's crafting pack discount (sed) shows its button in the village, which opens
+		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),
+		/// which the server takes, and gives its crafting tokens.
+		/// </summary>
+		[Fact]
+		public void CraftingPackOfTheDiscountEventIsBought()
+		{
+			using (m_server)
+			{
+				Directory.CreateDirectory(m_server.Store.Root);
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "events.txt"), "1^" + GameServer.Server.Date(DateTime.UtcNow.AddDays(1)) + "^" + (int)EventData.Type.Discount_Item_Craft_Pack + "^10^0.5");
+				int id = EnterVillage(m_server).id;
+				// the pack's price goes by the best hero's level
+				Player stored = Player.FromStringV01(m_server.Village(id), false);
+				stored.AddHero(HeroStats.HeroOrder[0]);
+				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				Player player = WithGems(id, 100);
+				Assert.True(Run(() => GameManager.Instance.CachedDiscountEventData != null, 10), "no discount event");
+				int price = GameManager.Instance.CachedDiscountEventData.GetPackPrice(player);
+				Assert.InRange(price, 1, 100);
+				int tokens = player.SuperCraftingTokens;
+				GameStart.Perform("tap SpecialEventButtonDiscount");
+				Assert.True(Shown<TabbedPopupBehaviour>().isVisible, "no discount page");
+				GameStart.Perform("tap CraftPackBuyButton");
+				Assert.Equal(tokens + 10, player.SuperCraftingTokens);
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+			}
+		}
 	}
 }
