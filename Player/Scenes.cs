@@ -292,9 +292,14 @@ namespace GamePlayer
 				// the pages and their tabs, prefabs the popup copies on its first display
 				GameObject holder = new GameObject("Prefabs");
 				holder.SetActive(false);
+				// the discount event's page, with its crafting pack page and buy button
+				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
+				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
+				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
 				activities.PagePrefabs = new[]
 				{
 					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Quest, Page = Child(holder, "QuestPage", typeof(QuestPage)), Tab = Child(holder, "QuestTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Discount, Page = discount.gameObject, Tab = Child(holder, "DiscountTab", typeof(UIButton)) },
 				};
 				// the quest page: where its panels stand in each of its three variants (intro, details, finished), and its rewards
 				QuestPage quest = activities.PagePrefabs[0].Page.GetComponent<QuestPage>();
@@ -369,7 +374,7 @@ namespace GamePlayer
 				ui.SettingsPanel = GameObject.Find("SettingsPanel");
 				foreach (GameObject panel in new[] { ui.TopUIPanel, ui.BottomUIPanel, ui.SettingsPanel, ui.BottomCenterUIPanel })
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
-				Hud(ui.TopUIPanel, ui.BottomUIPanel);
+				Hud(ui.TopUIPanel, ui.BottomUIPanel, ui);
 				// the notification stamp and the redeem button, which the uber info popup's pages use before Start finds them
 				ui.NotificationStamp = ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/EventsButton/Stamp").gameObject;
 				ui.RedeemCodeButton = ui.BottomUIPanel.transform.Find("ButtonsRightPanel/RedeemCodeButton").GetComponent<UIButton>();
@@ -611,9 +616,31 @@ namespace GamePlayer
 				for (int i = 0; i < info.ProgressBars.Length; i++)
 					info.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
 				info.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
-				Child(info.troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
-				Child(info.troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
-				Child(info.troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+			}
+			TroopListBehaviour troopList = go.GetComponent<TroopListBehaviour>();
+			if (troopList != null)
+			{
+				// a troop's row: its picture and count
+				Child(troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
+				Child(troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
+				Child(troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+			}
+			RegainTroopsPopupBehaviour regain = go.GetComponent<RegainTroopsPopupBehaviour>();
+			if (regain != null)
+			{
+				// a regained troop's row: its picture and count; the buttons take the troops or leave them
+				Child(regain.regainedTroopsListObjectPrefab, "", typeof(UIListItemContainer));
+				Child(regain.regainedTroopsListObjectPrefab, "BigThumbTroops", typeof(PackedSprite));
+				Child(regain.regainedTroopsListObjectPrefab, "TroopsNumber", typeof(SpriteText));
+				regain.collectButton.methodToInvoke = "CollectTroops";
+				regain.noButton.methodToInvoke = regain.closeButton.methodToInvoke = "Rejected";
+			}
+			InstantBattlePopupBehaviour instantBattle = go.GetComponent<InstantBattlePopupBehaviour>();
+			if (instantBattle != null)
+			{
+				// the troops to recruit again and the button that pays for them and the next battle
+				instantBattle.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
+				instantBattle.buyButton.methodToInvoke = "BuyInstantBattle";
 			}
 			CreateNicknamePopupBehaviour nickname = go.GetComponent<CreateNicknamePopupBehaviour>();
 			if (nickname != null)
@@ -818,17 +845,40 @@ namespace GamePlayer
 			ShopDetailPopupBehaviour shopDetail = go.GetComponent<ShopDetailPopupBehaviour>();
 			if (shopDetail != null)
 			{
-				// a shop item: its buy button (with the building's price on it), its name, picture and texts
+				// a shop item: its buy button (with the building's price on it), its name, picture and texts; a gem pack's amounts
 				foreach (GameObject item in new[] { shopDetail.buildingTemplatePrefab, shopDetail.currencyTemplatePrefab, shopDetail.shieldTemplatePrefab })
 				{
 					Child(item, "", typeof(UIListItemContainer), typeof(PackedSprite));
 					Child(item, "ButtonBuy", typeof(UIButton));
-					foreach (string label in new[] { "ButtonBuy/Price", "Name", "Time", "Quantity", "Stamp/Label", "Locked", "Label", "Price", "Price/oldPrice", "Price/discount" })
+					foreach (string label in new[] { "ButtonBuy/Price", "Name", "Time", "Quantity", "Stamp/Label", "Locked", "Label", "Price", "Price/oldPrice", "Price/discount", "GemAmount", "OldAmount", "ExtraText", "TextBestValue", "RedDotLabel" })
 						Child(item, label, typeof(SpriteText));
-					foreach (string sprite in new[] { "Image", "Banner" })
+					// a gem pack's background, the old amount's line, the extra's back, its shines and blinks
+					foreach (string sprite in new[] { "Image", "Banner", "GemBackground", "OldAmountLine", "ExtraBack", "Shine", "Shine2", "Blink1", "Blink2", "Blink3" })
 						Child(item, sprite, typeof(PackedSprite));
 					Child(item, "InfoButtonContainer/InfoButton", typeof(UIButton));
 				}
+			}
+			SaleOfferPopupBehaviour sale = go.GetComponent<SaleOfferPopupBehaviour>();
+			if (sale != null)
+			{
+				// the offer's three options: each a frame with its amounts, title and price, its buy button and its guildmate bonus
+				var frames = new GameObject[3];
+				var buttons = new UIButton[3];
+				var bonuses = new GuildmateBonusFrameBehaviour[3];
+				for (int i = 0; i < frames.Length; i++)
+				{
+					frames[i] = Child(go, "Offer" + i);
+					foreach (string label in new[] { "AmountBackground/OldAmount", "AmountBackground/Amount", "OfferTitleBackground/OfferLabel", "Price" })
+						Child(frames[i], label, typeof(SpriteText));
+					buttons[i] = Child(frames[i], "OfferBuyButton" + i, typeof(UIButton)).GetComponent<UIButton>();
+					bonuses[i] = Child(frames[i], "GuildmateBonus", typeof(GuildmateBonusFrameBehaviour)).GetComponent<GuildmateBonusFrameBehaviour>();
+					foreach (string claim in new[] { "m_resourcesClaimButton", "m_noResourcesClaimButton" })
+						Child(Serialized<UIButton>(bonuses[i], claim).gameObject, "Select");
+				}
+				sale.singleOffer = frames;
+				Serialized(sale, "m_items", Array.ConvertAll(frames, f => f.transform));
+				Serialized(sale, "m_buyButtons", buttons);
+				Serialized(sale, "m_guildmateBonus", bonuses);
 			}
 			TutorialEngine tutorial = go.GetComponent<TutorialEngine>();
 			if (tutorial != null)
@@ -896,7 +946,7 @@ namespace GamePlayer
 		}
 
 		/// <summary>The village's top and bottom bars: the bars, labels and buttons EditUIManager.Start looks up.</summary>
-		static void Hud(GameObject top, GameObject bottom)
+		static void Hud(GameObject top, GameObject bottom, EditUIManager ui)
 		{
 			GameObject resources = top.GetComponent<TopUIPanelBehaviour>().ResourcePanel;
 			// the bar switches its layout to show nectar once the village has a nectar container
@@ -922,12 +972,13 @@ namespace GamePlayer
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
 			foreach (string name in new[] { "SpecialOfferButton", "SpecialOfferButtonSale", "SpecialOfferButtonLoki", "BeerOfferButtonSale", "GoldOfferButtonSale", "NectarOfferButtonSale", "MasterCraftingOfferButtonSale", "MasterArtifactCraftingOfferButtonSale" })
 				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController));
-			// the activity side buttons, each with the popup it opens: hidden until the rotation of activities shows one
+			// the activity side buttons (the discount event's shows the event's icon), each with the popup it opens: hidden until the rotation of activities shows one
 			foreach (var side in new[] { ("SpecialEventButtonDiscount", typeof(EventDiscoutButtonController), "DisplayCurrentDiscount"), ("QuestButton", typeof(QuestSideButtonController), "DisplayQuestPopup"),
 				("BattleEventButton", typeof(SideButtonController), "DisplaySpecialEventPopup"), ("ActivitiesButton", typeof(SideButtonController), "DisplayActivitiesPopup") })
 			{
 				GameObject button = Child(top, "BackgroundPersonal/ActivitiesButtons/" + side.Item1, typeof(UIButton), typeof(UIPanel), side.Item2);
 				button.GetComponent<UIButton>().methodToInvoke = side.Item3;
+				button.GetComponent<UIButton>().scriptWithMethodToInvoke = ui;
 				button.SetActive(false);
 			}
 			foreach (string name in new[] { "OrganizeButton", "BuildButton", "EventsButton", "BonusButton" })
@@ -1181,6 +1232,7 @@ namespace GamePlayer
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
 			Make("Quest Introduction Panel", typeof(QuestIntroPopupBehaviour));
 			Make("QuestInfoCloud", typeof(UIPanel), typeof(QuestInfoCloudBehaviour));
+			Make("Sale Offer Panel", typeof(SaleOfferPopupBehaviour));
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
@@ -1202,6 +1254,7 @@ namespace GamePlayer
 			Make("Report Battle Panel", typeof(ReportBattlePopupBehaviour));
 			Make("ReplayRecording", typeof(ReplayRecording));
 			Make("Troops Regained Panel", typeof(RegainTroopsPopupBehaviour));
+			Make("Instant Battle Panel", typeof(InstantBattlePopupBehaviour));
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
 			// after AttackUIManager: the map it makes clears the resource manager's registrations
 			Tutorial();

@@ -329,5 +329,123 @@ namespace Game.Tests
 				Assert.Equal(builders + 1, LogInAgain().GetBuildersMaxCount());
 			}
 		}
+
+		/// <summary>
+		/// Opens the store (the billing stand-in) with the key, or shuts it (null), and drops what a
+		/// new process would not know: the store's products and the sale asked for.
+		/// </summary>
+		static void Store(System.Security.Cryptography.RSA key)
+		{
+			GooglePlay.Billing.SigningKey = key;
+			GooglePlay.Billing.Currency = "EUR";
+			var field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			typeof(InAppPurchaseManager).GetField("instance", field).SetValue(null, null);
+			typeof(SpecialOfferPopupBehaviour).GetField("s_saleDataRequested", field).SetValue(null, false);
+			SpecialOfferPopupBehaviour.CachedSaleData = null;
+		}
+
+		/// <summary>
+		/// I2: with the store open, the gems button lists the gem packs; a pack bought in the store
+		/// counts only once the server has checked the store's receipt (iapac): while the server
+		/// knows no store key it gives nothing, with the key its gems are the player's, on the server too.
+		/// </summary>
+		[Fact]
+		public void GemsBoughtWithMoneyCountOnceTheServerHasCheckedTheReceipt()
+		{
+			using (m_server)
+			using (var key = System.Security.Cryptography.RSA.Create(2048))
+			{
+				Store(key);
+				try
+				{
+					Player player = EnterVillage(m_server);
+					int gems = player.GetHardCurrency();
+					ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
+					GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+					Assert.True(shop.isVisible, "no gem packs");
+					ShopStats pack = WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Currencies)[1];
+					Assert.True(InAppPurchaseManager.IsInAppProduct(pack));
+					GameStart.Perform("tap CurrenciesShop1");
+					Assert.True(Run(() => m_server.Store.ReadList("purchases", player.id).Count == 1, 10), "no receipt sent");
+					Run(() => false, 1);
+					Assert.Equal(gems, player.GetHardCurrency());
+					Assert.Equal(gems, ServerGems(player.id));
+
+					File.AppendAllText(Path.Combine(m_server.Store.Root, "settings.txt"), "billingKey=" + Convert.ToBase64String(key.ExportSubjectPublicKeyInfo()) + "\n");
+					GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+					GameStart.Perform("tap CurrenciesShop1");
+					Assert.True(Run(() => player.GetHardCurrency() == gems + pack.GetItemID(), 10), "the gems were not given");
+					Assert.Equal(gems + pack.GetItemID(), ServerGems(player.id));
+				}
+				finally
+				{
+					Store(null);
+				}
+			}
+		}
+
+		/// <summary>
+		/// I5: the server's one-time sale (sld) opens by itself in the village with its three
+		/// options priced by the store; an option bought in the store is checked by the server, and
+		/// its gems are the player's there.
+		/// </summary>
+		[Fact]
+		public void OneTimeSaleOpensByItselfAndItsOptionIsBought()
+		{
+			using (m_server)
+			using (var key = System.Security.Cryptography.RSA.Create(2048))
+			{
+				Directory.CreateDirectory(m_server.Store.Root);
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "sale.txt"), "7#1#0#4.99|9.99|19.99#100|250|600#80|200|500###Small|Medium|Large#0#-1#0#Gems sale#Sale#More gems#For a day only#0");
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "settings.txt"), "billingKey=" + Convert.ToBase64String(key.ExportSubjectPublicKeyInfo()) + "\n");
+				Store(key);
+				try
+				{
+					Player player = EnterVillage(m_server);
+					int gems = ServerGems(player.id);
+					SaleOfferPopupBehaviour sale = Shown<SaleOfferPopupBehaviour>();
+					Assert.True(Run(() => sale.isVisible, 10), "no sale");
+					Assert.Equal("250 " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems), GameObject.Find("Offer1/AmountBackground/Amount").GetComponent<SpriteText>().Text);
+					GameStart.Perform("tap OfferBuyButton1");
+					Assert.True(Run(() => ServerGems(player.id) == gems + 250, 10), "the option's gems were not given");
+					Assert.EndsWith("quantity=250 paid", m_server.Store.ReadList("purchases", player.id).Single());
+				}
+				finally
+				{
+					Store(null);
+				}
+			}
+		}
+
+		/// <summary>
+		/// I6: the server's crafting pack discount (sed) shows its button in the village, which opens
+		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),
+		/// which the server takes, and gives its crafting tokens.
+		/// </summary>
+		[Fact]
+		public void CraftingPackOfTheDiscountEventIsBought()
+		{
+			using (m_server)
+			{
+				Directory.CreateDirectory(m_server.Store.Root);
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "events.txt"), "1^" + GameServer.Server.Date(DateTime.UtcNow.AddDays(1)) + "^" + (int)EventData.Type.Discount_Item_Craft_Pack + "^10^0.5");
+				int id = EnterVillage(m_server).id;
+				// the pack's price goes by the best hero's level
+				Player stored = Player.FromStringV01(m_server.Village(id), false);
+				stored.AddHero(HeroStats.HeroOrder[0]);
+				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				Player player = WithGems(id, 100);
+				Assert.True(Run(() => GameManager.Instance.CachedDiscountEventData != null, 10), "no discount event");
+				int price = GameManager.Instance.CachedDiscountEventData.GetPackPrice(player);
+				Assert.InRange(price, 1, 100);
+				int tokens = player.SuperCraftingTokens;
+				GameStart.Perform("tap SpecialEventButtonDiscount");
+				Assert.True(Shown<TabbedPopupBehaviour>().isVisible, "no discount page");
+				GameStart.Perform("tap CraftPackBuyButton");
+				Assert.Equal(tokens + 10, player.SuperCraftingTokens);
+				Assert.Equal(100 - price, player.GetHardCurrency());
+				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+			}
+		}
 	}
 }
