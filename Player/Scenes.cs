@@ -187,6 +187,7 @@ namespace GamePlayer
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{
+				guildPanel.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the lobby: the guild's name and emblem, a member's row
 				Child(guildPanel.PageLobby, "GuildNameBackground/GuildNameLabel", typeof(SpriteText));
 				Child(guildPanel.PageLobby, "GuildNameBackground/Sprite", typeof(PackedSprite));
@@ -256,6 +257,15 @@ namespace GamePlayer
 					Child(row, "Data/" + sprite, typeof(PackedSprite));
 				Child(row, "Data/CrownsIcon");
 				Child(row, "Data/Details", typeof(UIButton));
+			}
+			DonateTroopsPopupBehaviour donate = go.GetComponent<DonateTroopsPopupBehaviour>();
+			if (donate != null)
+			{
+				// the troops to give, and a given troop's row (its count and remove button)
+				TroopRow(donate.troopSelectableListTemplatePrefab);
+				Child(donate.troopItemTemplatePrefab, "", typeof(UIListItemContainer), typeof(PackedSprite)).SetActive(false);
+				Child(donate.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+				Child(donate.troopItemTemplatePrefab, "ButtonRemove", typeof(UIButton));
 			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
@@ -347,17 +357,7 @@ namespace GamePlayer
 			}
 			if (go.GetComponent<MainTrainingPage>() != null || go.GetComponent<TemplateEditTrainingPage>() != null)
 			{
-				// a troop to train: its picture, its train button and price, its frame, its info buttons, its lock; the prefabs stay hidden
-				GameObject troop = Child(go, "m_troopSelectableListTemplatePrefab", typeof(UIListItemContainer), typeof(PackedSprite));
-				troop.SetActive(false);
-				Child(troop, "BigThumbTroops", typeof(PackedSprite));
-				Child(troop, "ButtonAddTroop/Price", typeof(SpriteText));
-				Child(troop, "ButtonAddTroop", typeof(UIActionBtn));
-				foreach (string button in new[] { "Frame", "InfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButtonBlack" })
-					Child(troop, button, typeof(UIButton));
-				Child(troop, "QuestionMark").SetActive(false);
-				Child(troop, "Locked", typeof(SpriteText));
-				Child(troop, "LockedIcon");
+				TroopRow(Child(go, "m_troopSelectableListTemplatePrefab"));
 				// a queued troop's row
 				Child(go, "m_troopQueuedListTemplatePrefab", typeof(UIListItemContainer), typeof(QueuedTroopItemBehaviour)).SetActive(false);
 				Child(go, "m_messageFrame/Message Label", typeof(SpriteText));
@@ -749,6 +749,24 @@ namespace GamePlayer
 			}
 		}
 
+		/// <summary>
+		/// A troop to train or give: its picture, its add button and price, its frame, its info buttons,
+		/// its lock; the prefab stays hidden.
+		/// </summary>
+		static void TroopRow(GameObject troop)
+		{
+			Child(troop, "", typeof(UIListItemContainer), typeof(PackedSprite));
+			troop.SetActive(false);
+			Child(troop, "BigThumbTroops", typeof(PackedSprite));
+			Child(troop, "ButtonAddTroop/Price", typeof(SpriteText));
+			Child(troop, "ButtonAddTroop", typeof(UIActionBtn));
+			foreach (string button in new[] { "Frame", "InfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButtonBlack" })
+				Child(troop, button, typeof(UIButton));
+			Child(troop, "QuestionMark").SetActive(false);
+			Child(troop, "Locked", typeof(SpriteText));
+			Child(troop, "LockedIcon");
+		}
+
 		/// <summary>A button at the path under the object that calls the script's method when tapped.</summary>
 		static void Button(GameObject root, string path, MonoBehaviour script, string method)
 		{
@@ -866,6 +884,7 @@ namespace GamePlayer
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
+			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
 			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));

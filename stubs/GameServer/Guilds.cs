@@ -121,7 +121,7 @@ namespace GameServer
 			{
 				rows.Add(member.Id + "^" + PlayerCrowns(member.Id) + "^" + PlayerName(member.Id) + "^" + member.GetInt("role") + "^"
 					+ PlayerCrowns(member.Id) + "^1^" + LeagueOf(member.Id) + "^" + Date(new DateTime(member.GetLong("lastLogin", DateTime.UtcNow.Ticks)))
-					+ "^" + member.GetInt("requestedTroops"));
+					+ "^" + member.GetInt("requestedTroops", -1));
 			}
 			return "1" + GuildHead(guild) + "#" + string.Join("%", rows);
 		}

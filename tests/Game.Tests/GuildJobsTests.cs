@@ -22,21 +22,22 @@ namespace Game.Tests
 		/// Enters the village, whose stored copy is then given a guild house of the level (level 1 is
 		/// its ruin) before the game logs in again.
 		/// </summary>
-		Player EnterWithGuildHouse(int level, int goldContainers = 0, GameServer.Record guild = null, int role = 0)
+		Player EnterWithGuildHouse(int level, int goldContainers = 0, GameServer.Record guild = null, int role = 0, Action<Player, GameServer.Record> setup = null)
 		{
 			Player player = EnterVillage(m_server);
+			GameServer.Record account = m_server.Store.Get("accounts", player.id);
 			if (guild != null)
 			{
-				GameServer.Record account = m_server.Store.Get("accounts", player.id);
 				account.Set("gid", guild.Id);
 				account.Set("role", role);
-				m_server.Store.Save("accounts", account);
 			}
 			Player stored = Player.FromStringV01(m_server.Village(player.id), false);
 			stored.InsertBuilding(new Building(24, level, 0, 27, 27, 0, 0, 0, false));
 			// full gold containers at their top level beside the village
 			for (int i = 0; i < goldContainers; i++)
 				stored.InsertBuilding(new Building(4, 3, 3000, 30 + 3 * (i % 3), 30 + 3 * (i / 3), 0, 0, 0, false));
+			setup?.Invoke(stored, account);
+			m_server.Store.Save("accounts", account);
 			m_server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
 			GameManager.RestartGame();
 			return WaitForRestartIntoVillage();
@@ -387,6 +388,69 @@ namespace Game.Tests
 				GameStart.Perform("North");
 				Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the search found nothing");
 				Assert.Equal("Northmen", ListedGuilds(page)[0]);
+			}
+		}
+
+		/// <summary>
+		/// C5: a guild mate's request shows a donate button in the lobby; it opens the troops to give,
+		/// where a warrior added and the donate button send it (dtm): the mate's request shrinks by
+		/// its size and a troops gift waits for the mate on the server, and the warrior leaves the village.
+		/// </summary>
+		[Fact]
+		public void DonatedWarriorGoesToTheGuildMate()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 1);
+				GameServer.Record mate = m_server.Store.All("accounts").Single(a => a.GetInt("gid") == guild.Id);
+				mate.Set("requestedTroops", 5);
+				m_server.Store.Save("accounts", mate);
+				Player player = EnterWithGuildHouse(2, 0, guild, 0);
+				int warriors = player.GetTroopsCountPerType()[1];
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 2, 10), "no lobby");
+				GameStart.Perform("tap ListItemPrefab(Clone)/DonateButton");
+				DonateTroopsPopupBehaviour donate = Popup<DonateTroopsPopupBehaviour>();
+				Assert.True(donate.isVisible, "no troops to give");
+				GameStart.Perform("tap TrainUnit0");
+				Assert.True(donate.donateButton.controlIsEnabled, "the warrior was not added");
+				GameStart.Perform("tap DonateTroopsPopup/donateButton");
+				int size = WorldStats.GetInstance().GetTroopStats(1).GetSize();
+				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("requestedTroops") == 5 - size, 10), "the mate's request did not shrink");
+				Assert.Single(m_server.Store.ReadList("gifts", mate.Id));
+				Assert.True(Run(() => GameManager.GetPlayerData().GetTroopsCountPerType()[1] == warriors - 1, 5), "the warrior stayed");
+			}
+		}
+
+		/// <summary>
+		/// C6: the player's own row in the lobby asks the guild for troops (rtm): the server keeps the
+		/// request, and the request comes back from the guild's chat room into the guild output.
+		/// </summary>
+		[Fact]
+		public void TroopRequestIsKeptAndToldInTheGuildChat()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) =>
+				{
+					village.pseudo = "Olafson";
+					account.Set("created", DateTime.UtcNow.AddDays(-11).Ticks);
+					account.Set("pseudoChanged", 1);
+				});
+				// the chat joins its rooms in the background
+				Run(() => false, 3);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap ListItemPrefab(Clone)/RequestButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("requestedTroops", -1) > 0, 10), "the request was not kept");
+				// the closed chat keeps its lines until it opens
+				GameStart.Perform("tap Guild Panel/CloseButton");
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>()
+					.Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains("{chat_player_requested}")), 20), "the chat did not tell the request");
 			}
 		}
 	}
