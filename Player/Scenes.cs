@@ -258,6 +258,13 @@ namespace GamePlayer
 				Child(row, "Data/CrownsIcon");
 				Child(row, "Data/Details", typeof(UIButton));
 			}
+			PlayerDetailsPopupBehaviour playerDetails = go.GetComponent<PlayerDetailsPopupBehaviour>();
+			if (playerDetails != null)
+			{
+				Child(playerDetails.ButtonVisit.gameObject, "VisitLabel", typeof(SpriteText));
+				playerDetails.ButtonGiveLead.scriptWithMethodToInvoke = playerDetails;
+				playerDetails.ButtonGiveLead.methodToInvoke = "OnGiveLeadButton";
+			}
 			DonateTroopsPopupBehaviour donate = go.GetComponent<DonateTroopsPopupBehaviour>();
 			if (donate != null)
 			{
@@ -885,6 +892,7 @@ namespace GamePlayer
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
 			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
+			Make("Player Details Panel", typeof(PlayerDetailsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
 			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));

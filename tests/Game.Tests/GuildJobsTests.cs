@@ -183,6 +183,58 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G6: the master opens a member's details from the lobby; its promote button makes the member
+		/// an officer (spp), and its kick button, once confirmed, puts the officer out of the guild (lg).
+		/// </summary>
+		[Fact]
+		public void MasterPromotesAMemberAndKicksTheOfficer()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				GameServer.Record mate = StoreMate(guild, player, "Sigrid");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				PlayerDetailsPopupBehaviour details = ShowFirstMembersDetails();
+				GameStart.Perform("tap Player Details Panel/ButtonPromote");
+				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("role") == 2, 10), "not promoted on the server");
+				Assert.True(Run(() => panel.isPanelVisible && LobbyMembers(panel).Length == 2, 10), "no lobby after the promotion");
+				ShowFirstMembersDetails();
+				Assert.Equal("{Player_Details_Popup_Leave_Btn_Kick}", details.ButtonLeaveLabel.Text);
+				GameStart.Perform("tap Player Details Panel/ButtonLeave");
+				Assert.True(Popup<ConfirmationPopupBehaviour>().isVisible, "no confirmation");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("gid") == 0, 10), "not kicked on the server");
+				Assert.Equal(1, m_server.Store.Get("accounts", player.id).GetInt("role"));
+			}
+		}
+
+		/// <summary>The details of the lobby's first member, with its guild's buttons.</summary>
+		static PlayerDetailsPopupBehaviour ShowFirstMembersDetails()
+		{
+			GameStart.Perform("tap ListItemPrefab(Clone)/Details");
+			PlayerDetailsPopupBehaviour details = Popup<PlayerDetailsPopupBehaviour>();
+			Assert.True(Run(() => details.isVisible && details.ButtonLeave.gameObject.activeSelf, 10), "no member's details");
+			return details;
+		}
+
+		/// <summary>Another stored player of the guild, a copy of the player's village with more crowns, so first in the lobby.</summary>
+		GameServer.Record StoreMate(GameServer.Record guild, Player player, string name, int role = 0)
+		{
+			GameServer.Record mate = m_server.Store.Create("accounts");
+			mate.Set("gid", guild.Id);
+			mate.Set("role", role);
+			m_server.Store.Save("accounts", mate);
+			Player village = Player.FromStringV01(m_server.Village(player.id), false);
+			village.id = mate.Id;
+			village.pseudo = name;
+			village.AddCrowns(100);
+			m_server.Store.WriteText("players", mate.Id, village.SerializeToStringV01());
+			return mate;
+		}
+
 		static bool AcceptButtonShown(GuildPanelPopupBehaviour panel)
 		{
 			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Any(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("AcceptButton").gameObject.activeSelf);
