@@ -213,6 +213,17 @@ namespace GamePlayer
 				}
 				Serialized(log, "m_settingsButtons", filters);
 				Serialized(log, "m_parent", guildPanel);
+				// the vault: the honor bar's label, a donation kind's row (a prefab, kept under an inactive holder)
+				ContributionPage vault = Child(guildPanel.PageVault, "", typeof(ContributionPage)).GetComponent<ContributionPage>();
+				Child(Serialized<UIProgressBar>(vault, "m_rankProgressBar").gameObject, "RankProgressLabel", typeof(SpriteText));
+				GameObject kind = Serialized<GameObject>(vault, "m_contributionItemPrefab");
+				GameObject vaultTemplates = Child(guildPanel.PageVault, "Templates");
+				vaultTemplates.SetActive(false);
+				kind.transform.parent = vaultTemplates.transform;
+				Type kindType = typeof(ContributionPage).Assembly.GetType("ContributionListItem"); // internal to the game
+				Component kindRow = Child(kind, "", typeof(UIListItemContainer), kindType).GetComponent(kindType);
+				Serialized(kindRow, "m_donationSizeIcons", new[] { Child(kind, "DonationIcon0"), Child(kind, "DonationIcon1"), Child(kind, "DonationIcon2") });
+				WarhornIcon(Serialized<GameObject>(kindRow, "m_warIconRoot"));
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
@@ -264,6 +275,31 @@ namespace GamePlayer
 				Child(playerDetails.ButtonVisit.gameObject, "VisitLabel", typeof(SpriteText));
 				playerDetails.ButtonGiveLead.scriptWithMethodToInvoke = playerDetails;
 				playerDetails.ButtonGiveLead.methodToInvoke = "OnGiveLeadButton";
+			}
+			DonateToGuildPanelBehaviour donateToGuild = go.GetComponent<DonateToGuildPanelBehaviour>();
+			if (donateToGuild != null)
+			{
+				// the level now and the next: each kind's icon and its stars
+				foreach (GameObject frame in new[] { donateToGuild.CurrentFrame, donateToGuild.NextFrame })
+				{
+					Child(frame, "DonationIcon/OrangeGuyIcon2");
+					Child(frame, "DonationIcon/OrangeGuyIcon3");
+					Child(frame, "GuildSizeIcon", typeof(PackedSprite));
+					WarhornIcon(Child(frame, "WarIcon"));
+					Child(frame, "StarsList");
+				}
+				// the bars of the donation and of the kind's value, with their labels
+				donateToGuild.contributeBar = new UIProgressBar[2];
+				donateToGuild.valueBar = new UIProgressBar[2];
+				for (int i = 0; i < 2; i++)
+				{
+					donateToGuild.contributeBar[i] = Child(go, "ContributeBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					donateToGuild.valueBar[i] = Child(go, "ValueBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					Child(go, "ContributeBar" + i + "/Label", typeof(SpriteText));
+					Child(go, "ValueBar" + i + "/Label", typeof(SpriteText));
+				}
+				Child(go, "ValueBar0/ProgressBar2Label", typeof(SpriteText));
+				Child(go, "TitleBack/Title", typeof(SpriteText));
 			}
 			DonateTroopsPopupBehaviour donate = go.GetComponent<DonateTroopsPopupBehaviour>();
 			if (donate != null)
@@ -704,9 +740,8 @@ namespace GamePlayer
 		/// </summary>
 		static GameObject ArtifactIcon(GameObject go)
 		{
-			Child(go, "", typeof(SpriteLoader), typeof(ArtifactIconLoader));
-			Serialized(go.GetComponent<SpriteLoader>(), "m_prefabName", "ArtifactIcon");
-			GameObject icon = Resources.Load("Prefab/ArtifactIcon") as GameObject;
+			Child(go, "", typeof(ArtifactIconLoader));
+			GameObject icon = ArtLoader(go, "ArtifactIcon");
 			if (icon.GetComponent<ArtifactIconBehaviour>() == null)
 			{
 				var groups = new GameObject[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
@@ -718,6 +753,22 @@ namespace GamePlayer
 				Serialized(icon.AddComponent<ArtifactIconBehaviour>(), "m_nonSpecial", groups);
 			}
 			return go;
+		}
+
+		/// <summary>A loader of the art bundles' prefab of that name on the object; returns the (blank) prefab.</summary>
+		static GameObject ArtLoader(GameObject go, string prefab)
+		{
+			Child(go, "", typeof(SpriteLoader));
+			Serialized(go.GetComponent<SpriteLoader>(), "m_prefabName", prefab);
+			return Resources.Load("Prefab/" + prefab) as GameObject;
+		}
+
+		/// <summary>A loader of the guild's war horns: the prefab shows up to three.</summary>
+		static void WarhornIcon(GameObject go)
+		{
+			GameObject icon = ArtLoader(go, "WarhornIcon");
+			for (int i = 0; i < 3; i++)
+				Child(icon, "Warhorn" + i);
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
@@ -892,6 +943,7 @@ namespace GamePlayer
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
 			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
+			Make("DonateToGuildPanel", typeof(DonateToGuildPanelBehaviour));
 			Make("Player Details Panel", typeof(PlayerDetailsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));

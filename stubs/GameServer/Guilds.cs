@@ -92,8 +92,8 @@ namespace GameServer
 				guild.GetInt("minCrowns").ToString(), guild.GetInt("private").ToString(), MaxMembers().ToString(),
 				members.Count(a => a.GetInt("role") >= 0).ToString(), members.Count(a => a.GetInt("role") < 0).ToString(),
 				Now(), Now(),
-				guild.GetLong("don.0").ToString(), guild.GetLong("don.1").ToString(), guild.GetLong("don.2").ToString(),
-				Math.Max(1, guild.GetInt("donLevel.0")).ToString(), Math.Max(1, guild.GetInt("donLevel.1")).ToString(), Math.Max(1, guild.GetInt("donLevel.2")).ToString(),
+				guild.GetLong("don.0").ToString(), guild.GetLong("don.2").ToString(), guild.GetLong("don.1").ToString(),
+				Math.Max(1, guild.GetInt("donLevel.0")).ToString(), Math.Max(1, guild.GetInt("donLevel.2")).ToString(), Math.Max(1, guild.GetInt("donLevel.1")).ToString(),
 				guild.Get("message"), guild.GetInt("score").ToString(), "0", GuildCrowns(guild.Id).ToString(),
 				guild.GetInt("war").ToString(), GuildRank(guild.Id).ToString(), "0", "0", guild.GetInt("country").ToString(), "0", "0",
 				run != null ? run.Get("quest") : "0", guild.GetLong("xp").ToString(), GuildLevel(guild.GetLong("xp")).ToString(), guild.GetInt("ready").ToString(), enemy,
@@ -339,14 +339,14 @@ namespace GameServer
 
 		/// <summary>
 		/// dong: a member gives resources to one of the three donation kinds (the village with the
-		/// resources taken comes along); one donation a day. The reply is the time of the next one.
-		/// gdt: the next donation times of the three kinds.
+		/// resources taken comes along); one donation a day. The reply is empty, or the time of the
+		/// next one when the day's is given already. gdt: the next donation times of the three kinds.
 		/// </summary>
 		private string Donate(Call call)
 		{
 			if (call.Method == "gdt")
 			{
-				return "1" + NextDonation(call.Account, 0) + "^" + NextDonation(call.Account, 2) + "^" + NextDonation(call.Account, 1);
+				return "1" + NextDonation(call.Account, 0) + "^" + NextDonation(call.Account, 1) + "^" + NextDonation(call.Account, 2);
 			}
 			Record guild = Guild(call.Int("guildId"));
 			int kind = call.Int("donationtType");
@@ -354,9 +354,9 @@ namespace GameServer
 			{
 				throw new ErrorReply(Message, "Not allowed");
 			}
-			if (new DateTime(call.Account.GetLong("donated." + kind)).AddDays(1) > DateTime.UtcNow)
+			if (NextDonation(call.Account, kind) != "0")
 			{
-				throw new ErrorReply(Message, "Already donated today");
+				return "1" + NextDonation(call.Account, kind);
 			}
 			SaveVillage(call);
 			guild.Set("don." + kind, guild.GetLong("don." + kind) + Math.Max(0, call.Long("donationValue")));
@@ -364,13 +364,14 @@ namespace GameServer
 			Store.Save("guilds", guild);
 			call.Account.Set("donated." + kind, DateTime.UtcNow.Ticks);
 			Store.Save("accounts", call.Account);
-			return "1" + NextDonation(call.Account, kind);
+			return "1";
 		}
 
+		/// <summary>When the account may give to the guild again, "0" if now.</summary>
 		private static string NextDonation(Record account, int kind)
 		{
 			DateTime next = new DateTime(account.GetLong("donated." + kind)).AddDays(1);
-			return Date(next > DateTime.UtcNow ? next : DateTime.UtcNow);
+			return next > DateTime.UtcNow ? Date(next) : "0";
 		}
 
 		private string GuildLogText(Call call)

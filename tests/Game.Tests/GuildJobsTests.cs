@@ -235,6 +235,34 @@ namespace Game.Tests
 			return mate;
 		}
 
+		/// <summary>
+		/// G9: the vault page lists the guild's donation kinds; the first (the guild's size, in gold)
+		/// opens the donation, whose donate button gives 1000 gold (dong): the guild keeps it on the
+		/// server, the player's gold drops, and the vault says when the next donation may come.
+		/// </summary>
+		[Fact]
+		public void GoldGivenToTheGuildsSize()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 1, guild, 0);
+				int gold = player.GetGold();
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/VaultButton");
+				Assert.True(Run(() => GameObject.Find("m_contributionItemPrefab(Clone)/m_button") != null, 10), "no donation kinds");
+				GameStart.Perform("tap m_contributionItemPrefab(Clone)/m_button");
+				DonateToGuildPanelBehaviour donate = Popup<DonateToGuildPanelBehaviour>();
+				Assert.True(donate.isVisible, "no donation");
+				Assert.Equal("1000", donate.donationValueLabel.Text);
+				GameStart.Perform("tap DonateToGuildPanel/donateButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetLong("don.0") == 1000, 10), "the gold was not given");
+				Assert.Equal(gold - 1000, player.GetGold());
+				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Vault && GameObject.Find("m_contributionItemPrefab(Clone)/m_timerLabel") != null, 10), "the vault does not wait for the next donation");
+			}
+		}
+
 		static bool AcceptButtonShown(GuildPanelPopupBehaviour panel)
 		{
 			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Any(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("AcceptButton").gameObject.activeSelf);
