@@ -224,6 +224,25 @@ namespace GamePlayer
 				Component kindRow = Child(kind, "", typeof(UIListItemContainer), kindType).GetComponent(kindType);
 				Serialized(kindRow, "m_donationSizeIcons", new[] { Child(kind, "DonationIcon0"), Child(kind, "DonationIcon1"), Child(kind, "DonationIcon2") });
 				WarhornIcon(Serialized<GameObject>(kindRow, "m_warIconRoot"));
+				// the war page and its variants (hidden until the page shows one); choosing shows three opponents
+				WarPage war = Child(guildPanel.PageWar, "", typeof(WarPage)).GetComponent<WarPage>();
+				foreach (var (field, type) in new[] { ("m_loadingVariant", typeof(LoadingVariant)), ("m_infoVariant", typeof(InfoVariant)), ("m_chooseVariant", typeof(ChooseVariant)),
+					("m_detailsVariant", typeof(DetailsVariant)), ("m_ticketsVariant", typeof(TicketsVariant)), ("m_participationVariant", typeof(ParticipationVariant)),
+					("m_infoVariantAutomatedWars", typeof(InfoVariantAutomatedWars)) })
+				{
+					Child(guildPanel.PageWar, field).SetActive(false);
+					Component variant = Child(guildPanel.PageWar, field, type).GetComponent(type);
+					Serialized(war, field, variant);
+					Serialized(variant, variant is LoadingVariant || variant is DetailsVariant || variant is TicketsVariant ? "warPage" : "m_warPage", war);
+				}
+				ArtLoader(Serialized<SpriteLoader>(Serialized<LoadingVariant>(war, "m_loadingVariant"), "m_loadingAnim").gameObject, "WarLoadingAnimation");
+				var opponents = new VariantItem[3];
+				for (int i = 0; i < opponents.Length; i++)
+				{
+					opponents[i] = Child(guildPanel.PageWar, "m_chooseVariant/Opponent" + i, typeof(VariantItem)).GetComponent<VariantItem>();
+					ArtLoader(Serialized<SpriteLoader>(opponents[i], "m_GuildBaner").gameObject, "IconHolder");
+				}
+				Serialized(Serialized<ChooseVariant>(war, "m_chooseVariant"), "m_opponentFrames", opponents);
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
@@ -944,6 +963,7 @@ namespace GamePlayer
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
 			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
 			Make("DonateToGuildPanel", typeof(DonateToGuildPanelBehaviour));
+			Make("Guild War Start", typeof(GuildWarsStart));
 			Make("Player Details Panel", typeof(PlayerDetailsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));

@@ -263,6 +263,44 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G11: in the old wars' group, the master's war page lists three guilds ready for war (gtw);
+		/// the first's fight button asks to confirm, and confirming starts the war against it (cgw).
+		/// </summary>
+		[Fact]
+		public void MasterStartsAWarAgainstAChosenGuild()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 4, false);
+				GameServer.Record[] ready = System.Linq.Enumerable.Range(0, 3).Select(i => StoreGuild("Southmen" + i)).ToArray();
+				foreach (GameServer.Record other in ready)
+				{
+					other.Set("ready", 1);
+					m_server.Store.Save("guilds", other);
+				}
+				EnterWithGuildHouse(2, 0, guild, 1, (village, account) => account.Set("abGroup", (int)AbTest.Group.OldWars));
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 5, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				VariantItem first = null;
+				Assert.True(Run(() => (first = UnityEngine.Object.FindObjectOfType<ChooseVariant>()?.GetComponentInChildren<VariantItem>()) != null, 10), "no opponents to choose");
+				string name = Serialized<SpriteText>(first, "m_GuildNameLabel").Text;
+				GameStart.Perform("tap Opponent0/m_ButtonFight");
+				Assert.True(Popup<GuildWarsStart>().isVisible, "no war start");
+				GameStart.Perform("tap Guild War Start/ConfirmButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("war") > 0, 10), "no war started");
+				GameServer.Record war = m_server.Store.Get("wars", m_server.Store.Get("guilds", guild.Id).GetInt("war"));
+				Assert.Equal(name, m_server.Store.Get("guilds", war.GetInt("receiver")).Get("name"));
+			}
+		}
+
+		static T Serialized<T>(object component, string field)
+		{
+			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
 		static bool AcceptButtonShown(GuildPanelPopupBehaviour panel)
 		{
 			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Any(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("AcceptButton").gameObject.activeSelf);
@@ -373,14 +411,14 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>Other stored players in the guild, its master first.</summary>
-		void StoreMembers(GameServer.Record guild, int count)
+		/// <summary>Other stored players in the guild, its master first unless the player leads it.</summary>
+		void StoreMembers(GameServer.Record guild, int count, bool withMaster = true)
 		{
 			for (int i = 0; i < count; i++)
 			{
 				GameServer.Record member = m_server.Store.Create("accounts");
 				member.Set("gid", guild.Id);
-				member.Set("role", i == 0 ? 1 : 0);
+				member.Set("role", i == 0 && withMaster ? 1 : 0);
 				m_server.Store.Save("accounts", member);
 			}
 		}
