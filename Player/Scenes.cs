@@ -243,6 +243,11 @@ namespace GamePlayer
 					ArtLoader(Serialized<SpriteLoader>(opponents[i], "m_GuildBaner").gameObject, "IconHolder");
 				}
 				Serialized(Serialized<ChooseVariant>(war, "m_chooseVariant"), "m_opponentFrames", opponents);
+				// a war going on: both guilds' emblems, the guild fight's label, the attack button
+				TicketsVariant tickets = Serialized<TicketsVariant>(war, "m_ticketsVariant");
+				tickets.GuildEmblems = new[] { Child(tickets.gameObject, "GuildEmblem0", typeof(PackedSprite)).GetComponent<PackedSprite>(), Child(tickets.gameObject, "GuildEmblem1", typeof(PackedSprite)).GetComponent<PackedSprite>() };
+				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
+				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");

@@ -296,6 +296,41 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G13: during a war the war page shows both guilds (ggw); its attack button takes the player
+		/// to a battle of the war.
+		/// </summary>
+		[Fact]
+		public void AttackDuringAWarLeadsToItsBattle()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record enemy = StoreGuild("Southmen");
+				GameServer.Record war = m_server.Store.Create("wars");
+				war.Set("attacker", guild.Id);
+				war.Set("receiver", enemy.Id);
+				war.Set("start", DateTime.UtcNow.Ticks);
+				war.Set("end", DateTime.UtcNow.AddHours(48).Ticks);
+				m_server.Store.Save("wars", war);
+				foreach (GameServer.Record side in new[] { guild, enemy })
+				{
+					side.Set("war", war.Id);
+					m_server.Store.Save("guilds", side);
+				}
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				StoreMate(enemy, player, "Sigrid");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				TicketsVariant tickets = null;
+				Assert.True(Run(() => (tickets = UnityEngine.Object.FindObjectOfType<TicketsVariant>()) != null && Serialized<SpriteText>(tickets, "m_oponentGuildName").Text == "Southmen", 10), "no war shown");
+				GameStart.Perform("tap AttackButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.Equal(war.Id, GameManager.Instance.GuildWarData.warId);
+			}
+		}
+
 		static T Serialized<T>(object component, string field)
 		{
 			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
