@@ -220,8 +220,7 @@ namespace GamePlayer
 				GameObject vaultTemplates = Child(guildPanel.PageVault, "Templates");
 				vaultTemplates.SetActive(false);
 				kind.transform.parent = vaultTemplates.transform;
-				Type kindType = typeof(ContributionPage).Assembly.GetType("ContributionListItem"); // internal to the game
-				Component kindRow = Child(kind, "", typeof(UIListItemContainer), kindType).GetComponent(kindType);
+				Component kindRow = Child(kind, "", typeof(UIListItemContainer), GameType("ContributionListItem")).GetComponent(GameType("ContributionListItem"));
 				Serialized(kindRow, "m_donationSizeIcons", new[] { Child(kind, "DonationIcon0"), Child(kind, "DonationIcon1"), Child(kind, "DonationIcon2") });
 				WarhornIcon(Serialized<GameObject>(kindRow, "m_warIconRoot"));
 				// the war page and its variants (hidden until the page shows one); choosing shows three opponents
@@ -248,6 +247,24 @@ namespace GamePlayer
 				tickets.GuildEmblems = new[] { Child(tickets.gameObject, "GuildEmblem0", typeof(PackedSprite)).GetComponent<PackedSprite>(), Child(tickets.gameObject, "GuildEmblem1", typeof(PackedSprite)).GetComponent<PackedSprite>() };
 				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
 				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
+				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose
+				Component quests = Child(guildPanel.PageQuest, "", GameType("GuildQuestPage")).GetComponent(GameType("GuildQuestPage"));
+				foreach (var (field, type) in new[] { ("m_chooseQuest", "ChooseQuestVariant"), ("m_activeQuest", "ActiveQuestVariant"), ("m_chroniclesQuest", "QuestChronicelsVariant"), ("m_lockedQuest", "LockedQuestVariant") })
+				{
+					Child(guildPanel.PageQuest, field).SetActive(false);
+					Component variant = Child(guildPanel.PageQuest, field, GameType(type)).GetComponent(GameType(type));
+					Serialized(quests, field, variant);
+					if (type != "LockedQuestVariant")
+						Serialized(variant, "m_questPage", quests);
+				}
+				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
+				Serialized(activeQuest, "m_guildPanel", guildPanel);
+				Serialized(activeQuest, "m_mapBehaviour", Child(activeQuest.gameObject, "m_mapBehaviour", GameType("GuildQuestMapBehavior")).GetComponent(GameType("GuildQuestMapBehavior")));
+				GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, "m_chooseQuest"), "m_questListItemPrefab");
+				GameObject questTemplates = Child(guildPanel.PageQuest, "Templates");
+				questTemplates.SetActive(false);
+				questRow.transform.parent = questTemplates.transform;
+				Child(questRow, "", typeof(UIListItemContainer), GameType("ChooseQuestItem"));
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
@@ -793,6 +810,12 @@ namespace GamePlayer
 			GameObject icon = ArtLoader(go, "WarhornIcon");
 			for (int i = 0; i < 3; i++)
 				Child(icon, "Warhorn" + i);
+		}
+
+		/// <summary>A class of the game's that is internal to its assembly.</summary>
+		static Type GameType(string name)
+		{
+			return typeof(GameManager).Assembly.GetType(name);
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>

@@ -331,6 +331,36 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G16: the master's quest page, with no quest going, browses the guild's quests (ggql); a
+		/// quest's start button opens its difficulty, whose start button starts it (sgq): the server
+		/// keeps the guild's quest.
+		/// </summary>
+		[Fact]
+		public void MasterStartsAGuildQuest()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				StoreMate(StoreGuild("Southmen"), player, "Sigrid");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_browseQuestsButton") != null, 10), "no quest page");
+				// the page's buttons are given their handlers when it starts
+				Run(() => false, 0.2);
+				GameStart.Perform("tap m_activeQuest/m_browseQuestsButton");
+				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests to choose");
+				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton");
+				Assert.True(GameObject.Find("m_chooseQuest/m_difficultyPanel") != null, "no difficulty");
+				GameStart.Perform("tap m_chooseQuest/m_startButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("questRun") > 0, 10), "no quest started");
+				Assert.Equal(1, m_server.Store.Get("guildquests", m_server.Store.Get("guilds", guild.Id).GetInt("questRun")).GetInt("quest"));
+				Assert.True(Run(() => GameObject.Find("m_activeQuest") != null, 10), "the quest page does not show the quest");
+			}
+		}
+
 		static T Serialized<T>(object component, string field)
 		{
 			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
