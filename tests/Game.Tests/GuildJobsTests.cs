@@ -622,7 +622,9 @@ namespace Game.Tests
 					account.Set("created", DateTime.UtcNow.AddDays(-11).Ticks);
 					account.Set("pseudoChanged", 1);
 				});
-				// the chat joins its rooms in the background
+				// the chat connects to the guild's room in the background; a line sent before it is in is lost, as on a phone
+				ChatPanel chat = ChatPanel.FindChatPanel();
+				Assert.True(Run(() => !chat.GuildChatButton.controlIsEnabled, 20), "the guild chat did not connect");
 				Run(() => false, 3);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
@@ -632,9 +634,14 @@ namespace Game.Tests
 				GameStart.Perform("tap Guild Panel/CloseButton");
 				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
 				GameStart.Perform("tap ArrowButton");
-				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>()
-					.Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains("{chat_player_requested}")), 20), "the chat did not tell the request");
+				Assert.True(Run(() => GuildChatShows("{chat_player_requested}"), 20), "the chat did not tell the request");
 			}
+		}
+
+		/// <summary>Whether the open chat's guild output has a line of the player's (Olafson) with the text.</summary>
+		static bool GuildChatShows(string text)
+		{
+			return UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains(text));
 		}
 	}
 }
