@@ -247,7 +247,7 @@ namespace GamePlayer
 				tickets.GuildEmblems = new[] { Child(tickets.gameObject, "GuildEmblem0", typeof(PackedSprite)).GetComponent<PackedSprite>(), Child(tickets.gameObject, "GuildEmblem1", typeof(PackedSprite)).GetComponent<PackedSprite>() };
 				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
 				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
-				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose
+				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
 				Component quests = Child(guildPanel.PageQuest, "", GameType("GuildQuestPage")).GetComponent(GameType("GuildQuestPage"));
 				foreach (var (field, type) in new[] { ("m_chooseQuest", "ChooseQuestVariant"), ("m_activeQuest", "ActiveQuestVariant"), ("m_chroniclesQuest", "QuestChronicelsVariant"), ("m_lockedQuest", "LockedQuestVariant") })
 				{
@@ -260,11 +260,14 @@ namespace GamePlayer
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
 				Serialized(activeQuest, "m_mapBehaviour", Child(activeQuest.gameObject, "m_mapBehaviour", GameType("GuildQuestMapBehavior")).GetComponent(GameType("GuildQuestMapBehavior")));
-				GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, "m_chooseQuest"), "m_questListItemPrefab");
 				GameObject questTemplates = Child(guildPanel.PageQuest, "Templates");
 				questTemplates.SetActive(false);
-				questRow.transform.parent = questTemplates.transform;
-				Child(questRow, "", typeof(UIListItemContainer), GameType("ChooseQuestItem"));
+				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", "ChooseQuestItem"), ("m_chroniclesQuest", "m_questChronicleItemPrefab", "GuildQuestChronicleButtonItem") })
+				{
+					GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, variant), field);
+					questRow.transform.parent = questTemplates.transform;
+					Child(questRow, "", typeof(UIListItemContainer), GameType(type));
+				}
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");

@@ -344,13 +344,7 @@ namespace Game.Tests
 				GameServer.Record guild = StoreGuild("Northmen");
 				Player player = EnterWithGuildHouse(2, 0, guild, 1);
 				StoreMate(StoreGuild("Southmen"), player, "Sigrid");
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/QuestButton");
-				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_browseQuestsButton") != null, 10), "no quest page");
-				// the page's buttons are given their handlers when it starts
-				Run(() => false, 0.2);
-				GameStart.Perform("tap m_activeQuest/m_browseQuestsButton");
+				TapOnTheQuestPage("m_browseQuestsButton");
 				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests to choose");
 				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton");
 				Assert.True(GameObject.Find("m_chooseQuest/m_difficultyPanel") != null, "no difficulty");
@@ -359,6 +353,44 @@ namespace Game.Tests
 				Assert.Equal(1, m_server.Store.Get("guildquests", m_server.Store.Get("guilds", guild.Id).GetInt("questRun")).GetInt("quest"));
 				Assert.True(Run(() => GameObject.Find("m_activeQuest") != null, 10), "the quest page does not show the quest");
 			}
+		}
+
+		/// <summary>
+		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl) and shows
+		/// the first one's difficulty.
+		/// </summary>
+		[Fact]
+		public void ChroniclesListTheGuildsFinishedQuest()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record run = m_server.Store.Create("guildquests");
+				run.Set("guild", guild.Id);
+				run.Set("quest", 1);
+				run.Set("difficulty", 1);
+				run.Set("state", (int)GuildQuestProgress.State.Finished);
+				run.Set("start", DateTime.UtcNow.AddDays(-2).Ticks);
+				run.Set("end", DateTime.UtcNow.AddDays(-1).Ticks);
+				m_server.Store.Save("guildquests", run);
+				EnterWithGuildHouse(2, 0, guild, 0);
+				TapOnTheQuestPage("m_chroniclesButton");
+				Assert.True(Run(() => GameObject.Find("m_questChronicleItemPrefab(Clone)/m_name") != null, 10), "no chronicles");
+				Assert.Equal("The Northern Strongholds", GameObject.Find("m_questChronicleItemPrefab(Clone)/m_name").GetComponent<SpriteText>().Text);
+				Assert.Equal("2", GameObject.Find("m_chroniclesQuest/m_difficulty").GetComponent<SpriteText>().Text);
+			}
+		}
+
+		/// <summary>Opens the guild panel's quest page, which shows no quest going, and taps its button.</summary>
+		static void TapOnTheQuestPage(string button)
+		{
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+			GameStart.Perform("tap Guild Panel/QuestButton");
+			Assert.True(Run(() => GameObject.Find("m_activeQuest/" + button) != null, 10), "no quest page");
+			// the page's buttons are given their handlers when it starts
+			Run(() => false, 0.2);
+			GameStart.Perform("tap m_activeQuest/" + button);
 		}
 
 		static T Serialized<T>(object component, string field)
