@@ -259,9 +259,23 @@ namespace GamePlayer
 				}
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
-				Serialized(activeQuest, "m_mapBehaviour", Child(activeQuest.gameObject, "m_mapBehaviour", GameType("GuildQuestMapBehavior")).GetComponent(GameType("GuildQuestMapBehavior")));
+				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", GameType("GuildQuestMapBehavior")).GetComponent(GameType("GuildQuestMapBehavior"));
+				Serialized(activeQuest, "m_mapBehaviour", questMap);
+				// a village's four attack directions, open or locked
+				Serialized(activeQuest, "m_unlockedDirecions", new[] { Child(activeQuest.gameObject, "UnlockedDirection0"), Child(activeQuest.gameObject, "UnlockedDirection1"), Child(activeQuest.gameObject, "UnlockedDirection2"), Child(activeQuest.gameObject, "UnlockedDirection3") });
+				Serialized(activeQuest, "m_lockedDirections", new[] { Child(activeQuest.gameObject, "LockedDirection0"), Child(activeQuest.gameObject, "LockedDirection1"), Child(activeQuest.gameObject, "LockedDirection2"), Child(activeQuest.gameObject, "LockedDirection3") });
 				GameObject questTemplates = Child(guildPanel.PageQuest, "Templates");
 				questTemplates.SetActive(false);
+				// the map's prefabs: an island (with its three stars), a path's piece, a water tile
+				foreach (string field in new[] { "m_islandPrefab", "m_connectionPrefab", "m_waterPrefab" })
+				{
+					GameObject tile = Serialized<GameObject>(questMap, field);
+					tile.transform.parent = questTemplates.transform;
+					Child(tile, "", typeof(PackedSprite));
+				}
+				GameObject island = Serialized<GameObject>(questMap, "m_islandPrefab");
+				Component islandBehaviour = Child(island, "", GameType("GuildQuestMapIslandBehavior")).GetComponent(GameType("GuildQuestMapIslandBehavior"));
+				Serialized(islandBehaviour, "m_stars", new[] { Child(island, "Star0"), Child(island, "Star1"), Child(island, "Star2") });
 				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", "ChooseQuestItem"), ("m_chroniclesQuest", "m_questChronicleItemPrefab", "GuildQuestChronicleButtonItem") })
 				{
 					GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, variant), field);

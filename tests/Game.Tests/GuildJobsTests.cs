@@ -381,6 +381,41 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G17: a member's quest page shows the guild's quest going on its map (gcgqp, ggqd, ggqmll);
+		/// an island next to the entry, once tapped, offers its attack, which loads the island's
+		/// village (ggqm) for a battle.
+		/// </summary>
+		[Fact]
+		public void IslandOfTheGuildsQuestIsAttacked()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 0);
+				GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
+				GameServer.Record run = m_server.Store.Create("guildquests");
+				run.Set("guild", guild.Id);
+				run.Set("quest", 1);
+				run.Set("state", (int)GuildQuestProgress.State.Active);
+				run.Set("start", DateTime.UtcNow.Ticks);
+				for (int node = 1; node <= 6; node++)
+					run.Set("def." + node, defender.Id);
+				m_server.Store.Save("guildquests", run);
+				guild.Set("questRun", run.Id);
+				m_server.Store.Save("guilds", guild);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				Assert.True(Run(() => GameObject.Find("m_islandPrefab(Clone)/m_button") != null && GameObject.Find("m_activeQuest/m_loading") == null, 10), "no quest map");
+				GameStart.Perform("tap m_islandPrefab(Clone)/m_button");
+				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_attackButton") != null, 5), "no attack offered");
+				GameStart.Perform("tap m_activeQuest/m_attackButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.Equal("The Northern Strongholds", GameManager.GetBattleContext().Defender.pseudo);
+			}
+		}
+
 		/// <summary>Opens the guild panel's quest page, which shows no quest going, and taps its button.</summary>
 		static void TapOnTheQuestPage(string button)
 		{
