@@ -247,6 +247,19 @@ namespace GamePlayer
 				tickets.GuildEmblems = new[] { Child(tickets.gameObject, "GuildEmblem0", typeof(PackedSprite)).GetComponent<PackedSprite>(), Child(tickets.gameObject, "GuildEmblem1", typeof(PackedSprite)).GetComponent<PackedSprite>() };
 				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
 				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
+				// the season page: the leagues and their buckets to choose from (prefabs, kept under an inactive holder); the button of the wars' ranges
+				SeasonPage season = Child(guildPanel.PageSeason, "", typeof(SeasonPage)).GetComponent<SeasonPage>();
+				BucketVariant buckets = Child(guildPanel.PageSeason, "m_bucketVariant", typeof(BucketVariant)).GetComponent<BucketVariant>();
+				Serialized(season, "m_bucketVariant", buckets);
+				GameObject seasonTemplates = Child(guildPanel.PageSeason, "Templates");
+				seasonTemplates.SetActive(false);
+				foreach (var (field, type) in new[] { ("m_leaguesPrefab", typeof(GuildLeaguesListItemBehaviour)), ("m_bucketsPrefab", typeof(GuildBucketListItem)) })
+				{
+					GameObject seasonRow = Serialized<GameObject>(buckets, field);
+					seasonRow.transform.parent = seasonTemplates.transform;
+					Child(seasonRow, "", typeof(UIButton), type);
+				}
+				Button(go, "WarRangesButton", guildPanel, "ShowGuildWarRanges");
 				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
 				Component quests = Child(guildPanel.PageQuest, "", GameType("GuildQuestPage")).GetComponent(GameType("GuildQuestPage"));
 				foreach (var (field, type) in new[] { ("m_chooseQuest", "ChooseQuestVariant"), ("m_activeQuest", "ActiveQuestVariant"), ("m_chroniclesQuest", "QuestChronicelsVariant"), ("m_lockedQuest", "LockedQuestVariant") })
@@ -333,6 +346,16 @@ namespace GamePlayer
 				Child(playerDetails.ButtonVisit.gameObject, "VisitLabel", typeof(SpriteText));
 				playerDetails.ButtonGiveLead.scriptWithMethodToInvoke = playerDetails;
 				playerDetails.ButtonGiveLead.methodToInvoke = "OnGiveLeadButton";
+			}
+			GuildWarsGemRewards gemRewards = go.GetComponent<GuildWarsGemRewards>();
+			if (gemRewards != null)
+			{
+				// a league's reward row, a prefab kept under an inactive holder
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				GameObject row = Serialized<GameObject>(gemRewards, "m_rewardPrefab");
+				row.transform.parent = templates.transform;
+				Child(row, "", typeof(GuildSeasonRewardListItemBehaviour));
 			}
 			DonateToGuildPanelBehaviour donateToGuild = go.GetComponent<DonateToGuildPanelBehaviour>();
 			if (donateToGuild != null)
@@ -1009,6 +1032,7 @@ namespace GamePlayer
 			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
 			Make("DonateToGuildPanel", typeof(DonateToGuildPanelBehaviour));
 			Make("Guild War Start", typeof(GuildWarsStart));
+			Make("Guild War Gem Rewards", typeof(GuildWarsGemRewards));
 			Make("Player Details Panel", typeof(PlayerDetailsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));

@@ -416,6 +416,27 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G15: the guild panel's war ranges button shows the wars' gem rewards, with the guild's war
+		/// score (ggr).
+		/// </summary>
+		[Fact]
+		public void WarRangesShowTheGuildsWarScore()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				guild.Set("score", 7);
+				m_server.Store.Save("guilds", guild);
+				EnterWithGuildHouse(2, 0, guild, 0);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarRangesButton");
+				GuildWarsGemRewards rewards = Popup<GuildWarsGemRewards>();
+				Assert.True(Run(() => rewards.isVisible && Serialized<SpriteText>(rewards, "m_playerScore").Text == "7", 10), "no gem rewards with the guild's score");
+			}
+		}
+
 		/// <summary>Opens the guild panel's quest page, which shows no quest going, and taps its button.</summary>
 		static void TapOnTheQuestPage(string button)
 		{
