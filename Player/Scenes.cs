@@ -202,6 +202,7 @@ namespace GamePlayer
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{
+				guildPanel.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the lobby: the guild's name and emblem, a member's row
 				Child(guildPanel.PageLobby, "GuildNameBackground/GuildNameLabel", typeof(SpriteText));
 				Child(guildPanel.PageLobby, "GuildNameBackground/Sprite", typeof(PackedSprite));
@@ -227,6 +228,88 @@ namespace GamePlayer
 				}
 				Serialized(log, "m_settingsButtons", filters);
 				Serialized(log, "m_parent", guildPanel);
+				// the vault: the honor bar's label, a donation kind's row (a prefab, kept under an inactive holder)
+				ContributionPage vault = Child(guildPanel.PageVault, "", typeof(ContributionPage)).GetComponent<ContributionPage>();
+				Child(Serialized<UIProgressBar>(vault, "m_rankProgressBar").gameObject, "RankProgressLabel", typeof(SpriteText));
+				GameObject kind = Serialized<GameObject>(vault, "m_contributionItemPrefab");
+				GameObject vaultTemplates = Child(guildPanel.PageVault, "Templates");
+				vaultTemplates.SetActive(false);
+				kind.transform.parent = vaultTemplates.transform;
+				Component kindRow = Child(kind, "", typeof(UIListItemContainer), GameType("ContributionListItem")).GetComponent(GameType("ContributionListItem"));
+				Serialized(kindRow, "m_donationSizeIcons", new[] { Child(kind, "DonationIcon0"), Child(kind, "DonationIcon1"), Child(kind, "DonationIcon2") });
+				WarhornIcon(Serialized<GameObject>(kindRow, "m_warIconRoot"));
+				// the war page and its variants (hidden until the page shows one); choosing shows three opponents
+				WarPage war = Child(guildPanel.PageWar, "", typeof(WarPage)).GetComponent<WarPage>();
+				foreach (var (field, type) in new[] { ("m_loadingVariant", typeof(LoadingVariant)), ("m_infoVariant", typeof(InfoVariant)), ("m_chooseVariant", typeof(ChooseVariant)),
+					("m_detailsVariant", typeof(DetailsVariant)), ("m_ticketsVariant", typeof(TicketsVariant)), ("m_participationVariant", typeof(ParticipationVariant)),
+					("m_infoVariantAutomatedWars", typeof(InfoVariantAutomatedWars)) })
+				{
+					Child(guildPanel.PageWar, field).SetActive(false);
+					Component variant = Child(guildPanel.PageWar, field, type).GetComponent(type);
+					Serialized(war, field, variant);
+					Serialized(variant, variant is LoadingVariant || variant is DetailsVariant || variant is TicketsVariant ? "warPage" : "m_warPage", war);
+				}
+				ArtLoader(Serialized<SpriteLoader>(Serialized<LoadingVariant>(war, "m_loadingVariant"), "m_loadingAnim").gameObject, "WarLoadingAnimation");
+				var opponents = new VariantItem[3];
+				for (int i = 0; i < opponents.Length; i++)
+				{
+					opponents[i] = Child(guildPanel.PageWar, "m_chooseVariant/Opponent" + i, typeof(VariantItem)).GetComponent<VariantItem>();
+					ArtLoader(Serialized<SpriteLoader>(opponents[i], "m_GuildBaner").gameObject, "IconHolder");
+				}
+				Serialized(Serialized<ChooseVariant>(war, "m_chooseVariant"), "m_opponentFrames", opponents);
+				// a war going on: both guilds' emblems, the guild fight's label, the attack button
+				TicketsVariant tickets = Serialized<TicketsVariant>(war, "m_ticketsVariant");
+				tickets.GuildEmblems = new[] { Child(tickets.gameObject, "GuildEmblem0", typeof(PackedSprite)).GetComponent<PackedSprite>(), Child(tickets.gameObject, "GuildEmblem1", typeof(PackedSprite)).GetComponent<PackedSprite>() };
+				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
+				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
+				// the season page: the leagues and their buckets to choose from (prefabs, kept under an inactive holder); the button of the wars' ranges
+				SeasonPage season = Child(guildPanel.PageSeason, "", typeof(SeasonPage)).GetComponent<SeasonPage>();
+				BucketVariant buckets = Child(guildPanel.PageSeason, "m_bucketVariant", typeof(BucketVariant)).GetComponent<BucketVariant>();
+				Serialized(season, "m_bucketVariant", buckets);
+				GameObject seasonTemplates = Child(guildPanel.PageSeason, "Templates");
+				seasonTemplates.SetActive(false);
+				foreach (var (field, type) in new[] { ("m_leaguesPrefab", typeof(GuildLeaguesListItemBehaviour)), ("m_bucketsPrefab", typeof(GuildBucketListItem)) })
+				{
+					GameObject seasonRow = Serialized<GameObject>(buckets, field);
+					seasonRow.transform.parent = seasonTemplates.transform;
+					Child(seasonRow, "", typeof(UIButton), type);
+				}
+				Button(go, "WarRangesButton", guildPanel, "ShowGuildWarRanges");
+				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
+				Component quests = Child(guildPanel.PageQuest, "", GameType("GuildQuestPage")).GetComponent(GameType("GuildQuestPage"));
+				foreach (var (field, type) in new[] { ("m_chooseQuest", "ChooseQuestVariant"), ("m_activeQuest", "ActiveQuestVariant"), ("m_chroniclesQuest", "QuestChronicelsVariant"), ("m_lockedQuest", "LockedQuestVariant") })
+				{
+					Child(guildPanel.PageQuest, field).SetActive(false);
+					Component variant = Child(guildPanel.PageQuest, field, GameType(type)).GetComponent(GameType(type));
+					Serialized(quests, field, variant);
+					if (type != "LockedQuestVariant")
+						Serialized(variant, "m_questPage", quests);
+				}
+				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
+				Serialized(activeQuest, "m_guildPanel", guildPanel);
+				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", GameType("GuildQuestMapBehavior")).GetComponent(GameType("GuildQuestMapBehavior"));
+				Serialized(activeQuest, "m_mapBehaviour", questMap);
+				// a village's four attack directions, open or locked
+				Serialized(activeQuest, "m_unlockedDirecions", new[] { Child(activeQuest.gameObject, "UnlockedDirection0"), Child(activeQuest.gameObject, "UnlockedDirection1"), Child(activeQuest.gameObject, "UnlockedDirection2"), Child(activeQuest.gameObject, "UnlockedDirection3") });
+				Serialized(activeQuest, "m_lockedDirections", new[] { Child(activeQuest.gameObject, "LockedDirection0"), Child(activeQuest.gameObject, "LockedDirection1"), Child(activeQuest.gameObject, "LockedDirection2"), Child(activeQuest.gameObject, "LockedDirection3") });
+				GameObject questTemplates = Child(guildPanel.PageQuest, "Templates");
+				questTemplates.SetActive(false);
+				// the map's prefabs: an island (with its three stars), a path's piece, a water tile
+				foreach (string field in new[] { "m_islandPrefab", "m_connectionPrefab", "m_waterPrefab" })
+				{
+					GameObject tile = Serialized<GameObject>(questMap, field);
+					tile.transform.parent = questTemplates.transform;
+					Child(tile, "", typeof(PackedSprite));
+				}
+				GameObject island = Serialized<GameObject>(questMap, "m_islandPrefab");
+				Component islandBehaviour = Child(island, "", GameType("GuildQuestMapIslandBehavior")).GetComponent(GameType("GuildQuestMapIslandBehavior"));
+				Serialized(islandBehaviour, "m_stars", new[] { Child(island, "Star0"), Child(island, "Star1"), Child(island, "Star2") });
+				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", "ChooseQuestItem"), ("m_chroniclesQuest", "m_questChronicleItemPrefab", "GuildQuestChronicleButtonItem") })
+				{
+					GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, variant), field);
+					questRow.transform.parent = questTemplates.transform;
+					Child(questRow, "", typeof(UIListItemContainer), GameType(type));
+				}
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
 				Child(guilds.PrivateGuildFilterButton.gameObject, "Select");
@@ -271,6 +354,57 @@ namespace GamePlayer
 					Child(row, "Data/" + sprite, typeof(PackedSprite));
 				Child(row, "Data/CrownsIcon");
 				Child(row, "Data/Details", typeof(UIButton));
+			}
+			PlayerDetailsPopupBehaviour playerDetails = go.GetComponent<PlayerDetailsPopupBehaviour>();
+			if (playerDetails != null)
+			{
+				Child(playerDetails.ButtonVisit.gameObject, "VisitLabel", typeof(SpriteText));
+				playerDetails.ButtonGiveLead.scriptWithMethodToInvoke = playerDetails;
+				playerDetails.ButtonGiveLead.methodToInvoke = "OnGiveLeadButton";
+			}
+			GuildWarsGemRewards gemRewards = go.GetComponent<GuildWarsGemRewards>();
+			if (gemRewards != null)
+			{
+				// a league's reward row, a prefab kept under an inactive holder
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				GameObject row = Serialized<GameObject>(gemRewards, "m_rewardPrefab");
+				row.transform.parent = templates.transform;
+				Child(row, "", typeof(GuildSeasonRewardListItemBehaviour));
+			}
+			DonateToGuildPanelBehaviour donateToGuild = go.GetComponent<DonateToGuildPanelBehaviour>();
+			if (donateToGuild != null)
+			{
+				// the level now and the next: each kind's icon and its stars
+				foreach (GameObject frame in new[] { donateToGuild.CurrentFrame, donateToGuild.NextFrame })
+				{
+					Child(frame, "DonationIcon/OrangeGuyIcon2");
+					Child(frame, "DonationIcon/OrangeGuyIcon3");
+					Child(frame, "GuildSizeIcon", typeof(PackedSprite));
+					WarhornIcon(Child(frame, "WarIcon"));
+					Child(frame, "StarsList");
+				}
+				// the bars of the donation and of the kind's value, with their labels
+				donateToGuild.contributeBar = new UIProgressBar[2];
+				donateToGuild.valueBar = new UIProgressBar[2];
+				for (int i = 0; i < 2; i++)
+				{
+					donateToGuild.contributeBar[i] = Child(go, "ContributeBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					donateToGuild.valueBar[i] = Child(go, "ValueBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+					Child(go, "ContributeBar" + i + "/Label", typeof(SpriteText));
+					Child(go, "ValueBar" + i + "/Label", typeof(SpriteText));
+				}
+				Child(go, "ValueBar0/ProgressBar2Label", typeof(SpriteText));
+				Child(go, "TitleBack/Title", typeof(SpriteText));
+			}
+			DonateTroopsPopupBehaviour donate = go.GetComponent<DonateTroopsPopupBehaviour>();
+			if (donate != null)
+			{
+				// the troops to give, and a given troop's row (its count and remove button)
+				TroopRow(donate.troopSelectableListTemplatePrefab);
+				Child(donate.troopItemTemplatePrefab, "", typeof(UIListItemContainer), typeof(PackedSprite)).SetActive(false);
+				Child(donate.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+				Child(donate.troopItemTemplatePrefab, "ButtonRemove", typeof(UIButton));
 			}
 			ChatPanel chat = go.GetComponent<ChatPanel>();
 			if (chat != null)
@@ -457,17 +591,7 @@ namespace GamePlayer
 			}
 			if (go.GetComponent<MainTrainingPage>() != null || go.GetComponent<TemplateEditTrainingPage>() != null)
 			{
-				// a troop to train: its picture, its train button and price, its frame, its info buttons, its lock; the prefabs stay hidden
-				GameObject troop = Child(go, "m_troopSelectableListTemplatePrefab", typeof(UIListItemContainer), typeof(PackedSprite));
-				troop.SetActive(false);
-				Child(troop, "BigThumbTroops", typeof(PackedSprite));
-				Child(troop, "ButtonAddTroop/Price", typeof(SpriteText));
-				Child(troop, "ButtonAddTroop", typeof(UIActionBtn));
-				foreach (string button in new[] { "Frame", "InfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButtonBlack" })
-					Child(troop, button, typeof(UIButton));
-				Child(troop, "QuestionMark").SetActive(false);
-				Child(troop, "Locked", typeof(SpriteText));
-				Child(troop, "LockedIcon");
+				TroopRow(Child(go, "m_troopSelectableListTemplatePrefab"));
 				// a queued troop's row
 				Child(go, "m_troopQueuedListTemplatePrefab", typeof(UIListItemContainer), typeof(QueuedTroopItemBehaviour)).SetActive(false);
 				Child(go, "m_messageFrame/Message Label", typeof(SpriteText));
@@ -1004,9 +1128,8 @@ namespace GamePlayer
 		/// </summary>
 		static GameObject ArtifactIcon(GameObject go)
 		{
-			Child(go, "", typeof(SpriteLoader), typeof(ArtifactIconLoader));
-			Serialized(go.GetComponent<SpriteLoader>(), "m_prefabName", "ArtifactIcon");
-			GameObject icon = Resources.Load("Prefab/ArtifactIcon") as GameObject;
+			Child(go, "", typeof(ArtifactIconLoader));
+			GameObject icon = ArtLoader(go, "ArtifactIcon");
 			if (icon.GetComponent<ArtifactIconBehaviour>() == null)
 			{
 				var groups = new GameObject[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
@@ -1049,6 +1172,28 @@ namespace GamePlayer
 			Child(list.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
 			Child(list.unlockItemTemplatePrefab, "TitleFrame");
 			return list;
+		}
+
+		/// <summary>A loader of the art bundles' prefab of that name on the object; returns the (blank) prefab.</summary>
+		static GameObject ArtLoader(GameObject go, string prefab)
+		{
+			Child(go, "", typeof(SpriteLoader));
+			Serialized(go.GetComponent<SpriteLoader>(), "m_prefabName", prefab);
+			return Resources.Load("Prefab/" + prefab) as GameObject;
+		}
+
+		/// <summary>A loader of the guild's war horns: the prefab shows up to three.</summary>
+		static void WarhornIcon(GameObject go)
+		{
+			GameObject icon = ArtLoader(go, "WarhornIcon");
+			for (int i = 0; i < 3; i++)
+				Child(icon, "Warhorn" + i);
+		}
+
+		/// <summary>A class of the game's that is internal to its assembly.</summary>
+		static Type GameType(string name)
+		{
+			return typeof(GameManager).Assembly.GetType(name);
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
@@ -1096,6 +1241,24 @@ namespace GamePlayer
 				Child(boost, "BoostActive");
 				Child(boost, "IconPosition");
 			}
+		}
+
+		/// <summary>
+		/// A troop to train or give: its picture, its add button and price, its frame, its info buttons,
+		/// its lock; the prefab stays hidden.
+		/// </summary>
+		static void TroopRow(GameObject troop)
+		{
+			Child(troop, "", typeof(UIListItemContainer), typeof(PackedSprite));
+			troop.SetActive(false);
+			Child(troop, "BigThumbTroops", typeof(PackedSprite));
+			Child(troop, "ButtonAddTroop/Price", typeof(SpriteText));
+			Child(troop, "ButtonAddTroop", typeof(UIActionBtn));
+			foreach (string button in new[] { "Frame", "InfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButton", "SpecialInfoButtonContainer/InfoButtonBlack" })
+				Child(troop, button, typeof(UIButton));
+			Child(troop, "QuestionMark").SetActive(false);
+			Child(troop, "Locked", typeof(SpriteText));
+			Child(troop, "LockedIcon");
 		}
 
 		/// <summary>A button at the path under the object that calls the script's method when tapped.</summary>
@@ -1224,6 +1387,11 @@ namespace GamePlayer
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
+			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
+			Make("DonateToGuildPanel", typeof(DonateToGuildPanelBehaviour));
+			Make("Guild War Start", typeof(GuildWarsStart));
+			Make("Guild War Gem Rewards", typeof(GuildWarsGemRewards));
+			Make("Player Details Panel", typeof(PlayerDetailsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
 			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));

@@ -22,21 +22,22 @@ namespace Game.Tests
 		/// Enters the village, whose stored copy is then given a guild house of the level (level 1 is
 		/// its ruin) before the game logs in again.
 		/// </summary>
-		Player EnterWithGuildHouse(int level, int goldContainers = 0, GameServer.Record guild = null, int role = 0)
+		Player EnterWithGuildHouse(int level, int goldContainers = 0, GameServer.Record guild = null, int role = 0, Action<Player, GameServer.Record> setup = null)
 		{
 			Player player = EnterVillage(m_server);
+			GameServer.Record account = m_server.Store.Get("accounts", player.id);
 			if (guild != null)
 			{
-				GameServer.Record account = m_server.Store.Get("accounts", player.id);
 				account.Set("gid", guild.Id);
 				account.Set("role", role);
-				m_server.Store.Save("accounts", account);
 			}
 			Player stored = Player.FromStringV01(m_server.Village(player.id), false);
 			stored.InsertBuilding(new Building(24, level, 0, 27, 27, 0, 0, 0, false));
 			// full gold containers at their top level beside the village
 			for (int i = 0; i < goldContainers; i++)
 				stored.InsertBuilding(new Building(4, 3, 3000, 30 + 3 * (i % 3), 30 + 3 * (i / 3), 0, 0, 0, false));
+			setup?.Invoke(stored, account);
+			m_server.Store.Save("accounts", account);
 			m_server.Store.WriteText("players", player.id, stored.SerializeToStringV01());
 			GameManager.RestartGame();
 			return WaitForRestartIntoVillage();
@@ -182,6 +183,277 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G6: the master opens a member's details from the lobby; its promote button makes the member
+		/// an officer (spp), and its kick button, once confirmed, puts the officer out of the guild (lg).
+		/// </summary>
+		[Fact]
+		public void MasterPromotesAMemberAndKicksTheOfficer()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				GameServer.Record mate = StoreMate(guild, player, "Sigrid");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				PlayerDetailsPopupBehaviour details = ShowFirstMembersDetails();
+				GameStart.Perform("tap Player Details Panel/ButtonPromote");
+				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("role") == 2, 10), "not promoted on the server");
+				Assert.True(Run(() => panel.isPanelVisible && LobbyMembers(panel).Length == 2, 10), "no lobby after the promotion");
+				ShowFirstMembersDetails();
+				Assert.Equal("{Player_Details_Popup_Leave_Btn_Kick}", details.ButtonLeaveLabel.Text);
+				GameStart.Perform("tap Player Details Panel/ButtonLeave");
+				Assert.True(Popup<ConfirmationPopupBehaviour>().isVisible, "no confirmation");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("gid") == 0, 10), "not kicked on the server");
+				Assert.Equal(1, m_server.Store.Get("accounts", player.id).GetInt("role"));
+			}
+		}
+
+		/// <summary>The details of the lobby's first member, with its guild's buttons.</summary>
+		static PlayerDetailsPopupBehaviour ShowFirstMembersDetails()
+		{
+			GameStart.Perform("tap ListItemPrefab(Clone)/Details");
+			PlayerDetailsPopupBehaviour details = Popup<PlayerDetailsPopupBehaviour>();
+			Assert.True(Run(() => details.isVisible && details.ButtonLeave.gameObject.activeSelf, 10), "no member's details");
+			return details;
+		}
+
+		/// <summary>Another stored player of the guild, a copy of the player's village with more crowns, so first in the lobby.</summary>
+		GameServer.Record StoreMate(GameServer.Record guild, Player player, string name, int role = 0)
+		{
+			GameServer.Record mate = m_server.Store.Create("accounts");
+			mate.Set("gid", guild.Id);
+			mate.Set("role", role);
+			m_server.Store.Save("accounts", mate);
+			Player village = Player.FromStringV01(m_server.Village(player.id), false);
+			village.id = mate.Id;
+			village.pseudo = name;
+			village.AddCrowns(100);
+			m_server.Store.WriteText("players", mate.Id, village.SerializeToStringV01());
+			return mate;
+		}
+
+		/// <summary>
+		/// G9: the vault page lists the guild's donation kinds; the first (the guild's size, in gold)
+		/// opens the donation, whose donate button gives 1000 gold (dong): the guild keeps it on the
+		/// server, the player's gold drops, and the vault says when the next donation may come.
+		/// </summary>
+		[Fact]
+		public void GoldGivenToTheGuildsSize()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 1, guild, 0);
+				int gold = player.GetGold();
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/VaultButton");
+				Assert.True(Run(() => GameObject.Find("m_contributionItemPrefab(Clone)/m_button") != null, 10), "no donation kinds");
+				GameStart.Perform("tap m_contributionItemPrefab(Clone)/m_button");
+				DonateToGuildPanelBehaviour donate = Popup<DonateToGuildPanelBehaviour>();
+				Assert.True(donate.isVisible, "no donation");
+				Assert.Equal("1000", donate.donationValueLabel.Text);
+				GameStart.Perform("tap DonateToGuildPanel/donateButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetLong("don.0") == 1000, 10), "the gold was not given");
+				Assert.Equal(gold - 1000, player.GetGold());
+				Assert.True(Run(() => panel.activePage == GuildPanelPopupBehaviour.Page.Vault && GameObject.Find("m_contributionItemPrefab(Clone)/m_timerLabel") != null, 10), "the vault does not wait for the next donation");
+			}
+		}
+
+		/// <summary>
+		/// G11: in the old wars' group, the master's war page lists three guilds ready for war (gtw);
+		/// the first's fight button asks to confirm, and confirming starts the war against it (cgw).
+		/// </summary>
+		[Fact]
+		public void MasterStartsAWarAgainstAChosenGuild()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 4, false);
+				GameServer.Record[] ready = System.Linq.Enumerable.Range(0, 3).Select(i => StoreGuild("Southmen" + i)).ToArray();
+				foreach (GameServer.Record other in ready)
+				{
+					other.Set("ready", 1);
+					m_server.Store.Save("guilds", other);
+				}
+				EnterWithGuildHouse(2, 0, guild, 1, (village, account) => account.Set("abGroup", (int)AbTest.Group.OldWars));
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 5, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				VariantItem first = null;
+				Assert.True(Run(() => (first = UnityEngine.Object.FindObjectOfType<ChooseVariant>()?.GetComponentInChildren<VariantItem>()) != null, 10), "no opponents to choose");
+				string name = Serialized<SpriteText>(first, "m_GuildNameLabel").Text;
+				GameStart.Perform("tap Opponent0/m_ButtonFight");
+				Assert.True(Popup<GuildWarsStart>().isVisible, "no war start");
+				GameStart.Perform("tap Guild War Start/ConfirmButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("war") > 0, 10), "no war started");
+				GameServer.Record war = m_server.Store.Get("wars", m_server.Store.Get("guilds", guild.Id).GetInt("war"));
+				Assert.Equal(name, m_server.Store.Get("guilds", war.GetInt("receiver")).Get("name"));
+			}
+		}
+
+		/// <summary>
+		/// G13: during a war the war page shows both guilds (ggw); its attack button takes the player
+		/// to a battle of the war.
+		/// </summary>
+		[Fact]
+		public void AttackDuringAWarLeadsToItsBattle()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record enemy = StoreGuild("Southmen");
+				GameServer.Record war = m_server.Store.Create("wars");
+				war.Set("attacker", guild.Id);
+				war.Set("receiver", enemy.Id);
+				war.Set("start", DateTime.UtcNow.Ticks);
+				war.Set("end", DateTime.UtcNow.AddHours(48).Ticks);
+				m_server.Store.Save("wars", war);
+				foreach (GameServer.Record side in new[] { guild, enemy })
+				{
+					side.Set("war", war.Id);
+					m_server.Store.Save("guilds", side);
+				}
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				StoreMate(enemy, player, "Sigrid");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				TicketsVariant tickets = null;
+				Assert.True(Run(() => (tickets = UnityEngine.Object.FindObjectOfType<TicketsVariant>()) != null && Serialized<SpriteText>(tickets, "m_oponentGuildName").Text == "Southmen", 10), "no war shown");
+				GameStart.Perform("tap AttackButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.Equal(war.Id, GameManager.Instance.GuildWarData.warId);
+			}
+		}
+
+		/// <summary>
+		/// G16: the master's quest page, with no quest going, browses the guild's quests (ggql); a
+		/// quest's start button opens its difficulty, whose start button starts it (sgq): the server
+		/// keeps the guild's quest.
+		/// </summary>
+		[Fact]
+		public void MasterStartsAGuildQuest()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				StoreMate(StoreGuild("Southmen"), player, "Sigrid");
+				TapOnTheQuestPage("m_browseQuestsButton");
+				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests to choose");
+				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton");
+				Assert.True(GameObject.Find("m_chooseQuest/m_difficultyPanel") != null, "no difficulty");
+				GameStart.Perform("tap m_chooseQuest/m_startButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("questRun") > 0, 10), "no quest started");
+				Assert.Equal(1, m_server.Store.Get("guildquests", m_server.Store.Get("guilds", guild.Id).GetInt("questRun")).GetInt("quest"));
+				Assert.True(Run(() => GameObject.Find("m_activeQuest") != null, 10), "the quest page does not show the quest");
+			}
+		}
+
+		/// <summary>
+		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl) and shows
+		/// the first one's difficulty.
+		/// </summary>
+		[Fact]
+		public void ChroniclesListTheGuildsFinishedQuest()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record run = m_server.Store.Create("guildquests");
+				run.Set("guild", guild.Id);
+				run.Set("quest", 1);
+				run.Set("difficulty", 1);
+				run.Set("state", (int)GuildQuestProgress.State.Finished);
+				run.Set("start", DateTime.UtcNow.AddDays(-2).Ticks);
+				run.Set("end", DateTime.UtcNow.AddDays(-1).Ticks);
+				m_server.Store.Save("guildquests", run);
+				EnterWithGuildHouse(2, 0, guild, 0);
+				TapOnTheQuestPage("m_chroniclesButton");
+				Assert.True(Run(() => GameObject.Find("m_questChronicleItemPrefab(Clone)/m_name") != null, 10), "no chronicles");
+				Assert.Equal("The Northern Strongholds", GameObject.Find("m_questChronicleItemPrefab(Clone)/m_name").GetComponent<SpriteText>().Text);
+				Assert.Equal("2", GameObject.Find("m_chroniclesQuest/m_difficulty").GetComponent<SpriteText>().Text);
+			}
+		}
+
+		/// <summary>
+		/// G17: a member's quest page shows the guild's quest going on its map (gcgqp, ggqd, ggqmll);
+		/// an island next to the entry, once tapped, offers its attack, which loads the island's
+		/// village (ggqm) for a battle.
+		/// </summary>
+		[Fact]
+		public void IslandOfTheGuildsQuestIsAttacked()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 0);
+				GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
+				GameServer.Record run = m_server.Store.Create("guildquests");
+				run.Set("guild", guild.Id);
+				run.Set("quest", 1);
+				run.Set("state", (int)GuildQuestProgress.State.Active);
+				run.Set("start", DateTime.UtcNow.Ticks);
+				for (int node = 1; node <= 6; node++)
+					run.Set("def." + node, defender.Id);
+				m_server.Store.Save("guildquests", run);
+				guild.Set("questRun", run.Id);
+				m_server.Store.Save("guilds", guild);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				Assert.True(Run(() => GameObject.Find("m_islandPrefab(Clone)/m_button") != null && GameObject.Find("m_activeQuest/m_loading") == null, 10), "no quest map");
+				GameStart.Perform("tap m_islandPrefab(Clone)/m_button");
+				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_attackButton") != null, 5), "no attack offered");
+				GameStart.Perform("tap m_activeQuest/m_attackButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.Equal("The Northern Strongholds", GameManager.GetBattleContext().Defender.pseudo);
+			}
+		}
+
+		/// <summary>
+		/// G15: the guild panel's war ranges button shows the wars' gem rewards, with the guild's war
+		/// score (ggr).
+		/// </summary>
+		[Fact]
+		public void WarRangesShowTheGuildsWarScore()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				guild.Set("score", 7);
+				m_server.Store.Save("guilds", guild);
+				EnterWithGuildHouse(2, 0, guild, 0);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarRangesButton");
+				GuildWarsGemRewards rewards = Popup<GuildWarsGemRewards>();
+				Assert.True(Run(() => rewards.isVisible && Serialized<SpriteText>(rewards, "m_playerScore").Text == "7", 10), "no gem rewards with the guild's score");
+			}
+		}
+
+		/// <summary>Opens the guild panel's quest page, which shows no quest going, and taps its button.</summary>
+		static void TapOnTheQuestPage(string button)
+		{
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+			GameStart.Perform("tap Guild Panel/QuestButton");
+			Assert.True(Run(() => GameObject.Find("m_activeQuest/" + button) != null, 10), "no quest page");
+			// the page's buttons are given their handlers when it starts
+			Run(() => false, 0.2);
+			GameStart.Perform("tap m_activeQuest/" + button);
+		}
+
+		static T Serialized<T>(object component, string field)
+		{
+			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
 		static bool AcceptButtonShown(GuildPanelPopupBehaviour panel)
 		{
 			return System.Linq.Enumerable.Range(0, panel.selectableList.Count).Any(i => panel.selectableList.GetItem(i).gameObject.transform.FindChild("AcceptButton").gameObject.activeSelf);
@@ -292,14 +564,14 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>Other stored players in the guild, its master first.</summary>
-		void StoreMembers(GameServer.Record guild, int count)
+		/// <summary>Other stored players in the guild, its master first unless the player leads it.</summary>
+		void StoreMembers(GameServer.Record guild, int count, bool withMaster = true)
 		{
 			for (int i = 0; i < count; i++)
 			{
 				GameServer.Record member = m_server.Store.Create("accounts");
 				member.Set("gid", guild.Id);
-				member.Set("role", i == 0 ? 1 : 0);
+				member.Set("role", i == 0 && withMaster ? 1 : 0);
 				m_server.Store.Save("accounts", member);
 			}
 		}
@@ -388,6 +660,76 @@ namespace Game.Tests
 				Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the search found nothing");
 				Assert.Equal("Northmen", ListedGuilds(page)[0]);
 			}
+		}
+
+		/// <summary>
+		/// C5: a guild mate's request shows a donate button in the lobby; it opens the troops to give,
+		/// where a warrior added and the donate button send it (dtm): the mate's request shrinks by
+		/// its size and a troops gift waits for the mate on the server, and the warrior leaves the village.
+		/// </summary>
+		[Fact]
+		public void DonatedWarriorGoesToTheGuildMate()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 1);
+				GameServer.Record mate = m_server.Store.All("accounts").Single(a => a.GetInt("gid") == guild.Id);
+				mate.Set("requestedTroops", 5);
+				m_server.Store.Save("accounts", mate);
+				Player player = EnterWithGuildHouse(2, 0, guild, 0);
+				int warriors = player.GetTroopsCountPerType()[1];
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 2, 10), "no lobby");
+				GameStart.Perform("tap ListItemPrefab(Clone)/DonateButton");
+				DonateTroopsPopupBehaviour donate = Popup<DonateTroopsPopupBehaviour>();
+				Assert.True(donate.isVisible, "no troops to give");
+				GameStart.Perform("tap TrainUnit0");
+				Assert.True(donate.donateButton.controlIsEnabled, "the warrior was not added");
+				GameStart.Perform("tap DonateTroopsPopup/donateButton");
+				int size = WorldStats.GetInstance().GetTroopStats(1).GetSize();
+				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("requestedTroops") == 5 - size, 10), "the mate's request did not shrink");
+				Assert.Single(m_server.Store.ReadList("gifts", mate.Id));
+				Assert.True(Run(() => GameManager.GetPlayerData().GetTroopsCountPerType()[1] == warriors - 1, 5), "the warrior stayed");
+			}
+		}
+
+		/// <summary>
+		/// C6: the player's own row in the lobby asks the guild for troops (rtm): the server keeps the
+		/// request, and the request comes back from the guild's chat room into the guild output.
+		/// </summary>
+		[Fact]
+		public void TroopRequestIsKeptAndToldInTheGuildChat()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) =>
+				{
+					village.pseudo = "Olafson";
+					account.Set("created", DateTime.UtcNow.AddDays(-11).Ticks);
+					account.Set("pseudoChanged", 1);
+				});
+				// the chat connects to the guild's room in the background; a line sent before it is in is lost, as on a phone
+				ChatPanel chat = ChatPanel.FindChatPanel();
+				Assert.True(Run(() => !chat.GuildChatButton.controlIsEnabled, 20), "the guild chat did not connect");
+				Run(() => false, 3);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap ListItemPrefab(Clone)/RequestButton");
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("requestedTroops", -1) > 0, 10), "the request was not kept");
+				// the closed chat keeps its lines until it opens
+				GameStart.Perform("tap Guild Panel/CloseButton");
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				Assert.True(Run(() => GuildChatShows("{chat_player_requested}"), 20), "the chat did not tell the request");
+			}
+		}
+
+		/// <summary>Whether the open chat's guild output has a line of the player's (Olafson) with the text.</summary>
+		static bool GuildChatShows(string text)
+		{
+			return UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains(text));
 		}
 	}
 }
