@@ -226,7 +226,7 @@ namespace Game.Tests
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
-				File.AppendAllText(Path.Combine(server.Store.Root, "settings.txt"), "attackLockSeconds=5\n");
+				File.AppendAllText(Path.Combine(server.Store.Root, "settings.txt"), "attackLockSeconds=10\n");
 				var attacker = new GameObject("Attacker").AddComponent<TD.Session.NetworkManager>();
 				AuthRequest login = null;
 				attacker.LoginUserByDeviceId("attacker-device", null, "t", r => login = r);
@@ -243,7 +243,7 @@ namespace Game.Tests
 				// in real time from here, as the game's wait for the lock's end is timed by its own clock
 				GameManager.RestartGame();
 				Assert.True(EngineLoop.Run(() => GameObject.Find("PreviousErrorLabel")?.GetComponent<SpriteText>().Text == "{loading_under_attack}", 30), "no lock shown");
-				Assert.Matches("^[1-5][^0-9]", GameObject.Find("LoadingLabel").GetComponent<SpriteText>().Text);
+				Assert.Matches("^([1-9]|10)[^0-9]", GameObject.Find("LoadingLabel").GetComponent<SpriteText>().Text);
 				Assert.True(EngineLoop.Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 30), "the village was not entered after the lock");
 			}
 		}

@@ -418,7 +418,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I6: the server's crafting pack discount (sed) shows its button in the village, which opens
+		/// I6: the server's crafting pack discount (sed) shows its button in the village (in turn with
+		/// the solo quest's), which opens
 		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),
 		/// which the server takes, and gives its crafting tokens.
 		/// </summary>
@@ -430,15 +431,18 @@ namespace Game.Tests
 				Directory.CreateDirectory(m_server.Store.Root);
 				File.WriteAllText(Path.Combine(m_server.Store.Root, "events.txt"), "1^" + GameServer.Server.Date(DateTime.UtcNow.AddDays(1)) + "^" + (int)EventData.Type.Discount_Item_Craft_Pack + "^10^0.5");
 				int id = EnterVillage(m_server).id;
-				// the pack's price goes by the best hero's level
+				// the pack's price goes by the best hero's level; the event buttons show once the solo quest was asked for (from level 5), its first chapter begun
 				Player stored = Player.FromStringV01(m_server.Village(id), false);
 				stored.AddHero(HeroStats.HeroOrder[0]);
+				stored.level = new SOLNOZO.Helpers.IntProtected(5);
+				typeof(Player).GetProperty("Diary").SetValue(stored, new QuestDiary(1, 0, 0, false));
 				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
 				Player player = WithGems(id, 100);
 				Assert.True(Run(() => GameManager.Instance.CachedDiscountEventData != null, 10), "no discount event");
 				int price = GameManager.Instance.CachedDiscountEventData.GetPackPrice(player);
 				Assert.InRange(price, 1, 100);
 				int tokens = player.SuperCraftingTokens;
+				Assert.True(Run(() => GameObject.Find("SpecialEventButtonDiscount")?.activeInHierarchy == true, 20), "no discount button");
 				GameStart.Perform("tap SpecialEventButtonDiscount");
 				Assert.True(Shown<TabbedPopupBehaviour>().isVisible, "no discount page");
 				GameStart.Perform("tap CraftPackBuyButton");

@@ -14,12 +14,6 @@ namespace Game.Tests
 	{
 		GameServer.Server m_server;
 
-		public VillageJobsTests()
-		{
-			// what a new process starts without: a transaction that another game of this process left waiting
-			typeof(TransactionsHelper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-
 		GameServer.Server NewServer()
 		{
 			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
