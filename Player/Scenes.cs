@@ -149,6 +149,10 @@ namespace GamePlayer
 				foreach (string sprite in new[] { "LeagueIcon", "BlueStripe", "GreenArrow", "RedArrow", "Sprite" })
 					Child(row, sprite, typeof(PackedSprite));
 				Child(row, "DetailsButton", typeof(UIButton));
+				// the row is a prefab, kept out of the scene
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				row.transform.parent = templates.transform;
 			}
 			HelpPopupBehaviour help = go.GetComponent<HelpPopupBehaviour>();
 			if (help != null)
