@@ -75,6 +75,31 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// H5: the uber info popup's gifts page lists the gifts of a player's Facebook friends from the server
+		/// only when the player's linked Facebook account is connected
+		/// (ggm); a guest has none linked, so the page asks to connect and lists nothing.
+		/// </summary>
+		[Fact]
+		public void GiftsPageAsksToConnectFacebook()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				UberInfoPopupBehaviour popup = ImportantGameObjectHolder.editUIManager.uberInfoPopup;
+				Assert.True(Run(() =>
+				{
+					GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
+					return popup.isVisible;
+				}, 20), "no uber info popup");
+				GameStart.Perform("tap GiftsButton");
+				MessagesPopup gifts = UnityEngine.Object.FindObjectOfType<MessagesPopup>();
+				Assert.True(Run(() => gifts.connectToFacebookButton.gameObject.activeSelf, 10), "the page does not ask to connect Facebook");
+				Assert.False(gifts.MessagesPage.activeSelf);
+				Assert.Empty(gifts.gifts);
+			}
+		}
+
 		/// <summary>Registers another player by the game's own request and gives him a nickname and crowns on the server.</summary>
 		static SOLNOZO.Model.Player RegisterOther(GameServer.Server server, string pseudo)
 		{
