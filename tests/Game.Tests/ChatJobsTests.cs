@@ -96,6 +96,42 @@ namespace Game.Tests
 		}
 	
 		/// <summary>
+		/// Enters the village as Olafson and opens the chat; another player, Sigrid, enters the
+		/// game's world room (as the game's chat client names it) and writes a line, which shows.
+		/// </summary>
+		SOLNOZO.Model.Player OpenChatWithLineFromSigrid(GameServer.Server server)
+		{
+			SOLNOZO.Model.Player player = EnterVillageWithNickname(server, "Olafson", 11);
+			Run(() => false, 3);
+			Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+			GameStart.Perform("tap ArrowButton");
+			object chatClient = typeof(ChatPanel).GetField("CC", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ChatPanel.FindChatPanel());
+			var room = (ZenbeRio.JId)typeof(ChatClient).GetField("globalJid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chatClient);
+			var joined = new ManualResetEventSlim();
+			var configuration = new ZenbeRio.XMPPClientConfiguration { Host = "127.0.0.1", VirtualHost = "chat.example", MucVirtualHost = room.Domain, UseAnonymousAuthorization = true };
+			configuration.Connected += (c, jid) => c.EnterRoom(room.Node, "ROOM_PASSWORD", "Sigrid");
+			configuration.PresenceReceived += (c, from, to, type) => { if (from.ToString().EndsWith("/Sigrid")) joined.Set(); };
+			var other = new ZenbeRio.XMPPClient(configuration);
+			try
+			{
+				Assert.True(joined.Wait(10000), "the other player did not enter the room");
+				// the game's XMPP client may keep the last stanza it got until more data comes: the line is written again until it shows
+				bool shown = false;
+				for (int i = 0; i < 4 && !shown; i++)
+				{
+					other.SendRoomChatMessage(room.Node, "skål");
+					shown = Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "WorldOutput" && t.Text.Contains("skål")), 5);
+				}
+				Assert.True(shown, "the line did not come");
+			}
+			finally
+			{
+				other.Close();
+			}
+			return player;
+		}
+
+		/// <summary>
 		/// J4: a line of another player in the world room, tapped in the open chat, opens the context
 		/// menu on its sender; muting them (confirmed) puts them in the player's muted list.
 		/// </summary>
@@ -104,39 +140,35 @@ namespace Game.Tests
 		{
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
-				SOLNOZO.Model.Player player = EnterVillageWithNickname(server, "Olafson", 11);
-				Run(() => false, 3);
-				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
-				GameStart.Perform("tap ArrowButton");
-				// another player enters the game's world room (as the game's chat client names it) and writes in it
-				object chatClient = typeof(ChatPanel).GetField("CC", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ChatPanel.FindChatPanel());
-				var room = (ZenbeRio.JId)typeof(ChatClient).GetField("globalJid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chatClient);
-				var joined = new ManualResetEventSlim();
-				var configuration = new ZenbeRio.XMPPClientConfiguration { Host = "127.0.0.1", VirtualHost = "chat.example", MucVirtualHost = room.Domain, UseAnonymousAuthorization = true };
-				configuration.Connected += (c, jid) => c.EnterRoom(room.Node, "ROOM_PASSWORD", "Sigrid");
-				configuration.PresenceReceived += (c, from, to, type) => { if (from.ToString().EndsWith("/Sigrid")) joined.Set(); };
-				var other = new ZenbeRio.XMPPClient(configuration);
-				try
-				{
-					Assert.True(joined.Wait(10000), "the other player did not enter the room");
-					// the game's XMPP client may keep the last stanza it got until more data comes: the line is written again until it shows
-					bool shown = false;
-					for (int i = 0; i < 4 && !shown; i++)
-					{
-						other.SendRoomChatMessage(room.Node, "skål");
-						shown = Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "WorldOutput" && t.Text.Contains("skål")), 5);
-					}
-					Assert.True(shown, "the line did not come");
-				}
-				finally
-				{
-					other.Close();
-				}
+				SOLNOZO.Model.Player player = OpenChatWithLineFromSigrid(server);
 				GameStart.Perform("tap ChatPanel Container/ChatPanel/ScrollList");
 				Assert.Equal("Sigrid", ChatPanel.FindChatPanel().contextMenuName.Text);
 				GameStart.Perform("tap contextMenuMuteButton");
 				GameStart.Perform("tap ConfirmationPanel/OKButton");
 				Assert.Contains("Sigrid", player.ignoredOnChat);
+			}
+		}
+
+		/// <summary>
+		/// J4, H1: the context menu's details button of another player's line opens his card, loaded
+		/// by his name (gpdbn) with his place in his league (llm).
+		/// </summary>
+		[Fact]
+		public void TappedLinesSenderDetailsShowHisCard()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				// Sigrid is kept on the server as a copy of the player's village
+				SOLNOZO.Model.Player sigrid = SOLNOZO.Model.Player.FromStringV01(server.Village(OpenChatWithLineFromSigrid(server).id), false);
+				sigrid.id = server.Store.Create("accounts").Id;
+				sigrid.pseudo = "Sigrid";
+				server.Store.WriteText("players", sigrid.id, sigrid.SerializeToStringV01());
+				GameStart.Perform("tap ChatPanel Container/ChatPanel/ScrollList");
+				GameStart.Perform("tap contextMenuDetailsButton");
+				PlayerDetailsPopupBehaviour card = UnityEngine.Object.FindObjectOfType<PlayerDetailsPopupBehaviour>();
+				Assert.True(Run(() => card.isVisible && card.PlayerName.Text == "Sigrid" && card.Rank.Text.StartsWith("#"), 10),
+					"the card does not show the other player: " + card.PlayerName.Text + ", " + card.Rank.Text);
+				Assert.False(ChatPanel.FindChatPanel().IsChatVisible());
 			}
 		}
 	}
