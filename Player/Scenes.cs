@@ -440,6 +440,12 @@ namespace GamePlayer
 				foreach (string positions in new[] { "m_objectivePanelPositions", "m_timeLeftPositions", "m_questTitlePositions" })
 					Serialized(quest, positions, new Vector3[3]);
 				Serialized(quest, "m_questRewardPrefab", QuestReward());
+				// the chapter's shortcut buttons: to its battle, the tavern, the hero throne
+				foreach (string shortcut in new[] { "Fight", "Train", "Craft" })
+				{
+					Serialized<UIButton>(quest, "m_button" + shortcut).scriptWithMethodToInvoke = quest;
+					Serialized<UIButton>(quest, "m_button" + shortcut).methodToInvoke = "On" + shortcut + "Button";
+				}
 				Child(Serialized<GameObject>(quest, "m_currentRewardHolder"), "", typeof(UIPanel));
 				QuestProgressBarBehaviour bar = Child(quest.gameObject, "QuestProgressBar", typeof(UIProgressBar), typeof(QuestProgressBarBehaviour)).GetComponent<QuestProgressBarBehaviour>();
 				Serialized(quest, "m_questProgressBar", bar);

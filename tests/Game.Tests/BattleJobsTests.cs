@@ -321,5 +321,30 @@ namespace Game.Tests
 				Assert.Equal(gems - price, server.Store.Get("accounts", player.id).GetInt("gems"));
 			}
 		}
+
+		/// <summary>
+		/// F10: the solo quest's adventure chapter shows the fight button on the quest page; it
+		/// loads the chapter's map (gmm) into a battle whose stars progress the diary, which the
+		/// server keeps.
+		/// </summary>
+		[Fact]
+		public void QuestMapBattleProgressesTheAdventureChapter()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Player player = UiJobsTests.AtQuestLevel(server, EnterVillage(server), new QuestDiary(1, 0, 2, false));
+				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/QuestButton")?.activeInHierarchy == true, 20), "no quest side button");
+				GameStart.Perform("tap ActivitiesButtons/QuestButton");
+				Assert.True(Run(() => GameObject.Find("m_buttonFight")?.activeInHierarchy == true, 20), "no fight button");
+				GameStart.Perform("tap m_buttonFight");
+				BattleContext battle = FightToTheSummary();
+				Assert.True(battle.isQuestMap);
+				Assert.Equal(1, battle.Defender.id);
+				Assert.Equal(3, player.Diary.QuestProgress);
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
+				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).Diary.QuestProgress == 3, 60), "the server does not keep the progress");
+			}
+		}
 	}
 }

@@ -55,7 +55,13 @@ namespace Game.Tests
 		/// </summary>
 		SOLNOZO.Model.Player EnterAtQuestLevel(GameServer.Server server, SOLNOZO.Model.QuestDiary diary)
 		{
-			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(EnterVillage(server).id), false);
+			return AtQuestLevel(server, EnterVillage(server), diary);
+		}
+
+		/// <summary>Restarts the entered player's village at level 5 with the diary given (null: the stored one).</summary>
+		internal static SOLNOZO.Model.Player AtQuestLevel(GameServer.Server server, SOLNOZO.Model.Player entered, SOLNOZO.Model.QuestDiary diary)
+		{
+			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(entered.id), false);
 			stored.level = new SOLNOZO.Helpers.IntProtected(5);
 			if (diary != null)
 				typeof(SOLNOZO.Model.Player).GetProperty("Diary").SetValue(stored, diary);
