@@ -116,5 +116,28 @@ namespace Game.Tests
 					&& stored.Diary.ChapterRewardRedeemed && stored.GetGold() == gold + 500, 60), "the server does not keep the reward");
 			}
 		}
+
+		/// <summary>
+		/// L: p_progressQuest typed in the console completes the current chapter's goal, which the
+		/// server keeps with the village.
+		/// </summary>
+		[Fact]
+		public void ProgressQuestCommandCompletesTheChapter()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest != null, 20), "no quest");
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				GameStart.Perform("p_progressQuest");
+				GameStart.Frame(true);
+				GameStart.Perform("key Escape");
+				int goal = player.Diary.GetCurrentChapter().GetRequirements();
+				Assert.True(goal > 0);
+				Assert.Equal(goal, player.Diary.QuestProgress);
+				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).Diary.QuestProgress == goal, 60), "the server does not keep the progress");
+			}
+		}
 	}
 }
