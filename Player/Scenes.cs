@@ -430,9 +430,24 @@ namespace GamePlayer
 				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
 				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
+				// the arena event's page: its three tiers (each with its battles' label and its gems) and its fight button
+				SpecialEventPage arena = Child(holder, "SpecialEventPage", typeof(SpecialEventPage)).GetComponent<SpecialEventPage>();
+				arena.Tiers = new PackedSprite[3];
+				arena.TiersGemsText = new SpriteText[3];
+				for (int i = 0; i < arena.Tiers.Length; i++)
+				{
+					arena.Tiers[i] = Child(arena.SpecialEvent, "Tier" + i, typeof(PackedSprite)).GetComponent<PackedSprite>();
+					Child(arena.Tiers[i].gameObject, "tierText1", typeof(SpriteText));
+					arena.TiersGemsText[i] = Child(arena.SpecialEvent, "TierGems" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+				}
+				Button(arena.SpecialEvent, "EventFightButton", arena, "Fight");
 				activities.PagePrefabs = new[]
 				{
 					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Quest, Page = Child(holder, "QuestPage", typeof(QuestPage)), Tab = Child(holder, "QuestTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.SpecialEvent, Page = arena.gameObject, Tab = Child(holder, "SpecialEventTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.War, Page = Child(holder, "ActivitiesWarPage", typeof(ActivitiesWarPage)), Tab = Child(holder, "WarTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Expedition, Page = Child(holder, "ExpeditionPage", typeof(ExpeditionPage)), Tab = Child(holder, "ExpeditionTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Boosts, Page = Child(holder, "BoostsPage", typeof(BoostsPage)), Tab = Child(holder, "BoostsTab", typeof(UIButton)) },
 					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Discount, Page = discount.gameObject, Tab = Child(holder, "DiscountTab", typeof(UIButton)) },
 				};
 				// the quest page: where its panels stand in each of its three variants (intro, details, finished), and its rewards

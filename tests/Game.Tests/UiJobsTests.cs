@@ -139,5 +139,28 @@ namespace Game.Tests
 				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).Diary.QuestProgress == goal, 60), "the server does not keep the progress");
 			}
 		}
+
+		/// <summary>
+		/// K5: the activities popup opens on the quest page; its war tab switches to the war page,
+		/// which asks the server for the player's guild (ggd) and, with none, shows the no-guild view.
+		/// </summary>
+		[Fact]
+		public void ActivitiesTabSwitchesToTheWarPage()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/QuestButton")?.activeInHierarchy == true, 20), "no quest side button");
+				GameStart.Perform("tap ActivitiesButtons/QuestButton");
+				Assert.True(Run(() => Object.FindObjectOfType<QuestPage>()?.gameObject.activeInHierarchy == true, 20), "no quest page");
+				QuestPage quest = Object.FindObjectOfType<QuestPage>();
+				GameStart.Perform("tap WarTab(Clone)");
+				Assert.False(quest.gameObject.activeInHierarchy);
+				Assert.True(Run(() => Object.FindObjectOfType<ActivitiesWarPage>() != null, 10), "no war page");
+				ActivitiesWarPage war = Object.FindObjectOfType<ActivitiesWarPage>();
+				Assert.True(war.transform.Find("NoGuild").gameObject.activeSelf);
+				Assert.False(war.transform.Find("InGuild").gameObject.activeSelf);
+			}
+		}
 	}
 }
