@@ -644,6 +644,9 @@ namespace GamePlayer
 					Child(level, "Skull");
 				}
 				Child(attackPanel.QuestDetailsPanel.gameObject, "CloseButtonContainer/Close Button", typeof(UIButton));
+				// the arena event's button, brought in with its panel, back to the event's page
+				Child(attackPanel.specialEventButton, "", typeof(UIPanel));
+				Button(attackPanel.specialEventButton, "", attackPanel, "ShowSpecialEventPopup");
 				// the pages of PvP (its fight button attacks a random player) and of the guild war: private serialized fields
 				BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
 				GameObject pvp = Child(go, "PvpPage", typeof(AttackPanelPvpPageBehaviour));

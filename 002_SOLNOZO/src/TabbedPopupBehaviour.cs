@@ -134,8 +134,7 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
     public void OnTabClicked(IUIObject tab)
     {
-        HideAllPages();
-        GetPage((PageType)((UIButton)tab).data).Show();
+        SwitchPage((PageType)((UIButton)tab).data);
     }
 
     public void AdjustScreenScale() {
@@ -221,10 +220,10 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
 	public void SwitchPage(PageType pageType)
 	{
+        HideAllPages();
         _activePage = pageType;
         Page page = GetPage(_activePage);
 
-        HideAllPages();
         if (page != null)
         {
             page.Show();

@@ -162,5 +162,32 @@ namespace Game.Tests
 				Assert.False(war.transform.Find("InGuild").gameObject.activeSelf);
 			}
 		}
+
+		/// <summary>
+		/// K4: an arena event the server gives (sed) shows its side button beside the quest's; it opens the activities
+		/// popup on the event's page with its tiers, whose fight button goes to the attack panel, which shows the event's button.
+		/// </summary>
+		[Fact]
+		public void ArenaEventPageShowsItsTiersAndLeadsToTheFight()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				File.WriteAllText(Path.Combine(server.Store.Root, "events.txt"), "3^" + GameServer.Server.Date(System.DateTime.UtcNow.AddDays(1)) + "^"
+					+ (int)EventData.Type.Double_Loot + "^5&10|10&20|20&40^2");
+				EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/BattleEventButton")?.activeInHierarchy == true, 20), "no event side button");
+				GameStart.Perform("tap ActivitiesButtons/BattleEventButton");
+				Assert.True(Run(() => Object.FindObjectOfType<SpecialEventPage>() != null, 10), "no event page");
+				SpecialEventPage page = Object.FindObjectOfType<SpecialEventPage>();
+				Assert.True(page.SpecialEvent.activeSelf);
+				Assert.Equal(new[] { "5", "10", "20" }, page.Tiers.Select(t => t.transform.Find("tierText1").GetComponent<SpriteText>().Text));
+				Assert.StartsWith("40 ", page.TiersGemsText[2].Text);
+				GameStart.Perform("tap EventFightButton");
+				Assert.False(page.gameObject.activeInHierarchy);
+				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+				Assert.True(Run(() => attackPanel.isVisible, 5), "no attack panel");
+				Assert.True(attackPanel.specialEventButton.activeInHierarchy, "no event button on the attack panel");
+			}
+		}
 	}
 }
