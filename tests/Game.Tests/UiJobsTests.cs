@@ -7,8 +7,22 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>Quest, achievement, event, tutorial and interface jobs (K) from the village.</summary>
-	public class UiJobsTests : GameRun
+	public class UiJobsTests : GameRun, System.IDisposable
 	{
+		/// <summary>Forgets the solo quest (the game's statics outlive the game) before the game ends.</summary>
+		void System.IDisposable.Dispose()
+		{
+			ForgetQuest();
+			Dispose();
+		}
+
+		/// <summary>What a new process starts without: the quest loaded and its request answered.</summary>
+		internal static void ForgetQuest()
+		{
+			SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest = null;
+			QuestIntroPopupBehaviour.QuestRequestFinished = false;
+		}
+
 		/// <summary>K10: the settings' help button opens the help on its Basics page, with every page of the help table listed.</summary>
 		[Fact]
 		public void HelpOpensOnTheBasicsPageWithEveryPageListed()
