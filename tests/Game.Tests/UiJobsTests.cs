@@ -147,6 +147,7 @@ namespace Game.Tests
 				GameStart.Perform("p_progressQuest");
 				GameStart.Frame(true);
 				GameStart.Perform("key Escape");
+				GameStart.Frame(false);
 				int goal = player.Diary.GetCurrentChapter().GetRequirements();
 				Assert.True(goal > 0);
 				Assert.Equal(goal, player.Diary.QuestProgress);
