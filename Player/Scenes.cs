@@ -434,9 +434,24 @@ namespace GamePlayer
 				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
 				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
+				// the arena event's page: its three tiers (each with its battles' label and its gems) and its fight button
+				SpecialEventPage arena = Child(holder, "SpecialEventPage", typeof(SpecialEventPage)).GetComponent<SpecialEventPage>();
+				arena.Tiers = new PackedSprite[3];
+				arena.TiersGemsText = new SpriteText[3];
+				for (int i = 0; i < arena.Tiers.Length; i++)
+				{
+					arena.Tiers[i] = Child(arena.SpecialEvent, "Tier" + i, typeof(PackedSprite)).GetComponent<PackedSprite>();
+					Child(arena.Tiers[i].gameObject, "tierText1", typeof(SpriteText));
+					arena.TiersGemsText[i] = Child(arena.SpecialEvent, "TierGems" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+				}
+				Button(arena.SpecialEvent, "EventFightButton", arena, "Fight");
 				activities.PagePrefabs = new[]
 				{
 					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Quest, Page = Child(holder, "QuestPage", typeof(QuestPage)), Tab = Child(holder, "QuestTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.SpecialEvent, Page = arena.gameObject, Tab = Child(holder, "SpecialEventTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.War, Page = Child(holder, "ActivitiesWarPage", typeof(ActivitiesWarPage)), Tab = Child(holder, "WarTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Expedition, Page = Child(holder, "ExpeditionPage", typeof(ExpeditionPage)), Tab = Child(holder, "ExpeditionTab", typeof(UIButton)) },
+					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Boosts, Page = Child(holder, "BoostsPage", typeof(BoostsPage)), Tab = Child(holder, "BoostsTab", typeof(UIButton)) },
 					new TabbedPopupBehaviour.TabbedPage { Type = TabbedPopupBehaviour.PageType.Discount, Page = discount.gameObject, Tab = Child(holder, "DiscountTab", typeof(UIButton)) },
 				};
 				// the quest page: where its panels stand in each of its three variants (intro, details, finished), and its rewards
@@ -444,6 +459,12 @@ namespace GamePlayer
 				foreach (string positions in new[] { "m_objectivePanelPositions", "m_timeLeftPositions", "m_questTitlePositions" })
 					Serialized(quest, positions, new Vector3[3]);
 				Serialized(quest, "m_questRewardPrefab", QuestReward());
+				// the chapter's shortcut buttons: to its battle, the tavern, the hero throne
+				foreach (string shortcut in new[] { "Fight", "Train", "Craft" })
+				{
+					Serialized<UIButton>(quest, "m_button" + shortcut).scriptWithMethodToInvoke = quest;
+					Serialized<UIButton>(quest, "m_button" + shortcut).methodToInvoke = "On" + shortcut + "Button";
+				}
 				Child(Serialized<GameObject>(quest, "m_currentRewardHolder"), "", typeof(UIPanel));
 				QuestProgressBarBehaviour bar = Child(quest.gameObject, "QuestProgressBar", typeof(UIProgressBar), typeof(QuestProgressBarBehaviour)).GetComponent<QuestProgressBarBehaviour>();
 				Serialized(quest, "m_questProgressBar", bar);
@@ -627,6 +648,9 @@ namespace GamePlayer
 					Child(level, "Skull");
 				}
 				Child(attackPanel.QuestDetailsPanel.gameObject, "CloseButtonContainer/Close Button", typeof(UIButton));
+				// the arena event's button, brought in with its panel, back to the event's page
+				Child(attackPanel.specialEventButton, "", typeof(UIPanel));
+				Button(attackPanel.specialEventButton, "", attackPanel, "ShowSpecialEventPopup");
 				// the pages of PvP (its fight button attacks a random player) and of the guild war: private serialized fields
 				BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
 				GameObject pvp = Child(go, "PvpPage", typeof(AttackPanelPvpPageBehaviour));

@@ -7,8 +7,22 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>Quest, achievement, event, tutorial and interface jobs (K) from the village.</summary>
-	public class UiJobsTests : GameRun
+	public class UiJobsTests : GameRun, System.IDisposable
 	{
+		/// <summary>Forgets the solo quest (the game's statics outlive the game) before the game ends.</summary>
+		void System.IDisposable.Dispose()
+		{
+			ForgetQuest();
+			Dispose();
+		}
+
+		/// <summary>What a new process starts without: the quest loaded and its request answered.</summary>
+		internal static void ForgetQuest()
+		{
+			SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest = null;
+			QuestIntroPopupBehaviour.QuestRequestFinished = false;
+		}
+
 		/// <summary>K10: the settings' help button opens the help on its Basics page, with every page of the help table listed.</summary>
 		[Fact]
 		public void HelpOpensOnTheBasicsPageWithEveryPageListed()
@@ -55,7 +69,13 @@ namespace Game.Tests
 		/// </summary>
 		SOLNOZO.Model.Player EnterAtQuestLevel(GameServer.Server server, SOLNOZO.Model.QuestDiary diary)
 		{
-			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(EnterVillage(server).id), false);
+			return AtQuestLevel(server, EnterVillage(server), diary);
+		}
+
+		/// <summary>Restarts the entered player's village at level 5 with the diary given (null: the stored one).</summary>
+		internal static SOLNOZO.Model.Player AtQuestLevel(GameServer.Server server, SOLNOZO.Model.Player entered, SOLNOZO.Model.QuestDiary diary)
+		{
+			SOLNOZO.Model.Player stored = SOLNOZO.Model.Player.FromStringV01(server.Village(entered.id), false);
 			stored.level = new SOLNOZO.Helpers.IntProtected(5);
 			if (diary != null)
 				typeof(SOLNOZO.Model.Player).GetProperty("Diary").SetValue(stored, diary);
@@ -108,6 +128,80 @@ namespace Game.Tests
 				Assert.Equal(gold + 500, player.GetGold());
 				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false) is var stored
 					&& stored.Diary.ChapterRewardRedeemed && stored.GetGold() == gold + 500, 60), "the server does not keep the reward");
+			}
+		}
+
+		/// <summary>
+		/// L: p_progressQuest typed in the console completes the current chapter's goal, which the
+		/// server keeps with the village.
+		/// </summary>
+		[Fact]
+		public void ProgressQuestCommandCompletesTheChapter()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest != null, 20), "no quest");
+				GameStart.Perform("key F12");
+				GameStart.Frame(false);
+				GameStart.Perform("p_progressQuest");
+				GameStart.Frame(true);
+				GameStart.Perform("key Escape");
+				GameStart.Frame(false);
+				int goal = player.Diary.GetCurrentChapter().GetRequirements();
+				Assert.True(goal > 0);
+				Assert.Equal(goal, player.Diary.QuestProgress);
+				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).Diary.QuestProgress == goal, 60), "the server does not keep the progress");
+			}
+		}
+
+		/// <summary>
+		/// K5: the activities popup opens on the quest page; its war tab switches to the war page,
+		/// which asks the server for the player's guild (ggd) and, with none, shows the no-guild view.
+		/// </summary>
+		[Fact]
+		public void ActivitiesTabSwitchesToTheWarPage()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/QuestButton")?.activeInHierarchy == true, 20), "no quest side button");
+				GameStart.Perform("tap ActivitiesButtons/QuestButton");
+				Assert.True(Run(() => Object.FindObjectOfType<QuestPage>()?.gameObject.activeInHierarchy == true, 20), "no quest page");
+				QuestPage quest = Object.FindObjectOfType<QuestPage>();
+				GameStart.Perform("tap WarTab(Clone)");
+				Assert.False(quest.gameObject.activeInHierarchy);
+				Assert.True(Run(() => Object.FindObjectOfType<ActivitiesWarPage>() != null, 10), "no war page");
+				ActivitiesWarPage war = Object.FindObjectOfType<ActivitiesWarPage>();
+				Assert.True(war.transform.Find("NoGuild").gameObject.activeSelf);
+				Assert.False(war.transform.Find("InGuild").gameObject.activeSelf);
+			}
+		}
+
+		/// <summary>
+		/// K4: an arena event the server gives (sed) shows its side button beside the quest's; it opens the activities
+		/// popup on the event's page with its tiers, whose fight button goes to the attack panel, which shows the event's button.
+		/// </summary>
+		[Fact]
+		public void ArenaEventPageShowsItsTiersAndLeadsToTheFight()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				File.WriteAllText(Path.Combine(server.Store.Root, "events.txt"), "3^" + GameServer.Server.Date(System.DateTime.UtcNow.AddDays(1)) + "^"
+					+ (int)EventData.Type.Double_Loot + "^5&10|10&20|20&40^2");
+				EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/BattleEventButton")?.activeInHierarchy == true, 20), "no event side button");
+				GameStart.Perform("tap ActivitiesButtons/BattleEventButton");
+				Assert.True(Run(() => Object.FindObjectOfType<SpecialEventPage>() != null, 10), "no event page");
+				SpecialEventPage page = Object.FindObjectOfType<SpecialEventPage>();
+				Assert.True(page.SpecialEvent.activeSelf);
+				Assert.Equal(new[] { "5", "10", "20" }, page.Tiers.Select(t => t.transform.Find("tierText1").GetComponent<SpriteText>().Text));
+				Assert.StartsWith("40 ", page.TiersGemsText[2].Text);
+				GameStart.Perform("tap EventFightButton");
+				Assert.False(page.gameObject.activeInHierarchy);
+				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+				Assert.True(Run(() => attackPanel.isVisible, 5), "no attack panel");
+				Assert.True(attackPanel.specialEventButton.activeInHierarchy, "no event button on the attack panel");
 			}
 		}
 	}
