@@ -134,7 +134,8 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
     public void OnTabClicked(IUIObject tab)
     {
-        SwitchPage((PageType)((UIButton)tab).data);
+        HideAllPages();
+        GetPage((PageType)((UIButton)tab).data).Show();
     }
 
     public void AdjustScreenScale() {
@@ -220,10 +221,10 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
 	public void SwitchPage(PageType pageType)
 	{
-        HideAllPages();
         _activePage = pageType;
         Page page = GetPage(_activePage);
 
+        HideAllPages();
         if (page != null)
         {
             page.Show();

@@ -331,7 +331,6 @@ namespace Game.Tests
 		public void QuestMapBattleProgressesTheAdventureChapter()
 		{
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
-			try
 			{
 				Player player = UiJobsTests.AtQuestLevel(server, EnterVillage(server), new QuestDiary(1, 0, 2, false));
 				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/QuestButton")?.activeInHierarchy == true, 20), "no quest side button");
@@ -345,10 +344,6 @@ namespace Game.Tests
 				GameStart.Perform("tap LeaveBattleButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
 				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).Diary.QuestProgress == 3, 60), "the server does not keep the progress");
-			}
-			finally
-			{
-				UiJobsTests.ForgetQuest();
 			}
 		}
 	}

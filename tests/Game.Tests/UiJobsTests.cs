@@ -7,22 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>Quest, achievement, event, tutorial and interface jobs (K) from the village.</summary>
-	public class UiJobsTests : GameRun, System.IDisposable
+	public class UiJobsTests : GameRun
 	{
-		/// <summary>Forgets the solo quest (the game's statics outlive the game) before the game ends.</summary>
-		void System.IDisposable.Dispose()
-		{
-			ForgetQuest();
-			Dispose();
-		}
-
-		/// <summary>What a new process starts without: the quest loaded and its request answered.</summary>
-		internal static void ForgetQuest()
-		{
-			SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest = null;
-			QuestIntroPopupBehaviour.QuestRequestFinished = false;
-		}
-
 		/// <summary>K10: the settings' help button opens the help on its Basics page, with every page of the help table listed.</summary>
 		[Fact]
 		public void HelpOpensOnTheBasicsPageWithEveryPageListed()
@@ -198,7 +184,7 @@ namespace Game.Tests
 				Assert.Equal(new[] { "5", "10", "20" }, page.Tiers.Select(t => t.transform.Find("tierText1").GetComponent<SpriteText>().Text));
 				Assert.StartsWith("40 ", page.TiersGemsText[2].Text);
 				GameStart.Perform("tap EventFightButton");
-				Assert.False(page.gameObject.activeInHierarchy);
+				Assert.False(Object.FindObjectOfType<TabbedPopupBehaviour>().isVisible, "the activities stay open");
 				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
 				Assert.True(Run(() => attackPanel.isVisible, 5), "no attack panel");
 				Assert.True(attackPanel.specialEventButton.activeInHierarchy, "no event button on the attack panel");
