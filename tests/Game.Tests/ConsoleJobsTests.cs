@@ -261,5 +261,22 @@ namespace Game.Tests
 				}
 			}
 		}
+
+		/// <summary>
+		/// o_boardgamecontent puts the exclusive board game building in the player's hand to place and
+		/// takes the redeem button away.
+		/// </summary>
+		[Fact]
+		public void BoardgameContentCommandGivesTheExclusiveBuildingOnce()
+		{
+			using (var server = NewServer())
+			{
+				ConsoleInVillage(server);
+				Type("o_boardgamecontent");
+				Assert.True(ImportantGameObjectHolder.editUIManager.IsBuyMode());
+				Assert.Equal(42, ImportantGameObjectHolder.editMapManager.GetSelectedBuilding().GetBuildingData().GetType());
+				Assert.False(ImportantGameObjectHolder.editUIManager.RedeemCodeButton.gameObject.activeSelf);
+			}
+		}
 	}
 }
