@@ -267,7 +267,7 @@ namespace Game.Tests
 		/// takes the redeem button away.
 		/// </summary>
 		[Fact]
-		public void BoardgameContentCommandGivesTheExclusiveBuildingOnce()
+		public void BoardgameContentCommandGivesTheExclusiveBuilding()
 		{
 			using (var server = NewServer())
 			{

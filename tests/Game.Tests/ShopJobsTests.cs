@@ -45,6 +45,23 @@ namespace Game.Tests
 			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
 		}
 
+		/// <summary>What the game logs while the line is performed.</summary>
+		static string Logged(string line)
+		{
+			TextWriter output = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				GameStart.Perform(line);
+			}
+			finally
+			{
+				Console.SetOut(output);
+			}
+			return log.ToString();
+		}
+
 		static int Breweries(Player player)
 		{
 			return player.GetBuildingQuantityOfBuildedBuildingsFromCache((int)Building.BUILDING_TYPE.RESOURCE_2, false);
@@ -248,19 +265,9 @@ namespace Game.Tests
 				GameStart.Perform("tap BuildButton");
 				Assert.True(menu.option6.controlIsEnabled);
 				Assert.Equal("More to build", menu.option6.Text);
-				TextWriter output = Console.Out;
-				var log = new StringWriter();
-				Console.SetOut(log);
-				try
-				{
-					GameStart.Perform("tap option6");
-				}
-				finally
-				{
-					Console.SetOut(output);
-				}
+				string log = Logged("tap option6");
 				Assert.False(menu.isVisible, "the shop stayed");
-				Assert.Contains("OpenURL: https://example.com/extra", log.ToString());
+				Assert.Contains("OpenURL: https://example.com/extra", log);
 			}
 		}
 
@@ -445,6 +452,31 @@ namespace Game.Tests
 				Assert.Equal(tokens + 10, player.SuperCraftingTokens);
 				Assert.Equal(100 - price, player.GetHardCurrency());
 				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
+		/// I10: the rating is asked for once a day has passed since the clock started, after a town
+		/// hall upgrade's popup is closed; its rate button opens the store's page and the game
+		/// version counts as rated.
+		/// </summary>
+		[Fact]
+		public void RatingIsAskedAfterTheTownhallUpgradeAndOpensTheStore()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				PlayerPrefs.SetInt("RATE_POPUP_SHOW_TIME_KEY", (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds - 24 * 60 * 60 - 1);
+				Player stored = Player.FromStringV01(m_server.Village(id), false);
+				Assert.Equal(1, stored.UpgradeBuilding(stored.map.Cast<Building>().First(b => b != null && b.GetType() == (int)Building.BUILDING_TYPE.HABITAT_LEVEL0)));
+				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				LogInAgain();
+				TownhallUpPopupBehaviour popup = Shown<TownhallUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 60), "no town hall popup");
+				GameStart.Perform("tap Townhall Up Panel/ButtonOk");
+				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 10), "no rating asked for");
+				Assert.Contains("OpenURL: market://details?id=", Logged("tap Native notifications rate now"));
+				Assert.Equal(WorldStats.GetInstance().GetVersion(), PlayerPrefs.GetString("RATE_POPUP_ALREADY_RATED_KEY"));
 			}
 		}
 	}
