@@ -101,6 +101,9 @@ namespace GamePlayer
 				choice.FacebookButton.methodToInvoke = "LoginByFacebook";
 				choice.SupportButton.methodToInvoke = "OpenSupportWeb";
 			}
+			CrossPromotionPopup crossPromo = go.GetComponent<CrossPromotionPopup>();
+			if (crossPromo != null)
+				Button(go, "PlayNowButton", crossPromo, "OnPlayNowButton");
 			SettingsPanel settings = go.GetComponent<SettingsPanel>();
 			if (settings != null)
 			{
@@ -1116,6 +1119,12 @@ namespace GamePlayer
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/RedeemCodeButton", typeof(UIPanel));
+			// the cross-promotion's button: its picture, title and colours come with the promotion
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton", typeof(UIPanel)).GetComponent<UIButton>().methodToInvoke = "DisplayCrossPromoPopup";
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton/Icon", typeof(MeshRenderer));
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton/QuestLabel", typeof(SpriteText));
+			foreach (string name in new[] { "Shine", "Rim" })
+				Child(bottom, "ButtonsRightPanel/CrossPromoButton/" + name, typeof(PackedSprite));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 			Child(bottom, "ButtonsRightPanel/AttackButton").GetComponent<UIButton>().methodToInvoke = "GoToAttackMode";
 			Child(bottom, "ButtonsRightPanel/GuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayGuildPopup";
@@ -1401,6 +1410,7 @@ namespace GamePlayer
 			Make("Quest Introduction Panel", typeof(QuestIntroPopupBehaviour));
 			Make("QuestInfoCloud", typeof(UIPanel), typeof(QuestInfoCloudBehaviour));
 			Make("Sale Offer Panel", typeof(SaleOfferPopupBehaviour));
+			Make("Cross Promo Panel", typeof(CrossPromotionPopup));
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));

@@ -4,8 +4,8 @@
 // of the maps in Resources/Maps, an entry per file named by the file name without extension), the
 // art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
 // holds no art, each asset loads as its blank prefab; a solo quest's bundle has its blank pictures
-// of Resources/Quests/Images), the promo code's and the news' picture bundles
-// (the blank pictures of Resources/PromoCode and News), and the small texts unless the folder already
+// of Resources/Quests/Images), the promo code's, the news' and the cross-promotion's picture bundles
+// (the blank pictures of Resources/PromoCode, News and CrossPromo), and the small texts unless the folder already
 // holds them: the news of Resources/Changelog.txt, empty-but-valid cross-promotion, shop extra and
 // promo code texts. It also answers the
 // game's checks of its built-in tables (isr, hlt) from the same Resources/Stats tables.
@@ -117,6 +117,7 @@ namespace GameServer
 			AddArtBundles(list, version);
 			AddBundle(list, version, BundlesWithoutPlatfoms.PROMO_CODE, "PromoCode", "*.png");
 			AddBundle(list, version, BundlesWithoutPlatfoms.NEWS_RESOURCE_BUNDLE, "News", "*.png");
+			AddBundle(list, version, BundlesWithoutPlatfoms.CROSSPROMO, "CrossPromo", "*.png");
 			WriteStatic("versions/" + version + "/BundlesInfo_Android_ATC.txt", Encoding.UTF8.GetBytes(list.ToString()));
 
 			foreach (string text in new string[] { "changelog/changelog_android.txt", "crosspromo/crosspromo_android.txt",

@@ -62,6 +62,20 @@ namespace Game.Tests
 			return log.ToString();
 		}
 
+		/// <summary>The server's small text of that folder under static/ (its Android file).</summary>
+		void ServerText(string folder, string text)
+		{
+			string file = Path.Combine(m_dir, "server", "static", folder, folder + "_android.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, text);
+		}
+
+		/// <summary>A private serialized field of a component.</summary>
+		static T Serialized<T>(Component component, string field)
+		{
+			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
 		static int Breweries(Player player)
 		{
 			return player.GetBuildingQuantityOfBuildedBuildingsFromCache((int)Building.BUILDING_TYPE.RESOURCE_2, false);
@@ -256,9 +270,7 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				string file = Path.Combine(m_dir, "server", "static", "shopextra", "shopextra_android.txt");
-				Directory.CreateDirectory(Path.GetDirectoryName(file));
-				File.WriteAllText(file, "https://example.com/extra^-1^More to build");
+				ServerText("shopextra", "https://example.com/extra^-1^More to build");
 				EnterVillage(m_server);
 				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
 				Assert.True(Run(() => WorldStats.GetInstance().ShopExtraStatsInst?.Link == "https://example.com/extra", 10), "no shop extra");
@@ -477,6 +489,40 @@ namespace Game.Tests
 				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 10), "no rating asked for");
 				Assert.Contains("OpenURL: market://details?id=", Logged("tap Native notifications rate now"));
 				Assert.Equal(WorldStats.GetInstance().GetVersion(), PlayerPrefs.GetString("RATE_POPUP_ALREADY_RATED_KEY"));
+			}
+		}
+
+		/// <summary>
+		/// I9: a running cross-promotion (the server's cross-promotion text, its pictures in bundle
+		/// 403) brings its button into the village with the promotion's title; the button opens the
+		/// popup with the promotion's texts and its play button opens the promoted game's link.
+		/// </summary>
+		[Fact]
+		public void CrossPromotionButtonOpensThePopupAndItsLink()
+		{
+			using (m_server)
+			{
+				ServerText("crosspromo", "2020:1:1:0:0:0^2099:1:1:0:0:0^255x255x255^0x0x0^255x0x0^New game^https://example.com/game^Play it^Go^");
+				// the promotion another game of this process loaded is forgotten, as by a new process
+				WorldStats.GetInstance().CrossPromoStats = null;
+				try
+				{
+					EnterVillage(m_server);
+					UIButton button = ImportantGameObjectHolder.editUIManager.CrossPromoButton;
+					SpriteText title = button.transform.Find("QuestLabel").GetComponent<SpriteText>();
+					Assert.True(Run(() => EditUIManager.SHOW_PROMO && button.gameObject.activeInHierarchy, 20), "no cross-promotion button");
+					Assert.Equal("New game", title.Text);
+					GameStart.Perform("tap ButtonsRightPanel/CrossPromoButton");
+					CrossPromotionPopup popup = Shown<CrossPromotionPopup>();
+					Assert.True(popup.isVisible, "no cross-promotion popup");
+					Assert.Equal("Go", Serialized<SpriteText>(popup, "m_buttonText").Text);
+					Assert.Contains("OpenURL: https://example.com/game", Logged("tap Cross Promo Panel/PlayNowButton"));
+				}
+				finally
+				{
+					WorldStats.GetInstance().CrossPromoStats = null;
+					EditUIManager.SHOW_PROMO = false;
+				}
 			}
 		}
 	}
