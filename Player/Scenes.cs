@@ -480,6 +480,19 @@ namespace GamePlayer
 				// the promo code page's button sends the code typed
 				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
 			}
+			GuildBonusPopupBehaviour guildBonus = go.GetComponent<GuildBonusPopupBehaviour>();
+			if (guildBonus != null)
+			{
+				// a guildmate's bonus row: its gift shown as a quest reward, the guild's emblem (an art bundle's IconHolder with its Icon), its collect button; the template stays hidden
+				GameObject row = guildBonus.GuildBonusPrefab;
+				row.SetActive(false);
+				Component entity = Child(row, "", typeof(UIListItemContainer), GameType("GuildBonusListEntity")).GetComponent(GameType("GuildBonusListEntity"));
+				GameObject reward = QuestReward();
+				reward.transform.parent = row.transform;
+				Serialized(entity, "m_giftIcon", reward.GetComponent<QuestRewardBehaviour>());
+				Serialized<UIButton>(entity, "m_collect").methodToInvoke = "OnCollect";
+				Child(Resources.Load("Prefab/IconHolder") as GameObject, "Icon", typeof(PackedSprite));
+			}
 			ReplayPopupBehaviour replays = go.GetComponent<ReplayPopupBehaviour>();
 			if (replays != null)
 			{

@@ -731,5 +731,34 @@ namespace Game.Tests
 		{
 			return UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains(text));
 		}
+
+		/// <summary>
+		/// G19: a guildmate's bonus gift (50 gems from Sigrid) waits on the uber info popup's guild
+		/// bonus page; its collect button gives the gems and tells the server (ugm), which drops the gift.
+		/// </summary>
+		[Fact]
+		public void GuildmateBonusIsCollectedFromTheGuildBonusPage()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				DateTime now = DateTime.UtcNow;
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => m_server.Store.AppendLine("gifts", account.Id,
+					m_server.Store.NextId("gifts") + "|0|" + account.Id + "|" + (int)Gift.GiftType.GuildmateBonusGift
+					+ FormattableString.Invariant($"|2;2;50_Sigrid_Northmen_0_{now.Year}:{now.Month}:{now.Day}:{now.Hour}:{now.Minute}:{now.Second}|")));
+				int gems = player.GetHardCurrency();
+				UberInfoPopupBehaviour uberInfo = ImportantGameObjectHolder.editUIManager.uberInfoPopup;
+				Assert.True(Run(() =>
+				{
+					GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
+					return uberInfo.isVisible;
+				}, 20), "no uber info popup");
+				GameStart.Perform("tap GuildBonusButton");
+				Assert.True(Run(() => uberInfo.GuildBonusPopup.selectableList.Count == 1, 10), "no guildmate bonus");
+				GameStart.Perform("tap m_collect");
+				Assert.True(Run(() => GameManager.GetPlayerData().GetHardCurrency() == gems + 50, 10), "the gems did not come");
+				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
+		}
 	}
 }
