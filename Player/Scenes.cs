@@ -480,6 +480,16 @@ namespace GamePlayer
 				// the promo code page's button sends the code typed
 				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
 			}
+			WarLogPopupBehaviour warLog = go.GetComponent<WarLogPopupBehaviour>();
+			if (warLog != null)
+			{
+				// a war's start and end rows; the templates stay hidden
+				warLog.WarStartedPrefab.SetActive(false);
+				Child(warLog.WarStartedPrefab, "", typeof(UIListItemContainer), typeof(GuildWarStartedItem));
+				warLog.WarEndedPrefab.SetActive(false);
+				GuildWarEndItem warEnd = Child(warLog.WarEndedPrefab, "", typeof(UIListItemContainer), typeof(GuildWarEndItem)).GetComponent<GuildWarEndItem>();
+				Child(warEnd.LeftFrameLabel.gameObject, "", typeof(UIPanel));
+			}
 			GuildBonusPopupBehaviour guildBonus = go.GetComponent<GuildBonusPopupBehaviour>();
 			if (guildBonus != null)
 			{

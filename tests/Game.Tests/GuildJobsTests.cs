@@ -43,6 +43,18 @@ namespace Game.Tests
 			return WaitForRestartIntoVillage();
 		}
 
+		/// <summary>The village's notification button, once the popup has its pages ready: the uber info popup opens.</summary>
+		static UberInfoPopupBehaviour OpenUberInfo()
+		{
+			UberInfoPopupBehaviour uberInfo = ImportantGameObjectHolder.editUIManager.uberInfoPopup;
+			Assert.True(Run(() =>
+			{
+				GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
+				return uberInfo.isVisible;
+			}, 20), "no uber info popup");
+			return uberInfo;
+		}
+
 		static T Popup<T>() where T : GenericPopupBehaviour
 		{
 			return UnityEngine.Object.FindObjectOfType<T>();
@@ -296,6 +308,23 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>A war of the two guilds, started now, for 48 hours.</summary>
+		GameServer.Record StoreWar(GameServer.Record guild, GameServer.Record enemy)
+		{
+			GameServer.Record war = m_server.Store.Create("wars");
+			war.Set("attacker", guild.Id);
+			war.Set("receiver", enemy.Id);
+			war.Set("start", DateTime.UtcNow.Ticks);
+			war.Set("end", DateTime.UtcNow.AddHours(48).Ticks);
+			m_server.Store.Save("wars", war);
+			foreach (GameServer.Record side in new[] { guild, enemy })
+			{
+				side.Set("war", war.Id);
+				m_server.Store.Save("guilds", side);
+			}
+			return war;
+		}
+
 		/// <summary>
 		/// G13: during a war the war page shows both guilds (ggw); its attack button takes the player
 		/// to a battle of the war.
@@ -307,17 +336,7 @@ namespace Game.Tests
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
 				GameServer.Record enemy = StoreGuild("Southmen");
-				GameServer.Record war = m_server.Store.Create("wars");
-				war.Set("attacker", guild.Id);
-				war.Set("receiver", enemy.Id);
-				war.Set("start", DateTime.UtcNow.Ticks);
-				war.Set("end", DateTime.UtcNow.AddHours(48).Ticks);
-				m_server.Store.Save("wars", war);
-				foreach (GameServer.Record side in new[] { guild, enemy })
-				{
-					side.Set("war", war.Id);
-					m_server.Store.Save("guilds", side);
-				}
+				GameServer.Record war = StoreWar(guild, enemy);
 				Player player = EnterWithGuildHouse(2, 0, guild, 1);
 				StoreMate(enemy, player, "Sigrid");
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
@@ -747,16 +766,37 @@ namespace Game.Tests
 					m_server.Store.NextId("gifts") + "|0|" + account.Id + "|" + (int)Gift.GiftType.GuildmateBonusGift
 					+ FormattableString.Invariant($"|2;2;50_Sigrid_Northmen_0_{now.Year}:{now.Month}:{now.Day}:{now.Hour}:{now.Minute}:{now.Second}|")));
 				int gems = player.GetHardCurrency();
-				UberInfoPopupBehaviour uberInfo = ImportantGameObjectHolder.editUIManager.uberInfoPopup;
-				Assert.True(Run(() =>
-				{
-					GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
-					return uberInfo.isVisible;
-				}, 20), "no uber info popup");
+				UberInfoPopupBehaviour uberInfo = OpenUberInfo();
 				GameStart.Perform("tap GuildBonusButton");
 				Assert.True(Run(() => uberInfo.GuildBonusPopup.selectableList.Count == 1, 10), "no guildmate bonus");
 				GameStart.Perform("tap m_collect");
 				Assert.True(Run(() => GameManager.GetPlayerData().GetHardCurrency() == gems + 50, 10), "the gems did not come");
+				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
+		}
+
+		/// <summary>
+		/// G14: the war's start gift (3 war horns) is a row of the uber info popup's war log once the
+		/// war's data has come (ggw); its OK button gives the horns and tells the server (ugm), which
+		/// drops the gift.
+		/// </summary>
+		[Fact]
+		public void WarStartRowOfTheWarLogGivesTheWarHorns()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => m_server.Store.AppendLine("gifts", account.Id,
+					m_server.Store.NextId("gifts") + "|0|" + account.Id + "|" + (int)Gift.GiftType.GuildWarStart + "|" + Gift.SerializeGiftGuildWarStart(war.Id, guild.Id.ToString(), 3, "Northmen") + "|"));
+				OpenUberInfo();
+				GameStart.Perform("tap WarLogButton");
+				GuildWarStartedItem row = null;
+				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarStartedItem>())?.war != null, 10), "no war start row");
+				Assert.Equal("+3", row.NumberOfWarHorns.Text);
+				GameStart.Perform("tap WarStartedPrefab(Clone)/OkButton");
+				Assert.True(row.CollectedLabel.gameObject.activeSelf, "not collected");
+				Assert.Equal(3, GameManager.GetPlayerData().GetTroopsCountPerType()[17]);
 				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
 			}
 		}
