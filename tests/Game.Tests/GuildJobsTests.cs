@@ -308,6 +308,12 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>A gift of the server (sender 0) waiting for the player.</summary>
+		void StoreGift(int recipient, Gift.GiftType type, string content)
+		{
+			m_server.Store.AppendLine("gifts", recipient, m_server.Store.NextId("gifts") + "|0|" + recipient + "|" + (int)type + "|" + content + "|");
+		}
+
 		/// <summary>A war of the two guilds, started now, for 48 hours.</summary>
 		GameServer.Record StoreWar(GameServer.Record guild, GameServer.Record enemy)
 		{
@@ -762,9 +768,8 @@ namespace Game.Tests
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
 				DateTime now = DateTime.UtcNow;
-				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => m_server.Store.AppendLine("gifts", account.Id,
-					m_server.Store.NextId("gifts") + "|0|" + account.Id + "|" + (int)Gift.GiftType.GuildmateBonusGift
-					+ FormattableString.Invariant($"|2;2;50_Sigrid_Northmen_0_{now.Year}:{now.Month}:{now.Day}:{now.Hour}:{now.Minute}:{now.Second}|")));
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => StoreGift(account.Id, Gift.GiftType.GuildmateBonusGift,
+					FormattableString.Invariant($"2;2;50_Sigrid_Northmen_0_{now.Year}:{now.Month}:{now.Day}:{now.Hour}:{now.Minute}:{now.Second}")));
 				int gems = player.GetHardCurrency();
 				UberInfoPopupBehaviour uberInfo = OpenUberInfo();
 				GameStart.Perform("tap GuildBonusButton");
@@ -787,8 +792,7 @@ namespace Game.Tests
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
 				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
-				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => m_server.Store.AppendLine("gifts", account.Id,
-					m_server.Store.NextId("gifts") + "|0|" + account.Id + "|" + (int)Gift.GiftType.GuildWarStart + "|" + Gift.SerializeGiftGuildWarStart(war.Id, guild.Id.ToString(), 3, "Northmen") + "|"));
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => StoreGift(account.Id, Gift.GiftType.GuildWarStart, Gift.SerializeGiftGuildWarStart(war.Id, guild.Id.ToString(), 3, "Northmen")));
 				OpenUberInfo();
 				GameStart.Perform("tap WarLogButton");
 				GuildWarStartedItem row = null;
@@ -797,6 +801,41 @@ namespace Game.Tests
 				GameStart.Perform("tap WarStartedPrefab(Clone)/OkButton");
 				Assert.True(row.CollectedLabel.gameObject.activeSelf, "not collected");
 				Assert.Equal(3, GameManager.GetPlayerData().GetTroopsCountPerType()[17]);
+				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
+		}
+
+		/// <summary>
+		/// G14: the won war's end gift is a row of the war log once the war (ggw) and the player's
+		/// stars in it (gsmp) have come; its OK button gives the war's crowns and tells the server
+		/// (ugm), which drops the gift.
+		/// </summary>
+		[Fact]
+		public void WonWarEndRowOfTheWarLogGivesTheCrowns()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+				war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
+				war.Set("attackerScore", 5);
+				war.Set("receiverScore", 2);
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) =>
+				{
+					war.Set("att." + account.Id, 2);
+					m_server.Store.Save("wars", war);
+					StoreGift(account.Id, Gift.GiftType.GuildWarEnd, Gift.SerializeGiftWarEnd(war.Id, guild.Id, 0));
+				});
+				int crowns = player.GetCrowns();
+				OpenUberInfo();
+				GameStart.Perform("tap WarLogButton");
+				GuildWarEndItem row = null;
+				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarEndItem>())?.war != null && row.GuildPoints.Text == "5", 10), "no war end row");
+				int reward = row.war.GetCrownsReward();
+				Assert.Equal("+" + reward, row.NumberOfCrowns.Text);
+				GameStart.Perform("tap WarEndedPrefab(Clone)/OkButton");
+				Assert.True(row.CollectedLabel.gameObject.activeSelf, "not collected");
+				Assert.Equal(crowns + reward, GameManager.GetPlayerData().GetCrowns());
 				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
 			}
 		}
