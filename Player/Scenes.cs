@@ -101,6 +101,9 @@ namespace GamePlayer
 				choice.FacebookButton.methodToInvoke = "LoginByFacebook";
 				choice.SupportButton.methodToInvoke = "OpenSupportWeb";
 			}
+			CrossPromotionPopup crossPromo = go.GetComponent<CrossPromotionPopup>();
+			if (crossPromo != null)
+				Button(go, "PlayNowButton", crossPromo, "OnPlayNowButton");
 			SettingsPanel settings = go.GetComponent<SettingsPanel>();
 			if (settings != null)
 			{
@@ -501,6 +504,29 @@ namespace GamePlayer
 				uberInfo.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the promo code page's button sends the code typed
 				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
+			}
+			WarLogPopupBehaviour warLog = go.GetComponent<WarLogPopupBehaviour>();
+			if (warLog != null)
+			{
+				// a war's start and end rows; the templates stay hidden
+				warLog.WarStartedPrefab.SetActive(false);
+				Child(warLog.WarStartedPrefab, "", typeof(UIListItemContainer), typeof(GuildWarStartedItem));
+				warLog.WarEndedPrefab.SetActive(false);
+				GuildWarEndItem warEnd = Child(warLog.WarEndedPrefab, "", typeof(UIListItemContainer), typeof(GuildWarEndItem)).GetComponent<GuildWarEndItem>();
+				Child(warEnd.LeftFrameLabel.gameObject, "", typeof(UIPanel));
+			}
+			GuildBonusPopupBehaviour guildBonus = go.GetComponent<GuildBonusPopupBehaviour>();
+			if (guildBonus != null)
+			{
+				// a guildmate's bonus row: its gift shown as a quest reward, the guild's emblem (an art bundle's IconHolder with its Icon), its collect button; the template stays hidden
+				GameObject row = guildBonus.GuildBonusPrefab;
+				row.SetActive(false);
+				Component entity = Child(row, "", typeof(UIListItemContainer), GameType("GuildBonusListEntity")).GetComponent(GameType("GuildBonusListEntity"));
+				GameObject reward = QuestReward();
+				reward.transform.parent = row.transform;
+				Serialized(entity, "m_giftIcon", reward.GetComponent<QuestRewardBehaviour>());
+				Serialized<UIButton>(entity, "m_collect").methodToInvoke = "OnCollect";
+				Child(Resources.Load("Prefab/IconHolder") as GameObject, "Icon", typeof(PackedSprite));
 			}
 			ReplayPopupBehaviour replays = go.GetComponent<ReplayPopupBehaviour>();
 			if (replays != null)
@@ -1144,6 +1170,12 @@ namespace GamePlayer
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/RedeemCodeButton", typeof(UIPanel));
+			// the cross-promotion's button: its picture, title and colours come with the promotion
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton", typeof(UIPanel)).GetComponent<UIButton>().methodToInvoke = "DisplayCrossPromoPopup";
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton/Icon", typeof(MeshRenderer));
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton/QuestLabel", typeof(SpriteText));
+			foreach (string name in new[] { "Shine", "Rim" })
+				Child(bottom, "ButtonsRightPanel/CrossPromoButton/" + name, typeof(PackedSprite));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 			Child(bottom, "ButtonsRightPanel/AttackButton").GetComponent<UIButton>().methodToInvoke = "GoToAttackMode";
 			Child(bottom, "ButtonsRightPanel/GuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayGuildPopup";
@@ -1429,6 +1461,7 @@ namespace GamePlayer
 			Make("Quest Introduction Panel", typeof(QuestIntroPopupBehaviour));
 			Make("QuestInfoCloud", typeof(UIPanel), typeof(QuestInfoCloudBehaviour));
 			Make("Sale Offer Panel", typeof(SaleOfferPopupBehaviour));
+			Make("Cross Promo Panel", typeof(CrossPromotionPopup));
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));

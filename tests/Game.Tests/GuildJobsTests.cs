@@ -43,6 +43,18 @@ namespace Game.Tests
 			return WaitForRestartIntoVillage();
 		}
 
+		/// <summary>The village's notification button, once the popup has its pages ready: the uber info popup opens.</summary>
+		static UberInfoPopupBehaviour OpenUberInfo()
+		{
+			UberInfoPopupBehaviour uberInfo = ImportantGameObjectHolder.editUIManager.uberInfoPopup;
+			Assert.True(Run(() =>
+			{
+				GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
+				return uberInfo.isVisible;
+			}, 20), "no uber info popup");
+			return uberInfo;
+		}
+
 		static T Popup<T>() where T : GenericPopupBehaviour
 		{
 			return UnityEngine.Object.FindObjectOfType<T>();
@@ -296,6 +308,29 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>A gift of the server (sender 0) waiting for the player.</summary>
+		void StoreGift(int recipient, Gift.GiftType type, string content)
+		{
+			m_server.Store.AppendLine("gifts", recipient, m_server.Store.NextId("gifts") + "|0|" + recipient + "|" + (int)type + "|" + content + "|");
+		}
+
+		/// <summary>A war of the two guilds, started now, for 48 hours.</summary>
+		GameServer.Record StoreWar(GameServer.Record guild, GameServer.Record enemy)
+		{
+			GameServer.Record war = m_server.Store.Create("wars");
+			war.Set("attacker", guild.Id);
+			war.Set("receiver", enemy.Id);
+			war.Set("start", DateTime.UtcNow.Ticks);
+			war.Set("end", DateTime.UtcNow.AddHours(48).Ticks);
+			m_server.Store.Save("wars", war);
+			foreach (GameServer.Record side in new[] { guild, enemy })
+			{
+				side.Set("war", war.Id);
+				m_server.Store.Save("guilds", side);
+			}
+			return war;
+		}
+
 		/// <summary>
 		/// G13: during a war the war page shows both guilds (ggw); its attack button takes the player
 		/// to a battle of the war.
@@ -307,17 +342,7 @@ namespace Game.Tests
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
 				GameServer.Record enemy = StoreGuild("Southmen");
-				GameServer.Record war = m_server.Store.Create("wars");
-				war.Set("attacker", guild.Id);
-				war.Set("receiver", enemy.Id);
-				war.Set("start", DateTime.UtcNow.Ticks);
-				war.Set("end", DateTime.UtcNow.AddHours(48).Ticks);
-				m_server.Store.Save("wars", war);
-				foreach (GameServer.Record side in new[] { guild, enemy })
-				{
-					side.Set("war", war.Id);
-					m_server.Store.Save("guilds", side);
-				}
+				GameServer.Record war = StoreWar(guild, enemy);
 				Player player = EnterWithGuildHouse(2, 0, guild, 1);
 				StoreMate(enemy, player, "Sigrid");
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
@@ -730,6 +755,89 @@ namespace Game.Tests
 		static bool GuildChatShows(string text)
 		{
 			return UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "GuildOutput" && t.Text.Contains("Olafson") && t.Text.Contains(text));
+		}
+
+		/// <summary>
+		/// G19: a guildmate's bonus gift (50 gems from Sigrid) waits on the uber info popup's guild
+		/// bonus page; its collect button gives the gems and tells the server (ugm), which drops the gift.
+		/// </summary>
+		[Fact]
+		public void GuildmateBonusIsCollectedFromTheGuildBonusPage()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				DateTime now = DateTime.UtcNow;
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => StoreGift(account.Id, Gift.GiftType.GuildmateBonusGift,
+					FormattableString.Invariant($"2;2;50_Sigrid_Northmen_0_{now.Year}:{now.Month}:{now.Day}:{now.Hour}:{now.Minute}:{now.Second}")));
+				int gems = player.GetHardCurrency();
+				UberInfoPopupBehaviour uberInfo = OpenUberInfo();
+				GameStart.Perform("tap GuildBonusButton");
+				Assert.True(Run(() => uberInfo.GuildBonusPopup.selectableList.Count == 1, 10), "no guildmate bonus");
+				GameStart.Perform("tap m_collect");
+				Assert.True(Run(() => GameManager.GetPlayerData().GetHardCurrency() == gems + 50, 10), "the gems did not come");
+				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
+		}
+
+		/// <summary>
+		/// G14: the war's start gift (3 war horns) is a row of the uber info popup's war log once the
+		/// war's data has come (ggw); its OK button gives the horns and tells the server (ugm), which
+		/// drops the gift.
+		/// </summary>
+		[Fact]
+		public void WarStartRowOfTheWarLogGivesTheWarHorns()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) => StoreGift(account.Id, Gift.GiftType.GuildWarStart, Gift.SerializeGiftGuildWarStart(war.Id, guild.Id.ToString(), 3, "Northmen")));
+				OpenUberInfo();
+				GameStart.Perform("tap WarLogButton");
+				GuildWarStartedItem row = null;
+				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarStartedItem>())?.war != null, 10), "no war start row");
+				Assert.Equal("+3", row.NumberOfWarHorns.Text);
+				GameStart.Perform("tap WarStartedPrefab(Clone)/OkButton");
+				Assert.True(row.CollectedLabel.gameObject.activeSelf, "not collected");
+				Assert.Equal(3, GameManager.GetPlayerData().GetTroopsCountPerType()[17]);
+				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
+		}
+
+		/// <summary>
+		/// G14: the won war's end gift is a row of the war log once the war (ggw) and the player's
+		/// stars in it (gsmp) have come; its OK button gives the war's crowns and tells the server
+		/// (ugm), which drops the gift.
+		/// </summary>
+		[Fact]
+		public void WonWarEndRowOfTheWarLogGivesTheCrowns()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+				war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
+				war.Set("attackerScore", 5);
+				war.Set("receiverScore", 2);
+				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) =>
+				{
+					war.Set("att." + account.Id, 2);
+					m_server.Store.Save("wars", war);
+					StoreGift(account.Id, Gift.GiftType.GuildWarEnd, Gift.SerializeGiftWarEnd(war.Id, guild.Id, 0));
+				});
+				int crowns = player.GetCrowns();
+				OpenUberInfo();
+				GameStart.Perform("tap WarLogButton");
+				GuildWarEndItem row = null;
+				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarEndItem>())?.war != null && row.GuildPoints.Text == "5", 10), "no war end row");
+				int reward = row.war.GetCrownsReward();
+				Assert.Equal("+" + reward, row.NumberOfCrowns.Text);
+				GameStart.Perform("tap WarEndedPrefab(Clone)/OkButton");
+				Assert.True(row.CollectedLabel.gameObject.activeSelf, "not collected");
+				Assert.Equal(crowns + reward, GameManager.GetPlayerData().GetCrowns());
+				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
 		}
 	}
 }

@@ -45,6 +45,37 @@ namespace Game.Tests
 			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
 		}
 
+		/// <summary>What the game logs while the line is performed.</summary>
+		static string Logged(string line)
+		{
+			TextWriter output = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				GameStart.Perform(line);
+			}
+			finally
+			{
+				Console.SetOut(output);
+			}
+			return log.ToString();
+		}
+
+		/// <summary>The server's small text of that folder under static/ (its Android file).</summary>
+		void ServerText(string folder, string text)
+		{
+			string file = Path.Combine(m_dir, "server", "static", folder, folder + "_android.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, text);
+		}
+
+		/// <summary>A private serialized field of a component.</summary>
+		static T Serialized<T>(Component component, string field)
+		{
+			return (T)component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+		}
+
 		static int Breweries(Player player)
 		{
 			return player.GetBuildingQuantityOfBuildedBuildingsFromCache((int)Building.BUILDING_TYPE.RESOURCE_2, false);
@@ -239,28 +270,16 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				string file = Path.Combine(m_dir, "server", "static", "shopextra", "shopextra_android.txt");
-				Directory.CreateDirectory(Path.GetDirectoryName(file));
-				File.WriteAllText(file, "https://example.com/extra^-1^More to build");
+				ServerText("shopextra", "https://example.com/extra^-1^More to build");
 				EnterVillage(m_server);
 				ShopMenuPopupBehaviour menu = Shown<ShopMenuPopupBehaviour>();
 				Assert.True(Run(() => WorldStats.GetInstance().ShopExtraStatsInst?.Link == "https://example.com/extra", 10), "no shop extra");
 				GameStart.Perform("tap BuildButton");
 				Assert.True(menu.option6.controlIsEnabled);
 				Assert.Equal("More to build", menu.option6.Text);
-				TextWriter output = Console.Out;
-				var log = new StringWriter();
-				Console.SetOut(log);
-				try
-				{
-					GameStart.Perform("tap option6");
-				}
-				finally
-				{
-					Console.SetOut(output);
-				}
+				string log = Logged("tap option6");
 				Assert.False(menu.isVisible, "the shop stayed");
-				Assert.Contains("OpenURL: https://example.com/extra", log.ToString());
+				Assert.Contains("OpenURL: https://example.com/extra", log);
 			}
 		}
 
@@ -449,6 +468,65 @@ namespace Game.Tests
 				Assert.Equal(tokens + 10, player.SuperCraftingTokens);
 				Assert.Equal(100 - price, player.GetHardCurrency());
 				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+			}
+		}
+
+		/// <summary>
+		/// I10: the rating is asked for once a day has passed since the clock started, after a town
+		/// hall upgrade's popup is closed; its rate button opens the store's page and the game
+		/// version counts as rated.
+		/// </summary>
+		[Fact]
+		public void RatingIsAskedAfterTheTownhallUpgradeAndOpensTheStore()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				PlayerPrefs.SetInt("RATE_POPUP_SHOW_TIME_KEY", (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds - 24 * 60 * 60 - 1);
+				Player stored = Player.FromStringV01(m_server.Village(id), false);
+				Assert.Equal(1, stored.UpgradeBuilding(stored.map.Cast<Building>().First(b => b != null && b.GetType() == (int)Building.BUILDING_TYPE.HABITAT_LEVEL0)));
+				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				LogInAgain();
+				TownhallUpPopupBehaviour popup = Shown<TownhallUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 60), "no town hall popup");
+				GameStart.Perform("tap Townhall Up Panel/ButtonOk");
+				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 10), "no rating asked for");
+				Assert.Contains("OpenURL: market://details?id=", Logged("tap Native notifications rate now"));
+				Assert.Equal(WorldStats.GetInstance().GetVersion(), PlayerPrefs.GetString("RATE_POPUP_ALREADY_RATED_KEY"));
+			}
+		}
+
+		/// <summary>
+		/// I9: a running cross-promotion (the server's cross-promotion text, its pictures in bundle
+		/// 403) brings its button into the village with the promotion's title; the button opens the
+		/// popup with the promotion's texts and its play button opens the promoted game's link.
+		/// </summary>
+		[Fact]
+		public void CrossPromotionButtonOpensThePopupAndItsLink()
+		{
+			using (m_server)
+			{
+				ServerText("crosspromo", "2020:1:1:0:0:0^2099:1:1:0:0:0^255x255x255^0x0x0^255x0x0^New game^https://example.com/game^Play it^Go^");
+				// the promotion another game of this process loaded is forgotten, as by a new process
+				WorldStats.GetInstance().CrossPromoStats = null;
+				try
+				{
+					EnterVillage(m_server);
+					UIButton button = ImportantGameObjectHolder.editUIManager.CrossPromoButton;
+					SpriteText title = button.transform.Find("QuestLabel").GetComponent<SpriteText>();
+					Assert.True(Run(() => EditUIManager.SHOW_PROMO && button.gameObject.activeInHierarchy, 20), "no cross-promotion button");
+					Assert.Equal("New game", title.Text);
+					GameStart.Perform("tap ButtonsRightPanel/CrossPromoButton");
+					CrossPromotionPopup popup = Shown<CrossPromotionPopup>();
+					Assert.True(popup.isVisible, "no cross-promotion popup");
+					Assert.Equal("Go", Serialized<SpriteText>(popup, "m_buttonText").Text);
+					Assert.Contains("OpenURL: https://example.com/game", Logged("tap Cross Promo Panel/PlayNowButton"));
+				}
+				finally
+				{
+					WorldStats.GetInstance().CrossPromoStats = null;
+					EditUIManager.SHOW_PROMO = false;
+				}
 			}
 		}
 	}
