@@ -36,12 +36,15 @@ namespace Game.Tests
 			EngineLoop.SceneLoader = null;
 			EngineLoop.SceneNames.Clear();
 			GameManager.InitialBaseUrl = null;
-			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token, the analytics hub, a waiting transaction, the solo quest
+			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token, the analytics hub, a waiting transaction, the solo quest, the shop's extra option and the cross-promotion
 			typeof(SystemAlertPopup).GetField("isShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(AndroidNativeNotivication).GetField("tokenData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
 			typeof(EventsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(TransactionsHelper).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest = null;
+			SOLNOZO.Model.WorldStats.GetInstance().ShopExtraStatsInst = null;
+			SOLNOZO.Model.WorldStats.GetInstance().CrossPromoStats = null;
+			EditUIManager.SHOW_PROMO = false;
 			QuestIntroPopupBehaviour.QuestRequestFinished = false;
 			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
 			// the popup the village opens by itself once a run (the uber info) counts as seen: its own tests open it

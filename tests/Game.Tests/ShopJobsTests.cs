@@ -507,26 +507,16 @@ namespace Game.Tests
 			using (m_server)
 			{
 				ServerText("crosspromo", "2020:1:1:0:0:0^2099:1:1:0:0:0^255x255x255^0x0x0^255x0x0^New game^https://example.com/game^Play it^Go^");
-				// the promotion another game of this process loaded is forgotten, as by a new process
-				WorldStats.GetInstance().CrossPromoStats = null;
-				try
-				{
-					EnterVillage(m_server);
-					UIButton button = ImportantGameObjectHolder.editUIManager.CrossPromoButton;
-					SpriteText title = button.transform.Find("QuestLabel").GetComponent<SpriteText>();
-					Assert.True(Run(() => EditUIManager.SHOW_PROMO && button.gameObject.activeInHierarchy, 20), "no cross-promotion button");
-					Assert.Equal("New game", title.Text);
-					GameStart.Perform("tap ButtonsRightPanel/CrossPromoButton");
-					CrossPromotionPopup popup = Shown<CrossPromotionPopup>();
-					Assert.True(popup.isVisible, "no cross-promotion popup");
-					Assert.Equal("Go", Serialized<SpriteText>(popup, "m_buttonText").Text);
-					Assert.Contains("OpenURL: https://example.com/game", Logged("tap Cross Promo Panel/PlayNowButton"));
-				}
-				finally
-				{
-					WorldStats.GetInstance().CrossPromoStats = null;
-					EditUIManager.SHOW_PROMO = false;
-				}
+				EnterVillage(m_server);
+				UIButton button = ImportantGameObjectHolder.editUIManager.CrossPromoButton;
+				SpriteText title = button.transform.Find("QuestLabel").GetComponent<SpriteText>();
+				Assert.True(Run(() => EditUIManager.SHOW_PROMO && button.gameObject.activeInHierarchy, 20), "no cross-promotion button");
+				Assert.Equal("New game", title.Text);
+				GameStart.Perform("tap ButtonsRightPanel/CrossPromoButton");
+				CrossPromotionPopup popup = Shown<CrossPromotionPopup>();
+				Assert.True(popup.isVisible, "no cross-promotion popup");
+				Assert.Equal("Go", Serialized<SpriteText>(popup, "m_buttonText").Text);
+				Assert.Contains("OpenURL: https://example.com/game", Logged("tap Cross Promo Panel/PlayNowButton"));
 			}
 		}
 	}
