@@ -242,7 +242,7 @@ namespace GamePlayer
 				GameObject vaultTemplates = Child(guildPanel.PageVault, "Templates");
 				vaultTemplates.SetActive(false);
 				kind.transform.parent = vaultTemplates.transform;
-				Component kindRow = Child(kind, "", typeof(UIListItemContainer), GameType("ContributionListItem")).GetComponent(GameType("ContributionListItem"));
+				Component kindRow = Child(kind, "", typeof(UIListItemContainer), typeof(ContributionListItem)).GetComponent(typeof(ContributionListItem));
 				Serialized(kindRow, "m_donationSizeIcons", new[] { Child(kind, "DonationIcon0"), Child(kind, "DonationIcon1"), Child(kind, "DonationIcon2") });
 				WarhornIcon(Serialized<GameObject>(kindRow, "m_warIconRoot"));
 				// the war page and its variants (hidden until the page shows one); choosing shows three opponents
@@ -283,18 +283,18 @@ namespace GamePlayer
 				}
 				Button(go, "WarRangesButton", guildPanel, "ShowGuildWarRanges");
 				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
-				Component quests = Child(guildPanel.PageQuest, "", GameType("GuildQuestPage")).GetComponent(GameType("GuildQuestPage"));
-				foreach (var (field, type) in new[] { ("m_chooseQuest", "ChooseQuestVariant"), ("m_activeQuest", "ActiveQuestVariant"), ("m_chroniclesQuest", "QuestChronicelsVariant"), ("m_lockedQuest", "LockedQuestVariant") })
+				Component quests = Child(guildPanel.PageQuest, "", typeof(GuildQuestPage)).GetComponent(typeof(GuildQuestPage));
+				foreach (var (field, type) in new[] { ("m_chooseQuest", typeof(ChooseQuestVariant)), ("m_activeQuest", typeof(ActiveQuestVariant)), ("m_chroniclesQuest", typeof(QuestChronicelsVariant)), ("m_lockedQuest", typeof(LockedQuestVariant)) })
 				{
 					Child(guildPanel.PageQuest, field).SetActive(false);
-					Component variant = Child(guildPanel.PageQuest, field, GameType(type)).GetComponent(GameType(type));
+					Component variant = Child(guildPanel.PageQuest, field, type).GetComponent(type);
 					Serialized(quests, field, variant);
-					if (type != "LockedQuestVariant")
+					if (type != typeof(LockedQuestVariant))
 						Serialized(variant, "m_questPage", quests);
 				}
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
-				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", GameType("GuildQuestMapBehavior")).GetComponent(GameType("GuildQuestMapBehavior"));
+				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", typeof(GuildQuestMapBehavior)).GetComponent(typeof(GuildQuestMapBehavior));
 				Serialized(activeQuest, "m_mapBehaviour", questMap);
 				// a village's four attack directions, open or locked
 				Serialized(activeQuest, "m_unlockedDirecions", new[] { Child(activeQuest.gameObject, "UnlockedDirection0"), Child(activeQuest.gameObject, "UnlockedDirection1"), Child(activeQuest.gameObject, "UnlockedDirection2"), Child(activeQuest.gameObject, "UnlockedDirection3") });
@@ -309,13 +309,13 @@ namespace GamePlayer
 					Child(tile, "", typeof(PackedSprite));
 				}
 				GameObject island = Serialized<GameObject>(questMap, "m_islandPrefab");
-				Component islandBehaviour = Child(island, "", GameType("GuildQuestMapIslandBehavior")).GetComponent(GameType("GuildQuestMapIslandBehavior"));
+				Component islandBehaviour = Child(island, "", typeof(GuildQuestMapIslandBehavior)).GetComponent(typeof(GuildQuestMapIslandBehavior));
 				Serialized(islandBehaviour, "m_stars", new[] { Child(island, "Star0"), Child(island, "Star1"), Child(island, "Star2") });
-				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", "ChooseQuestItem"), ("m_chroniclesQuest", "m_questChronicleItemPrefab", "GuildQuestChronicleButtonItem") })
+				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", typeof(ChooseQuestItem)), ("m_chroniclesQuest", "m_questChronicleItemPrefab", typeof(GuildQuestChronicleButtonItem)) })
 				{
 					GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, variant), field);
 					questRow.transform.parent = questTemplates.transform;
-					Child(questRow, "", typeof(UIListItemContainer), GameType(type));
+					Child(questRow, "", typeof(UIListItemContainer), type);
 				}
 				// the guilds list: a guild's row and the private guilds filter
 				GuildsPage guilds = Child(guildPanel.PageGuilds, "", typeof(GuildsPage)).GetComponent<GuildsPage>();
@@ -521,7 +521,7 @@ namespace GamePlayer
 				// a guildmate's bonus row: its gift shown as a quest reward, the guild's emblem (an art bundle's IconHolder with its Icon), its collect button; the template stays hidden
 				GameObject row = guildBonus.GuildBonusPrefab;
 				row.SetActive(false);
-				Component entity = Child(row, "", typeof(UIListItemContainer), GameType("GuildBonusListEntity")).GetComponent(GameType("GuildBonusListEntity"));
+				Component entity = Child(row, "", typeof(UIListItemContainer), typeof(GuildBonusListEntity)).GetComponent(typeof(GuildBonusListEntity));
 				GameObject reward = QuestReward();
 				reward.transform.parent = row.transform;
 				Serialized(entity, "m_giftIcon", reward.GetComponent<QuestRewardBehaviour>());
@@ -1248,12 +1248,6 @@ namespace GamePlayer
 			GameObject icon = ArtLoader(go, "WarhornIcon");
 			for (int i = 0; i < 3; i++)
 				Child(icon, "Warhorn" + i);
-		}
-
-		/// <summary>A class of the game's that is internal to its assembly.</summary>
-		static Type GameType(string name)
-		{
-			return typeof(GameManager).Assembly.GetType(name);
 		}
 
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>

@@ -57,32 +57,12 @@ namespace UnityEngine
 		/// </summary>
 		public Object Load(string name)
 		{
-			if (Contains(name) && IsPng(m_entries[name]))
-			{
-				byte[] png = m_entries[name];
-				var texture = new Texture2D(BigEndian(png, 16), BigEndian(png, 20)) { name = name };
-				m_loaded.Add(texture);
-				return texture;
-			}
-			return Load(name, typeof(TextAsset));
-		}
-
-		static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
-
-		static bool IsPng(byte[] data)
-		{
-			if (data.Length < 24)
-				return false;
-			for (int i = 0; i < PngSignature.Length; i++)
-				if (data[i] != PngSignature[i])
-					return false;
-			return true;
-		}
-
-		/// <summary>The PNG header's width (at 16) or height (at 20).</summary>
-		static int BigEndian(byte[] data, int at)
-		{
-			return data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
+			Texture2D texture = Contains(name) ? WWW.Png(m_entries[name]) : null;
+			if (texture == null)
+				return Load(name, typeof(TextAsset));
+			texture.name = name;
+			m_loaded.Add(texture);
+			return texture;
 		}
 
 		/// <summary>

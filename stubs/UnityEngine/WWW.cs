@@ -138,12 +138,17 @@ namespace UnityEngine
 		{
 			get
 			{
-				byte[] b = bytes;
-				// PNG: the signature, then the IHDR chunk whose data starts with width and height (big-endian)
-				if (b.Length >= 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G')
-					return new Texture2D(ReadInt32BE(b, 16), ReadInt32BE(b, 20));
-				return new Texture2D(8, 8);
+				return Png(bytes) ?? new Texture2D(8, 8);
 			}
+		}
+
+		/// <summary>A blank texture of the PNG image's size; null when the data is not one.</summary>
+		internal static Texture2D Png(byte[] b)
+		{
+			// PNG: the signature, then the IHDR chunk whose data starts with width and height (big-endian)
+			if (b.Length >= 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G')
+				return new Texture2D(ReadInt32BE(b, 16), ReadInt32BE(b, 20));
+			return null;
 		}
 
 		static int ReadInt32BE(byte[] b, int at) { return (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3]; }
