@@ -188,6 +188,8 @@ namespace GamePlayer
 					row.specialStarEmpty[i] = Child(row.gameObject, "StarEmpty" + i);
 				}
 				Child(achievements.Counter, "", typeof(SpriteText));
+				// the Google Play achievements button, which Display wires to ShowGoogleAchievements
+				Child(achievements.googleAchievementsButton, "", typeof(UIButton));
 				// the row template is a prefab, not a row of the scene: kept under an inactive holder
 				GameObject templates = Child(go, "Templates");
 				templates.SetActive(false);

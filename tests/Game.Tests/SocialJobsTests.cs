@@ -100,6 +100,91 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// H4: Facebook is not logged in, so no friends are loaded after login; gold missing for the
+		/// town hall's upgrade is offered for gems and as a fill-up, but asking friends (the friend
+		/// selector) is not.
+		/// </summary>
+		[Fact]
+		public void MissingGoldIsNotAskedOfFacebookFriends()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				player.SpendCurrency(SOLNOZO.Model.BuildingStats.BuildingProductionType.Gold, player.GetGold());
+				VillageJobsTests.TapBuilding(player.townHall);
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButton");
+				BuyMoreResourcesPopupBehaviour offer = UnityEngine.Object.FindObjectOfType<BuyMoreResourcesPopupBehaviour>();
+				Assert.True(offer.isVisible, "nothing offered");
+				Assert.True(offer.Frames[0].activeSelf && offer.Frames[1].activeSelf, "the gems and the fill-up are not offered");
+				Assert.False(offer.Frames[2].activeSelf, "asking friends is offered");
+				Assert.Empty(GameManager.Instance.friendsManager.GetFriends());
+			}
+		}
+
+		/// <summary>
+		/// H7: a won war's end row of the war log has no share button while Facebook is not logged in.
+		/// </summary>
+		[Fact]
+		public void WarEndRowOffersNoShareWithoutFacebook()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				int id = EnterVillage(server).id;
+				GameServer.Record war = server.Store.Create("wars");
+				foreach (string side in new[] { "attacker", "receiver" })
+				{
+					GameServer.Record guild = server.Store.Create("guilds");
+					guild.Set("name", side);
+					server.Store.Save("guilds", guild);
+					war.Set(side, guild.Id);
+				}
+				war.Set("end", System.DateTime.UtcNow.AddHours(-1).Ticks);
+				war.Set("attackerScore", 5);
+				server.Store.Save("wars", war);
+				server.Store.AppendLine("gifts", id, server.Store.NextId("gifts") + "|0|" + id + "|" + (int)SOLNOZO.Model.Gift.GiftType.GuildWarEnd + "|" + SOLNOZO.Model.Gift.SerializeGiftWarEnd(war.Id, war.GetInt("attacker"), 0) + "|");
+				GameManager.RestartGame();
+				WaitForRestartIntoVillage();
+				Assert.True(Run(() =>
+				{
+					GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
+					return ImportantGameObjectHolder.editUIManager.uberInfoPopup.isVisible;
+				}, 20), "no uber info popup");
+				GameStart.Perform("tap WarLogButton");
+				GuildWarEndItem row = null;
+				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarEndItem>())?.war != null && row.NumberOfCrowns.Text.Length > 0, 10), "no war end row");
+				Assert.True(row.war.Win());
+				Assert.False(row.ShareButton.gameObject.activeSelf, "a share button is shown");
+			}
+		}
+
+		/// <summary>
+		/// H8: an account linked to a Google game account shows the achievements' Google button; its
+		/// tap finds no Google Play plugin (the activity has no such method), so no native window opens.
+		/// </summary>
+		[Fact]
+		public void GoogleAchievementsButtonOpensNothingWithoutThePlugin()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				int id = EnterVillage(server).id;
+				GameServer.Record account = server.Store.Get("accounts", id);
+				account.Set("ga." + SocialPlatformsManager.PLATFORM, "player@example.com");
+				server.Store.Save("accounts", account);
+				GameManager.RestartGame();
+				WaitForRestartIntoVillage();
+				Assert.True(Run(() => GameManager.Instance.SocialPlatformsManager.IsGALinked() && GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the linked account is not listed");
+				GameStart.Perform("tap AchievementButton");
+				AchievementPopupBehaviour achievements = UnityEngine.Object.FindObjectOfType<AchievementPopupBehaviour>();
+				Assert.True(achievements.isVisible && achievements.googleAchievementsButton.activeSelf, "no Google button");
+				Assert.Equal("ShowGoogleAchievements", achievements.googleAchievementsButton.GetComponent<UIButton>().methodToInvoke);
+				GameStart.Perform("tap googleAchievementsButton");
+				Assert.False(ApplicationPauseHandler.isShowingNativeWindow, "a native window is shown");
+				Assert.True(achievements.isVisible);
+			}
+		}
+
 		/// <summary>Registers another player by the game's own request and gives him a nickname and crowns on the server.</summary>
 		static SOLNOZO.Model.Player RegisterOther(GameServer.Server server, string pseudo)
 		{
