@@ -336,6 +336,7 @@ namespace GamePlayer
 				createGuild.NumberOfIcons = 20;
 				Child(createGuild.PrivateGuildButton.gameObject, "Select");
 				Child(createGuild.WarParticipationButton.gameObject, "Select");
+				Button(go, "WarParticipationButton", createGuild, "OnWarParticipationButton");
 			}
 			GuildJoinPanelPopupBehaviour joinGuild = go.GetComponent<GuildJoinPanelPopupBehaviour>();
 			if (joinGuild != null)

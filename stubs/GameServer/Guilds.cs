@@ -202,7 +202,7 @@ namespace GameServer
 				guild.Set("minCrowns", call.Int("minCrowns"));
 				guild.Set("private", call.Int("privateGuild"));
 				guild.Set("country", call.Int("country"));
-				guild.Set("wars", call.Int("wars"));
+				guild.Set("ready", call.Int("wars"));
 				Log(guild.Id, GuildLog.Entity.EventType.Update, call.Account, guild.Get("name"), guild.Get("emblem"), guild.Get("minCrowns"), guild.Get("private"));
 			}
 			Store.Save("guilds", guild);
@@ -249,7 +249,7 @@ namespace GameServer
 
 		/// <summary>
 		/// lg: leave (own id), or kick / deny (officer); ag: accept one asking (officer); spp: set a
-		/// member's role (master); gmlg: the master leaves and hands the guild to playerId.
+		/// member's role (master; giving the lead makes the master an officer); gmlg: the master leaves and hands the guild to playerId.
 		/// </summary>
 		private string ChangeMember(Call call)
 		{
@@ -291,12 +291,17 @@ namespace GameServer
 			{
 				OwnGuild(call, guild.Id, false);
 				int role = call.Int("promotion");
-				if (self || member.GetInt("role") < 0 || (role != 0 && role != 2))
+				if (self || member.GetInt("role") < 0 || role < 0 || role > 2)
 				{
 					throw new ErrorReply(Message, "Not allowed");
 				}
 				member.Set("role", role);
 				Store.Save("accounts", member);
+				if (role == 1)
+				{
+					call.Account.Set("role", 2);
+					Store.Save("accounts", call.Account);
+				}
 				Log(guild.Id, GuildLog.Entity.EventType.Promote, call.Account, PlayerName(member.Id), role.ToString());
 				return "1";
 			}
@@ -550,7 +555,7 @@ namespace GameServer
 					{
 						return "13";
 					}
-					List<Record> ready = Store.All("guilds").Where(g => g.Id != own.Id && g.GetInt("ready") == 1 && g.GetInt("war") == 0).ToList();
+					List<Record> ready = Store.All("guilds").Where(g => g.Id != own.Id && g.GetInt("ready") >= 1 && g.GetInt("war") == 0).ToList();
 					if (ready.Count == 0)
 					{
 						return "11";

@@ -223,6 +223,58 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G6: the master's give lead button in an officer's details hands the guild over (spp): the
+		/// server has the officer as master and the old master as an officer, as the game has.
+		/// </summary>
+		[Fact]
+		public void MasterGivesTheLeadToAnOfficer()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				Assert.True(ShowFirstMembersDetails().ButtonGiveLead.gameObject.activeSelf, "no give lead button");
+				GameStart.Perform("tap Player Details Panel/ButtonGiveLead");
+				Assert.True(Run(() => GameManager.GetPlayerData().guildRole == 2, 10), "the lead was not given");
+				Assert.Equal(1, m_server.Store.Get("accounts", mate.Id).GetInt("role"));
+				Assert.Equal(2, m_server.Store.Get("accounts", player.id).GetInt("role"));
+			}
+		}
+
+		/// <summary>
+		/// G12: in the automated wars the master's settings button in the lobby opens the guild's
+		/// settings, whose war switch and update button sign the guild up for the wars (ugd): the
+		/// server keeps it ready, and the war page tells the guild is ready for war.
+		/// </summary>
+		[Fact]
+		public void MasterSignsTheGuildUpForTheWarsInItsSettings()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreMembers(guild, 4, false);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 5, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/SettingsButton");
+				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "no settings");
+				GameStart.Perform("tap Create Guild Panel/WarParticipationButton");
+				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("ready") == 1, 10), "not ready on the server");
+				Assert.True(Run(() => Popup<MessagePopupBehaviour>().isVisible, 5), "no message");
+				GameStart.Perform("tap OkButton");
+				Assert.True(Run(() => panel.isPanelVisible && !panel.loadingMessage.activeSelf, 10), "no lobby after the update");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				InfoVariantAutomatedWars info = null;
+				Assert.True(Run(() => (info = UnityEngine.Object.FindObjectOfType<InfoVariantAutomatedWars>()) != null
+					&& Serialized<SpriteText>(info, "m_msgText").Text == "{guild_war_page_ready_for_war_notice}", 10), "the war page does not tell the guild is ready");
+			}
+		}
+
 		/// <summary>The details of the lobby's first member, with its guild's buttons.</summary>
 		static PlayerDetailsPopupBehaviour ShowFirstMembersDetails()
 		{
