@@ -122,6 +122,12 @@ namespace GamePlayer
 				settings.GAConnectionButton.methodToInvoke = "ConnectToGA";
 				settings.FBConnectionButton.methodToInvoke = "ConnectToFB";
 			}
+			SaveReminderPopupBehaviour reminder = go.GetComponent<SaveReminderPopupBehaviour>();
+			if (reminder != null)
+			{
+				reminder.GAConnectButton.methodToInvoke = "ConnectToGA";
+				reminder.FBConnectButton.methodToInvoke = "ConnectToFB";
+			}
 			LeaguesPopupBehaviour leagues = go.GetComponent<LeaguesPopupBehaviour>();
 			if (leagues != null)
 			{
@@ -1458,6 +1464,7 @@ namespace GamePlayer
 			Make("Cross Promo Panel", typeof(CrossPromotionPopup));
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
+			Make("Save Reminder Panel", typeof(SaveReminderPopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

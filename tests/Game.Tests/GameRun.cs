@@ -47,8 +47,9 @@ namespace Game.Tests
 			EditUIManager.SHOW_PROMO = false;
 			QuestIntroPopupBehaviour.QuestRequestFinished = false;
 			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
-			// the popup the village opens by itself once a run (the uber info) counts as seen: its own tests open it
+			// the popups the village opens by itself once a run (the uber info, the save reminder) count as seen: their own tests open them
 			typeof(EditUIManager).GetField("joinedPopupShownAtStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+			typeof(SaveReminderPopupBehaviour).GetField("hasBeenDisplayed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			GameManager.lastError = string.Empty;
 			GameManager.isQuitting = false;
 		}

@@ -190,5 +190,27 @@ namespace Game.Tests
 				Assert.True(attackPanel.specialEventButton.activeInHierarchy, "no event button on the attack panel");
 			}
 		}
+
+		/// <summary>
+		/// K12: a town hall upgrade started by a player linked to neither Facebook nor Google shows, once the
+		/// screen is free, the reminder to save the village; its settings button closes it and opens the
+		/// settings, whose buttons link the account (A9).
+		/// </summary>
+		[Fact]
+		public void TownhallUpgradeRemindsToSaveTheVillageAndLeadsToTheSettings()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				VillageJobsTests.TapBuilding(player.map.Cast<SOLNOZO.Model.Building>().First(b => b != null && b.IsTownhall()));
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButton");
+				SaveReminderPopupBehaviour reminder = Object.FindObjectOfType<SaveReminderPopupBehaviour>();
+				Assert.True(Run(() => reminder.isVisible, 10), "no reminder");
+				GameStart.Perform("tap Save Reminder Panel/SettingsButton");
+				Assert.False(reminder.isVisible, "the reminder stays");
+				Assert.True(Object.FindObjectOfType<SettingsPanel>().Settings.GetComponent<GenericPopupBehaviour>().isVisible, "no settings");
+			}
+		}
 	}
 }

@@ -63,7 +63,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>A tap on the building where the screen shows it: the map selects it and its buttons come in.</summary>
-		static void TapBuilding(Building building)
+		internal static void TapBuilding(Building building)
 		{
 			BuildingEditBehaviour shown = UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData() == building);
 			// the middle of the ground it stands on
