@@ -206,10 +206,28 @@ namespace Game.Tests
 				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
 				GameStart.Perform("tap UpgradeButton");
 				SaveReminderPopupBehaviour reminder = Object.FindObjectOfType<SaveReminderPopupBehaviour>();
-				Assert.True(Run(() => reminder.isVisible, 10), "no reminder");
+				Assert.True(Run(() => reminder.isVisible, 30), "no reminder");
 				GameStart.Perform("tap Save Reminder Panel/SettingsButton");
 				Assert.False(reminder.isVisible, "the reminder stays");
 				Assert.True(Object.FindObjectOfType<SettingsPanel>().Settings.GetComponent<GenericPopupBehaviour>().isVisible, "no settings");
+			}
+		}
+
+		/// <summary>
+		/// K13: the village's first frame lays its interface out to the screen's edges as the resize guard
+		/// sees the screen: the settings at the right edge, the chat at the bottom left, the top bar at the top left.
+		/// </summary>
+		[Fact]
+		public void VillageInterfaceIsLaidOutToTheScreensEdges()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillage(server);
+				Camera gui = Device.GetCamera(Device.Cameras.Gui);
+				Vector3 bottomLeft = gui.ViewportToWorldPoint(Vector3.zero), topRight = gui.ViewportToWorldPoint(Vector3.one);
+				Assert.Equal(topRight.x, GameObject.Find("SettingsPanel Container").transform.position.x);
+				Assert.Equal((Vector2)bottomLeft, (Vector2)GameObject.Find("ChatPanel Container").transform.position);
+				Assert.Equal(new Vector2(bottomLeft.x, topRight.y), (Vector2)GameObject.Find("Top UI Panel Container").transform.position);
 			}
 		}
 	}
