@@ -369,6 +369,20 @@ namespace GamePlayer
 				playerDetails.ButtonGiveLead.scriptWithMethodToInvoke = playerDetails;
 				playerDetails.ButtonGiveLead.methodToInvoke = "OnGiveLeadButton";
 			}
+			BattleRestrictionsPanel restrictions = go.GetComponent<BattleRestrictionsPanel>();
+			if (restrictions != null)
+			{
+				// a troop's and a hero's row, the small icons of the troops, heroes and special attacks: prefabs kept under an inactive holder
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				foreach (var (field, type) in new[] { ("m_troopItemPrefab", typeof(TroopRestrictionItem)), ("m_heroItemPrefab", typeof(HeroRestrictionItem)), ("m_miniTroopItemPrefab", typeof(MiniTroopRestrictionItem)),
+					("m_miniHeroItemPrefab", typeof(MiniHeroRestrictionItem)), ("m_miniAttackItemPrefab", typeof(MiniSpecialAttackRestrictionItem)) })
+				{
+					GameObject item = Serialized<GameObject>(restrictions, field);
+					item.transform.parent = templates.transform;
+					Child(item, "", typeof(UIListItemContainer), type);
+				}
+			}
 			GuildWarsGemRewards gemRewards = go.GetComponent<GuildWarsGemRewards>();
 			if (gemRewards != null)
 			{
@@ -1449,6 +1463,7 @@ namespace GamePlayer
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
 			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));
+			Make("BattleRestricionsPanel", typeof(BattleRestrictionsPanel));
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));

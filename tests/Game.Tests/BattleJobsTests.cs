@@ -346,5 +346,31 @@ namespace Game.Tests
 				Assert.True(Run(() => Player.FromStringV01(server.Village(player.id), false).Diary.QuestProgress == 3, 60), "the server does not keep the progress");
 			}
 		}
+
+		/// <summary>
+		/// F12: on the guild quest's page, the attack button of an island with battle restrictions
+		/// (the second quest's island bars the warriors, a new player's only troops) opens the
+		/// restrictions panel, which shows them locked; its attack button starts the battle, where
+		/// their button is locked and a tap on the map releases nothing.
+		/// </summary>
+		[Fact]
+		public void RestrictionsPanelBeforeAGuildQuestBattleLocksTheBarredTroops()
+		{
+			using (var guilds = new GuildJobsTests())
+			using (guilds.NewServer())
+			{
+				guilds.AttackTheGuildQuestsFirstIsland(2);
+				BattleRestrictionsPanel panel = Object.FindObjectOfType<BattleRestrictionsPanel>();
+				Assert.True(Run(() => panel.isVisible, 5), "no restrictions panel");
+				Assert.NotNull(GameObject.Find("m_troopItemPrefab(Clone)/m_lockIcon"));
+				GameStart.Perform("tap BattleRestricionsPanel/m_attackButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.NotNull(GameObject.Find("Button0/Locked"));
+				Run(() => false, 1);
+				GameStart.Perform("click 40 40");
+				Run(() => false, 0.5);
+				Assert.Empty(GameManager.GetBattleContext().attackerMoves);
+			}
+		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Game.Tests
 	{
 		GameServer.Server m_server;
 
-		GameServer.Server NewServer()
+		internal GameServer.Server NewServer()
 		{
 			return m_server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), UnityEngine.Resources.Root);
 		}
@@ -416,29 +416,38 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				Player player = EnterWithGuildHouse(2, 0, guild, 0);
-				GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
-				GameServer.Record run = m_server.Store.Create("guildquests");
-				run.Set("guild", guild.Id);
-				run.Set("quest", 1);
-				run.Set("state", (int)GuildQuestProgress.State.Active);
-				run.Set("start", DateTime.UtcNow.Ticks);
-				for (int node = 1; node <= 6; node++)
-					run.Set("def." + node, defender.Id);
-				m_server.Store.Save("guildquests", run);
-				guild.Set("questRun", run.Id);
-				m_server.Store.Save("guilds", guild);
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/QuestButton");
-				Assert.True(Run(() => GameObject.Find("m_islandPrefab(Clone)/m_button") != null && GameObject.Find("m_activeQuest/m_loading") == null, 10), "no quest map");
-				GameStart.Perform("tap m_islandPrefab(Clone)/m_button");
-				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_attackButton") != null, 5), "no attack offered");
-				GameStart.Perform("tap m_activeQuest/m_attackButton");
+				AttackTheGuildQuestsFirstIsland(1);
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 				Assert.Equal("The Northern Strongholds", GameManager.GetBattleContext().Defender.pseudo);
 			}
+		}
+
+		/// <summary>
+		/// Enters the village as a member of a guild whose quest (of that id) is going, its islands held
+		/// by another stored player; the quest page's island next to the entry is tapped, then its attack button.
+		/// </summary>
+		internal void AttackTheGuildQuestsFirstIsland(int quest)
+		{
+			GameServer.Record guild = StoreGuild("Northmen");
+			Player player = EnterWithGuildHouse(2, 0, guild, 0);
+			GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
+			GameServer.Record run = m_server.Store.Create("guildquests");
+			run.Set("guild", guild.Id);
+			run.Set("quest", quest);
+			run.Set("state", (int)GuildQuestProgress.State.Active);
+			run.Set("start", DateTime.UtcNow.Ticks);
+			for (int node = 1; node <= 6; node++)
+				run.Set("def." + node, defender.Id);
+			m_server.Store.Save("guildquests", run);
+			guild.Set("questRun", run.Id);
+			m_server.Store.Save("guilds", guild);
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+			GameStart.Perform("tap Guild Panel/QuestButton");
+			Assert.True(Run(() => GameObject.Find("m_islandPrefab(Clone)/m_button") != null && GameObject.Find("m_activeQuest/m_loading") == null, 10), "no quest map");
+			GameStart.Perform("tap m_islandPrefab(Clone)/m_button");
+			Assert.True(Run(() => GameObject.Find("m_activeQuest/m_attackButton") != null, 5), "no attack offered");
+			GameStart.Perform("tap m_activeQuest/m_attackButton");
 		}
 
 		/// <summary>
