@@ -383,6 +383,14 @@ namespace GamePlayer
 					Child(item, "", typeof(UIListItemContainer), type);
 				}
 			}
+			ReplayRecording recording = go.GetComponent<ReplayRecording>();
+			if (recording != null)
+			{
+				// the record buttons and the recording mark are hidden until the code shows them
+				Serialized<UIButton>(recording, "m_recordBattleButton").gameObject.SetActive(false);
+				Serialized<UIButton>(recording, "m_startRecordingButton").gameObject.SetActive(false);
+				Serialized<GameObject>(recording, "m_recordingCircle").SetActive(false);
+			}
 			GuildWarsGemRewards gemRewards = go.GetComponent<GuildWarsGemRewards>();
 			if (gemRewards != null)
 			{

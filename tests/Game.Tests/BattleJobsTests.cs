@@ -372,5 +372,21 @@ namespace Game.Tests
 				Assert.Empty(GameManager.GetBattleContext().attackerMoves);
 			}
 		}
+
+		/// <summary>
+		/// F13: recording a battle is switched off in the game's own code: even in the tutorial's
+		/// battle, where it would be offered, neither the record button nor the share button shows.
+		/// </summary>
+		[Fact]
+		public void TutorialBattleOffersNoRecording()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				Assert.True(SignInAsGuest(server).IsInTutorial());
+				Assert.True(Run(() => ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.Null(GameObject.Find("ReplayRecording/m_recordBattleButton"));
+				Assert.Null(GameObject.Find("ReplayRecording/m_shareReplayButton"));
+			}
+		}
 	}
 }
