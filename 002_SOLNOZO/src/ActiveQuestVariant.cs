@@ -168,16 +168,16 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		m_questProgress = progress;
 		m_noActiveExpeditionsVariant.SetActive(m_questProgress == null || m_questProgress.IsQuestFinished());
 		m_mapBehaviour.gameObject.SetActive(m_questProgress != null);
-		Init();
 		if (m_questProgress != null)
 		{
-			m_nameLabel.Text = string.Empty;
 			GameManager.Instance.GetNetworkManager().GetGuildQuestsData(m_questProgress.m_questId, OnGuildQuestRequestComplete);
+			m_nameLabel.Text = string.Empty;
 		}
 		else
 		{
 			m_nameLabel.Text = "{guild_page_quest_no_active_quest}";
 		}
+		Init();
 		m_otherQuestsButton.Text = "{guild_page_quest_other_quests}";
 	}
 
@@ -302,9 +302,9 @@ internal class ActiveQuestVariant : GuildQuestVariant
 				}
 				if (m_questProgress != null && !m_questProgress.IsQuestFinished())
 				{
+					GetMapLocks();
 					m_questProgress.AddMapsProgressChangeCallback(RedrawGui);
 					m_questProgress.AddMapsLocksChangeCallback(OnLocksUpdate);
-					GetMapLocks();
 				}
 				FillData();
 				TryToShowPopups();
