@@ -76,10 +76,7 @@ public class HTTPProtocol : IProtocol
 	public IEnumerator SendRequest()
 	{
 		www = CreateWWW();
-		while (!www.isDone)
-		{
-			yield return null;
-		}
+		yield return www;
 		Complete();
 	}
 
