@@ -1422,6 +1422,7 @@ namespace GamePlayer
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
 			Make("Townhall Up Panel", typeof(TownhallUpPopupBehaviour));
+			Make("Level Up Panel", typeof(LevelUpPopupBehaviour));
 			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));

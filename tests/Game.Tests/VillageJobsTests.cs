@@ -396,5 +396,29 @@ namespace Game.Tests
 				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
 			}
 		}
+
+		/// <summary>
+		/// B15: a town hall upgrade that ends with the XP the player lacked for the next level
+		/// shows the level-up popup with the new level; its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void XpOfAnEndedUpgradeShowsTheLevelUpPopup()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					v.AddExperience(v.GetExpForLevel(v.GetLevel()) - v.GetExp() - 1);
+					Assert.Equal(1, v.UpgradeBuilding(First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0)));
+				});
+				LevelUpPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<LevelUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 60), "no level-up popup");
+				Assert.Equal(2, player.GetLevel());
+				Assert.Equal("2", popup.Level.Text);
+				GameStart.Perform("tap Level Up Panel/ButtonOk");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+			}
+		}
 	}
 }
