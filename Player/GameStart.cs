@@ -26,7 +26,8 @@ namespace GamePlayer
 		/// Gives one line of standard input to the game: "key NAME" presses a key (KeyCode name, e.g.
 		/// F12), "tap NAME" taps the active widget of that object name, "click X Y" taps the screen at
 		/// that point (pixels from the bottom left; the map and other colliders take it), "drag X1 Y1
-		/// X2 Y2" touches the first point and moves the finger to the second, "pause" and
+		/// X2 Y2" touches the first point and moves the finger to the second, "pinch X Y D1 D2" puts two
+		/// fingers D1 pixels apart either side of the point and moves them to D2 apart, "pause" and
 		/// "resume" send the game to the background and back, anything else is typed as text followed
 		/// by Return. True if the line was typed.
 		/// </summary>
@@ -65,6 +66,14 @@ namespace GamePlayer
 					Console.Out.WriteLine("drag takes two screen points: drag X1 Y1 X2 Y2");
 				return false;
 			}
+			if (line.StartsWith("pinch "))
+			{
+				if (Numbers(line.Substring(6), 4, out xy))
+					Input.Pinch(new Vector2(xy[0], xy[1]), xy[2], xy[3], DragSteps);
+				else
+					Console.Out.WriteLine("pinch takes a screen point and two distances: pinch X Y D1 D2");
+				return false;
+			}
 			if (line == "pause" || line == "resume")
 			{
 				EngineLoop.Broadcast("OnApplicationPause", line == "pause");
@@ -75,7 +84,7 @@ namespace GamePlayer
 			return true;
 		}
 
-		/// <summary>The frames a drag takes to move from its first point to its last.</summary>
+		/// <summary>The frames a drag or a pinch takes to move from its first points to its last.</summary>
 		const int DragSteps = 10;
 
 		/// <summary>The given count of numbers, separated by spaces, in the text.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: keyboard and touch input, fed by the player (keys, typed text, taps
-// and drags at screen points; a tap is one finger that touches on a frame and lifts on the next, a
-// drag one that moves a step a frame in between).
+// drags and pinches at screen points; a tap is one finger that touches on a frame and lifts on the
+// next, a drag one that moves a step a frame in between, a pinch two fingers that do so together).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -70,11 +70,11 @@ namespace UnityEngine
 					s_pending.Enqueue(new Event { type = EventType.KeyDown, character = c });
 		}
 
-		// the points of each queued touch: where the finger lands, then where it moves, a frame each
-		static readonly Queue<Queue<Vector3>> s_clicks = new Queue<Queue<Vector3>>();
-		static Queue<Vector3> s_moves = new Queue<Vector3>();
+		// the points of each queued touch: where its fingers land, then where they move, a frame each
+		static readonly Queue<Queue<Vector3[]>> s_clicks = new Queue<Queue<Vector3[]>>();
+		static Queue<Vector3[]> s_moves = new Queue<Vector3[]>();
 		static int s_touchPhase; // 0 none, 1 began this frame, 2 ends this frame, 3 moved this frame
-		static Vector3 s_pointer;
+		static Vector3[] s_fingers = { Vector3.zero };
 
 		/// <summary>
 		/// Queues a tap at a screen point (pixels from the bottom left): the finger touches it on
@@ -91,11 +91,27 @@ namespace UnityEngine
 		/// </summary>
 		public static void Drag(Vector2 from, Vector2 to, int steps)
 		{
-			var points = new Queue<Vector3>();
+			Move(new[] { from }, new[] { to }, steps);
+		}
+
+		/// <summary>
+		/// Queues a pinch: two fingers touch either side of a screen point, a distance apart
+		/// (pixels, side by side), move apart or together to the second distance over the steps and
+		/// lift there.
+		/// </summary>
+		public static void Pinch(Vector2 at, float from, float to, int steps)
+		{
+			Vector2 a = new Vector2(from / 2, 0f), b = new Vector2(to / 2, 0f);
+			Move(new[] { at - a, at + a }, new[] { at - b, at + b }, steps);
+		}
+
+		static void Move(Vector2[] from, Vector2[] to, int steps)
+		{
+			var points = new Queue<Vector3[]>();
 			for (int i = 0; i <= steps; i++)
 			{
 				float t = steps == 0 ? 0f : (float)i / steps;
-				points.Enqueue(new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, 0f));
+				points.Enqueue(from.Select((f, n) => new Vector3(f.x + (to[n].x - f.x) * t, f.y + (to[n].y - f.y) * t, 0f)).ToArray());
 			}
 			lock (s_lock)
 				s_clicks.Enqueue(points);
@@ -109,7 +125,7 @@ namespace UnityEngine
 		{
 			if ((s_touchPhase == 1 || s_touchPhase == 3) && s_moves.Count > 0)
 			{
-				s_pointer = s_moves.Dequeue();
+				s_fingers = s_moves.Dequeue();
 				s_touchPhase = 3;
 			}
 			else if (s_touchPhase == 1 || s_touchPhase == 3)
@@ -121,7 +137,7 @@ namespace UnityEngine
 					if (s_clicks.Count > 0)
 					{
 						s_moves = s_clicks.Dequeue();
-						s_pointer = s_moves.Dequeue();
+						s_fingers = s_moves.Dequeue();
 						s_touchPhase = 1;
 					}
 			}
@@ -158,9 +174,9 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return button == 0 && PointerDown; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && PointerUp; }
 		public static float GetAxis(string axisName) { return 0f; }
-		public static Vector3 mousePosition { get { return s_pointer; } }
-		/// <summary>One finger while a tap lasts (its last frame included), else none.</summary>
-		public static int touchCount { get { return s_touchPhase == 0 ? 0 : 1; } }
-		public static Touch[] touches { get { return s_touchPhase == 0 ? new Touch[0] : new[] { new Touch { position = s_pointer } }; } }
+		public static Vector3 mousePosition { get { return s_fingers[0]; } }
+		/// <summary>The touch's fingers while it lasts (its last frame included), else none.</summary>
+		public static int touchCount { get { return s_touchPhase == 0 ? 0 : s_fingers.Length; } }
+		public static Touch[] touches { get { return s_touchPhase == 0 ? new Touch[0] : s_fingers.Select(f => new Touch { position = f }).ToArray(); } }
 	}
 }

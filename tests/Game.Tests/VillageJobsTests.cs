@@ -420,5 +420,24 @@ namespace Game.Tests
 				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
 			}
 		}
+
+		/// <summary>
+		/// B1: two fingers spread apart on the village zoom it in (the camera shows less of it) as
+		/// far as the game's closest zoom; pinched together they zoom it out again.
+		/// </summary>
+		[Fact]
+		public void PinchZoomsTheVillage()
+		{
+			using (NewServer())
+			{
+				EnterVillage(m_server);
+				float before = Camera.main.orthographicSize;
+				GameStart.Perform("pinch 640 360 100 600");
+				Assert.True(Run(() => Camera.main.orthographicSize == GameSettings.Get<float>(GameSettings.Type.ZoomIn), 5), "the village was not zoomed in");
+				GameStart.Perform("pinch 640 360 600 100");
+				Assert.True(Run(() => Camera.main.orthographicSize >= before, 5), "the village was not zoomed out");
+				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
+			}
+		}
 	}
 }
