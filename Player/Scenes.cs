@@ -1076,6 +1076,10 @@ namespace GamePlayer
 				map.WeaponsPrefab = new[] { Child(prefabs, "Weapon", typeof(BulletBehaviour)) };
 				map.ExplosionPrefab = new GameObject[22];
 				map.ExplosionPrefab[0] = Child(prefabs, "Explosion", typeof(ExplosionGenerator));
+				// its flying particles (a frame of art each), and the death of a troop
+				Child(map.ExplosionPrefab[0].GetComponent<ExplosionGenerator>().particleExplosionPrefab, "", typeof(PackedSprite), typeof(ExplosionParticleBehaviour))
+					.GetComponent<PackedSprite>().animations = new[] { new UVAnimation { frameCount = 1 } };
+				Child(map.DeathEffectPrefab, "", typeof(PackedSprite));
 				// the collected rewards that fly to the top bar, by index: gold, beer, experience, nectar, gems, honor, crowns
 				map.RewardsPrefab = new GameObject[7];
 				for (int i = 0; i < map.RewardsPrefab.Length; i++)

@@ -439,5 +439,30 @@ namespace Game.Tests
 				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
 			}
 		}
+
+		/// <summary>
+		/// B16: a new player's tutorial, once its battle is won and the village entered, plays the
+		/// fake attack: four zombies come at the village's cannon, which shoots them down; then the
+		/// tutorial ends.
+		/// </summary>
+		[Fact]
+		public void TutorialDefendsTheVillageAgainstZombies()
+		{
+			using (NewServer())
+			{
+				SignInAsGuest(m_server);
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<Cutscene>()?.button.GetComponent<FadingSprite>() != null, 60), "no tutorial cutscene");
+				GameStart.Perform("tap button");
+				Assert.True(Run(() => GameManager.Instance.GetTutorialCommandNumber() == 3, 30), "the tutorial did not reach its battle");
+				GameStart.Perform("click 40 40");
+				Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 60), "no battle summary");
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<TutoTroopBehaviour>().Length == 4, 60), "no zombies came");
+				Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.canonBuilding.attackMode, 5), "the cannon does not defend");
+				Assert.True(GameManager.GetPlayerData().IsInTutorial());
+				Assert.True(Run(() => !GameManager.GetPlayerData().IsInTutorial(), 60), "the tutorial did not end");
+				Assert.Empty(UnityEngine.Object.FindObjectsOfType<TutoTroopBehaviour>());
+			}
+		}
 	}
 }
