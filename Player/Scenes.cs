@@ -101,6 +101,13 @@ namespace GamePlayer
 				choice.FacebookButton.methodToInvoke = "LoginByFacebook";
 				choice.SupportButton.methodToInvoke = "OpenSupportWeb";
 			}
+			// the stars a level-up or the opening of PvP brings in, each with its cloud of particles
+			LevelUpPopupBehaviour levelUp = go.GetComponent<LevelUpPopupBehaviour>();
+			PvpUnlockPopupBehaviour pvpUnlock = go.GetComponent<PvpUnlockPopupBehaviour>();
+			UIPanel[] popupStars = levelUp != null ? new[] { levelUp.Star1, levelUp.Star2, levelUp.Star3, levelUp.Star4, levelUp.Star5 }
+				: pvpUnlock != null ? new[] { pvpUnlock.Star1, pvpUnlock.Star2, pvpUnlock.Star3 } : new UIPanel[0];
+			foreach (UIPanel star in popupStars)
+				Child(star.gameObject, "", typeof(ParticleGenerator));
 			CrossPromotionPopup crossPromo = go.GetComponent<CrossPromotionPopup>();
 			if (crossPromo != null)
 				Button(go, "PlayNowButton", crossPromo, "OnPlayNowButton");
@@ -1182,6 +1189,7 @@ namespace GamePlayer
 				Child(bottom, "ButtonsRightPanel/CrossPromoButton/" + name, typeof(PackedSprite));
 			Child(bottom, "ButtonsRightPanel/HallOfFameButton").GetComponent<UIButton>().methodToInvoke = "DisplayLeaguesPopup";
 			Child(bottom, "ButtonsRightPanel/AttackButton").GetComponent<UIButton>().methodToInvoke = "GoToAttackMode";
+			Child(bottom, "ButtonsRightPanel/AttackButton/ButtonStamp");
 			Child(bottom, "ButtonsRightPanel/GuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayGuildPopup";
 			Child(bottom, "ButtonsLeftPanel/BuildButton").GetComponent<UIButton>().methodToInvoke = "DisplayShopPopup";
 		}
@@ -1427,6 +1435,7 @@ namespace GamePlayer
 			Make("Info Panel", typeof(InfoPopupBehaviour));
 			Make("Townhall Up Panel", typeof(TownhallUpPopupBehaviour));
 			Make("Level Up Panel", typeof(LevelUpPopupBehaviour));
+			Make("Pvp Unlock Panel", typeof(PvpUnlockPopupBehaviour));
 			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));

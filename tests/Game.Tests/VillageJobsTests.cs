@@ -464,5 +464,32 @@ namespace Game.Tests
 				Assert.Empty(UnityEngine.Object.FindObjectsOfType<TutoTroopBehaviour>());
 			}
 		}
+
+		/// <summary>
+		/// B15: a player who has won the first mission wins the second from the attack panel; back
+		/// in the village the popup that PvP is open shows, and its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void SecondMissionWonShowsThatPvpIsOpen()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				var missions = new Missions();
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+				missions.SetLastLevel(1);
+				m_server.Store.WriteText("missions", id, missions.SerializeToStringV01());
+				LogInAgain();
+				GameStart.Perform("tap ButtonsRightPanel/AttackButton");
+				GameStart.Perform("tap LevelFlag2");
+				GameStart.Perform("tap QButton");
+				BattleJobsTests.FightToTheSummary();
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<PvpUnlockPopupBehaviour>()?.isVisible == true, 60), "no PvP popup");
+				PvpUnlockPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<PvpUnlockPopupBehaviour>();
+				GameStart.Perform("tap Pvp Unlock Panel/ButtonOk");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+			}
+		}
 	}
 }
