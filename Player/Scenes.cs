@@ -1436,6 +1436,7 @@ namespace GamePlayer
 			Make("Townhall Up Panel", typeof(TownhallUpPopupBehaviour));
 			Make("Level Up Panel", typeof(LevelUpPopupBehaviour));
 			Make("Pvp Unlock Panel", typeof(PvpUnlockPopupBehaviour));
+			Make("Unit Improved Panel", typeof(UnitImprovedBahaviour));
 			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));

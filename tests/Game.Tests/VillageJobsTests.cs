@@ -491,5 +491,34 @@ namespace Game.Tests
 				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
 			}
 		}
+
+		/// <summary>
+		/// B15: a forge whose troop improvement ended while the player was away shows at the next
+		/// login the popup of the improved troop, with the improvement and its XP, which the player
+		/// gets.
+		/// </summary>
+		[Fact]
+		public void EndedTroopImprovementShowsItsPopupAndGivesItsXp()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				UpgradeStats upgrade = WorldStats.GetInstance().GetTroopUpgradeStats(1)[1];
+				int xp = 0;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					// a forge (type 16) improving the warriors since an hour ago
+					Building forge = v.InsertBuilding(new Building(16, 1, 0, 27, 27, 0, 0, 0, false));
+					v.StoreCurrency(BuildingStats.BuildingProductionType.Beer, upgrade.GetUpgradeCost());
+					Assert.Equal(1, v.UpgradeTroopStats(forge, upgrade));
+					typeof(Building).GetField("actionStartedTimestampInMilliseconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(forge, GameManager.GetTimeNowInMiliseconds() - 3600000);
+					xp = v.GetExp();
+				});
+				UnitImprovedBahaviour popup = UnityEngine.Object.FindObjectOfType<UnitImprovedBahaviour>();
+				Assert.True(Run(() => popup.isVisible, 10), "no improvement popup");
+				Assert.Equal("+" + upgrade.GetXpForUpgrade() + " {xp}", popup.xpTekst.Text);
+				Assert.Equal(xp + upgrade.GetXpForUpgrade(), player.GetExp());
+			}
+		}
 	}
 }
