@@ -396,5 +396,129 @@ namespace Game.Tests
 				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
 			}
 		}
+
+		/// <summary>
+		/// B15: a town hall upgrade that ends with the XP the player lacked for the next level
+		/// shows the level-up popup with the new level; its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void XpOfAnEndedUpgradeShowsTheLevelUpPopup()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					v.AddExperience(v.GetExpForLevel(v.GetLevel()) - v.GetExp() - 1);
+					Assert.Equal(1, v.UpgradeBuilding(First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0)));
+				});
+				LevelUpPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<LevelUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 60), "no level-up popup");
+				Assert.Equal(2, player.GetLevel());
+				Assert.Equal("2", popup.Level.Text);
+				GameStart.Perform("tap Level Up Panel/ButtonOk");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+			}
+		}
+
+		/// <summary>
+		/// B1: two fingers spread apart on the village zoom it in (the camera shows less of it) as
+		/// far as the game's closest zoom; pinched together they zoom it out again.
+		/// </summary>
+		[Fact]
+		public void PinchZoomsTheVillage()
+		{
+			using (NewServer())
+			{
+				EnterVillage(m_server);
+				float before = Camera.main.orthographicSize;
+				GameStart.Perform("pinch 640 360 100 600");
+				Assert.True(Run(() => Camera.main.orthographicSize == GameSettings.Get<float>(GameSettings.Type.ZoomIn), 5), "the village was not zoomed in");
+				GameStart.Perform("pinch 640 360 600 100");
+				Assert.True(Run(() => Camera.main.orthographicSize >= before, 5), "the village was not zoomed out");
+				Assert.Null(ImportantGameObjectHolder.editMapManager.GetSelectedBuilding());
+			}
+		}
+
+		/// <summary>
+		/// B16: a new player's tutorial, once its battle is won and the village entered, plays the
+		/// fake attack: four zombies come at the village's cannon, which shoots them down; then the
+		/// tutorial ends.
+		/// </summary>
+		[Fact]
+		public void TutorialDefendsTheVillageAgainstZombies()
+		{
+			using (NewServer())
+			{
+				SignInAsGuest(m_server);
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<Cutscene>()?.button.GetComponent<FadingSprite>() != null, 60), "no tutorial cutscene");
+				GameStart.Perform("tap button");
+				Assert.True(Run(() => GameManager.Instance.GetTutorialCommandNumber() == 3, 30), "the tutorial did not reach its battle");
+				GameStart.Perform("click 40 40");
+				Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 60), "no battle summary");
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<TutoTroopBehaviour>().Length == 4, 60), "no zombies came");
+				Assert.True(Run(() => ImportantGameObjectHolder.editMapManager.canonBuilding.attackMode, 5), "the cannon does not defend");
+				Assert.True(GameManager.GetPlayerData().IsInTutorial());
+				Assert.True(Run(() => !GameManager.GetPlayerData().IsInTutorial(), 60), "the tutorial did not end");
+				Assert.Empty(UnityEngine.Object.FindObjectsOfType<TutoTroopBehaviour>());
+			}
+		}
+
+		/// <summary>
+		/// B15: a player who has won the first mission wins the second from the attack panel; back
+		/// in the village the popup that PvP is open shows, and its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void SecondMissionWonShowsThatPvpIsOpen()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				var missions = new Missions();
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+				missions.SetLastLevel(1);
+				m_server.Store.WriteText("missions", id, missions.SerializeToStringV01());
+				LogInAgain();
+				GameStart.Perform("tap ButtonsRightPanel/AttackButton");
+				GameStart.Perform("tap LevelFlag2");
+				GameStart.Perform("tap QButton");
+				BattleJobsTests.FightToTheSummary();
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<PvpUnlockPopupBehaviour>()?.isVisible == true, 60), "no PvP popup");
+				PvpUnlockPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<PvpUnlockPopupBehaviour>();
+				GameStart.Perform("tap Pvp Unlock Panel/ButtonOk");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
+			}
+		}
+
+		/// <summary>
+		/// B15: a forge whose troop improvement ended while the player was away shows at the next
+		/// login the popup of the improved troop, with the improvement and its XP, which the player
+		/// gets.
+		/// </summary>
+		[Fact]
+		public void EndedTroopImprovementShowsItsPopupAndGivesItsXp()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				UpgradeStats upgrade = WorldStats.GetInstance().GetTroopUpgradeStats(1)[1];
+				int xp = 0;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					// a forge (type 16) improving the warriors since an hour ago
+					Building forge = v.InsertBuilding(new Building(16, 1, 0, 27, 27, 0, 0, 0, false));
+					v.StoreCurrency(BuildingStats.BuildingProductionType.Beer, upgrade.GetUpgradeCost());
+					Assert.Equal(1, v.UpgradeTroopStats(forge, upgrade));
+					typeof(Building).GetField("actionStartedTimestampInMilliseconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(forge, GameManager.GetTimeNowInMiliseconds() - 3600000);
+					xp = v.GetExp();
+				});
+				UnitImprovedBahaviour popup = UnityEngine.Object.FindObjectOfType<UnitImprovedBahaviour>();
+				Assert.True(Run(() => popup.isVisible, 10), "no improvement popup");
+				Assert.Equal("+" + upgrade.GetXpForUpgrade() + " {xp}", popup.xpTekst.Text);
+				Assert.Equal(xp + upgrade.GetXpForUpgrade(), player.GetExp());
+			}
+		}
 	}
 }
