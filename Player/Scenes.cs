@@ -1468,6 +1468,7 @@ namespace GamePlayer
 			Make("Level Up Panel", typeof(LevelUpPopupBehaviour));
 			Make("Pvp Unlock Panel", typeof(PvpUnlockPopupBehaviour));
 			Make("Unit Improved Panel", typeof(UnitImprovedBahaviour));
+			Make("HonorLevelUp", typeof(HonorLevelUpBehaviour));
 			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));

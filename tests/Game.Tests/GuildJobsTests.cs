@@ -748,6 +748,21 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Enters the village in a guild whose one mate asks for troops, and taps the mate's donate button in the lobby.</summary>
+		GameServer.Record OpenDonationToAMate(Action<Player, GameServer.Record> setup = null)
+		{
+			GameServer.Record guild = StoreGuild("Northmen");
+			StoreMembers(guild, 1);
+			GameServer.Record mate = m_server.Store.All("accounts").Single(a => a.GetInt("gid") == guild.Id);
+			mate.Set("requestedTroops", 5);
+			m_server.Store.Save("accounts", mate);
+			EnterWithGuildHouse(2, 0, guild, 0, setup);
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).Length == 2, 10), "no lobby");
+			GameStart.Perform("tap ListItemPrefab(Clone)/DonateButton");
+			return mate;
+		}
+
 		/// <summary>
 		/// C5: a guild mate's request shows a donate button in the lobby; it opens the troops to give,
 		/// where a warrior added and the donate button send it (dtm): the mate's request shrinks by
@@ -758,16 +773,8 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				StoreMembers(guild, 1);
-				GameServer.Record mate = m_server.Store.All("accounts").Single(a => a.GetInt("gid") == guild.Id);
-				mate.Set("requestedTroops", 5);
-				m_server.Store.Save("accounts", mate);
-				Player player = EnterWithGuildHouse(2, 0, guild, 0);
-				int warriors = player.GetTroopsCountPerType()[1];
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).Length == 2, 10), "no lobby");
-				GameStart.Perform("tap ListItemPrefab(Clone)/DonateButton");
+				GameServer.Record mate = OpenDonationToAMate();
+				int warriors = GameManager.GetPlayerData().GetTroopsCountPerType()[1];
 				DonateTroopsPopupBehaviour donate = Popup<DonateTroopsPopupBehaviour>();
 				Assert.True(donate.isVisible, "no troops to give");
 				GameStart.Perform("tap TrainUnit0");
@@ -777,6 +784,27 @@ namespace Game.Tests
 				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("requestedTroops") == 5 - size, 10), "the mate's request did not shrink");
 				Assert.Single(m_server.Store.ReadList("gifts", mate.Id));
 				Assert.True(Run(() => GameManager.GetPlayerData().GetTroopsCountPerType()[1] == warriors - 1, 5), "the warrior stayed");
+			}
+		}
+
+		/// <summary>
+		/// B15: a troop donation that brings the honor the player lacked for the next rank shows the
+		/// honor level-up popup with the new rank's name; its OK button closes it.
+		/// </summary>
+		[Fact]
+		public void DonationThatReachesTheNextHonorRankShowsItsPopup()
+		{
+			using (NewServer())
+			{
+				OpenDonationToAMate((village, account) => village.honorXp.Set(village.GetHonorExpForLevel(1) - 1));
+				GameStart.Perform("tap TrainUnit0");
+				GameStart.Perform("tap DonateTroopsPopup/donateButton");
+				Assert.True(Run(() => Popup<HonorLevelUpBehaviour>()?.isVisible == true, 10), "no honor level-up popup");
+				HonorLevelUpBehaviour popup = Popup<HonorLevelUpBehaviour>();
+				Assert.Equal(2, GameManager.GetPlayerData().GetHonorLevel());
+				Assert.Equal("{honor_2}", popup.honorRankName.Text);
+				GameStart.Perform("tap HonorLevelUp/ButtonAwesome");
+				Assert.True(Run(() => !popup.isVisible, 5), "the popup stayed");
 			}
 		}
 
