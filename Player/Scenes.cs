@@ -1147,6 +1147,8 @@ namespace GamePlayer
 				Child(attackMap.DefendersLifebarPrefab, "", typeof(HealthBar));
 				// the marker a tower shows when its ability fires
 				Child(attackMap.AbilityMarkerPrefab, "", typeof(SpriteText), typeof(AbilityMarker));
+				// the ellipse an attacker shows over its first target, brought in as a panel
+				Child(attackMap.TargetPrefab, "", typeof(UIPanel));
 			}
 		}
 

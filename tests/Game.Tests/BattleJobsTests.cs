@@ -99,7 +99,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// F6: the first level's flag shows the mission's details; its attack button loads the
-		/// mission's map from the server. Troops released on the map destroy it; the summary leads
+		/// mission's map from the server. Troops released on the map (the first showing the ellipse
+		/// over its target) destroy it; the summary leads
 		/// home, and the mission's three stars are the player's, kept on the server, and open the
 		/// second level on the attack panel.
 		/// </summary>
@@ -115,6 +116,9 @@ namespace Game.Tests
 				GameStart.Perform("tap QButton");
 				BattleContext battle = FightToTheSummary();
 				Assert.True(battle.isMission);
+				// the first troop showed the ellipse over its target
+				AttackMapManager map = ImportantGameObjectHolder.attackMapManager;
+				Assert.Contains(map.GetComponentsInChildren<UIPanel>(), p => p.name == map.TargetPrefab.name + "(Clone)");
 				Assert.Equal(3, battle.GetNumberOfStarsEarned());
 				GameStart.Perform("tap LeaveBattleButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
