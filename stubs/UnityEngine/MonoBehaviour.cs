@@ -38,6 +38,9 @@ namespace UnityEngine
 				return null;
 			}
 			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+			// a method that gives back no routine has done its work in the call: nothing to run on
+			if (routine == null)
+				return null;
 			Coroutine co = StartCoroutine(routine);
 			if (co != null)
 				co.methodName = methodName;
