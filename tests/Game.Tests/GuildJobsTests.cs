@@ -267,7 +267,9 @@ namespace Game.Tests
 				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("ready") == 1, 10), "not ready on the server");
 				Assert.True(Run(() => Popup<MessagePopupBehaviour>().isVisible, 5), "no message");
 				GameStart.Perform("tap OkButton");
-				Assert.True(Run(() => panel.isPanelVisible && !panel.loadingMessage.activeSelf, 10), "no lobby after the update");
+				// the lobby reloads the guild, which the war page shows
+				Assert.True(Run(() => panel.isPanelVisible && !panel.loadingMessage.activeSelf
+					&& Serialized<SOLNOZO.Model.Guild>(panel, "guild").readyForWarStatus >= 1, 10), "no lobby after the update");
 				GameStart.Perform("tap Guild Panel/WarsButton");
 				InfoVariantAutomatedWars info = null;
 				Assert.True(Run(() => (info = UnityEngine.Object.FindObjectOfType<InfoVariantAutomatedWars>()) != null
