@@ -897,31 +897,42 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G14: the won war's end gift is a row of the war log once the war (ggw) and the player's
-		/// stars in it (gsmp) have come; its OK button gives the war's crowns and tells the server
-		/// (ugm), which drops the gift.
+		/// Enters the village in a guild that won a war an hour ago, with the war's end gift stored, and
+		/// opens the uber info popup's war log on its row, once the war (ggw) and the player's stars in it
+		/// (gsmp) have come.
+		/// </summary>
+		internal GuildWarEndItem ShowWonWarEndRow()
+		{
+			GameServer.Record guild = StoreGuild("Northmen");
+			GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+			war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
+			war.Set("attackerScore", 5);
+			war.Set("receiverScore", 2);
+			EnterWithGuildHouse(2, 0, guild, 0, (stored, account) =>
+			{
+				war.Set("att." + account.Id, 2);
+				m_server.Store.Save("wars", war);
+				StoreGift(account.Id, Gift.GiftType.GuildWarEnd, Gift.SerializeGiftWarEnd(war.Id, guild.Id, 0));
+			});
+			OpenUberInfo();
+			GameStart.Perform("tap WarLogButton");
+			GuildWarEndItem row = null;
+			Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarEndItem>())?.war != null && row.GuildPoints.Text == "5", 10), "no war end row");
+			return row;
+		}
+
+		/// <summary>
+		/// G14: the won war's end gift is a row of the war log; its OK button gives the war's crowns
+		/// and tells the server (ugm), which drops the gift.
 		/// </summary>
 		[Fact]
 		public void WonWarEndRowOfTheWarLogGivesTheCrowns()
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
-				war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
-				war.Set("attackerScore", 5);
-				war.Set("receiverScore", 2);
-				Player player = EnterWithGuildHouse(2, 0, guild, 0, (stored, account) =>
-				{
-					war.Set("att." + account.Id, 2);
-					m_server.Store.Save("wars", war);
-					StoreGift(account.Id, Gift.GiftType.GuildWarEnd, Gift.SerializeGiftWarEnd(war.Id, guild.Id, 0));
-				});
+				GuildWarEndItem row = ShowWonWarEndRow();
+				Player player = GameManager.GetPlayerData();
 				int crowns = player.GetCrowns();
-				OpenUberInfo();
-				GameStart.Perform("tap WarLogButton");
-				GuildWarEndItem row = null;
-				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarEndItem>())?.war != null && row.GuildPoints.Text == "5", 10), "no war end row");
 				int reward = row.war.GetCrownsReward();
 				Assert.Equal("+" + reward, row.NumberOfCrowns.Text);
 				GameStart.Perform("tap WarEndedPrefab(Clone)/OkButton");

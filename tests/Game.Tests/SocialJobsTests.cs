@@ -129,31 +129,10 @@ namespace Game.Tests
 		[Fact]
 		public void WarEndRowOffersNoShareWithoutFacebook()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			using (var guilds = new GuildJobsTests())
+			using (guilds.NewServer())
 			{
-				int id = EnterVillage(server).id;
-				GameServer.Record war = server.Store.Create("wars");
-				foreach (string side in new[] { "attacker", "receiver" })
-				{
-					GameServer.Record guild = server.Store.Create("guilds");
-					guild.Set("name", side);
-					server.Store.Save("guilds", guild);
-					war.Set(side, guild.Id);
-				}
-				war.Set("end", System.DateTime.UtcNow.AddHours(-1).Ticks);
-				war.Set("attackerScore", 5);
-				server.Store.Save("wars", war);
-				server.Store.AppendLine("gifts", id, server.Store.NextId("gifts") + "|0|" + id + "|" + (int)SOLNOZO.Model.Gift.GiftType.GuildWarEnd + "|" + SOLNOZO.Model.Gift.SerializeGiftWarEnd(war.Id, war.GetInt("attacker"), 0) + "|");
-				GameManager.RestartGame();
-				WaitForRestartIntoVillage();
-				Assert.True(Run(() =>
-				{
-					GameStart.Perform("tap ButtonsLeftPanel/EventsButton");
-					return ImportantGameObjectHolder.editUIManager.uberInfoPopup.isVisible;
-				}, 20), "no uber info popup");
-				GameStart.Perform("tap WarLogButton");
-				GuildWarEndItem row = null;
-				Assert.True(Run(() => (row = UnityEngine.Object.FindObjectOfType<GuildWarEndItem>())?.war != null && row.NumberOfCrowns.Text.Length > 0, 10), "no war end row");
+				GuildWarEndItem row = guilds.ShowWonWarEndRow();
 				Assert.True(row.war.Win());
 				Assert.False(row.ShareButton.gameObject.activeSelf, "a share button is shown");
 			}
