@@ -198,35 +198,36 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B12, I2: each of the top bar's add buttons shows its shop list: the gold, beer and nectar
-		/// buttons the currencies, the builder button the resource buildings. The store (the billing
-		/// stand-in) has no product to sell, so no gem pack paid with money is offered there, and the
-		/// gems button is greyed and takes no tap.
+		/// B12, I2: each of the top bar's add buttons shows its shop list: the gems, gold, beer and
+		/// nectar buttons the currencies, with the gem packs the store (the billing stand-in) lists at
+		/// the shop's own prices, the builder button the resource buildings. The store takes no money:
+		/// a gem pack bought ends unpaid, with no gems and nothing sent to the server.
 		/// </summary>
 		[Fact]
 		public void TopBarButtonsShowTheirShopLists()
 		{
 			using (m_server)
 			{
-				EnterVillage(m_server);
+				Player player = EnterVillage(m_server);
+				int gems = player.GetHardCurrency();
 				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
-				UIButton gems = GameObject.Find("GemsProgressBar/AddCurrencyButton").GetComponent<UIButton>();
-				Assert.False(gems.controlIsEnabled);
-				Assert.Equal(Color.grey, gems.Color);
-				GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
-				Assert.False(shop.isVisible, "the gems button showed the shop");
-				foreach (var (button, title) in new[] { ("Gold", 4), ("Beer", 4), ("Nectar", 4), ("CenteredResourcesPanel/WorkerBar", 1) })
+				foreach (var (button, title) in new[] { ("Gems", 4), ("Gold", 4), ("Beer", 4), ("Nectar", 4), ("CenteredResourcesPanel/WorkerBar", 1) })
 				{
 					GameStart.Perform("tap " + (button.Contains("/") ? button : button + "ProgressBar") + "/AddCurrencyButton");
 					Assert.True(shop.isVisible, button + " shows no shop");
 					Assert.Equal("{Shop_Option" + title + "}", shop.title.Text);
-					if (title == 4)
-						Assert.DoesNotContain(Items(shop), item => InAppPurchaseManager.IsInAppProduct(WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Currencies)[int.Parse(item.Substring("CurrenciesShop".Length))]));
-					else
-						Assert.Contains("ResourcesShop4", Items(shop));
+					Assert.Contains(title == 4 ? "CurrenciesShop1" : "ResourcesShop4", Items(shop));
 					shop.Close();
 					Assert.True(Run(() => !shop.isVisible, 5), "the shop stayed");
 				}
+				GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
+				Assert.Equal("4.99", ((Component)shop.selectableList.GetItem(0)).transform.Find("Price").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap CurrenciesShop1");
+				Run(() => false, 1);
+				Assert.False(shop.isVisible, "the shop stayed");
+				Assert.Equal(gems, player.GetHardCurrency());
+				Assert.Equal(gems, ServerGems(player.id));
+				Assert.Empty(m_server.Store.ReadList("purchases", player.id));
 			}
 		}
 
@@ -350,13 +351,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Opens the store (the billing stand-in) with the key, or shuts it (null), and drops what a
-		/// new process would not know: the store's products and the sale asked for.
+		/// Makes the store (the billing stand-in) pay in euros with receipts signed with the key, or
+		/// not (null), and drops what a new process would not know: the store's products and the sale asked for.
 		/// </summary>
 		static void Store(System.Security.Cryptography.RSA key)
 		{
 			GooglePlay.Billing.SigningKey = key;
-			GooglePlay.Billing.Currency = "EUR";
+			GooglePlay.Billing.Currency = key == null ? string.Empty : "EUR";
 			var field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 			typeof(InAppPurchaseManager).GetField("instance", field).SetValue(null, null);
 			typeof(SpecialOfferPopupBehaviour).GetField("s_saleDataRequested", field).SetValue(null, false);
@@ -364,7 +365,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I2: with the store open, the gems button lists the gem packs; a pack bought in the store
+		/// I2: with the store paying, a gem pack bought in the store
 		/// counts only once the server has checked the store's receipt (iapac): while the server
 		/// knows no store key it gives nothing, with the key its gems are the player's, on the server too.
 		/// </summary>

@@ -1,9 +1,9 @@
 // Stand-in for the Google Play billing plugin: the store the game's InAppPurchaseManager asks for
-// its products and buys from. It takes no money: it lists no product and a purchase ends unpaid.
-// Only code among the tests may open it (SigningKey, Currency): then it lists every product asked
-// for, in that currency at the game's own prices, and answers a purchase with its receipt, the
-// purchase data (JSON: orderId, productId, purchaseToken) and the data's signature (RSA, PKCS#1
-// v1.5 over SHA-1, base64) made with that key, which the game's server checks.
+// its products and buys from. It lists every product asked for, in its currency (none unless a test
+// sets one) at the game's own prices, and takes no money: a purchase ends unpaid. Only code among
+// the tests may open it (SigningKey): then it answers a purchase with its receipt, the purchase data
+// (JSON: orderId, productId, purchaseToken) and the data's signature (RSA, PKCS#1 v1.5 over SHA-1,
+// base64) made with that key, which the game's server checks.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -16,7 +16,7 @@ namespace GooglePlay
 {
 	public static class Billing
 	{
-		/// <summary>The key the store signs its receipts with; none (the store is shut) unless a test sets it.</summary>
+		/// <summary>The key the store signs its receipts with; none (nothing is paid) unless a test sets it.</summary>
 		internal static RSA SigningKey;
 
 		/// <summary>The currency of the store's prices.</summary>
@@ -28,9 +28,8 @@ namespace GooglePlay
 		public static List<KeyValuePair<string, string>> QueryProducts(IEnumerable<string> productIds)
 		{
 			var products = new List<KeyValuePair<string, string>>();
-			if (SigningKey != null)
-				foreach (string id in productIds)
-					products.Add(new KeyValuePair<string, string>(id, Currency));
+			foreach (string id in productIds)
+				products.Add(new KeyValuePair<string, string>(id, Currency));
 			return products;
 		}
 
