@@ -204,14 +204,27 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A11: once the player is loaded, the device's push registration reaches the server as the account's token.</summary>
+		/// <summary>
+		/// A11: once the player is loaded, the device's push registration reaches the server as the
+		/// account's token, and the install referral the program was started with (its AdX parameters) as its campaign.
+		/// </summary>
 		[Fact]
-		public void PushRegistrationIsStoredAsTheAccountsDeviceToken()
+		public void PushRegistrationAndInstallReferralAreStoredWithTheAccount()
 		{
-			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			Environment.SetEnvironmentVariable("INSTALL_REFERRAL", "ch=ads&x=1&src=promo");
+			try
 			{
-				SOLNOZO.Model.Player player = EnterVillage(server);
-				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("deviceToken").StartsWith("AND@"), 10), "no device token stored");
+				using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+				{
+					SOLNOZO.Model.Player player = EnterVillage(server);
+					Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("deviceToken").StartsWith("AND@"), 10), "no device token stored");
+					Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("campaign").Length > 0, 120), "no campaign stored");
+					Assert.Equal("ad-x ch=ads__next_param__src=promo", server.Store.Get("accounts", player.id).Get("campaign"));
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("INSTALL_REFERRAL", null);
 			}
 		}
 
