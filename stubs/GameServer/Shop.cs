@@ -2,12 +2,14 @@
 // tup, rgq, bcp, irt, ret, arm, ala), purchase checks (iapac, iapc, iapkc: a store's signed receipt,
 // unpaid without one), logs (nlm, clm, cblm, cir: an instant recruitment offered and declined),
 // events and offers (sed, sld, spo, cso), promo codes (rcm) and the defence score table (gdss).
-// Prices are taken from the requests and checked against the server's gem count.
+// A shield's price is the shop's own (Stats/ShopStats.txt); the other prices are taken from the
+// requests. Each is checked against the server's gem count.
 // Events, sales and promo codes are plain files under <data> an operator may fill: events.txt and
 // sale.txt (the texts EventData.SpecialEventDataFromString and SaleData read, empty = none) and
 // promocodes.txt (a line "code giftType" each; a code works once per player).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -35,7 +37,7 @@ namespace GameServer
 
 		private string Buy(Call call)
 		{
-			Spend(call.Account, call.Int("price"));
+			Spend(call.Account, call.Method == "buy" ? ShopPrice(call) : call.Int("price"));
 			if (call.Method == "buy" && call.Param("builderToken") != null)
 			{
 				call.Account.Set("builderToken", call.Int("builderToken"));
@@ -43,6 +45,25 @@ namespace GameServer
 			}
 			SaveVillage(call);
 			return "1";
+		}
+
+		/// <summary>
+		/// The gems of a shop item bought (buy): a shield's are its price in the shop's table, less the
+		/// running protection discount of events.txt, as the game prices it (ShopStats.GetPrice); the
+		/// others' go by their amount and the player (a refill's, an army template's) and come from the request.
+		/// </summary>
+		private int ShopPrice(Call call)
+		{
+			string table = ResourceFile(Path.Combine("Stats", "ShopStats.txt"));
+			// Name, ShopId, ItemType (2: shield), Category, ImageId, ItemId, Currency, Price
+			string[] item = table == null ? null : File.ReadAllLines(table).Select(l => l.Split('\t')).FirstOrDefault(l => l.Length > 7 && l[1] == call.Param("shopId"));
+			if (item == null || item[2] != "2")
+			{
+				return call.Int("price");
+			}
+			EventData discount = (EventData.SpecialEventDataFromString(DataFile("events.txt")) ?? new EventData[0]).LastOrDefault(e => e.IsDiscountEvent());
+			bool running = discount != null && discount.type == EventData.Type.Discount_Protection && discount.endTimestamp > DateTime.UtcNow;
+			return (int)((running ? 1f - discount.lootMultiplier : 1f) * float.Parse(item[7], CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>

@@ -149,7 +149,8 @@ namespace Game.Tests
 		/// <summary>
 		/// B12, I3: the top bar's protection button shows the shop's shields; the first one's buy
 		/// button pays its gems (buy), which the server takes, and protects the village for a day;
-		/// the shop closes, and a later login gets the gems and the protection back.
+		/// the shop closes. The two-day shield's gems (which the game sends as 0) are taken by the
+		/// server at the shop's price, and a later login gets the gems and the protection back.
 		/// </summary>
 		[Fact]
 		public void ShieldBoughtWithGemsProtectsTheVillage()
@@ -171,9 +172,12 @@ namespace Game.Tests
 				long day = 24 * 3600 * 1000L, left = player.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds();
 				Assert.InRange(left, day - 60000, day);
 				Assert.True(Run(() => ServerGems(id) == 90, 10), "the server did not take the gems");
+				GameStart.Perform("tap ProtectionBar/AddCurrencyButton");
+				GameStart.Perform("tap ShieldsShop1");
+				Assert.True(Run(() => ServerGems(id) == 70, 10), "the server did not take the two-day shield's gems");
 				Player later = LogInAgain();
-				Assert.Equal(90, later.GetHardCurrency());
-				Assert.InRange(later.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds(), day - 120000, day);
+				Assert.Equal(70, later.GetHardCurrency());
+				Assert.InRange(later.GetProtectionExpirationInMilliseconds() - GameManager.GetTimeNowInMiliseconds(), 3 * day - 120000, 3 * day);
 			}
 		}
 
