@@ -20,7 +20,7 @@ namespace GamePlayer
 			EngineLoop.SceneNames.AddRange(Names);
 			EngineLoop.SceneLoader = Load;
 			TutorialCutscene();
-			TroopGathererPrefab();
+			EdgeBuildingPrefabs();
 			ForgePrefab();
 			ItemPlaceholder();
 		}
@@ -756,8 +756,12 @@ namespace GamePlayer
 				// war part, which leaves with the banner of a PvP battle when the battle starts
 				Child(attackUI.BattleArtifactInfo.gameObject, "", typeof(UIPanel));
 				Child(GameObject.Find("Top Panel"), "Panel", typeof(UIPanel));
-				// the next opponent's button (PvP, before the first troop is released)
+				// the next opponent's button (PvP, before the first troop is released), dismissed as a panel once the battle starts
 				attackUI.NextButton.methodToInvoke = "NextBattle";
+				Child(attackUI.NextButton.gameObject, "", typeof(UIPanel));
+				// the stars earned, hidden until won
+				for (int i = 1; i <= 3; i++)
+					Child(attackUI.StarEarnedPanel, "Star" + i, typeof(PackedSprite)).GetComponent<PackedSprite>().hideAtStart = true;
 				// the report of a bad battle
 				attackUI.ReportBattleButton.scriptWithMethodToInvoke = attackUI;
 				attackUI.ReportBattleButton.methodToInvoke = "DisplayReportBattle";
@@ -1149,6 +1153,12 @@ namespace GamePlayer
 				Child(attackMap.AbilityMarkerPrefab, "", typeof(SpriteText), typeof(AbilityMarker));
 				// the ellipse an attacker shows over its first target, brought in as a panel
 				Child(attackMap.TargetPrefab, "", typeof(UIPanel));
+				// the grass is a sprite (hidden under the invisible graveyard); under a destroyed building it shows its burn, hidden until then
+				foreach (GameObject grass in new[] { attackMap.Grass2x2Prefab, attackMap.Grass3x3Prefab, attackMap.Grass4x4Prefab })
+				{
+					Child(grass, "", typeof(PackedSprite));
+					Child(grass, "Explosion", typeof(PackedSprite)).GetComponent<PackedSprite>().hideAtStart = true;
+				}
 			}
 		}
 
@@ -1529,6 +1539,7 @@ namespace GamePlayer
 			Make("ReplayRecording", typeof(ReplayRecording));
 			Make("Troops Regained Panel", typeof(RegainTroopsPopupBehaviour));
 			Make("Instant Battle Panel", typeof(InstantBattlePopupBehaviour));
+			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("AttackUIManager", typeof(ResizeGuard), typeof(AttackUIManager));
 			// after AttackUIManager: the map it makes clears the resource manager's registrations
 			Tutorial();
@@ -1545,13 +1556,15 @@ namespace GamePlayer
 		}
 
 		/// <summary>
-		/// The troop gatherer's art (a building placed on the map's edge): the battle map finds its boat
-		/// by name and puts it beside the building.
+		/// The art of the buildings placed on the map's edge: the battle map finds by name the troop
+		/// gatherer's boat, the hall of ancestors' building and Loki's son's dragon, and puts it beside the building.
 		/// </summary>
-		static void TroopGathererPrefab()
+		static void EdgeBuildingPrefabs()
 		{
 			GameObject prefab = Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARMY_CAMP_UPGRADE]) as GameObject;
 			Child(prefab, "Boat", typeof(PackedSprite));
+			Child(Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.ARTIFACT_FACTORY]) as GameObject, "SelectShadow/Building", typeof(PackedSprite));
+			Child(Resources.Load("Prefab/" + BuildingPrefabNames()[(int)SOLNOZO.Model.Building.BUILDING_TYPE.TOMB_OF_RESURRECTION]) as GameObject, "SelectShadow/Dragon", typeof(PackedSprite));
 		}
 
 		/// <summary>The forge's art: its smith, who works when an improvement is bought.</summary>

@@ -57,8 +57,8 @@ namespace Game.Tests
 			GameStart.Perform("key Escape");
 		}
 
-		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
-		internal static BattleContext FightToTheSummary()
+		/// <summary>Releases a troop at a point outside the village once the battle's map takes taps, which starts the battle.</summary>
+		static BattleContext ReleaseATroop()
 		{
 			Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 			// the map takes taps once its intro has scrolled it into place
@@ -68,6 +68,13 @@ namespace Game.Tests
 				GameStart.Perform("click 40 40");
 				return battle.State == BattleContext.BattleState.Attacking;
 			}, 10), "no troop was released");
+			return battle;
+		}
+
+		/// <summary>Releases troops at points outside the village until the battle ends and its summary shows.</summary>
+		internal static BattleContext FightToTheSummary()
+		{
+			BattleContext battle = ReleaseATroop();
 			foreach (int x in new[] { 60, 80, 100, 120 })
 				GameStart.Perform("click " + x + " 40");
 			Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 90), "no battle summary");
@@ -120,6 +127,10 @@ namespace Game.Tests
 				AttackMapManager map = ImportantGameObjectHolder.attackMapManager;
 				Assert.Contains(map.GetComponentsInChildren<UIPanel>(), p => p.name == map.TargetPrefab.name + "(Clone)");
 				Assert.Equal(3, battle.GetNumberOfStarsEarned());
+				// the stars show, and the grass of a destroyed building its burn
+				Transform stars = Object.FindObjectOfType<AttackUIManager>().StarEarnedPanel.transform;
+				Assert.True(Run(() => !stars.Find("Star3").GetComponent<PackedSprite>().IsHidden(), 5), "no third star");
+				Assert.Contains(map.GetComponentsInChildren<PackedSprite>(), s => s.name == "Explosion" && !s.IsHidden());
 				GameStart.Perform("tap LeaveBattleButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back in the village");
 				Assert.Equal(3, GameManager.Instance.MissionsData.GetLevelInfo(1).stars);
@@ -190,17 +201,29 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F14: the console's b_selfattack fights a copy of the player's own village (the copy's id
-		/// negated, as the game marks it); a test battle ends with its summary and gives no one a replay.
+		/// F14, F5: the console's b_selfattack fights a copy of the player's own village (the copy's id
+		/// negated, as the game marks it), its hidden graveyard and its buildings on the map's edge
+		/// included. The next button goes with the first troop; the finish button, once confirmed,
+		/// ends the battle early with its summary, and a test battle gives no one a replay.
 		/// </summary>
 		[Fact]
 		public void SelfAttackFromTheConsoleFightsACopyOfTheOwnVillage()
 		{
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
-				Player player = EnterVillage(server);
+				Player player = Player.FromStringV01(server.Village(EnterVillage(server).id), false);
+				foreach (var (type, x) in new[] { (Building.BUILDING_TYPE.GRAVEYARD, 20), (Building.BUILDING_TYPE.ARTIFACT_FACTORY, 6), (Building.BUILDING_TYPE.TOMB_OF_RESURRECTION, 34) })
+					Assert.NotNull(player.InsertBuilding(new Building((int)type, 1, 0, x, 6, 0, 0, 0, false)));
+				server.Store.WriteText("players", player.id, player.SerializeToStringV01());
+				GameManager.RestartGame();
+				WaitForRestartIntoVillage();
 				SelfAttackFromTheConsole();
-				BattleContext battle = FightToTheSummary();
+				BattleContext battle = ReleaseATroop();
+				Assert.False(Object.FindObjectOfType<AttackUIManager>().NextButton.gameObject.activeSelf);
+				GameStart.Perform("tap FinishBattleButton");
+				Assert.True(Object.FindObjectOfType<ConfirmationPopupBehaviour>().isVisible, "no confirmation");
+				GameStart.Perform("tap OKButton");
+				Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 30), "no battle summary");
 				Assert.True(battle.isTestBattle);
 				Assert.Equal(-player.id, battle.Defender.id);
 				Assert.Empty(server.Store.ReadList("replays", player.id));
