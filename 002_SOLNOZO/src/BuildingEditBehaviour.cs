@@ -878,6 +878,7 @@ public class BuildingEditBehaviour : BuildingBehaviour
 		}
 
 		UnlistenBuildingEvents();
+		mapManager.RemoveBuildingFromList(this);
 		building = null;
 		Destroy(gameObject);
 	}

@@ -1044,6 +1044,11 @@ public class EditMapManager : MapManager
 		}
 	}
 
+	public void RemoveBuildingFromList (BuildingEditBehaviour building)
+	{
+		buildingsList.Remove (building);
+	}
+
 	public bool IsArchitectModeBuildingListEmpty ()
 	{
 		return (tempArchitectModebuildingsList.Count == 0);

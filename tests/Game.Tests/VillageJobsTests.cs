@@ -113,8 +113,8 @@ namespace Game.Tests
 		/// <summary>
 		/// B7, B8: a gem tree beside the village (moved on screen in the stored village) is tapped;
 		/// its remove button takes its cost and a builder, and once its time is up the tree is gone
-		/// from the map and the scene and its gems come in. The saved village has it no more at the
-		/// next login.
+		/// from the map and the scene and its gems come in; the architect mode (B5) opens after it.
+		/// The saved village has it no more at the next login.
 		/// </summary>
 		[Fact]
 		public void RemovedGemTreeGivesGemsAndIsGoneAtTheNextLogin()
@@ -134,6 +134,9 @@ namespace Game.Tests
 				// B8: a gem tree cut down gives the gems the server drew (ctg), which the account keeps
 				Assert.True(Run(() => player.GetHardCurrency() > 0 && m_server.Store.Get("accounts", id).GetInt("gems") == player.GetHardCurrency(), 20), "the tree gave no gems");
 				Assert.True(Saved(v => ById(v, 13) == null, id), "the village without the tree was not saved");
+				// B5: the architect mode opens without the removed tree
+				GameStart.Perform("tap OrganizeButton");
+				Assert.True(UnityEngine.Object.FindObjectOfType<EditUIManager>().IsArchitectMode(), "no architect mode");
 				Assert.Null(ById(LogInAgain(), 13));
 			}
 		}
