@@ -17,7 +17,7 @@ public class BundleInfo
 
     public bool IsDataBundle ()
     {
-        if ( Name == BundleNames.android_data.ToString () || Name == BundleNames.ios_data.ToString () || Name == ((int)BundleNames.DataBundle).ToString ())
+        if ( Name == BundleNames.android_data.ToString () || Name == BundleNames.ios_data.ToString () || Name == ((int)BundleNames.DataBundle).ToString () || Name == ((int)BundleNames.MapBundle).ToString ())
             return true;
         else
             return false;

@@ -62,12 +62,13 @@ namespace Game.Tests
 			Assert.Equal("5 Beer", LanguageDictionary.Instance.ConvertText("5 {beer}"));
 		}
 
-		/// <summary>The bundle list names the data bundle by its id; only a data bundle is read again on a later start, whose texts were otherwise never loaded.</summary>
+		/// <summary>The bundle list names the data and map bundles by their ids; only these data bundles are read again on a later start, whose texts and mission maps were otherwise never loaded.</summary>
 		[Fact]
 		public void TheListsDataBundleIsReadOnEveryStart()
 		{
 			Assert.True(new BundleInfo { Name = ((int)BundleNames.DataBundle).ToString() }.IsDataBundle());
-			Assert.False(new BundleInfo { Name = ((int)BundleNames.MapBundle).ToString() }.IsDataBundle());
+			Assert.True(new BundleInfo { Name = ((int)BundleNames.MapBundle).ToString() }.IsDataBundle());
+			Assert.False(new BundleInfo { Name = "0" }.IsDataBundle());
 		}
 
 		[Fact]
