@@ -772,10 +772,10 @@ namespace GamePlayer
 				Child(attackUI.AddUnitButtonPrefab, "Icon", typeof(PackedSprite));
 				Child(attackUI.AddUnitButtonPrefab, "SpecialTargetIcon", typeof(PackedSprite));
 				Child(attackUI.AddUnitButtonPrefab, "Locked").SetActive(false);
-				// the three hero buttons: face, name, level, health, lock and special attack
+				// the three hero buttons, each a panel that comes in or leaves as a hero is released: face, name, level, health, lock and special attack
 				for (int i = 0; i < attackUI.heroButtons.Length; i++)
 				{
-					GameObject hero = Child(GameObject.Find("Hero Panel Container"), "HeroButton" + i, typeof(UIRadioBtn));
+					GameObject hero = Child(GameObject.Find("Hero Panel Container"), "HeroButton" + i, typeof(UIRadioBtn), typeof(UIPanel));
 					Child(hero, "Hero Face", typeof(PackedSprite), typeof(FadingSprite));
 					Child(hero, "Hero Name", typeof(SpriteText));
 					Child(hero, "Hero Level", typeof(SpriteText));
