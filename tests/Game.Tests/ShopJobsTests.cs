@@ -247,8 +247,8 @@ namespace Game.Tests
 				int price = WorldStats.GetPriceForCurrencyQuantity(ShopStats.Currency.Gold, missing, player.AbGroup);
 				Assert.InRange(price, 1, 99);
 				GameStart.Perform("tap GoldProgressBar/AddCurrencyButton");
-				Assert.Contains("CurrenciesShop4", Items(shop));
-				GameStart.Perform("tap CurrenciesShop4");
+				Assert.Contains("CurrenciesShop5", Items(shop));
+				GameStart.Perform("tap CurrenciesShop5");
 				Assert.False(shop.isVisible, "the shop stayed");
 				Assert.Equal(gold + missing, player.GetGold());
 				Assert.Equal(100 - price, player.GetHardCurrency());
