@@ -1,11 +1,11 @@
-// Stand-in for the Chartboost SDK (CBBinding, CBManager): takes the calls, shows and sends nothing; its events never fire.
+// Stand-in for the Chartboost SDK (CBBinding, CBManager): takes the calls (its start is logged), shows and sends nothing; its events never fire.
 using System;
 using UnityEngine;
 
 /// <summary>Calls into the Chartboost SDK: nothing is ever cached or shown.</summary>
 public static class CBBinding
 {
-	public static void init(string appId, string appSignature) { }
+	public static void init(string appId, string appSignature) { Debug.Log("Chartboost: init, app id '" + appId + "'"); }
 
 	public static void cacheInterstitial(string location) { }
 
