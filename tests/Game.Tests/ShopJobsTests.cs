@@ -225,7 +225,7 @@ namespace Game.Tests
 					Assert.True(Run(() => !shop.isVisible, 5), "the shop stayed");
 				}
 				GameStart.Perform("tap GemsProgressBar/AddCurrencyButton");
-				Assert.Equal("4.99", ((Component)shop.selectableList.GetItem(0)).transform.Find("Price").GetComponent<SpriteText>().Text);
+				Assert.Equal("0.99", ((Component)shop.selectableList.GetItem(0)).transform.Find("Price").GetComponent<SpriteText>().Text);
 				GameStart.Perform("tap CurrenciesShop1");
 				Run(() => false, 1);
 				Assert.False(shop.isVisible, "the shop stayed");
