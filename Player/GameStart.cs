@@ -3,6 +3,8 @@
 // standard input given to the game.
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace GamePlayer
@@ -19,19 +21,37 @@ namespace GamePlayer
 			HoneyTracks.Config.DefaultTrackerUrl = serverUrl + "analytics/";
 			Scenes.Register();
 			GUI.LabelDrawn = ConsoleEcho.LabelDrawn;
+			// the game's popups stay active when closed (Scenes): one not displayed is off the screen
+			UIManager.OffScreen = go => go.GetComponents<GenericPopupBehaviour>().Any(p => !p.isVisible);
 			EngineLoop.LoadFirstScene(GameManager.LOADING_SCENE);
 		}
 
 		/// <summary>
 		/// Gives one line of standard input to the game: "key NAME" presses a key (KeyCode name, e.g.
-		/// F12), "tap NAME" taps the active widget of that object name, "click X Y" taps the screen at
-		/// that point (pixels from the bottom left; the map and other colliders take it), "drag X1 Y1
-		/// X2 Y2" touches the first point and moves the finger to the second, "pinch X Y D1 D2" puts two
-		/// fingers D1 pixels apart either side of the point and moves them to D2 apart, "pause" and
-		/// "resume" send the game to the background and back, anything else is typed as text followed
-		/// by Return. True if the line was typed.
+		/// F12), "tap NAME" taps the shown widget of that object name ("tap NAME N" the N-th of them in
+		/// screen order), "look" prints what the screen shows, "click X Y" taps the screen at that
+		/// point (pixels from the bottom left; the map and other colliders take it), "drag X1 Y1 X2 Y2"
+		/// touches the first point and moves the finger to the second, "pinch X Y D1 D2"
+		/// puts two fingers D1 pixels apart either side of the point and moves them to D2 apart,
+		/// "pause" and "resume" send the game to the background and back, anything else is typed as
+		/// text followed by Return. True if the line was typed. An exception of the game's code that a
+		/// tap calls is logged, as the engine logs a script's exception (the game reports it), and the
+		/// game goes on.
 		/// </summary>
 		public static bool Perform(string line)
+		{
+			try
+			{
+				return Give(line);
+			}
+			catch (Exception e)
+			{
+				UnityEngine.Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+				return false;
+			}
+		}
+
+		static bool Give(string line)
 		{
 			if (line.StartsWith("key "))
 			{
@@ -45,8 +65,16 @@ namespace GamePlayer
 			if (line.StartsWith("tap "))
 			{
 				string name = line.Substring(4).Trim();
-				if (!UIManager.Tap(name))
-					Console.Out.WriteLine("no active widget named " + name);
+				int place = 0, space = name.LastIndexOf(' ');
+				if (space > 0 && int.TryParse(name.Substring(space + 1), NumberStyles.None, CultureInfo.InvariantCulture, out place))
+					name = name.Substring(0, space).Trim();
+				if (!UIManager.Tap(name, place))
+					Console.Out.WriteLine("no active widget named " + name + (place > 0 ? " at place " + place : string.Empty));
+				return false;
+			}
+			if (line.Trim() == "look")
+			{
+				Look.Print();
 				return false;
 			}
 			float[] xy;

@@ -20,14 +20,19 @@ internal static class EZControl
 	{
 		if (input == null)
 			return;
-		Camera camera = Camera.main;
-		Vector3 screen = camera != null ? camera.WorldToScreenPoint(control.transform.position) : control.transform.position;
+		Vector3 screen = ScreenPoint(Camera.main, control.transform);
 		var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, targetObj = control, active = true, devicePos = screen };
 		input(ref ptr);
 		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
 		ptr.isTap = true;
 		ptr.active = false;
 		input(ref ptr);
+	}
+
+	/// <summary>Where the camera shows the object on the screen (its position when there is no camera).</summary>
+	internal static Vector3 ScreenPoint(Camera camera, Transform t)
+	{
+		return camera != null ? camera.WorldToScreenPoint(t.position) : t.position;
 	}
 
 	/// <summary>Calls the named method of the script as the toolkit does when a button is released.</summary>

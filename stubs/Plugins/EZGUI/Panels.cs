@@ -14,7 +14,8 @@ public class UIPanelManager : MonoBehaviour
 
 /// <summary>
 /// A panel. Bringing it in makes its game object active and dismissing it inactive, at once; the
-/// transition then ends at the end of the frame, calling the delegates added for it.
+/// transition then ends at the end of the frame, calling the delegates added for it. A dismissed
+/// panel is off the screen until it is brought in again, active or not.
 /// </summary>
 public class UIPanelBase : MonoBehaviour, IUIObject
 {
@@ -28,6 +29,7 @@ public class UIPanelBase : MonoBehaviour, IUIObject
 	EZTransition[] m_transitions;
 	EZTransition m_running;
 	int m_started;
+	bool m_dismissed;
 	bool m_controlIsEnabled = true;
 	TransitionCompleteDelegate m_tempDelegates;
 	TransitionCompleteDelegate m_delegates;
@@ -47,6 +49,9 @@ public class UIPanelBase : MonoBehaviour, IUIObject
 	}
 
 	public bool IsTransitioning { get { return m_running != null; } }
+
+	/// <summary>Whether the panel was dismissed last (off the screen).</summary>
+	internal bool Dismissed { get { return m_dismissed; } }
 
 	/// <summary>The transitions, one for each SHOW_MODE in its order.</summary>
 	public EZTransition[] Transitions
@@ -79,6 +84,7 @@ public class UIPanelBase : MonoBehaviour, IUIObject
 	public virtual void StartTransition(UIPanelManager.SHOW_MODE mode)
 	{
 		bool bringIn = mode == UIPanelManager.SHOW_MODE.BringInForward || mode == UIPanelManager.SHOW_MODE.BringInBack;
+		m_dismissed = !bringIn;
 		if (bringIn || deactivateAllOnDismiss)
 			gameObject.SetActive(bringIn);
 		EZTransition t = GetTransition(mode);
