@@ -31,7 +31,7 @@ namespace GamePlayer
 		/// F12), "tap NAME" taps the shown widget of that object name ("tap NAME N" the N-th of them in
 		/// screen order), "look" prints what the screen shows, "click X Y" taps the screen at that
 		/// point (pixels from the bottom left; the map and other colliders take it), "drag X1 Y1 X2 Y2"
-		/// touches the first point and moves the finger to the second, "pinch X Y D1 D2"
+		/// touches the first point, rests there and moves the finger to the second, "pinch X Y D1 D2"
 		/// puts two fingers D1 pixels apart either side of the point and moves them to D2 apart,
 		/// "pause" and "resume" send the game to the background and back, anything else is typed as
 		/// text followed by Return. True if the line was typed. An exception of the game's code that a
@@ -89,7 +89,7 @@ namespace GamePlayer
 			if (line.StartsWith("drag "))
 			{
 				if (Numbers(line.Substring(5), 4, out xy))
-					Input.Drag(new Vector2(xy[0], xy[1]), new Vector2(xy[2], xy[3]), DragSteps);
+					Input.Drag(new Vector2(xy[0], xy[1]), new Vector2(xy[2], xy[3]), DragSteps, DragSteps);
 				else
 					Console.Out.WriteLine("drag takes two screen points: drag X1 Y1 X2 Y2");
 				return false;
@@ -112,7 +112,11 @@ namespace GamePlayer
 			return true;
 		}
 
-		/// <summary>The frames a drag or a pinch takes to move from its first points to its last.</summary>
+		/// <summary>
+		/// The frames a drag or a pinch takes to move from its first points to its last; a drag's
+		/// finger rests as long on its first point before it moves, as a finger picking up a
+		/// building in the architect mode does (the game selects it after a moment's hold).
+		/// </summary>
 		const int DragSteps = 10;
 
 		/// <summary>The given count of numbers, separated by spaces, in the text.</summary>

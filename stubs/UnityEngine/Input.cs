@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: keyboard and touch input, fed by the player (keys, typed text, taps
 // drags and pinches at screen points; a tap is one finger that touches on a frame and lifts on the
-// next, a drag one that moves a step a frame in between, a pinch two fingers that do so together).
+// next, a drag one that may rest a while and then moves a step a frame in between, a pinch two
+// fingers that move so together).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -82,16 +83,17 @@ namespace UnityEngine
 		/// </summary>
 		public static void Click(Vector2 position)
 		{
-			Drag(position, position, 0);
+			Drag(position, position, 0, 0);
 		}
 
 		/// <summary>
 		/// Queues a drag between two screen points: the finger touches the first on the next frame,
-		/// moves a step toward the second on each of the following frames and lifts there.
+		/// rests there for the frames to hold, moves a step toward the second on each of the
+		/// following frames and lifts there.
 		/// </summary>
-		public static void Drag(Vector2 from, Vector2 to, int steps)
+		public static void Drag(Vector2 from, Vector2 to, int hold, int steps)
 		{
-			Move(new[] { from }, new[] { to }, steps);
+			Move(new[] { from }, new[] { to }, hold, steps);
 		}
 
 		/// <summary>
@@ -102,15 +104,15 @@ namespace UnityEngine
 		public static void Pinch(Vector2 at, float from, float to, int steps)
 		{
 			Vector2 a = new Vector2(from / 2, 0f), b = new Vector2(to / 2, 0f);
-			Move(new[] { at - a, at + a }, new[] { at - b, at + b }, steps);
+			Move(new[] { at - a, at + a }, new[] { at - b, at + b }, 0, steps);
 		}
 
-		static void Move(Vector2[] from, Vector2[] to, int steps)
+		static void Move(Vector2[] from, Vector2[] to, int hold, int steps)
 		{
 			var points = new Queue<Vector3[]>();
-			for (int i = 0; i <= steps; i++)
+			for (int i = -hold; i <= steps; i++)
 			{
-				float t = steps == 0 ? 0f : (float)i / steps;
+				float t = steps == 0 || i <= 0 ? 0f : (float)i / steps;
 				points.Enqueue(from.Select((f, n) => new Vector3(f.x + (to[n].x - f.x) * t, f.y + (to[n].y - f.y) * t, 0f)).ToArray());
 			}
 			lock (s_lock)

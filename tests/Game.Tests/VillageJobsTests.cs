@@ -75,8 +75,20 @@ namespace Game.Tests
 		/// <summary>A tap on the screen where it shows the village's map square.</summary>
 		static void Click(int x, int y)
 		{
-			Vector3 point = Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(x, y, 1) + ImportantGameObjectHolder.editMapManager.transform.localPosition);
+			Vector3 point = OnScreen(x, y);
 			GameStart.Perform(FormattableString.Invariant($"click {point.x} {point.y}"));
+		}
+
+		/// <summary>A drag on the screen from where it shows one map square to where it shows another.</summary>
+		static void Drag(int x1, int y1, int x2, int y2)
+		{
+			Vector3 from = OnScreen(x1, y1), to = OnScreen(x2, y2);
+			GameStart.Perform(FormattableString.Invariant($"drag {from.x} {from.y} {to.x} {to.y}"));
+		}
+
+		static Vector3 OnScreen(int x, int y)
+		{
+			return Camera.main.WorldToScreenPoint(WorldStats.MapToScreen(x, y, 1) + ImportantGameObjectHolder.editMapManager.transform.localPosition);
 		}
 
 		/// <summary>The autosave's next village on the server stand-in.</summary>
@@ -280,9 +292,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B5: the organize button starts the architect mode; a building tapped there, then a free
-		/// square tapped, moves it there; the save button keeps the new map and ends the mode, and the
-		/// autosave (organizing=1) stores the moved building.
+		/// B5: the organize button starts the architect mode; a building dragged there to a free
+		/// square (the finger rests on it a moment, which picks it up) moves there; the save button
+		/// keeps the new map and ends the mode, and the autosave (organizing=1) stores the moved building.
 		/// </summary>
 		[Fact]
 		public void ArchitectModeMovesABuildingWhichTheSaveKeeps()
@@ -294,11 +306,10 @@ namespace Game.Tests
 				GameStart.Perform("tap OrganizeButton");
 				EditUIManager ui = UnityEngine.Object.FindObjectOfType<EditUIManager>();
 				Assert.True(ui.IsArchitectMode(), "no architect mode");
-				// the architect's selection takes the tapped building; the next tap is where it goes
+				// the finger lands once the village's intro has zoomed in (on a phone a hundred wider than its closest zoom)
+				Assert.True(Run(() => Camera.main.orthographicSize == GameSettings.Get<float>(GameSettings.Type.ZoomIn) + 100, 10), "the intro zoom did not end");
 				Point at = mine.GetMapPosition();
-				Click(at.X + mine.GetWidth() / 2, at.Y + mine.GetWidth() / 2);
-				Assert.True(Run(() => ui.GetWholeSelection() != null && ui.GetWholeSelection().Any(b => b.GetBuildingData() == mine), 5), "the mine was not selected");
-				Click(27 + mine.GetWidth() / 2, 27 + mine.GetWidth() / 2);
+				Drag(at.X + mine.GetWidth() / 2, at.Y + mine.GetWidth() / 2, 27 + mine.GetWidth() / 2, 27 + mine.GetWidth() / 2);
 				Assert.True(Run(() => mine.GetMapPosition().X == 27 && mine.GetMapPosition().Y == 27, 5), "the mine was not moved");
 				GameStart.Perform("tap AMSaveButton");
 				Assert.False(ui.IsArchitectMode(), "the architect mode did not end");
