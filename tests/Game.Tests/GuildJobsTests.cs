@@ -499,7 +499,9 @@ namespace Game.Tests
 			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 			GameStart.Perform("tap Guild Panel/QuestButton");
 			Assert.True(Run(() => GameObject.Find("m_islandPrefab(Clone)/m_button") != null && GameObject.Find("m_activeQuest/m_loading") == null, 10), "no quest map");
-			GameStart.Perform("tap m_islandPrefab(Clone)/m_button");
+			// the first island the map makes is the one next to the entry: tapped at its place in screen order
+			int place = UIManager.ShownWidgets("m_islandPrefab(Clone)/m_button").IndexOf(GameObject.Find("m_islandPrefab(Clone)/m_button")) + 1;
+			GameStart.Perform("tap m_islandPrefab(Clone)/m_button " + place);
 			Assert.True(Run(() => GameObject.Find("m_activeQuest/m_attackButton") != null, 5), "no attack offered");
 			GameStart.Perform("tap m_activeQuest/m_attackButton");
 		}
