@@ -15,6 +15,10 @@ namespace GamePlayer
 		public static void Print()
 		{
 			var shown = new Dictionary<Transform, List<string>>();
+			// a displayed popup is named even when it shows nothing to read or tap
+			foreach (GenericPopupBehaviour popup in UnityEngine.Object.FindObjectsOfType<GenericPopupBehaviour>())
+				if (UIManager.IsShown(popup.gameObject) && popup.GetComponent<UIPanelBase>() != null)
+					shown[popup.transform] = new List<string>();
 			// a control's label is shown with the control
 			SpriteText[] texts = UnityEngine.Object.FindObjectsOfType<SpriteText>().Where(t => t.PlainText.Trim().Length > 0 && UIManager.IsShown(t.gameObject)
 				&& !(t.transform.parent != null && Label(t.transform.parent.gameObject) == t.PlainText)).ToArray();
