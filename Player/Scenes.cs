@@ -78,7 +78,7 @@ namespace GamePlayer
 		/// <summary>
 		/// Gives the object's components the scene content their Awake and Start use, before they
 		/// run, as the scene file does: a popup is an EZ GUI panel that stays active when dismissed,
-		/// so that the code can still find it by name, and its close button is a button; the buttons
+		/// so that the code can still find it by name, and its close button is a button that closes it; the buttons
 		/// of the sign-in choice call their methods (LocalButton plays as a guest on a device
 		/// account); the map managers have their per-building-type names, the battle's map is
 		/// AttackUIManager's prefab, and the children that the code looks up by name under its
@@ -93,7 +93,13 @@ namespace GamePlayer
 				popup.desactivateOnClose = false;
 				if (popup.CloseButton != null && popup.CloseButton.GetComponent<UIButton>() == null)
 					popup.CloseButton.AddComponent<UIButton>();
+				// the close button closes the popup, where the popup's code gives it no handler of its own
+				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BuyMoreResourcesPopupBehaviour || popup is BattleRestrictionsPanel))
+					popup.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 			}
+			ChatLockBehaviour chatLock = go.GetComponent<ChatLockBehaviour>();
+			if (chatLock != null)
+				chatLock.ForumButton.methodToInvoke = "Forum";
 			AuthenticationChoicePopupBehaviour choice = go.GetComponent<AuthenticationChoicePopupBehaviour>();
 			if (choice != null)
 			{
@@ -224,7 +230,6 @@ namespace GamePlayer
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{
-				guildPanel.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the lobby: the guild's name and emblem, a member's row
 				Child(guildPanel.PageLobby, "GuildNameBackground/GuildNameLabel", typeof(SpriteText));
 				Child(guildPanel.PageLobby, "GuildNameBackground/Sprite", typeof(PackedSprite));
@@ -539,7 +544,6 @@ namespace GamePlayer
 					Button(menu.gameObject, page + "Button", menu, "On" + page + "Button");
 				Serialized<UIButton>(menu, "m_promoCodeButton").methodToInvoke = "OnPromoCodeButton";
 				Serialized<UIButton>(menu, "m_promoCodeButton").scriptWithMethodToInvoke = menu;
-				uberInfo.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the promo code page's button sends the code typed
 				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
 			}
@@ -642,7 +646,6 @@ namespace GamePlayer
 				edit.gameObject.SetActive(false);
 				Button(main.gameObject, "TemplatesButton", training, "DisplayTemplates");
 				Button(edit.gameObject, "SaveButton", edit, "SaveTemplateAndClose");
-				training.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the window that buys a template, over the popup
 				Serialized(templates, "m_buyTemplatePanel", Child(go, "BuyTemplatePanel", typeof(UIPanel), typeof(BuyArmyTemplatePopupBehaviour)).GetComponent<UIPanel>());
 				Button(go, "BuyTemplatePanel/m_buySingle", templates, "BuyArmyTemplate");

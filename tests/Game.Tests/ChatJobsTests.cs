@@ -80,7 +80,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>J5: an account younger than ten days may not write: opening the chat shows the lock's countdown instead.</summary>
+		/// <summary>J5: an account younger than ten days may not write: opening the chat shows the lock's countdown instead, which its close button closes.</summary>
 		[Fact]
 		public void NewAccountsChatShowsTheWriteLockCountdown()
 		{
@@ -92,6 +92,8 @@ namespace Game.Tests
 				ChatLockBehaviour chatLock = null;
 				Assert.True(Run(() => (chatLock = UnityEngine.Object.FindObjectOfType<ChatLockBehaviour>())?.isVisible == true, 10), "no chat lock");
 				Assert.True(Run(() => chatLock.bodyText.Text.StartsWith("You need to wait\n7"), 5), chatLock.bodyText.Text);
+				GameStart.Perform("tap Chat Lock Info Panel/CloseButton");
+				Assert.False(chatLock.isVisible, "the close button does not close the lock");
 			}
 		}
 	
