@@ -898,6 +898,16 @@ namespace GamePlayer
 				Child(crafting.StageText, "", typeof(SpriteText));
 				Child(crafting.ItemShining, "", typeof(UIPanel));
 				Child(crafting.ClickCollider.gameObject, "", typeof(ClickableBlockCollider));
+				// the collider covers the screen in front of the map and takes the taps while the popup shows
+				crafting.ClickCollider.GetComponent<ClickableBlockCollider>().Clickable = true;
+				crafting.ClickCollider.size = new Vector3(100000f, 100000f, 0f);
+				crafting.ClickCollider.transform.localPosition = new Vector3(0f, 0f, -100f);
+				crafting.ClickCollider.gameObject.SetActive(false);
+				// the hammer, and the five stones it breaks at each stage (sprites that shake as panels)
+				Child(crafting.Hammer, "", typeof(PackedSprite));
+				crafting.Stones = new GameObject[5];
+				for (int i = 0; i < crafting.Stones.Length; i++)
+					crafting.Stones[i] = Child(go, "Stone" + i, typeof(PackedSprite), typeof(UIPanel));
 			}
 			ArtifactStoragePopupBehaviour storage = go.GetComponent<ArtifactStoragePopupBehaviour>();
 			if (storage != null)

@@ -68,8 +68,8 @@ namespace Game.Tests
 		/// <summary>
 		/// E1: the hall of ancestors' craft button opens the artifact crafting; its basic craft pays
 		/// the nectar and asks the server (cim) for the artifact's hash, from which the artifact is
-		/// made and put in the storage; the crafting's hammer popup shows it, and the autosave
-		/// stores it on the server.
+		/// made and put in the storage; the crafting's hammer popup shows it, taps break its stones
+		/// until its details show, and the autosave stores it on the server.
 		/// </summary>
 		[Fact]
 		public void CraftedArtifactIsMadeFromTheServersHashAndStored()
@@ -82,7 +82,12 @@ namespace Game.Tests
 				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactCraftingPopupBehaviour>().isVisible, "no artifact crafting");
 				GameStart.Perform("tap BasicItemBuyButton");
 				Assert.Equal(0, player.GetNectar());
-				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible, 10), "the crafting did not show");
+				ItemCraftPopupBehaviour hammer = UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>();
+				Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
+				// a tap on the screen a second strikes the stones, until the fourth stage ends the crafting with the artifact's details
+				int frames = 0;
+				Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
 				Artifact crafted = player.Artifacts.GetList().Single();
 				Assert.Equal(32, crafted.Hash.Length);
 				Assert.True(Run(() => Stored().Artifacts.GetList().Any(a => a.Hash == crafted.Hash), 60), "the artifact was not saved");
