@@ -1144,6 +1144,8 @@ namespace GamePlayer
 					editMap.GemTreeAnimPrefab = Child(prefabs, "GemTreeAnim", typeof(UIPanel), typeof(GemTreeAnimationBehaviour));
 					// the price a new building cost, shown over it
 					Child(editMap.FloatingCashPrefab, "", typeof(SpriteText), typeof(UIPanel));
+					// the arrow a "show me" button points with, brought in as a panel
+					Child(editMap.InGameArrowPrefab, "", typeof(UIPanel));
 				}
 				// a square of the zone where no troop may be dropped
 				Child(map.AttackSquare, "", typeof(MeshFilter), typeof(IsometricSolidRect));
