@@ -512,6 +512,8 @@ namespace GamePlayer
 					Serialized<UIButton>(quest, "m_button" + shortcut).methodToInvoke = "On" + shortcut + "Button";
 				}
 				Child(Serialized<GameObject>(quest, "m_currentRewardHolder"), "", typeof(UIPanel));
+				// the sign of a chapter whose reward is taken, with its text
+				Child(Serialized<GameObject>(quest, "m_chapterUnavailable"), "Label", typeof(SpriteText));
 				QuestProgressBarBehaviour bar = Child(quest.gameObject, "QuestProgressBar", typeof(UIProgressBar), typeof(QuestProgressBarBehaviour)).GetComponent<QuestProgressBarBehaviour>();
 				Serialized(quest, "m_questProgressBar", bar);
 				// a chapter's totem on the bar, a button

@@ -98,8 +98,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// K2: a chapter whose goal is reached shows its collect button on the quest page; collecting
-		/// gives its reward (500 gold) and the server (pqm) keeps the village with the gold and the
-		/// diary with the reward taken.
+		/// gives its reward (500 gold), the page then tells to wait for the next chapter, and the
+		/// server (pqm) keeps the village with the gold and the diary with the reward taken.
 		/// </summary>
 		[Fact]
 		public void FinishedChapterRewardIsCollectedAndKept()
@@ -112,6 +112,7 @@ namespace Game.Tests
 				GameStart.Perform("tap m_buttonCollect");
 				Assert.True(Run(() => player.Diary.IsChapterRewardTaken(), 5), "the reward was not taken");
 				Assert.Equal(gold + 500, player.GetGold());
+				Assert.True(Run(() => GameObject.Find("m_chapterUnavailable/Label")?.GetComponent<SpriteText>().Text == "{Quest_Wait_For_Next_Chapter}", 5), "the page does not tell to wait for the next chapter");
 				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false) is var stored
 					&& stored.Diary.ChapterRewardRedeemed && stored.GetGold() == gold + 500, 60), "the server does not keep the reward");
 			}
