@@ -122,6 +122,7 @@ namespace GamePlayer
 			{
 				Child(settings.Settings, "", typeof(GenericPopupBehaviour));
 				Child(settings.MobilePanel, "Chat Language Set", typeof(UIButton));
+				Button(settings.MobilePanel, "Game Language Set", settings, "DisplayGameLanguagePopup");
 				foreach (string row in new[] { "Game Language Set", "Chat Language Set" })
 				{
 					Child(settings.MobilePanel, row + "/Name", typeof(SpriteText));
@@ -134,6 +135,17 @@ namespace GamePlayer
 				Child(settings.FBConnectionButton.gameObject, "Frame/FBDisable", typeof(PackedSprite));
 				settings.GAConnectionButton.methodToInvoke = "ConnectToGA";
 				settings.FBConnectionButton.methodToInvoke = "ConnectToFB";
+			}
+			LanguagePopupBehaviour language = go.GetComponent<LanguagePopupBehaviour>();
+			if (language != null)
+			{
+				// the settings open it; a language's row is a prefab, kept under an inactive holder
+				Serialized(GameObject.Find("SettingsPanel").GetComponent<SettingsPanel>(), "m_languagePopup", language);
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				GameObject row = Serialized<GameObject>(language, "m_listPrefab");
+				row.transform.parent = templates.transform;
+				Child(row, "", typeof(UIListItemContainer), typeof(LanguageListEntityBehaviour));
 			}
 			SaveReminderPopupBehaviour reminder = go.GetComponent<SaveReminderPopupBehaviour>();
 			if (reminder != null)
@@ -1526,6 +1538,7 @@ namespace GamePlayer
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("Save Reminder Panel", typeof(SaveReminderPopupBehaviour));
+			Make("Language Panel", typeof(LanguagePopupBehaviour));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

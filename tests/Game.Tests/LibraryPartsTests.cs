@@ -58,6 +58,9 @@ namespace Game.Tests
 				GameStart.Perform("tap SettingsButton");
 				GameStart.Perform("tap MusicButton");
 				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
+				// K11: the game language's button opens the choice of languages
+				GameStart.Perform("tap Game Language Set");
+				Assert.True(UnityEngine.Object.FindObjectOfType<LanguagePopupBehaviour>().isVisible, "no language choice");
 				// K11: the setting is kept; the next start plays no music
 				GameManager.RestartGame();
 				WaitForRestartIntoVillage();
