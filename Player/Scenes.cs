@@ -173,6 +173,18 @@ namespace GamePlayer
 					Child(row, sprite, typeof(PackedSprite));
 				Child(row, "Details", typeof(UIButton));
 			}
+			LeaguesListPopupBehaviour leaguesList = go.GetComponent<LeaguesListPopupBehaviour>();
+			if (leaguesList != null)
+			{
+				// a league's card, a prefab kept under an inactive holder
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				leaguesList.leagueDetailsPrefab.transform.parent = templates.transform;
+				Child(leaguesList.leagueDetailsPrefab, "", typeof(LeagueDetailsBehaviour));
+			}
+			LeagueChangePopupBehaviour leagueChange = go.GetComponent<LeagueChangePopupBehaviour>();
+			if (leagueChange != null)
+				Child(leagueChange.logoShine.gameObject, "", typeof(FadingSprite));
 			HallOfFamePanelPopupBehaviour hallOfFame = go.GetComponent<HallOfFamePanelPopupBehaviour>();
 			if (hallOfFame != null)
 			{
@@ -560,6 +572,27 @@ namespace GamePlayer
 				Serialized<UIButton>(menu, "m_promoCodeButton").scriptWithMethodToInvoke = menu;
 				// the promo code page's button sends the code typed
 				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
+			}
+			MessagesPopup gifts = go.GetComponent<MessagesPopup>();
+			if (gifts != null)
+			{
+				// the gold and beer requests are on the request page
+				gifts.SendGoldRequest.transform.parent = gifts.RequestPage.transform;
+				gifts.SendBeetRequest.transform.parent = gifts.RequestPage.transform;
+			}
+			FriendSelectorPopup friendSelector = go.GetComponent<FriendSelectorPopup>();
+			if (friendSelector != null)
+			{
+				// the tick of the playing-friends filter; a friend's button with its tick, name and picture, a prefab kept under an inactive holder
+				Child(friendSelector.PlayingFriendsOnlyButton.gameObject, "Select", typeof(PackedSprite));
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				GameObject friend = friendSelector.FriendItemTemplate;
+				friend.transform.parent = templates.transform;
+				Child(friend, "", typeof(UIButton));
+				Child(friend, "Select", typeof(PackedSprite));
+				Child(friend, "Name", typeof(SpriteText));
+				Child(friend, "Picture", typeof(PackedSprite));
 			}
 			WarLogPopupBehaviour warLog = go.GetComponent<WarLogPopupBehaviour>();
 			if (warLog != null)
@@ -1489,6 +1522,9 @@ namespace GamePlayer
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
 			Make("Chat Lock Info Panel", typeof(ChatLockBehaviour));
 			Make("League Panel", typeof(LeaguesPopupBehaviour));
+			Make("Leagues List Panel", typeof(LeaguesListPopupBehaviour));
+			Make("League Reward Panel", typeof(LeagueRewardPopupPanel));
+			Make("League Change Panel", typeof(PackedSprite), typeof(LeagueChangePopupBehaviour));
 			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
 			Make("Help Panel", typeof(HelpPopupBehaviour));
 			Make("Achievements Panel", typeof(AchievementPopupBehaviour));
@@ -1539,6 +1575,7 @@ namespace GamePlayer
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("Save Reminder Panel", typeof(SaveReminderPopupBehaviour));
 			Make("Language Panel", typeof(LanguagePopupBehaviour));
+			Make("FriendSelectorPopup", typeof(FriendSelectorPopup));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();

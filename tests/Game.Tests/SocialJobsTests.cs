@@ -10,17 +10,28 @@ namespace Game.Tests
 	public class SocialJobsTests : GameRun
 	{
 		/// <summary>
-		/// H3: the hall-of-fame button opens the league panel, which lists the league's stored
-		/// players with their crowns and rewards. H2: its general tab opens the hall of fame, whose
-		/// global ranking lists every stored player.
+		/// H3: a league reward in the player's reply is shown (30 beer) and claimed (cls); the
+		/// hall-of-fame button opens the league panel, which lists the league's stored players with
+		/// their crowns and rewards, and whose info button lists the leagues. H2: its general tab
+		/// opens the hall of fame, whose global ranking lists every stored player.
 		/// </summary>
 		[Fact]
 		public void LeaguePanelListsTheLeaguesPlayers()
 		{
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
-				EnterVillage(server);
+				SOLNOZO.Model.Player player = EnterVillage(server);
 				RegisterOther(server, "Ragnar");
+				GameServer.Record account = server.Store.Get("accounts", player.id);
+				account.Set("leagueReward", "6_0");
+				server.Store.Save("accounts", account);
+				GameManager.RestartGame();
+				player = WaitForRestartIntoVillage();
+				LeagueRewardPopupPanel reward = UnityEngine.Object.FindObjectOfType<LeagueRewardPopupPanel>();
+				Assert.True(Run(() => reward.isVisible, 10), "no league reward");
+				Assert.StartsWith("30 ", reward.reward.Text);
+				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("leagueReward") == "0", 10), "the reward was not claimed (cls)");
+				GameStart.Perform("tap League Reward Panel/CloseButton");
 
 				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
 				GameStart.Perform("tap HallOfFameButton");
@@ -28,6 +39,9 @@ namespace Game.Tests
 					.Count(row => row.transform.Find("Rank")?.GetComponent<SpriteText>().Text.Length > 0) == 2, 10), "the league's two players are not listed");
 				Assert.Contains(UnityEngine.Object.FindObjectsOfType<SpriteText>(), t => t.name == "Name" && t.Text == "Ragnar");
 				Assert.True(UnityEngine.Object.FindObjectOfType<LeaguesPopupBehaviour>().isVisible);
+				GameStart.Perform("tap InfoButton");
+				Assert.True(UnityEngine.Object.FindObjectOfType<LeaguesListPopupBehaviour>().isVisible, "no leagues list");
+				GameStart.Perform("tap Leagues List Panel/CloseButton");
 
 				GameStart.Perform("tap ButtonGeneral");
 				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.name == "PlayerName" && t.Text == "Ragnar"), 10), "the hall of fame does not list the other player");
@@ -78,7 +92,7 @@ namespace Game.Tests
 		/// <summary>
 		/// H5: the uber info popup's gifts page lists the gifts of a player's Facebook friends from the server
 		/// only when the player's linked Facebook account is connected
-		/// (ggm); a guest has none linked, so the page asks to connect and lists nothing.
+		/// (ggm); a guest has none linked, so the page asks to connect and lists nothing, and offers no requests to friends.
 		/// </summary>
 		[Fact]
 		public void GiftsPageAsksToConnectFacebook()
@@ -96,6 +110,7 @@ namespace Game.Tests
 				MessagesPopup gifts = UnityEngine.Object.FindObjectOfType<MessagesPopup>();
 				Assert.True(Run(() => gifts.connectToFacebookButton.gameObject.activeSelf, 10), "the page does not ask to connect Facebook");
 				Assert.False(gifts.MessagesPage.activeSelf);
+				Assert.False(gifts.SendGoldRequest.gameObject.activeInHierarchy, "the gold request is offered");
 				Assert.Empty(gifts.gifts);
 			}
 		}
