@@ -78,7 +78,7 @@ namespace GamePlayer
 		/// <summary>
 		/// Gives the object's components the scene content their Awake and Start use, before they
 		/// run, as the scene file does: a popup is an EZ GUI panel that stays active when dismissed,
-		/// so that the code can still find it by name, and its close button is a button; the buttons
+		/// so that the code can still find it by name, and its close button is a button that closes it; the buttons
 		/// of the sign-in choice call their methods (LocalButton plays as a guest on a device
 		/// account); the map managers have their per-building-type names, the battle's map is
 		/// AttackUIManager's prefab, and the children that the code looks up by name under its
@@ -93,7 +93,13 @@ namespace GamePlayer
 				popup.desactivateOnClose = false;
 				if (popup.CloseButton != null && popup.CloseButton.GetComponent<UIButton>() == null)
 					popup.CloseButton.AddComponent<UIButton>();
+				// the close button closes the popup, where the popup's code gives it no handler of its own
+				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BuyMoreResourcesPopupBehaviour || popup is BattleRestrictionsPanel))
+					popup.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 			}
+			ChatLockBehaviour chatLock = go.GetComponent<ChatLockBehaviour>();
+			if (chatLock != null)
+				chatLock.ForumButton.methodToInvoke = "Forum";
 			AuthenticationChoicePopupBehaviour choice = go.GetComponent<AuthenticationChoicePopupBehaviour>();
 			if (choice != null)
 			{
@@ -116,6 +122,7 @@ namespace GamePlayer
 			{
 				Child(settings.Settings, "", typeof(GenericPopupBehaviour));
 				Child(settings.MobilePanel, "Chat Language Set", typeof(UIButton));
+				Button(settings.MobilePanel, "Game Language Set", settings, "DisplayGameLanguagePopup");
 				foreach (string row in new[] { "Game Language Set", "Chat Language Set" })
 				{
 					Child(settings.MobilePanel, row + "/Name", typeof(SpriteText));
@@ -128,6 +135,17 @@ namespace GamePlayer
 				Child(settings.FBConnectionButton.gameObject, "Frame/FBDisable", typeof(PackedSprite));
 				settings.GAConnectionButton.methodToInvoke = "ConnectToGA";
 				settings.FBConnectionButton.methodToInvoke = "ConnectToFB";
+			}
+			LanguagePopupBehaviour language = go.GetComponent<LanguagePopupBehaviour>();
+			if (language != null)
+			{
+				// the settings open it; a language's row is a prefab, kept under an inactive holder
+				Serialized(GameObject.Find("SettingsPanel").GetComponent<SettingsPanel>(), "m_languagePopup", language);
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				GameObject row = Serialized<GameObject>(language, "m_listPrefab");
+				row.transform.parent = templates.transform;
+				Child(row, "", typeof(UIListItemContainer), typeof(LanguageListEntityBehaviour));
 			}
 			SaveReminderPopupBehaviour reminder = go.GetComponent<SaveReminderPopupBehaviour>();
 			if (reminder != null)
@@ -155,6 +173,18 @@ namespace GamePlayer
 					Child(row, sprite, typeof(PackedSprite));
 				Child(row, "Details", typeof(UIButton));
 			}
+			LeaguesListPopupBehaviour leaguesList = go.GetComponent<LeaguesListPopupBehaviour>();
+			if (leaguesList != null)
+			{
+				// a league's card, a prefab kept under an inactive holder
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				leaguesList.leagueDetailsPrefab.transform.parent = templates.transform;
+				Child(leaguesList.leagueDetailsPrefab, "", typeof(LeagueDetailsBehaviour));
+			}
+			LeagueChangePopupBehaviour leagueChange = go.GetComponent<LeagueChangePopupBehaviour>();
+			if (leagueChange != null)
+				Child(leagueChange.logoShine.gameObject, "", typeof(FadingSprite));
 			HallOfFamePanelPopupBehaviour hallOfFame = go.GetComponent<HallOfFamePanelPopupBehaviour>();
 			if (hallOfFame != null)
 			{
@@ -224,7 +254,6 @@ namespace GamePlayer
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
 			{
-				guildPanel.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the lobby: the guild's name and emblem, a member's row
 				Child(guildPanel.PageLobby, "GuildNameBackground/GuildNameLabel", typeof(SpriteText));
 				Child(guildPanel.PageLobby, "GuildNameBackground/Sprite", typeof(PackedSprite));
@@ -507,6 +536,8 @@ namespace GamePlayer
 					Serialized<UIButton>(quest, "m_button" + shortcut).methodToInvoke = "On" + shortcut + "Button";
 				}
 				Child(Serialized<GameObject>(quest, "m_currentRewardHolder"), "", typeof(UIPanel));
+				// the sign of a chapter whose reward is taken, with its text
+				Child(Serialized<GameObject>(quest, "m_chapterUnavailable"), "Label", typeof(SpriteText));
 				QuestProgressBarBehaviour bar = Child(quest.gameObject, "QuestProgressBar", typeof(UIProgressBar), typeof(QuestProgressBarBehaviour)).GetComponent<QuestProgressBarBehaviour>();
 				Serialized(quest, "m_questProgressBar", bar);
 				// a chapter's totem on the bar, a button
@@ -539,9 +570,29 @@ namespace GamePlayer
 					Button(menu.gameObject, page + "Button", menu, "On" + page + "Button");
 				Serialized<UIButton>(menu, "m_promoCodeButton").methodToInvoke = "OnPromoCodeButton";
 				Serialized<UIButton>(menu, "m_promoCodeButton").scriptWithMethodToInvoke = menu;
-				uberInfo.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the promo code page's button sends the code typed
 				Serialized<UIButton>(uberInfo.PromoCodePopup, "m_okButton").methodToInvoke = "CheckPromoCode";
+			}
+			MessagesPopup gifts = go.GetComponent<MessagesPopup>();
+			if (gifts != null)
+			{
+				// the gold and beer requests are on the request page
+				gifts.SendGoldRequest.transform.parent = gifts.RequestPage.transform;
+				gifts.SendBeetRequest.transform.parent = gifts.RequestPage.transform;
+			}
+			FriendSelectorPopup friendSelector = go.GetComponent<FriendSelectorPopup>();
+			if (friendSelector != null)
+			{
+				// the tick of the playing-friends filter; a friend's button with its tick, name and picture, a prefab kept under an inactive holder
+				Child(friendSelector.PlayingFriendsOnlyButton.gameObject, "Select", typeof(PackedSprite));
+				GameObject templates = Child(go, "Templates");
+				templates.SetActive(false);
+				GameObject friend = friendSelector.FriendItemTemplate;
+				friend.transform.parent = templates.transform;
+				Child(friend, "", typeof(UIButton));
+				Child(friend, "Select", typeof(PackedSprite));
+				Child(friend, "Name", typeof(SpriteText));
+				Child(friend, "Picture", typeof(PackedSprite));
 			}
 			WarLogPopupBehaviour warLog = go.GetComponent<WarLogPopupBehaviour>();
 			if (warLog != null)
@@ -642,7 +693,6 @@ namespace GamePlayer
 				edit.gameObject.SetActive(false);
 				Button(main.gameObject, "TemplatesButton", training, "DisplayTemplates");
 				Button(edit.gameObject, "SaveButton", edit, "SaveTemplateAndClose");
-				training.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 				// the window that buys a template, over the popup
 				Serialized(templates, "m_buyTemplatePanel", Child(go, "BuyTemplatePanel", typeof(UIPanel), typeof(BuyArmyTemplatePopupBehaviour)).GetComponent<UIPanel>());
 				Button(go, "BuyTemplatePanel/m_buySingle", templates, "BuyArmyTemplate");
@@ -899,6 +949,16 @@ namespace GamePlayer
 				Child(crafting.StageText, "", typeof(SpriteText));
 				Child(crafting.ItemShining, "", typeof(UIPanel));
 				Child(crafting.ClickCollider.gameObject, "", typeof(ClickableBlockCollider));
+				// the collider covers the screen in front of the map and takes the taps while the popup shows
+				crafting.ClickCollider.GetComponent<ClickableBlockCollider>().Clickable = true;
+				crafting.ClickCollider.size = new Vector3(100000f, 100000f, 0f);
+				crafting.ClickCollider.transform.localPosition = new Vector3(0f, 0f, -100f);
+				crafting.ClickCollider.gameObject.SetActive(false);
+				// the hammer, and the five stones it breaks at each stage (sprites that shake as panels)
+				Child(crafting.Hammer, "", typeof(PackedSprite));
+				crafting.Stones = new GameObject[5];
+				for (int i = 0; i < crafting.Stones.Length; i++)
+					crafting.Stones[i] = Child(go, "Stone" + i, typeof(PackedSprite), typeof(UIPanel));
 			}
 			ArtifactStoragePopupBehaviour storage = go.GetComponent<ArtifactStoragePopupBehaviour>();
 			if (storage != null)
@@ -1135,6 +1195,8 @@ namespace GamePlayer
 					editMap.GemTreeAnimPrefab = Child(prefabs, "GemTreeAnim", typeof(UIPanel), typeof(GemTreeAnimationBehaviour));
 					// the price a new building cost, shown over it
 					Child(editMap.FloatingCashPrefab, "", typeof(SpriteText), typeof(UIPanel));
+					// the arrow a "show me" button points with, brought in as a panel
+					Child(editMap.InGameArrowPrefab, "", typeof(UIPanel));
 				}
 				// a square of the zone where no troop may be dropped
 				Child(map.AttackSquare, "", typeof(MeshFilter), typeof(IsometricSolidRect));
@@ -1470,6 +1532,9 @@ namespace GamePlayer
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
 			Make("Chat Lock Info Panel", typeof(ChatLockBehaviour));
 			Make("League Panel", typeof(LeaguesPopupBehaviour));
+			Make("Leagues List Panel", typeof(LeaguesListPopupBehaviour));
+			Make("League Reward Panel", typeof(LeagueRewardPopupPanel));
+			Make("League Change Panel", typeof(PackedSprite), typeof(LeagueChangePopupBehaviour));
 			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
 			Make("Help Panel", typeof(HelpPopupBehaviour));
 			Make("Achievements Panel", typeof(AchievementPopupBehaviour));
@@ -1519,6 +1584,8 @@ namespace GamePlayer
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));
 			Make("Save Reminder Panel", typeof(SaveReminderPopupBehaviour));
+			Make("Language Panel", typeof(LanguagePopupBehaviour));
+			Make("FriendSelectorPopup", typeof(FriendSelectorPopup));
 			Make("EditUIManager", typeof(ResizeGuard), typeof(EditUIManager));
 			Make("EditMapManager", typeof(EditMapManager));
 			Tutorial();
