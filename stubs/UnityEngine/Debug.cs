@@ -43,8 +43,9 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		public static float time { get; private set; }
-		public static float deltaTime { get; private set; }
+		// in a fixed step (FixedUpdate and the coroutines waiting for it), time and deltaTime are the step's, as in Unity
+		public static float time { get { return (float)(s_inFixedStep ? s_fixedTime : s_time); } }
+		public static float deltaTime { get { return s_inFixedStep ? fixedDeltaTime : s_deltaTime; } }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float timeScale { get; set; } = 1f;
@@ -53,14 +54,28 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad { get { return time - s_levelLoadTime; } }
 		public static float realtimeSinceStartup { get { return (float)EngineLoop.s_clock.Elapsed.TotalSeconds; } }
 
-		static float s_levelLoadTime;
+		static float s_levelLoadTime, s_deltaTime;
+		static double s_time, s_fixedTime;
+		static bool s_inFixedStep;
 
 		internal static void Advance(float frameTime)
 		{
 			frameCount++;
 			unscaledDeltaTime = frameTime;
-			deltaTime = frameTime * timeScale;
-			time += deltaTime;
+			s_deltaTime = frameTime * timeScale;
+			s_time += s_deltaTime;
+		}
+
+		/// <summary>
+		/// Starts the next fixed step if the time of the frame holds it (true), else ends the frame's
+		/// fixed steps (false): so many steps of fixedDeltaTime run as the scaled time that passed holds.
+		/// </summary>
+		internal static bool NextFixedStep()
+		{
+			s_inFixedStep = s_fixedTime + fixedDeltaTime <= s_time;
+			if (s_inFixedStep)
+				s_fixedTime += fixedDeltaTime;
+			return s_inFixedStep;
 		}
 
 		internal static void LevelLoaded() { s_levelLoadTime = time; }

@@ -29,7 +29,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly Queue<Action> s_endOfFrame = new Queue<Action>();
 		static readonly List<PendingLoad> s_pendingLoads = new List<PendingLoad>();
-		static int s_phase = -1;
+		static int s_phase = -1, s_passes;
 		internal static readonly Stopwatch s_clock = Stopwatch.StartNew();
 
 		/// <summary>Seconds of game time that one frame lasts: one over the target frame rate.</summary>
@@ -320,6 +320,7 @@ namespace UnityEngine
 				co.waitingFor = y;
 				co.yieldFrame = Time.frameCount;
 				co.yieldPhase = s_phase;
+				co.yieldPass = s_passes;
 				if (y is WaitForSeconds w)
 					co.resumeAt = Time.time + w.seconds;
 				return;
@@ -341,16 +342,28 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// Whether the coroutine yielded before this pass: a wait for the fixed step, before this step's
+		/// pass (a frame may run several); any other wait, in an earlier frame or an earlier phase of this one.
+		/// </summary>
+		static bool Waited(Coroutine co, int phase)
+		{
+			if (co.waitingFor is WaitForFixedUpdate)
+				return co.yieldPass < s_passes;
+			return co.yieldFrame < Time.frameCount || (co.yieldPhase >= 0 && co.yieldPhase < phase);
+		}
+
 		/// <summary>Phase 0 after FixedUpdate, 1 after Update, 2 at the end of the frame.</summary>
 		static void ResumeCoroutines(int phase)
 		{
 			s_phase = phase;
+			s_passes++;
 			foreach (MonoBehaviour mb in s_behaviours.ToList())
 			{
 				if (mb.m_destroyed || !mb.gameObject.activeInHierarchy)
 					continue;
 				foreach (Coroutine co in mb.m_coroutines.ToList())
-					if (!co.done && (co.yieldFrame < Time.frameCount || (co.yieldPhase >= 0 && co.yieldPhase < phase)) && Ready(co, phase))
+					if (!co.done && Waited(co, phase) && Ready(co, phase))
 						Advance(co);
 			}
 			s_phase = -1;
@@ -396,10 +409,14 @@ namespace UnityEngine
 
 			Pointer();
 
-			foreach (MonoBehaviour mb in Running())
-				if (Live(mb))
-					Call(mb, "FixedUpdate");
-			ResumeCoroutines(0);
+			// as many fixed steps as the scaled time of the frame holds, each followed by the coroutines waiting for it
+			while (Time.NextFixedStep())
+			{
+				foreach (MonoBehaviour mb in Running())
+					if (mb.m_started && Live(mb))
+						Call(mb, "FixedUpdate");
+				ResumeCoroutines(0);
+			}
 
 			foreach (MonoBehaviour mb in Running())
 				if (mb.m_started && Live(mb))

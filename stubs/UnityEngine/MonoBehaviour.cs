@@ -85,7 +85,7 @@ namespace UnityEngine
 		internal string methodName;
 		internal object waitingFor;
 		internal float resumeAt;
-		internal int yieldFrame, yieldPhase;
+		internal int yieldFrame, yieldPhase, yieldPass;
 		internal bool done;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)

@@ -43,10 +43,13 @@ namespace Game.Tests
 					Assert.True(Run(() => GameManager.Instance.GetTutorialCommandNumber() == 3, 30), "the tutorial did not reach its battle");
 					// a tap on the map outside the village releases the selected troop (the first), which starts the battle
 					GameStart.Perform("click 40 40");
+					float released = Time.time;
 					Assert.True(Run(() => GameManager.GetBattleContext().State == SOLNOZO.Model.BattleContext.BattleState.Attacking, 5), "no troop was released");
 					Assert.Equal(9, GameManager.GetBattleContext().GetAttackerTroopsCountLeftPerType()[1]);
-					// the warrior destroys the tutorial's village; the summary's button leads home, where the tutorial ends and is saved
+					// the warrior destroys the tutorial's village, its 1300 hit points at 6 a second (and its walks), in as many
+					// seconds of game time; the summary's button leads home, where the tutorial ends and is saved
 					Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 60), "no battle summary");
+					Assert.InRange(Time.time - released, 1300f / 6f, 300f);
 					GameStart.Perform("tap LeaveBattleButton");
 					Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && GameManager.GetPlayerData()?.IsInTutorial() == false, 60), "the tutorial did not end in the village");
 					Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false).tutorialStep == -1, 30), "the end of the tutorial was not saved");
