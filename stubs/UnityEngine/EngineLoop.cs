@@ -22,8 +22,9 @@ namespace UnityEngine
 			public float rate;
 		}
 
-		static readonly List<GameObject> s_objects = new List<GameObject>();
-		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+		// linked in the order made, each object and script keeps its node: an end costs the same whatever their number
+		static readonly LinkedList<GameObject> s_objects = new LinkedList<GameObject>();
+		static readonly LinkedList<MonoBehaviour> s_behaviours = new LinkedList<MonoBehaviour>();
 		static readonly List<Object> s_destroyAtEndOfFrame = new List<Object>();
 		static readonly List<KeyValuePair<float, Object>> s_destroyLater = new List<KeyValuePair<float, Object>>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
@@ -129,9 +130,9 @@ namespace UnityEngine
 
 		internal static IEnumerable<GameObject> AllGameObjects() { return s_objects.ToList(); }
 
-		internal static void Register(GameObject go) { s_objects.Add(go); }
+		internal static void Register(GameObject go) { go.m_node = s_objects.AddLast(go); }
 
-		internal static void Unregister(GameObject go) { s_objects.Remove(go); }
+		internal static void Unregister(GameObject go) { s_objects.Remove(go.m_node); }
 
 		/// <summary>Runs once at the end of the current frame (after OnGUI and the end-of-frame waits).</summary>
 		internal static void AtEndOfFrame(Action action) { s_endOfFrame.Enqueue(action); }
@@ -149,7 +150,7 @@ namespace UnityEngine
 			var mb = c as MonoBehaviour;
 			if (mb == null)
 				return;
-			s_behaviours.Add(mb);
+			mb.m_node = s_behaviours.AddLast(mb);
 			if (c.gameObject.activeInHierarchy)
 				Activate(mb);
 		}
@@ -219,7 +220,8 @@ namespace UnityEngine
 				Deactivate(mb);
 			if (mb.m_awoken)
 				Call(mb, "OnDestroy");
-			s_behaviours.Remove(mb);
+			if (mb.m_node?.List != null)
+				s_behaviours.Remove(mb.m_node);
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name, int parameterCount)

@@ -10,6 +10,7 @@ namespace UnityEngine
 		internal readonly List<Component> m_components = new List<Component>();
 		internal bool m_activeSelf = true;
 		internal bool m_keepOnLoad;
+		internal LinkedListNode<GameObject> m_node;
 		Transform m_transform;
 
 		public GameObject() : this("New Game Object") { }

@@ -11,6 +11,7 @@ namespace UnityEngine
 		internal bool m_awoken, m_started, m_onEnableCalled;
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 		internal readonly List<EngineLoop.Invocation> m_invokes = new List<EngineLoop.Invocation>();
+		internal LinkedListNode<MonoBehaviour> m_node;
 
 		public bool useGUILayout { get; set; } = true;
 
