@@ -101,13 +101,14 @@ namespace GamePlayer
 				choice.FacebookButton.methodToInvoke = "LoginByFacebook";
 				choice.SupportButton.methodToInvoke = "OpenSupportWeb";
 			}
-			// the stars a level-up or the opening of PvP brings in, each with its cloud of particles
+			// the stars a level-up or the opening of PvP brings in, each with its cloud of particles, which
+			// the popup makes as the star comes in: the generator makes none by itself
 			LevelUpPopupBehaviour levelUp = go.GetComponent<LevelUpPopupBehaviour>();
 			PvpUnlockPopupBehaviour pvpUnlock = go.GetComponent<PvpUnlockPopupBehaviour>();
 			UIPanel[] popupStars = levelUp != null ? new[] { levelUp.Star1, levelUp.Star2, levelUp.Star3, levelUp.Star4, levelUp.Star5 }
 				: pvpUnlock != null ? new[] { pvpUnlock.Star1, pvpUnlock.Star2, pvpUnlock.Star3 } : new UIPanel[0];
 			foreach (UIPanel star in popupStars)
-				Child(star.gameObject, "", typeof(ParticleGenerator));
+				Child(star.gameObject, "", typeof(ParticleGenerator)).GetComponent<ParticleGenerator>().enabled = false;
 			CrossPromotionPopup crossPromo = go.GetComponent<CrossPromotionPopup>();
 			if (crossPromo != null)
 				Button(go, "PlayNowButton", crossPromo, "OnPlayNowButton");
