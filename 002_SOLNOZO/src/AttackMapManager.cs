@@ -162,6 +162,13 @@ public class AttackMapManager : MapManager
 		// The drop checks of BattleContext read the cached zone, so it is built before any release.
 		context.GetAttackZoneMap();
 
+		// A replay plays the stored battle again from its start: the stars it won are won again as
+		// its buildings fall, and the replay ends where the battle did.
+		if (context.isReplay)
+		{
+			context.star50PercentEarned = context.star100PercentEarned = context.starTownhallEarned = false;
+		}
+
 		if (!context.isReplay && !context.isVisit && !context.isMission)
 		{
 			context.SetClientStartTime(GameManager.GetTimeNowInMiliseconds() * TimeSpan.TicksPerMillisecond);

@@ -175,7 +175,7 @@ namespace Game.Tests
 		/// <summary>
 		/// L (b_replay): after a battle has ended (the console's test battle against the own
 		/// village), the console's b_replay plays it again: a replay of the same defender whose
-		/// troops are released again.
+		/// troops are released again, which ends where the battle ended.
 		/// </summary>
 		[Fact]
 		public void ConsoleReplaysTheBattleJustFinished()
@@ -197,6 +197,12 @@ namespace Game.Tests
 				Assert.True(replay.isReplay);
 				Assert.Equal(defender, replay.Defender.id);
 				Assert.True(Run(() => replay.GetReleasedTroops().Count == released, 30), "the troops were not released");
+				// its stars are won again as the buildings fall, and it ends where the battle did
+				SpriteText timeLeft = ImportantGameObjectHolder.attackUIManager.TimeLeftLabel;
+				Assert.NotEqual("{attack_ui_replay_finished}", timeLeft.Text);
+				Assert.True(Run(() => timeLeft.Text == "{attack_ui_replay_finished}", 60), "the replay did not end");
+				Assert.Equal(battle.GetNumberOfStarsEarned(), replay.GetNumberOfStarsEarned());
+				Assert.InRange(replay.frameNumber, battle.clientEndBattleFrame - WorldStats.FRAME_NUMBER_FOR_1000MS, battle.clientEndBattleFrame + 4);
 			}
 		}
 		/// <summary>
