@@ -220,7 +220,8 @@ namespace UnityEngine
 				Deactivate(mb);
 			if (mb.m_awoken)
 				Call(mb, "OnDestroy");
-			if (mb.m_node?.List != null)
+			// (a clone ended before it was added still holds its original's node)
+			if (mb.m_node?.List != null && mb.m_node.Value == mb)
 				s_behaviours.Remove(mb.m_node);
 		}
 
