@@ -54,6 +54,17 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
+					// an array or list of references is the copy's own, its items pointed at the copies
+					bool list = f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+					if ((f.FieldType.IsArray || list) && f.GetValue(this) is IList items
+						&& typeof(Object).IsAssignableFrom(list ? f.FieldType.GetGenericArguments()[0] : f.FieldType.GetElementType()))
+					{
+						IList own = list ? (IList)Activator.CreateInstance(f.FieldType, items) : (IList)((Array)items).Clone();
+						for (int i = 0; i < own.Count; i++)
+							if (own[i] is Object item && map.TryGetValue(item, out Object itemCopy))
+								own[i] = itemCopy;
+						f.SetValue(this, own);
+					}
 					if (!typeof(Object).IsAssignableFrom(f.FieldType))
 						continue;
 					if (f.GetValue(this) is Object o && map.TryGetValue(o, out Object copy))

@@ -182,8 +182,9 @@ namespace Game.Tests
 				Assert.True(Run(() => Object.FindObjectOfType<SpecialEventPage>() != null, 10), "no event page");
 				SpecialEventPage page = Object.FindObjectOfType<SpecialEventPage>();
 				Assert.True(page.SpecialEvent.activeSelf);
-				Assert.Equal(new[] { "5", "10", "20" }, page.Tiers.Select(t => t.transform.Find("tierText1").GetComponent<SpriteText>().Text));
-				Assert.StartsWith("40 ", page.TiersGemsText[2].Text);
+				Transform shown = page.SpecialEvent.transform;
+				Assert.Equal(new[] { "5", "10", "20" }, new[] { 0, 1, 2 }.Select(i => shown.Find("Tier" + i + "/tierText1").GetComponent<SpriteText>().Text));
+				Assert.StartsWith("40 ", shown.Find("TierGems2").GetComponent<SpriteText>().Text);
 				GameStart.Perform("tap EventFightButton");
 				Assert.False(Object.FindObjectOfType<TabbedPopupBehaviour>().isVisible, "the activities stay open");
 				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
