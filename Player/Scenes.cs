@@ -113,7 +113,13 @@ namespace GamePlayer
 			UIPanel[] popupStars = levelUp != null ? new[] { levelUp.Star1, levelUp.Star2, levelUp.Star3, levelUp.Star4, levelUp.Star5 }
 				: pvpUnlock != null ? new[] { pvpUnlock.Star1, pvpUnlock.Star2, pvpUnlock.Star3 } : new UIPanel[0];
 			foreach (UIPanel star in popupStars)
-				Child(star.gameObject, "", typeof(ParticleGenerator));
+			{
+				// off the screen until the popup brings it in; a particle is a prefab the cloud copies, a smoke particle that goes back to the pool at the end of its life
+				GameObject particle = Child(star.gameObject, "", typeof(ParticleGenerator)).GetComponent<ParticleGenerator>().particlePrefab;
+				Child(particle, "", typeof(SmokeParticle)).GetComponent<SmokeParticle>().isPoolable = true;
+				Templates(star.gameObject, particle);
+				star.Dismiss();
+			}
 			CrossPromotionPopup crossPromo = go.GetComponent<CrossPromotionPopup>();
 			if (crossPromo != null)
 				Button(go, "PlayNowButton", crossPromo, "OnPlayNowButton");
@@ -135,6 +141,14 @@ namespace GamePlayer
 				Child(settings.FBConnectionButton.gameObject, "Frame/FBDisable", typeof(PackedSprite));
 				settings.GAConnectionButton.methodToInvoke = "ConnectToGA";
 				settings.FBConnectionButton.methodToInvoke = "ConnectToFB";
+				// the popup's parts stand on it: each option's button in the row the popup shows or hides, the accounts' buttons on the mobile panel
+				foreach (var (part, row) in new (Component, GameObject)[] { (settings.SoundButton, settings.SoundContainer), (settings.MusicButton, settings.MusicContainer),
+					(settings.GemButton, settings.GemsContainer), (settings.HeadTrackingButton, settings.HeadTrackingContainer), (settings.HelpButton, settings.HelpContainerContainer),
+					(settings.ChatTimeButton, settings.ChatTimeContainer), (settings.GAConnectionButton, settings.MobilePanel), (settings.FBConnectionButton, settings.MobilePanel) })
+					part.transform.parent = row.transform;
+				foreach (GameObject part in new[] { settings.SoundContainer, settings.MusicContainer, settings.GemsContainer, settings.HeadTrackingContainer, settings.HelpContainerContainer,
+					settings.ChatTimeContainer, settings.MobilePanel, settings.MainPanel, settings.LogoutButton.gameObject })
+					part.transform.parent = settings.Settings.transform;
 			}
 			LanguagePopupBehaviour language = go.GetComponent<LanguagePopupBehaviour>();
 			if (language != null)
@@ -172,6 +186,7 @@ namespace GamePlayer
 				foreach (string sprite in new[] { "RankShining", "BlueStripe", "GreenArrow", "OrangeArrow", "RedArrow", "Sprite" })
 					Child(row, sprite, typeof(PackedSprite));
 				Child(row, "Details", typeof(UIButton));
+				Templates(go, row);
 			}
 			LeaguesListPopupBehaviour leaguesList = go.GetComponent<LeaguesListPopupBehaviour>();
 			if (leaguesList != null)
@@ -212,6 +227,7 @@ namespace GamePlayer
 					Child(item, icon, typeof(PackedSprite), typeof(LevelSwitcherBehaviour));
 				Child(item, "Button", typeof(UIRadioBtn));
 				Child(Serialized<GameObject>(help, "m_textPrefab"), "", typeof(SpriteText));
+				Templates(go, item, Serialized<GameObject>(help, "m_textPrefab"));
 			}
 			AchievementPopupBehaviour achievements = go.GetComponent<AchievementPopupBehaviour>();
 			if (achievements != null)
@@ -487,6 +503,17 @@ namespace GamePlayer
 				Child(chat.OutputPrefab, "", typeof(UIListItemContainer));
 				foreach (string name in new[] { "WorldOutput", "GuildOutput", "RecruitOutput" })
 					Child(chat.OutputPrefab, name, typeof(SpriteText));
+				Templates(go, chat.OutputPrefab);
+				// the context menu of a tapped line, off the screen until a line is tapped
+				foreach (Component part in new Component[] { chat.contextMenuName, chat.contextMenuMuteButton, chat.contextMenuDetailsButton, chat.contextMenuCloseButton })
+					part.transform.parent = chat.contextMenu.transform;
+				chat.contextMenu.Dismiss();
+			}
+			// the quest's cloud, off the screen until a chapter's progress pops it up
+			if (go.GetComponent<QuestInfoCloudBehaviour>() != null)
+			{
+				go.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				go.GetComponent<UIPanel>().Dismiss();
 			}
 			QuestIntroPopupBehaviour questIntro = go.GetComponent<QuestIntroPopupBehaviour>();
 			if (questIntro != null)
@@ -637,17 +664,21 @@ namespace GamePlayer
 				ui.ActivitiesPanel = GameObject.Find("ActivitiesPanel").GetComponent<TabbedPopupBehaviour>();
 				Serialized<UIButton>(ui.ActivitiesPanel.PagePrefabs[0].Page.GetComponent<QuestPage>(), "m_buttonCollect").AddValueChangedDelegate(ui.CollectChapterReward);
 				Child(ui.AchievementButton.gameObject, "AchievementStamp/AchievementStampLabel", typeof(SpriteText));
-				// the right-hand HUD buttons are found by Start in the bottom bar; no placeholder of the same name stands beside them
-				foreach (UIButton placeholder in new[] { ui.GuildButton, ui.LeaguesButton, ui.AttackButton, ui.CrossPromoButton, ui.RedeemCodeButton })
+				// the HUD's bars and buttons are found by Start in the top and bottom bars; no placeholder of the same name stands beside them
+				foreach (Component placeholder in new Component[] { ui.GuildButton, ui.LeaguesButton, ui.AttackButton, ui.CrossPromoButton, ui.RedeemCodeButton, ui.BuyButton, ui.EventsButton,
+					ui.OrganizeButton, ui.OnlineBonusButton, ui.BeerProgressBar, ui.GoldProgressBar, ui.NectarProgressBar, ui.RubyProgressBar, ui.ExperienceProgressBar })
 					UnityEngine.Object.Destroy(placeholder.gameObject);
 				ui.AchievementButton.scriptWithMethodToInvoke = ui;
 				ui.AchievementButton.methodToInvoke = "DisplayAchievementPopup";
 				Child(ui.ButtonHolderPrefab, "", typeof(UIPanel));
+				Templates(go, ui.ButtonHolderPrefab, ui.OrganizeModeBuildingItemPrefab);
 				ui.TopUIPanel = GameObject.Find("Top UI Panel");
 				ui.BottomUIPanel = GameObject.Find("Bottom UI Panel");
 				ui.SettingsPanel = GameObject.Find("SettingsPanel");
 				foreach (GameObject panel in new[] { ui.TopUIPanel, ui.BottomUIPanel, ui.SettingsPanel, ui.BottomCenterUIPanel })
 					Child(panel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				// the achievements' button, hidden with the HUD, stands on its one panel that Start finds nothing on
+				ui.AchievementButton.transform.parent = ui.BottomCenterUIPanel.transform;
 				Hud(ui.TopUIPanel, ui.BottomUIPanel, ui);
 				// the notification stamp and the redeem button, which the uber info popup's pages use before Start finds them
 				ui.NotificationStamp = ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/EventsButton/Stamp").gameObject;
@@ -657,18 +688,24 @@ namespace GamePlayer
 				// the architect mode's panel: its hint, its buttons by step (a level each), its save and exit
 				Child(ui.ArchitectUIPanel, "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
 				Child(ui.ArchitectUIPanel, "BuildingNameLabel", typeof(SpriteText));
+				// its buttons and list stand on it, off the screen outside the architect mode
+				foreach (Component part in new Component[] { ui.AMSelectRowButton, ui.AMFlipRowButton, ui.AMSaveButton, ui.AMRemoveModeButton, ui.AMRemoveAllButton, ui.AMContinuousPuttingButton,
+					ui.AMLeftButtons.transform, ui.AMRightButtons.transform, ui.OrganizeModeBuildingList, ui.OrganizeModeListBackground })
+					part.transform.parent = ui.ArchitectUIPanel.transform;
+				ui.ArchitectUIPanel.GetComponent<UIPanel>().Dismiss();
 				foreach (UIButton walls in new[] { ui.AMSelectRowButton, ui.AMFlipRowButton })
 				{
 					Child(walls.gameObject, "", typeof(LevelSwitcherBehaviour));
 					Child(walls.gameObject, "control_text", typeof(SpriteText));
 				}
-				foreach (var (button, method) in new[] { (ui.AMSaveButton, "SaveMap"), (ui.OrganizeButton, "ToggleArchitectMode") })
+				foreach (var (button, method) in new[] { (ui.AMSaveButton, "SaveMap"), (ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/OrganizeButton").GetComponent<UIButton>(), "ToggleArchitectMode") })
 				{
 					button.scriptWithMethodToInvoke = ui;
 					button.methodToInvoke = method;
 				}
-				// the bar of the buy mode: place the new building or give it up
+				// the bar of the buy mode: place the new building or give it up; off the screen outside the buy mode
 				Child(ui.BuyUIPanel, "", typeof(UIPanel)).GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				ui.BuyUIPanel.GetComponent<UIPanel>().Dismiss();
 				foreach (var (button, method) in new[] { ("AcceptBuyButton", "AcceptBuy"), ("RefuseBackModeButton", "CancelBuy") })
 				{
 					UIButton buy = Child(ui.BuyUIPanel, button, typeof(UIButton)).GetComponent<UIButton>();
@@ -894,6 +931,7 @@ namespace GamePlayer
 				Child(troopList.troopItemTemplatePrefab, "", typeof(UIListItemContainer));
 				Child(troopList.troopItemTemplatePrefab, "Thumb", typeof(PackedSprite));
 				Child(troopList.troopItemTemplatePrefab, "Amount", typeof(SpriteText));
+				Templates(go, troopList.troopItemTemplatePrefab);
 			}
 			RegainTroopsPopupBehaviour regain = go.GetComponent<RegainTroopsPopupBehaviour>();
 			if (regain != null)
@@ -979,6 +1017,7 @@ namespace GamePlayer
 					Serialized<UIButton>(storage, "m_" + button.ToLower() + "Button").methodToInvoke = "On" + button + "Button";
 				Child(Serialized<GameObject>(storage, "m_artifactFramePrefab"), "", typeof(UIButton), typeof(ItemFrameBehaviour));
 				ArtifactIcon(Serialized<GameObject>(storage, "m_artifactIconPrefab"));
+				Templates(go, Serialized<GameObject>(storage, "m_artifactFramePrefab"), Serialized<GameObject>(storage, "m_artifactIconPrefab"));
 			}
 			HeroHotelPopupBehaviour hotel = go.GetComponent<HeroHotelPopupBehaviour>();
 			if (hotel != null)
@@ -990,6 +1029,7 @@ namespace GamePlayer
 					Child(discounted, "discount");
 					Child(discounted, "oldPrice");
 				}
+				Templates(go, hotel.heroIconPrefab);
 			}
 			HeroInfoPopupBehaviour heroInfo = go.GetComponent<HeroInfoPopupBehaviour>();
 			if (heroInfo != null)
@@ -1003,6 +1043,7 @@ namespace GamePlayer
 				Child(heroInfo.itemFramePrefab, "", typeof(UIButton), typeof(ItemFrameBehaviour));
 				Child(heroInfo.itemFramePrefab, "Thumbnail", typeof(SpriteText));
 				Child(heroInfo.itemIconPrefab, "", typeof(HeroItemIcon));
+				Templates(go, heroInfo.HeroBigStatPrefab, heroInfo.HeroSmallStatPrefab, heroInfo.itemFramePrefab, heroInfo.itemIconPrefab);
 				Child(heroInfo.specialAttackActivationBox.gameObject, "SpecialAttackLabel", typeof(SpriteText));
 				Child(heroInfo.specialAttackUnlockBox.gameObject, "ProgressLabel", typeof(SpriteText));
 			}
@@ -1046,6 +1087,7 @@ namespace GamePlayer
 				GameObject setButton = Child(Serialized<GameObject>(itemCrafting, "m_setIconPrefab"), "", typeof(UIButton));
 				setButton.AddComponent("ItemSetButtonContainer"); // an internal class of the game
 				Child(setButton, "ItemSpecial/ItemSpecialTint", typeof(PackedSprite));
+				Templates(go, setButton);
 			}
 			ItemDetailsPopupBehaviour itemDetails = go.GetComponent<ItemDetailsPopupBehaviour>();
 			if (itemDetails != null)
@@ -1054,6 +1096,7 @@ namespace GamePlayer
 				itemDetails.ItemIcon = Child(go, "ItemIcon", typeof(HeroItemIcon)).GetComponent<HeroItemIcon>();
 				itemDetails.itemFrame = Child(go, "itemFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>();
 				StatRow(itemDetails.ItemStatPrefab);
+				Templates(go, itemDetails.ItemStatPrefab);
 				itemDetails.equipOnSlotsButtons = new UIButton[2];
 				itemDetails.equipOnSlotsLabels = new SpriteText[2];
 				for (int i = 0; i < 2; i++)
@@ -1082,6 +1125,8 @@ namespace GamePlayer
 				Child(Child(Serialized<GameObject>(improve, "m_levelBgPrefab"), "", typeof(MeshRenderer), typeof(MeshFilter), typeof(GradientRect)), "TitleStrip", typeof(MeshFilter), typeof(SolidRect));
 				Child(Serialized<GameObject>(improve, "m_lockedTextPrefab"), "", typeof(SpriteText));
 				Child(Serialized<GameObject>(improve, "m_lockedBgPrefab"), "", typeof(MeshFilter), typeof(GradientRect));
+				Templates(go, troop, improve.leafTemplatePrefab, improve.treeContainerPrefab, Serialized<GameObject>(improve, "m_levelTitlePrefab"), Serialized<GameObject>(improve, "m_levelBgPrefab"),
+					Serialized<GameObject>(improve, "m_lockedTextPrefab"), Serialized<GameObject>(improve, "m_lockedBgPrefab"));
 				// the troop list's frame in four pieces, the tree's completion
 				var frame = new PackedSprite[4];
 				for (int i = 0; i < frame.Length; i++)
@@ -1107,7 +1152,10 @@ namespace GamePlayer
 			}
 			SummonHeroPopupBehaviour summon = go.GetComponent<SummonHeroPopupBehaviour>();
 			if (summon != null)
+			{
 				Child(summon.heroIconPrefab, "", typeof(UIButton), typeof(HeroIconBehaviour));
+				Templates(go, summon.heroIconPrefab);
+			}
 			ShopMenuPopupBehaviour shopMenu = go.GetComponent<ShopMenuPopupBehaviour>();
 			if (shopMenu != null)
 			{
@@ -1137,6 +1185,7 @@ namespace GamePlayer
 						Child(item, sprite, typeof(PackedSprite));
 					Child(item, "InfoButtonContainer/InfoButton", typeof(UIButton));
 				}
+				Templates(go, shopDetail.buildingTemplatePrefab, shopDetail.currencyTemplatePrefab, shopDetail.shieldTemplatePrefab);
 			}
 			SaleOfferPopupBehaviour sale = go.GetComponent<SaleOfferPopupBehaviour>();
 			if (sale != null)
@@ -1264,8 +1313,9 @@ namespace GamePlayer
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLevelLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
+			// the offers' side buttons: hidden until an offer shows one
 			foreach (string name in new[] { "SpecialOfferButton", "SpecialOfferButtonSale", "SpecialOfferButtonLoki", "BeerOfferButtonSale", "GoldOfferButtonSale", "NectarOfferButtonSale", "MasterCraftingOfferButtonSale", "MasterArtifactCraftingOfferButtonSale" })
-				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController));
+				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController)).SetActive(false);
 			// the activity side buttons (the discount event's shows the event's icon), each with the popup it opens: hidden until the rotation of activities shows one
 			foreach (var side in new[] { ("SpecialEventButtonDiscount", typeof(EventDiscoutButtonController), "DisplayCurrentDiscount"), ("QuestButton", typeof(QuestSideButtonController), "DisplayQuestPopup"),
 				("BattleEventButton", typeof(SideButtonController), "DisplaySpecialEventPopup"), ("ActivitiesButton", typeof(SideButtonController), "DisplayActivitiesPopup") })
@@ -1286,8 +1336,9 @@ namespace GamePlayer
 			foreach (string name in new[] { "HallOfFameButton", "AttackButton", "GuildButton", "CrossPromoButton", "RedeemCodeButton" })
 				Child(bottom, "ButtonsRightPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsRightPanel/RedeemCodeButton", typeof(UIPanel));
-			// the cross-promotion's button: its picture, title and colours come with the promotion
+			// the cross-promotion's button, hidden until a promotion brings it in: its picture, title and colours come with the promotion
 			Child(bottom, "ButtonsRightPanel/CrossPromoButton", typeof(UIPanel)).GetComponent<UIButton>().methodToInvoke = "DisplayCrossPromoPopup";
+			Child(bottom, "ButtonsRightPanel/CrossPromoButton").SetActive(false);
 			Child(bottom, "ButtonsRightPanel/CrossPromoButton/Icon", typeof(MeshRenderer));
 			Child(bottom, "ButtonsRightPanel/CrossPromoButton/QuestLabel", typeof(SpriteText));
 			foreach (string name in new[] { "Shine", "Rim" })
@@ -1348,6 +1399,7 @@ namespace GamePlayer
 			Child(list.unlockItemTemplatePrefab, "Amount", typeof(SpriteText));
 			Child(list.unlockItemTemplatePrefab, "Level", typeof(SpriteText));
 			Child(list.unlockItemTemplatePrefab, "TitleFrame");
+			Templates(list.gameObject, list.unlockItemTemplatePrefab);
 			return list;
 		}
 
@@ -1391,6 +1443,7 @@ namespace GamePlayer
 				(ui.TrainHeroButtonPrefab, "DisplayTrainHeroPopup"), (ui.SummonHeroButtonPrefab, "DisplaySummonHeroPopup"), (ui.GuildButtonPrefab, "DisplayGuildPopup"),
 				(ui.ShowImprovesButtonPrefab, ""), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, "DisplayAsgardGatePopup"), (ui.RearmAllButtonPrefab, ""),
 			};
+			Templates(ui.gameObject, Array.ConvertAll(buttons, b => b.prefab));
 			foreach (var (prefab, method) in buttons)
 			{
 				Child(prefab, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
@@ -1453,6 +1506,15 @@ namespace GamePlayer
 				}
 			}
 			throw new MissingFieldException(component.GetType().Name, field);
+		}
+
+		/// <summary>Keeps prefabs out of the scene: under an inactive holder of the object, from which the code copies them.</summary>
+		static void Templates(GameObject go, params GameObject[] prefabs)
+		{
+			GameObject templates = Child(go, "Templates");
+			templates.SetActive(false);
+			foreach (GameObject prefab in prefabs)
+				prefab.transform.parent = templates.transform;
 		}
 
 		/// <summary>Finds or makes the child at the path under the object ("" is the object) and gives it the components it lacks.</summary>

@@ -135,6 +135,7 @@ namespace Game.Tests
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameStart.Perform("tap SettingsButton");
 				GameStart.Perform("tap LogoutButton");
 				Assert.True(Run(() => GameObject.Find("Native Alert") != null, 5), "no logout alert");
 				GameStart.Perform("tap Yes");
