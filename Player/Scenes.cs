@@ -905,6 +905,8 @@ namespace GamePlayer
 				Child(regain.regainedTroopsListObjectPrefab, "TroopsNumber", typeof(SpriteText));
 				regain.collectButton.methodToInvoke = "CollectTroops";
 				regain.noButton.methodToInvoke = regain.closeButton.methodToInvoke = "Rejected";
+				// the orange star makes its cloud of particles once it is in place, none by itself
+				Child(regain.orangeStar.gameObject, "", typeof(ParticleGenerator)).GetComponent<ParticleGenerator>().enabled = false;
 			}
 			InstantBattlePopupBehaviour instantBattle = go.GetComponent<InstantBattlePopupBehaviour>();
 			if (instantBattle != null)

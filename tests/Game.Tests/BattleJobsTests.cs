@@ -312,6 +312,9 @@ namespace Game.Tests
 				GameStart.Perform("tap LeaveBattleButton");
 				RegainTroopsPopupBehaviour popup = Object.FindObjectOfType<RegainTroopsPopupBehaviour>();
 				Assert.True(Run(() => popup.isVisible, 10), "no regained troops");
+				// the popup's orange star flies to its place, where it makes its particles
+				Run(() => false, 1);
+				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("RegainTroopsPopupBehaviour"));
 				int regained = battle.regainedTroops.Values.Sum();
 				Assert.True(regained > 0);
 				GameStart.Perform("tap collectButton");
