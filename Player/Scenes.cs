@@ -809,6 +809,8 @@ namespace GamePlayer
 				Child(GameObject.Find("Top Panel"), "Panel", typeof(UIPanel));
 				// the next opponent's button (PvP, before the first troop is released), dismissed as a panel once the battle starts
 				attackUI.NextButton.methodToInvoke = "NextBattle";
+				// a replay's speed button: twice as fast each tap, up to four times, then normal again
+				attackUI.ReplayButton.methodToInvoke = "FastForwardReplay";
 				Child(attackUI.NextButton.gameObject, "", typeof(UIPanel));
 				// the stars earned, hidden until won
 				for (int i = 1; i <= 3; i++)
