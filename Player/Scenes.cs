@@ -1600,8 +1600,9 @@ namespace GamePlayer
 		{
 			Interface();
 			Make("SettingsPanel Container/SettingsPanel", typeof(SettingsPanel));
-			Make("Top Panel/Top Left Container");
-			Make("Top Panel/Top Right Container");
+			// the top panel stands in the top left corner; a visit hides it and the top right corner
+			Make("Top Left Container/Top Panel");
+			Make("Top Right Container");
 			Make("Hero Panel Container");
 			Make("Bottom Right Container/ActionsButtonsPanel");
 			Make("Countdown", typeof(UIPanel), typeof(SpriteText));

@@ -84,6 +84,7 @@ namespace Game.Tests
 				Assert.False(GameManager.GetBattleContext().BattleStarted);
 				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<BuildingAttackBehaviour>().Length > 0
 					&& UnityEngine.Object.FindObjectOfType<AttackUIManager>().FinishBattleButton.methodToInvoke == "LeaveBattleButtonPress", 30), "the other village is not shown");
+				Assert.False(GameObject.Find("Top Panel") != null || GameObject.Find("Top Right Container") != null, "the battle's top bar shows");
 				GameStart.Perform("tap FinishBattleButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back home");
 			}

@@ -20,13 +20,10 @@ public class UIManager : MonoBehaviour
 		{
 			if (s_instance == null)
 			{
+				// the scene's manager; without one, a manager of this scene (what is put under it goes with the scene)
 				s_instance = (UIManager)FindObjectOfType(typeof(UIManager));
 				if (s_instance == null)
-				{
-					var go = new GameObject("UIManager");
-					DontDestroyOnLoad(go);
-					s_instance = go.AddComponent<UIManager>();
-				}
+					s_instance = new GameObject("UIManager").AddComponent<UIManager>();
 			}
 			return s_instance;
 		}
