@@ -23,6 +23,7 @@ namespace GamePlayer
 			EdgeBuildingPrefabs();
 			ForgePrefab();
 			ItemPlaceholder();
+			UnitPlaceholder();
 		}
 
 		static void Load(int index, string name)
@@ -1176,11 +1177,15 @@ namespace GamePlayer
 				go.AddComponent<BoxCollider>().size = new Vector3(8192f, 4096f, 0f);
 				map.BuildingsSpritesPrefabNames = BuildingPrefabNames();
 				map.sheepGroups = new System.Collections.Generic.List<int>();
-				// the weapon and the explosion that the tables' index 0 names; the other explosions are
-				// absent, which the code allows for
+				// the weapon that the tables' indexes name (the towers' 0, a troop's its type: one for all), the
+				// hole a dance of death's zombies come out of (41), and the explosion of index 0; the other
+				// explosions are absent, which the code allows for
 				GameObject prefabs = new GameObject("Prefabs");
 				prefabs.SetActive(false);
-				map.WeaponsPrefab = new[] { Child(prefabs, "Weapon", typeof(BulletBehaviour)) };
+				map.WeaponsPrefab = new GameObject[42];
+				for (int i = 0; i < 41; i++)
+					map.WeaponsPrefab[i] = Child(prefabs, "Weapon", typeof(BulletBehaviour));
+				map.WeaponsPrefab[41] = Child(prefabs, "Hole", typeof(PackedSprite), typeof(HoleDig));
 				map.ExplosionPrefab = new GameObject[22];
 				map.ExplosionPrefab[0] = Child(prefabs, "Explosion", typeof(ExplosionGenerator));
 				// its flying particles (a frame of art each), and the death of a troop
@@ -1213,6 +1218,14 @@ namespace GamePlayer
 			if (attackMap != null)
 			{
 				attackMap.BuildingsAttackBehaviourNames = new string[map.BuildingsSpritesPrefabNames.Length];
+				attackMap.SpecialAttackPrefabs = SpecialAttackPrefabs();
+				// the marker of an effect on a troop (courage, rage, healing), over its life bar
+				Child(attackMap.CourageMarkerPrefab, "", typeof(PackedSprite));
+				// the death touch's effect over the building it strikes
+				attackMap.ExplosionPrefab[21] = Child(attackMap.ExplosionPrefab[0].transform.parent.gameObject, "DeathTouch", typeof(DeathTouchAnimation));
+				// the markers of the hero's orders: the building it was sent to attack, the tile it was sent to
+				Child(attackMap.HeroTargetPrefab, "", typeof(HeroTargetBehaviour));
+				Child(attackMap.HeroMoveTargetPrefab, "", typeof(HeroTargetBehaviour)).GetComponent<HeroTargetBehaviour>().isPositionTarget = true;
 				// a building's life bar
 				Child(attackMap.LifebarPrefab, "", typeof(HealthBar));
 				Child(attackMap.DefendersLifebarPrefab, "", typeof(HealthBar));
@@ -1227,6 +1240,34 @@ namespace GamePlayer
 					Child(grass, "Explosion", typeof(PackedSprite)).GetComponent<PackedSprite>().hideAtStart = true;
 				}
 			}
+		}
+
+		/// <summary>
+		/// The heroes' special attacks, a prefab for each SpecialAttackStats.Id holding the attack's
+		/// behaviour (of the game's assembly, some internal); the feast for crows has none. The parts
+		/// of an attack are sprites it brings in as panels; the overcharge's shockwave has its waves, and
+		/// Grendel's ball trails a flame.
+		/// </summary>
+		static GameObject[] SpecialAttackPrefabs()
+		{
+			string[] behaviours = { "ThunderGround", "DeathSpin", "NatureHealing", "FireBlast", "SheepStorm", "BloodRage", "DeathTouch", "TowerFreeze", "AncientMist",
+				"MiningTunnel", "SiegeCannon", "GrendelSmash", null, "AlchemistReaction", "PoisonCloud", "LokiClone", "ChronoTrigger", "DanceOfDeath", "Reflection", "HighFlame", "Overcharge" };
+			GameObject holder = new GameObject("Prefabs");
+			holder.SetActive(false);
+			var prefabs = new GameObject[behaviours.Length];
+			for (int i = 0; i < behaviours.Length; i++)
+				if (behaviours[i] != null)
+				{
+					prefabs[i] = Child(holder, behaviours[i], typeof(AttackMapManager).Assembly.GetType(behaviours[i] + "Behaviour"));
+					foreach (Transform part in prefabs[i].transform)
+						Child(part.gameObject, "", typeof(PackedSprite), typeof(UIPanel));
+				}
+			GameObject overcharge = prefabs[(int)SOLNOZO.Model.SpecialAttackStats.Id.OVERCHARGE];
+			Child(overcharge, "", typeof(ShockwaveWave));
+			foreach (string wave in new[] { "Wave0", "Wave1", "Wave2", "WaveAir" })
+				Child(overcharge, "Waves/" + wave, typeof(PackedSprite));
+			Serialized(prefabs[(int)SOLNOZO.Model.SpecialAttackStats.Id.GRENDEL_SMASH].GetComponent<GrendelSmashBehaviour>(), "m_flameTrail", new[] { Child(prefabs[(int)SOLNOZO.Model.SpecialAttackStats.Id.GRENDEL_SMASH], "Flame", typeof(PackedSprite)) });
+			return prefabs;
 		}
 
 		/// <summary>
@@ -1658,6 +1699,23 @@ namespace GamePlayer
 		static void ItemPlaceholder()
 		{
 			Child(Resources.Load("Prefab/Placeholders/Item") as GameObject, "", typeof(PackedSprite));
+		}
+
+		/// <summary>
+		/// The art a unit shows until its own is loaded, which here (no bundle holds the units) it keeps:
+		/// a sprite with the animations a battle plays (the directions, the death, the victory dance,
+		/// the special attack, Alviss' finisher) and the parts of it found by name: the hero's ring and
+		/// passive aura, the beer of a passive aura, the tune, the attack sprites.
+		/// </summary>
+		static void UnitPlaceholder()
+		{
+			GameObject unit = Resources.Load("Prefab/Placeholders/Unit") as GameObject;
+			PackedSprite sprite = Child(unit, "", typeof(PackedSprite)).GetComponent<PackedSprite>();
+			sprite.animations = new UVAnimation[(int)SpecialAnimations.ALVISS_FINISHER + 1];
+			for (int i = 0; i < sprite.animations.Length; i++)
+				sprite.animations[i] = new UVAnimation { index = i, frameCount = 1 };
+			foreach (string part in new[] { "Aura/RotatingCircles", "Passive Aura/RotatingCircles", "Beer Particles", "Tune", "Attack Sprites" })
+				Child(unit, part);
 		}
 
 		/// <summary>

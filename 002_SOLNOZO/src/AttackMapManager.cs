@@ -808,6 +808,12 @@ public class AttackMapManager : MapManager
 
 		TroopAttackBehaviour behaviour = new GameObject().AddComponent<TroopAttackBehaviour>();
 		behaviour.name = troop.isDefender ? "Defender" : "Troop";
+		// the unit's sprite is its art, its first child (TroopBehaviour.Init): none before it
+		if (behaviour.packedSprite != null)
+		{
+			behaviour.packedSprite.transform.parent = null;
+			Destroy(behaviour.packedSprite.gameObject);
+		}
 		behaviour.transform.parent = transform;
 		behaviour.transform.localPosition = troop.GetScreenPosition();
 

@@ -261,8 +261,9 @@ namespace UnityEngine
 			bool wasActive = activeInHierarchy;
 			foreach (Component c in m_components.ToList())
 				EngineLoop.ComponentDestroyed(c, wasActive);
-			m_transform.SetParent(null, false);
+			// ended before it leaves its parent: a child of an inactive one does not come alive on the way
 			base.DestroyNow();
+			m_transform.SetParent(null, false);
 			foreach (Component c in m_components)
 				c.m_destroyed = true;
 			EngineLoop.Unregister(this);

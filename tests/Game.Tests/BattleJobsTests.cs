@@ -231,14 +231,22 @@ namespace Game.Tests
 		}
 			/// <summary>
 		/// F3: a tap on the village itself releases no troop; the battle shows the zone where troops
-		/// may not be dropped instead, and a tap outside it then releases one.
+		/// may not be dropped instead, and a tap outside it then releases the hero on the throne, who
+		/// is chosen first; his special attack goes off.
 		/// </summary>
 		[Fact]
 		public void TapOnTheVillageShowsTheForbiddenZoneAndReleasesNothing()
 		{
 			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
 			{
-				EnterVillage(server);
+				Player stored = Player.FromStringV01(server.Village(EnterVillage(server).id), false);
+				Assert.NotNull(stored.InsertBuilding(new Building((int)Building.BUILDING_TYPE.VALHALLA, 1, 0, 30, 30, 0, 0, 0, false)));
+				stored.ClearBuildingsCache();
+				stored.AddHero(HeroStats.Type.Fenrir);
+				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
+				server.Store.WriteText("players", stored.id, stored.SerializeToStringV01());
+				GameManager.RestartGame();
+				WaitForRestartIntoVillage();
 				OpenAttackPanel();
 				GameStart.Perform("tap LevelFlag1");
 				GameStart.Perform("tap QButton");
@@ -252,6 +260,12 @@ namespace Game.Tests
 				Assert.NotEmpty(GameObject.FindGameObjectsWithTag("att"));
 				GameStart.Perform("click 40 40");
 				Assert.True(Run(() => battle.State == BattleContext.BattleState.Attacking, 5), "no troop was released");
+				AttackMapManager map = ImportantGameObjectHolder.attackMapManager;
+				Assert.True(Run(() => map.releasedHeroBehaviour?.troop.IsAlive() == true && !map.releasedHeroBehaviour.IsFalling(), 5), "no hero");
+				GameStart.Perform("tap specialAttackButton");
+				Assert.Equal(2, battle.attackerMoves.Count);
+				Run(() => false, 2);
+				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("Exception"));
 			}
 		}
 			/// <summary>
