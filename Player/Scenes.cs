@@ -535,6 +535,8 @@ namespace GamePlayer
 				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
 				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
+				// hidden until the discount page shows a pack (Page.Show)
+				discount.CraftPackPage.gameObject.SetActive(false);
 				// the arena event's page: its three tiers (each with its battles' label and its gems) and its fight button
 				SpecialEventPage arena = Child(holder, "SpecialEventPage", typeof(SpecialEventPage)).GetComponent<SpecialEventPage>();
 				arena.Tiers = new PackedSprite[3];
@@ -1373,6 +1375,8 @@ namespace GamePlayer
 				button.GetComponent<UIButton>().scriptWithMethodToInvoke = ui;
 				button.SetActive(false);
 			}
+			// the button shown while no activity runs has no end to count down to: no time label
+			top.transform.Find("BackgroundPersonal/ActivitiesButtons/ActivitiesButton").GetComponent<SideButtonController>().TimeLeft = null;
 			foreach (string name in new[] { "OrganizeButton", "BuildButton", "EventsButton", "BonusButton" })
 				Child(bottom, "ButtonsLeftPanel/" + name, typeof(UIButton));
 			Child(bottom, "ButtonsLeftPanel/BonusButton/Bar/time_text", typeof(SpriteText));
