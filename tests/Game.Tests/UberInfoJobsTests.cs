@@ -140,7 +140,8 @@ namespace Game.Tests
 		/// H6, F8: the player's revenge on Sigrid is fought; back home, the phone becomes Sigrid's
 		/// (her account takes the device) and the game logs in again. Her replays list the attack;
 		/// its replay button loads the battle from the server and plays it: the attacker's troops
-		/// are released again where they were.
+		/// are released again where they were, until it ends with its label and the home button
+		/// brings her back to her village.
 		/// </summary>
 		[Fact]
 		public void DefenderWatchesTheReplayOfTheAttack()
@@ -170,6 +171,9 @@ namespace Game.Tests
 				Assert.Equal(me, replay.Attacker.id);
 
 				Assert.True(Run(() => replay.GetReleasedTroops().Count == attack.GetReleasedTroops().Count, 30), "the troops were not released");
+				Assert.True(Run(() => ImportantGameObjectHolder.attackUIManager.TimeLeftLabel.Text == "{attack_ui_replay_finished}", 90), "the replay did not end");
+				GameStart.Perform("tap FinishBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back home");
 			}
 		}
 		/// <summary>
