@@ -726,7 +726,18 @@ public class BuildingEditBehaviour : BuildingBehaviour
 		}
 		else if (result == -2)
 		{
-			ImportantGameObjectHolder.notificationPanel.AddText("{notification_notenoughresources}");
+			// the missing currency is offered (bought with gems), then the removal goes on
+			BuildingStats stat = WorldStats.GetInstance().GetBuildingStats(building.GetType(), building.GetLevel());
+			TransactionsHelper.StartTransaction(BuildingStats.CastToCurrency(stat.GetBuildCurrency()), stat.GetDeleteCost(), OnDeleteTransactionFinishedHandler);
+		}
+	}
+
+	public void OnDeleteTransactionFinishedHandler(TransactionsHelper helper)
+	{
+		if (helper.Success)
+		{
+			StartDelete();
+			GetUIManager().RefreshCurrentButtons();
 		}
 	}
 

@@ -220,13 +220,17 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>B7's rule: with less gold than a tree's removal costs, its remove button leaves the tree, the gold and the builders as they were.</summary>
+		/// <summary>
+		/// B7's rule: with less gold than a tree's removal costs, its remove button leaves the tree, the gold and the
+		/// builders as they were and offers the missing gold; bought with gems (B8), the removal starts with it.
+		/// </summary>
 		[Fact]
-		public void TreeStaysWithoutTheGoldForItsRemoval()
+		public void TreeRemovalWaitsForTheMissingGoldBoughtWithGems()
 		{
 			using (NewServer())
 			{
 				int id = EnterVillage(m_server).id;
+				SetGems(id, 100);
 				Player player = StoreAndLogIn(id, v =>
 				{
 					Assert.True(v.MoveBuilding(ById(v, 13).GetMapPosition(), new Point(27, 27)));
@@ -241,6 +245,10 @@ namespace Game.Tests
 				Assert.Equal(Building.BuildingState.Normal, tree.GetState());
 				Assert.Equal(5, player.GetGold());
 				Assert.Equal(builders, player.GetBuildersAvailable());
+				GameStart.Perform("tap BuyMoreResources/Frame0/Button");
+				Assert.Equal(Building.BuildingState.Deleting, tree.GetState());
+				Assert.Equal(0, player.GetGold());
+				Assert.True(player.GetHardCurrency() < 100, "no gems paid");
 			}
 		}
 
