@@ -190,7 +190,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// sed and sld: the operator's events.txt and sale.txt; spo: no special offer unless
+		/// sed and sld: the operator's events.txt (a crafting pack only for a player with a hero) and sale.txt; spo: no special offer unless
 		/// offer.txt holds one; cso: the closed offer is remembered.
 		/// </summary>
 		private string Offers(Call call)
@@ -198,7 +198,10 @@ namespace GameServer
 			switch (call.Method)
 			{
 				case "sed":
-					return "1" + DataFile("events.txt");
+					// a crafting pack is priced by the best hero's level (EventData.GetPackPrice): it goes only to a player
+					// with a hero, who has one from the first hero throne on (Player.AddHeroToNewThrone)
+					bool hero = (Village(call.Account.Id) ?? string.Empty).Split('|').Any(f => f.StartsWith((int)SOLNOZO.Model.Building.BUILDING_TYPE.VALHALLA + "*"));
+					return "1" + string.Join("#", DataFile("events.txt").Split('#').Where(e => hero || e.Split('^').ElementAtOrDefault(2) != ((int)EventData.Type.Discount_Item_Craft_Pack).ToString()));
 				case "sld":
 					return "1" + DataFile("sale.txt");
 				case "spo":

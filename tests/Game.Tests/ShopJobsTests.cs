@@ -442,8 +442,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I6: the server's crafting pack discount (sed) shows its button in the village (in turn with
-		/// the solo quest's), which opens
+		/// I6: the server's crafting pack discount (sed), given to a player with a hero, shows its button in
+		/// the village (in turn with the solo quest's), which opens
 		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),
 		/// which the server takes, and gives its crafting tokens.
 		/// </summary>
@@ -455,9 +455,13 @@ namespace Game.Tests
 				Directory.CreateDirectory(m_server.Store.Root);
 				File.WriteAllText(Path.Combine(m_server.Store.Root, "events.txt"), "1^" + GameServer.Server.Date(DateTime.UtcNow.AddDays(1)) + "^" + (int)EventData.Type.Discount_Item_Craft_Pack + "^10^0.5");
 				int id = EnterVillage(m_server).id;
-				// the pack's price goes by the best hero's level; the event buttons show once the solo quest was asked for (from level 5), its first chapter begun
+				// the pack's price goes by the best hero's level: a player with no hero (none before the first hero throne) gets none
+				Assert.False(Run(() => GameManager.Instance.CachedDiscountEventData != null, 5), "a pack for a player with no hero");
+				// the event buttons show once the solo quest was asked for (from level 5), its first chapter begun
 				Player stored = Player.FromStringV01(m_server.Village(id), false);
-				stored.AddHero(HeroStats.HeroOrder[0]);
+				Assert.NotNull(stored.InsertBuilding(new Building((int)Building.BUILDING_TYPE.VALHALLA, 1, 0, 30, 30, 0, 0, 0, false)));
+				stored.ClearBuildingsCache();
+				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
 				stored.level = new SOLNOZO.Helpers.IntProtected(5);
 				typeof(Player).GetProperty("Diary").SetValue(stored, new QuestDiary(1, 0, 0, false));
 				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
