@@ -535,6 +535,8 @@ namespace GamePlayer
 				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
 				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
+				// hidden until a crafting pack shows it (CraftPackPopupBehaviour.Show): its Update reads the running discount
+				discount.CraftPackPage.gameObject.SetActive(false);
 				// the arena event's page: its three tiers (each with its battles' label and its gems) and its fight button
 				SpecialEventPage arena = Child(holder, "SpecialEventPage", typeof(SpecialEventPage)).GetComponent<SpecialEventPage>();
 				arena.Tiers = new PackedSprite[3];

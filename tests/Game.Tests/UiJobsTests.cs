@@ -144,7 +144,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// K5: the activities popup opens on the quest page; its war tab switches to the war page,
-		/// which asks the server for the player's guild (ggd) and, with none, shows the no-guild view.
+		/// which asks the server for the player's guild (ggd) and, with none, shows the no-guild view;
+		/// its discount tab shows that no discount runs.
 		/// </summary>
 		[Fact]
 		public void ActivitiesTabSwitchesToTheWarPage()
@@ -162,6 +163,10 @@ namespace Game.Tests
 				ActivitiesWarPage war = Object.FindObjectOfType<ActivitiesWarPage>();
 				Assert.True(war.transform.Find("NoGuild").gameObject.activeSelf);
 				Assert.False(war.transform.Find("InGuild").gameObject.activeSelf);
+				// with no discount running the discount tab shows none, its crafting pack page hidden
+				GameStart.Perform("tap DiscountTab(Clone)");
+				DiscountPage discount = Object.FindObjectOfType<DiscountPage>();
+				Assert.True(discount.NoDiscount.activeSelf && !discount.CraftPackPage.gameObject.activeSelf, "a crafting pack shown");
 			}
 		}
 
