@@ -849,6 +849,8 @@ namespace GamePlayer
 				Child(GameObject.Find("Top Panel"), "Panel", typeof(UIPanel));
 				// the next opponent's button (PvP, before the first troop is released), dismissed as a panel once the battle starts
 				attackUI.NextButton.methodToInvoke = "NextBattle";
+				// the finish button: home before the first troop, the battle's end after it (a PvP battle's asks first once started)
+				attackUI.FinishBattleButton.methodToInvoke = "FinishBattle";
 				// a replay's speed button: twice as fast each tap, up to four times, then normal again
 				attackUI.ReplayButton.methodToInvoke = "FastForwardReplay";
 				Child(attackUI.NextButton.gameObject, "", typeof(UIPanel));

@@ -340,7 +340,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C8: the summary's instant battle button offers the troops used again for gems; buying
-		/// them pays the server (irt), puts them back in the camps and starts the next mission.
+		/// them pays the server (irt), puts them back in the camps and starts the next mission, which
+		/// the finish button leaves before the first troop (F5).
 		/// </summary>
 		[Fact]
 		public void InstantBattleRecruitsTheTroopsUsedAndStartsTheNextMission()
@@ -363,6 +364,8 @@ namespace Game.Tests
 				Assert.True(GameManager.GetBattleContext().isMission);
 				Assert.Equal(2, GameManager.GetBattleContext().Defender.id);
 				Assert.Equal(gems - price, server.Store.Get("accounts", player.id).GetInt("gems"));
+				GameStart.Perform("tap FinishBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back home before the first troop");
 			}
 		}
 
