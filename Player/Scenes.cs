@@ -835,8 +835,10 @@ namespace GamePlayer
 				// the top panel and the summary switch their layout by level
 				attackUI.TopPanels = new[] { Child(GameObject.Find("Top Panel"), "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>() };
 				Child(attackUI.SummaryScreen.gameObject, "", typeof(LevelSwitcherBehaviour));
-				// the summary comes in when the battle ends; its buttons: back to the village, or an instant battle
+				// the summary comes in when the battle ends with the loot and crowns won; its buttons: back to the village, or an instant battle
 				attackUI.SummaryScreen.gameObject.SetActive(false);
+				foreach (string loot in new[] { "Gold", "Beer", "Nectar", "Crowns" })
+					Child(attackUI.SummaryScreen.gameObject, loot, typeof(SpriteText));
 				foreach (string press in new[] { "LeaveBattleButtonPress", "InstantBattleButtonPress" })
 				{
 					UIButton button = Child(attackUI.SummaryScreen.gameObject, press.Replace("Press", ""), typeof(UIButton)).GetComponent<UIButton>();

@@ -145,8 +145,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// F2, F5: after two missions PvP opens; its fight button finds another stored player by the
-		/// game's own request. Troops released on that village destroy it: the summary shows, the
-		/// player wins crowns, and the server keeps the battle, takes the defender's lost crowns and
+		/// game's own request. Troops released on that village destroy it: the summary shows the
+		/// crowns the player wins, and the server keeps the battle, takes the defender's lost crowns and
 		/// gives it its replay line.
 		/// </summary>
 		[Fact]
@@ -163,6 +163,7 @@ namespace Game.Tests
 				Assert.True(battle.GetNumberOfStarsEarned() > 0);
 				int crowns = battle.GetAttackerTotalCrownsWon();
 				Assert.True(crowns > 0);
+				Assert.Equal(crowns.ToString(), GameObject.Find("Crowns").GetComponent<SpriteText>().Text);
 				Assert.Equal(crowns, GameManager.GetPlayerData().GetCrowns());
 				Assert.True(Run(() => server.Store.ReadList("replays", opponent).Count == 1, 10), "no replay for the defender");
 				Replay replay = Replay.FromStringV01(server.Store.ReadList("replays", opponent).Single());
