@@ -946,10 +946,11 @@ namespace GamePlayer
 			RegainTroopsPopupBehaviour regain = go.GetComponent<RegainTroopsPopupBehaviour>();
 			if (regain != null)
 			{
-				// a regained troop's row: its picture and count; the buttons take the troops or leave them
+				// a regained troop's row (a template): its picture and count; the buttons take the troops or leave them
 				Child(regain.regainedTroopsListObjectPrefab, "", typeof(UIListItemContainer));
 				Child(regain.regainedTroopsListObjectPrefab, "BigThumbTroops", typeof(PackedSprite));
 				Child(regain.regainedTroopsListObjectPrefab, "TroopsNumber", typeof(SpriteText));
+				Templates(go, regain.regainedTroopsListObjectPrefab);
 				regain.collectButton.methodToInvoke = "CollectTroops";
 				regain.noButton.methodToInvoke = regain.closeButton.methodToInvoke = "Rejected";
 				// the orange star makes its cloud of particles once it is in place, none by itself

@@ -312,7 +312,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C7: after a mission whose end the server answers with a good roll, leaving the battle shows
-		/// the troops won back (the game's share of those used); collecting them tells the server,
+		/// the troops won back (the game's share of those used, each in a row copied from the hidden
+		/// template); collecting them tells the server,
 		/// adds them to the camps and goes home.
 		/// </summary>
 		[Fact]
@@ -330,6 +331,7 @@ namespace Game.Tests
 				// the popup's orange star flies to its place, where it makes its particles
 				Run(() => false, 1);
 				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("RegainTroopsPopupBehaviour"));
+				Assert.False(UIManager.IsShown(popup.regainedTroopsListObjectPrefab));
 				int regained = battle.regainedTroops.Values.Sum();
 				Assert.True(regained > 0);
 				GameStart.Perform("tap collectButton");
