@@ -837,8 +837,10 @@ namespace GamePlayer
 				// the top panel and the summary switch their layout by level
 				attackUI.TopPanels = new[] { Child(GameObject.Find("Top Panel"), "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>() };
 				Child(attackUI.SummaryScreen.gameObject, "", typeof(LevelSwitcherBehaviour));
-				// the summary comes in when the battle ends; its buttons: back to the village, or an instant battle
+				// the summary comes in when the battle ends with the loot and crowns won; its buttons: back to the village, or an instant battle
 				attackUI.SummaryScreen.gameObject.SetActive(false);
+				foreach (string loot in new[] { "Gold", "Beer", "Nectar", "Crowns" })
+					Child(attackUI.SummaryScreen.gameObject, loot, typeof(SpriteText));
 				foreach (string press in new[] { "LeaveBattleButtonPress", "InstantBattleButtonPress" })
 				{
 					UIButton button = Child(attackUI.SummaryScreen.gameObject, press.Replace("Press", ""), typeof(UIButton)).GetComponent<UIButton>();
@@ -851,6 +853,8 @@ namespace GamePlayer
 				Child(GameObject.Find("Top Panel"), "Panel", typeof(UIPanel));
 				// the next opponent's button (PvP, before the first troop is released), dismissed as a panel once the battle starts
 				attackUI.NextButton.methodToInvoke = "NextBattle";
+				// the finish button: home before the first troop, the battle's end after it (a PvP battle's asks first once started)
+				attackUI.FinishBattleButton.methodToInvoke = "FinishBattle";
 				// a replay's speed button: twice as fast each tap, up to four times, then normal again
 				attackUI.ReplayButton.methodToInvoke = "FastForwardReplay";
 				Child(attackUI.NextButton.gameObject, "", typeof(UIPanel));
@@ -944,10 +948,11 @@ namespace GamePlayer
 			RegainTroopsPopupBehaviour regain = go.GetComponent<RegainTroopsPopupBehaviour>();
 			if (regain != null)
 			{
-				// a regained troop's row: its picture and count; the buttons take the troops or leave them
+				// a regained troop's row (a template): its picture and count; the buttons take the troops or leave them
 				Child(regain.regainedTroopsListObjectPrefab, "", typeof(UIListItemContainer));
 				Child(regain.regainedTroopsListObjectPrefab, "BigThumbTroops", typeof(PackedSprite));
 				Child(regain.regainedTroopsListObjectPrefab, "TroopsNumber", typeof(SpriteText));
+				Templates(go, regain.regainedTroopsListObjectPrefab);
 				regain.collectButton.methodToInvoke = "CollectTroops";
 				regain.noButton.methodToInvoke = regain.closeButton.methodToInvoke = "Rejected";
 				// the orange star makes its cloud of particles once it is in place, none by itself

@@ -145,8 +145,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// F2, F5: after two missions PvP opens; its fight button finds another stored player by the
-		/// game's own request. Troops released on that village destroy it: the summary shows, the
-		/// player wins crowns, and the server keeps the battle, takes the defender's lost crowns and
+		/// game's own request. Troops released on that village destroy it: the summary shows the
+		/// crowns the player wins, and the server keeps the battle, takes the defender's lost crowns and
 		/// gives it its replay line.
 		/// </summary>
 		[Fact]
@@ -163,6 +163,7 @@ namespace Game.Tests
 				Assert.True(battle.GetNumberOfStarsEarned() > 0);
 				int crowns = battle.GetAttackerTotalCrownsWon();
 				Assert.True(crowns > 0);
+				Assert.Equal(crowns.ToString(), GameObject.Find("Crowns").GetComponent<SpriteText>().Text);
 				Assert.Equal(crowns, GameManager.GetPlayerData().GetCrowns());
 				Assert.True(Run(() => server.Store.ReadList("replays", opponent).Count == 1, 10), "no replay for the defender");
 				Replay replay = Replay.FromStringV01(server.Store.ReadList("replays", opponent).Single());
@@ -311,7 +312,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C7: after a mission whose end the server answers with a good roll, leaving the battle shows
-		/// the troops won back (the game's share of those used); collecting them tells the server,
+		/// the troops won back (the game's share of those used, each in a row copied from the hidden
+		/// template); collecting them tells the server,
 		/// adds them to the camps and goes home.
 		/// </summary>
 		[Fact]
@@ -329,6 +331,7 @@ namespace Game.Tests
 				// the popup's orange star flies to its place, where it makes its particles
 				Run(() => false, 1);
 				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("RegainTroopsPopupBehaviour"));
+				Assert.False(UIManager.IsShown(popup.regainedTroopsListObjectPrefab));
 				int regained = battle.regainedTroops.Values.Sum();
 				Assert.True(regained > 0);
 				GameStart.Perform("tap collectButton");
@@ -340,7 +343,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C8: the summary's instant battle button offers the troops used again for gems; buying
-		/// them pays the server (irt), puts them back in the camps and starts the next mission.
+		/// them pays the server (irt), puts them back in the camps and starts the next mission, which
+		/// the finish button leaves before the first troop (F5).
 		/// </summary>
 		[Fact]
 		public void InstantBattleRecruitsTheTroopsUsedAndStartsTheNextMission()
@@ -363,6 +367,8 @@ namespace Game.Tests
 				Assert.True(GameManager.GetBattleContext().isMission);
 				Assert.Equal(2, GameManager.GetBattleContext().Defender.id);
 				Assert.Equal(gems - price, server.Store.Get("accounts", player.id).GetInt("gems"));
+				GameStart.Perform("tap FinishBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE, 30), "not back home before the first troop");
 			}
 		}
 
