@@ -266,7 +266,7 @@ namespace GamePlayer
 				foreach (string button in new[] { "Details", "RequestButton", "DonateButton", "AcceptButton", "DenyButton" })
 					Child(member, button, typeof(UIButton));
 				Child(member, "OfficerIcon");
-				// the guild log over the panel: its text and its three filters (a tick each)
+				// the guild log over the panel: its text, its three filters (a tick each) and its close button
 				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour)).GetComponent<GuildLogPopupBehaviour>();
 				guildPanel.GuildLogPopup = log;
 				Child(Serialized<GameObject>(log, "OutputPrefab"), "", typeof(UIListItemContainer));
@@ -279,6 +279,7 @@ namespace GamePlayer
 				}
 				Serialized(log, "m_settingsButtons", filters);
 				Serialized(log, "m_parent", guildPanel);
+				Button(log.gameObject, "CloseButton", log, "Close");
 				// the vault: the honor bar's label, a donation kind's row (a prefab, kept under an inactive holder)
 				ContributionPage vault = Child(guildPanel.PageVault, "", typeof(ContributionPage)).GetComponent<ContributionPage>();
 				Child(Serialized<UIProgressBar>(vault, "m_rankProgressBar").gameObject, "RankProgressLabel", typeof(SpriteText));
@@ -325,6 +326,9 @@ namespace GamePlayer
 					seasonRow.transform.parent = seasonTemplates.transform;
 					Child(seasonRow, "", typeof(UIButton), type);
 				}
+				// a bucket's button shows its guilds' season table
+				GameObject bucketRow = Serialized<GameObject>(buckets, "m_bucketsPrefab");
+				Button(bucketRow, "", bucketRow.GetComponent<GuildBucketListItem>(), "OnButtonClick");
 				Button(go, "WarRangesButton", guildPanel, "ShowGuildWarRanges");
 				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
 				Component quests = Child(guildPanel.PageQuest, "", typeof(GuildQuestPage)).GetComponent(typeof(GuildQuestPage));
@@ -372,6 +376,10 @@ namespace GamePlayer
 				Child(row, "Sprite", typeof(PackedSprite));
 				Child(guilds.MoreGuildsItemPrefab, "", typeof(UIListItemContainer));
 				Child(guilds.MoreGuildsItemPrefab, "ButtonMore", typeof(UIButton));
+				// the honor that flies to the honor bar from a donation
+				Child(guildPanel.honorParticlePrefab, "", typeof(PackedSprite), typeof(RewardBehaviour));
+				Child(guildPanel.honorParticlePrefab, "Count Label", typeof(SpriteText));
+				Templates(go, member, row, guilds.MoreGuildsItemPrefab, Serialized<GameObject>(log, "OutputPrefab"), guildPanel.honorParticlePrefab);
 			}
 			CreateGuildPanelPopupBehaviour createGuild = go.GetComponent<CreateGuildPanelPopupBehaviour>();
 			if (createGuild != null)
@@ -392,6 +400,7 @@ namespace GamePlayer
 					Child(row, label, typeof(SpriteText));
 				Child(row, "Details", typeof(UIButton));
 				Child(row, "LeagueIcon", typeof(PackedSprite));
+				Templates(go, row);
 			}
 			GuildHallOfFamePanelPopupBehaviour guildHallOfFame = go.GetComponent<GuildHallOfFamePanelPopupBehaviour>();
 			if (guildHallOfFame != null)
@@ -406,6 +415,20 @@ namespace GamePlayer
 					Child(row, "Data/" + sprite, typeof(PackedSprite));
 				Child(row, "Data/CrownsIcon");
 				Child(row, "Data/Details", typeof(UIButton));
+				Templates(go, row);
+			}
+			GuildMemberHallOfFamePopupBehaviour memberHallOfFame = go.GetComponent<GuildMemberHallOfFamePopupBehaviour>();
+			if (memberHallOfFame != null)
+			{
+				// a member's row of the wars, the donations and the battles
+				Child(memberHallOfFame.WarListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFWarItemTemplateBehaviour));
+				Child(memberHallOfFame.DonationsListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFDonationsItemTemplateBehaviour));
+				Child(memberHallOfFame.PvPListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFPvPItemTemplateBehaviour));
+				Templates(go, memberHallOfFame.WarListItemPrefab, memberHallOfFame.DonationsListItemPrefab, memberHallOfFame.PvPListItemPrefab);
+				// each list on its page, shown with it
+				memberHallOfFame.selectableWarList.transform.parent = memberHallOfFame.PageWar.transform;
+				memberHallOfFame.selectableDonationList.transform.parent = memberHallOfFame.PageDonation.transform;
+				memberHallOfFame.selectablePvPList.transform.parent = memberHallOfFame.PagePvP.transform;
 			}
 			PlayerDetailsPopupBehaviour playerDetails = go.GetComponent<PlayerDetailsPopupBehaviour>();
 			if (playerDetails != null)
@@ -1367,6 +1390,15 @@ namespace GamePlayer
 				Child(icon, "Warhorn" + i);
 		}
 
+		/// <summary>A guild popup's list rows: prefabs, kept under an inactive holder, so their buttons take no tap.</summary>
+		static void Templates(GameObject go, params GameObject[] rows)
+		{
+			GameObject templates = Child(go, "Templates");
+			templates.SetActive(false);
+			foreach (GameObject row in rows)
+				row.transform.parent = templates.transform;
+		}
+
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
 		static T Serialized<T>(Component component, string field)
 		{
@@ -1573,6 +1605,10 @@ namespace GamePlayer
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
 			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));
+			Make("Guild Member Hall Of Fame Panel", typeof(GuildMemberHallOfFamePopupBehaviour));
+			Make("Guild Quest Cancel Panel", typeof(GenericPopupBehaviour));
+			Make("Guild Quest Finish Panel", typeof(GuildQuestFinishPopupBehavior));
+			Make("Guild Quest Map Destroyed Panel", typeof(GuildQuestMapDestroyedPopupBehavior));
 			Make("BattleRestricionsPanel", typeof(BattleRestrictionsPanel));
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));

@@ -204,7 +204,7 @@ public class DonateTroopsPopupBehaviour : GenericPopupBehaviour {
 			this.timerToBuyTroops = 0f;
 			this.xListPos = selectableList.ScrollPosition;
 		}
-		else if (pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OUTSIDE || pointer.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF) {
+		else if (pointer.evt == POINTER_INFO.INPUT_EVENT.TAP || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OUTSIDE || pointer.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF) {
 			ClearHoldMouseInfo();
 		}
 	}

@@ -243,7 +243,7 @@ namespace GameServer
 		{
 			member.Set("gid", 0);
 			member.Set("role", 0);
-			member.Set("requestedTroops", 0);
+			member.Set("requestedTroops", -1);
 			Store.Save("accounts", member);
 		}
 
@@ -368,6 +368,7 @@ namespace GameServer
 			guild.Set("donLevel." + kind, Math.Max(guild.GetInt("donLevel." + kind), call.Int("donationLevel")));
 			Store.Save("guilds", guild);
 			call.Account.Set("donated." + kind, DateTime.UtcNow.Ticks);
+			call.Account.Set("gave." + kind, call.Account.GetLong("gave." + kind) + Math.Max(0, call.Long("donationValue")));
 			Store.Save("accounts", call.Account);
 			return "1";
 		}
@@ -390,9 +391,10 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// All guilds are in one bucket (0). gst: the bucket's guilds as Guild.FromStringForSeason
-		/// reads them; gls: the bucket list; gsw: no season winners kept; gghf: no member halls of
-		/// fame kept (an empty list); ggr: the war score of the caller's guild.
+		/// All guilds are in one bucket (0), of the first league. gst: the bucket's guilds as Guild.FromStringForSeason
+		/// reads them; gls: the bucket list; gsw: no season winners kept; gghf: the members' hall of
+		/// fame (their wars fought and stars won, gold, beer and troops given, crowns); ggr: the war
+		/// score of the caller's guild.
 		/// </summary>
 		private string Seasons(Call call)
 		{
@@ -403,7 +405,15 @@ namespace GameServer
 						g.GetInt("emblem") + "^" + g.Id + "^" + g.Get("name") + "^" + g.GetInt("score") + "^" + g.GetInt("war") + "^" + Now() + "^" + Now()
 						+ "^^" + g.GetInt("ready")));
 				case "gls":
-					return "10^0^0^" + Store.All("guilds").Count();
+					return "10^1^0^" + Store.All("guilds").Count();
+				case "gghf":
+					int guildId = call.Int("guildId");
+					return "1" + string.Join("%", Members(guildId, false).Select(m =>
+					{
+						List<Record> wars = Store.All("wars").Where(w => w.GetInt("used." + m.Id) > 0).ToList();
+						return m.Id + "^" + PlayerName(m.Id) + "^1^" + guildId + ":0:" + wars.Count + ":" + (m.GetLong("gave.0") + m.GetLong("gave.1")) + ":" + m.GetLong("gave.2")
+							+ ":" + m.GetInt("gaveUnits") + "^" + wars.Sum(w => w.GetInt("att." + m.Id)) + ":0:0:" + PlayerCrowns(m.Id);
+					}));
 				case "ggr":
 					Record guild = call.Account.GetInt("gid") > 0 ? Store.Get("guilds", call.Account.GetInt("gid")) : null;
 					return "1" + (guild != null ? guild.GetInt("score") : 0);
@@ -434,7 +444,17 @@ namespace GameServer
 					guild.Set("war", 0);
 					guild.Set("score", guild.GetInt("score") + war.GetInt(side + "Score"));
 					Store.Save("guilds", guild);
+					WarGifts(guild, Gift.GiftType.GuildWarEnd, Gift.SerializeGiftWarEnd(war.Id, guild.Id, 0));
 				}
+			}
+		}
+
+		/// <summary>The news of a war's start (its war horns) or end, a gift from the server to each member.</summary>
+		private void WarGifts(Record guild, Gift.GiftType type, string content)
+		{
+			foreach (Record member in Members(guild.Id, false))
+			{
+				AddGift(member.Id, 0, type, content);
 			}
 		}
 
@@ -466,9 +486,11 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// cgw: a 48-hour war between two guilds ("1" + GuildCreationResult digit); gaw and ggw: the
+		/// cgw: a 48-hour war between two guilds ("1" + GuildCreationResult digit), whose members get the
+		/// news of its start, and of its end once over (EndWar); gaw and ggw: the
 		/// wars of a guild (GuildWar.FromStringV01); ggmwd, gwmp, gsmp: members' war data and
-		/// points; gtw: the guilds ready for war ("1" + SearchGuildResponse digit + ...).
+		/// points; gtw: three guilds ready for war, the choice the game shows, or none when fewer are
+		/// ("1" + SearchGuildResponse digit + ...).
 		/// </summary>
 		private string Wars(Call call)
 		{
@@ -505,6 +527,10 @@ namespace GameServer
 					other.Set("war", war.Id);
 					Store.Save("guilds", own);
 					Store.Save("guilds", other);
+					foreach (Record side in new Record[] { own, other })
+					{
+						WarGifts(side, Gift.GiftType.GuildWarStart, Gift.SerializeGiftGuildWarStart(war.Id, side.Id.ToString(), int.Parse(Store.Setting("warAttacks", "3")), side.Get("name")));
+					}
 					return "10";
 				}
 				case "gaw":
@@ -556,11 +582,11 @@ namespace GameServer
 						return "13";
 					}
 					List<Record> ready = Store.All("guilds").Where(g => g.Id != own.Id && g.GetInt("ready") >= 1 && g.GetInt("war") == 0).ToList();
-					if (ready.Count == 0)
+					if (ready.Count < 3)
 					{
 						return "11";
 					}
-					return "10" + "0.5|" + Date(DateTime.UtcNow.AddMinutes(10)) + "|" + string.Join("%", ready.Select(g =>
+					return "10" + "0.5|" + Date(DateTime.UtcNow.AddMinutes(10)) + "|" + string.Join("%", ready.Take(3).Select(g =>
 						g.GetInt("emblem") + "^" + g.Id + "^" + g.Get("name") + "^" + g.GetInt("score") + "^0^0^0^" + Members(g.Id, false).Count
 						+ "^" + MaxMembers() + "^" + Members(g.Id, true).Count(m => m.GetInt("role") < 0) + "^" + GuildRank(g.Id)));
 				}

@@ -196,6 +196,9 @@ namespace GameServer
 			try
 			{
 				context.Response.StatusCode = status;
+				// each answer closes its connection: one kept open is closed by the listener when idle, which
+				// races the next request sent on it (the request fails, "Connection reset by peer")
+				context.Response.KeepAlive = false;
 				context.Response.ContentType = "text/plain; charset=utf-8";
 				context.Response.ContentLength64 = body.Length;
 				context.Response.OutputStream.Write(body, 0, body.Length);

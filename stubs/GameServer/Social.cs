@@ -63,6 +63,8 @@ namespace GameServer
 					AddGift(recipient.Id, me.Id, Gift.GiftType.TroopsDonation, gift.gift);
 					recipient.Set("requestedTroops", asked - amount);
 					Store.Save("accounts", recipient);
+					me.Set("gaveUnits", me.GetInt("gaveUnits") + amount);
+					Store.Save("accounts", me);
 					SaveVillage(call);
 					return "11";
 				}

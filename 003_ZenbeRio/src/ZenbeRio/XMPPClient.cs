@@ -307,7 +307,9 @@ namespace ZenbeRio
 			}
 			catch(Exception ex)
 			{
-				OnError(ex);
+				// once Close has told the thread to stop, it closes the socket under it: not an error
+				if (false == m_exitEvent.WaitOne(0))
+					OnError(ex);
 			}
     }
 
