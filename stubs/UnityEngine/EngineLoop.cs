@@ -22,14 +22,15 @@ namespace UnityEngine
 			public float rate;
 		}
 
-		static readonly List<GameObject> s_objects = new List<GameObject>();
-		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+		// linked in the order made, each object and script keeps its node: an end costs the same whatever their number
+		static readonly LinkedList<GameObject> s_objects = new LinkedList<GameObject>();
+		static readonly LinkedList<MonoBehaviour> s_behaviours = new LinkedList<MonoBehaviour>();
 		static readonly List<Object> s_destroyAtEndOfFrame = new List<Object>();
 		static readonly List<KeyValuePair<float, Object>> s_destroyLater = new List<KeyValuePair<float, Object>>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly Queue<Action> s_endOfFrame = new Queue<Action>();
 		static readonly List<PendingLoad> s_pendingLoads = new List<PendingLoad>();
-		static int s_phase = -1;
+		static int s_phase = -1, s_passes;
 		internal static readonly Stopwatch s_clock = Stopwatch.StartNew();
 
 		/// <summary>Seconds of game time that one frame lasts: one over the target frame rate.</summary>
@@ -129,9 +130,9 @@ namespace UnityEngine
 
 		internal static IEnumerable<GameObject> AllGameObjects() { return s_objects.ToList(); }
 
-		internal static void Register(GameObject go) { s_objects.Add(go); }
+		internal static void Register(GameObject go) { go.m_node = s_objects.AddLast(go); }
 
-		internal static void Unregister(GameObject go) { s_objects.Remove(go); }
+		internal static void Unregister(GameObject go) { s_objects.Remove(go.m_node); }
 
 		/// <summary>Runs once at the end of the current frame (after OnGUI and the end-of-frame waits).</summary>
 		internal static void AtEndOfFrame(Action action) { s_endOfFrame.Enqueue(action); }
@@ -149,7 +150,7 @@ namespace UnityEngine
 			var mb = c as MonoBehaviour;
 			if (mb == null)
 				return;
-			s_behaviours.Add(mb);
+			mb.m_node = s_behaviours.AddLast(mb);
 			if (c.gameObject.activeInHierarchy)
 				Activate(mb);
 		}
@@ -219,7 +220,9 @@ namespace UnityEngine
 				Deactivate(mb);
 			if (mb.m_awoken)
 				Call(mb, "OnDestroy");
-			s_behaviours.Remove(mb);
+			// (a clone ended before it was added still holds its original's node)
+			if (mb.m_node?.List != null && mb.m_node.Value == mb)
+				s_behaviours.Remove(mb.m_node);
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
@@ -320,6 +323,7 @@ namespace UnityEngine
 				co.waitingFor = y;
 				co.yieldFrame = Time.frameCount;
 				co.yieldPhase = s_phase;
+				co.yieldPass = s_passes;
 				if (y is WaitForSeconds w)
 					co.resumeAt = Time.time + w.seconds;
 				return;
@@ -341,16 +345,28 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// Whether the coroutine yielded before this pass: a wait for the fixed step, before this step's
+		/// pass (a frame may run several); any other wait, in an earlier frame or an earlier phase of this one.
+		/// </summary>
+		static bool Waited(Coroutine co, int phase)
+		{
+			if (co.waitingFor is WaitForFixedUpdate)
+				return co.yieldPass < s_passes;
+			return co.yieldFrame < Time.frameCount || (co.yieldPhase >= 0 && co.yieldPhase < phase);
+		}
+
 		/// <summary>Phase 0 after FixedUpdate, 1 after Update, 2 at the end of the frame.</summary>
 		static void ResumeCoroutines(int phase)
 		{
 			s_phase = phase;
+			s_passes++;
 			foreach (MonoBehaviour mb in s_behaviours.ToList())
 			{
 				if (mb.m_destroyed || !mb.gameObject.activeInHierarchy)
 					continue;
 				foreach (Coroutine co in mb.m_coroutines.ToList())
-					if (!co.done && (co.yieldFrame < Time.frameCount || (co.yieldPhase >= 0 && co.yieldPhase < phase)) && Ready(co, phase))
+					if (!co.done && Waited(co, phase) && Ready(co, phase))
 						Advance(co);
 			}
 			s_phase = -1;
@@ -396,10 +412,14 @@ namespace UnityEngine
 
 			Pointer();
 
-			foreach (MonoBehaviour mb in Running())
-				if (Live(mb))
-					Call(mb, "FixedUpdate");
-			ResumeCoroutines(0);
+			// as many fixed steps as the scaled time of the frame holds, each followed by the coroutines waiting for it
+			while (Time.NextFixedStep())
+			{
+				foreach (MonoBehaviour mb in Running())
+					if (mb.m_started && Live(mb))
+						Call(mb, "FixedUpdate");
+				ResumeCoroutines(0);
+			}
 
 			foreach (MonoBehaviour mb in Running())
 				if (mb.m_started && Live(mb))
