@@ -1445,15 +1445,6 @@ namespace GamePlayer
 				Child(icon, "Warhorn" + i);
 		}
 
-		/// <summary>A guild popup's list rows: prefabs, kept under an inactive holder, so their buttons take no tap.</summary>
-		static void Templates(GameObject go, params GameObject[] rows)
-		{
-			GameObject templates = Child(go, "Templates");
-			templates.SetActive(false);
-			foreach (GameObject row in rows)
-				row.transform.parent = templates.transform;
-		}
-
 		/// <summary>A private serialized field of a component, as the scene file sets it.</summary>
 		static T Serialized<T>(Component component, string field)
 		{
