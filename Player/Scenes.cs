@@ -286,20 +286,27 @@ namespace GamePlayer
 				foreach (string button in new[] { "Details", "RequestButton", "DonateButton", "AcceptButton", "DenyButton" })
 					Child(member, button, typeof(UIButton));
 				Child(member, "OfficerIcon");
-				// the guild log over the panel: its text, its three filters (a tick each) and its close button
-				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour)).GetComponent<GuildLogPopupBehaviour>();
+				// the lobby's buttons, the guild's figures and the master's message stand on its page
+				foreach (Component part in new Component[] { guildPanel.SettingsButton, guildPanel.MailboxButton, guildPanel.SortHonorButton, guildPanel.SortCrownsButton, guildPanel.EditButton, guildPanel.HoFButton, guildPanel.GuildLogButton, guildPanel.GuildExperienceBar, guildPanel.leaveGuild,
+					guildPanel.GuildWarLabel, guildPanel.GuildWarTime, guildPanel.OfficerCount, guildPanel.GuildCrowns, guildPanel.GuildMembers, guildPanel.GuildCountryLabel, guildPanel.GuildRank, guildPanel.LeagueName, guildPanel.LeagueSubName, guildPanel.GuildLevel, guildPanel.GuildXpToNextLevel, guildPanel.messageBoard })
+					part.transform.parent = guildPanel.PageLobby.transform;
+				// the guild log over the panel, on its own panel off the screen until the log button brings it in: its text, its three filters (a tick each) and its close button
+				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour), typeof(UIPanel)).GetComponent<GuildLogPopupBehaviour>();
 				guildPanel.GuildLogPopup = log;
 				Child(Serialized<GameObject>(log, "OutputPrefab"), "", typeof(UIListItemContainer));
 				Child(Serialized<GameObject>(log, "OutputPrefab"), "Output", typeof(SpriteText));
 				var filters = new UIButton[3];
 				for (int i = 0; i < filters.Length; i++)
 				{
-					filters[i] = Child(go, "GuildLogFilter" + i, typeof(UIButton)).GetComponent<UIButton>();
+					filters[i] = Child(log.gameObject, "GuildLogFilter" + i, typeof(UIButton)).GetComponent<UIButton>();
 					Child(filters[i].gameObject, "Tick");
 				}
 				Serialized(log, "m_settingsButtons", filters);
 				Serialized(log, "m_parent", guildPanel);
 				Button(log.gameObject, "CloseButton", log, "Close");
+				Serialized(log, "m_panel", log.GetComponent<UIPanel>());
+				log.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				log.GetComponent<UIPanel>().Dismiss();
 				// the vault: the honor bar's label, a donation kind's row (a prefab, kept under an inactive holder)
 				ContributionPage vault = Child(guildPanel.PageVault, "", typeof(ContributionPage)).GetComponent<ContributionPage>();
 				Child(Serialized<UIProgressBar>(vault, "m_rankProgressBar").gameObject, "RankProgressLabel", typeof(SpriteText));
@@ -670,6 +677,10 @@ namespace GamePlayer
 				Serialized(entity, "m_giftIcon", reward.GetComponent<QuestRewardBehaviour>());
 				Serialized<UIButton>(entity, "m_collect").methodToInvoke = "OnCollect";
 				Child(Resources.Load("Prefab/IconHolder") as GameObject, "Icon", typeof(PackedSprite));
+				// the no-guild picture's button (shown to a player in no guild) opens the guild panel
+				UIButton noGuild = Serialized<UIButton>(guildBonus, "m_noGuildButton");
+				noGuild.transform.parent = Serialized<GameObject>(guildBonus, "m_guildImage").transform;
+				noGuild.methodToInvoke = "OnNoGuildButton";
 			}
 			ReplayPopupBehaviour replays = go.GetComponent<ReplayPopupBehaviour>();
 			if (replays != null)

@@ -71,6 +71,9 @@ namespace GameServer
 				case "ugm":
 				{
 					HashSet<string> accepted = new HashSet<string>((call.Param("gifts") ?? string.Empty).Split('^').Where(s => s.Length > 0));
+					// an accepted bonus's gems (a guildmate's bonus) are the account's, as the village saved below holds them
+					foreach (Gift gift in Store.ReadList("gifts", me.Id).Where(l => accepted.Contains(l.Split('|')[0])).Select(Gift.FromStringV01).Where(g => g.bonuses != null))
+						Earn(me, gift.bonuses.OfType<FixedCurrencyBonus>().Where(b => b.Currency == ShopStats.Currency.Gems).Sum(b => b.Amount));
 					Store.WriteList("gifts", me.Id, Store.ReadList("gifts", me.Id).Where(l => !accepted.Contains(l.Split('|')[0])));
 					SaveVillage(call);
 					return "1";

@@ -260,7 +260,7 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, guild, 1);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 5, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/SettingsButton");
+				GameStart.Perform("tap PageLobby/SettingsButton");
 				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "no settings");
 				GameStart.Perform("tap Create Guild Panel/WarParticipationButton");
 				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
@@ -563,7 +563,7 @@ namespace Game.Tests
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 				Assert.Equal("{guild_no_message}", panel.messageBoard.Text);
-				GameStart.Perform("tap Guild Panel/EditButton");
+				GameStart.Perform("tap PageLobby/EditButton");
 				Assert.True(Popup<CreateMessagePopupBehaviour>().isVisible, "no message popup");
 				GameStart.Perform("tap CreateMessage/TextField");
 				GameStart.Perform("Meet at dawn");
@@ -592,7 +592,7 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, guild, 0);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/GuildLogButton");
+				GameStart.Perform("tap PageLobby/GuildLogButton");
 				SpriteText output = null;
 				Assert.True(Run(() => (output = UnityEngine.Object.FindObjectsOfType<SpriteText>().FirstOrDefault(t => t.name == "Output" && t.transform.parent.name == "OutputPrefab(Clone)")) != null, 10), "no log");
 				Assert.True(Run(() => output.Text.Split("$nl").Length == 2, 10), "the log does not show both lines");
@@ -745,6 +745,8 @@ namespace Game.Tests
 				GuildsPage page = panel.PageGuilds.GetComponent<GuildsPage>();
 				Assert.True(Run(() => ListedGuilds(page).Length == 2, 10), "the guilds were not listed");
 				Assert.Equal(new[] { "Northmen", "Southmen" }, ListedGuilds(page).OrderBy(n => n));
+				// the lobby's buttons and the guild log's filters stand on their own pages, not on the Guilds page
+				Assert.Empty(new[] { "leaveGuild", "GuildLogButton", "GuildLogFilter0" }.SelectMany(UIManager.ShownWidgets));
 				GameStart.Perform("tap SearchInputField");
 				GameStart.Perform("North");
 				Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the search found nothing");
@@ -870,6 +872,7 @@ namespace Game.Tests
 				GameStart.Perform("tap m_collect");
 				Assert.True(Run(() => GameManager.GetPlayerData().GetHardCurrency() == gems + 50, 10), "the gems did not come");
 				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+				Assert.Equal(gems + 50, m_server.Store.Get("accounts", player.id).GetInt("gems"));
 			}
 		}
 
