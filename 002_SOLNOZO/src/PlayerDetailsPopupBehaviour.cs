@@ -420,8 +420,8 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 				if(req.promotion == (int)SOLNOZO.ROLE.GUILD_MASTER)
 				{
 					GameManager.GetPlayerData().guildRole = (int)SOLNOZO.ROLE.OFFICER;
-					dataChanged = true;
 				}
+				dataChanged = true;
 				
 				Close();
 			}

@@ -249,7 +249,7 @@ namespace GameServer
 
 		/// <summary>
 		/// lg: leave (own id), or kick / deny (officer); ag: accept one asking (officer); spp: set a
-		/// member's role (master; giving the lead makes the master an officer); gmlg: the master leaves and hands the guild to playerId.
+		/// member's role (master; giving the lead makes the master an officer); gmlg: the master (playerId) leaves and an officer takes the guild.
 		/// </summary>
 		private string ChangeMember(Call call)
 		{
@@ -277,14 +277,16 @@ namespace GameServer
 			if (call.Method == "gmlg")
 			{
 				OwnGuild(call, guild.Id, false);
-				if (self || member.GetInt("role") < 0)
+				// the game sends the master's own id; an officer (the game lets no master leave without one) takes the guild
+				Record heir = Members(guild.Id, false).FirstOrDefault(a => a.GetInt("role") == 2);
+				if (!self || heir == null)
 				{
-					throw new ErrorReply(Message, "Choose another member");
+					throw new ErrorReply(Message, "Name an officer first");
 				}
-				member.Set("role", 1);
-				Store.Save("accounts", member);
+				heir.Set("role", 1);
+				Store.Save("accounts", heir);
 				Drop(call.Account);
-				Log(guild.Id, GuildLog.Entity.EventType.LeaderLeave, call.Account, PlayerName(member.Id));
+				Log(guild.Id, GuildLog.Entity.EventType.LeaderLeave, call.Account, PlayerName(heir.Id));
 				return "1";
 			}
 			if (call.Method == "spp")

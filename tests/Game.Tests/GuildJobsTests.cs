@@ -213,6 +213,7 @@ namespace Game.Tests
 				GameStart.Perform("tap Player Details Panel/ButtonPromote");
 				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("role") == 2, 10), "not promoted on the server");
 				Assert.True(Run(() => panel.isPanelVisible && LobbyMembers(panel).Length == 2, 10), "no lobby after the promotion");
+				Assert.True(Run(() => panel.OfficerCount.Text.StartsWith("2/"), 10), "the lobby does not count the new officer");
 				ShowFirstMembersDetails();
 				Assert.Equal("{Player_Details_Popup_Leave_Btn_Kick}", details.ButtonLeaveLabel.Text);
 				GameStart.Perform("tap Player Details Panel/ButtonLeave");
@@ -242,6 +243,28 @@ namespace Game.Tests
 				Assert.True(Run(() => GameManager.GetPlayerData().guildRole == 2, 10), "the lead was not given");
 				Assert.Equal(1, m_server.Store.Get("accounts", mate.Id).GetInt("role"));
 				Assert.Equal(2, m_server.Store.Get("accounts", player.id).GetInt("role"));
+			}
+		}
+
+		/// <summary>
+		/// G5: a master with an officer leaves from the lobby (gmlg): the officer is the guild's master on
+		/// the server and the player is in no guild.
+		/// </summary>
+		[Fact]
+		public void MasterLeavesTheGuildToItsOfficer()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				Player player = EnterWithGuildHouse(2, 0, guild, 1);
+				GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				GameStart.Perform("tap leaveGuild");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => player.gid == 0, 10), "the guild was not left");
+				Assert.Equal(1, m_server.Store.Get("accounts", mate.Id).GetInt("role"));
+				Assert.Equal(0, m_server.Store.Get("accounts", player.id).GetInt("gid"));
 			}
 		}
 
