@@ -224,6 +224,17 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Enters the village as the master of a guild whose officer (Sigrid) the lobby shows.</summary>
+		GameServer.Record EnterAsMasterWithAnOfficer(out Player player)
+		{
+			GameServer.Record guild = StoreGuild("Northmen");
+			player = EnterWithGuildHouse(2, 0, guild, 1);
+			GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+			return mate;
+		}
+
 		/// <summary>
 		/// G6: the master's give lead button in an officer's details hands the guild over (spp): the
 		/// server has the officer as master and the old master as an officer, as the game has.
@@ -233,11 +244,7 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				Player player = EnterWithGuildHouse(2, 0, guild, 1);
-				GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				GameServer.Record mate = EnterAsMasterWithAnOfficer(out Player player);
 				Assert.True(ShowFirstMembersDetails().ButtonGiveLead.gameObject.activeSelf, "no give lead button");
 				GameStart.Perform("tap Player Details Panel/ButtonGiveLead");
 				Assert.True(Run(() => GameManager.GetPlayerData().guildRole == 2, 10), "the lead was not given");
@@ -255,11 +262,7 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				Player player = EnterWithGuildHouse(2, 0, guild, 1);
-				GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				GameServer.Record mate = EnterAsMasterWithAnOfficer(out Player player);
 				GameStart.Perform("tap leaveGuild");
 				GameStart.Perform("tap ConfirmationPanel/OKButton");
 				Assert.True(Run(() => player.gid == 0, 10), "the guild was not left");
