@@ -286,19 +286,27 @@ namespace GamePlayer
 				foreach (string button in new[] { "Details", "RequestButton", "DonateButton", "AcceptButton", "DenyButton" })
 					Child(member, button, typeof(UIButton));
 				Child(member, "OfficerIcon");
-				// the guild log over the panel: its text and its three filters (a tick each)
-				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour)).GetComponent<GuildLogPopupBehaviour>();
+				// the lobby's buttons, the guild's figures and the master's message stand on its page
+				foreach (Component part in new Component[] { guildPanel.SettingsButton, guildPanel.MailboxButton, guildPanel.SortHonorButton, guildPanel.SortCrownsButton, guildPanel.EditButton, guildPanel.HoFButton, guildPanel.GuildLogButton, guildPanel.GuildExperienceBar, guildPanel.leaveGuild,
+					guildPanel.GuildWarLabel, guildPanel.GuildWarTime, guildPanel.OfficerCount, guildPanel.GuildCrowns, guildPanel.GuildMembers, guildPanel.GuildCountryLabel, guildPanel.GuildRank, guildPanel.LeagueName, guildPanel.LeagueSubName, guildPanel.GuildLevel, guildPanel.GuildXpToNextLevel, guildPanel.messageBoard })
+					part.transform.parent = guildPanel.PageLobby.transform;
+				// the guild log over the panel, on its own panel off the screen until the log button brings it in: its text, its three filters (a tick each) and its close button
+				GuildLogPopupBehaviour log = Child(go, "Guild Log Panel", typeof(GuildLogPopupBehaviour), typeof(UIPanel)).GetComponent<GuildLogPopupBehaviour>();
 				guildPanel.GuildLogPopup = log;
 				Child(Serialized<GameObject>(log, "OutputPrefab"), "", typeof(UIListItemContainer));
 				Child(Serialized<GameObject>(log, "OutputPrefab"), "Output", typeof(SpriteText));
 				var filters = new UIButton[3];
 				for (int i = 0; i < filters.Length; i++)
 				{
-					filters[i] = Child(go, "GuildLogFilter" + i, typeof(UIButton)).GetComponent<UIButton>();
+					filters[i] = Child(log.gameObject, "GuildLogFilter" + i, typeof(UIButton)).GetComponent<UIButton>();
 					Child(filters[i].gameObject, "Tick");
 				}
 				Serialized(log, "m_settingsButtons", filters);
 				Serialized(log, "m_parent", guildPanel);
+				Button(log.gameObject, "CloseButton", log, "Close");
+				Serialized(log, "m_panel", log.GetComponent<UIPanel>());
+				log.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+				log.GetComponent<UIPanel>().Dismiss();
 				// the vault: the honor bar's label, a donation kind's row (a prefab, kept under an inactive holder)
 				ContributionPage vault = Child(guildPanel.PageVault, "", typeof(ContributionPage)).GetComponent<ContributionPage>();
 				Child(Serialized<UIProgressBar>(vault, "m_rankProgressBar").gameObject, "RankProgressLabel", typeof(SpriteText));
@@ -345,6 +353,9 @@ namespace GamePlayer
 					seasonRow.transform.parent = seasonTemplates.transform;
 					Child(seasonRow, "", typeof(UIButton), type);
 				}
+				// a bucket's button shows its guilds' season table
+				GameObject bucketRow = Serialized<GameObject>(buckets, "m_bucketsPrefab");
+				Button(bucketRow, "", bucketRow.GetComponent<GuildBucketListItem>(), "OnButtonClick");
 				Button(go, "WarRangesButton", guildPanel, "ShowGuildWarRanges");
 				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
 				Component quests = Child(guildPanel.PageQuest, "", typeof(GuildQuestPage)).GetComponent(typeof(GuildQuestPage));
@@ -392,6 +403,10 @@ namespace GamePlayer
 				Child(row, "Sprite", typeof(PackedSprite));
 				Child(guilds.MoreGuildsItemPrefab, "", typeof(UIListItemContainer));
 				Child(guilds.MoreGuildsItemPrefab, "ButtonMore", typeof(UIButton));
+				// the honor that flies to the honor bar from a donation
+				Child(guildPanel.honorParticlePrefab, "", typeof(PackedSprite), typeof(RewardBehaviour));
+				Child(guildPanel.honorParticlePrefab, "Count Label", typeof(SpriteText));
+				Templates(go, member, row, guilds.MoreGuildsItemPrefab, Serialized<GameObject>(log, "OutputPrefab"), guildPanel.honorParticlePrefab);
 			}
 			CreateGuildPanelPopupBehaviour createGuild = go.GetComponent<CreateGuildPanelPopupBehaviour>();
 			if (createGuild != null)
@@ -412,6 +427,7 @@ namespace GamePlayer
 					Child(row, label, typeof(SpriteText));
 				Child(row, "Details", typeof(UIButton));
 				Child(row, "LeagueIcon", typeof(PackedSprite));
+				Templates(go, row);
 			}
 			GuildHallOfFamePanelPopupBehaviour guildHallOfFame = go.GetComponent<GuildHallOfFamePanelPopupBehaviour>();
 			if (guildHallOfFame != null)
@@ -426,6 +442,20 @@ namespace GamePlayer
 					Child(row, "Data/" + sprite, typeof(PackedSprite));
 				Child(row, "Data/CrownsIcon");
 				Child(row, "Data/Details", typeof(UIButton));
+				Templates(go, row);
+			}
+			GuildMemberHallOfFamePopupBehaviour memberHallOfFame = go.GetComponent<GuildMemberHallOfFamePopupBehaviour>();
+			if (memberHallOfFame != null)
+			{
+				// a member's row of the wars, the donations and the battles
+				Child(memberHallOfFame.WarListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFWarItemTemplateBehaviour));
+				Child(memberHallOfFame.DonationsListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFDonationsItemTemplateBehaviour));
+				Child(memberHallOfFame.PvPListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFPvPItemTemplateBehaviour));
+				Templates(go, memberHallOfFame.WarListItemPrefab, memberHallOfFame.DonationsListItemPrefab, memberHallOfFame.PvPListItemPrefab);
+				// each list on its page, shown with it
+				memberHallOfFame.selectableWarList.transform.parent = memberHallOfFame.PageWar.transform;
+				memberHallOfFame.selectableDonationList.transform.parent = memberHallOfFame.PageDonation.transform;
+				memberHallOfFame.selectablePvPList.transform.parent = memberHallOfFame.PagePvP.transform;
 			}
 			PlayerDetailsPopupBehaviour playerDetails = go.GetComponent<PlayerDetailsPopupBehaviour>();
 			if (playerDetails != null)
@@ -649,6 +679,10 @@ namespace GamePlayer
 				Serialized(entity, "m_giftIcon", reward.GetComponent<QuestRewardBehaviour>());
 				Serialized<UIButton>(entity, "m_collect").methodToInvoke = "OnCollect";
 				Child(Resources.Load("Prefab/IconHolder") as GameObject, "Icon", typeof(PackedSprite));
+				// the no-guild picture's button (shown to a player in no guild) opens the guild panel
+				UIButton noGuild = Serialized<UIButton>(guildBonus, "m_noGuildButton");
+				noGuild.transform.parent = Serialized<GameObject>(guildBonus, "m_guildImage").transform;
+				noGuild.methodToInvoke = "OnNoGuildButton";
 			}
 			ReplayPopupBehaviour replays = go.GetComponent<ReplayPopupBehaviour>();
 			if (replays != null)
@@ -1692,6 +1726,10 @@ namespace GamePlayer
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));
 			Make("Guild Hall Of Fame Panel", typeof(GuildHallOfFamePanelPopupBehaviour));
+			Make("Guild Member Hall Of Fame Panel", typeof(GuildMemberHallOfFamePopupBehaviour));
+			Make("Guild Quest Cancel Panel", typeof(GenericPopupBehaviour));
+			Make("Guild Quest Finish Panel", typeof(GuildQuestFinishPopupBehavior));
+			Make("Guild Quest Map Destroyed Panel", typeof(GuildQuestMapDestroyedPopupBehavior));
 			Make("BattleRestricionsPanel", typeof(BattleRestrictionsPanel));
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));

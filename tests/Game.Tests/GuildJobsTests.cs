@@ -213,6 +213,7 @@ namespace Game.Tests
 				GameStart.Perform("tap Player Details Panel/ButtonPromote");
 				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("role") == 2, 10), "not promoted on the server");
 				Assert.True(Run(() => panel.isPanelVisible && LobbyMembers(panel).Length == 2, 10), "no lobby after the promotion");
+				Assert.True(Run(() => panel.OfficerCount.Text.StartsWith("2/"), 10), "the lobby does not count the new officer");
 				ShowFirstMembersDetails();
 				Assert.Equal("{Player_Details_Popup_Leave_Btn_Kick}", details.ButtonLeaveLabel.Text);
 				GameStart.Perform("tap Player Details Panel/ButtonLeave");
@@ -221,6 +222,17 @@ namespace Game.Tests
 				Assert.True(Run(() => m_server.Store.Get("accounts", mate.Id).GetInt("gid") == 0, 10), "not kicked on the server");
 				Assert.Equal(1, m_server.Store.Get("accounts", player.id).GetInt("role"));
 			}
+		}
+
+		/// <summary>Enters the village as the master of a guild whose officer (Sigrid) the lobby shows.</summary>
+		GameServer.Record EnterAsMasterWithAnOfficer(out Player player)
+		{
+			GameServer.Record guild = StoreGuild("Northmen");
+			player = EnterWithGuildHouse(2, 0, guild, 1);
+			GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+			return mate;
 		}
 
 		/// <summary>
@@ -232,16 +244,30 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				Player player = EnterWithGuildHouse(2, 0, guild, 1);
-				GameServer.Record mate = StoreMate(guild, player, "Sigrid", 2);
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).FirstOrDefault() == "Sigrid", 10), "no lobby");
+				GameServer.Record mate = EnterAsMasterWithAnOfficer(out Player player);
 				Assert.True(ShowFirstMembersDetails().ButtonGiveLead.gameObject.activeSelf, "no give lead button");
 				GameStart.Perform("tap Player Details Panel/ButtonGiveLead");
 				Assert.True(Run(() => GameManager.GetPlayerData().guildRole == 2, 10), "the lead was not given");
 				Assert.Equal(1, m_server.Store.Get("accounts", mate.Id).GetInt("role"));
 				Assert.Equal(2, m_server.Store.Get("accounts", player.id).GetInt("role"));
+			}
+		}
+
+		/// <summary>
+		/// G5: a master with an officer leaves from the lobby (gmlg): the officer is the guild's master on
+		/// the server and the player is in no guild.
+		/// </summary>
+		[Fact]
+		public void MasterLeavesTheGuildToItsOfficer()
+		{
+			using (NewServer())
+			{
+				GameServer.Record mate = EnterAsMasterWithAnOfficer(out Player player);
+				GameStart.Perform("tap leaveGuild");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => player.gid == 0, 10), "the guild was not left");
+				Assert.Equal(1, m_server.Store.Get("accounts", mate.Id).GetInt("role"));
+				Assert.Equal(0, m_server.Store.Get("accounts", player.id).GetInt("gid"));
 			}
 		}
 
@@ -260,7 +286,7 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, guild, 1);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 5, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/SettingsButton");
+				GameStart.Perform("tap PageLobby/SettingsButton");
 				Assert.True(Popup<CreateGuildPanelPopupBehaviour>().isVisible, "no settings");
 				GameStart.Perform("tap Create Guild Panel/WarParticipationButton");
 				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
@@ -563,7 +589,7 @@ namespace Game.Tests
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 				Assert.Equal("{guild_no_message}", panel.messageBoard.Text);
-				GameStart.Perform("tap Guild Panel/EditButton");
+				GameStart.Perform("tap PageLobby/EditButton");
 				Assert.True(Popup<CreateMessagePopupBehaviour>().isVisible, "no message popup");
 				GameStart.Perform("tap CreateMessage/TextField");
 				GameStart.Perform("Meet at dawn");
@@ -592,7 +618,7 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, guild, 0);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/GuildLogButton");
+				GameStart.Perform("tap PageLobby/GuildLogButton");
 				SpriteText output = null;
 				Assert.True(Run(() => (output = UnityEngine.Object.FindObjectsOfType<SpriteText>().FirstOrDefault(t => t.name == "Output" && t.transform.parent.name == "OutputPrefab(Clone)")) != null, 10), "no log");
 				Assert.True(Run(() => output.Text.Split("$nl").Length == 2, 10), "the log does not show both lines");
@@ -745,6 +771,8 @@ namespace Game.Tests
 				GuildsPage page = panel.PageGuilds.GetComponent<GuildsPage>();
 				Assert.True(Run(() => ListedGuilds(page).Length == 2, 10), "the guilds were not listed");
 				Assert.Equal(new[] { "Northmen", "Southmen" }, ListedGuilds(page).OrderBy(n => n));
+				// the lobby's buttons and the guild log's filters stand on their own pages, not on the Guilds page
+				Assert.Empty(new[] { "leaveGuild", "GuildLogButton", "GuildLogFilter0" }.SelectMany(UIManager.ShownWidgets));
 				GameStart.Perform("tap SearchInputField");
 				GameStart.Perform("North");
 				Assert.True(Run(() => ListedGuilds(page).Length == 1, 10), "the search found nothing");
@@ -870,6 +898,7 @@ namespace Game.Tests
 				GameStart.Perform("tap m_collect");
 				Assert.True(Run(() => GameManager.GetPlayerData().GetHardCurrency() == gems + 50, 10), "the gems did not come");
 				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+				Assert.Equal(gems + 50, m_server.Store.Get("accounts", player.id).GetInt("gems"));
 			}
 		}
 
