@@ -115,7 +115,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// llm: the players of a league "id^name^crowns^progress^level^emblem^guild", progress being
+		/// llm: the first players of a league, as many as its MaxPlayers (LeagueStats, a reward each), "id^name^crowns^progress^level^emblem^guild", progress being
 		/// the crowns won since the league was last claimed; glm: "leagueType^count"; cls: the
 		/// reward gems (with the village); spm: adds to a player's progress.
 		/// </summary>
@@ -126,7 +126,8 @@ namespace GameServer
 				case "llm":
 				{
 					int league = call.Int("leagueID");
-					return "1" + string.Join("%", Ranked(Store.All("accounts")).Where(a => LeagueOf(a.Id) == league).Take(100).Select(a =>
+					List<LeaguesStats> stats = LeaguesStats.Load(System.IO.File.ReadAllText(ResourceFile("Stats/LeagueStats.txt")));
+					return "1" + string.Join("%", Ranked(Store.All("accounts")).Where(a => LeagueOf(a.Id) == league).Take(stats[Math.Min(league, stats.Count) - 1].GetMaxNumberOfPLayers()).Select(a =>
 						a.Id + "^" + PlayerName(a.Id) + "^" + PlayerCrowns(a.Id) + "^" + (PlayerCrowns(a.Id) - a.GetInt("leagueStart") + a.GetInt("progress"))
 						+ "^" + PlayerLevel(a.Id) + "^" + GuildColumns(a)));
 				}
