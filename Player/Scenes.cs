@@ -349,6 +349,35 @@ namespace GamePlayer
 				// a bucket's button shows its guilds' season table
 				GameObject bucketRow = Serialized<GameObject>(buckets, "m_bucketsPrefab");
 				Button(bucketRow, "", bucketRow.GetComponent<GuildBucketListItem>(), "OnButtonClick");
+				// the bucket's season table (shown in the buckets' place): its list and more button, the rank groups' five rewards, the top three
+				// guilds and, kept under the holder, a guild's row (a rewarded one's too: its emblem, its five backgrounds) and a rank group's banner
+				GameObject table = Serialized<GameObject>(season, "m_inBuckets");
+				Serialized<UIScrollList>(season, "m_guildsList").transform.parent = table.transform;
+				Serialized<UIButton>(season, "m_seeOtherButton").transform.parent = table.transform;
+				var rewards = new SpriteText[5];
+				for (int i = 0; i < rewards.Length; i++)
+					rewards[i] = Child(table, "Reward" + i, typeof(SpriteText)).GetComponent<SpriteText>();
+				Serialized(season, "m_rewardLabels", rewards);
+				var top = new TopSeasonGuildItem[3];
+				for (int i = 0; i < top.Length; i++)
+				{
+					top[i] = Child(table, "TopGuild" + i, typeof(TopSeasonGuildItem)).GetComponent<TopSeasonGuildItem>();
+					Serialized(top[i], "m_emblem", Emblem(top[i].gameObject));
+				}
+				Serialized(season, "m_topGuilds", top);
+				foreach (string field in new[] { "m_guildPrefab", "m_guildRewardedPrefab" })
+				{
+					GameObject guildRow = Serialized<UIListItemContainer>(season, field).gameObject;
+					guildRow.transform.parent = seasonTemplates.transform;
+					Component item = Child(guildRow, "", typeof(RankedSeasonGuildItem)).GetComponent(typeof(RankedSeasonGuildItem));
+					Serialized(item, "m_emblem", Emblem(guildRow));
+					var backgrounds = new SolidRect[5];
+					for (int i = 0; i < backgrounds.Length; i++)
+						backgrounds[i] = Child(guildRow, "Background" + i, typeof(MeshFilter), typeof(SolidRect)).GetComponent<SolidRect>();
+					Serialized(item, "m_bgElements", backgrounds);
+				}
+				UnityEngine.Object.Destroy(Serialized<UIListItemContainer>(season, "m_rewardBannerPrefab").gameObject);
+				Serialized(season, "m_rewardBannerPrefab", Child(seasonTemplates, "m_rewardBannerPrefab", typeof(UIListItemFixedContainer), typeof(SeasonRanksItem)).GetComponent<UIListItemFixedContainer>());
 				Button(go, "WarRangesButton", guildPanel, "ShowGuildWarRanges");
 				// the quest page and its variants (hidden until the page shows one): the quest map, a quest's row to choose, a finished one's
 				Component quests = Child(guildPanel.PageQuest, "", typeof(GuildQuestPage)).GetComponent(typeof(GuildQuestPage));
@@ -1480,6 +1509,14 @@ namespace GamePlayer
 			Child(go, "", typeof(SpriteLoader));
 			Serialized(go.GetComponent<SpriteLoader>(), "m_prefabName", prefab);
 			return Resources.Load("Prefab/" + prefab) as GameObject;
+		}
+
+		/// <summary>A guild's emblem: a loader of the art bundle's IconHolder.</summary>
+		static SpriteLoader Emblem(GameObject row)
+		{
+			GameObject emblem = Child(row, "Emblem");
+			ArtLoader(emblem, "IconHolder");
+			return emblem.GetComponent<SpriteLoader>();
 		}
 
 		/// <summary>A loader of the guild's war horns: the prefab shows up to three.</summary>

@@ -391,7 +391,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// All guilds are in one bucket (0), of the first league. gst: the bucket's guilds as Guild.FromStringForSeason
+		/// All guilds are in one bucket (1; the game takes 0 for none), of the first league. gst: the bucket's guilds as Guild.FromStringForSeason
 		/// reads them; gls: the bucket list; gsw: no season winners kept; gghf: the members' hall of
 		/// fame (their wars fought and stars won, gold, beer and troops given, crowns); ggr: the war
 		/// score of the caller's guild.
@@ -405,7 +405,7 @@ namespace GameServer
 						g.GetInt("emblem") + "^" + g.Id + "^" + g.Get("name") + "^" + g.GetInt("score") + "^" + g.GetInt("war") + "^" + Now() + "^" + Now()
 						+ "^^" + g.GetInt("ready")));
 				case "gls":
-					return "10^1^0^" + Store.All("guilds").Count();
+					return "11^1^0^" + Store.All("guilds").Count();
 				case "gghf":
 					int guildId = call.Int("guildId");
 					return "1" + string.Join("%", Members(guildId, false).Select(m =>

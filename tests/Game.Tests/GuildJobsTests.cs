@@ -507,11 +507,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G15: the guild panel's war ranges button shows the wars' gem rewards, with the guild's war
-		/// score (ggr).
+		/// G15: the season page lists the leagues' buckets (gls); the first league's bucket shows its
+		/// season table (gst), the guild first by war score; the guild panel's war ranges button shows
+		/// the wars' gem rewards, with the guild's war score (ggr).
 		/// </summary>
 		[Fact]
-		public void WarRangesShowTheGuildsWarScore()
+		public void SeasonTableAndWarRangesShowTheGuildsWarScore()
 		{
 			using (NewServer())
 			{
@@ -521,6 +522,11 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, guild, 0);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/SeasonButton");
+				Assert.True(Run(() => UIManager.ShownWidgets("m_leaguesPrefab(Clone)").Count == 5, 10), "no leagues");
+				GameStart.Perform("tap m_leaguesPrefab(Clone) 5");
+				GameStart.Perform("tap m_bucketsPrefab(Clone)");
+				Assert.True(Run(() => GameObject.Find("TopGuild0/m_points")?.GetComponent<SpriteText>().Text == "7", 10), "no season table");
 				GameStart.Perform("tap Guild Panel/WarRangesButton");
 				GuildWarsGemRewards rewards = Popup<GuildWarsGemRewards>();
 				Assert.True(Run(() => rewards.isVisible && Serialized<SpriteText>(rewards, "m_playerScore").Text == "7", 10), "no gem rewards with the guild's score");
