@@ -883,7 +883,9 @@ namespace GamePlayer
 				GameObject holder = new GameObject("Prefabs");
 				holder.SetActive(false);
 				attackUI.VikingsMapManager = attackUI.UndeadsMapManager = Child(holder, "AttackMapManager", typeof(AttackMapManager));
-				Child(go, "m_worthyOpponnentIcon", typeof(UIPanel)); // a private serialized field: its placeholder child
+				// a private serialized field: its placeholder child, the worthy opponent's star with its glow and flare
+				foreach (string part in new[] { "", "Star", "Glow", "Glow/Glow" })
+					Child(go, "m_worthyOpponnentIcon/" + part, part.Length == 0 ? typeof(UIPanel) : typeof(PackedSprite));
 				// the top panel and the summary switch their layout by level
 				attackUI.TopPanels = new[] { Child(GameObject.Find("Top Panel"), "", typeof(UIPanel), typeof(LevelSwitcherBehaviour)).GetComponent<UIPanel>() };
 				Child(attackUI.SummaryScreen.gameObject, "", typeof(LevelSwitcherBehaviour));
@@ -1405,6 +1407,7 @@ namespace GamePlayer
 			}
 			Child(resources, "CenteredResourcesPanel/AtWarBackground/PlaceholderSprite", typeof(PackedSprite));
 			Child(resources, "CenteredResourcesPanel/AtWarBackground/Details", typeof(UIButton));
+			Child(resources, "CenteredResourcesPanel/AtWarBackground/AtWar", typeof(SpriteText));
 			Child(resources, "CenteredResourcesPanel/ProtectionBar/PlayerProtectionLabel", typeof(SpriteText));
 			Child(resources, "CenteredResourcesPanel/ProtectionBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddProtection";
 			Child(resources, "CenteredResourcesPanel/WorkerBar/WorkerNumberLabel", typeof(SpriteText));

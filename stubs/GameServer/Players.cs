@@ -147,7 +147,7 @@ namespace GameServer
 		/// <summary>
 		/// The fields Player.UpdateExternalVariables reads, '#'-separated: shield end, guild id and
 		/// role, -, gems, builder tokens, league id and type, creation date, league reward, name
-		/// changed, gifts, war id and time, ad id, name, test group, game language, master crafting
+		/// changed, gifts, war id and end, ad id, name, test group, game language, master crafting
 		/// tokens (hero items, artifacts), war data, chat language, its cooldown, super crafting
 		/// tokens (hero items, artifacts).
 		/// </summary>
@@ -174,7 +174,7 @@ namespace GameServer
 				account.GetInt("pseudoChanged").ToString(),
 				gifts,
 				warId.ToString(),
-				war != null ? Date(new DateTime(war.GetLong("start"))) : Now(),
+				war != null ? Date(new DateTime(war.GetLong("end"))) : Now(),
 				string.Empty,
 				PlayerName(id),
 				account.GetInt("abGroup").ToString(),

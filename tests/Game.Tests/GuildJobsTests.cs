@@ -399,6 +399,7 @@ namespace Game.Tests
 				GameServer.Record war = StoreWar(guild, enemy);
 				Player player = EnterWithGuildHouse(2, 0, guild, 1);
 				StoreMate(enemy, player, "Sigrid");
+				Assert.True(player.IsAtWar(GameManager.GetTimeNowInMiliseconds()), "the war's end is not ahead");
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 				GameStart.Perform("tap Guild Panel/WarsButton");
