@@ -78,7 +78,7 @@ namespace GameServer
 		private string GuildHead(Record guild)
 		{
 			List<Record> members = Members(guild.Id, true);
-			Record war = guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
+			Record war = GuildWar(guild);
 			Record run = ActiveRun(guild);
 			string enemy = string.Empty;
 			if (war != null)
@@ -425,7 +425,13 @@ namespace GameServer
 		private Record CurrentWar(Record account)
 		{
 			Record guild = account.GetInt("gid") > 0 && account.GetInt("role") >= 0 ? Store.Get("guilds", account.GetInt("gid")) : null;
-			Record war = guild != null && guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
+			return guild != null ? GuildWar(guild) : null;
+		}
+
+		/// <summary>The guild's war going on; one over is ended first (EndWar).</summary>
+		private Record GuildWar(Record guild)
+		{
+			Record war = guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
 			if (war != null && new DateTime(war.GetLong("end")) <= DateTime.UtcNow)
 			{
 				EndWar(war);

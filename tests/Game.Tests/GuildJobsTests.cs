@@ -915,6 +915,9 @@ namespace Game.Tests
 			GameServer.Record guild = StoreGuild("Northmen");
 			GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
 			war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
+			// ended on the server, which gave the gift
+			guild.Set("war", 0);
+			m_server.Store.Save("guilds", guild);
 			war.Set("attackerScore", 5);
 			war.Set("receiverScore", 2);
 			EnterWithGuildHouse(2, 0, guild, 0, (stored, account) =>
