@@ -259,12 +259,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// gcgqp: the guild's active run; ggqp: the run qid. As GuildQuestProgress.FromString reads
+		/// gcgqp: the guild's latest run (one ended too, which the game then shows as no quest going); ggqp: the run qid. As GuildQuestProgress.FromString reads
 		/// it: id#quest#difficulty#state#start#maps, a map "node|finished|percentage|stars|attacks".
 		/// </summary>
 		private string GuildQuestProgressReply(Call call)
 		{
-			Record run = call.Method == "ggqp" ? Run(call.Int("qid")) : ActiveRun(Guild(call.Int("gid")));
+			Record run = call.Method == "ggqp" ? Run(call.Int("qid"))
+				: Store.All("guildquests").Where(r => r.GetInt("guild") == Guild(call.Int("gid")).Id).OrderByDescending(r => r.Id).FirstOrDefault();
 			if (run == null)
 			{
 				throw new ErrorReply(NoData, "No guild quest started");

@@ -436,6 +436,36 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// G16: the master's retreat from the guild's quest (its row among the other quests) ends it
+		/// on the server (cgq); the quest page, opened again, tells the quest is canceled (gcgqp).
+		/// </summary>
+		[Fact]
+		public void MasterCancelsTheGuildsQuest()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record run = m_server.Store.Create("guildquests");
+				run.Set("guild", guild.Id);
+				run.Set("quest", 1);
+				run.Set("start", DateTime.UtcNow.Ticks);
+				m_server.Store.Save("guildquests", run);
+				guild.Set("questRun", run.Id);
+				m_server.Store.Save("guilds", guild);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				TapOnTheQuestPage("m_otherQuestsButton");
+				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests");
+				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton 1");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => m_server.Store.Get("guildquests", run.Id).GetInt("state") == (int)GuildQuestProgress.State.Canceled, 10), "not canceled");
+				GameStart.Perform("tap Guild Panel/LobbyButton");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ActiveQuestVariant>() is ActiveQuestVariant quest
+					&& Serialized<SpriteText>(quest, "m_inactiveQuestLabel").Text == "{guild_page_quest_Canceled_quest}", 10), "the quest page does not tell the quest is canceled");
+			}
+		}
+
+		/// <summary>
 		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl) and shows
 		/// the first one's difficulty.
 		/// </summary>
