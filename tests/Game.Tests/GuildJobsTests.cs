@@ -435,6 +435,19 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The guild's quest of that id going, started now.</summary>
+		GameServer.Record StoreRun(GameServer.Record guild, int quest)
+		{
+			GameServer.Record run = m_server.Store.Create("guildquests");
+			run.Set("guild", guild.Id);
+			run.Set("quest", quest);
+			run.Set("start", DateTime.UtcNow.Ticks);
+			m_server.Store.Save("guildquests", run);
+			guild.Set("questRun", run.Id);
+			m_server.Store.Save("guilds", guild);
+			return run;
+		}
+
 		/// <summary>
 		/// G16: the master's retreat from the guild's quest (its row among the other quests) ends it
 		/// on the server (cgq); the quest page, opened again, tells the quest is canceled (gcgqp).
@@ -445,13 +458,7 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
-				GameServer.Record run = m_server.Store.Create("guildquests");
-				run.Set("guild", guild.Id);
-				run.Set("quest", 1);
-				run.Set("start", DateTime.UtcNow.Ticks);
-				m_server.Store.Save("guildquests", run);
-				guild.Set("questRun", run.Id);
-				m_server.Store.Save("guilds", guild);
+				GameServer.Record run = StoreRun(guild, 1);
 				EnterWithGuildHouse(2, 0, guild, 1);
 				TapOnTheQuestPage("m_otherQuestsButton");
 				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests");
@@ -475,9 +482,9 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
-				GameServer.Record run = m_server.Store.Create("guildquests");
-				run.Set("guild", guild.Id);
-				run.Set("quest", 1);
+				GameServer.Record run = StoreRun(guild, 1);
+				guild.Set("questRun", 0);
+				m_server.Store.Save("guilds", guild);
 				run.Set("difficulty", 1);
 				run.Set("state", (int)GuildQuestProgress.State.Finished);
 				run.Set("start", DateTime.UtcNow.AddDays(-2).Ticks);
@@ -516,16 +523,10 @@ namespace Game.Tests
 			GameServer.Record guild = StoreGuild("Northmen");
 			Player player = EnterWithGuildHouse(2, 0, guild, 0);
 			GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
-			GameServer.Record run = m_server.Store.Create("guildquests");
-			run.Set("guild", guild.Id);
-			run.Set("quest", quest);
-			run.Set("state", (int)GuildQuestProgress.State.Active);
-			run.Set("start", DateTime.UtcNow.Ticks);
+			GameServer.Record run = StoreRun(guild, quest);
 			for (int node = 1; node <= 6; node++)
 				run.Set("def." + node, defender.Id);
 			m_server.Store.Save("guildquests", run);
-			guild.Set("questRun", run.Id);
-			m_server.Store.Save("guilds", guild);
 			GuildPanelPopupBehaviour panel = OpenGuildPanel();
 			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 			GameStart.Perform("tap Guild Panel/QuestButton");
