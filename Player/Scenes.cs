@@ -474,10 +474,15 @@ namespace GamePlayer
 				Child(memberHallOfFame.DonationsListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFDonationsItemTemplateBehaviour));
 				Child(memberHallOfFame.PvPListItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite), typeof(GuildMemberHoFPvPItemTemplateBehaviour));
 				Templates(go, memberHallOfFame.WarListItemPrefab, memberHallOfFame.DonationsListItemPrefab, memberHallOfFame.PvPListItemPrefab);
-				// each list on its page, shown with it
-				memberHallOfFame.selectableWarList.transform.parent = memberHallOfFame.PageWar.transform;
-				memberHallOfFame.selectableDonationList.transform.parent = memberHallOfFame.PageDonation.transform;
-				memberHallOfFame.selectablePvPList.transform.parent = memberHallOfFame.PagePvP.transform;
+				// each list and its sort buttons on its page, shown with it; the pages wait hidden for their tabs
+				memberHallOfFame.PageDonation.SetActive(false);
+				memberHallOfFame.PagePvP.SetActive(false);
+				foreach (Component part in new Component[] { memberHallOfFame.selectableWarList, memberHallOfFame.WarsHonorSortButton, memberHallOfFame.WarsSortButton, memberHallOfFame.SeasonPointsSortButton, memberHallOfFame.PrevWarPointsSortButton })
+					part.transform.parent = memberHallOfFame.PageWar.transform;
+				foreach (Component part in new Component[] { memberHallOfFame.selectableDonationList, memberHallOfFame.DonationsHonorSortButton, memberHallOfFame.GoldSortButton, memberHallOfFame.BeerSortButton, memberHallOfFame.UnitsSortButton })
+					part.transform.parent = memberHallOfFame.PageDonation.transform;
+				foreach (Component part in new Component[] { memberHallOfFame.selectablePvPList, memberHallOfFame.PvPHonorSortButton, memberHallOfFame.BattlesSortButton, memberHallOfFame.CrownsSortButton })
+					part.transform.parent = memberHallOfFame.PagePvP.transform;
 			}
 			PlayerDetailsPopupBehaviour playerDetails = go.GetComponent<PlayerDetailsPopupBehaviour>();
 			if (playerDetails != null)

@@ -669,6 +669,26 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G10: the lobby's hall of fame button shows the members' hall of fame (gghf); its battles
+		/// tab shows its own list and sort buttons, no longer the wars tab's.
+		/// </summary>
+		[Fact]
+		public void MembersHallOfFameShowsTheTabsOwnList()
+		{
+			using (NewServer())
+			{
+				EnterWithGuildHouse(2, 0, StoreGuild("Northmen"), 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/HoFButton");
+				Assert.True(Run(() => UIManager.ShownWidgets("WarListItemPrefab(Clone)").Count == 1, 10), "no members' hall of fame");
+				GameStart.Perform("tap ButtonPvP");
+				Assert.True(Run(() => UIManager.ShownWidgets("PvPListItemPrefab(Clone)").Count == 1, 10), "no battles tab");
+				Assert.Empty(UIManager.ShownWidgets("WarsSortButton"));
+			}
+		}
+
 		static string FirstRowScore(GuildHallOfFamePanelPopupBehaviour hall)
 		{
 			return hall.selectableList.GetItem(0).gameObject.transform.FindChild("Data/Crowns").GetComponent<SpriteText>().Text;
