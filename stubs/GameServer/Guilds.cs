@@ -78,7 +78,7 @@ namespace GameServer
 		private string GuildHead(Record guild)
 		{
 			List<Record> members = Members(guild.Id, true);
-			Record war = guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
+			Record war = GuildWar(guild);
 			Record run = ActiveRun(guild);
 			string enemy = string.Empty;
 			if (war != null)
@@ -393,7 +393,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// All guilds are in one bucket (0), of the first league. gst: the bucket's guilds as Guild.FromStringForSeason
+		/// All guilds are in one bucket (1; the game takes 0 for none), of the first league. gst: the bucket's guilds as Guild.FromStringForSeason
 		/// reads them; gls: the bucket list; gsw: no season winners kept; gghf: the members' hall of
 		/// fame (their wars fought and stars won, gold, beer and troops given, crowns); ggr: the war
 		/// score of the caller's guild.
@@ -407,7 +407,7 @@ namespace GameServer
 						g.GetInt("emblem") + "^" + g.Id + "^" + g.Get("name") + "^" + g.GetInt("score") + "^" + g.GetInt("war") + "^" + Now() + "^" + Now()
 						+ "^^" + g.GetInt("ready")));
 				case "gls":
-					return "10^1^0^" + Store.All("guilds").Count();
+					return "11^1^0^" + Store.All("guilds").Count();
 				case "gghf":
 					int guildId = call.Int("guildId");
 					return "1" + string.Join("%", Members(guildId, false).Select(m =>
@@ -427,7 +427,13 @@ namespace GameServer
 		private Record CurrentWar(Record account)
 		{
 			Record guild = account.GetInt("gid") > 0 && account.GetInt("role") >= 0 ? Store.Get("guilds", account.GetInt("gid")) : null;
-			Record war = guild != null && guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
+			return guild != null ? GuildWar(guild) : null;
+		}
+
+		/// <summary>The guild's war going on; one over is ended first (EndWar).</summary>
+		private Record GuildWar(Record guild)
+		{
+			Record war = guild.GetInt("war") > 0 ? Store.Get("wars", guild.GetInt("war")) : null;
 			if (war != null && new DateTime(war.GetLong("end")) <= DateTime.UtcNow)
 			{
 				EndWar(war);

@@ -425,6 +425,7 @@ namespace Game.Tests
 				GameServer.Record war = StoreWar(guild, enemy);
 				Player player = EnterWithGuildHouse(2, 0, guild, 1);
 				StoreMate(enemy, player, "Sigrid");
+				Assert.True(player.IsAtWar(GameManager.GetTimeNowInMiliseconds()), "the war's end is not ahead");
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 				GameStart.Perform("tap Guild Panel/WarsButton");
@@ -460,6 +461,43 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The guild's quest of that id going, started now.</summary>
+		GameServer.Record StoreRun(GameServer.Record guild, int quest)
+		{
+			GameServer.Record run = m_server.Store.Create("guildquests");
+			run.Set("guild", guild.Id);
+			run.Set("quest", quest);
+			run.Set("start", DateTime.UtcNow.Ticks);
+			m_server.Store.Save("guildquests", run);
+			guild.Set("questRun", run.Id);
+			m_server.Store.Save("guilds", guild);
+			return run;
+		}
+
+		/// <summary>
+		/// G16: the master's retreat from the guild's quest (its row among the other quests) ends it
+		/// on the server (cgq); the quest page, opened again, tells the quest is canceled (gcgqp).
+		/// </summary>
+		[Fact]
+		public void MasterCancelsTheGuildsQuest()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record run = StoreRun(guild, 1);
+				EnterWithGuildHouse(2, 0, guild, 1);
+				TapOnTheQuestPage("m_otherQuestsButton");
+				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests");
+				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton 1");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => m_server.Store.Get("guildquests", run.Id).GetInt("state") == (int)GuildQuestProgress.State.Canceled, 10), "not canceled");
+				GameStart.Perform("tap Guild Panel/LobbyButton");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ActiveQuestVariant>() is ActiveQuestVariant quest
+					&& Serialized<SpriteText>(quest, "m_inactiveQuestLabel").Text == "{guild_page_quest_Canceled_quest}", 10), "the quest page does not tell the quest is canceled");
+			}
+		}
+
 		/// <summary>
 		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl) and shows
 		/// the first one's difficulty.
@@ -470,9 +508,9 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
-				GameServer.Record run = m_server.Store.Create("guildquests");
-				run.Set("guild", guild.Id);
-				run.Set("quest", 1);
+				GameServer.Record run = StoreRun(guild, 1);
+				guild.Set("questRun", 0);
+				m_server.Store.Save("guilds", guild);
 				run.Set("difficulty", 1);
 				run.Set("state", (int)GuildQuestProgress.State.Finished);
 				run.Set("start", DateTime.UtcNow.AddDays(-2).Ticks);
@@ -511,16 +549,10 @@ namespace Game.Tests
 			GameServer.Record guild = StoreGuild("Northmen");
 			Player player = EnterWithGuildHouse(2, 0, guild, 0);
 			GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
-			GameServer.Record run = m_server.Store.Create("guildquests");
-			run.Set("guild", guild.Id);
-			run.Set("quest", quest);
-			run.Set("state", (int)GuildQuestProgress.State.Active);
-			run.Set("start", DateTime.UtcNow.Ticks);
+			GameServer.Record run = StoreRun(guild, quest);
 			for (int node = 1; node <= 6; node++)
 				run.Set("def." + node, defender.Id);
 			m_server.Store.Save("guildquests", run);
-			guild.Set("questRun", run.Id);
-			m_server.Store.Save("guilds", guild);
 			GuildPanelPopupBehaviour panel = OpenGuildPanel();
 			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 			GameStart.Perform("tap Guild Panel/QuestButton");
@@ -533,11 +565,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G15: the guild panel's war ranges button shows the wars' gem rewards, with the guild's war
-		/// score (ggr).
+		/// G15: the season page lists the leagues' buckets (gls); the first league's bucket shows its
+		/// season table (gst), the guild first by war score; the guild panel's war ranges button shows
+		/// the wars' gem rewards, with the guild's war score (ggr).
 		/// </summary>
 		[Fact]
-		public void WarRangesShowTheGuildsWarScore()
+		public void SeasonTableAndWarRangesShowTheGuildsWarScore()
 		{
 			using (NewServer())
 			{
@@ -547,6 +580,11 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, guild, 0);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/SeasonButton");
+				Assert.True(Run(() => UIManager.ShownWidgets("m_leaguesPrefab(Clone)").Count == 5, 10), "no leagues");
+				GameStart.Perform("tap m_leaguesPrefab(Clone) 5");
+				GameStart.Perform("tap m_bucketsPrefab(Clone)");
+				Assert.True(Run(() => GameObject.Find("TopGuild0/m_points")?.GetComponent<SpriteText>().Text == "7", 10), "no season table");
 				GameStart.Perform("tap Guild Panel/WarRangesButton");
 				GuildWarsGemRewards rewards = Popup<GuildWarsGemRewards>();
 				Assert.True(Run(() => rewards.isVisible && Serialized<SpriteText>(rewards, "m_playerScore").Text == "7", 10), "no gem rewards with the guild's score");
@@ -654,6 +692,26 @@ namespace Game.Tests
 				GameStart.Perform("tap Guild Hall Of Fame Panel/ButtonSort");
 				Assert.Equal("{war_score}", hall.SortHeaderText.Text);
 				Assert.True(Run(() => HallRows(hall)[0] == "Southmen" && FirstRowScore(hall) == "7", 10), "the guilds are not listed by war score");
+			}
+		}
+
+		/// <summary>
+		/// G10: the lobby's hall of fame button shows the members' hall of fame (gghf); its battles
+		/// tab shows its own list and sort buttons, no longer the wars tab's.
+		/// </summary>
+		[Fact]
+		public void MembersHallOfFameShowsTheTabsOwnList()
+		{
+			using (NewServer())
+			{
+				EnterWithGuildHouse(2, 0, StoreGuild("Northmen"), 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/HoFButton");
+				Assert.True(Run(() => UIManager.ShownWidgets("WarListItemPrefab(Clone)").Count == 1, 10), "no members' hall of fame");
+				GameStart.Perform("tap ButtonPvP");
+				Assert.True(Run(() => UIManager.ShownWidgets("PvPListItemPrefab(Clone)").Count == 1, 10), "no battles tab");
+				Assert.Empty(UIManager.ShownWidgets("WarsSortButton"));
 			}
 		}
 
@@ -937,6 +995,9 @@ namespace Game.Tests
 			GameServer.Record guild = StoreGuild("Northmen");
 			GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
 			war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
+			// ended on the server, which gave the gift
+			guild.Set("war", 0);
+			m_server.Store.Save("guilds", guild);
 			war.Set("attackerScore", 5);
 			war.Set("receiverScore", 2);
 			EnterWithGuildHouse(2, 0, guild, 0, (stored, account) =>
