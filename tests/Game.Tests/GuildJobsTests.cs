@@ -707,7 +707,7 @@ namespace Game.Tests
 				EnterWithGuildHouse(2, 0, StoreGuild("Northmen"), 1);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/HoFButton");
+				GameStart.Perform("tap PageLobby/HoFButton");
 				Assert.True(Run(() => UIManager.ShownWidgets("WarListItemPrefab(Clone)").Count == 1, 10), "no members' hall of fame");
 				GameStart.Perform("tap ButtonPvP");
 				Assert.True(Run(() => UIManager.ShownWidgets("PvPListItemPrefab(Clone)").Count == 1, 10), "no battles tab");
