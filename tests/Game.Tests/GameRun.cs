@@ -29,10 +29,20 @@ namespace Game.Tests
 		/// </summary>
 		static void StopGame()
 		{
-			var instance = (GameManager)typeof(GameManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			// the chat is closed first, as the quit's destruction of its panel closes it: a room's presence coming in later would make a game manager on the chat's thread
+			foreach (ChatPanel panel in Resources.FindObjectsOfTypeAll(typeof(ChatPanel)))
+				UnityEngine.Object.DestroyImmediate(panel.gameObject);
+			FieldInfo instanceField = typeof(GameManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+			var instance = (GameManager)instanceField.GetValue(null);
 			if (instance != null)
 				typeof(GameManager).GetMethod("DestroyInstance", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, null);
 			EngineLoop.Reset();
+			// a manager left dead or half made (by another thread) is forgotten, as a new process has none; one that the objects' ends made lives on
+			if ((GameManager)instanceField.GetValue(null) == null)
+			{
+				instanceField.SetValue(null, null);
+				typeof(GameManager).GetField("instanceExists", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			}
 			EngineLoop.SceneLoader = null;
 			EngineLoop.SceneNames.Clear();
 			GameManager.InitialBaseUrl = null;
@@ -52,6 +62,8 @@ namespace Game.Tests
 			typeof(SaveReminderPopupBehaviour).GetField("hasBeenDisplayed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			GameManager.lastError = string.Empty;
 			GameManager.isQuitting = false;
+			// nor the certificate check every game manager adds (which would keep each ended game and its player)
+			ServicePointManager.ServerCertificateValidationCallback = null;
 		}
 
 		public void Dispose()
