@@ -341,6 +341,7 @@ namespace GamePlayer
 				tickets.GuildEmblems = new[] { Child(tickets.gameObject, "GuildEmblem0", typeof(PackedSprite)).GetComponent<PackedSprite>(), Child(tickets.gameObject, "GuildEmblem1", typeof(PackedSprite)).GetComponent<PackedSprite>() };
 				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
 				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
+				Button(tickets.gameObject, "m_guildFightButton", tickets, "GuildFight");
 				// the season page: the leagues and their buckets to choose from (prefabs, kept under an inactive holder); the button of the wars' ranges
 				SeasonPage season = Child(guildPanel.PageSeason, "", typeof(SeasonPage)).GetComponent<SeasonPage>();
 				BucketVariant buckets = Child(guildPanel.PageSeason, "m_bucketVariant", typeof(BucketVariant)).GetComponent<BucketVariant>();
@@ -456,6 +457,22 @@ namespace GamePlayer
 					Child(row, label, typeof(SpriteText));
 				Child(row, "Details", typeof(UIButton));
 				Child(row, "LeagueIcon", typeof(PackedSprite));
+				Templates(go, row);
+			}
+			GuildAttackPanelBehaviour guildAttack = go.GetComponent<GuildAttackPanelBehaviour>();
+			if (guildAttack != null)
+			{
+				// an enemy member's row: its attack button and the war point circles of the three difficulties, each with its three stars and its back
+				GameObject row = Serialized<GameObject>(guildAttack, "m_listItemPrefab");
+				Component item = Child(row, "", typeof(UIListItemContainer), typeof(GuildAttackListItemBehaviour)).GetComponent(typeof(GuildAttackListItemBehaviour));
+				var circles = new GuildAttackListItemWarpointsBehaviour[3];
+				for (int i = 0; i < circles.Length; i++)
+				{
+					circles[i] = Child(row, "Circle" + i, typeof(GuildAttackListItemWarpointsBehaviour)).GetComponent<GuildAttackListItemWarpointsBehaviour>();
+					Serialized(circles[i], "m_stars", Array.ConvertAll(new[] { 0, 1, 2 }, star => Child(circles[i].gameObject, "Star" + star, typeof(PackedSprite)).GetComponent<PackedSprite>()));
+					Serialized(circles[i], "m_rect", Child(circles[i].gameObject, "Rect", typeof(MeshFilter), typeof(SolidRect)).GetComponent<SolidRect>());
+				}
+				Serialized(item, "m_attackCircles", circles);
 				Templates(go, row);
 			}
 			GuildHallOfFamePanelPopupBehaviour guildHallOfFame = go.GetComponent<GuildHallOfFamePanelPopupBehaviour>();
@@ -953,6 +970,13 @@ namespace GamePlayer
 					Child(hero, "SpecialAttack").AddComponent("MiniSpecialAttackRestrictionItem"); // an internal class of the game
 					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
 				}
+				// a guild fight's panel of the opponent (under a panel that brings it in) and its buttons to the previous and next member, each filled by the war data;
+				// the battle's cost, under a frame of its own that a guild fight hides
+				attackUI.guildWarPanel.transform.parent = Child(go, "GuildWarPanel", typeof(UIPanel)).transform;
+				attackUI.battleCostLabel.transform.parent = Child(go, "BattleCost").transform;
+				Child(attackUI.guildWarPanel.gameObject, "", typeof(GuildAttackVisualsFiller));
+				foreach (UIButton button in new[] { attackUI.NextOponentButton, attackUI.PrevOponentButton })
+					Child(button.gameObject, "", typeof(UIPanel), typeof(GuildAttackVisualsFiller));
 			}
 			UpgradePopupBehaviour upgrade = go.GetComponent<UpgradePopupBehaviour>();
 			if (upgrade != null)
@@ -1767,6 +1791,7 @@ namespace GamePlayer
 			Make("DonateToGuildPanel", typeof(DonateToGuildPanelBehaviour));
 			Make("Guild War Start", typeof(GuildWarsStart));
 			Make("Guild War Gem Rewards", typeof(GuildWarsGemRewards));
+			Make("Guild Attack Panel", typeof(GuildAttackPanelBehaviour));
 			Make("Player Details Panel", typeof(PlayerDetailsPopupBehaviour));
 			Make("ConfirmationPanel", typeof(ConfirmationPopupBehaviour));
 			Make("CreateMessage", typeof(CreateMessagePopupBehaviour));

@@ -438,6 +438,34 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// G13 in the old wars: the war page's guild fight button opens the Guild Attack Panel, which
+		/// lists the enemy guild's members (ggmwd); a member's attack button takes the player to a war
+		/// battle against that member (gwbd).
+		/// </summary>
+		[Fact]
+		public void GuildFightAttacksAChosenEnemyMember()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record enemy = StoreGuild("Southmen");
+				StoreWar(guild, enemy);
+				Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) => account.Set("abGroup", (int)AbTest.Group.OldWars));
+				GameServer.Record sigrid = StoreMate(enemy, player, "Sigrid");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<TicketsVariant>() != null && Serialized<UIButton>(UnityEngine.Object.FindObjectOfType<TicketsVariant>(), "m_guildFightButton").controlIsEnabled, 10), "no guild fight");
+				GameStart.Perform("tap m_guildFightButton");
+				Assert.True(Run(() => GameObject.Find("m_listItemPrefab(Clone)/m_attackButton") != null, 10), "no enemy members listed");
+				GameStart.Perform("tap m_listItemPrefab(Clone)/m_attackButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Assert.Equal(sigrid.Id, GameManager.GetBattleContext().Defender.id);
+				Assert.True(GameManager.GetBattleContext().isGuildWarBattle, "not a war battle");
+			}
+		}
+
+		/// <summary>
 		/// G16: the master's quest page, with no quest going, browses the guild's quests (ggql); a
 		/// quest's start button opens its difficulty, whose start button starts it (sgq): the server
 		/// keeps the guild's quest.
