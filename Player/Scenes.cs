@@ -897,7 +897,11 @@ namespace GamePlayer
 				BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
 				GameObject pvp = Child(go, "PvpPage", typeof(AttackPanelPvpPageBehaviour));
 				typeof(AttackPanelPopupBehaviour).GetField("m_pvpPage", field).SetValue(attackPanel, pvp.GetComponent<AttackPanelPvpPageBehaviour>());
-				typeof(AttackPanelPopupBehaviour).GetField("m_warPage", field).SetValue(attackPanel, Child(go, "WarPage", typeof(AttackPanelWarPageBehaviour)).GetComponent<AttackPanelWarPageBehaviour>());
+				AttackPanelWarPageBehaviour warPage = Child(go, "WarPage", typeof(AttackPanelWarPageBehaviour)).GetComponent<AttackPanelWarPageBehaviour>();
+				typeof(AttackPanelPopupBehaviour).GetField("m_warPage", field).SetValue(attackPanel, warPage);
+				// the war page's buttons: a battle in the war, and the enemy guild's members to choose one from
+				Button((GameObject)typeof(AttackPanelWarPageBehaviour).GetField("m_pvpButton", field).GetValue(warPage), "", attackPanel, "PvPAttackButtonCallback");
+				Button((GameObject)typeof(AttackPanelWarPageBehaviour).GetField("m_guildFightButton", field).GetValue(warPage), "", attackPanel, "OnGuildFightButton");
 			}
 			AttackPanelPvpPageBehaviour pvpPage = go.GetComponent<AttackPanelPvpPageBehaviour>();
 			if (pvpPage != null)

@@ -466,6 +466,43 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// F1/G13 at war: the attack panel of a player past the first missions shows the war page; its
+		/// guild fight button lists the enemy guild's members, and its fight button starts a battle in the war.
+		/// </summary>
+		[Fact]
+		public void AttackPanelsWarPageLeadsToTheGuildFightAndAWarBattle()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record enemy = StoreGuild("Southmen");
+				StoreWar(guild, enemy);
+				var missions = new Missions();
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+				missions.SetLastLevel(2);
+				Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) =>
+				{
+					account.Set("abGroup", (int)AbTest.Group.OldWars);
+					m_server.Store.WriteText("missions", village.id, missions.SerializeToStringV01());
+				});
+				StoreMate(enemy, player, "Sigrid");
+				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+				GameStart.Perform("tap ButtonsRightPanel/AttackButton");
+				// the fight button shows once the war is read (ggw)
+				Assert.True(Run(() => attackPanel.isVisible && GameObject.Find("WarPage/m_pvpButton") != null, 10), "no war page");
+				GameStart.Perform("tap WarPage/m_guildFightButton");
+				Assert.True(Run(() => GameObject.Find("m_listItemPrefab(Clone)/m_attackButton") != null, 10), "no enemy members listed");
+				GameStart.Perform("tap Guild Attack Panel/CloseButton");
+				GameStart.Perform("tap Guild Panel/CloseButton");
+				GameStart.Perform("tap ButtonsRightPanel/AttackButton");
+				Assert.True(Run(() => attackPanel.isVisible && GameObject.Find("WarPage/m_pvpButton") != null, 10), "no war page's fight button");
+				GameStart.Perform("tap WarPage/m_pvpButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+			}
+		}
+
+		/// <summary>
 		/// G16: the master's quest page, with no quest going, browses the guild's quests (ggql); a
 		/// quest's start button opens its difficulty, whose start button starts it (sgq): the server
 		/// keeps the guild's quest.
