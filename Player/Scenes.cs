@@ -900,8 +900,8 @@ namespace GamePlayer
 				AttackPanelWarPageBehaviour warPage = Child(go, "WarPage", typeof(AttackPanelWarPageBehaviour)).GetComponent<AttackPanelWarPageBehaviour>();
 				typeof(AttackPanelPopupBehaviour).GetField("m_warPage", field).SetValue(attackPanel, warPage);
 				// the war page's buttons: a battle in the war, and the enemy guild's members to choose one from
-				Button((GameObject)typeof(AttackPanelWarPageBehaviour).GetField("m_pvpButton", field).GetValue(warPage), "", attackPanel, "PvPAttackButtonCallback");
-				Button((GameObject)typeof(AttackPanelWarPageBehaviour).GetField("m_guildFightButton", field).GetValue(warPage), "", attackPanel, "OnGuildFightButton");
+				Button(Serialized<GameObject>(warPage, "m_pvpButton"), "", attackPanel, "PvPAttackButtonCallback");
+				Button(Serialized<GameObject>(warPage, "m_guildFightButton"), "", attackPanel, "OnGuildFightButton");
 			}
 			AttackPanelPvpPageBehaviour pvpPage = go.GetComponent<AttackPanelPvpPageBehaviour>();
 			if (pvpPage != null)

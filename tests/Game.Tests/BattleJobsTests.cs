@@ -20,11 +20,7 @@ namespace Game.Tests
 			Player me = Player.FromStringV01(server.Village(SignInAsGuest(server).id), false);
 			me.tutorialStep = -1;
 			server.Store.WriteText("players", me.id, me.SerializeToStringV01());
-			var missions = new Missions();
-			for (int level = 1; level <= missionsWon; level++)
-				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
-			missions.SetLastLevel(missionsWon);
-			server.Store.WriteText("missions", me.id, missions.SerializeToStringV01());
+			StoreMissionsWon(server, me.id, missionsWon);
 			int opponentId = 0;
 			if (opponent)
 			{
@@ -38,6 +34,16 @@ namespace Game.Tests
 			Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE
 				&& Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "the village was not built");
 			return opponentId;
+		}
+
+		/// <summary>Stores the player's first missions as won with three stars each.</summary>
+		internal static void StoreMissionsWon(GameServer.Server server, int playerId, int missionsWon)
+		{
+			var missions = new Missions();
+			for (int level = 1; level <= missionsWon; level++)
+				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
+			missions.SetLastLevel(missionsWon);
+			server.Store.WriteText("missions", playerId, missions.SerializeToStringV01());
 		}
 
 		static AttackPanelPopupBehaviour OpenAttackPanel()

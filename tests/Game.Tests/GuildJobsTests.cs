@@ -438,6 +438,23 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Enters as the master of Northmen (old wars group, the given missions won) at war with
+		/// Southmen, whose member Sigrid is returned.
+		/// </summary>
+		GameServer.Record EnterAtOldWarWithSigrid(int missionsWon)
+		{
+			GameServer.Record guild = StoreGuild("Northmen");
+			GameServer.Record enemy = StoreGuild("Southmen");
+			StoreWar(guild, enemy);
+			Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) =>
+			{
+				account.Set("abGroup", (int)AbTest.Group.OldWars);
+				BattleJobsTests.StoreMissionsWon(m_server, village.id, missionsWon);
+			});
+			return StoreMate(enemy, player, "Sigrid");
+		}
+
+		/// <summary>
 		/// G13 in the old wars: the war page's guild fight button opens the Guild Attack Panel, which
 		/// lists the enemy guild's members (ggmwd); a member's attack button takes the player to a war
 		/// battle against that member (gwbd).
@@ -447,11 +464,7 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				GameServer.Record enemy = StoreGuild("Southmen");
-				StoreWar(guild, enemy);
-				Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) => account.Set("abGroup", (int)AbTest.Group.OldWars));
-				GameServer.Record sigrid = StoreMate(enemy, player, "Sigrid");
+				GameServer.Record sigrid = EnterAtOldWarWithSigrid(0);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 				GameStart.Perform("tap Guild Panel/WarsButton");
@@ -474,19 +487,7 @@ namespace Game.Tests
 		{
 			using (NewServer())
 			{
-				GameServer.Record guild = StoreGuild("Northmen");
-				GameServer.Record enemy = StoreGuild("Southmen");
-				StoreWar(guild, enemy);
-				var missions = new Missions();
-				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
-				missions.AddLevelInfo(new Missions.LevelInfo { stars = 3 });
-				missions.SetLastLevel(2);
-				Player player = EnterWithGuildHouse(2, 0, guild, 1, (village, account) =>
-				{
-					account.Set("abGroup", (int)AbTest.Group.OldWars);
-					m_server.Store.WriteText("missions", village.id, missions.SerializeToStringV01());
-				});
-				StoreMate(enemy, player, "Sigrid");
+				EnterAtOldWarWithSigrid(2);
 				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
 				GameStart.Perform("tap ButtonsRightPanel/AttackButton");
 				// the fight button shows once the war is read (ggw)
