@@ -10,8 +10,12 @@ interfaces = { "127.0.0.1" }
 c2s_ports = { 5222 }
 c2s_require_encryption = false
 allow_unencrypted_plain_auth = true
-modules_enabled = { "disco", "saslauth", "roster", "ping" }
-modules_disabled = { "s2s", "tls" }
+modules_enabled = { "disco", "saslauth", "tls", "roster", "ping" }
+modules_disabled = { "s2s" }
+-- STARTTLS offered, not required: the certificate for chat.example and localhost that .ci/prosody
+-- signs with the certificate authority it adds to this machine's trusted certificates
+ssl = { certificate = dir .. "/chat.crt", key = dir .. "/chat.key" }
+certificates = dir
 -- the game enters its world and recruit rooms without configuring them first
 muc_room_locking = false
 

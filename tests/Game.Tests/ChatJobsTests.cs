@@ -173,5 +173,25 @@ namespace Game.Tests
 				Assert.False(ChatPanel.FindChatPanel().IsChatVisible());
 			}
 		}
+
+		/// <summary>
+		/// `look` lists as `tap NAME` only the widgets that a tap takes: the open chat's language
+		/// button, which the game disables while the chat has no second channel, is shown but not listed.
+		/// </summary>
+		[Fact]
+		public void LookListsOnlyTheWidgetsATapTakes()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				EnterVillageWithNickname(server, "Olafson", 11);
+				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				GameStart.Perform("tap ArrowButton");
+				Assert.True(ChatPanel.FindChatPanel().IsChatVisible(), "the chat did not open");
+				Assert.False(ChatPanel.FindChatPanel().LanguageButton.controlIsEnabled);
+				string screen = ShopJobsTests.Logged("look");
+				Assert.Contains("  tap SendButton", screen);
+				Assert.DoesNotContain("  tap LanguageButton", screen);
+			}
+		}
 	}
 }

@@ -119,6 +119,33 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// G4: a name typed into the guild creation after it was closed and opened again is the
+		/// only text of the field (the keyboard went with the closed panel, so the tap on the field
+		/// clears its placeholder again).
+		/// </summary>
+		[Fact]
+		public void ReopenedGuildCreationTakesOnlyTheNewName()
+		{
+			using (NewServer())
+			{
+				EnterWithGuildHouse(2, 7);
+				GuildsPage page = OpenGuildPanel().PageGuilds.GetComponent<GuildsPage>();
+				Assert.True(Run(() => page.selectableList.gameObject.activeSelf, 10), "no guilds list");
+				UITextField field = Popup<CreateGuildPanelPopupBehaviour>().GuildNameInputField;
+				GameStart.Perform("tap PageGuilds/CreateGuildButton");
+				GameStart.Perform("tap GuildNameInputField");
+				GameStart.Perform("Ab");
+				Assert.True(Run(() => field.Text == "Ab", 5), "the name was not typed");
+				GameStart.Perform("tap Create Guild Panel/CloseButton");
+				Run(() => false, 1);
+				GameStart.Perform("tap PageGuilds/CreateGuildButton");
+				GameStart.Perform("tap GuildNameInputField");
+				GameStart.Perform("Vikings");
+				Assert.True(Run(() => field.Text == "Vikings", 5), "the field holds " + field.Text);
+			}
+		}
+
+		/// <summary>
 		/// G3: a listed guild's details show its members; the join button there joins the public
 		/// guild (jg): the server keeps the player as a member and, once the message is closed, the
 		/// panel shows the guild's lobby with both members.

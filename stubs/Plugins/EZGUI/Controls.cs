@@ -7,6 +7,9 @@ internal interface ITappable
 {
 	/// <summary>Takes a tap; false when the control takes no input (disabled or hidden).</summary>
 	bool TakeTap();
+
+	/// <summary>Whether the control takes input (enabled and not hidden).</summary>
+	bool TakesTap { get; }
 }
 
 /// <summary>What the controls share: data, enabled state, input and value-changed delegates.</summary>
@@ -133,9 +136,11 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject, ITappable
 
 	protected void ValueChanged() { changeDelegate?.Invoke(this); }
 
+	bool ITappable.TakesTap { get { return controlIsEnabled && !m_hidden; } }
+
 	bool ITappable.TakeTap()
 	{
-		if (!controlIsEnabled || m_hidden)
+		if (!((ITappable)this).TakesTap)
 			return false;
 		EZControl.SendTap(this, inputDelegate);
 		Tapped();
@@ -191,9 +196,11 @@ public class ControlBase : MonoBehaviour, IUIObject, ITappable
 
 	public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate -= del; }
 
+	bool ITappable.TakesTap { get { return controlIsEnabled && !m_hidden; } }
+
 	bool ITappable.TakeTap()
 	{
-		if (!controlIsEnabled || m_hidden)
+		if (!((ITappable)this).TakesTap)
 			return false;
 		EZControl.SendTap(this, inputDelegate);
 		Tapped();

@@ -207,6 +207,8 @@ public class UIScrollList : MonoBehaviour, IUIObject, ITappable
 	public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { m_changed -= del; }
 
 	/// <summary>A tap on the list itself, at its position: its input delegates get it.</summary>
+	bool ITappable.TakesTap { get { return m_controlIsEnabled; } }
+
 	bool ITappable.TakeTap()
 	{
 		if (!m_controlIsEnabled)

@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Holds the control that has the keyboard focus and hands it the text typed on the keyboard
-/// (Input.inputString; Backspace deletes, Enter commits a single-line field). There is no on-screen
+/// (Input.inputString; Backspace deletes, Enter commits a single-line field) while it is shown. There is no on-screen
 /// keyboard. UIManager.Tap gives a tap to a widget by the name of its game object.
 /// </summary>
 public class UIManager : MonoBehaviour
@@ -74,6 +74,12 @@ public class UIManager : MonoBehaviour
 		var focused = m_focus as IKeyFocusable;
 		if (focused == null || (m_focus as Object) == null)
 			return;
+		if (m_focus is Component field && !IsShown(field.gameObject))
+		{
+			// the field's panel closed: the keyboard goes with it, and a tap on the field gives it the focus again
+			FocusObject = null;
+			return;
+		}
 		string content = focused.Content ?? string.Empty;
 		bool changed = false, commit = false;
 		foreach (char c in Input.inputString)
@@ -174,14 +180,14 @@ public class UIManager : MonoBehaviour
 		return false;
 	}
 
-	/// <summary>The shown objects that hold a widget, of that name or path (all when null), in screen order.</summary>
+	/// <summary>The shown objects that hold a widget that takes a tap, of that name or path (all when null), in screen order.</summary>
 	public static List<GameObject> ShownWidgets(string name)
 	{
 		var found = new List<GameObject>();
 		foreach (Object o in FindObjectsOfType(typeof(MonoBehaviour)))
 		{
 			GameObject go = ((Component)o).gameObject;
-			if (o is ITappable && ((Behaviour)o).enabled && (name == null || Named(go.transform, name)) && !found.Contains(go) && IsShown(go))
+			if (o is ITappable w && w.TakesTap && ((Behaviour)o).enabled && (name == null || Named(go.transform, name)) && !found.Contains(go) && IsShown(go))
 				found.Add(go);
 		}
 		return InScreenOrder(found);
