@@ -71,10 +71,15 @@ namespace GamePlayer
 			foreach (BuildingBehaviour shown in UnityEngine.Object.FindObjectsOfType<BuildingBehaviour>())
 			{
 				Building building = shown.GetBuildingData();
-				Vector3 at = camera.WorldToScreenPoint(shown.transform.position);
-				if (building == null || at.x < 0 || at.y < 0 || at.x >= Screen.width || at.y >= Screen.height)
+				if (building == null)
 					continue;
+				// the middle of the ground it stands on
 				Point place = building.GetMapPosition();
+				int width = building.GetWidth();
+				Vector3 at = camera.WorldToScreenPoint(shown.transform.position - WorldStats.MapToScreen(place.X, place.Y, width)
+					+ WorldStats.MapToScreen(place.X + width / 2, place.Y + width / 2, 1));
+				if (at.x < 0 || at.y < 0 || at.x >= Screen.width || at.y >= Screen.height)
+					continue;
 				Console.Out.WriteLine("building " + (Building.BUILDING_TYPE)building.GetType() + " " + building.ID + " (" + place.X + "," + place.Y
 					+ "): click " + Mathf.RoundToInt(at.x) + " " + Mathf.RoundToInt(at.y));
 			}
