@@ -708,6 +708,14 @@ namespace GamePlayer
 				Child(friend, "Name", typeof(SpriteText));
 				Child(friend, "Picture", typeof(PackedSprite));
 			}
+			ChangelogPopupBehaviour changelog = go.GetComponent<ChangelogPopupBehaviour>();
+			if (changelog != null)
+			{
+				// the back of the page dots, under which a dot (a button, a prefab kept under an inactive holder) stands per news
+				Child(changelog.m_backgroundForDots, "", typeof(PackedSprite));
+				Child(changelog.m_pageDotPrefab, "", typeof(UIButton));
+				Templates(go, changelog.m_pageDotPrefab);
+			}
 			WarLogPopupBehaviour warLog = go.GetComponent<WarLogPopupBehaviour>();
 			if (warLog != null)
 			{

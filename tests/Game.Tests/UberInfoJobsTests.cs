@@ -115,6 +115,37 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// K6: with three news in the server's changelog the popup opens on the first; its arrows and
+		/// page dots turn the pages, each page seen told to the server (clm), and the third's show-me
+		/// button opens the achievements.
+		/// </summary>
+		[Fact]
+		public void ThreeNewsTurnByArrowsAndDotsAndShowMeOpensTheirPlace()
+		{
+			using (var server = NewServer())
+			{
+				string news = "1.0\nid\ttype\tpositionInShop\tcooldownHours\torder\tpicture\tlanguages\ttitleSize\ttitle\ttextSize\ttext\n";
+				for (int i = 1; i <= 3; i++)
+					news += i + "\t" + (i == 3 ? 9 : -1) + "\t0\t24\t" + i + "\tnews.png\t1\t1\tNews" + i + "\t1\tWhat is new.\n";
+				Directory.CreateDirectory(Path.Combine(server.Store.Root, "static", "changelog"));
+				File.WriteAllText(Path.Combine(server.Store.Root, "static", "changelog", "changelog_android.txt"), news);
+				PopupAtStart(true);
+				int me = EnterVillage(server).id;
+				ChangelogPopupBehaviour changelog = Popup.ChangelogPopup;
+				Assert.True(Run(() => Popup.isVisible && changelog.m_pageTitle.Text == "News1", 20), "the news did not open");
+				GameStart.Perform("tap m_RightArrow");
+				Assert.Equal("News2", changelog.m_pageTitle.Text);
+				GameStart.Perform("tap m_pageDotPrefab(Clone) 3");
+				Assert.Equal("News3", changelog.m_pageTitle.Text);
+				GameStart.Perform("tap m_LeftArrow");
+				GameStart.Perform("tap m_pageDotPrefab(Clone) 3");
+				GameStart.Perform("tap m_showMe");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<AchievementPopupBehaviour>().isVisible, 10), "no achievements shown");
+				Assert.True(Run(() => server.Store.ReadList("logs", me).Count(l => l.Contains("clm newsId=3")) == 2, 10), "the server was not told of the news seen");
+			}
+		}
+
+		/// <summary>
 		/// F7: an attack's replay line offers revenge; it attacks the attacker's village (the battle
 		/// is a revenge, against Sigrid), the server marks the line revenged and, the battle saved,
 		/// gives Sigrid its replay line.
