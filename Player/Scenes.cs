@@ -342,6 +342,27 @@ namespace GamePlayer
 				Child(Serialized<UIButton>(tickets, "m_guildFightButton").gameObject, "Label", typeof(SpriteText));
 				Button(tickets.gameObject, "AttackButton", tickets, "Attack");
 				Button(tickets.gameObject, "m_guildFightButton", tickets, "GuildFight");
+				// its buttons to the war's details and to the guild's participation, and the details' parts: what it finds by name, a war's
+				// button in the season's list and a member's row with the war points (prefabs, kept under the page's holder)
+				Button(tickets.gameObject, "m_detailsButton", tickets, "OnWarDetails");
+				Button(tickets.gameObject, "m_participationButton", tickets, "OnWarParticipations");
+				DetailsVariant details = Serialized<DetailsVariant>(war, "m_detailsVariant");
+				foreach (string part in new[] { "Loading", "NothingToShow", "PlayerInfo", "SeasonInfo/CurrentSeasonButtonInactive", "SeasonInfo/PreviousSeasonButtonInactive", "SeasonInfo/CurrentSeasonButton",
+					"SeasonInfo/PreviousSeasonButton", "SeasonInfo/WarList", "WarInfo/OpponentGuildFrame/EmblemPlaceholder", "WarInfo/PlayerGuildFrame/EmblemPlaceholder" })
+					Child(details.gameObject, part);
+				foreach (string label in new[] { "WarInfo/OpponentGuildFrame/Score", "WarInfo/OpponentGuildFrame/Banner/Label", "WarInfo/PlayerGuildFrame/Score", "WarInfo/PlayerGuildFrame/Banner/Label", "WarInfo/WarStatus/Label" })
+					Child(details.gameObject, label, typeof(SpriteText));
+				Child(details.warButtonPrefab, "", typeof(UIButton));
+				Child(details.warButtonPrefab, "Shine");
+				Child(details.warButtonPrefab, "EmblemPlaceholder");
+				foreach (string label in new[] { "ButtonLabel", "StatusLabel" })
+					Child(details.warButtonPrefab, label, typeof(SpriteText));
+				Child(details.listItemPrefab, "", typeof(UIListItemContainer), typeof(PackedSprite));
+				foreach (string label in new[] { "Rank", "RankIcon/HonorTitle", "Name", "Compasses", "WarPoints" })
+					Child(details.listItemPrefab, label, typeof(SpriteText));
+				Child(details.listItemPrefab, "RankIcon", typeof(PackedSprite));
+				Child(details.listItemPrefab, "Details", typeof(UIButton));
+				Templates(details.gameObject, details.listItemPrefab, details.warButtonPrefab);
 				// the season page: the leagues and their buckets to choose from (prefabs, kept under an inactive holder); the button of the wars' ranges
 				SeasonPage season = Child(guildPanel.PageSeason, "", typeof(SeasonPage)).GetComponent<SeasonPage>();
 				BucketVariant buckets = Child(guildPanel.PageSeason, "m_bucketVariant", typeof(BucketVariant)).GetComponent<BucketVariant>();
@@ -446,6 +467,14 @@ namespace GamePlayer
 				Child(createGuild.PrivateGuildButton.gameObject, "Select");
 				Child(createGuild.WarParticipationButton.gameObject, "Select");
 				Button(go, "WarParticipationButton", createGuild, "OnWarParticipationButton");
+			}
+			GuildCountryPopupBehaviour guildCountry = go.GetComponent<GuildCountryPopupBehaviour>();
+			if (guildCountry != null)
+			{
+				// its OK button keeps the country chosen; a country's row is a prefab, kept under an inactive holder
+				Serialized<UIButton>(guildCountry, "m_okButton").methodToInvoke = "OnOkButton";
+				Child(Serialized<GameObject>(guildCountry, "m_listPrefab"), "", typeof(UIListItemContainer), typeof(CountryListEntityBehaviour));
+				Templates(go, Serialized<GameObject>(guildCountry, "m_listPrefab"));
 			}
 			GuildJoinPanelPopupBehaviour joinGuild = go.GetComponent<GuildJoinPanelPopupBehaviour>();
 			if (joinGuild != null)
@@ -725,6 +754,9 @@ namespace GamePlayer
 				warLog.WarEndedPrefab.SetActive(false);
 				GuildWarEndItem warEnd = Child(warLog.WarEndedPrefab, "", typeof(UIListItemContainer), typeof(GuildWarEndItem)).GetComponent<GuildWarEndItem>();
 				Child(warEnd.LeftFrameLabel.gameObject, "", typeof(UIPanel));
+				// the buttons of the banner shown with no row: to the guilds, or to the guild's war page
+				Child(warLog.NoGuildButton, "", typeof(UIButton));
+				Child(warLog.NoWarButton, "", typeof(UIButton));
 			}
 			GuildBonusPopupBehaviour guildBonus = go.GetComponent<GuildBonusPopupBehaviour>();
 			if (guildBonus != null)
@@ -1798,6 +1830,7 @@ namespace GamePlayer
 			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
+			Make("Guild Country Popup", typeof(GuildCountryPopupBehaviour));
 			Make("Guild Join Panel", typeof(GuildJoinPanelPopupBehaviour));
 			Make("DonateTroopsPopup", typeof(DonateTroopsPopupBehaviour));
 			Make("DonateToGuildPanel", typeof(DonateToGuildPanelBehaviour));

@@ -303,6 +303,33 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// G4: the guild's settings choose its country in the Guild Country Popup, which lists the
+		/// countries; its OK button shows the country chosen on the settings, whose button keeps it on
+		/// the server (ugd).
+		/// </summary>
+		[Fact]
+		public void MasterChoosesTheGuildsCountryInItsSettings()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap PageLobby/SettingsButton");
+				CreateGuildPanelPopupBehaviour settings = Popup<CreateGuildPanelPopupBehaviour>();
+				GameStart.Perform("tap ChooseCountryButton");
+				Assert.True(Run(() => !Serialized<GameObject>(Popup<GuildCountryPopupBehaviour>(), "m_loadingLabel").activeSelf, 10), "no countries listed");
+				GameStart.Perform("tap m_listPrefab(Clone)/m_button 3");
+				GameStart.Perform("tap m_okButton");
+				Assert.True(Run(() => settings.isVisible, 5), "the settings did not come back");
+				Assert.Equal(WorldStats.GetInstance().GetCountryName(2), settings.CountryLabel.Text);
+				GameStart.Perform("tap Create Guild Panel/CreateGuildButton");
+				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("country") == 3, 10), "the country was not kept");
+			}
+		}
+
 		/// <summary>The details of the lobby's first member, with its guild's buttons.</summary>
 		static PlayerDetailsPopupBehaviour ShowFirstMembersDetails()
 		{
@@ -434,6 +461,32 @@ namespace Game.Tests
 				GameStart.Perform("tap AttackButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 				Assert.Equal(war.Id, GameManager.Instance.GuildWarData.warId);
+			}
+		}
+
+		/// <summary>
+		/// G13: during a war the war page's details button shows the war's details, and its
+		/// participation button the guild's part in the wars.
+		/// </summary>
+		[Fact]
+		public void WarPagesDetailsAndParticipationButtonsOpenTheirPages()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				StoreWar(guild, StoreGuild("Southmen"));
+				EnterWithGuildHouse(2, 0, guild, 1);
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<TicketsVariant>() != null, 10), "no war shown");
+				GameStart.Perform("tap m_detailsButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<DetailsVariant>() != null, 10), "no war details");
+				GameStart.Perform("tap Guild Panel/LobbyButton");
+				GameStart.Perform("tap Guild Panel/WarsButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<TicketsVariant>() != null, 10), "no war shown again");
+				GameStart.Perform("tap m_participationButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ParticipationVariant>() != null, 10), "no participation");
 			}
 		}
 
@@ -1048,6 +1101,31 @@ namespace Game.Tests
 				Assert.True(row.CollectedLabel.gameObject.activeSelf, "not collected");
 				Assert.Equal(3, GameManager.GetPlayerData().GetTroopsCountPerType()[17]);
 				Assert.True(Run(() => m_server.Store.ReadList("gifts", player.id).Count() == 0, 10), "the server kept the gift");
+			}
+		}
+
+		/// <summary>
+		/// K7/G14: after the guild's war ended, with no row in the war log, the war log shows the
+		/// banner of no war, whose button opens the guild panel on its war page.
+		/// </summary>
+		[Fact]
+		public void WarLogWithoutRowsAfterTheWarLeadsToTheWarPage()
+		{
+			using (NewServer())
+			{
+				GameServer.Record guild = StoreGuild("Northmen");
+				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+				war.Set("end", DateTime.UtcNow.AddHours(-1).Ticks);
+				m_server.Store.Save("wars", war);
+				guild.Set("war", 0);
+				m_server.Store.Save("guilds", guild);
+				EnterWithGuildHouse(2, 0, guild, 0);
+				WarLogPopupBehaviour warLog = OpenUberInfo().WarLogPopup;
+				GameStart.Perform("tap WarLogButton");
+				Assert.True(warLog.NoWarButton.activeSelf && !warLog.NoGuildButton.activeSelf, "no banner of no war");
+				GameStart.Perform("tap NoWarButton");
+				GuildPanelPopupBehaviour panel = Popup<GuildPanelPopupBehaviour>();
+				Assert.True(Run(() => panel.isPanelVisible && panel.activePage == GuildPanelPopupBehaviour.Page.War, 10), "no war page");
 			}
 		}
 
