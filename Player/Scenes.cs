@@ -1463,7 +1463,7 @@ namespace GamePlayer
 			Child(resources, "CenteredResourcesPanel/ProtectionBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddProtection";
 			Child(resources, "CenteredResourcesPanel/WorkerBar/WorkerNumberLabel", typeof(SpriteText));
 			Child(resources, "CenteredResourcesPanel/WorkerBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddWorker";
-			Child(top, "BackgroundPersonal/ExpierienceProgressBar", typeof(UIProgressBar));
+			Child(top, "BackgroundPersonal/ExpierienceProgressBar", typeof(UIProgressBar), typeof(ProgressBarBehaviour)).GetComponent<ProgressBarBehaviour>().resourceType = SOLNOZO.Model.BuildingStats.BuildingProductionType.Experience;
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLevelLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
