@@ -974,13 +974,13 @@ namespace GamePlayer
 					Child(hero, "SpecialAttack").AddComponent("MiniSpecialAttackRestrictionItem"); // an internal class of the game
 					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
 				}
-				// a guild fight's panel of the opponent (under a panel that brings it in) and its buttons to the previous and next member, each filled by the war data;
+				// a guild fight's panel of the opponent (under a panel that brings it in) and its buttons to the previous and next member, each filled by the war data and hidden until a guild fight shows them;
 				// the battle's cost, under a frame of its own that a guild fight hides
 				attackUI.guildWarPanel.transform.parent = Child(go, "GuildWarPanel", typeof(UIPanel)).transform;
 				attackUI.battleCostLabel.transform.parent = Child(go, "BattleCost").transform;
 				Child(attackUI.guildWarPanel.gameObject, "", typeof(GuildAttackVisualsFiller));
 				foreach (UIButton button in new[] { attackUI.NextOponentButton, attackUI.PrevOponentButton })
-					Child(button.gameObject, "", typeof(UIPanel), typeof(GuildAttackVisualsFiller));
+					Child(button.gameObject, "", typeof(UIPanel), typeof(GuildAttackVisualsFiller)).SetActive(false);
 			}
 			UpgradePopupBehaviour upgrade = go.GetComponent<UpgradePopupBehaviour>();
 			if (upgrade != null)
