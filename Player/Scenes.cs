@@ -19,6 +19,8 @@ namespace GamePlayer
 			EngineLoop.SceneNames.Clear();
 			EngineLoop.SceneNames.AddRange(Names);
 			EngineLoop.SceneLoader = Load;
+			// the project's script order: the village's back key is read before an open popup closes on it
+			EngineLoop.ExecutionOrder[typeof(EditUIManager)] = -1;
 			TutorialCutscene();
 			EdgeBuildingPrefabs();
 			ForgePrefab();

@@ -61,6 +61,9 @@ namespace UnityEngine
 		/// </summary>
 		public static readonly HashSet<string> StandInAssemblies = new HashSet<string> { "UnityEngine", "Plugins" };
 
+		/// <summary>The scripts' execution order by type, as in the project settings; registered by the player. Lower runs first, a type not listed at 0, else in the order made.</summary>
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
 		/// <summary>Set once Application.Quit was called: the player stops.</summary>
 		public static bool QuitRequested { get; private set; }
 
@@ -275,7 +278,7 @@ namespace UnityEngine
 
 		static IEnumerable<MonoBehaviour> Running()
 		{
-			return s_behaviours.Where(Live).ToList();
+			return s_behaviours.Where(Live).OrderBy(mb => ExecutionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0).ToList();
 		}
 
 		/// <summary>Not destroyed, disabled or deactivated, also by an earlier call of the same frame.</summary>
