@@ -4,7 +4,7 @@
 // of the maps in Resources/Maps, an entry per file named by the file name without extension), the
 // art bundles (an empty entry per asset that Stats/AssetBundlesStats puts in the bundle: the player
 // holds no art, each asset loads as its blank prefab; a solo quest's bundle has its blank pictures
-// of Resources/Quests/Images), the promo code's, the news' and the cross-promotion's picture bundles
+// of Resources/Quests/Images, an item set's bundle its blank banner of Resources/ItemSets), the promo code's, the news' and the cross-promotion's picture bundles
 // (the blank pictures of Resources/PromoCode, News and CrossPromo), and the small texts unless the folder already
 // holds them: the news of Resources/Changelog.txt, empty-but-valid cross-promotion, shop extra and
 // promo code texts. It also answers the
@@ -181,8 +181,9 @@ namespace GameServer
 
 		/// <summary>
 		/// Adds the art bundles: those the asset table names and those the tutorial preloads, each a
-		/// zip with an empty entry per asset of the table in it, and per solo quest its intro, main
-		/// and icon pictures (Quest.FromString's fields) in the quest's bundle.
+		/// zip with an empty entry per asset of the table in it, per solo quest its intro, main
+		/// and icon pictures (Quest.FromString's fields) in the quest's bundle, and per item set its
+		/// banner (ItemSetStats' picture, blank in Resources/ItemSets) in the set's bundle.
 		/// </summary>
 		private void AddArtBundles(StringBuilder list, string version)
 		{
@@ -198,6 +199,12 @@ namespace GameServer
 					images[bundle] = new List<string>();
 				}
 				images[bundle].AddRange(new[] { fields[3], fields[4], fields[5] }.Select(image => Path.Combine(ResourcesDir, "Quests", "Images", image + ".png")));
+			}
+			string sets = ResourceFile(Path.Combine("Stats", "ItemSetStats.txt"));
+			foreach (ItemSetStats set in ItemSetStats.Load(sets == null ? string.Empty : File.ReadAllText(sets)))
+			{
+				images.TryAdd(set.GetBundleID(), new List<string>());
+				images[set.GetBundleID()].Add(Path.Combine(ResourcesDir, "ItemSets", set.GetPictureFileName() + ".png"));
 			}
 			for (int id = 0; id <= AssetBundlesStats.MAX_ID; id++)
 			{
