@@ -399,6 +399,10 @@ namespace GamePlayer
 					if (type != typeof(LockedQuestVariant))
 						Serialized(variant, "m_questPage", quests);
 				}
+				// the difficulty panel holds its buttons and labels: hidden until a quest's start button opens it
+				Component chooseQuest = Serialized<Component>(quests, "m_chooseQuest");
+				foreach (string field in new[] { "m_startButton", "m_previewButton", "m_closeDifficultyButton", "m_leftArrow", "m_rightArrow", "m_experience", "m_bonus", "m_difficulty" })
+					Serialized<Component>(chooseQuest, field).transform.parent = Serialized<GameObject>(chooseQuest, "m_difficultyPanel").transform;
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
 				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", typeof(GuildQuestMapBehavior)).GetComponent(typeof(GuildQuestMapBehavior));

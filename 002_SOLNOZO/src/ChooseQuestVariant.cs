@@ -115,7 +115,7 @@ class ChooseQuestVariant : GuildQuestVariant {
 				m_loading.SetActive(false);
 			} else if(req.Method == "sgq") {
 				m_guild.currentQuestId = req.m_questId;
-				m_questPage.ShowActiveQuestVariant();
+				m_questPage.Load(m_guild);
 			}
 		}
 	}

@@ -518,12 +518,14 @@ namespace Game.Tests
 				StoreMate(StoreGuild("Southmen"), player, "Sigrid");
 				TapOnTheQuestPage("m_browseQuestsButton");
 				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests to choose");
+				Assert.Null(GameObject.Find("m_difficultyPanel/m_previewButton"));
 				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton");
 				Assert.True(GameObject.Find("m_chooseQuest/m_difficultyPanel") != null, "no difficulty");
-				GameStart.Perform("tap m_chooseQuest/m_startButton");
+				GameStart.Perform("tap m_difficultyPanel/m_startButton");
 				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("questRun") > 0, 10), "no quest started");
 				Assert.Equal(1, m_server.Store.Get("guildquests", m_server.Store.Get("guilds", guild.Id).GetInt("questRun")).GetInt("quest"));
 				Assert.True(Run(() => GameObject.Find("m_activeQuest") != null, 10), "the quest page does not show the quest");
+				Assert.True(Run(() => Serialized<GuildQuestProgress>(UnityEngine.Object.FindObjectOfType<ActiveQuestVariant>(), "m_questProgress") != null, 10), "the quest page still says there is no quest");
 			}
 		}
 
