@@ -498,6 +498,7 @@ namespace Game.Tests
 				GameStart.Perform("key Escape");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 				AttackUIManager ui = UnityEngine.Object.FindObjectOfType<AttackUIManager>();
+				Assert.False(ui.NextOponentButton.gameObject.activeSelf || ui.PrevOponentButton.gameObject.activeSelf, "a guild war's opponent buttons show");
 				Assert.False(ui.BattleArtifactInfo.GetComponent<UIPanel>().gameObject.activeSelf && ui.BattleArtifactInfo.Text.Length > 0, "the bonus was shown before the battle");
 				Assert.True(Run(() =>
 				{
