@@ -19,6 +19,8 @@ namespace GamePlayer
 			EngineLoop.SceneNames.Clear();
 			EngineLoop.SceneNames.AddRange(Names);
 			EngineLoop.SceneLoader = Load;
+			// the project's script order: the village's back key is read before an open popup closes on it
+			EngineLoop.ExecutionOrder[typeof(EditUIManager)] = -1;
 			TutorialCutscene();
 			EdgeBuildingPrefabs();
 			ForgePrefab();
@@ -418,6 +420,10 @@ namespace GamePlayer
 					if (type != typeof(LockedQuestVariant))
 						Serialized(variant, "m_questPage", quests);
 				}
+				// the difficulty panel holds its buttons and labels: hidden until a quest's start button opens it
+				Component chooseQuest = Serialized<Component>(quests, "m_chooseQuest");
+				foreach (string field in new[] { "m_startButton", "m_previewButton", "m_closeDifficultyButton", "m_leftArrow", "m_rightArrow", "m_experience", "m_bonus", "m_difficulty" })
+					Serialized<Component>(chooseQuest, field).transform.parent = Serialized<GameObject>(chooseQuest, "m_difficultyPanel").transform;
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
 				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", typeof(GuildQuestMapBehavior)).GetComponent(typeof(GuildQuestMapBehavior));
@@ -1014,13 +1020,13 @@ namespace GamePlayer
 					Child(hero, "SpecialAttack").AddComponent("MiniSpecialAttackRestrictionItem"); // an internal class of the game
 					attackUI.heroButtons[i] = hero.GetComponent<UIRadioBtn>();
 				}
-				// a guild fight's panel of the opponent (under a panel that brings it in) and its buttons to the previous and next member, each filled by the war data;
+				// a guild fight's panel of the opponent (under a panel that brings it in) and its buttons to the previous and next member, each filled by the war data and hidden until a guild fight shows them;
 				// the battle's cost, under a frame of its own that a guild fight hides
 				attackUI.guildWarPanel.transform.parent = Child(go, "GuildWarPanel", typeof(UIPanel)).transform;
 				attackUI.battleCostLabel.transform.parent = Child(go, "BattleCost").transform;
 				Child(attackUI.guildWarPanel.gameObject, "", typeof(GuildAttackVisualsFiller));
 				foreach (UIButton button in new[] { attackUI.NextOponentButton, attackUI.PrevOponentButton })
-					Child(button.gameObject, "", typeof(UIPanel), typeof(GuildAttackVisualsFiller));
+					Child(button.gameObject, "", typeof(UIPanel), typeof(GuildAttackVisualsFiller)).SetActive(false);
 			}
 			UpgradePopupBehaviour upgrade = go.GetComponent<UpgradePopupBehaviour>();
 			if (upgrade != null)
@@ -1503,7 +1509,7 @@ namespace GamePlayer
 			Child(resources, "CenteredResourcesPanel/ProtectionBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddProtection";
 			Child(resources, "CenteredResourcesPanel/WorkerBar/WorkerNumberLabel", typeof(SpriteText));
 			Child(resources, "CenteredResourcesPanel/WorkerBar/AddCurrencyButton", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "AddWorker";
-			Child(top, "BackgroundPersonal/ExpierienceProgressBar", typeof(UIProgressBar));
+			Child(top, "BackgroundPersonal/ExpierienceProgressBar", typeof(UIProgressBar), typeof(ProgressBarBehaviour)).GetComponent<ProgressBarBehaviour>().resourceType = SOLNOZO.Model.BuildingStats.BuildingProductionType.Experience;
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/ExpierienceProgressBar/PlayerLevelLabel", typeof(SpriteText));
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
