@@ -477,6 +477,34 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// C4: the forge's first upgrade shows its gain and the training price it adds; bought and sped
+		/// up, the warrior's damage grows by that gain and its training takes the price shown.
+		/// </summary>
+		[Fact]
+		public void TroopUpgradeGivesTheGainAndPriceItShows()
+		{
+			Player player = EnterChanged(0, stored => stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, 1000), (16, 1, 0, 30, 30));
+			using (m_server)
+			{
+				TroopUpgrade warrior = player.GetTroopUpgrade(1);
+				int damage = warrior.GetDamageWithUpgrade(), price = warrior.GetTrainingCost();
+				Tap(player.forges.Single());
+				GameStart.Perform("tap ImproveButtonPrefab(Clone)");
+				GameStart.Perform("tap leafTemplatePrefab(Clone)");
+				Func<string, string> label = name => ((SpriteText)typeof(ImproveDetailsBehaviour).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.GetValue(UnityEngine.Object.FindObjectOfType<ImproveDetailsBehaviour>())).Text;
+				Assert.Contains("(+50%)", label("m_upgradeLabel"));
+				int added = int.Parse(System.Text.RegularExpressions.Regex.Match(label("m_trainingLabel"), @"\+(\d+) ").Groups[1].Value);
+				GameStart.Perform("tap Improve Panel/DetailPanel/m_buyButton");
+				GameStart.Perform("tap Improve Panel/CloseButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "AccelerateButtonPrefab(Clone)"), 5), "no speed-up button");
+				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
+				Assert.True(Run(() => warrior.GetDamageWithUpgrade() == damage * 3 / 2, 10), "the damage did not grow");
+				Assert.Equal(price + added, warrior.GetTrainingCost());
+			}
+		}
+
+		/// <summary>
 		/// E3: with a battle artifact active, the battle shows the artifact's bonus (its description)
 		/// once the first troop is released, not before.
 		/// </summary>
