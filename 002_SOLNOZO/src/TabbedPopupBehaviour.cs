@@ -221,10 +221,10 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
 	public void SwitchPage(PageType pageType)
 	{
-        _activePage = pageType;
-        Page page = GetPage(_activePage);
+        Page page = GetPage(pageType);
 
         HideAllPages();
+        _activePage = pageType;
         if (page != null)
         {
             page.Show();

@@ -195,6 +195,10 @@ namespace Game.Tests
 				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
 				Assert.True(Run(() => attackPanel.isVisible, 5), "no attack panel");
 				Assert.True(attackPanel.specialEventButton.activeInHierarchy, "no event button on the attack panel");
+				// the attack panel's event button goes back to the event's page, not the running quest's
+				GameStart.Perform("tap " + attackPanel.specialEventButton.name);
+				Assert.True(Run(() => page.gameObject.activeInHierarchy && page.SpecialEvent.activeSelf, 5), "no event page from the attack panel");
+				Assert.DoesNotContain(Object.FindObjectsOfType<QuestPage>(), quest => quest.gameObject.activeInHierarchy);
 			}
 		}
 
