@@ -1634,6 +1634,7 @@ public class GameManager : MonoBehaviour {
 			if (millisecondsOnServerAtLogin == 0)
 			{
 				millisecondsOnServerAtLogin = req.LockCurrentServerTimeTick / 10000;
+				millisecondsFromApplicationStart = (long)(Time.realtimeSinceStartup * 1000);
 			}
 			timeLockExpiration = req.LockExpirationTick / 10000;
 

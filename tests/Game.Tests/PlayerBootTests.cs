@@ -234,7 +234,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A8: another player's attack (its start as the game sends it) locks the player for a few
-		/// seconds; the game started as that player shows the lock with the time left and, once it
+		/// seconds; the game started again as that player, logged in minutes before, shows the lock with the time left and, once it
 		/// ends, logs in again by itself and enters the village.
 		/// </summary>
 		[Fact]
@@ -257,6 +257,12 @@ namespace Game.Tests
 				attacker.UpdateBattleData(found.Battle, false, 0, null, r => started = r);
 				Assert.True(Run(() => started?.Result == Request.ResultType.Success, 10), "the attack did not start");
 
+				// as if the login had been twelve minutes ago (the game's clock reads the same)
+				foreach (string name in new[] { "millisecondsOnServerAtLogin", "millisecondsFromApplicationStart" })
+				{
+					System.Reflection.FieldInfo field = typeof(GameManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+					field.SetValue(null, (long)field.GetValue(null) - 12 * 60 * 1000);
+				}
 				// in real time from here, as the game's wait for the lock's end is timed by its own clock
 				GameManager.RestartGame();
 				Assert.True(EngineLoop.Run(() => GameObject.Find("PreviousErrorLabel")?.GetComponent<SpriteText>().Text == "{loading_under_attack}", 30), "no lock shown");
