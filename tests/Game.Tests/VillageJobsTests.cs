@@ -199,6 +199,35 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// B3: a wall's row button selects its row; the upgrade popup's button upgrades the three walls
+		/// at once for the price of all, and the server's village keeps them at the new level.
+		/// </summary>
+		[Fact]
+		public void RowOfWallsIsUpgradedAtOnce()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).level.Set(2);
+					v.StoreCurrency(BuildingStats.BuildingProductionType.Beer, 1000);
+					for (int x = 30; x < 33; x++)
+						Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.WALL, 1, 0, x, 30, 0, 0, 0, false)));
+				});
+				Building[] walls = new[] { 30, 31, 32 }.Select(x => player.map[x, 30]).ToArray();
+				int beer = player.GetBeer();
+				TapBuilding(walls[0]);
+				GameStart.Perform("tap SelectRowOfWallPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButton");
+				Assert.Equal(beer - 3 * WorldStats.GetInstance().GetBuildingStats(walls[0].GetType(), 2).GetBuildCost(), player.GetBeer());
+				Assert.True(Run(() => walls.All(w => w.GetLevel() == 2), 5), "the walls were not upgraded");
+				Assert.True(Saved(v => new[] { 30, 31, 32 }.All(x => v.map[x, 30].GetLevel() == 2), id), "the new levels were not saved");
+			}
+		}
+
+		/// <summary>
 		/// B13: a building's info button shows the info popup with the building's bars: a mine its
 		/// production per hour, its capacity and its health.
 		/// </summary>
