@@ -517,6 +517,28 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// B16: a new player whose village is on the undead map (map type 1): its ground (MapUndead)
+		/// loads into the village, where the tutorial's zombies then come at the cannon.
+		/// </summary>
+		[Fact]
+		public void UndeadMapLoadsAndTheZombiesComeOnIt()
+		{
+			using (NewServer())
+			{
+				SignInAsGuest(m_server);
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<Cutscene>()?.button.GetComponent<FadingSprite>() != null, 60), "no tutorial cutscene");
+				GameStart.Perform("tap button");
+				Assert.True(Run(() => GameManager.Instance.GetTutorialCommandNumber() == 3, 30), "the tutorial did not reach its battle");
+				GameManager.GetPlayerData().mapType = 1;
+				GameStart.Perform("click 40 40");
+				Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 60), "no battle summary");
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => ImportantGameObjectHolder.editMapManager?.transform.Find("MapUndead(Clone)") != null, 60), "no undead ground");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<TutoTroopBehaviour>().Length == 4, 60), "no zombies came");
+			}
+		}
+
+		/// <summary>
 		/// B15: a player who has won the first mission wins the second from the attack panel; back
 		/// in the village the popup that PvP is open shows, and its OK button closes it.
 		/// </summary>
