@@ -131,13 +131,15 @@ namespace GamePlayer
 			if (settings != null)
 			{
 				Child(settings.Settings, "", typeof(GenericPopupBehaviour));
-				Child(settings.MobilePanel, "Chat Language Set", typeof(UIButton));
+				Button(settings.MobilePanel, "Chat Language Set", settings, "DisplayChatLanguagePopup");
 				Button(settings.MobilePanel, "Game Language Set", settings, "DisplayGameLanguagePopup");
 				foreach (string row in new[] { "Game Language Set", "Chat Language Set" })
 				{
 					Child(settings.MobilePanel, row + "/Name", typeof(SpriteText));
 					Child(settings.MobilePanel, row + "/Value/Label", typeof(SpriteText));
 				}
+				// the time left until the chat language may change again, shown while its button is locked
+				Child(settings.MobilePanel, "Chat Language Set/CooldownLabel", typeof(SpriteText));
 				Child(settings.MobilePanel, "GALabel", typeof(SpriteText));
 				Child(settings.MobilePanel, "FBLabel", typeof(SpriteText));
 				Child(settings.GAConnectionButton.gameObject, "Frame/GADisable", typeof(PackedSprite));
@@ -170,6 +172,17 @@ namespace GamePlayer
 			{
 				reminder.GAConnectButton.methodToInvoke = "ConnectToGA";
 				reminder.FBConnectButton.methodToInvoke = "ConnectToFB";
+			}
+			RearmTrapsDialogBehaviour rearm = go.GetComponent<RearmTrapsDialogBehaviour>();
+			if (rearm != null)
+			{
+				// its buttons, whose script DisplayIfNecessary sets: the instant one with its text, the automatic one with its price in gems (and a discount's old price and stamp)
+				rearm.InstantRearmAllButton.methodToInvoke = "OnInstantRearmAll";
+				rearm.AutoRearmAllButton.methodToInvoke = "OnAutoRearmAll";
+				Child(rearm.InstantRearmAllButton.gameObject, "control_text", typeof(SpriteText));
+				foreach (string child in new[] { "Label/oldPrice", "Label/discount" })
+					Child(rearm.AutoRearmAllButton.gameObject, child);
+				Child(rearm.AutoRearmAllButton.gameObject, "Label", typeof(SpriteText));
 			}
 			LeaguesPopupBehaviour leagues = go.GetComponent<LeaguesPopupBehaviour>();
 			if (leagues != null)
@@ -232,6 +245,8 @@ namespace GamePlayer
 				Child(item, "Button", typeof(UIRadioBtn));
 				Child(Serialized<GameObject>(help, "m_textPrefab"), "", typeof(SpriteText));
 				Templates(go, item, Serialized<GameObject>(help, "m_textPrefab"));
+				// the forum's button, whose script Start sets
+				Serialized<UIButton>(help, "m_ForumButton").methodToInvoke = "Forum";
 			}
 			AchievementPopupBehaviour achievements = go.GetComponent<AchievementPopupBehaviour>();
 			if (achievements != null)
@@ -1605,7 +1620,7 @@ namespace GamePlayer
 				(ui.BoostButtonPrefab, "DisplayBoostButtons"), (ui.BoostCritButtonPrefab, "OnBoostCrit"), (ui.BoostDmgButtonPrefab, "OnBoostDmg"), (ui.BoostProtButtonPrefab, "OnBoostProt"),
 				(ui.CraftButtonPrefab, "DisplayCraftingPopup"), (ui.ArtifactsButtonPrefab, "DisplayArtifactStoragePopup"), (ui.HeroButtonPrefab, "DisplayHeroInfoPopup"),
 				(ui.TrainHeroButtonPrefab, "DisplayTrainHeroPopup"), (ui.SummonHeroButtonPrefab, "DisplaySummonHeroPopup"), (ui.GuildButtonPrefab, "DisplayGuildPopup"),
-				(ui.ShowImprovesButtonPrefab, ""), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, "DisplayAsgardGatePopup"), (ui.RearmAllButtonPrefab, ""),
+				(ui.ShowImprovesButtonPrefab, "DisplayImprovePopup"), (ui.MailButtonPrefab, ""), (ui.TroopButtonPrefab, ""), (ui.AsgardButtonPrefab, "DisplayAsgardGatePopup"), (ui.RearmAllButtonPrefab, "DisplayRearmAllPopup"),
 			};
 			Templates(ui.gameObject, Array.ConvertAll(buttons, b => b.prefab));
 			foreach (var (prefab, method) in buttons)
@@ -1806,6 +1821,7 @@ namespace GamePlayer
 			Make("Guild Quest Map Destroyed Panel", typeof(GuildQuestMapDestroyedPopupBehavior));
 			Make("BattleRestricionsPanel", typeof(BattleRestrictionsPanel));
 			Make("NewConfirmationPanel", typeof(NewConfirmationPopupBehaviour));
+			Make("RearmTrapsDialog", typeof(RearmTrapsDialogBehaviour));
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
 			Make("Quest Introduction Panel", typeof(QuestIntroPopupBehaviour));

@@ -60,6 +60,8 @@ namespace Game.Tests
 			// the popups the village opens by itself once a run (the uber info, the save reminder) count as seen: their own tests open them
 			typeof(EditUIManager).GetField("joinedPopupShownAtStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 			typeof(SaveReminderPopupBehaviour).GetField("hasBeenDisplayed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+			// nor has it shown the rearm dialog of the traps gone off
+			typeof(RearmTrapsDialogBehaviour).GetField("wasAlreadyShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			GameManager.lastError = string.Empty;
 			GameManager.isQuitting = false;
 			// nor the certificate check every game manager adds (which would keep each ended game and its player)

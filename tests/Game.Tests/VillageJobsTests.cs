@@ -400,6 +400,70 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Two traps that have gone off (a hammer and an ice trap, unarmed), put in the stored village.</summary>
+		static void GoneOffTraps(Player village)
+		{
+			foreach (var type in new[] { Building.BUILDING_TYPE.BLACK_SMITH, Building.BUILDING_TYPE.COMMANDCENTER })
+				Assert.NotNull(village.InsertBuilding(new Building((int)type, 1, 0, type == Building.BUILDING_TYPE.BLACK_SMITH ? 27 : 29, 27, 0, 0, 0, false) { LivesCounter = -1 }));
+		}
+
+		/// <summary>The lives of the two traps GoneOffTraps put in the village.</summary>
+		static int[] GoneOffLives(Player village)
+		{
+			return new[] { Building.BUILDING_TYPE.BLACK_SMITH, Building.BUILDING_TYPE.COMMANDCENTER }.Select(t => First(village, t).LivesCounter).ToArray();
+		}
+
+		/// <summary>
+		/// B9: two traps gone off show the rearm dialog at login; closed, it comes again from a trap's
+		/// rearm-all button, whose instant rearm pays the traps' gold and arms both, which the autosave stores.
+		/// </summary>
+		[Fact]
+		public void RearmDialogAtLoginAndFromTheRearmAllButtonArmsTheTraps()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, GoneOffTraps);
+				RearmTrapsDialogBehaviour dialog = UnityEngine.Object.FindObjectOfType<RearmTrapsDialogBehaviour>();
+				Assert.True(Run(() => dialog.isVisible, 30), "no rearm dialog at login");
+				GameStart.Perform("tap RearmTrapsDialog/CloseButton");
+				Assert.True(Run(() => !dialog.isVisible, 5), "the dialog stayed");
+				int gold = player.GetGold();
+				TapBuilding(First(player, Building.BUILDING_TYPE.BLACK_SMITH));
+				GameStart.Perform("tap RearmMenuButtonPrefab(Clone)");
+				GameStart.Perform("tap RearmAllButtonPrefab(Clone)");
+				Assert.True(dialog.isVisible, "the rearm-all button showed no dialog");
+				GameStart.Perform("tap InstantRearmAllButton");
+				Assert.Equal(new[] { 0, 0 }, GoneOffLives(player));
+				Assert.Equal(gold - 2 * WorldStats.GetInstance().GetRearmBuildingStats((int)Building.BUILDING_TYPE.BLACK_SMITH).GetBuildCost(), player.GetGold());
+				Assert.True(Saved(v => GoneOffLives(v).All(l => l == 0), id), "the armed traps were not saved");
+			}
+		}
+
+		/// <summary>
+		/// B9: the rearm dialog's automatic rearm takes the gems it shows and gives the traps gone
+		/// off their full lives; the server takes the gems and stores the lives.
+		/// </summary>
+		[Fact]
+		public void AutoRearmTakesTheGemsShownAndArmsTheTraps()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				SetGems(id, 500);
+				Player player = StoreAndLogIn(id, GoneOffTraps);
+				RearmTrapsDialogBehaviour dialog = UnityEngine.Object.FindObjectOfType<RearmTrapsDialogBehaviour>();
+				Assert.True(Run(() => dialog.isVisible, 30), "no rearm dialog at login");
+				int price = player.GetTrapsRearmCostInGems(Building.TRAPS_AUTO_REARM_MAX);
+				Assert.StartsWith(price + " ", dialog.AutoRearmAllButton.transform.Find("Label").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap AutoRearmAllButton");
+				Assert.Equal(500 - price, player.GetHardCurrency());
+				Assert.Equal(new[] { Building.TRAPS_AUTO_REARM_MAX, Building.TRAPS_AUTO_REARM_MAX }, GoneOffLives(player));
+				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == 500 - price, 10), "the server did not take the gems");
+				Assert.True(Saved(v => GoneOffLives(v).All(l => l == Building.TRAPS_AUTO_REARM_MAX), id), "the lives were not saved");
+			}
+		}
+
 		/// <summary>
 		/// B1: a finger dragged across the village scrolls it: the map moves with the finger (at
 		/// least as far, as it glides on once let go) and the tap selects nothing.

@@ -4057,7 +4057,7 @@ namespace SOLNOZO.Model
             {
                 // Check the price of the trap
                 bStat = WorldStats.GetInstance().GetRearmBuildingStats(building.GetType());
-                if (filter == BuildingStats.BuildingProductionType.All || bStat.GetBuildCurrency() == filter)
+                if (filter == BuildingStats.BuildingProductionType.Nothing || bStat.GetBuildCurrency() == filter)
                 {
 
                     if (targetLives > building.LivesCounter)
