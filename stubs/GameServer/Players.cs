@@ -271,8 +271,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The chat language may change once an hour; the reply is the milliseconds left until the
-		/// next change.
+		/// The chat language may change once an hour; the reply is the end of the wait until the
+		/// next change, in seconds since 1970 (0: none), as the game compares it with its clock.
 		/// </summary>
 		private string SetLanguage(Call call)
 		{
@@ -300,8 +300,8 @@ namespace GameServer
 			{
 				return 0;
 			}
-			long left = (changed + TimeSpan.FromHours(1).Ticks - DateTime.UtcNow.Ticks) / 10000;
-			return Math.Max(0, left);
+			long end = changed + TimeSpan.FromHours(1).Ticks;
+			return end > DateTime.UtcNow.Ticks ? (end - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond : 0;
 		}
 
 		/// <summary>

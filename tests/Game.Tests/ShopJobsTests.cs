@@ -46,7 +46,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>What the game logs while the line is performed.</summary>
-		static string Logged(string line)
+		internal static string Logged(string line)
 		{
 			TextWriter output = Console.Out;
 			var log = new StringWriter();

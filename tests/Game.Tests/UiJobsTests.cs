@@ -24,6 +24,31 @@ namespace Game.Tests
 				Assert.Contains(texts, t => t.name == "m_tittle" && t.Text == "{help_title_0}");
 				Assert.Contains(texts, t => t.name == "m_textPrefab(Clone)" && t.Text == "{help_text_0}");
 				Assert.Equal(13, texts.Count(t => t.name == "DescriptionTitle" && t.Text.StartsWith("{help_title_")));
+				// its forum button opens the forum's page
+				Assert.Contains("OpenURL: https://game-community.example/forum/index.php", ShopJobsTests.Logged("tap m_ForumButton"));
+			}
+		}
+
+		/// <summary>
+		/// K11: the settings' chat language button opens the choice of chat languages; the one chosen
+		/// goes to the server (sgl), which keeps it and starts the wait until the next change, for which
+		/// the button is locked.
+		/// </summary>
+		[Fact]
+		public void ChatLanguageChosenReachesTheServerAndLocksItsButton()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player player = EnterVillage(server);
+				GameStart.Perform("tap SettingsButton");
+				GameStart.Perform("tap Chat Language Set");
+				Assert.True(UnityEngine.Object.FindObjectOfType<LanguagePopupBehaviour>().isVisible, "no chat language choice");
+				// the third of the list: Turkish
+				GameStart.Perform("tap m_button 3");
+				Assert.Equal(2, SOLNOZO.Model.LanguageHelper.Instance.CurrentChatLanguage);
+				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("chatLanguage") == "2", 10), "the server did not keep the language");
+				UIButton button = GameObject.Find("Chat Language Set").GetComponent<UIButton>();
+				Assert.True(Run(() => !button.controlIsEnabled, 10), "the button was not locked");
 			}
 		}
 
