@@ -778,6 +778,8 @@ namespace GamePlayer
 				ui.AchievementButton.methodToInvoke = "DisplayAchievementPopup";
 				Child(ui.ButtonHolderPrefab, "", typeof(UIPanel));
 				Templates(go, ui.ButtonHolderPrefab, ui.OrganizeModeBuildingItemPrefab);
+				// a stashed building's row in the architect mode's list: its picture, name, level, count and button
+				Child(ui.OrganizeModeBuildingItemPrefab, "", typeof(UIListItemContainer), typeof(BuildingStashItemBehaviour));
 				ui.TopUIPanel = GameObject.Find("Top UI Panel");
 				ui.BottomUIPanel = GameObject.Find("Bottom UI Panel");
 				ui.SettingsPanel = GameObject.Find("SettingsPanel");
@@ -804,7 +806,12 @@ namespace GamePlayer
 					Child(walls.gameObject, "", typeof(LevelSwitcherBehaviour));
 					Child(walls.gameObject, "control_text", typeof(SpriteText));
 				}
-				foreach (var (button, method) in new[] { (ui.AMSaveButton, "SaveMap"), (ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/OrganizeButton").GetComponent<UIButton>(), "ToggleArchitectMode") })
+				// its exit gives up the changes (RestoreOriginalMap); its accept places the building taken out of the stash
+				UIButton exit = Child(ui.ArchitectUIPanel, "AMExitButton", typeof(UIButton)).GetComponent<UIButton>();
+				UIButton accept = Child(ui.ArchitectUIPanel, "AMAcceptButton", typeof(UIButton)).GetComponent<UIButton>();
+				foreach (var (button, method) in new[] { (ui.AMSaveButton, "SaveMap"), (ui.BottomUIPanel.transform.Find("ButtonsLeftPanel/OrganizeButton").GetComponent<UIButton>(), "ToggleArchitectMode"),
+					(ui.AMSelectRowButton, "SelectRowOfWalls"), (ui.AMFlipRowButton, "FlipRowOfWalls"), (ui.AMRemoveModeButton, "ToggleRemoveMode"), (ui.AMRemoveAllButton, "AddAllBuildingsToStash"),
+					(ui.AMContinuousPuttingButton, "ToggleContinuousPuting"), (exit, "RestoreOriginalMap"), (accept, "AcceptPutting") })
 				{
 					button.scriptWithMethodToInvoke = ui;
 					button.methodToInvoke = method;

@@ -329,6 +329,63 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// B5: in the architect mode the remove mode stashes the gold mine, whose row in the stash puts
+		/// it back to be placed on a free square and accepted; a wall's row (four walls in a line) is
+		/// selected and flipped; the save keeps the new places. A second visit stashes everything, puts
+		/// the town hall back and leaves without saving: the village is as saved.
+		/// </summary>
+		[Fact]
+		public void ArchitectModeStashesFlipsAndSavesOrLeavesWithoutSaving()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					for (int y = 20; y < 24; y++)
+						Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.WALL, 1, 0, 30, y, 0, 0, 0, false)));
+				});
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				Func<Player, bool> newPlaces = v => First(v, Building.BUILDING_TYPE.RESOURCE_1).GetMapPosition().X == 27
+					&& v.map.Cast<Building>().Count(b => b != null && b.IsWall() && b.GetMapPosition().Y == 22 && b.GetMapPosition().X >= 29) == 4;
+				GameStart.Perform("tap OrganizeButton");
+				Assert.True(Run(() => Camera.main.orthographicSize == GameSettings.Get<float>(GameSettings.Type.ZoomIn) + 100, 10), "the intro zoom did not end");
+				GameStart.Perform("tap AMRemoveModeButton");
+				TapMapAt(mine, mine.GetMapPosition().X, mine.GetMapPosition().Y);
+				GameStart.Perform("tap AMRemoveModeButton");
+				Assert.False(UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.gameObject.activeInHierarchy && b.GetBuildingData() == mine), "the mine was not stashed");
+				GameStart.Perform("tap button");
+				TapMapAt(mine, 27, 27);
+				GameStart.Perform("tap AMAcceptButton");
+				Assert.Equal(27, mine.GetMapPosition().X);
+				TapMapAt(player.map[30, 20], 30, 20);
+				GameStart.Perform("tap AMSelectRowButton");
+				GameStart.Perform("tap AMFlipRowButton");
+				Assert.True(newPlaces(player), "the walls were not flipped");
+				GameStart.Perform("tap AMSaveButton");
+				Assert.True(Saved(newPlaces, id), "the new places were not saved");
+				// the second visit
+				GameStart.Perform("tap OrganizeButton");
+				GameStart.Perform("tap AMRemoveAllButton");
+				Assert.True(Run(() => !UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.gameObject.activeInHierarchy && b.GetBuildingData().IsWall()), 5), "nothing was stashed");
+				GameStart.Perform("tap button 1");
+				GameStart.Perform("tap AMAcceptButton");
+				GameStart.Perform("tap AMExitButton");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => newPlaces(GameManager.GetPlayerData()) && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Count(b => b.gameObject.activeInHierarchy && b.GetBuildingData().IsWall()) == 8, 5), "the village did not come back");
+				Run(() => false, 10);
+				Assert.True(newPlaces(Stored(id)), "the stored village changed");
+			}
+		}
+
+		/// <summary>A tap on the map at the middle of the building's ground put at that square (the finger comes up before the hold that would pick it up), and the frames that take it.</summary>
+		static void TapMapAt(Building building, int x, int y)
+		{
+			Click(x + building.GetWidth() / 2, y + building.GetWidth() / 2);
+			Run(() => false, 1);
+		}
+
+		/// <summary>
 		/// B15: a town hall whose upgrade ends shows, once the screen is free, the town hall popup
 		/// with its new level and the list of what the level unlocks; its OK button closes it.
 		/// </summary>
