@@ -358,6 +358,63 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// B5: in the architect mode the remove mode stashes the gold mine, whose row in the stash puts
+		/// it back to be placed on a free square and accepted; a wall's row (four walls in a line) is
+		/// selected and flipped; the save keeps the new places. A second visit stashes everything, puts
+		/// the town hall back and leaves without saving: the village is as saved.
+		/// </summary>
+		[Fact]
+		public void ArchitectModeStashesFlipsAndSavesOrLeavesWithoutSaving()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, v =>
+				{
+					for (int y = 20; y < 24; y++)
+						Assert.NotNull(v.InsertBuilding(new Building((int)Building.BUILDING_TYPE.WALL, 1, 0, 30, y, 0, 0, 0, false)));
+				});
+				Building mine = First(player, Building.BUILDING_TYPE.RESOURCE_1);
+				Func<Player, bool> newPlaces = v => First(v, Building.BUILDING_TYPE.RESOURCE_1).GetMapPosition().X == 27
+					&& v.map.Cast<Building>().Count(b => b != null && b.IsWall() && b.GetMapPosition().Y == 22 && b.GetMapPosition().X >= 29) == 4;
+				GameStart.Perform("tap OrganizeButton");
+				Assert.True(Run(() => Camera.main.orthographicSize == GameSettings.Get<float>(GameSettings.Type.ZoomIn) + 100, 10), "the intro zoom did not end");
+				GameStart.Perform("tap AMRemoveModeButton");
+				TapMapAt(mine, mine.GetMapPosition().X, mine.GetMapPosition().Y);
+				GameStart.Perform("tap AMRemoveModeButton");
+				Assert.False(UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.gameObject.activeInHierarchy && b.GetBuildingData() == mine), "the mine was not stashed");
+				GameStart.Perform("tap button");
+				TapMapAt(mine, 27, 27);
+				GameStart.Perform("tap AMAcceptButton");
+				Assert.Equal(27, mine.GetMapPosition().X);
+				TapMapAt(player.map[30, 20], 30, 20);
+				GameStart.Perform("tap AMSelectRowButton");
+				GameStart.Perform("tap AMFlipRowButton");
+				Assert.True(newPlaces(player), "the walls were not flipped");
+				GameStart.Perform("tap AMSaveButton");
+				Assert.True(Saved(newPlaces, id), "the new places were not saved");
+				// the second visit
+				GameStart.Perform("tap OrganizeButton");
+				GameStart.Perform("tap AMRemoveAllButton");
+				Assert.True(Run(() => !UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.gameObject.activeInHierarchy && b.GetBuildingData().IsWall()), 5), "nothing was stashed");
+				GameStart.Perform("tap button 1");
+				GameStart.Perform("tap AMAcceptButton");
+				GameStart.Perform("tap AMExitButton");
+				GameStart.Perform("tap ConfirmationPanel/OKButton");
+				Assert.True(Run(() => newPlaces(GameManager.GetPlayerData()) && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Count(b => b.gameObject.activeInHierarchy && b.GetBuildingData().IsWall()) == 8, 5), "the village did not come back");
+				Run(() => false, 10);
+				Assert.True(newPlaces(Stored(id)), "the stored village changed");
+			}
+		}
+
+		/// <summary>A tap on the map at the middle of the building's ground put at that square (the finger comes up before the hold that would pick it up), and the frames that take it.</summary>
+		static void TapMapAt(Building building, int x, int y)
+		{
+			Click(x + building.GetWidth() / 2, y + building.GetWidth() / 2);
+			Run(() => false, 1);
+		}
+
+		/// <summary>
 		/// B15: a town hall whose upgrade ends shows, once the screen is free, the town hall popup
 		/// with its new level and the list of what the level unlocks; its OK button closes it.
 		/// </summary>
@@ -426,6 +483,70 @@ namespace Game.Tests
 				Assert.Equal(0, trap.LivesCounter);
 				Assert.Equal(gold - WorldStats.GetInstance().GetRearmBuildingStats(trap.GetType()).GetBuildCost(), player.GetGold());
 				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.BLACK_SMITH).LivesCounter == 0, id), "the armed trap was not saved");
+			}
+		}
+
+		/// <summary>Two traps that have gone off (a hammer and an ice trap, unarmed), put in the stored village.</summary>
+		static void GoneOffTraps(Player village)
+		{
+			foreach (var type in new[] { Building.BUILDING_TYPE.BLACK_SMITH, Building.BUILDING_TYPE.COMMANDCENTER })
+				Assert.NotNull(village.InsertBuilding(new Building((int)type, 1, 0, type == Building.BUILDING_TYPE.BLACK_SMITH ? 27 : 29, 27, 0, 0, 0, false) { LivesCounter = -1 }));
+		}
+
+		/// <summary>The lives of the two traps GoneOffTraps put in the village.</summary>
+		static int[] GoneOffLives(Player village)
+		{
+			return new[] { Building.BUILDING_TYPE.BLACK_SMITH, Building.BUILDING_TYPE.COMMANDCENTER }.Select(t => First(village, t).LivesCounter).ToArray();
+		}
+
+		/// <summary>
+		/// B9: two traps gone off show the rearm dialog at login; closed, it comes again from a trap's
+		/// rearm-all button, whose instant rearm pays the traps' gold and arms both, which the autosave stores.
+		/// </summary>
+		[Fact]
+		public void RearmDialogAtLoginAndFromTheRearmAllButtonArmsTheTraps()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				Player player = StoreAndLogIn(id, GoneOffTraps);
+				RearmTrapsDialogBehaviour dialog = UnityEngine.Object.FindObjectOfType<RearmTrapsDialogBehaviour>();
+				Assert.True(Run(() => dialog.isVisible, 30), "no rearm dialog at login");
+				GameStart.Perform("tap RearmTrapsDialog/CloseButton");
+				Assert.True(Run(() => !dialog.isVisible, 5), "the dialog stayed");
+				int gold = player.GetGold();
+				TapBuilding(First(player, Building.BUILDING_TYPE.BLACK_SMITH));
+				GameStart.Perform("tap RearmMenuButtonPrefab(Clone)");
+				GameStart.Perform("tap RearmAllButtonPrefab(Clone)");
+				Assert.True(dialog.isVisible, "the rearm-all button showed no dialog");
+				GameStart.Perform("tap InstantRearmAllButton");
+				Assert.Equal(new[] { 0, 0 }, GoneOffLives(player));
+				Assert.Equal(gold - 2 * WorldStats.GetInstance().GetRearmBuildingStats((int)Building.BUILDING_TYPE.BLACK_SMITH).GetBuildCost(), player.GetGold());
+				Assert.True(Saved(v => GoneOffLives(v).All(l => l == 0), id), "the armed traps were not saved");
+			}
+		}
+
+		/// <summary>
+		/// B9: the rearm dialog's automatic rearm takes the gems it shows and gives the traps gone
+		/// off their full lives; the server takes the gems and stores the lives.
+		/// </summary>
+		[Fact]
+		public void AutoRearmTakesTheGemsShownAndArmsTheTraps()
+		{
+			using (NewServer())
+			{
+				int id = EnterVillage(m_server).id;
+				SetGems(id, 500);
+				Player player = StoreAndLogIn(id, GoneOffTraps);
+				RearmTrapsDialogBehaviour dialog = UnityEngine.Object.FindObjectOfType<RearmTrapsDialogBehaviour>();
+				Assert.True(Run(() => dialog.isVisible, 30), "no rearm dialog at login");
+				int price = player.GetTrapsRearmCostInGems(Building.TRAPS_AUTO_REARM_MAX);
+				Assert.StartsWith(price + " ", dialog.AutoRearmAllButton.transform.Find("Label").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap AutoRearmAllButton");
+				Assert.Equal(500 - price, player.GetHardCurrency());
+				Assert.Equal(new[] { Building.TRAPS_AUTO_REARM_MAX, Building.TRAPS_AUTO_REARM_MAX }, GoneOffLives(player));
+				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == 500 - price, 10), "the server did not take the gems");
+				Assert.True(Saved(v => GoneOffLives(v).All(l => l == Building.TRAPS_AUTO_REARM_MAX), id), "the lives were not saved");
 			}
 		}
 
