@@ -43,8 +43,8 @@ namespace Game.Tests
 				GameStart.Perform("tap SettingsButton");
 				GameStart.Perform("tap Chat Language Set");
 				Assert.True(UnityEngine.Object.FindObjectOfType<LanguagePopupBehaviour>().isVisible, "no chat language choice");
-				// the third of the list: Turkish
-				GameStart.Perform("tap m_button 3");
+				// the third of the list, Turkish: the chosen language's row (the first) takes no tap, so it is the second that does
+				GameStart.Perform("tap m_button 2");
 				Assert.Equal(2, SOLNOZO.Model.LanguageHelper.Instance.CurrentChatLanguage);
 				Assert.True(Run(() => server.Store.Get("accounts", player.id).Get("chatLanguage") == "2", 10), "the server did not keep the language");
 				UIButton button = GameObject.Find("Chat Language Set").GetComponent<UIButton>();
