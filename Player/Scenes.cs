@@ -1080,6 +1080,14 @@ namespace GamePlayer
 					info.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
 				info.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
 			}
+			TroopInfoPopupBehaviour troopInfo = go.GetComponent<TroopInfoPopupBehaviour>();
+			if (troopInfo != null)
+			{
+				// a troop's bars: health, speed, damage, attack speed
+				troopInfo.ProgressBars = new UIProgressBar[4];
+				for (int i = 0; i < troopInfo.ProgressBars.Length; i++)
+					troopInfo.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+			}
 			TroopListBehaviour troopList = go.GetComponent<TroopListBehaviour>();
 			if (troopList != null)
 			{
@@ -1820,6 +1828,7 @@ namespace GamePlayer
 			Make("HonorLevelUp", typeof(HonorLevelUpBehaviour));
 			Make("BuyMoreResources", typeof(BuyMoreResourcesPopupBehaviour));
 			Make("Training Panel", typeof(TrainingPopupBehaviour));
+			Make("Troop Info Panel", typeof(TroopInfoPopupBehaviour));
 			Make("Item Craft Panel", typeof(ItemCraftPopupBehaviour));
 			Make("Artifact Crafting Panel", typeof(ArtifactCraftingPopupBehaviour));
 			Make("ArtifactStoragePanel", typeof(ArtifactStoragePopupBehaviour));

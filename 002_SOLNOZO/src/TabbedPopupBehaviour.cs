@@ -221,6 +221,7 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
 	public void SwitchPage(PageType pageType)
 	{
+        Init();
         Page page = GetPage(pageType);
 
         HideAllPages();
