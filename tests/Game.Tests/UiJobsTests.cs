@@ -227,6 +227,24 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>K4: the attack panel's event button opens the activities on the event's page, also before they were ever shown.</summary>
+		[Fact]
+		public void AttackPanelsEventButtonOpensTheEventPage()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				File.WriteAllText(Path.Combine(server.Store.Root, "events.txt"), "3^" + GameServer.Server.Date(System.DateTime.UtcNow.AddDays(1)) + "^"
+					+ (int)EventData.Type.Double_Loot + "^5&10|10&20|20&40^2");
+				EnterAtQuestLevel(server, new SOLNOZO.Model.QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => GameObject.Find("ActivitiesButtons/BattleEventButton")?.activeInHierarchy == true, 20), "no event side button");
+				GameStart.Perform("tap AttackButton");
+				AttackPanelPopupBehaviour attackPanel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();
+				Assert.True(Run(() => attackPanel.isVisible && attackPanel.specialEventButton.activeInHierarchy, 5), "no event button on the attack panel");
+				GameStart.Perform("tap " + attackPanel.specialEventButton.name);
+				Assert.True(Run(() => Object.FindObjectOfType<SpecialEventPage>()?.SpecialEvent.activeInHierarchy == true, 5), "no event page from the attack panel");
+			}
+		}
+
 		/// <summary>
 		/// K12: a town hall upgrade started by a player linked to neither Facebook nor Google shows, once the
 		/// screen is free, the reminder to save the village; its settings button closes it and opens the
