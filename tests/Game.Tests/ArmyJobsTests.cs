@@ -12,7 +12,7 @@ namespace Game.Tests
 	public class ArmyJobsTests : GameRun
 	{
 		/// <summary>The village's army camp is tapped on the map and its train button shows the training popup.</summary>
-		static Building ShowTraining()
+		internal static Building ShowTraining()
 		{
 			BuildingEditBehaviour camp = Object.FindObjectsOfType<BuildingEditBehaviour>().First(b => b.GetBuildingData().GetType() == (int)Building.BUILDING_TYPE.ARMY_CAMP);
 			Vector3 screen = Camera.main.WorldToScreenPoint(camp.transform.position);

@@ -478,7 +478,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// C4: the forge's first upgrade shows its gain and the training price it adds; bought and sped
-		/// up, the warrior's damage grows by that gain and its training takes the price shown.
+		/// up, the warrior's damage grows by that gain (as its troop info shows) and its training takes the price shown.
 		/// </summary>
 		[Fact]
 		public void TroopUpgradeGivesTheGainAndPriceItShows()
@@ -501,6 +501,10 @@ namespace Game.Tests
 				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
 				Assert.True(Run(() => warrior.GetDamageWithUpgrade() == damage * 3 / 2, 10), "the damage did not grow");
 				Assert.Equal(price + added, warrior.GetTrainingCost());
+				// the training's troop info shows the grown damage
+				ArmyJobsTests.ShowTraining();
+				GameStart.Perform("tap InfoButton");
+				Assert.StartsWith("{DAM}: " + damage * 3 / 2, UnityEngine.Object.FindObjectOfType<TroopInfoPopupBehaviour>().ProgressBars[2].Text);
 			}
 		}
 
