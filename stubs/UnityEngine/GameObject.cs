@@ -252,18 +252,25 @@ namespace UnityEngine
 			return copy;
 		}
 
-		internal override void DestroyNow()
+		internal override void DestroyNow() { DestroyNow(true); }
+
+		// As in Unity, a destroyed tree keeps its hierarchy through the OnDestroy calls of its destruction, a parent's before its
+		// children's, and an object's scripts count as destroyed once their OnDestroy calls ran; only the root leaves its parent
+		void DestroyNow(bool root)
 		{
 			if (m_destroyed)
 				return;
-			foreach (Transform child in m_transform.Children.ToList())
-				child.gameObject.DestroyNow();
 			bool wasActive = activeInHierarchy;
 			foreach (Component c in m_components.ToList())
 				EngineLoop.ComponentDestroyed(c, wasActive);
+			foreach (Component c in m_components)
+				c.m_destroyed = c is MonoBehaviour;
+			foreach (Transform child in m_transform.Children.ToList())
+				child.gameObject.DestroyNow(false);
 			// ended before it leaves its parent: a child of an inactive one does not come alive on the way
 			base.DestroyNow();
-			m_transform.SetParent(null, false);
+			if (root)
+				m_transform.SetParent(null, false);
 			foreach (Component c in m_components)
 				c.m_destroyed = true;
 			EngineLoop.Unregister(this);

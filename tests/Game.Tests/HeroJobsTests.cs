@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GamePlayer;
 using SOLNOZO.Model;
 using UnityEngine;
@@ -296,6 +297,28 @@ namespace Game.Tests
 				Assert.True(Run(() => throne.GetState() == Building.BuildingState.Normal, 5), "the training did not end");
 				Assert.Equal(1, thor.GetHeroLevelCapIndex());
 				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetHeroLevelCapIndex() == 1, 60), "the trained hero was not saved");
+			}
+		}
+
+		/// <summary>
+		/// D3: a restart while the builder works on the training throne's scaffold ends the village
+		/// with no fault reported (the throne's end frees no builder of a map already ended).
+		/// </summary>
+		[Fact]
+		public void RestartWhileTheBuilderWorksOnTheThroneReportsNoFault()
+		{
+			Player player = EnterWithThrone(0, 0);
+			using (m_server)
+			{
+				Tap(player.GetHeroThroneById(player.GetHero(HeroStats.Type.Thor).GetThroneId()));
+				GameStart.Perform("tap TrainHeroButtonPrefab(Clone)");
+				GameStart.Perform("tap trainButtonBasic");
+				FieldInfo atWork = typeof(BuilderBehaviour).GetField("isAtWork", BindingFlags.NonPublic | BindingFlags.Instance);
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<BuilderBehaviour>().Any(b => (bool)atWork.GetValue(b)), 40), "no builder at work");
+				GameManager.RestartGame();
+				WaitForRestartIntoVillage();
+				string reports = Path.Combine(m_server.Store.Root, "reports");
+				Assert.False(Run(() => Directory.GetFiles(reports).Any(f => File.ReadAllText(f).Contains("BuilderBehaviour")), 5), "a fault was reported");
 			}
 		}
 
