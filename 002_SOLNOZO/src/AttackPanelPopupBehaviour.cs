@@ -605,8 +605,7 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
     {
     	Close();
     	TabbedPopupBehaviour activitiesPopup = GenericPopupBehaviour.GetPopup("ActivitiesPanel").GetComponent<TabbedPopupBehaviour>();
-    	activitiesPopup.SwitchPage(TabbedPopupBehaviour.PageType.SpecialEvent);
-    	activitiesPopup.Display();
+    	activitiesPopup.Display(TabbedPopupBehaviour.PageType.SpecialEvent);
     }
 
     public void AlignBlackStripes(Camera camera)

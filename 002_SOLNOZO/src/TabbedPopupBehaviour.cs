@@ -221,11 +221,10 @@ public class TabbedPopupBehaviour : GenericPopupBehaviour {
 
 	public void SwitchPage(PageType pageType)
 	{
-        Init();
-        Page page = GetPage(pageType);
+        _activePage = pageType;
+        Page page = GetPage(_activePage);
 
         HideAllPages();
-        _activePage = pageType;
         if (page != null)
         {
             page.Show();
