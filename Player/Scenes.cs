@@ -26,6 +26,7 @@ namespace GamePlayer
 			ForgePrefab();
 			ItemPlaceholder();
 			UnitPlaceholder();
+			EmblemPrefab();
 		}
 
 		static void Load(int index, string name)
@@ -767,7 +768,7 @@ namespace GamePlayer
 			GuildBonusPopupBehaviour guildBonus = go.GetComponent<GuildBonusPopupBehaviour>();
 			if (guildBonus != null)
 			{
-				// a guildmate's bonus row: its gift shown as a quest reward, the guild's emblem (an art bundle's IconHolder with its Icon), its collect button; the template stays hidden
+				// a guildmate's bonus row: its gift shown as a quest reward, the guild's emblem (an art bundle's IconHolder), its collect button; the template stays hidden
 				GameObject row = guildBonus.GuildBonusPrefab;
 				row.SetActive(false);
 				Component entity = Child(row, "", typeof(UIListItemContainer), typeof(GuildBonusListEntity)).GetComponent(typeof(GuildBonusListEntity));
@@ -775,7 +776,6 @@ namespace GamePlayer
 				reward.transform.parent = row.transform;
 				Serialized(entity, "m_giftIcon", reward.GetComponent<QuestRewardBehaviour>());
 				Serialized<UIButton>(entity, "m_collect").methodToInvoke = "OnCollect";
-				Child(Resources.Load("Prefab/IconHolder") as GameObject, "Icon", typeof(PackedSprite));
 				// the no-guild picture's button (shown to a player in no guild) opens the guild panel
 				UIButton noGuild = Serialized<UIButton>(guildBonus, "m_noGuildButton");
 				noGuild.transform.parent = Serialized<GameObject>(guildBonus, "m_guildImage").transform;
@@ -1925,6 +1925,16 @@ namespace GamePlayer
 			Child(row, "Thumb", typeof(PackedSprite));
 			Child(row, "Title Label", typeof(SpriteText));
 			Child(row, "Value Label", typeof(SpriteText));
+		}
+
+		/// <summary>
+		/// A guild's emblem, the art bundles' "IconHolder": a sprite that a list takes as an item (the
+		/// guild creation's emblems), with the sprite "Icon" whose frame is the emblem as its first child.
+		/// </summary>
+		static void EmblemPrefab()
+		{
+			GameObject holder = Child(Resources.Load("Prefab/IconHolder") as GameObject, "", typeof(UIListItemContainer), typeof(PackedSprite));
+			Child(holder, "Icon", typeof(PackedSprite));
 		}
 
 		/// <summary>The art an item's icon shows until the item's own art is downloaded: a sprite.</summary>

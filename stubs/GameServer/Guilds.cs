@@ -73,7 +73,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The '^'-separated head of a guild as Guild.FromStringV01 reads it.
+		/// The '^'-separated head of a guild as Guild.FromStringV01 reads it. Its protection and cooldown
+		/// ended a second ago: the game's clock runs from the login's whole second, so "now" could still be ahead of it.
 		/// </summary>
 		private string GuildHead(Record guild)
 		{
@@ -91,7 +92,7 @@ namespace GameServer
 				guild.Id.ToString(), GuildCrowns(guild.Id).ToString(), guild.Get("name"), guild.GetInt("emblem").ToString(),
 				guild.GetInt("minCrowns").ToString(), guild.GetInt("private").ToString(), MaxMembers().ToString(),
 				members.Count(a => a.GetInt("role") >= 0).ToString(), members.Count(a => a.GetInt("role") < 0).ToString(),
-				Now(), Now(),
+				Date(DateTime.UtcNow.AddSeconds(-1)), Date(DateTime.UtcNow.AddSeconds(-1)),
 				guild.GetLong("don.0").ToString(), guild.GetLong("don.2").ToString(), guild.GetLong("don.1").ToString(),
 				Math.Max(1, guild.GetInt("donLevel.0")).ToString(), Math.Max(1, guild.GetInt("donLevel.2")).ToString(), Math.Max(1, guild.GetInt("donLevel.1")).ToString(),
 				guild.Get("message"), guild.GetInt("score").ToString(), "0", GuildCrowns(guild.Id).ToString(),

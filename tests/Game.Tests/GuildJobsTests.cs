@@ -492,7 +492,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G13: during a war the war page's details button shows the war's details, and its
+		/// G13: during a war the war page's details button shows the war's details, its members with
+		/// their war points as the server counts them (gwmp), once the guilds' emblem art has come; its
 		/// participation button the guild's part in the wars.
 		/// </summary>
 		[Fact]
@@ -501,14 +502,18 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
-				StoreWar(guild, StoreGuild("Southmen"));
-				EnterWithGuildHouse(2, 0, guild, 1);
+				GameServer.Record war = StoreWar(guild, StoreGuild("Southmen"));
+				EnterWithGuildHouse(2, 0, guild, 1, (stored, account) =>
+				{
+					war.Set("att." + account.Id, 7);
+					m_server.Store.Save("wars", war);
+				});
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
 				GameStart.Perform("tap Guild Panel/WarsButton");
 				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<TicketsVariant>() != null, 10), "no war shown");
 				GameStart.Perform("tap m_detailsButton");
-				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<DetailsVariant>() != null, 10), "no war details");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<DetailsVariant>()?.selectableList.GetItem(0)?.gameObject.transform.Find("WarPoints").GetComponent<SpriteText>().Text == "7", 10), "no member's war points");
 				GameStart.Perform("tap Guild Panel/LobbyButton");
 				GameStart.Perform("tap Guild Panel/WarsButton");
 				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<TicketsVariant>() != null, 10), "no war shown again");
