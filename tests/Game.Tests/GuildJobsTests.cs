@@ -348,7 +348,8 @@ namespace Game.Tests
 				CreateGuildPanelPopupBehaviour settings = Popup<CreateGuildPanelPopupBehaviour>();
 				GameStart.Perform("tap ChooseCountryButton");
 				Assert.True(Run(() => !Serialized<GameObject>(Popup<GuildCountryPopupBehaviour>(), "m_loadingLabel").activeSelf, 10), "no countries listed");
-				GameStart.Perform("tap m_listPrefab(Clone)/m_button 3");
+				// the first row, the guild's country, is chosen and takes no tap: the second that does is the third country
+				GameStart.Perform("tap m_listPrefab(Clone)/m_button 2");
 				GameStart.Perform("tap m_okButton");
 				Assert.True(Run(() => settings.isVisible, 5), "the settings did not come back");
 				Assert.Equal(WorldStats.GetInstance().GetCountryName(2), settings.CountryLabel.Text);
