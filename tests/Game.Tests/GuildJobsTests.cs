@@ -135,7 +135,7 @@ namespace Game.Tests
 				GameStart.Perform("tap PageGuilds/CreateGuildButton");
 				GameStart.Perform("tap GuildNameInputField");
 				GameStart.Perform("Ab");
-				Assert.True(Run(() => field.Text == "Ab", 5), "the name was not typed");
+				Assert.True(Run(() => field.Text == "Ab", 5), "the name was not typed: " + field.Text + " focus " + UIManager.instance.FocusObject + " shown " + UIManager.IsShown(field.gameObject));
 				GameStart.Perform("tap Create Guild Panel/CloseButton");
 				Run(() => false, 1);
 				GameStart.Perform("tap PageGuilds/CreateGuildButton");

@@ -5,8 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Holds the control that has the keyboard focus and hands it the text typed on the keyboard
-/// (Input.inputString; Backspace deletes, Enter commits a single-line field) while it is shown. There is no on-screen
-/// keyboard. UIManager.Tap gives a tap to a widget by the name of its game object.
+/// (Input.inputString; Backspace deletes, Enter commits a single-line field) until a tap on another control
+/// or the field's own end takes the focus. There is no on-screen keyboard. UIManager.Tap gives a tap to a widget by the name of its game object.
 /// </summary>
 public class UIManager : MonoBehaviour
 {
@@ -74,9 +74,9 @@ public class UIManager : MonoBehaviour
 		var focused = m_focus as IKeyFocusable;
 		if (focused == null || (m_focus as Object) == null)
 			return;
-		if (m_focus is Component field && !IsShown(field.gameObject))
+		if (m_focus is Component field && !field.gameObject.activeInHierarchy)
 		{
-			// the field's panel closed: the keyboard goes with it, and a tap on the field gives it the focus again
+			// the field went with its panel: so does the keyboard, and a tap on the field gives it the focus again
 			FocusObject = null;
 			return;
 		}
@@ -175,8 +175,14 @@ public class UIManager : MonoBehaviour
 	static bool TakeTap(GameObject go)
 	{
 		foreach (Component c in go.GetComponents(typeof(Component)))
-			if (c is ITappable w && (!(c is Behaviour b) || b.enabled) && w.TakeTap())
-				return true;
+			if (c is ITappable w && (!(c is Behaviour b) || b.enabled) && w.TakesTap)
+			{
+				// a touch on another control takes the keyboard's focus from the field that had it
+				if (s_instance != null && !ReferenceEquals(s_instance.m_focus, c))
+					s_instance.FocusObject = null;
+				if (w.TakeTap())
+					return true;
+			}
 		return false;
 	}
 
