@@ -61,7 +61,7 @@ namespace UnityEngine
 		/// </summary>
 		public static readonly HashSet<string> StandInAssemblies = new HashSet<string> { "UnityEngine", "Plugins" };
 
-		/// <summary>The scripts' execution order by type, as in the project settings; registered by the player. Lower runs first, a type not listed at 0, else in the order made.</summary>
+		/// <summary>The scripts' Update order by type, as in the project settings; registered by the player. Lower runs first, a type not listed at 0, else in the order made.</summary>
 		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		/// <summary>Set once Application.Quit was called: the player stops.</summary>
@@ -276,9 +276,10 @@ namespace UnityEngine
 					Call(mb, message, args);
 		}
 
-		static IEnumerable<MonoBehaviour> Running()
+		static IEnumerable<MonoBehaviour> Running(bool inOrder = false)
 		{
-			return s_behaviours.Where(Live).OrderBy(mb => ExecutionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0).ToList();
+			IEnumerable<MonoBehaviour> live = s_behaviours.Where(Live);
+			return (inOrder ? live.OrderBy(mb => ExecutionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0) : live).ToList();
 		}
 
 		/// <summary>Not destroyed, disabled or deactivated, also by an earlier call of the same frame.</summary>
@@ -424,7 +425,7 @@ namespace UnityEngine
 				ResumeCoroutines(0);
 			}
 
-			foreach (MonoBehaviour mb in Running())
+			foreach (MonoBehaviour mb in Running(true))
 				if (mb.m_started && Live(mb))
 					Call(mb, "Update");
 			ResumeCoroutines(1);
