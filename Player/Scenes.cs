@@ -1097,18 +1097,14 @@ namespace GamePlayer
 			if (info != null)
 			{
 				// a building's bars (up to four for a boost tower) and the list of the troops a camp holds
-				info.ProgressBars = new UIProgressBar[4];
-				for (int i = 0; i < info.ProgressBars.Length; i++)
-					info.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+				info.ProgressBars = ProgressBars(go);
 				info.troopList = Child(go, "TroopList", typeof(TroopListBehaviour)).GetComponent<TroopListBehaviour>();
 			}
 			TroopInfoPopupBehaviour troopInfo = go.GetComponent<TroopInfoPopupBehaviour>();
 			if (troopInfo != null)
 			{
 				// a troop's bars: health, speed, damage, attack speed
-				troopInfo.ProgressBars = new UIProgressBar[4];
-				for (int i = 0; i < troopInfo.ProgressBars.Length; i++)
-					troopInfo.ProgressBars[i] = Child(go, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+				troopInfo.ProgressBars = ProgressBars(go);
 			}
 			TroopListBehaviour troopList = go.GetComponent<TroopListBehaviour>();
 			if (troopList != null)
@@ -1957,6 +1953,15 @@ namespace GamePlayer
 			Child(row, "Thumb", typeof(PackedSprite));
 			Child(row, "Title Label", typeof(SpriteText));
 			Child(row, "Value Label", typeof(SpriteText));
+		}
+
+		/// <summary>An info popup's four bars, ProgressBar0..3.</summary>
+		static UIProgressBar[] ProgressBars(GameObject popup)
+		{
+			var bars = new UIProgressBar[4];
+			for (int i = 0; i < bars.Length; i++)
+				bars[i] = Child(popup, "ProgressBar" + i, typeof(UIProgressBar)).GetComponent<UIProgressBar>();
+			return bars;
 		}
 
 		/// <summary>
