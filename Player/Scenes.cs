@@ -101,6 +101,10 @@ namespace GamePlayer
 				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BuyMoreResourcesPopupBehaviour || popup is BattleRestrictionsPanel))
 					popup.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 			}
+			// the artifact details' ok (store) button closes it, which from a crafting shows the storage
+			ArtifactDetailsPopupBehaviour artifactDetails = go.GetComponent<ArtifactDetailsPopupBehaviour>();
+			if (artifactDetails != null)
+				Button(go, "okButton", artifactDetails, "Close");
 			ChatLockBehaviour chatLock = go.GetComponent<ChatLockBehaviour>();
 			if (chatLock != null)
 				chatLock.ForumButton.methodToInvoke = "Forum";
@@ -346,12 +350,16 @@ namespace GamePlayer
 					Serialized(war, field, variant);
 					Serialized(variant, variant is LoadingVariant || variant is DetailsVariant || variant is TicketsVariant ? "warPage" : "m_warPage", war);
 				}
-				ArtLoader(Serialized<SpriteLoader>(Serialized<LoadingVariant>(war, "m_loadingVariant"), "m_loadingAnim").gameObject, "WarLoadingAnimation");
+				// each loader is its own (the engine's placeholder would give them the scene's first loader, another popup's)
+				LoadingVariant loading = Serialized<LoadingVariant>(war, "m_loadingVariant");
+				GameObject loadingAnim = Child(loading.gameObject, "m_loadingAnim");
+				ArtLoader(loadingAnim, "WarLoadingAnimation");
+				Serialized(loading, "m_loadingAnim", loadingAnim.GetComponent<SpriteLoader>());
 				var opponents = new VariantItem[3];
 				for (int i = 0; i < opponents.Length; i++)
 				{
 					opponents[i] = Child(guildPanel.PageWar, "m_chooseVariant/Opponent" + i, typeof(VariantItem)).GetComponent<VariantItem>();
-					ArtLoader(Serialized<SpriteLoader>(opponents[i], "m_GuildBaner").gameObject, "IconHolder");
+					Serialized(opponents[i], "m_GuildBaner", Emblem(opponents[i].gameObject));
 				}
 				Serialized(Serialized<ChooseVariant>(war, "m_chooseVariant"), "m_opponentFrames", opponents);
 				// a war going on: both guilds' emblems, the guild fight's label, the attack button
@@ -1966,12 +1974,14 @@ namespace GamePlayer
 
 		/// <summary>
 		/// A guild's emblem, the art bundles' "IconHolder": a sprite that a list takes as an item (the
-		/// guild creation's emblems), with the sprite "Icon" whose frame is the emblem as its first child.
+		/// guild creation's emblems), with the sprite "Icon" whose frame is the emblem as its first child,
+		/// and the sprite "IconShine", its border that the war's and the season's lists colour.
 		/// </summary>
 		static void EmblemPrefab()
 		{
 			GameObject holder = Child(Resources.Load("Prefab/IconHolder") as GameObject, "", typeof(UIListItemContainer), typeof(PackedSprite));
 			Child(holder, "Icon", typeof(PackedSprite));
+			Child(holder, "IconShine", typeof(PackedSprite));
 		}
 
 		/// <summary>The art an item's icon shows until the item's own art is downloaded: a sprite.</summary>

@@ -411,8 +411,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G11: in the old wars' group, the master's war page lists three guilds ready for war (gtw);
-		/// the first's fight button asks to confirm, and confirming starts the war against it (cgw).
+		/// G11: in the old wars' group, the master's war page lists three guilds ready for war (gtw),
+		/// each frame filled with its emblem; the second's fight button asks to confirm, and
+		/// confirming starts the war against it (cgw).
 		/// </summary>
 		[Fact]
 		public void MasterStartsAWarAgainstAChosenGuild()
@@ -431,10 +432,11 @@ namespace Game.Tests
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 5, 10), "no lobby");
 				GameStart.Perform("tap Guild Panel/WarsButton");
-				VariantItem first = null;
-				Assert.True(Run(() => (first = UnityEngine.Object.FindObjectOfType<ChooseVariant>()?.GetComponentInChildren<VariantItem>()) != null, 10), "no opponents to choose");
-				string name = Serialized<SpriteText>(first, "m_GuildNameLabel").Text;
-				GameStart.Perform("tap Opponent0/m_ButtonFight");
+				VariantItem second = null;
+				Assert.True(Run(() => (second = GameObject.Find("Opponent1")?.GetComponent<VariantItem>()) != null
+					&& Serialized<SpriteText>(second, "m_GuildNameLabel").Text.StartsWith("Southmen"), 10), "no opponents to choose");
+				string name = Serialized<SpriteText>(second, "m_GuildNameLabel").Text;
+				GameStart.Perform("tap m_ButtonFight 2");
 				Assert.True(Popup<GuildWarsStart>().isVisible, "no war start");
 				GameStart.Perform("tap Guild War Start/ConfirmButton");
 				Assert.True(Run(() => m_server.Store.Get("guilds", guild.Id).GetInt("war") > 0, 10), "no war started");
@@ -720,8 +722,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// G15: the season page lists the leagues' buckets (gls); the first league's bucket shows its
-		/// season table (gst), the guild first by war score; the guild panel's war ranges button shows
-		/// the wars' gem rewards, with the guild's war score (ggr).
+		/// season table (gst), the guilds by war score, each with its emblem; the guild panel's war
+		/// ranges button shows the wars' gem rewards, with the guild's war score (ggr).
 		/// </summary>
 		[Fact]
 		public void SeasonTableAndWarRangesShowTheGuildsWarScore()
@@ -731,6 +733,9 @@ namespace Game.Tests
 				GameServer.Record guild = StoreGuild("Northmen");
 				guild.Set("score", 7);
 				m_server.Store.Save("guilds", guild);
+				GameServer.Record south = StoreGuild("Southmen");
+				south.Set("score", 3);
+				m_server.Store.Save("guilds", south);
 				EnterWithGuildHouse(2, 0, guild, 0);
 				GuildPanelPopupBehaviour panel = OpenGuildPanel();
 				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
@@ -738,7 +743,8 @@ namespace Game.Tests
 				Assert.True(Run(() => UIManager.ShownWidgets("m_leaguesPrefab(Clone)").Count == 5, 10), "no leagues");
 				GameStart.Perform("tap m_leaguesPrefab(Clone) 5");
 				GameStart.Perform("tap m_bucketsPrefab(Clone)");
-				Assert.True(Run(() => GameObject.Find("TopGuild0/m_points")?.GetComponent<SpriteText>().Text == "7", 10), "no season table");
+				Assert.True(Run(() => GameObject.Find("TopGuild0/m_points")?.GetComponent<SpriteText>().Text == "7"
+					&& GameObject.Find("TopGuild1/m_points")?.GetComponent<SpriteText>().Text == "3", 10), "no season table");
 				GameStart.Perform("tap Guild Panel/WarRangesButton");
 				GuildWarsGemRewards rewards = Popup<GuildWarsGemRewards>();
 				Assert.True(Run(() => rewards.isVisible && Serialized<SpriteText>(rewards, "m_playerScore").Text == "7", 10), "no gem rewards with the guild's score");
@@ -824,7 +830,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// G10: the hall of fame's guilds tab lists the guilds (ggh) with the player's own; its sort
-		/// button ranks them by war score instead.
+		/// button ranks them by war score instead; its national button lists the guilds of the own
+		/// guild's country alone, in rows whose emblems are kept.
 		/// </summary>
 		[Fact]
 		public void GuildHallOfFameListsTheGuildsAndSortsByWarScore()
@@ -832,8 +839,11 @@ namespace Game.Tests
 			using (NewServer())
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
+				guild.Set("country", 4);
+				m_server.Store.Save("guilds", guild);
 				GameServer.Record south = StoreGuild("Southmen");
 				south.Set("score", 7);
+				south.Set("country", 2);
 				m_server.Store.Save("guilds", south);
 				EnterWithGuildHouse(2, 0, guild, 1);
 				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
@@ -846,6 +856,8 @@ namespace Game.Tests
 				GameStart.Perform("tap Guild Hall Of Fame Panel/ButtonSort");
 				Assert.Equal("{war_score}", hall.SortHeaderText.Text);
 				Assert.True(Run(() => HallRows(hall)[0] == "Southmen" && FirstRowScore(hall) == "7", 10), "the guilds are not listed by war score");
+				GameStart.Perform("tap Guild Hall Of Fame Panel/ButtonNational");
+				Assert.True(Run(() => HallRows(hall).SequenceEqual(new[] { "Northmen" }), 10), "the country's guilds are not listed alone");
 			}
 		}
 

@@ -69,8 +69,9 @@ namespace Game.Tests
 		/// <summary>
 		/// E1: the hall of ancestors' craft button opens the artifact crafting; its basic craft pays
 		/// the nectar and asks the server (cim) for the artifact's hash, from which the artifact is
-		/// made and put in the storage; the crafting's hammer popup shows it, taps break its stones
-		/// until its details show, and the autosave stores it on the server.
+		/// made and put in the storage; the crafting's hammer popup shows it (its icon from the art
+		/// bundle, with no fault reported), taps break its stones until its details show, the
+		/// autosave stores it on the server and the details' store button shows it in the storage.
 		/// </summary>
 		[Fact]
 		public void CraftedArtifactIsMadeFromTheServersHashAndStored()
@@ -92,6 +93,11 @@ namespace Game.Tests
 				Artifact crafted = player.Artifacts.GetList().Single();
 				Assert.Equal(32, crafted.Hash.Length);
 				Assert.True(Run(() => Stored().Artifacts.GetList().Any(a => a.Hash == crafted.Hash), 60), "the artifact was not saved");
+				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(m_server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("Exception"));
+				// the details' store button puts it in the storage, which shows it
+				GameStart.Perform("tap Artifact Details Panel/okButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ArtifactStoragePopupBehaviour>().isVisible, 5), "no artifact storage");
+				Assert.Single(UIManager.ShownWidgets("m_artifactFramePrefab(Clone)0"));
 			}
 		}
 

@@ -22,18 +22,14 @@ public class UIListItemContainer : ControlBase, IUIListObject
 
 	public void SetList(UIScrollList list) { m_list = list; }
 
-	/// <summary>Makes an object part of this item.</summary>
+	/// <summary>Makes an object (one the caller has put under this item, where it stays) part of this item's clipping, which draws nothing here.</summary>
 	public void AddChild(GameObject go)
 	{
-		if (go != null)
-			go.transform.parent = transform;
 	}
 
-	/// <summary>Makes an object no longer part of this item.</summary>
+	/// <summary>Makes an object no longer part of this item's clipping; it stays where the caller put it.</summary>
 	public void RemoveChild(GameObject go)
 	{
-		if (go != null && go.transform.parent == transform)
-			go.transform.parent = null;
 	}
 
 	protected override void Tapped()
