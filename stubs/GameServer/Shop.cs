@@ -1,6 +1,9 @@
-// Stand-in for the game's server: spending and earning gems (buy, acc, agt, cim, sim, uim, bhe, btr,
-// tup, rgq, bcp, irt, ret, arm, ala), purchase checks (iapac, iapc, iapkc: a store's signed receipt,
-// unpaid without one), logs (nlm, clm, cblm, cir: an instant recruitment offered and declined),
+// Stand-in for the game's server: spending and earning gems (buy, acc, agt, cim, sim, bhe, btr,
+// rgq, bcp, irt, ret, arm, ala), purchase checks (iapac, iapc, iapkc: a store's signed receipt,
+// unpaid without one), logs (nlm, clm, cblm, cir: an instant recruitment offered and declined; uim
+// an item used and tup a town hall upgrade, whose village is not kept: the game sends them beside
+// its ordered saves, an artifact's use and the upgrade with the village from before the change,
+// which would undo the save that follows when it comes in after it),
 // events and offers (sed, sld, spo, cso), promo codes (rcm) and the defence score table (gdss).
 // A shield's price is the shop's own (Stats/ShopStats.txt); the other prices are taken from the
 // requests. Each is checked against the server's gem count.
@@ -25,11 +28,11 @@ namespace GameServer
 			On("buy acc bhe btr rgq bcp irt", Buy);
 			On("agt", AccelerateGemTree);
 			On("cim", Craft);
-			On("sim uim tup ala", KeepVillage);
+			On("sim ala", KeepVillage);
 			On("ret", RegainTroops);
 			On("arm", AchievementReward);
 			On("iapac iapc iapkc", Purchase);
-			On("nlm clm cblm cir", KeepLog);
+			On("nlm clm cblm cir uim tup", KeepLog);
 			On("sed sld spo cso", Offers);
 			On("rcm", RedeemCode);
 			On("gdss", DefenceScoreTable);
