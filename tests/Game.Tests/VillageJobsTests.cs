@@ -156,9 +156,11 @@ namespace Game.Tests
 		/// <summary>
 		/// B3, B4: a gold mine at the town hall's highest level for it shows in the upgrade popup that
 		/// it can't go further, with no upgrade button. The town hall's upgrade button pays the next
-		/// level's cost and starts its upgrade with a builder (tup), which the autosave stores. The
+		/// level's cost and starts its upgrade with a builder, which the server is told of (tup). The
 		/// speed-up button it then shows ends it at once (acc; under a quarter of an hour it costs no
-		/// gems): the town hall is at its new level, and a later login gets that level.
+		/// gems): the town hall is at its new level, which is saved, and a later login gets that level.
+		/// (The upgrade lasts 20 s on the clock, the autosave comes 30 s of game time after the login:
+		/// which comes first depends on the frames' speed, so no save of the upgrade under way is awaited.)
 		/// </summary>
 		[Fact]
 		public void UpgradeThenSpeedUpEndsTheUpgradeAtOnce()
@@ -185,7 +187,7 @@ namespace Game.Tests
 				Assert.Equal(Building.BuildingState.Upgrading, hall.GetState());
 				Assert.Equal(gold - next.GetBuildCost(), player.GetGold());
 				Assert.Equal(builders - 1, player.GetBuildersAvailable());
-				Assert.True(Saved(v => First(v, Building.BUILDING_TYPE.HABITAT_LEVEL0).GetState() == Building.BuildingState.Upgrading, id), "the upgrade was not saved");
+				Assert.True(Run(() => m_server.Store.ReadList("logs", id).Any(l => l.Contains(" tup ")), 5), "the upgrade was not sent");
 
 				// what is left of a building's time under a quarter of an hour is sped up for free
 				Assert.Equal(0, WorldStats.GetPriceForAccelerationInSeconds(hall, hall.GetCurrentActionTimeLeftInSeconds(), null));
