@@ -528,19 +528,22 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Runs frames until the condition holds or the timeout (in real seconds) passes; in real time
-		/// each frame lasts FrameTime, otherwise frames follow each other at once. True if the
-		/// condition held.
+		/// Runs frames until the condition holds or the timeout passes, both in real seconds and in
+		/// the frames' game time (FrameTime each), so slow frames stretch it (up to three times): in
+		/// real time each frame lasts FrameTime, otherwise frames follow each other at once. True if
+		/// the condition held.
 		/// </summary>
 		public static bool Run(Func<bool> until, double timeoutSeconds, bool realtime = true)
 		{
 			var watch = Stopwatch.StartNew();
+			double gameSeconds = 0;
 			while (!until())
 			{
-				if (watch.Elapsed.TotalSeconds > timeoutSeconds)
+				if (watch.Elapsed.TotalSeconds > timeoutSeconds && (gameSeconds > timeoutSeconds || watch.Elapsed.TotalSeconds > 3 * timeoutSeconds))
 					return false;
 				double frameStart = watch.Elapsed.TotalSeconds;
 				Step();
+				gameSeconds += FrameTime;
 				if (realtime)
 				{
 					int sleep = (int)((FrameTime - (watch.Elapsed.TotalSeconds - frameStart)) * 1000);
