@@ -97,8 +97,8 @@ namespace GamePlayer
 				popup.desactivateOnClose = false;
 				if (popup.CloseButton != null && popup.CloseButton.GetComponent<UIButton>() == null)
 					popup.CloseButton.AddComponent<UIButton>();
-				// the close button closes the popup, where the popup's code gives it no handler of its own
-				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BuyMoreResourcesPopupBehaviour || popup is BattleRestrictionsPanel))
+				// the close button closes the popup, where the popup's code gives it no handler of its own (BuyMoreResources' Close lets the second call of its own handler pass)
+				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BattleRestrictionsPanel))
 					popup.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 			}
 			// the artifact details' ok (store) button closes it, which from a crafting shows the storage
@@ -263,6 +263,8 @@ namespace GamePlayer
 				foreach (UIButton placeholder in new[] { row.collect, row.showMe })
 					UnityEngine.Object.Destroy(placeholder.gameObject);
 				row.collect = Child(row.gameObject, "CollectButton", typeof(UIActionBtn)).GetComponent<UIActionBtn>();
+				// the progress's label stands on its bar, hidden with it
+				row.ProgressLabel.transform.parent = row.progress.transform;
 				row.showMe = Child(row.gameObject, "ShowMeButton", typeof(UIActionBtn)).GetComponent<UIActionBtn>();
 				// a star per level (up to six), full and empty
 				row.specialStars = new GameObject[6];
@@ -448,6 +450,10 @@ namespace GamePlayer
 				Component chooseQuest = Serialized<Component>(quests, "m_chooseQuest");
 				foreach (string field in new[] { "m_startButton", "m_previewButton", "m_closeDifficultyButton", "m_leftArrow", "m_rightArrow", "m_experience", "m_bonus", "m_difficulty" })
 					Serialized<Component>(chooseQuest, field).transform.parent = Serialized<GameObject>(chooseQuest, "m_difficultyPanel").transform;
+				// the chronicle's side (its labels and map button), hidden while no chronicle is listed
+				Component chronicles = Serialized<Component>(quests, "m_chroniclesQuest");
+				foreach (string field in new[] { "m_time", "m_villages", "m_attacks", "m_difficulty", "m_reward", "m_mapButton" })
+					Serialized<Component>(chronicles, field).transform.parent = Serialized<GameObject>(chronicles, "m_infos").transform;
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
 				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", typeof(GuildQuestMapBehavior)).GetComponent(typeof(GuildQuestMapBehavior));
@@ -587,6 +593,11 @@ namespace GamePlayer
 					item.transform.parent = templates.transform;
 					Child(item, "", typeof(UIListItemContainer), type);
 				}
+				// the army view's lists and the all-restrictions view's holders of small icons, which the mode switches
+				foreach (string field in new[] { "m_troopsList", "m_heroList" })
+					Serialized<Component>(restrictions, field).transform.parent = Serialized<GameObject>(restrictions, "m_armyVariant").transform;
+				foreach (string field in new[] { "m_beerTroopsHolder", "m_nectarTroopsHolder", "m_miniHeroHolder", "m_miniSpecialAttacksHolder" })
+					Serialized<GameObject>(restrictions, field).transform.parent = Serialized<GameObject>(restrictions, "m_allVariant").transform;
 			}
 			ReplayRecording recording = go.GetComponent<ReplayRecording>();
 			if (recording != null)
@@ -674,6 +685,17 @@ namespace GamePlayer
 				// the discount event's page, with its crafting pack page and buy button
 				DiscountPage discount = Child(holder, "DiscountPage", typeof(DiscountPage)).GetComponent<DiscountPage>();
 				discount.CraftPackPage = Child(discount.gameObject, "CraftPackPage", typeof(CraftPackPopupBehaviour)).GetComponent<CraftPackPopupBehaviour>();
+				// an icon and a name for each discount that the page sets up (7-16); its labels and ok button stand on the discount's side
+				discount.DiscountDataArray = new DiscountPage.DiscountData[10];
+				for (int i = 0; i < discount.DiscountDataArray.Length; i++)
+				{
+					EventData.Type type = (EventData.Type)(i + 7);
+					discount.DiscountDataArray[i] = new DiscountPage.DiscountData { Type = type, Icon = Child(discount.Discount, "Icon" + type), DiscountName = type.ToString() };
+				}
+				foreach (Component label in new Component[] { discount.PercentageOff, discount.Subtitle, discount.TimeRemaining, discount.OkButton })
+					label.transform.parent = discount.Discount.transform;
+				discount.OkButton.scriptWithMethodToInvoke = discount;
+				discount.OkButton.methodToInvoke = "OkPressed";
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
 				// hidden until a crafting pack shows it (CraftPackPopupBehaviour.Show): its Update reads the running discount
 				discount.CraftPackPage.gameObject.SetActive(false);
@@ -816,6 +838,12 @@ namespace GamePlayer
 					for (int i = 0; i < stars.Length; i++)
 						stars[i] = Child(row, "Star" + i);
 					Serialized(line, "m_stars", stars);
+				}
+				// the tabs of the PvP and the guild battles' lists
+				foreach (var (field, method) in new[] { ("m_pvpReplaysButton", "OnPvpAttackButton"), ("m_guildReplaysButton", "OnGuildFightButton") })
+				{
+					Serialized<UIButton>(replays, field).scriptWithMethodToInvoke = replays;
+					Serialized<UIButton>(replays, field).methodToInvoke = method;
 				}
 			}
 			EditUIManager ui = go.GetComponent<EditUIManager>();

@@ -406,7 +406,7 @@ namespace Game.Tests
 		/// <summary>
 		/// F12: on the guild quest's page, the attack button of an island with battle restrictions
 		/// (the second quest's island bars the warriors, a new player's only troops) opens the
-		/// restrictions panel, which shows them locked; its attack button starts the battle, where
+		/// restrictions panel, which shows them locked (its all-restrictions view the small icons instead); its attack button starts the battle, where
 		/// their button is locked and a tap on the map releases nothing.
 		/// </summary>
 		[Fact]
@@ -419,6 +419,12 @@ namespace Game.Tests
 				BattleRestrictionsPanel panel = Object.FindObjectOfType<BattleRestrictionsPanel>();
 				Assert.True(Run(() => panel.isVisible, 5), "no restrictions panel");
 				Assert.NotNull(GameObject.Find("m_troopItemPrefab(Clone)/m_lockIcon"));
+				// the army view lists the troops' rows, the all-restrictions view the small icons alone
+				Assert.Empty(UIManager.ShownWidgets("m_miniTroopItemPrefab(Clone)"));
+				GameStart.Perform("tap m_allRestrictionsButton");
+				Assert.NotEmpty(UIManager.ShownWidgets("m_miniHeroItemPrefab(Clone)"));
+				Assert.Empty(UIManager.ShownWidgets("m_troopItemPrefab(Clone)"));
+				GameStart.Perform("tap m_armyRestrictionsButton");
 				GameStart.Perform("tap BattleRestricionsPanel/m_attackButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 				Assert.NotNull(GameObject.Find("Button0/Locked"));

@@ -655,8 +655,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl) and shows
-		/// the first one's difficulty.
+		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl), none and no
+		/// map button while the quest goes on; once it has ended, it shows the first one's difficulty and its map.
 		/// </summary>
 		[Fact]
 		public void ChroniclesListTheGuildsFinishedQuest()
@@ -665,6 +665,11 @@ namespace Game.Tests
 			{
 				GameServer.Record guild = StoreGuild("Northmen");
 				GameServer.Record run = StoreRun(guild, 1);
+				EnterWithGuildHouse(2, 0, guild, 0);
+				// with no finished quest none is listed, and no map offered
+				TapOnTheQuestPage("m_chroniclesButton");
+				Assert.True(Run(() => GameObject.Find("m_chroniclesQuest/m_noChronicles") != null, 10), "no empty chronicles");
+				Assert.Empty(UIManager.ShownWidgets("m_mapButton"));
 				guild.Set("questRun", 0);
 				m_server.Store.Save("guilds", guild);
 				run.Set("difficulty", 1);
@@ -672,11 +677,14 @@ namespace Game.Tests
 				run.Set("start", DateTime.UtcNow.AddDays(-2).Ticks);
 				run.Set("end", DateTime.UtcNow.AddDays(-1).Ticks);
 				m_server.Store.Save("guildquests", run);
-				EnterWithGuildHouse(2, 0, guild, 0);
-				TapOnTheQuestPage("m_chroniclesButton");
+				GameStart.Perform("tap m_returnButton");
+				GameStart.Perform("tap m_activeQuest/m_chroniclesButton");
 				Assert.True(Run(() => GameObject.Find("m_questChronicleItemPrefab(Clone)/m_name") != null, 10), "no chronicles");
 				Assert.Equal("The Northern Strongholds", GameObject.Find("m_questChronicleItemPrefab(Clone)/m_name").GetComponent<SpriteText>().Text);
-				Assert.Equal("2", GameObject.Find("m_chroniclesQuest/m_difficulty").GetComponent<SpriteText>().Text);
+				Assert.Equal("2", GameObject.Find("m_chroniclesQuest/m_infos/m_difficulty").GetComponent<SpriteText>().Text);
+				// its map button shows the finished quest's map
+				GameStart.Perform("tap m_mapButton");
+				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_mapBehaviour") != null, 10), "no map of the chronicle");
 			}
 		}
 

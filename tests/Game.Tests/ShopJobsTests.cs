@@ -481,6 +481,29 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// K5: a running gold discount shows on the activities' discount tab with its percent and its
+		/// ok button, which opens the gold purchase.
+		/// </summary>
+		[Fact]
+		public void GoldDiscountTabShowsItsPercentAndOpensTheGoldPurchase()
+		{
+			using (m_server)
+			{
+				Directory.CreateDirectory(m_server.Store.Root);
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "events.txt"), "1^" + GameServer.Server.Date(DateTime.UtcNow.AddDays(1)) + "^" + (int)EventData.Type.Discount_Gold + "^0.5");
+				UiJobsTests.AtQuestLevel(m_server, EnterVillage(m_server), new QuestDiary(1, 0, 0, false));
+				Assert.True(Run(() => GameManager.Instance.CachedDiscountEventData != null && GameObject.Find("ActivitiesButtons/QuestButton")?.activeInHierarchy == true, 20), "no discount event");
+				GameStart.Perform("tap ActivitiesButtons/QuestButton");
+				Assert.True(Run(() => Shown<QuestPage>()?.gameObject.activeInHierarchy == true, 20), "no activities");
+				GameStart.Perform("tap DiscountTab(Clone)");
+				DiscountPage discount = Shown<DiscountPage>();
+				Assert.True(UIManager.IsShown(discount.PercentageOff.gameObject) && discount.PercentageOff.Text == "-50%", "no discount shown");
+				GameStart.Perform("tap OkButton");
+				Assert.True(Shown<ShopDetailPopupBehaviour>().isVisible, "no gold purchase");
+			}
+		}
+
+		/// <summary>
 		/// I10: the rating is asked for once a day has passed since the clock started, after a town
 		/// hall upgrade's popup is closed; its rate button opens the store's page and the game
 		/// version counts as rated.

@@ -169,8 +169,9 @@ namespace Game.Tests
 		}
 		/// <summary>
 		/// H6, F8: the player's revenge on Sigrid is fought; back home, the phone becomes Sigrid's
-		/// (her account takes the device) and the game logs in again. Her replays list the attack;
-		/// its replay button loads the battle from the server and plays it: the attacker's troops
+		/// (her account takes the device) and the game logs in again. Her replays list the attack,
+		/// and the guild tab the same battle as a guild battle's; that row's replay button loads the
+		/// battle from the server and plays it: the attacker's troops
 		/// are released again where they were, until it ends with its label and the home button
 		/// brings her back to her village.
 		/// </summary>
@@ -186,6 +187,12 @@ namespace Game.Tests
 				BattleContext attack = Revenge();
 				GameStart.Perform("tap LeaveBattleButton");
 				Assert.True(Run(() => server.Store.ReadList("replays", sigrid).Count == 1, 10), "no replay for Sigrid");
+				// the same battle as a guild battle's replay, listed on the guild tab
+				Replay guildBattle = Replay.FromStringV01(server.Store.ReadList("replays", sigrid).Single());
+				guildBattle.type = Replay.ReplayType.GuildBattle;
+				var line = new StringBuilder();
+				guildBattle.SerializeToStringV01(line);
+				server.Store.AppendLine("replays", sigrid, line.ToString());
 				GameServer.Record mine = server.Store.Get("accounts", me), hers = server.Store.Get("accounts", sigrid);
 				hers.Set("deviceid", mine.Get("deviceid"));
 				mine.Set("deviceid", "another phone");
@@ -195,6 +202,12 @@ namespace Game.Tests
 				Assert.Equal(sigrid, WaitForRestartIntoVillage().id);
 				ReplayPopupBehaviour replays = OpenReplays(1);
 				Assert.Equal(name, replays.selectableList.GetItem(0).transform.Find("m_playerName").GetComponent<SpriteText>().Text);
+				// the tabs switch the lists; the guild battle's row plays its replay
+				GameStart.Perform("tap m_guildReplaysButton");
+				Assert.True(replays.guildFightList.gameObject.activeInHierarchy && replays.guildFightList.Count == 1 && !replays.selectableList.gameObject.activeInHierarchy, "no guild battles' list");
+				GameStart.Perform("tap m_pvpReplaysButton");
+				Assert.True(replays.selectableList.gameObject.activeInHierarchy && !replays.guildFightList.gameObject.activeInHierarchy, "no PvP list");
+				GameStart.Perform("tap m_guildReplaysButton");
 				GameStart.Perform("tap m_buttonReplay");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no replay");
 				BattleContext replay = GameManager.GetBattleContext();

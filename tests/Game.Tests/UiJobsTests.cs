@@ -68,8 +68,13 @@ namespace Game.Tests
 				Assert.True(Run(() => achievements.Counter.GetComponent<SpriteText>().Text.Contains(" / "), 10), "the achievements were not listed");
 				int gems = player.GetHardCurrency();
 				Assert.True(player.GetAchievementsNumberToCollect() > 0);
+				// a completed row's progress label stands on its hidden bar, and a collected row's
+				System.Func<bool> progressOfADoneRow = () => UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.Text.StartsWith("-") && t.Text.Contains(" / ") && UIManager.IsShown(t.gameObject));
+				Assert.False(progressOfADoneRow(), "a completed row shows its progress");
 				GameStart.Perform("tap CollectButton");
 				Assert.True(player.GetHardCurrency() > gems, "no gems collected");
+				Assert.True(Run(() => achievements.Counter.GetComponent<SpriteText>().Text.StartsWith("1 / "), 5), "the counter did not move");
+				Assert.False(progressOfADoneRow(), "a collected row shows its progress");
 				Assert.True(Run(() => server.Store.Get("accounts", player.id).GetInt("gems") == player.GetHardCurrency(), 10), "the server does not have the gems");
 			}
 		}

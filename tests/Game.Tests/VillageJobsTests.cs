@@ -188,6 +188,15 @@ namespace Game.Tests
 				Assert.Equal(gold - next.GetBuildCost(), player.GetGold());
 				Assert.Equal(builders - 1, player.GetBuildersAvailable());
 				Assert.True(Run(() => m_server.Store.ReadList("logs", id).Any(l => l.Contains(" tup ")), 5), "the upgrade was not sent");
+				// B11: with the builder busy, another upgrade offers the builders' popup, whose close button closes it and spends nothing
+				BuyMoreResourcesPopupBehaviour noBuilder = UnityEngine.Object.FindObjectOfType<BuyMoreResourcesPopupBehaviour>();
+				TapBuilding(First(player, Building.BUILDING_TYPE.ARMY_CAMP));
+				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+				GameStart.Perform("tap UpgradeButton");
+				Assert.True(noBuilder.isVisible && noBuilder.Title.Text == "{buymore_no_builder}", "no builders' popup");
+				GameStart.Perform("tap BuyMoreResources/CloseButton");
+				Assert.True(Run(() => !noBuilder.isVisible, 5), "the builders' popup stayed");
+				TapBuilding(hall);
 
 				// what is left of a building's time under a quarter of an hour is sped up for free
 				Assert.Equal(0, WorldStats.GetPriceForAccelerationInSeconds(hall, hall.GetCurrentActionTimeLeftInSeconds(), null));
