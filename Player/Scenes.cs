@@ -694,8 +694,7 @@ namespace GamePlayer
 				}
 				foreach (Component label in new Component[] { discount.PercentageOff, discount.Subtitle, discount.TimeRemaining, discount.OkButton })
 					label.transform.parent = discount.Discount.transform;
-				discount.OkButton.scriptWithMethodToInvoke = discount;
-				discount.OkButton.methodToInvoke = "OkPressed";
+				Button(discount.Discount, "OkButton", discount, "OkPressed");
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
 				// hidden until a crafting pack shows it (CraftPackPopupBehaviour.Show): its Update reads the running discount
 				discount.CraftPackPage.gameObject.SetActive(false);
@@ -840,11 +839,8 @@ namespace GamePlayer
 					Serialized(line, "m_stars", stars);
 				}
 				// the tabs of the PvP and the guild battles' lists
-				foreach (var (field, method) in new[] { ("m_pvpReplaysButton", "OnPvpAttackButton"), ("m_guildReplaysButton", "OnGuildFightButton") })
-				{
-					Serialized<UIButton>(replays, field).scriptWithMethodToInvoke = replays;
-					Serialized<UIButton>(replays, field).methodToInvoke = method;
-				}
+				Button(go, "m_pvpReplaysButton", replays, "OnPvpAttackButton");
+				Button(go, "m_guildReplaysButton", replays, "OnGuildFightButton");
 			}
 			EditUIManager ui = go.GetComponent<EditUIManager>();
 			if (ui != null)
