@@ -473,7 +473,8 @@ namespace GamePlayer
 				GameObject island = Serialized<GameObject>(questMap, "m_islandPrefab");
 				Component islandBehaviour = Child(island, "", typeof(GuildQuestMapIslandBehavior)).GetComponent(typeof(GuildQuestMapIslandBehavior));
 				Serialized(islandBehaviour, "m_stars", new[] { Child(island, "Star0"), Child(island, "Star1"), Child(island, "Star2") });
-				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", typeof(ChooseQuestItem)), ("m_chroniclesQuest", "m_questChronicleItemPrefab", typeof(GuildQuestChronicleButtonItem)) })
+				// the rows of the quests' list, of the chronicles and of an island's attacks
+				foreach (var (variant, field, type) in new[] { ("m_chooseQuest", "m_questListItemPrefab", typeof(ChooseQuestItem)), ("m_chroniclesQuest", "m_questChronicleItemPrefab", typeof(GuildQuestChronicleButtonItem)), ("m_activeQuest", "m_attackItems", typeof(GuildQuestAttackItems)) })
 				{
 					GameObject questRow = Serialized<GameObject>(Serialized<Component>(quests, variant), field);
 					questRow.transform.parent = questTemplates.transform;
@@ -695,6 +696,8 @@ namespace GamePlayer
 				foreach (Component label in new Component[] { discount.PercentageOff, discount.Subtitle, discount.TimeRemaining, discount.OkButton })
 					label.transform.parent = discount.Discount.transform;
 				Button(discount.Discount, "OkButton", discount, "OkPressed");
+				// hidden until Show sets up a discount: a crafting pack's page leaves it so
+				discount.Discount.SetActive(false);
 				Button(discount.CraftPackPage.gameObject, "CraftPackBuyButton", discount.CraftPackPage, "OnBuy");
 				// hidden until a crafting pack shows it (CraftPackPopupBehaviour.Show): its Update reads the running discount
 				discount.CraftPackPage.gameObject.SetActive(false);

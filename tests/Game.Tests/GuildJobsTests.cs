@@ -672,6 +672,9 @@ namespace Game.Tests
 				Assert.Empty(UIManager.ShownWidgets("m_mapButton"));
 				guild.Set("questRun", 0);
 				m_server.Store.Save("guilds", guild);
+				// two attacks on the first island
+				foreach (string name in new[] { "Ragnar", "Sigrid" })
+					m_server.Store.AppendLine("guildquestattacks", run.Id, "1|1|" + GameServer.Server.Now() + "|42|" + name);
 				run.Set("difficulty", 1);
 				run.Set("state", (int)GuildQuestProgress.State.Finished);
 				run.Set("start", DateTime.UtcNow.AddDays(-2).Ticks);
@@ -685,6 +688,16 @@ namespace Game.Tests
 				// its map button shows the finished quest's map
 				GameStart.Perform("tap m_mapButton");
 				Assert.True(Run(() => GameObject.Find("m_activeQuest/m_mapBehaviour") != null, 10), "no map of the chronicle");
+				// an island's attacks: the first island lists its two, each with its attacker and share; another none
+				Assert.True(Run(() => UIManager.ShownWidgets("m_islandPrefab(Clone)/m_button").Count > 1, 10), "no islands");
+				int Place(Func<int, bool> node) => UIManager.ShownWidgets("m_islandPrefab(Clone)/m_button").FindIndex(b => node((int)b.GetComponent<UIButton>().Data)) + 1;
+				GuildQuestAttackItems[] Attacks() => UnityEngine.Object.FindObjectsOfType<GuildQuestAttackItems>().Where(r => UIManager.IsShown(r.gameObject)).ToArray();
+				GameStart.Perform("tap m_islandPrefab(Clone)/m_button " + Place(n => n == 1));
+				Assert.True(Run(() => Attacks().Length == 2, 10), "no attacks listed");
+				Assert.Equal(new[] { "Ragnar", "Sigrid" }, Attacks().Select(r => Serialized<SpriteText>(r, "m_name").Text).OrderBy(n => n));
+				Assert.All(Attacks(), r => Assert.Equal("42%", Serialized<SpriteText>(r, "m_percentage").Text));
+				GameStart.Perform("tap m_islandPrefab(Clone)/m_button " + Place(n => n != 1));
+				Assert.Empty(Attacks());
 			}
 		}
 

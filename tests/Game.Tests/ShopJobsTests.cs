@@ -101,7 +101,7 @@ namespace Game.Tests
 				GameStart.Perform("tap option1");
 				Assert.True(shop.isVisible && !menu.isVisible, "no list of resource buildings");
 				Assert.Equal("{Shop_Option1}", shop.title.Text);
-				Assert.Equal(new[] { "ResourcesShop0", "ResourcesShop1", "ResourcesShop2", "ResourcesShop3", "ResourcesShop4", "ResourcesShop5", "ResourcesShop6" }, Items(shop));
+				Assert.Equal(new[] { "ResourcesShop0", "ResourcesShop1", "ResourcesShop2", "ResourcesShop3", "ResourcesShop4", "ResourcesShop5", "ResourcesShop6", "ResourcesShop7" }, Items(shop));
 				Transform brewery = ((Component)shop.selectableList.GetItem(1)).transform;
 				int breweries = Breweries(player), gold = player.GetGold(), builders = player.GetBuildersAvailable();
 				int cost = (int)WorldStats.GetInstance().GetBuildingStats((int)Building.BUILDING_TYPE.RESOURCE_2, 1).GetBuildCost();
@@ -337,8 +337,8 @@ namespace Game.Tests
 				int builders = player.GetBuildersMaxCount(), gold = player.GetGold(), gems = player.GetHardCurrency();
 				ShopDetailPopupBehaviour shop = Shown<ShopDetailPopupBehaviour>();
 				GameStart.Perform("tap WorkerBar/AddCurrencyButton");
-				Assert.Equal("{free}", ((Component)shop.selectableList.GetItem(4)).transform.Find("ResourcesShop4/Price").GetComponent<SpriteText>().Text);
-				GameStart.Perform("tap ResourcesShop4");
+				Assert.Equal("{free}", ((Component)shop.selectableList.GetItem(7)).transform.Find("ResourcesShop7/Price").GetComponent<SpriteText>().Text);
+				GameStart.Perform("tap ResourcesShop7");
 				BuildingEditBehaviour hut = ImportantGameObjectHolder.editMapManager.GetSelectedBuilding();
 				Assert.True(hut.GetBuildingData().IsBuilder(), "no hut to place");
 				int width = hut.GetBuildingData().GetWidth();
@@ -473,6 +473,8 @@ namespace Game.Tests
 				Assert.True(Run(() => GameObject.Find("SpecialEventButtonDiscount")?.activeInHierarchy == true, 20), "no discount button");
 				GameStart.Perform("tap SpecialEventButtonDiscount");
 				Assert.True(Shown<TabbedPopupBehaviour>().isVisible, "no discount page");
+				DiscountPage discount = Shown<DiscountPage>();
+				Assert.False(UIManager.IsShown(discount.OkButton.gameObject) || UIManager.IsShown(discount.TimeRemaining.gameObject), "the discount's side shows beside the pack");
 				GameStart.Perform("tap CraftPackBuyButton");
 				Assert.Equal(tokens + 10, player.SuperCraftingTokens);
 				Assert.Equal(100 - price, player.GetHardCurrency());

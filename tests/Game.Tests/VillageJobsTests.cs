@@ -190,12 +190,26 @@ namespace Game.Tests
 				Assert.True(Run(() => m_server.Store.ReadList("logs", id).Any(l => l.Contains(" tup ")), 5), "the upgrade was not sent");
 				// B11: with the builder busy, another upgrade offers the builders' popup, whose close button closes it and spends nothing
 				BuyMoreResourcesPopupBehaviour noBuilder = UnityEngine.Object.FindObjectOfType<BuyMoreResourcesPopupBehaviour>();
-				TapBuilding(First(player, Building.BUILDING_TYPE.ARMY_CAMP));
-				GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
-				GameStart.Perform("tap UpgradeButton");
-				Assert.True(noBuilder.isVisible && noBuilder.Title.Text == "{buymore_no_builder}", "no builders' popup");
+				void UpgradeTheCamp()
+				{
+					TapBuilding(First(player, Building.BUILDING_TYPE.ARMY_CAMP));
+					GameStart.Perform("tap UpgradeButtonPrefab(Clone)");
+					GameStart.Perform("tap UpgradeButton");
+					Assert.True(Run(() => noBuilder.isVisible && noBuilder.Title.Text == "{buymore_no_builder}", 5), "no builders' popup");
+				}
+				UpgradeTheCamp();
 				GameStart.Perform("tap BuyMoreResources/CloseButton");
 				Assert.True(Run(() => !noBuilder.isVisible, 5), "the builders' popup stayed");
+				// its buy-a-builder button shows the builder's hut in the shop, its buy button blinking; the transaction ends, so the next one opens the popup again
+				UpgradeTheCamp();
+				GameStart.Perform("tap Button 1");
+				ShopDetailPopupBehaviour shop = UnityEngine.Object.FindObjectOfType<ShopDetailPopupBehaviour>();
+				Assert.True(Run(() => shop.isVisible && !noBuilder.isVisible, 5), "no shop for a builder");
+				Assert.NotNull(((Component)shop.selectableList.GetItem(7)).transform.Find("ResourcesShop7").GetComponent<FadingSprite>());
+				shop.Close();
+				Assert.True(Run(() => !shop.isVisible, 5), "the shop stayed");
+				UpgradeTheCamp();
+				GameStart.Perform("tap BuyMoreResources/CloseButton");
 				TapBuilding(hall);
 
 				// what is left of a building's time under a quarter of an hour is sped up for free
