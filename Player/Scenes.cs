@@ -456,6 +456,9 @@ namespace GamePlayer
 					Serialized<Component>(chronicles, field).transform.parent = Serialized<GameObject>(chronicles, "m_infos").transform;
 				Component activeQuest = Serialized<Component>(quests, "m_activeQuest");
 				Serialized(activeQuest, "m_guildPanel", guildPanel);
+				// an island's attack list and its no-attacks label stand in the attacks panel, hidden on the running map
+				Serialized<UIScrollList>(activeQuest, "m_attacksList").transform.parent = Serialized<GameObject>(activeQuest, "m_attacksPanel").transform;
+				Serialized<GameObject>(activeQuest, "m_noAttacks").transform.parent = Serialized<GameObject>(activeQuest, "m_attacksPanel").transform;
 				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", typeof(GuildQuestMapBehavior)).GetComponent(typeof(GuildQuestMapBehavior));
 				Serialized(activeQuest, "m_mapBehaviour", questMap);
 				// a village's four attack directions, open or locked

@@ -343,17 +343,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The share (percent) of the buildings of a village text (Player.SerializeToStringV01, a
-		/// building "type*level*quantity*state*collected*started*destroyed*queue count*queue (two
-		/// fields each)*stored count*stored*upgrade type*upgrade id*id*...") that are destroyed,
-		/// walls left out and an empty village all destroyed; the ids of the destroyed ones, walls
-		/// too, go to the list.
+		/// The share (percent) of the buildings on the map of a village text (Player.SerializeToStringV01:
+		/// the map's width and height in fields 9 and 10, then a cell each, a building "type*level*
+		/// quantity*state*collected*started*destroyed*queue count*queue (two fields each)*stored
+		/// count*stored*upgrade type*upgrade id*id*...") that are destroyed, walls left out and an
+		/// empty village all destroyed; the ids of the destroyed ones, walls too, go to the list.
 		/// </summary>
 		private static int DestroyedShare(string village, List<string> destroyed)
 		{
 			int buildings = 0;
 			int down = 0;
-			foreach (string field in village.Split('|'))
+			string[] fields = village.Split('|');
+			foreach (string field in fields.Skip(11).Take(int.Parse(fields[9]) * int.Parse(fields[10])))
 			{
 				string[] b = field.Split('*');
 				int type;

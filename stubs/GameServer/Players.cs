@@ -128,6 +128,16 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// Adds to one of the account's four crafting-token counts (a pack, a gift's or a chapter's
+		/// tokens; -1 a craft that used one), which the replies give back (ExternalFields).
+		/// </summary>
+		private void AddTokens(Record account, string tokens, int amount)
+		{
+			account.Set(tokens, account.GetInt(tokens) + amount);
+			Store.Save("accounts", account);
+		}
+
+		/// <summary>
 		/// Stores the village the request carries in "data", if any; it must be the caller's own.
 		/// </summary>
 		private void SaveVillage(Call call)
@@ -179,13 +189,13 @@ namespace GameServer
 				PlayerName(id),
 				account.GetInt("abGroup").ToString(),
 				account.Get("gameLanguage"),
-				"0",
-				"0",
+				account.GetInt("masterCraftingTokens").ToString(),
+				account.GetInt("masterArtifactCraftingTokens").ToString(),
 				WarDataOf(account, war),
 				account.Get("chatLanguage"),
 				ChatLanguageCooldown(account).ToString(),
-				"0",
-				"0"
+				account.GetInt("superCraftingTokens").ToString(),
+				account.GetInt("superArtifactCraftingTokens").ToString()
 			};
 			return string.Join("#", fields);
 		}
@@ -252,7 +262,7 @@ namespace GameServer
 
 		/// <summary>
 		/// ctg: a gem tree gives a number of gems between the two sent; cbg and pqm add the gems sent
-		/// (pqm with the village that holds the quest's other rewards).
+		/// (pqm with the village that holds the quest's other rewards, and its crafting tokens).
 		/// </summary>
 		private string CollectGems(Call call)
 		{
@@ -264,6 +274,11 @@ namespace GameServer
 				Earn(call.Account, gems);
 				SaveVillage(call);
 				return "1" + gems;
+			}
+			if (call.Method == "pqm")
+			{
+				AddTokens(call.Account, "masterCraftingTokens", call.Int("collectedHeroItemTokens"));
+				AddTokens(call.Account, "masterArtifactCraftingTokens", call.Int("collectedArtifactTokens"));
 			}
 			Earn(call.Account, call.Int("collectedGems"));
 			SaveVillage(call);

@@ -46,6 +46,10 @@ namespace GameServer
 				call.Account.Set("builderToken", call.Int("builderToken"));
 				Store.Save("accounts", call.Account);
 			}
+			if (call.Method == "bcp")
+			{
+				AddTokens(call.Account, "superCraftingTokens", call.Int("amount"));
+			}
 			SaveVillage(call);
 			return "1";
 		}
@@ -84,11 +88,21 @@ namespace GameServer
 
 		/// <summary>
 		/// Crafting: pays the gem price and answers a random hash, which the game turns into the
-		/// item or artifact (Item.generateFromHash / Artifact.GenerateFromHash).
+		/// item or artifact (Item.generateFromHash / Artifact.GenerateFromHash). A master craft sent
+		/// without a price took a token, as Player.CraftItem and CraftArtifact take it: a super
+		/// token first, then a master one, for a hero item; a master one for an artifact.
 		/// </summary>
 		private string Craft(Call call)
 		{
 			Spend(call.Account, call.Int("gprice"));
+			if (call.Int("gprice") == 0 && call.Int("ctype") == (int)SOLNOZO.Model.Craft.CraftingType.MasterHeroItem)
+			{
+				AddTokens(call.Account, call.Account.GetInt("superCraftingTokens") > 0 ? "superCraftingTokens" : "masterCraftingTokens", -1);
+			}
+			else if (call.Int("gprice") == 0 && call.Int("ctype") == (int)SOLNOZO.Model.Craft.CraftingType.MasterArtifact)
+			{
+				AddTokens(call.Account, "masterArtifactCraftingTokens", -1);
+			}
 			SaveVillage(call);
 			byte[] hash = new byte[16];
 			random.NextBytes(hash);

@@ -71,9 +71,15 @@ namespace GameServer
 				case "ugm":
 				{
 					HashSet<string> accepted = new HashSet<string>((call.Param("gifts") ?? string.Empty).Split('^').Where(s => s.Length > 0));
-					// an accepted bonus's gems (a guildmate's bonus) are the account's, as the village saved below holds them
+					// an accepted bonus's gems and crafting tokens (a guildmate's bonus) are the account's, as the village saved below holds them
 					foreach (Gift gift in Store.ReadList("gifts", me.Id).Where(l => accepted.Contains(l.Split('|')[0])).Select(Gift.FromStringV01).Where(g => g.bonuses != null))
+					{
 						Earn(me, gift.bonuses.OfType<FixedCurrencyBonus>().Where(b => b.Currency == ShopStats.Currency.Gems).Sum(b => b.Amount));
+						AddTokens(me, "superCraftingTokens", gift.bonuses.OfType<SuperHeroItemCraftBonus>().Sum(b => b.Amount));
+						AddTokens(me, "masterCraftingTokens", gift.bonuses.OfType<FreeHeroItemCraftBonus>().Sum(b => b.Amount));
+						AddTokens(me, "superArtifactCraftingTokens", gift.bonuses.OfType<SuperArtifactCraftBonus>().Sum(b => b.Amount));
+						AddTokens(me, "masterArtifactCraftingTokens", gift.bonuses.OfType<FreeArtifactCraftBonus>().Sum(b => b.Amount));
+					}
 					Store.WriteList("gifts", me.Id, Store.ReadList("gifts", me.Id).Where(l => !accepted.Contains(l.Split('|')[0])));
 					SaveVillage(call);
 					return "1";

@@ -698,6 +698,13 @@ namespace Game.Tests
 				Assert.All(Attacks(), r => Assert.Equal("42%", Serialized<SpriteText>(r, "m_percentage").Text));
 				GameStart.Perform("tap m_islandPrefab(Clone)/m_button " + Place(n => n != 1));
 				Assert.Empty(Attacks());
+				// back from the map, the quest page lists no attack of the chronicle's
+				GameStart.Perform("tap m_islandPrefab(Clone)/m_button " + Place(n => n == 1));
+				Assert.True(Run(() => Attacks().Length == 2, 10), "no attacks listed again");
+				GameStart.Perform("tap m_activeQuest/m_otherQuestsButton");
+				GameStart.Perform("tap m_returnButton");
+				Assert.Empty(Attacks());
+				Assert.Empty(UIManager.ShownWidgets("m_attacksList"));
 			}
 		}
 
@@ -714,6 +721,34 @@ namespace Game.Tests
 				AttackTheGuildQuestsFirstIsland(1);
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
 				Assert.Equal("The Northern Strongholds", GameManager.GetBattleContext().Defender.pseudo);
+			}
+		}
+
+		/// <summary>
+		/// G17: a quest fight's end (fgqm) gives the island the share of its village's buildings that
+		/// the battle destroyed, walls left out, and keeps their ids; the rest of the saved village
+		/// (its achievements) is no building.
+		/// </summary>
+		[Fact]
+		public void QuestFightGivesTheShareOfTheBuildingsDestroyed()
+		{
+			using (NewServer())
+			{
+				AttackTheGuildQuestsFirstIsland(1);
+				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
+				Player defender = GameManager.GetBattleContext().Defender;
+				Building[] buildings = defender.map.Cast<Building>().Where(b => b != null && b.GetType() > 0 && b.GetType() != 9).ToArray();
+				Building cannon = buildings.First(b => b.GetType() == 10);
+				cannon.MakeBuildingDestroyed();
+				// the scouting's time runs out, and the fight is ended with no troop released
+				Assert.True(Run(() => GameManager.GetBattleContext().BattleStarted, 30), "the fight did not start");
+				GameStart.Perform("tap FinishBattleButton");
+				Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 30), "no battle summary");
+				GameStart.Perform("tap LeaveBattleButton");
+				GameServer.Record run = null;
+				Assert.True(Run(() => (run = m_server.Store.All("guildquests").Single()).GetInt("att.1") == 1, 30), "the fight did not end on the server");
+				Assert.Equal(cannon.ID.ToString(), run.Get("dmg.1"));
+				Assert.Equal(100 / buildings.Length, run.GetInt("pct.1"));
 			}
 		}
 

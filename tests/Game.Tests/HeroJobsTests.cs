@@ -379,6 +379,30 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// D5's master craft with a crafting token that the account keeps (given at the login): it
+		/// is free, and the server takes the token (cim with no price).
+		/// </summary>
+		[Fact]
+		public void MasterCraftWithATokenTakesTheAccountsToken()
+		{
+			Player player = EnterWithThrone(1000, 0);
+			using (m_server)
+			{
+				GameServer.Record account = m_server.Store.Get("accounts", player.id);
+				account.Set("superCraftingTokens", 2);
+				m_server.Store.Save("accounts", account);
+				GameManager.RestartGame();
+				player = WaitForRestartIntoVillage();
+				Assert.Equal(2, player.SuperCraftingTokens);
+				Tap(player.GetHeroThroneById(player.GetHero(HeroStats.Type.Thor).GetThroneId()));
+				GameStart.Perform("tap CraftButtonPrefab(Clone)");
+				GameStart.Perform("tap Item Craft Menu Panel/MasterItemBuyButton");
+				Assert.Equal(1000, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id).GetInt("superCraftingTokens") == 1, 10), "the server did not take the token");
+			}
+		}
+
+		/// <summary>
 		/// D4: the throne's hero button shows the hero's stats; the equipment tab shows the hero's
 		/// item in the inventory's first frame, and a tap on it shows the item's details.
 		/// </summary>

@@ -445,7 +445,7 @@ namespace Game.Tests
 		/// I6: the server's crafting pack discount (sed), given to a player with a hero, shows its button in
 		/// the village (in turn with the solo quest's), which opens
 		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),
-		/// which the server takes, and gives its crafting tokens.
+		/// which the server takes, and gives its crafting tokens, which the account keeps.
 		/// </summary>
 		[Fact]
 		public void CraftingPackOfTheDiscountEventIsBought()
@@ -479,6 +479,9 @@ namespace Game.Tests
 				Assert.Equal(tokens + 10, player.SuperCraftingTokens);
 				Assert.Equal(100 - price, player.GetHardCurrency());
 				Assert.True(Run(() => ServerGems(id) == 100 - price, 10), "the server did not take the gems");
+				// the account keeps the pack's tokens, which the next login gives back
+				GameManager.RestartGame();
+				Assert.Equal(tokens + 10, WaitForRestartIntoVillage().SuperCraftingTokens);
 			}
 		}
 

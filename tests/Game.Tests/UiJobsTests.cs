@@ -63,6 +63,12 @@ namespace Game.Tests
 			{
 				SOLNOZO.Model.Player player = EnterVillage(server);
 				Assert.True(Run(() => GameManager.Instance.notificationManager.IsScreenEmpty(), 10), "the screen did not clear");
+				// an achievement fed a count that the village holds keeps it at each data update: "walls" (18)
+				// stands at the walls' number, and the cannons', taverns', troop boats' and gold mines' are not done
+				player.UpdateBuildingAchievements();
+				player.UpdateBuildingAchievements();
+				Assert.Equal(player.GetBuildingQuantityOfBuildedBuildingsFromCache(9, true) + 1, player.GetAllAchievementsProgression()[18][0]);
+				Assert.All(new[] { 12, 15, 16, 51 }, a => Assert.True(player.GetAllAchievementsProgression()[a][0] > 0, "achievement " + a + " done by itself"));
 				GameStart.Perform("tap AchievementButton");
 				AchievementPopupBehaviour achievements = UnityEngine.Object.FindObjectOfType<AchievementPopupBehaviour>();
 				Assert.True(Run(() => achievements.Counter.GetComponent<SpriteText>().Text.Contains(" / "), 10), "the achievements were not listed");
@@ -76,6 +82,18 @@ namespace Game.Tests
 				Assert.True(Run(() => achievements.Counter.GetComponent<SpriteText>().Text.StartsWith("1 / "), 5), "the counter did not move");
 				Assert.False(progressOfADoneRow(), "a collected row shows its progress");
 				Assert.True(Run(() => server.Store.Get("accounts", player.id).GetInt("gems") == player.GetHardCurrency(), 10), "the server does not have the gems");
+				// the show-me of walls (18) and of troop boats (12) opens the shop's list at the row of the building, blinking
+				foreach (var (achievement, category, building) in new[] { (18, SOLNOZO.Model.ShopStats.Category.Defenses, 9), (12, SOLNOZO.Model.ShopStats.Category.Army, 7) })
+				{
+					if (!achievements.isVisible)
+						GameStart.Perform("tap AchievementButton");
+					GameStart.Perform("tap ShowMeButton " + (UIManager.ShownWidgets("ShowMeButton").FindIndex(b => (int)b.GetComponent<UIButton>().Data == achievement) + 1));
+					ShopDetailPopupBehaviour shop = UnityEngine.Object.FindObjectOfType<ShopDetailPopupBehaviour>();
+					Assert.True(shop.isVisible, "no shop for achievement " + achievement);
+					int place = SOLNOZO.Model.WorldStats.GetInstance().GetShopStatsForCategory(category).FindIndex(s => s.GetItemID() == building);
+					Assert.NotNull(((Component)shop.selectableList.GetItem(place)).transform.Find(category + "Shop" + place).GetComponent<FadingSprite>());
+					GameStart.Perform("tap Shop Details Panel/CloseButton");
+				}
 			}
 		}
 	
