@@ -98,7 +98,7 @@ namespace GamePlayer
 				if (popup.CloseButton != null && popup.CloseButton.GetComponent<UIButton>() == null)
 					popup.CloseButton.AddComponent<UIButton>();
 				// the close button closes the popup, where the popup's code gives it no handler of its own (BuyMoreResources' Close lets the second call of its own handler pass)
-				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BattleRestrictionsPanel))
+				if (popup.CloseButton != null && !(popup is MessagePopupBehaviour || popup is BattleRestrictionsPanel || popup is BonusTroopChoicePanel))
 					popup.CloseButton.GetComponent<UIButton>().methodToInvoke = "Close";
 			}
 			// the artifact details' ok (store) button closes it, which from a crafting shows the storage
@@ -461,9 +461,14 @@ namespace GamePlayer
 				Serialized<GameObject>(activeQuest, "m_noAttacks").transform.parent = Serialized<GameObject>(activeQuest, "m_attacksPanel").transform;
 				Component questMap = Child(activeQuest.gameObject, "m_mapBehaviour", typeof(GuildQuestMapBehavior)).GetComponent(typeof(GuildQuestMapBehavior));
 				Serialized(activeQuest, "m_mapBehaviour", questMap);
-				// a village's four attack directions, open or locked
-				Serialized(activeQuest, "m_unlockedDirecions", new[] { Child(activeQuest.gameObject, "UnlockedDirection0"), Child(activeQuest.gameObject, "UnlockedDirection1"), Child(activeQuest.gameObject, "UnlockedDirection2"), Child(activeQuest.gameObject, "UnlockedDirection3") });
-				Serialized(activeQuest, "m_lockedDirections", new[] { Child(activeQuest.gameObject, "LockedDirection0"), Child(activeQuest.gameObject, "LockedDirection1"), Child(activeQuest.gameObject, "LockedDirection2"), Child(activeQuest.gameObject, "LockedDirection3") });
+				// a village's four attack directions, open or locked, with its percent and bonus label in its details, its buttons in their holder: hidden with them
+				GameObject villageDetails = Serialized<GameObject>(activeQuest, "m_villageDetails");
+				Serialized(activeQuest, "m_unlockedDirecions", new[] { Child(villageDetails, "UnlockedDirection0"), Child(villageDetails, "UnlockedDirection1"), Child(villageDetails, "UnlockedDirection2"), Child(villageDetails, "UnlockedDirection3") });
+				Serialized(activeQuest, "m_lockedDirections", new[] { Child(villageDetails, "LockedDirection0"), Child(villageDetails, "LockedDirection1"), Child(villageDetails, "LockedDirection2"), Child(villageDetails, "LockedDirection3") });
+				foreach (string field in new[] { "m_damageLabel", "m_bonusLabel" })
+					Serialized<Component>(activeQuest, field).transform.parent = villageDetails.transform;
+				foreach (string field in new[] { "m_visitButton", "m_attackButton", "m_restrictionsButton" })
+					Serialized<Component>(activeQuest, field).transform.parent = Serialized<GameObject>(activeQuest, "m_villageButtons").transform;
 				GameObject questTemplates = Child(guildPanel.PageQuest, "Templates");
 				questTemplates.SetActive(false);
 				// the map's prefabs: an island (with its three stars), a path's piece, a water tile
@@ -1180,6 +1185,22 @@ namespace GamePlayer
 				Child(nickname.Proposition1Button.gameObject, "Proposition1", typeof(SpriteText));
 				Child(nickname.Proposition2Button.gameObject, "Proposition2", typeof(SpriteText));
 			}
+			BonusTroopChoicePanel troopChoice = go.GetComponent<BonusTroopChoicePanel>();
+			if (troopChoice != null)
+			{
+				// a choice's option hides its button where the troops can't all go, with its value in its background; the troops' icons, one per kind of the reward (an online bonus holds two kinds at most, four leave room for a chapter's), stand in the top panel
+				foreach (string kind in new[] { "Boats", "Taverns", "Resources", "Discard" })
+				{
+					BonusTroopOption option = Child(go, "Option" + kind, typeof(BonusTroopOption)).GetComponent<BonusTroopOption>();
+					Serialized(troopChoice, "m_option" + kind, option);
+					Serialized(option, "m_button", Serialized<UIButton>(troopChoice, "m_button" + kind).gameObject);
+					Serialized<SpriteText>(option, "m_value").transform.parent = Serialized<GameObject>(option, "m_valueBackground").transform;
+				}
+				var troopIcons = new BonusTroopIcon[4];
+				for (int i = 0; i < troopIcons.Length; i++)
+					troopIcons[i] = Child(Serialized<GameObject>(troopChoice, "m_topPanel"), "TroopIcon" + i, typeof(BonusTroopIcon)).GetComponent<BonusTroopIcon>();
+				Serialized(troopChoice, "m_troopIcons", troopIcons);
+			}
 			ArtifactCraftingPopupBehaviour artifactCrafting = go.GetComponent<ArtifactCraftingPopupBehaviour>();
 			if (artifactCrafting != null)
 			{
@@ -1194,6 +1215,27 @@ namespace GamePlayer
 					Child(button, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = method;
 					Child(button, "Price", typeof(SpriteText));
 				}
+				// a master artifact to pick per artifact type, each the button of its frame (which marks the picked one), and a special artifact whose tap opens its details
+				var masterFrames = new ArtifactCraftingFrameBehaviour[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
+				var icons = new GameObject[masterFrames.Length + 1];
+				for (int i = 0; i < masterFrames.Length; i++)
+				{
+					masterFrames[i] = Child(go, "MasterFrame" + i, typeof(ArtifactCraftingFrameBehaviour)).GetComponent<ArtifactCraftingFrameBehaviour>();
+					icons[i] = Serialized<UIButton>(masterFrames[i], "m_artifactButton").gameObject;
+					icons[i].name = "MasterIcon" + i;
+				}
+				icons[masterFrames.Length] = Child(go, "SpecialIcon");
+				ArtifactCraftingSpecialIconBehaviour[] iconBehaviours = Array.ConvertAll(icons, icon =>
+				{
+					Child(icon, "", typeof(UIButton)).GetComponent<UIButton>().methodToInvoke = "OnIconButton";
+					var behaviour = Child(icon, "", typeof(ArtifactCraftingSpecialIconBehaviour)).GetComponent<ArtifactCraftingSpecialIconBehaviour>();
+					Serialized(behaviour, "m_artifactIconLoader", ArtifactIcon(Child(icon, "Icon")).GetComponent<SpriteLoader>());
+					Serialized(behaviour, "m_iconFrame", Child(icon, "Frame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+					return behaviour;
+				});
+				Serialized(artifactCrafting, "masterFrames", masterFrames);
+				Serialized(artifactCrafting, "masterIcons", iconBehaviours[..masterFrames.Length]);
+				Serialized(artifactCrafting, "specialIcons", iconBehaviours[masterFrames.Length..]);
 			}
 			ItemCraftPopupBehaviour crafting = go.GetComponent<ItemCraftPopupBehaviour>();
 			if (crafting != null)
@@ -1865,6 +1907,7 @@ namespace GamePlayer
 			Make("Bottom UI Panel Container/Bottom UI Panel");
 			Make("Attack Panel Container/Attack Panel", typeof(AttackPanelPopupBehaviour));
 			Make("Online Bonus Panel", typeof(OnlineBonusPopupBehaviour));
+			Make("Bonus Troops Panel", typeof(BonusTroopChoicePanel));
 			Make("CreateNickname", typeof(CreateNicknamePopupBehaviour));
 			Make("Chat Lock Info Panel", typeof(ChatLockBehaviour));
 			Make("League Panel", typeof(LeaguesPopupBehaviour));

@@ -197,8 +197,9 @@ namespace UnityEngine
 					Deactivate(mb);
 				}
 			}
+			// a child that an OnDisable above switched off on the way still leaves the active hierarchy: it gets its OnDisable
 			foreach (Transform child in go.transform.Children.ToList())
-				if (child.gameObject.m_activeSelf)
+				if (child.gameObject.m_activeSelf || !nowActive)
 					ActiveChanged(child.gameObject, nowActive);
 		}
 

@@ -632,7 +632,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// G16: the master's retreat from the guild's quest (its row among the other quests) ends it
-		/// on the server (cgq); the quest page, opened again, tells the quest is canceled (gcgqp).
+		/// on the server (cgq); the quest page, opened again, tells the quest is canceled (gcgqp),
+		/// with none of the island's details that were shown while it was selected.
 		/// </summary>
 		[Fact]
 		public void MasterCancelsTheGuildsQuest()
@@ -642,7 +643,15 @@ namespace Game.Tests
 				GameServer.Record guild = StoreGuild("Northmen");
 				GameServer.Record run = StoreRun(guild, 1);
 				EnterWithGuildHouse(2, 0, guild, 1);
-				TapOnTheQuestPage("m_otherQuestsButton");
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				TapIsland(1);
+				ActiveQuestVariant variant = UnityEngine.Object.FindObjectOfType<ActiveQuestVariant>();
+				GameObject[] details = new[] { "m_damageLabel", "m_bonusLabel", "m_visitButton", "m_attackButton" }.Select(f => Serialized<Component>(variant, f).gameObject)
+					.Concat(Serialized<GameObject[]>(variant, "m_unlockedDirecions")).ToArray();
+				Assert.True(Run(() => Serialized<SpriteText>(variant, "m_damageLabel").Text == "0%" && details[1].activeInHierarchy, 5), "no island details");
+				GameStart.Perform("tap m_activeQuest/m_otherQuestsButton");
 				Assert.True(Run(() => GameObject.Find("m_questListItemPrefab(Clone)/m_startButton") != null, 10), "no quests");
 				GameStart.Perform("tap m_questListItemPrefab(Clone)/m_startButton 1");
 				GameStart.Perform("tap ConfirmationPanel/OKButton");
@@ -651,6 +660,7 @@ namespace Game.Tests
 				GameStart.Perform("tap Guild Panel/QuestButton");
 				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ActiveQuestVariant>() is ActiveQuestVariant quest
 					&& Serialized<SpriteText>(quest, "m_inactiveQuestLabel").Text == "{guild_page_quest_Canceled_quest}", 10), "the quest page does not tell the quest is canceled");
+				Assert.DoesNotContain(details, d => d.activeInHierarchy);
 			}
 		}
 
@@ -711,16 +721,20 @@ namespace Game.Tests
 		/// <summary>
 		/// G17: a member's quest page shows the guild's quest going on its map (gcgqp, ggqd, ggqmll);
 		/// an island next to the entry, once tapped, offers its attack, which loads the island's
-		/// village (ggqm) for a battle.
+		/// village (ggqm) for a battle. The page was left on the guild's previous quest with an island
+		/// selected that this one has not.
 		/// </summary>
 		[Fact]
 		public void IslandOfTheGuildsQuestIsAttacked()
 		{
 			using (NewServer())
 			{
-				AttackTheGuildQuestsFirstIsland(1);
+				AttackTheGuildQuestsFirstIsland(2, 1);
+				// its island bars the warriors: the restrictions panel's attack button goes on to the battle
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<BattleRestrictionsPanel>().isVisible, 5), "no restrictions panel");
+				GameStart.Perform("tap BattleRestricionsPanel/m_attackButton");
 				Assert.True(Run(() => Application.loadedLevel == GameManager.FIGHT_SCENE && ImportantGameObjectHolder.attackMapManager != null, 30), "no battle");
-				Assert.Equal("The Northern Strongholds", GameManager.GetBattleContext().Defender.pseudo);
+				Assert.Equal("The Frozen Pass", GameManager.GetBattleContext().Defender.pseudo);
 			}
 		}
 
@@ -755,25 +769,42 @@ namespace Game.Tests
 		/// <summary>
 		/// Enters the village as a member of a guild whose quest (of that id) is going, its islands held
 		/// by another stored player; the quest page's island next to the entry is tapped, then its attack button.
+		/// Where a previous quest is given, the page is first left on it with its island 6 selected, the
+		/// guild panel closed, and the master retreats from it and starts this one.
 		/// </summary>
-		internal void AttackTheGuildQuestsFirstIsland(int quest)
+		internal void AttackTheGuildQuestsFirstIsland(int quest, int previousQuest = 0)
 		{
 			GameServer.Record guild = StoreGuild("Northmen");
 			Player player = EnterWithGuildHouse(2, 0, guild, 0);
 			GameServer.Record defender = StoreMate(StoreGuild("Southmen"), player, "Sigrid");
-			GameServer.Record run = StoreRun(guild, quest);
-			for (int node = 1; node <= 6; node++)
-				run.Set("def." + node, defender.Id);
-			m_server.Store.Save("guildquests", run);
-			GuildPanelPopupBehaviour panel = OpenGuildPanel();
-			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-			GameStart.Perform("tap Guild Panel/QuestButton");
+			foreach (int going in previousQuest > 0 ? new[] { previousQuest, quest } : new[] { quest })
+			{
+				GameServer.Record run = StoreRun(guild, going);
+				for (int node = 1; node <= 6; node++)
+					run.Set("def." + node, defender.Id);
+				m_server.Store.Save("guildquests", run);
+				// opened again, the panel shows its pages once the guild's data is in
+				GuildPanelPopupBehaviour panel = OpenGuildPanel();
+				Assert.True(Run(() => LobbyMembers(panel).Length == 1 && Serialized<Guild>(panel, "guild") != null, 10), "no lobby");
+				GameStart.Perform("tap Guild Panel/QuestButton");
+				TapIsland(going == quest ? 1 : 6);
+				if (going != quest)
+				{
+					GameStart.Perform("tap Guild Panel/CloseButton");
+					run.Set("state", (int)GuildQuestProgress.State.Canceled);
+					m_server.Store.Save("guildquests", run);
+				}
+			}
+			Assert.True(Run(() => GameObject.Find("m_villageButtons/m_attackButton") != null, 5), "no attack offered");
+			GameStart.Perform("tap m_villageButtons/m_attackButton");
+		}
+
+		/// <summary>Waits for the quest page's map and taps the island of that node at its place in screen order.</summary>
+		static void TapIsland(int node)
+		{
 			Assert.True(Run(() => GameObject.Find("m_islandPrefab(Clone)/m_button") != null && GameObject.Find("m_activeQuest/m_loading") == null, 10), "no quest map");
-			// the first island the map makes is the one next to the entry: tapped at its place in screen order
-			int place = UIManager.ShownWidgets("m_islandPrefab(Clone)/m_button").IndexOf(GameObject.Find("m_islandPrefab(Clone)/m_button")) + 1;
+			int place = UIManager.ShownWidgets("m_islandPrefab(Clone)/m_button").FindIndex(b => (int)b.GetComponent<UIButton>().Data == node) + 1;
 			GameStart.Perform("tap m_islandPrefab(Clone)/m_button " + place);
-			Assert.True(Run(() => GameObject.Find("m_activeQuest/m_attackButton") != null, 5), "no attack offered");
-			GameStart.Perform("tap m_activeQuest/m_attackButton");
 		}
 
 		/// <summary>

@@ -72,32 +72,69 @@ namespace Game.Tests
 		/// made and put in the storage; the crafting's hammer popup shows it (its icon from the art
 		/// bundle, with no fault reported), taps break its stones until its details show, the
 		/// autosave stores it on the server and the details' store button shows it in the storage.
+		/// The storage's craft button opens the crafting again: a master artifact's type picked, its
+		/// craft takes the account's token first (the button reads free), then the gems, then offers
+		/// the gems it lacks; a special artifact's icon shows its details.
 		/// </summary>
 		[Fact]
 		public void CraftedArtifactIsMadeFromTheServersHashAndStored()
 		{
-			Player player = EnterWith(0, null, (40, 1, 0, 30, 30), (31, 1, 100, 25, 30));
+			Player player = EnterChanged(10, stored =>
+			{
+				GameServer.Record account = m_server.Store.Get("accounts", stored.id);
+				account.Set("masterArtifactCraftingTokens", 1);
+				m_server.Store.Save("accounts", account);
+			}, (40, 1, 0, 30, 30), (31, 1, 100, 25, 30));
 			using (m_server)
 			{
 				Tap(player.hallOfAncestors);
 				GameStart.Perform("tap CraftButtonPrefab(Clone)");
-				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactCraftingPopupBehaviour>().isVisible, "no artifact crafting");
-				GameStart.Perform("tap BasicItemBuyButton");
-				Assert.Equal(0, player.GetNectar());
+				ArtifactCraftingPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<ArtifactCraftingPopupBehaviour>();
+				Assert.True(popup.isVisible, "no artifact crafting");
+				Assert.Empty(UIManager.ShownWidgets("MasterItemBuyButton"));
 				ItemCraftPopupBehaviour hammer = UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>();
-				Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
-				// a tap on the screen a second strikes the stones, until the fourth stage ends the crafting with the artifact's details
-				int frames = 0;
-				Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
-				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+				void Craft(string button)
+				{
+					GameStart.Perform("tap " + button);
+					Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
+					// a tap on the screen a second strikes the stones, until the fourth stage ends the crafting with the artifact's details
+					int frames = 0;
+					Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
+					Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+					// the details' store button puts it in the storage, whose craft button opens the crafting again
+					GameStart.Perform("tap Artifact Details Panel/okButton");
+					Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ArtifactStoragePopupBehaviour>().isVisible, 5), "no artifact storage");
+				}
+				Craft("BasicItemBuyButton");
+				Assert.Equal(0, player.GetNectar());
 				Artifact crafted = player.Artifacts.GetList().Single();
 				Assert.Equal(32, crafted.Hash.Length);
 				Assert.True(Run(() => Stored().Artifacts.GetList().Any(a => a.Hash == crafted.Hash), 60), "the artifact was not saved");
 				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(m_server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("Exception"));
-				// the details' store button puts it in the storage, which shows it
-				GameStart.Perform("tap Artifact Details Panel/okButton");
-				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ArtifactStoragePopupBehaviour>().isVisible, 5), "no artifact storage");
 				Assert.Single(UIManager.ShownWidgets("m_artifactFramePrefab(Clone)0"));
+				// the save's reply, which gives the account's token count, comes in before the master craft
+				Run(() => false, 1);
+				SpriteText label = (SpriteText)typeof(ArtifactCraftingPopupBehaviour).GetField("masterCraftingLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup);
+				foreach (var (type, price) in new[] { (Artifact.Type.Loot, "{FREE}"), (Artifact.Type.Battle, "10 " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gems)) })
+				{
+					GameStart.Perform("tap m_craftButton");
+					GameStart.Perform("tap MasterIcon" + (int)type);
+					Assert.Equal(price, label.Text);
+					Craft("MasterItemBuyButton");
+					Assert.Equal(type, player.Artifacts.GetList().Last().GetArtifactType());
+				}
+				Assert.Equal(0, player.GetHardCurrency());
+				Assert.True(Run(() => m_server.Store.Get("accounts", player.id) is var account && account.GetInt("gems") == 0 && account.GetInt("masterArtifactCraftingTokens") == 0, 10), "the server did not take the token and the gems");
+				// a special artifact's icon shows its details
+				GameStart.Perform("tap m_craftButton");
+				GameStart.Perform("tap SpecialIcon");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no special artifact's details");
+				// with neither token nor gems the gems are offered, and no artifact made
+				GameStart.Perform("tap Artifact Details Panel/okButton");
+				GameStart.Perform("tap MasterIcon0");
+				GameStart.Perform("tap MasterItemBuyButton");
+				Assert.False(popup.isVisible);
+				Assert.Equal(3, player.Artifacts.GetList().Count);
 			}
 		}
 

@@ -309,7 +309,9 @@ namespace Game.Tests
 		/// <summary>
 		/// B14: the online bonus button shows the day's next bonus (the gems of the table's first
 		/// one, whose wait is over); its collect button gives them: the server adds them to the
-		/// account (cbg) and the saved village is at the day's next bonus.
+		/// account (cbg) and the saved village is at the day's next bonus. A bonus of troops (a
+		/// table's row given them, with no wait) opens the choice where they go, with their icon:
+		/// the boats take them, and the saved village holds them.
 		/// </summary>
 		[Fact]
 		public void OnlineBonusGivesItsGemsAndMovesToTheNextBonus()
@@ -320,6 +322,8 @@ namespace Game.Tests
 				OnlineBonusStats first = WorldStats.GetInstance().GetOnlineBonusStats(0, 1, false);
 				Player player = StoreAndLogIn(id, v => typeof(Player).GetProperty("BonusTimestampInMiliseconds").SetValue(v, GameManager.GetTimeNowInMiliseconds() - first.GetCooldownInMilis()));
 				int gems = player.GetHardCurrency();
+				typeof(WorldStats).GetField("onlineBonusStats", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(WorldStats.GetInstance(),
+					OnlineBonusStats.Load("Id\tTownhallLevel\tCooldown\tBonusType\tField1\tField2\tField3\tField4\n0\t0\t0\t2\t2\t5\t0\t0\n1\t0\t0\t1\t1\t5\t0\t0"));
 				GameStart.Perform("tap BonusButton");
 				OnlineBonusPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<OnlineBonusPopupBehaviour>();
 				Assert.True(popup.isVisible, "no bonus popup");
@@ -328,6 +332,14 @@ namespace Game.Tests
 				Assert.Equal(1, player.BonusCurrent);
 				Assert.True(Run(() => m_server.Store.Get("accounts", id).GetInt("gems") == gems + 5, 10), "the server did not add the gems");
 				Assert.True(Saved(v => v.BonusCurrent == 1, id), "the next bonus was not saved");
+				int troops = player.GetTotalStoredTroopsSpaceUsage();
+				GameStart.Perform("tap BonusButton");
+				GameStart.Perform("tap m_collectButton");
+				Assert.True(UnityEngine.Object.FindObjectOfType<BonusTroopChoicePanel>().isVisible, "no choice for the troops");
+				Assert.Equal(new[] { "TroopIcon0" }, UnityEngine.Object.FindObjectsOfType<BonusTroopIcon>().Where(i => UIManager.IsShown(i.gameObject)).Select(i => i.name));
+				GameStart.Perform("tap m_buttonBoats");
+				Assert.Equal(troops + 5, player.GetTotalStoredTroopsSpaceUsage());
+				Assert.True(Saved(v => v.BonusCurrent == 2 && v.GetTotalStoredTroopsSpaceUsage() == troops + 5, id), "the troops were not saved in the boats");
 			}
 		}
 
