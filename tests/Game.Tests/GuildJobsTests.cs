@@ -754,8 +754,8 @@ namespace Game.Tests
 				Building[] buildings = defender.map.Cast<Building>().Where(b => b != null && b.GetType() > 0 && b.GetType() != 9).ToArray();
 				Building cannon = buildings.First(b => b.GetType() == 10);
 				cannon.MakeBuildingDestroyed();
-				// the scouting's time runs out, and the fight is ended with no troop released
-				Assert.True(Run(() => GameManager.GetBattleContext().BattleStarted, 30), "the fight did not start");
+				// the scouting's time (30 seconds from the map's start, on the clock) runs out, and the fight is ended with no troop released
+				Assert.True(Run(() => GameManager.GetBattleContext().BattleStarted, 60), "the fight did not start");
 				GameStart.Perform("tap FinishBattleButton");
 				Assert.True(Run(() => GameObject.Find("LeaveBattleButton")?.activeInHierarchy == true, 30), "no battle summary");
 				GameStart.Perform("tap LeaveBattleButton");
