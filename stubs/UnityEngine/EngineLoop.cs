@@ -183,6 +183,8 @@ namespace UnityEngine
 
 		internal static void ActiveChanged(GameObject go, bool nowActive)
 		{
+			// the children that leave the active hierarchy with it, taken before its OnDisable: one that an OnDisable switches off on the way still gets its own
+			List<Transform> leaving = nowActive ? null : go.transform.Children.Where(t => t.gameObject.m_activeSelf).ToList();
 			foreach (Component c in go.m_components.ToList())
 			{
 				if (!(c is MonoBehaviour mb) || mb.m_destroyed)
@@ -197,9 +199,8 @@ namespace UnityEngine
 					Deactivate(mb);
 				}
 			}
-			// a child that an OnDisable above switched off on the way still leaves the active hierarchy: it gets its OnDisable
-			foreach (Transform child in go.transform.Children.ToList())
-				if (child.gameObject.m_activeSelf || !nowActive)
+			foreach (Transform child in leaving ?? go.transform.Children.ToList())
+				if (leaving != null || child.gameObject.m_activeSelf)
 					ActiveChanged(child.gameObject, nowActive);
 		}
 

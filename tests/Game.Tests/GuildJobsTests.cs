@@ -643,9 +643,7 @@ namespace Game.Tests
 				GameServer.Record guild = StoreGuild("Northmen");
 				GameServer.Record run = StoreRun(guild, 1);
 				EnterWithGuildHouse(2, 0, guild, 1);
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/QuestButton");
+				OpenQuestPage();
 				TapIsland(1);
 				ActiveQuestVariant variant = UnityEngine.Object.FindObjectOfType<ActiveQuestVariant>();
 				GameObject[] details = new[] { "m_damageLabel", "m_bonusLabel", "m_visitButton", "m_attackButton" }.Select(f => Serialized<Component>(variant, f).gameObject)
@@ -783,10 +781,7 @@ namespace Game.Tests
 				for (int node = 1; node <= 6; node++)
 					run.Set("def." + node, defender.Id);
 				m_server.Store.Save("guildquests", run);
-				// opened again, the panel shows its pages once the guild's data is in
-				GuildPanelPopupBehaviour panel = OpenGuildPanel();
-				Assert.True(Run(() => LobbyMembers(panel).Length == 1 && Serialized<Guild>(panel, "guild") != null, 10), "no lobby");
-				GameStart.Perform("tap Guild Panel/QuestButton");
+				OpenQuestPage();
 				TapIsland(going == quest ? 1 : 6);
 				if (going != quest)
 				{
@@ -838,12 +833,18 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Opens the guild panel and, once its lobby and the guild's data are in (also when opened again), its quest page.</summary>
+		static void OpenQuestPage()
+		{
+			GuildPanelPopupBehaviour panel = OpenGuildPanel();
+			Assert.True(Run(() => LobbyMembers(panel).Length == 1 && Serialized<Guild>(panel, "guild") != null, 10), "no lobby");
+			GameStart.Perform("tap Guild Panel/QuestButton");
+		}
+
 		/// <summary>Opens the guild panel's quest page, which shows no quest going, and taps its button.</summary>
 		static void TapOnTheQuestPage(string button)
 		{
-			GuildPanelPopupBehaviour panel = OpenGuildPanel();
-			Assert.True(Run(() => LobbyMembers(panel).Length == 1, 10), "no lobby");
-			GameStart.Perform("tap Guild Panel/QuestButton");
+			OpenQuestPage();
 			Assert.True(Run(() => GameObject.Find("m_activeQuest/" + button) != null, 10), "no quest page");
 			// the page's buttons are given their handlers when it starts
 			Run(() => false, 0.2);
