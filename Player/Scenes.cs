@@ -94,7 +94,9 @@ namespace GamePlayer
 				go.AddComponent<UIPanel>().deactivateAllOnDismiss = false;
 			foreach (GenericPopupBehaviour popup in go.GetComponents<GenericPopupBehaviour>())
 			{
-				popup.desactivateOnClose = false;
+				// a popup stays active when closed, but for the improvement under way, which counts its forge's time down while active: it stays inactive until shown, as its class has it
+				if (!(popup is FinishUpgradePopupBehaviour))
+					popup.desactivateOnClose = false;
 				if (popup.CloseButton != null && popup.CloseButton.GetComponent<UIButton>() == null)
 					popup.CloseButton.AddComponent<UIButton>();
 				// the close button closes the popup, where the popup's code gives it no handler of its own (BuyMoreResources' Close lets the second call of its own handler pass)
@@ -104,7 +106,11 @@ namespace GamePlayer
 			// the artifact details' ok (store) button closes it, which from a crafting shows the storage
 			ArtifactDetailsPopupBehaviour artifactDetails = go.GetComponent<ArtifactDetailsPopupBehaviour>();
 			if (artifactDetails != null)
+			{
 				Button(go, "okButton", artifactDetails, "Close");
+				// its own artifact's details, as the storage's
+				Serialized(artifactDetails, "infoBehaviour", ArtifactInfo(go));
+			}
 			ChatLockBehaviour chatLock = go.GetComponent<ChatLockBehaviour>();
 			if (chatLock != null)
 				chatLock.ForumButton.methodToInvoke = "Forum";
@@ -119,8 +125,20 @@ namespace GamePlayer
 			// the popup makes as the star comes in: the generator makes none by itself
 			LevelUpPopupBehaviour levelUp = go.GetComponent<LevelUpPopupBehaviour>();
 			PvpUnlockPopupBehaviour pvpUnlock = go.GetComponent<PvpUnlockPopupBehaviour>();
+			AchievementRewardConfirmationPopupBehaviour achievementReward = go.GetComponent<AchievementRewardConfirmationPopupBehaviour>();
+			if (achievementReward != null)
+			{
+				// an achievement's reward brings in its three stars; the collider in front of the screen takes a tap that skips to the end
+				achievementReward.stars = new UIPanel[3];
+				for (int i = 0; i < achievementReward.stars.Length; i++)
+					achievementReward.stars[i] = Child(go, "Star" + i, typeof(UIPanel)).GetComponent<UIPanel>();
+				Child(achievementReward.ClickCollider.gameObject, "", typeof(ClickableBlockCollider)).GetComponent<ClickableBlockCollider>().Clickable = true;
+				achievementReward.ClickCollider.size = new Vector3(100000f, 100000f, 0f);
+				achievementReward.ClickCollider.transform.localPosition = new Vector3(0f, 0f, -100f);
+				achievementReward.ClickCollider.gameObject.SetActive(false);
+			}
 			UIPanel[] popupStars = levelUp != null ? new[] { levelUp.Star1, levelUp.Star2, levelUp.Star3, levelUp.Star4, levelUp.Star5 }
-				: pvpUnlock != null ? new[] { pvpUnlock.Star1, pvpUnlock.Star2, pvpUnlock.Star3 } : new UIPanel[0];
+				: pvpUnlock != null ? new[] { pvpUnlock.Star1, pvpUnlock.Star2, pvpUnlock.Star3 } : achievementReward != null ? achievementReward.stars : new UIPanel[0];
 			foreach (UIPanel star in popupStars)
 			{
 				// off the screen until the popup brings it in; a particle is a prefab the cloud copies, a smoke particle that goes back to the pool at the end of its life
@@ -287,10 +305,7 @@ namespace GamePlayer
 			{
 				// the column of the bonuses and a bonus's row (its icons, an artifact's from the art bundles, and texts); the row is a prefab, kept out of the scene
 				Serialized(onlineBonus, "m_bonusContainer", Child(go, "BonusContainer").AddComponent("VerticalLayout"));
-				GameObject row = Serialized<GameObject>(onlineBonus, "m_bonusItemPrefab");
-				Component item = row.AddComponent("BonusItem");
-				Serialized(item, "m_artifactIcon", ArtifactIcon(Child(row, "ArtifactIcon")).GetComponent<ArtifactIconLoader>());
-				Serialized(item, "m_artifactFrame", Child(row, "ArtifactFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+				GameObject row = BonusRow(Serialized<GameObject>(onlineBonus, "m_bonusItemPrefab"));
 				GameObject templates = Child(go, "Templates");
 				templates.SetActive(false);
 				row.transform.parent = templates.transform;
@@ -1267,10 +1282,7 @@ namespace GamePlayer
 			if (storage != null)
 			{
 				// the selected artifact's details, a frame per artifact type for the active ones, and the list's frame and icon
-				ArtifactInfoBehaviour details = Child(go, "ArtifactInfo", typeof(ArtifactInfoBehaviour)).GetComponent<ArtifactInfoBehaviour>();
-				Serialized(storage, "m_artifactInfo", details);
-				Serialized(details, "m_artifactIconLoader", ArtifactIcon(Child(details.gameObject, "Icon")).GetComponent<SpriteLoader>());
-				Serialized(details, "m_iconFrame", Child(details.gameObject, "Frame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+				Serialized(storage, "m_artifactInfo", ArtifactInfo(go));
 				var active = new ActiveArtifactBehaviour[Enum.GetValues(typeof(SOLNOZO.Model.Artifact.Type)).Length];
 				for (int i = 0; i < active.Length; i++)
 				{
@@ -1371,6 +1383,37 @@ namespace GamePlayer
 					itemDetails.equipOnSlotsLabels[i] = Child(itemDetails.equipOnSlotsButtons[i].gameObject, "Label", typeof(SpriteText)).GetComponent<SpriteText>();
 				}
 			}
+			FinishUpgradePopupBehaviour finishUpgrade = go.GetComponent<FinishUpgradePopupBehaviour>();
+			if (finishUpgrade != null)
+			{
+				// the improvement under way, which the improvements' popup shows for a busy forge; its button speeds it up
+				finishUpgrade.improvePopup.finishUpgradePopup = finishUpgrade;
+				finishUpgrade.accelerateButton.methodToInvoke = "OnAccelerate";
+			}
+			HeroLevelUpPopupBehaviour heroLevelUp = go.GetComponent<HeroLevelUpPopupBehaviour>();
+			if (heroLevelUp != null)
+			{
+				// a stat's row, which the popup copies for each of the hero's five stats and brings in
+				Child(heroLevelUp.heroStatPrefab, "", typeof(UIPanel));
+				StatRow(heroLevelUp.heroStatPrefab);
+				Templates(go, heroLevelUp.heroStatPrefab);
+			}
+			BonusOfferPopupBehaviour bonusOffer = go.GetComponent<BonusOfferPopupBehaviour>();
+			if (bonusOffer != null)
+			{
+				// a row per bonus in the column; the time's and the discount's labels stand in their holders, which the popup moves and hides; the guildmate bonus as the sale's
+				Serialized(bonusOffer, "m_itemContainer", Child(go, "ItemContainer").AddComponent("VerticalLayout"));
+				Templates(go, BonusRow(Serialized<GameObject>(bonusOffer, "m_itemPrefab")));
+				Serialized(bonusOffer, "m_timeLabel", Child(go, "Time/Label", typeof(SpriteText)).GetComponent<SpriteText>());
+				Serialized(bonusOffer, "m_discount", Child(go, "Discount/Label", typeof(SpriteText)).GetComponent<SpriteText>());
+				GuildmateBonusFrameBehaviour guildmateBonus = Child(go, "GuildmateBonus", typeof(GuildmateBonusFrameBehaviour)).GetComponent<GuildmateBonusFrameBehaviour>();
+				foreach (string claim in new[] { "m_resourcesClaimButton", "m_noResourcesClaimButton" })
+					Child(Serialized<UIButton>(guildmateBonus, claim).gameObject, "Select");
+				Serialized(bonusOffer, "m_guildmateBonus", new[] { guildmateBonus });
+			}
+			OfferPopupBehaviour offer = go.GetComponent<OfferPopupBehaviour>();
+			if (offer != null && go.name == "Offer Panel Loki")
+				offer.offerId = 1003;
 			ImprovePopupBehaviour improve = go.GetComponent<ImprovePopupBehaviour>();
 			if (improve != null)
 			{
@@ -1621,7 +1664,13 @@ namespace GamePlayer
 			Child(top, "BackgroundPersonal/CrownsProgressBar/PlayerCrownsLabel", typeof(SpriteText));
 			// the offers' side buttons: hidden until an offer shows one
 			foreach (string name in new[] { "SpecialOfferButton", "SpecialOfferButtonSale", "SpecialOfferButtonLoki", "BeerOfferButtonSale", "GoldOfferButtonSale", "NectarOfferButtonSale", "MasterCraftingOfferButtonSale", "MasterArtifactCraftingOfferButtonSale" })
-				Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController)).SetActive(false);
+			{
+				// the account-age offers' buttons open their offer, the others the running sale
+				GameObject button = Child(top, "BackgroundPersonal/OfferButtons/" + name, typeof(UIButton), typeof(SideButtonController));
+				button.GetComponent<UIButton>().methodToInvoke = name == "SpecialOfferButton" || name == "SpecialOfferButtonLoki" ? "DisplayOfferPopup" : "DisplaySalePopup";
+				button.GetComponent<UIButton>().scriptWithMethodToInvoke = ui;
+				button.SetActive(false);
+			}
 			// the activity side buttons (the discount event's shows the event's icon), each with the popup it opens: hidden until the rotation of activities shows one
 			foreach (var side in new[] { ("SpecialEventButtonDiscount", typeof(EventDiscoutButtonController), "DisplayCurrentDiscount"), ("QuestButton", typeof(QuestSideButtonController), "DisplayQuestPopup"),
 				("BattleEventButton", typeof(SideButtonController), "DisplaySpecialEventPopup"), ("ActivitiesButton", typeof(SideButtonController), "DisplayActivitiesPopup") })
@@ -1697,6 +1746,25 @@ namespace GamePlayer
 			Serialized(behaviour, "m_artifactIconPrefab", ArtifactIcon(Child(holder, "ArtifactIcon")));
 			Serialized(behaviour, "m_artifactFramePrefab", Child(holder, "ArtifactFrame", typeof(UIButton), typeof(ItemFrameBehaviour)));
 			return reward;
+		}
+
+		/// <summary>A bonus's row: its icons (an artifact's from the art bundles) and texts, and its claim toggle with the mark it shows.</summary>
+		static GameObject BonusRow(GameObject row)
+		{
+			Component item = row.AddComponent("BonusItem");
+			Serialized(item, "m_artifactIcon", ArtifactIcon(Child(row, "ArtifactIcon")).GetComponent<ArtifactIconLoader>());
+			Serialized(item, "m_artifactFrame", Child(row, "ArtifactFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+			Child(Serialized<UIButton>(item, "m_claimButton").gameObject, "Select");
+			return row;
+		}
+
+		/// <summary>An artifact's details under the popup: its texts, its icon's loader and its frame.</summary>
+		static ArtifactInfoBehaviour ArtifactInfo(GameObject popup)
+		{
+			ArtifactInfoBehaviour details = Child(popup, "ArtifactInfo", typeof(ArtifactInfoBehaviour)).GetComponent<ArtifactInfoBehaviour>();
+			Serialized(details, "m_artifactIconLoader", ArtifactIcon(Child(details.gameObject, "Icon")).GetComponent<SpriteLoader>());
+			Serialized(details, "m_iconFrame", Child(details.gameObject, "Frame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
+			return details;
 		}
 
 		/// <summary>The list of what a town hall level unlocks, under the popup: a row per building type, its count and level.</summary>
@@ -1917,6 +1985,7 @@ namespace GamePlayer
 			Make("Hall Of Fame Panel", typeof(HallOfFamePanelPopupBehaviour));
 			Make("Help Panel", typeof(HelpPopupBehaviour));
 			Make("Achievements Panel", typeof(AchievementPopupBehaviour));
+			Make("AchievementRewardConfirmationPanel", typeof(AchievementRewardConfirmationPopupBehaviour));
 			Make("Upgrade Triple Bar", typeof(TripleUpgradeBarBehaviour));
 			Make("Update Panel", typeof(UpgradePopupBehaviour));
 			Make("Info Panel", typeof(InfoPopupBehaviour));
@@ -1940,7 +2009,9 @@ namespace GamePlayer
 			Make("Hero Train Panel", typeof(HeroTrainPopupBehaviour));
 			Make("Summon Hero Panel", typeof(SummonHeroPopupBehaviour));
 			Make("Hero Info Panel", typeof(HeroInfoPopupBehaviour));
+			Make("Hero LevelUp Popup", typeof(HeroLevelUpPopupBehaviour));
 			Make("Improve Panel", typeof(ImprovePopupBehaviour));
+			Make("Finish Upgrade Panel", typeof(FinishUpgradePopupBehaviour));
 			Make("GuildCastleNotRepairedPanel", typeof(GuildCastleIsNotBuiltBehaviour));
 			Make("Guild Panel", typeof(GuildPanelPopupBehaviour));
 			Make("Create Guild Panel", typeof(CreateGuildPanelPopupBehaviour));
@@ -1965,8 +2036,12 @@ namespace GamePlayer
 			Make("Shop Details Panel", typeof(ShopDetailPopupBehaviour));
 			Make("Shop Menu Panel", typeof(ShopMenuPopupBehaviour));
 			Make("Quest Introduction Panel", typeof(QuestIntroPopupBehaviour));
+			Make("Quest Finish Panel", typeof(QuestFinishPopupBehaviour));
 			Make("QuestInfoCloud", typeof(UIPanel), typeof(QuestInfoCloudBehaviour));
 			Make("Sale Offer Panel", typeof(SaleOfferPopupBehaviour));
+			Make("Bonus Offer Panel", typeof(BonusOfferPopupBehaviour));
+			Make("Offer Panel", typeof(OfferPopupBehaviour));
+			Make("Offer Panel Loki", typeof(OfferPopupBehaviour));
 			Make("Cross Promo Panel", typeof(CrossPromotionPopup));
 			Make("ActivitiesPanel", typeof(TabbedPopupBehaviour));
 			Make("UberInfoPanel", typeof(UberInfoPopupBehaviour));

@@ -764,7 +764,7 @@ public class BuildingEditBehaviour : BuildingBehaviour
 	public void DisplayUnitImprovePopup()
 	{
 		ImprovePopupBehaviour popup = GenericPopupBehaviour.GetPopup("Improve Panel").GetComponent<ImprovePopupBehaviour>();
-		if (LastUpgradeStat() != null && popup.finishUpgradePopup != null)
+		if (LastUpgradeStat() != null)
 		{
 			popup.finishUpgradePopup.Display(this);
 		}

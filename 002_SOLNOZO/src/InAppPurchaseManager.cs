@@ -93,15 +93,19 @@ public class InAppPurchaseManager
 	}
 
 	/// <summary>
-	/// Asks the store for the shop's money-priced items.
+	/// Asks the store for the shop's money-priced items: the currencies' and the special ones (the
+	/// account-age offers', whose popup shows its price as soon as it opens).
 	/// </summary>
 	public void RequestStandardProducts()
 	{
-		foreach (ShopStats shopStats in WorldStats.GetInstance().GetShopStatsForCategory(ShopStats.Category.Currencies))
+		foreach (ShopStats.Category category in new[] { ShopStats.Category.Currencies, ShopStats.Category.Special })
 		{
-			if (IsInAppProduct(shopStats))
+			foreach (ShopStats shopStats in WorldStats.GetInstance().GetShopStatsForCategory(category))
 			{
-				AddShopID(shopStats.GetShopId());
+				if (IsInAppProduct(shopStats))
+				{
+					AddShopID(shopStats.GetShopId());
+				}
 			}
 		}
 		RequestProductData();

@@ -2,9 +2,10 @@
  * The base of the special offer popups (the sale popup and the bonus offer popup). The first one
  * enabled asks the server for the current offer; the answer is kept in CachedSaleData and given to
  * the popup that shows that kind of offer (CachedSaleDataPopup), which fills itself and asks the store
- * for the offer's products. A one-time offer opens by itself after its display delay. While shown,
- * the popup counts down to the offer's end. Buying goes through InAppPurchaseManager; declining a
- * one-time offer ends the sale. The subclasses lay the offer out through the virtual members.
+ * for the offer's products. A one-time offer opens by itself after its display delay, another shows
+ * its side button. While shown, the popup counts down to the offer's end. Buying goes through
+ * InAppPurchaseManager; declining a one-time offer ends the sale. The subclasses lay the offer out
+ * through the virtual members.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -128,6 +129,11 @@ public class SpecialOfferPopupBehaviour : GenericPopupBehaviour
 		{
 			GameManager.Instance.StartCoroutine(CachedSaleDataPopup.DisplayAfterDelay(offer.DisplayDelay));
 		}
+		else if (ImportantGameObjectHolder.editUIManager != null)
+		{
+			// a running sale shows its side button, which opens it
+			ImportantGameObjectHolder.editUIManager.DisplayCurrentOffer();
+		}
 	}
 
 	/// <summary>
@@ -145,11 +151,16 @@ public class SpecialOfferPopupBehaviour : GenericPopupBehaviour
 	}
 
 	/// <summary>
-	/// Asks the store for the products still missing; otherwise shows the bonuses and, when asked
+	/// Takes each option's product from the store (the bonus offer's popup fills its options without
+	/// it) and asks the store for those still missing; otherwise shows the bonuses and, when asked
 	/// to, the popup.
 	/// </summary>
 	protected void FinalizePopulatePopup(bool displayWhenFinished)
 	{
+		for (int i = 0; i < CachedSaleData.Options.Length && i < availableOffer.Length; i++)
+		{
+			UpdateInAppProductData(i);
+		}
 		if (shouldDownloadInAppProductsData)
 		{
 			shouldDownloadInAppProductsData = false;

@@ -46,7 +46,7 @@ namespace Game.Tests
 			server.Store.WriteText("missions", playerId, missions.SerializeToStringV01());
 		}
 
-		static AttackPanelPopupBehaviour OpenAttackPanel()
+		internal static AttackPanelPopupBehaviour OpenAttackPanel()
 		{
 			GameStart.Perform("tap ButtonsRightPanel/AttackButton");
 			AttackPanelPopupBehaviour panel = GameObject.Find("Attack Panel").GetComponent<AttackPanelPopupBehaviour>();

@@ -239,7 +239,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// o_getpackoffer asks the server for the offer (sld) and the game keeps what it answers as
-		/// the current sale, for the sale popup to show.
+		/// the current sale; a bonus offer shows in its own popup, a row per bonus.
 		/// </summary>
 		[Fact]
 		public void PackOfferCommandFetchesTheServersOffer()
@@ -247,13 +247,17 @@ namespace Game.Tests
 			using (var server = NewServer())
 			{
 				ConsoleInVillage(server);
-				File.WriteAllText(Path.Combine(server.Store.Root, "sale.txt"), "9#1#1#1.99|2.99|4.99#50|100|200#40|80|160###S|M|L#0#-1#30#Pack#Pack#Gems#Now#0");
+				File.WriteAllText(Path.Combine(server.Store.Root, "sale.txt"), "9#1#1#4.99#500#400#2;0;500%1;1;5##Pack#0#-1#0#Pack#Pack#Gems#Now#0");
 				try
 				{
 					Type("o_getpackoffer 101");
 					Assert.True(Run(() => SpecialOfferPopupBehaviour.CachedSaleData?.Id == 9, 10), "no offer");
 					Assert.Equal(SpecialOffer.OfferType.BonusOffer, SpecialOfferPopupBehaviour.CachedSaleData.Type);
-					Assert.Equal(100, SpecialOfferPopupBehaviour.CachedSaleData.Options[1].OfferedGems);
+					Assert.Equal(500, SpecialOfferPopupBehaviour.CachedSaleData.Options[0].OfferedGems);
+					BonusOfferPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<BonusOfferPopupBehaviour>();
+					Assert.True(Run(() => popup.isVisible, 10), "no bonus offer");
+					Assert.Equal(2, popup.m_itemsInContainer.Count(row => row != null && row.GetComponent<BonusItem>() != null));
+					Assert.False(UnityEngine.Object.FindObjectOfType<SaleOfferPopupBehaviour>().isVisible);
 				}
 				finally
 				{

@@ -46,7 +46,7 @@ namespace Game.Tests
 			EngineLoop.SceneLoader = null;
 			EngineLoop.SceneNames.Clear();
 			GameManager.InitialBaseUrl = null;
-			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token, the analytics hub, a waiting transaction, the solo quest, the shop's extra option and the cross-promotion
+			// what a new process starts without: a shown alert, the nickname asked for, an error to show, quitting, a push token, the analytics hub, a waiting transaction, the solo quest, the account-age offer, the shop's extra option and the cross-promotion
 			typeof(SystemAlertPopup).GetField("isShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(AndroidNativeNotivication).GetField("tokenData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
 			typeof(EventsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -56,6 +56,8 @@ namespace Game.Tests
 			SOLNOZO.Model.WorldStats.GetInstance().CrossPromoStats = null;
 			EditUIManager.SHOW_PROMO = false;
 			QuestIntroPopupBehaviour.QuestRequestFinished = false;
+			OfferPopupBehaviour.selectedOffer = 0;
+			OfferPopupBehaviour.shownAtStart = false;
 			CreateNicknamePopupBehaviour.pseudoPopupDisplayed = false;
 			// the popups the village opens by itself once a run (the uber info, the save reminder) count as seen: their own tests open them
 			typeof(EditUIManager).GetField("joinedPopupShownAtStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);

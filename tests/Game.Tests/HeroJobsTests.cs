@@ -101,9 +101,16 @@ namespace Game.Tests
 					int frames = 0;
 					Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
 					Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+					Assert.Equal((string)player.Artifacts.GetList().Last().GetName(), ArtifactName("Artifact Details Panel"));
 					// the details' store button puts it in the storage, whose craft button opens the crafting again
 					GameStart.Perform("tap Artifact Details Panel/okButton");
 					Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<ArtifactStoragePopupBehaviour>().isVisible, 5), "no artifact storage");
+				}
+				// the name an artifact's details show: the popup's own
+				string ArtifactName(string popup)
+				{
+					return ((SpriteText)typeof(ArtifactInfoBehaviour).GetField("m_artifactName", BindingFlags.NonPublic | BindingFlags.Instance)
+						.GetValue(GameObject.Find(popup).GetComponentInChildren<ArtifactInfoBehaviour>())).Text;
 				}
 				Craft("BasicItemBuyButton");
 				Assert.Equal(0, player.GetNectar());
@@ -112,6 +119,7 @@ namespace Game.Tests
 				Assert.True(Run(() => Stored().Artifacts.GetList().Any(a => a.Hash == crafted.Hash), 60), "the artifact was not saved");
 				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(m_server.Store.Root, "reports")).Select(File.ReadAllText), r => r.Contains("Exception"));
 				Assert.Single(UIManager.ShownWidgets("m_artifactFramePrefab(Clone)0"));
+				Assert.Equal((string)crafted.GetName(), ArtifactName("ArtifactStoragePanel"));
 				// the save's reply, which gives the account's token count, comes in before the master craft
 				Run(() => false, 1);
 				SpriteText label = (SpriteText)typeof(ArtifactCraftingPopupBehaviour).GetField("masterCraftingLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup);
@@ -129,6 +137,8 @@ namespace Game.Tests
 				GameStart.Perform("tap m_craftButton");
 				GameStart.Perform("tap SpecialIcon");
 				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no special artifact's details");
+				Assert.StartsWith("Special artifact", ArtifactName("Artifact Details Panel"));
+				Assert.Contains(ArtifactName("ArtifactStoragePanel"), player.Artifacts.GetList().Select(a => (string)a.GetName()));
 				// with neither token nor gems the gems are offered, and no artifact made
 				GameStart.Perform("tap Artifact Details Panel/okButton");
 				GameStart.Perform("tap MasterIcon0");
@@ -543,12 +553,13 @@ namespace Game.Tests
 		/// <summary>
 		/// C4: the forge's improve button shows its troops and the first troop's upgrade tree; the
 		/// first upgrade's leaf shows its details, whose buy button pays its beer and starts the
-		/// upgrade in the forge (its smith at work), which the server's village keeps.
+		/// upgrade in the forge (its smith at work), which the server's village keeps. The busy
+		/// forge shows the upgrade under way, and another bought meanwhile follows its speed-up.
 		/// </summary>
 		[Fact]
 		public void TroopUpgradeIsBoughtAtTheForge()
 		{
-			Player player = EnterChanged(0, stored => stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, 1000), (16, 1, 0, 30, 30));
+			Player player = EnterChanged(0, stored => stored.StoreCurrency(BuildingStats.BuildingProductionType.Beer, 1000), (16, 1, 0, 30, 30), ((int)Building.BUILDING_TYPE.ARMY_CAMP, 4, 0, 34, 34));
 			using (m_server)
 			{
 				Building forge = player.forges.Single();
@@ -563,6 +574,25 @@ namespace Game.Tests
 				Assert.Same(upgrade, forge.GetCurrentUpgradeStat());
 				Assert.Equal(beer - upgrade.GetUpgradeCost(), player.GetBeer());
 				Assert.True(Run(() => Stored().GetForgeWithId(forge.ID).GetState() == Building.BuildingState.UpgradingTroop, 60), "the upgrade was not saved");
+				// the busy forge's button shows the upgrade under way, its time left and its speed-up's gems
+				GameStart.Perform("tap ShowImprovesButtonPrefab(Clone)");
+				FinishUpgradePopupBehaviour finish = UnityEngine.Object.FindObjectOfType<FinishUpgradePopupBehaviour>();
+				Assert.True(finish.isVisible, "no upgrade under way");
+				Assert.StartsWith("[#fcffe5ff]{finish_upgrade_remaining} : ", finish.TrainingTime.Text);
+				Assert.Equal(WorldStats.GetPriceForAccelerationInSeconds(forge, forge.GetCurrentActionTimeLeftInSeconds()).ToString(), finish.GemsLabel.Text);
+				// its close shows the upgrades; the archers' first, bought meanwhile, waits for it, and is bought once it is sped up and its end shown
+				GameStart.Perform("tap Finish Upgrade Panel/CloseButton");
+				// (the lists made again take the place of the old at the frame's end)
+				GameStart.Frame(false);
+				GameStart.Perform("tap RadioButton " + (UIManager.ShownWidgets("RadioButton").FindIndex(b => ((TroopStats)b.GetComponent<UIRadioBtn>().Data).GetType() == 2) + 1));
+				GameStart.Frame(false);
+				GameStart.Perform("tap leafTemplatePrefab(Clone) 1");
+				GameStart.Perform("tap Improve Panel/DetailPanel/m_buyButton");
+				Assert.True(finish.isVisible, "the upgrade under way was not shown");
+				GameStart.Perform("tap accelerateButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<UnitImprovedBahaviour>().isVisible, 5), "no end of the upgrade");
+				GameStart.Perform("tap Unit Improved Panel/CloseButton");
+				Assert.True(Run(() => forge.GetState() == Building.BuildingState.UpgradingTroop && forge.GetCurrentUpgradeStat().GetTroopType() == 2, 5), "the waiting upgrade was not bought");
 			}
 		}
 
@@ -595,6 +625,44 @@ namespace Game.Tests
 				ArmyJobsTests.ShowTraining();
 				GameStart.Perform("tap InfoButton");
 				Assert.StartsWith("{DAM}: " + damage * 3 / 2, UnityEngine.Object.FindObjectOfType<TroopInfoPopupBehaviour>().ProgressBars[2].Text);
+			}
+		}
+
+		/// <summary>
+		/// D: a hero one point of experience short of his next level wins a mission; back in the
+		/// village the level-up popup shows him at his new level with the stats it raised, and its ok
+		/// opens his info.
+		/// </summary>
+		[Fact]
+		public void HeroLevelUpIsShownAfterTheBattle()
+		{
+			Player player = EnterChanged(0, stored =>
+			{
+				stored.AddHero(HeroStats.Type.Thor);
+				stored.AddHeroToNewThrone(stored.GetFullMapCache()[30, 30].ID);
+				Hero hero = stored.GetHero(HeroStats.Type.Thor);
+				hero.AddXp(WorldStats.GetInstance().GetHeroStats(HeroStats.Type.Thor).GetXpForLevel(hero.GetLevel() + 1) - 1);
+			}, ((int)Building.BUILDING_TYPE.VALHALLA, 1, 0, 30, 30));
+			using (m_server)
+			{
+				Hero thor = player.GetHero(HeroStats.Type.Thor);
+				Assert.Equal(1, thor.GetLevel());
+				BattleJobsTests.OpenAttackPanel();
+				GameStart.Perform("tap LevelFlag1");
+				GameStart.Perform("tap QButton");
+				BattleJobsTests.FightToTheSummary();
+				GameStart.Perform("tap LeaveBattleButton");
+				Assert.True(Run(() => Application.loadedLevel == GameManager.EDIT_SCENE && UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Length > 0, 60), "no village");
+				HeroLevelUpPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<HeroLevelUpPopupBehaviour>();
+				Assert.True(Run(() => popup.isVisible, 10), "no level-up popup");
+				thor = GameManager.GetPlayerData().GetHero(HeroStats.Type.Thor);
+				Assert.Equal("{" + thor.GetName() + "_leveled_up}", popup.infoText.Text);
+				Assert.Equal(thor.GetLevel().ToString(), popup.levelNumber.Text);
+				Assert.True(thor.GetLevel() > 1);
+				Assert.Contains(UnityEngine.Object.FindObjectsOfType<SpriteText>(), t => t.name == "Value Label" && t.transform.parent.parent == popup.heroStatHolder.transform && t.Text.Contains("+"));
+				GameStart.Perform("tap Hero LevelUp Popup/okButton");
+				Assert.False(popup.isVisible);
+				Assert.True(UnityEngine.Object.FindObjectOfType<HeroInfoPopupBehaviour>().isVisible, "no hero info");
 			}
 		}
 

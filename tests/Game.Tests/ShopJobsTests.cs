@@ -442,6 +442,80 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// I5: a sale that runs until its end (not a one-time offer) shows its side button to a
+		/// player of level 5; the button opens the sale, again after it is closed.
+		/// </summary>
+		[Fact]
+		public void RunningSaleOpensFromItsSideButton()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				Player stored = Player.FromStringV01(m_server.Village(id), false);
+				stored.level = new SOLNOZO.Helpers.IntProtected(5);
+				typeof(Player).GetProperty("Diary").SetValue(stored, new QuestDiary(1, 0, 0, false));
+				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				File.WriteAllText(Path.Combine(m_server.Store.Root, "sale.txt"), "8#1#0#4.99|9.99|19.99#100|250|600#80|200|500###Small|Medium|Large#0#-1#0#Gems sale#Sale#More gems#For a day only#"
+					+ DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds());
+				Store(null);
+				LogInAgain();
+				Assert.True(Run(() => UIManager.ShownWidgets("SpecialOfferButtonSale").Count == 1, 10), "no sale button");
+				SaleOfferPopupBehaviour sale = Shown<SaleOfferPopupBehaviour>();
+				Assert.False(sale.isVisible);
+				for (int i = 0; i < 2; i++)
+				{
+					GameStart.Perform("tap SpecialOfferButtonSale");
+					Assert.True(Run(() => sale.isVisible, 5), "the button did not open the sale");
+					GameStart.Perform("tap Sale Offer Panel/CloseButton");
+					Assert.True(Run(() => !sale.isVisible, 5), "the sale did not close");
+				}
+			}
+		}
+
+		/// <summary>
+		/// I5: a player of level 5 with two builders, whose account is a week old, gets the free
+		/// builder's offer at the start (its gems, countdown and price from the shop's table); its
+		/// side button opens it again, and its buy ends unpaid, with no gems and no builder token.
+		/// </summary>
+		[Fact]
+		public void AccountAgeOfferShowsAtTheStartAndFromItsButton()
+		{
+			using (m_server)
+			{
+				int id = EnterVillage(m_server).id;
+				Player stored = Player.FromStringV01(m_server.Village(id), false);
+				Assert.NotNull(stored.InsertBuilding(new Building((int)Building.BUILDING_TYPE.ARMY_CAMP_EXTERNAL, 1, 0, 30, 30, 0, 0, 0, false)));
+				stored.level = new SOLNOZO.Helpers.IntProtected(5);
+				typeof(Player).GetProperty("Diary").SetValue(stored, new QuestDiary(1, 0, 0, false));
+				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				BattleJobsTests.StoreMissionsWon(m_server, id, 2);
+				GameServer.Record account = m_server.Store.Get("accounts", id);
+				account.Set("created", DateTime.UtcNow.AddDays(-7.5).Ticks);
+				m_server.Store.Save("accounts", account);
+				// the restarted game asks for the sale again, as a new start does
+				Store(null);
+				LogInAgain();
+				OfferPopupBehaviour offer = GameObject.Find("Offer Panel").GetComponent<OfferPopupBehaviour>();
+				Assert.True(Run(() => offer.isVisible, 20), "no builder offer");
+				Assert.Equal(1001, OfferPopupBehaviour.selectedOffer);
+				Assert.Equal("{offer_buy_gem_pack}", offer.Text1.Text);
+				// the store's product of the shop's row gives the price, and the buy button takes taps
+				Assert.Equal("{offer_price_only}", offer.Price.Text);
+				Assert.True(offer.BuyButton.controlIsEnabled);
+				Assert.NotEmpty(offer.TextCountdown.Text);
+				GameStart.Perform("tap Offer Panel/CloseButton");
+				Assert.False(offer.isVisible);
+				GameStart.Perform("tap SpecialOfferButton");
+				Assert.True(Run(() => offer.isVisible, 10), "the side button did not open the offer");
+				int gems = ServerGems(id);
+				GameStart.Perform("tap Offer Panel/BuyButton");
+				Run(() => false, 1);
+				Assert.Equal(gems, ServerGems(id));
+				Assert.Equal(0, GameManager.GetPlayerData().builderToken);
+			}
+		}
+
+		/// <summary>
 		/// I6: the server's crafting pack discount (sed), given to a player with a hero, shows its button in
 		/// the village (in turn with the solo quest's), which opens
 		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),

@@ -77,8 +77,16 @@ namespace Game.Tests
 				// a completed row's progress label stands on its hidden bar, and a collected row's
 				System.Func<bool> progressOfADoneRow = () => UnityEngine.Object.FindObjectsOfType<SpriteText>().Any(t => t.Text.StartsWith("-") && t.Text.Contains(" / ") && UIManager.IsShown(t.gameObject));
 				Assert.False(progressOfADoneRow(), "a completed row shows its progress");
+				int experience = player.GetExp();
 				GameStart.Perform("tap CollectButton");
 				Assert.True(player.GetHardCurrency() > gems, "no gems collected");
+				// the reward's confirmation counts up to the gems and experience taken, and the bar shows the experience left to the next level
+				AchievementRewardConfirmationPopupBehaviour reward = UnityEngine.Object.FindObjectOfType<AchievementRewardConfirmationPopupBehaviour>();
+				Assert.True(reward.isVisible, "no reward confirmation");
+				Assert.Equal((player.GetSubstractedExpForNextLevel() - player.GetSubstractedExp()).ToString(), ImportantGameObjectHolder.editUIManager.ExperienceProgressBar.Text);
+				Assert.True(Run(() => reward.gemReward.Text == "+ " + (player.GetHardCurrency() - gems) && reward.xpReward.Text == "+ " + (player.GetExp() - experience), 10), "the rewards were not shown");
+				Assert.True(Run(() => !reward.isVisible, 10), "the confirmation did not close");
+				Assert.True(achievements.isVisible, "the achievements did not stay");
 				Assert.True(Run(() => achievements.Counter.GetComponent<SpriteText>().Text.StartsWith("1 / "), 5), "the counter did not move");
 				Assert.False(progressOfADoneRow(), "a collected row shows its progress");
 				Assert.True(Run(() => server.Store.Get("accounts", player.id).GetInt("gems") == player.GetHardCurrency(), 10), "the server does not have the gems");
@@ -163,6 +171,35 @@ namespace Game.Tests
 				Assert.True(Run(() => GameObject.Find("m_chapterUnavailable/Label")?.GetComponent<SpriteText>().Text == "{Quest_Wait_For_Next_Chapter}", 5), "the page does not tell to wait for the next chapter");
 				Assert.True(Run(() => SOLNOZO.Model.Player.FromStringV01(server.Village(player.id), false) is var stored
 					&& stored.Diary.ChapterRewardRedeemed && stored.GetGold() == gold + 500, 60), "the server does not keep the reward");
+			}
+		}
+
+		/// <summary>
+		/// K1: the last chapter's reward collected once the quest's time is over finishes the quest:
+		/// its popup shows the quest's name once the activities are closed.
+		/// </summary>
+		[Fact]
+		public void LastChapterCollectedShowsTheQuestFinished()
+		{
+			using (var server = new GameServer.Server(FreePort(), Path.Combine(m_dir, "server"), Resources.Root))
+			{
+				SOLNOZO.Model.Player entered = EnterVillage(server);
+				// the quest's 96 hours (its chapters' 24, 24 and 48) end in 15 seconds
+				GameServer.Record account = server.Store.Get("accounts", entered.id);
+				account.Set("quest", 1);
+				account.Set("questStart", System.DateTime.UtcNow.AddHours(-96).AddSeconds(15).Ticks);
+				server.Store.Save("accounts", account);
+				SOLNOZO.Model.Player player = AtQuestLevel(server, entered, new SOLNOZO.Model.QuestDiary(1, 3, 2, false));
+				Assert.True(Run(() => GameObject.Find("m_buttonCollect")?.activeInHierarchy == true, 20), "no collect button");
+				Assert.True(Run(() => player.Diary.IsNextChapterAvailable(GameManager.GetTimeNowInMiliseconds()), 20), "the quest did not end");
+				GameStart.Perform("tap m_buttonCollect");
+				Assert.True(Run(() => player.Diary.IsQuestFinished(), 10), "the quest was not finished");
+				QuestFinishPopupBehaviour popup = Object.FindObjectOfType<QuestFinishPopupBehaviour>();
+				Assert.False(popup.isVisible);
+				// the activities (which the quest's end shows again) closed, the popup comes
+				TabbedPopupBehaviour activities = GameObject.Find("ActivitiesPanel").GetComponent<TabbedPopupBehaviour>();
+				Assert.True(Run(() => (!activities.isVisible || GameStart.Perform("tap ActivitiesPanel/CloseButton")) && popup.isVisible, 15), "no quest finished");
+				Assert.Contains(Object.FindObjectsOfType<SpriteText>(), t => t.name == "m_questName" && t.Text == "The Frozen Fjord");
 			}
 		}
 

@@ -308,7 +308,7 @@ namespace Game.Tests
 
 		/// <summary>
 		/// B14: the online bonus button shows the day's next bonus (the gems of the table's first
-		/// one, whose wait is over); its collect button gives them: the server adds them to the
+		/// one, whose wait is over), whose claim toggle shows its mark; its collect button gives them: the server adds them to the
 		/// account (cbg) and the saved village is at the day's next bonus. A bonus of troops (a
 		/// table's row given them, with no wait) opens the choice where they go, with their icon:
 		/// the boats take them, and the saved village holds them.
@@ -327,6 +327,13 @@ namespace Game.Tests
 				GameStart.Perform("tap BonusButton");
 				OnlineBonusPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<OnlineBonusPopupBehaviour>();
 				Assert.True(popup.isVisible, "no bonus popup");
+				// the row's claim toggle puts its mark on and takes it off
+				Transform mark = UIManager.ShownWidgets("m_claimButton").Single().transform.Find("Select");
+				bool marked = mark.gameObject.activeSelf;
+				GameStart.Perform("tap m_claimButton");
+				Assert.NotEqual(marked, mark.gameObject.activeSelf);
+				GameStart.Perform("tap m_claimButton");
+				Assert.Equal(marked, mark.gameObject.activeSelf);
 				GameStart.Perform("tap m_collectButton");
 				Assert.Equal(gems + 5, player.GetHardCurrency());
 				Assert.Equal(1, player.BonusCurrent);
