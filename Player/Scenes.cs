@@ -305,10 +305,7 @@ namespace GamePlayer
 			{
 				// the column of the bonuses and a bonus's row (its icons, an artifact's from the art bundles, and texts); the row is a prefab, kept out of the scene
 				Serialized(onlineBonus, "m_bonusContainer", Child(go, "BonusContainer").AddComponent("VerticalLayout"));
-				GameObject row = BonusRow(Serialized<GameObject>(onlineBonus, "m_bonusItemPrefab"));
-				GameObject templates = Child(go, "Templates");
-				templates.SetActive(false);
-				row.transform.parent = templates.transform;
+				Templates(go, BonusRow(Serialized<GameObject>(onlineBonus, "m_bonusItemPrefab")));
 			}
 			GuildPanelPopupBehaviour guildPanel = go.GetComponent<GuildPanelPopupBehaviour>();
 			if (guildPanel != null)
@@ -1406,10 +1403,7 @@ namespace GamePlayer
 				Templates(go, BonusRow(Serialized<GameObject>(bonusOffer, "m_itemPrefab")));
 				Serialized(bonusOffer, "m_timeLabel", Child(go, "Time/Label", typeof(SpriteText)).GetComponent<SpriteText>());
 				Serialized(bonusOffer, "m_discount", Child(go, "Discount/Label", typeof(SpriteText)).GetComponent<SpriteText>());
-				GuildmateBonusFrameBehaviour guildmateBonus = Child(go, "GuildmateBonus", typeof(GuildmateBonusFrameBehaviour)).GetComponent<GuildmateBonusFrameBehaviour>();
-				foreach (string claim in new[] { "m_resourcesClaimButton", "m_noResourcesClaimButton" })
-					Child(Serialized<UIButton>(guildmateBonus, claim).gameObject, "Select");
-				Serialized(bonusOffer, "m_guildmateBonus", new[] { guildmateBonus });
+				Serialized(bonusOffer, "m_guildmateBonus", new[] { GuildmateBonus(go) });
 			}
 			OfferPopupBehaviour offer = go.GetComponent<OfferPopupBehaviour>();
 			if (offer != null && go.name == "Offer Panel Loki")
@@ -1508,9 +1502,7 @@ namespace GamePlayer
 					foreach (string label in new[] { "AmountBackground/OldAmount", "AmountBackground/Amount", "OfferTitleBackground/OfferLabel", "Price" })
 						Child(frames[i], label, typeof(SpriteText));
 					buttons[i] = Child(frames[i], "OfferBuyButton" + i, typeof(UIButton)).GetComponent<UIButton>();
-					bonuses[i] = Child(frames[i], "GuildmateBonus", typeof(GuildmateBonusFrameBehaviour)).GetComponent<GuildmateBonusFrameBehaviour>();
-					foreach (string claim in new[] { "m_resourcesClaimButton", "m_noResourcesClaimButton" })
-						Child(Serialized<UIButton>(bonuses[i], claim).gameObject, "Select");
+					bonuses[i] = GuildmateBonus(frames[i]);
 				}
 				sale.singleOffer = frames;
 				Serialized(sale, "m_items", Array.ConvertAll(frames, f => f.transform));
@@ -1756,6 +1748,15 @@ namespace GamePlayer
 			Serialized(item, "m_artifactFrame", Child(row, "ArtifactFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
 			Child(Serialized<UIButton>(item, "m_claimButton").gameObject, "Select");
 			return row;
+		}
+
+		/// <summary>An offer's guildmate bonus under the object: its two claim toggles, each with the mark it shows.</summary>
+		static GuildmateBonusFrameBehaviour GuildmateBonus(GameObject parent)
+		{
+			GuildmateBonusFrameBehaviour bonus = Child(parent, "GuildmateBonus", typeof(GuildmateBonusFrameBehaviour)).GetComponent<GuildmateBonusFrameBehaviour>();
+			foreach (string claim in new[] { "m_resourcesClaimButton", "m_noResourcesClaimButton" })
+				Child(Serialized<UIButton>(bonus, claim).gameObject, "Select");
+			return bonus;
 		}
 
 		/// <summary>An artifact's details under the popup: its texts, its icon's loader and its frame.</summary>

@@ -450,15 +450,11 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				int id = EnterVillage(m_server).id;
-				Player stored = Player.FromStringV01(m_server.Village(id), false);
-				stored.level = new SOLNOZO.Helpers.IntProtected(5);
-				typeof(Player).GetProperty("Diary").SetValue(stored, new QuestDiary(1, 0, 0, false));
-				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
+				Player entered = EnterVillage(m_server);
 				File.WriteAllText(Path.Combine(m_server.Store.Root, "sale.txt"), "8#1#0#4.99|9.99|19.99#100|250|600#80|200|500###Small|Medium|Large#0#-1#0#Gems sale#Sale#More gems#For a day only#"
 					+ DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds());
 				Store(null);
-				LogInAgain();
+				UiJobsTests.AtQuestLevel(m_server, entered, new QuestDiary(1, 0, 0, false));
 				Assert.True(Run(() => UIManager.ShownWidgets("SpecialOfferButtonSale").Count == 1, 10), "no sale button");
 				SaleOfferPopupBehaviour sale = Shown<SaleOfferPopupBehaviour>();
 				Assert.False(sale.isVisible);
@@ -482,11 +478,10 @@ namespace Game.Tests
 		{
 			using (m_server)
 			{
-				int id = EnterVillage(m_server).id;
+				Player entered = EnterVillage(m_server);
+				int id = entered.id;
 				Player stored = Player.FromStringV01(m_server.Village(id), false);
 				Assert.NotNull(stored.InsertBuilding(new Building((int)Building.BUILDING_TYPE.ARMY_CAMP_EXTERNAL, 1, 0, 30, 30, 0, 0, 0, false)));
-				stored.level = new SOLNOZO.Helpers.IntProtected(5);
-				typeof(Player).GetProperty("Diary").SetValue(stored, new QuestDiary(1, 0, 0, false));
 				m_server.Store.WriteText("players", id, stored.SerializeToStringV01());
 				BattleJobsTests.StoreMissionsWon(m_server, id, 2);
 				GameServer.Record account = m_server.Store.Get("accounts", id);
@@ -494,7 +489,7 @@ namespace Game.Tests
 				m_server.Store.Save("accounts", account);
 				// the restarted game asks for the sale again, as a new start does
 				Store(null);
-				LogInAgain();
+				UiJobsTests.AtQuestLevel(m_server, entered, new QuestDiary(1, 0, 0, false));
 				OfferPopupBehaviour offer = GameObject.Find("Offer Panel").GetComponent<OfferPopupBehaviour>();
 				Assert.True(Run(() => offer.isVisible, 20), "no builder offer");
 				Assert.Equal(1001, OfferPopupBehaviour.selectedOffer);
