@@ -1740,13 +1740,16 @@ namespace GamePlayer
 			return reward;
 		}
 
-		/// <summary>A bonus's row: its icons (an artifact's from the art bundles) and texts, and its claim toggle with the mark it shows.</summary>
+		/// <summary>A bonus's row: its icons (an artifact's from the art bundles) and texts, its claim toggle with the mark it shows, and an artifact's details button.</summary>
 		static GameObject BonusRow(GameObject row)
 		{
 			Component item = row.AddComponent("BonusItem");
 			Serialized(item, "m_artifactIcon", ArtifactIcon(Child(row, "ArtifactIcon")).GetComponent<ArtifactIconLoader>());
 			Serialized(item, "m_artifactFrame", Child(row, "ArtifactFrame", typeof(ItemFrameBehaviour)).GetComponent<ItemFrameBehaviour>());
 			Child(Serialized<UIButton>(item, "m_claimButton").gameObject, "Select");
+			UIButton info = Serialized<UIButton>(item, "m_infoButton");
+			info.scriptWithMethodToInvoke = (MonoBehaviour)item;
+			info.methodToInvoke = "OnBonusInfoClicked";
 			return row;
 		}
 

@@ -764,13 +764,12 @@ public class BuildingEditBehaviour : BuildingBehaviour
 	public void DisplayUnitImprovePopup()
 	{
 		ImprovePopupBehaviour popup = GenericPopupBehaviour.GetPopup("Improve Panel").GetComponent<ImprovePopupBehaviour>();
+		popup.Display(this);
 		if (LastUpgradeStat() != null)
 		{
+			// As ImprovePopupBehaviour's own way to it: the list has this forge for the finish popup's speed-up and close.
+			popup.CloseWithoutFading();
 			popup.finishUpgradePopup.Display(this);
-		}
-		else
-		{
-			popup.Display(this);
 		}
 	}
 

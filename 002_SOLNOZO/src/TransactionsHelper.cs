@@ -182,7 +182,7 @@ public class TransactionsHelper
                         // friends, with zeros for the bundle fields.
                         if (!flag)
                         {
-                            MessagePopupBehaviour.DisplayMessage("{message_notenough_title}", "{message_notenough_text}", this.Price.ToString() + " " + WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Gems), new EZValueChangedDelegate(this.OnBuyWhatYouNeed), new EZValueChangedDelegate(this.OnCanceledBuyMoreResources), true, new Dictionary<string, string>
+                            MessagePopupBehaviour.DisplayMessage("{message_notenough_title}", "{message_notenough_text}", this.Price.ToString() + " " + WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Gems), new EZValueChangedDelegate(this.OnBuyWhatYouNeed), new EZValueChangedDelegate(this.OnCanceled), true, new Dictionary<string, string>
                             {
                                 {
                                     "$currency",

@@ -239,7 +239,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// o_getpackoffer asks the server for the offer (sld) and the game keeps what it answers as
-		/// the current sale; a bonus offer shows in its own popup, a row per bonus.
+		/// the current sale; a bonus offer shows in its own popup, a row per bonus, whose artifact's
+		/// details button (the only one) shows its details.
 		/// </summary>
 		[Fact]
 		public void PackOfferCommandFetchesTheServersOffer()
@@ -247,7 +248,7 @@ namespace Game.Tests
 			using (var server = NewServer())
 			{
 				ConsoleInVillage(server);
-				File.WriteAllText(Path.Combine(server.Store.Root, "sale.txt"), "9#1#1#4.99#500#400#2;0;500%1;1;5##Pack#0#-1#0#Pack#Pack#Gems#Now#0");
+				File.WriteAllText(Path.Combine(server.Store.Root, "sale.txt"), "9#1#1#4.99#500#400#2;0;500%1;1;5%7;0123456789ABCDEF;3;1;2##Pack#0#-1#0#Pack#Pack#Gems#Now#0");
 				try
 				{
 					Type("o_getpackoffer 101");
@@ -256,8 +257,11 @@ namespace Game.Tests
 					Assert.Equal(500, SpecialOfferPopupBehaviour.CachedSaleData.Options[0].OfferedGems);
 					BonusOfferPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<BonusOfferPopupBehaviour>();
 					Assert.True(Run(() => popup.isVisible, 10), "no bonus offer");
-					Assert.Equal(2, popup.m_itemsInContainer.Count(row => row != null && row.GetComponent<BonusItem>() != null));
+					Assert.Equal(3, popup.m_itemsInContainer.Count(row => row != null && row.GetComponent<BonusItem>() != null));
 					Assert.False(UnityEngine.Object.FindObjectOfType<SaleOfferPopupBehaviour>().isVisible);
+					Assert.Single(UIManager.ShownWidgets("m_infoButton"));
+					GameStart.Perform("tap m_infoButton");
+					Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
 				}
 				finally
 				{

@@ -148,11 +148,14 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>E1's rule: with less nectar than the basic artifact costs, its craft keeps the nectar, makes no artifact and offers to buy the nectar.</summary>
+		/// <summary>
+		/// E1's rule: with less nectar than the basic artifact costs, its craft keeps the nectar, makes
+		/// no artifact and offers to buy the nectar; the offer closed, the next craft shows its details.
+		/// </summary>
 		[Fact]
 		public void ArtifactIsNotCraftedWithoutTheNectar()
 		{
-			Player player = EnterWith(0, null, (40, 1, 0, 30, 30), (31, 1, 50, 25, 30));
+			Player player = EnterWith(10, null, (40, 1, 0, 30, 30), (31, 1, 50, 25, 30));
 			using (m_server)
 			{
 				Tap(player.hallOfAncestors);
@@ -165,7 +168,19 @@ namespace Game.Tests
 				Assert.False(popup.isVisible);
 				Assert.Equal(50, player.GetNectar());
 				Assert.Empty(player.Artifacts.GetList());
-				Assert.False(UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible);
+				ItemCraftPopupBehaviour hammer = UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>();
+				Assert.False(hammer.isVisible);
+				GameStart.Perform("tap Message Panel/CloseButton");
+				Assert.Empty(UIManager.ShownWidgets("Message Panel/CloseButton"));
+				Assert.Equal(50, player.GetNectar());
+				Assert.Equal(10, player.GetHardCurrency());
+				Assert.True(popup.isVisible, "the crafting did not come back");
+				GameStart.Perform("tap MasterIcon0");
+				GameStart.Perform("tap MasterItemBuyButton");
+				Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
+				int frames = 0;
+				Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
 			}
 		}
 
@@ -593,6 +608,22 @@ namespace Game.Tests
 				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<UnitImprovedBahaviour>().isVisible, 5), "no end of the upgrade");
 				GameStart.Perform("tap Unit Improved Panel/CloseButton");
 				Assert.True(Run(() => forge.GetState() == Building.BuildingState.UpgradingTroop && forge.GetCurrentUpgradeStat().GetTroopType() == 2, 5), "the waiting upgrade was not bought");
+				// in a new village the busy forge's upgrade under way closes to that forge's upgrades, and its speed-up ends it
+				Assert.True(Run(() => Stored().GetForgeWithId(forge.ID).GetCurrentUpgradeStat()?.GetTroopType() == 2, 60), "the waiting upgrade was not saved");
+				GameManager.RestartGame();
+				player = WaitForRestartIntoVillage();
+				forge = player.forges.Single();
+				Tap(forge);
+				GameStart.Perform("tap ShowImprovesButtonPrefab(Clone)");
+				Assert.True(UnityEngine.Object.FindObjectOfType<FinishUpgradePopupBehaviour>().isVisible, "no upgrade under way in the new village");
+				GameStart.Perform("tap Finish Upgrade Panel/CloseButton");
+				Assert.True(UnityEngine.Object.FindObjectOfType<ImprovePopupBehaviour>().isVisible, "no upgrades of the forge");
+				GameStart.Perform("tap Improve Panel/CloseButton");
+				Tap(forge);
+				GameStart.Perform("tap ShowImprovesButtonPrefab(Clone)");
+				GameStart.Perform("tap accelerateButton");
+				Assert.True(Run(() => UnityEngine.Object.FindObjectOfType<UnitImprovedBahaviour>().isVisible, 5), "no end of the upgrade in the new village");
+				Assert.NotEqual(Building.BuildingState.UpgradingTroop, forge.GetState());
 			}
 		}
 

@@ -176,7 +176,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// K1: the last chapter's reward collected once the quest's time is over finishes the quest:
-		/// its popup shows the quest's name once the activities are closed.
+		/// its popup shows the quest's name once the activities are closed; the next start begins the
+		/// next quest.
 		/// </summary>
 		[Fact]
 		public void LastChapterCollectedShowsTheQuestFinished()
@@ -200,6 +201,17 @@ namespace Game.Tests
 				TabbedPopupBehaviour activities = GameObject.Find("ActivitiesPanel").GetComponent<TabbedPopupBehaviour>();
 				Assert.True(Run(() => (!activities.isVisible || GameStart.Perform("tap ActivitiesPanel/CloseButton")) && popup.isVisible, 15), "no quest finished");
 				Assert.Contains(Object.FindObjectsOfType<SpriteText>(), t => t.name == "m_questName" && t.Text == "The Frozen Fjord");
+				// the next start (of a new process, which has no quest yet) with the quest's time over begins the other quest at its first chapter
+				account = server.Store.Get("accounts", entered.id);
+				account.Set("questStart", System.DateTime.UtcNow.AddHours(-97).Ticks);
+				server.Store.Save("accounts", account);
+				SOLNOZO.Model.WorldStats.GetInstance().CurrentQuest = null;
+				GameManager.RestartGame();
+				player = WaitForRestartIntoVillage();
+				Assert.True(Run(() => Object.FindObjectOfType<QuestIntroPopupBehaviour>().isVisible, 20), "no next quest");
+				Assert.Contains(Object.FindObjectsOfType<SpriteText>(), t => t.name == "Title" && t.Text == "The Iron Coast");
+				Assert.Equal(2, player.Diary.QuestId);
+				Assert.Equal(0, player.Diary.ChapterId);
 			}
 		}
 
