@@ -56,6 +56,20 @@ namespace Game.Tests
 			return Player.FromStringV01(m_server.Village(GameManager.GetPlayerData().id), false);
 		}
 
+		/// <summary>
+		/// A craft by the crafting's button: its hammer popup shows, a tap on the screen a second strikes
+		/// the stones, until the fourth stage ends the crafting with the artifact's details.
+		/// </summary>
+		static void CraftUntilTheDetails(string button)
+		{
+			ItemCraftPopupBehaviour hammer = UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>();
+			GameStart.Perform("tap " + button);
+			Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
+			int frames = 0;
+			Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
+			Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+		}
+
 		/// <summary>A tap on the building where the screen shows it: the map selects it and its buttons come in.</summary>
 		static void Tap(Building building)
 		{
@@ -92,15 +106,9 @@ namespace Game.Tests
 				ArtifactCraftingPopupBehaviour popup = UnityEngine.Object.FindObjectOfType<ArtifactCraftingPopupBehaviour>();
 				Assert.True(popup.isVisible, "no artifact crafting");
 				Assert.Empty(UIManager.ShownWidgets("MasterItemBuyButton"));
-				ItemCraftPopupBehaviour hammer = UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>();
 				void Craft(string button)
 				{
-					GameStart.Perform("tap " + button);
-					Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
-					// a tap on the screen a second strikes the stones, until the fourth stage ends the crafting with the artifact's details
-					int frames = 0;
-					Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
-					Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+					CraftUntilTheDetails(button);
 					Assert.Equal((string)player.Artifacts.GetList().Last().GetName(), ArtifactName("Artifact Details Panel"));
 					// the details' store button puts it in the storage, whose craft button opens the crafting again
 					GameStart.Perform("tap Artifact Details Panel/okButton");
@@ -168,19 +176,14 @@ namespace Game.Tests
 				Assert.False(popup.isVisible);
 				Assert.Equal(50, player.GetNectar());
 				Assert.Empty(player.Artifacts.GetList());
-				ItemCraftPopupBehaviour hammer = UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>();
-				Assert.False(hammer.isVisible);
+				Assert.False(UnityEngine.Object.FindObjectOfType<ItemCraftPopupBehaviour>().isVisible);
 				GameStart.Perform("tap Message Panel/CloseButton");
 				Assert.Empty(UIManager.ShownWidgets("Message Panel/CloseButton"));
 				Assert.Equal(50, player.GetNectar());
 				Assert.Equal(10, player.GetHardCurrency());
 				Assert.True(popup.isVisible, "the crafting did not come back");
 				GameStart.Perform("tap MasterIcon0");
-				GameStart.Perform("tap MasterItemBuyButton");
-				Assert.True(Run(() => hammer.isVisible, 10), "the crafting did not show");
-				int frames = 0;
-				Assert.True(Run(() => (frames++ % 30 != 0 || !GameStart.Perform("click 640 360")) && !hammer.isVisible, 60), "the crafting did not end");
-				Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+				CraftUntilTheDetails("MasterItemBuyButton");
 			}
 		}
 
