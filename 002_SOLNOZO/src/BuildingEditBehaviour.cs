@@ -759,13 +759,13 @@ public class BuildingEditBehaviour : BuildingBehaviour
 
 	/// <summary>
 	/// A forge improving a troop shows the improvement under way, an idle one the list of
-	/// improvements.
+	/// improvements; neither while the list does not open (another popup on screen).
 	/// </summary>
 	public void DisplayUnitImprovePopup()
 	{
 		ImprovePopupBehaviour popup = GenericPopupBehaviour.GetPopup("Improve Panel").GetComponent<ImprovePopupBehaviour>();
 		popup.Display(this);
-		if (LastUpgradeStat() != null)
+		if (popup.isVisible && LastUpgradeStat() != null)
 		{
 			// As ImprovePopupBehaviour's own way to it: the list has this forge for the finish popup's speed-up and close.
 			popup.CloseWithoutFading();

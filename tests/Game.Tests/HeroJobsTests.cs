@@ -572,7 +572,8 @@ namespace Game.Tests
 		/// C4: the forge's improve button shows its troops and the first troop's upgrade tree; the
 		/// first upgrade's leaf shows its details, whose buy button pays its beer and starts the
 		/// upgrade in the forge (its smith at work), which the server's village keeps. The busy
-		/// forge shows the upgrade under way, and another bought meanwhile follows its speed-up.
+		/// forge shows the upgrade under way, and another bought meanwhile follows its speed-up;
+		/// in a new village it shows it only once no other popup is on screen.
 		/// </summary>
 		[Fact]
 		public void TroopUpgradeIsBoughtAtTheForge()
@@ -617,6 +618,11 @@ namespace Game.Tests
 				player = WaitForRestartIntoVillage();
 				forge = player.forges.Single();
 				Tap(forge);
+				// while another popup is on screen the forge's list does not open, nor its upgrade under way
+				GameStart.Perform("tap SettingsButton");
+				GameStart.Perform("tap ShowImprovesButtonPrefab(Clone)");
+				Assert.False(UnityEngine.Object.FindObjectOfType<FinishUpgradePopupBehaviour>()?.isVisible == true, "an upgrade under way without its forge");
+				GameStart.Perform("tap Settings/CloseButton");
 				GameStart.Perform("tap ShowImprovesButtonPrefab(Clone)");
 				Assert.True(UnityEngine.Object.FindObjectOfType<FinishUpgradePopupBehaviour>().isVisible, "no upgrade under way in the new village");
 				GameStart.Perform("tap Finish Upgrade Panel/CloseButton");
