@@ -6,6 +6,7 @@ using SOLNOZO.Model;
 public class AchievementHelper : MonoBehaviour 
 {
 	private bool achievementsCompleted;
+	private int arrowRunId;
 	
 	public void Init()
 	{
@@ -163,6 +164,7 @@ public class AchievementHelper : MonoBehaviour
 		GameObject achievementsButton = GameObject.Find("AchievementsButton");
 		
 		StopCoroutine("ShowAchievementArrow");
+		arrowRunId++;
 		if (achievementsButton != null)
 		{
 			Transform arrow = achievementsButton.transform.FindChild("ArrowForTutorial");
@@ -175,6 +177,7 @@ public class AchievementHelper : MonoBehaviour
 	
 	private IEnumerator ShowAchievementArrow ()
 	{
+		int runId = arrowRunId;
 		if (!ImportantGameObjectHolder.editUIManager.IsOfferButtonActive() && !EditUIManager.SHOW_PROMO)
 		{
 			GameObject achievementTutorialArrow = GameObject.Find ("AchievementsButton/ArrowForTutorial");
@@ -188,7 +191,7 @@ public class AchievementHelper : MonoBehaviour
 				
 				for ( int i = 0; i < 10; i++ )
 				{
-					if ( arrowPanel != null )
+					if ( arrowPanel != null && runId == arrowRunId )
 					{	
 						arrowPanel.BringIn();
 						yield return new WaitForSeconds ( 0.7f );			
