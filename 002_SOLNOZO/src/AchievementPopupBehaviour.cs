@@ -34,6 +34,10 @@ public class AchievementPopupBehaviour : GenericPopupBehaviour
     /// </summary>
     private int achievementsCompleted = 0;
     /// <summary>
+    /// Bumped by each LoadAchievementList run; an older run stops once a newer one has started.
+    /// </summary>
+    private int loadVersion = 0;
+    /// <summary>
     /// Set by Display; nothing in this class clears it.
     /// </summary>
     public static bool displayed = false;
@@ -319,6 +323,7 @@ public class AchievementPopupBehaviour : GenericPopupBehaviour
     /// </summary>
     private IEnumerator LoadAchievementList()
     {
+        int version = ++loadVersion;
         allAchievements = 0;
         achievementsCompleted = 0;
 
@@ -385,6 +390,10 @@ public class AchievementPopupBehaviour : GenericPopupBehaviour
                 if((i+1)%5 == 0)
                 {
                     yield return new WaitForSeconds((i > 5 ? 0.05f : 0.5f));
+                    if(version != loadVersion)
+                    {
+                        yield break;
+                    }
                 }
             }
             // Written only after every row is filled; the left side also includes the lower levels
