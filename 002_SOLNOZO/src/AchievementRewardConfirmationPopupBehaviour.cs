@@ -160,13 +160,13 @@ public class AchievementRewardConfirmationPopupBehaviour : GenericPopupBehaviour
         yield return new WaitForSeconds (0.1f);
         // Scales are forced to 1 because a click can stop StarsAnimation before a star has been
         // brought in.
-        if(level == 1 || level == 3)
+        if(level != 2)
         {
             stars[0].transform.localScale = new Vector3(1,1,1);
             stars[0].Dismiss();
             stars[0].gameObject.GetComponent<ParticleGenerator>().InstantiateNewParticleCloud();
         }
-        if(level == 2 || level == 3)
+        if(level != 1)
         {
             stars[1].transform.localScale = new Vector3(1,1,1);
             stars[2].transform.localScale = new Vector3(1,1,1);
