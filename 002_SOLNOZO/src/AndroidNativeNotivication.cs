@@ -47,6 +47,20 @@ public class AndroidNativeNotivication : MonoBehaviour
 		DontDestroyOnLoad(this);
 	}
 	
+	private void Update()
+	{
+		if (string.IsNullOrEmpty(tokenData))
+		{
+			return;
+		}
+		elapsedTime += Time.deltaTime;
+		if (elapsedTime >= TIME_INTERVAL)
+		{
+			elapsedTime = 0f;
+			SendDeviceToken();
+		}
+	}
+	
     public static void RequestToken()
 	{
         if (tokenData == null || tokenData == string.Empty)
