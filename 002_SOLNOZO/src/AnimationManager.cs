@@ -156,8 +156,8 @@ public static class AnimationManager
 
         if ( position.z - destination.z > 180.0f || position.z - destination.z < -180.0f )
         {
-            position.z += 180.0f;
-            destination.z += 180.0f;
+            position.z = ( position.z + 180.0f ) % 360.0f;
+            destination.z = ( destination.z + 180.0f ) % 360.0f;
             offset.z = 180.0f;
         }
 
