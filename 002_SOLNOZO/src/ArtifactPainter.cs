@@ -74,6 +74,7 @@ public class ArtifactPainter : MonoBehaviour {
                 if (prevColor != ColorID || prevRarity != Rarity) {
                     if (ColorID > -1 && ColorID < Colors[Rarity].list.Count) {
                         prevColor = ColorID;
+                        prevRarity = Rarity;
                         ps.Color = new Color(Colors[Rarity].list[ColorID].r, Colors[Rarity].list[ColorID].g, Colors[Rarity].list[ColorID].b, 1);
                     }
                 }
@@ -88,6 +89,7 @@ public class ArtifactPainter : MonoBehaviour {
         }
         ps.Color = new Color(c.r, c.g, c.b, 1);
         prevColor = ColorID;	
+        prevRarity = Rarity;
     }
 	
     [System.Serializable]
