@@ -412,6 +412,7 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 			obj2.transform.parent = ImportantGameObjectHolder.editMapManager.transform;
 			obj2.transform.localPosition = Vector3.zero;
 			obj2.transform.localScale = Vector3.one;
+			Destroy(obj2);
 			ArtifactSpecialStats.Type type = (ArtifactSpecialStats.Type)artifact.GetSpecialID();
 			SpecialArtifactBehaviour specialBehaviour = SpecialArtifactBehaviour.FromType(type);
 			GameManager.Instance.ActivateSpecialArtifact(artifact, specialBehaviour.OnRequestComplete);
