@@ -119,7 +119,7 @@ public class AttackCursorBehaviour : MonoBehaviour
             cachedTransform != null &&
             GameManager.GetBattleContext() != null &&
             !GameManager.GetBattleContext().isBattleFinished() &&
-            (!hidden || !forceHide);
+            (!hidden && !forceHide);
     }
 
 
