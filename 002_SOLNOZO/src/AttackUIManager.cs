@@ -550,13 +550,13 @@ public class AttackUIManager : MonoBehaviour
                 }
             }
             NectarProgressBar.Text = Math.Min(defender.GetLootableNectar(),Math.Abs(defender.GetLootedNectar())).ToString();
-            NectarProgressBar.Value = (float)defender.GetLootedNectar() / defender.GetLootableNectar();
+            NectarProgressBar.Value = defender.GetLootableNectar() > 0 ? (float)defender.GetLootedNectar() / defender.GetLootableNectar() : 0f;
 
             BeerProgressBar.Text = defender.GetLootedBeer().ToString();
-            BeerProgressBar.Value = (float)defender.GetLootedBeer() / defender.GetLootableBeer();
+            BeerProgressBar.Value = defender.GetLootableBeer() > 0 ? (float)defender.GetLootedBeer() / defender.GetLootableBeer() : 0f;
 
             GoldProgressBar.Text = defender.GetLootedGold().ToString();
-            GoldProgressBar.Value = (float)defender.GetLootedGold() / defender.GetLootableGold();
+            GoldProgressBar.Value = defender.GetLootableGold() > 0 ? (float)defender.GetLootedGold() / defender.GetLootableGold() : 0f;
         }
     }
 
