@@ -73,23 +73,33 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
         // skipped.
         m_showWaitInfo = Bonus.IsGemBonusPresent(bonuses);
 
+        var playerData = GameManager.GetPlayerData();
+        int shownCount = 0;
+        foreach(Bonus b in bonuses)
+        {
+            if(!((b as HeroBonus != null) && ((playerData == null) || (playerData.GetHero((b as HeroBonus).Hero) != null))))
+            {
+                shownCount++;
+            }
+        }
+
         bonusItemsList = new List<GameObject>();
         foreach(Bonus bonus in bonuses)
         {
             var player = GameManager.GetPlayerData();
             // A hero bonus is skipped when there is no player data or the player already owns that
-            // hero, so bonusItemsList can be shorter than bonuses. For example, [owned hero, gems]
-            // gives one row but uses m_itemPrefab, while the layout is still the single-bonus one.
+            // hero, so bonusItemsList can be shorter than bonuses. The prefab and fill mode follow
+            // the number of shown rows, so they match the layout.
             if((bonus as HeroBonus != null) && ((player == null) || (player.GetHero((bonus as HeroBonus).Hero) != null)))
             {
                 continue;
             }
-            GameObject newItem = Instantiate(bonuses.Length <= 1 ? m_singleItemPrefab : m_itemPrefab) as GameObject;
+            GameObject newItem = Instantiate(shownCount <= 1 ? m_singleItemPrefab : m_itemPrefab) as GameObject;
             newItem.transform.parent = m_itemContainer.transform;
             // Setting the parent keeps the object's world scale, so the local scale is reset to
             // match the container.
             newItem.transform.localScale = Vector3.one;
-            newItem.GetComponent<BonusItem>().Fill(bonus, bonuses.Length > 1);
+            newItem.GetComponent<BonusItem>().Fill(bonus, shownCount > 1);
             bonusItemsList.Add(newItem);
         }
         m_itemContainer.Refresh();
