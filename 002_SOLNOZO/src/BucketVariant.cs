@@ -56,6 +56,8 @@ public class BucketVariant : MonoBehaviour {
 	private void OnBucketDataRequestComplete(GuildDataRequest req) {
 		if(req.Result == Request.ResultType.Success && req.Method == "gls") {
 			Fill(req.guildBucketData);
+		} else {
+			m_loading.SetActive(false);
 		}
 	}
 
