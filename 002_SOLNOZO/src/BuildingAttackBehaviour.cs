@@ -399,6 +399,9 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 	{
 		bool isTownhall = building.IsTownhall();
 		
+		// Let the star check run before deciding on the delay
+		yield return YieldExtension.WaitForFixedUpdateOnce;
+		
 		// Wait 0.6 seconds if any hud star was just earned
 		if (delayBuildingExplosion)
 		{
@@ -1942,7 +1945,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 				                                                                                                                            attackable.screenPosition.x - transform.localPosition.x - deltaXOfAngle)) * 48 / (2 * Mathf.PI));
 				                         int currentOrientation = (48 - orientation + 12) % 48;
 				
-				                         if (currentOrientations[0] == currentOrientation || ((currentOrientations[0] + 1) % 47 == currentOrientation) || ((currentOrientation + 1) % 47 == currentOrientations[0]))
+				                         if (currentOrientations[0] == currentOrientation || ((currentOrientations[0] + 1) % 48 == currentOrientation) || ((currentOrientation + 1) % 48 == currentOrientations[0]))
 				                         {
 				                            building.Attack(attackable);
 				                            attackable.Effects.Activate(TroopEffectType.OnFire, GameManager.GetBattleContext().frameNumber);
