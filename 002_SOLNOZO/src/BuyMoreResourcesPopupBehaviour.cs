@@ -44,7 +44,7 @@ public class BuyMoreResourcesPopupBehaviour : GenericPopupBehaviour
 
 		Frames[3].SetActive( false);
 		Frames[4].SetActive( false);
-		Frames[0].SetActive( true);
+		Frames[0].SetActive( frame != -1 || bundleFrame != -1);
 
 		SetNormalAmountFrame( frame, amount, cost, currency, normalCost, discount);
 		SetBundleAmountFrame( bundleFrame, bundlePercent, bundlePrice, bundleAmount, currency, bundleCost, discount);
