@@ -50,6 +50,7 @@ public class ChangelogPopupBehaviour : UberInfoPage
         }
         m_amountOfPages = m_newsStatsOrdered.Count;
         m_pageDotButtons = new UIButton[m_amountOfPages];
+        m_currentPage = page;
         if (m_amountOfPages > 1)
         {
             m_LeftArrow.AddValueChangedDelegate(PressArrow);
@@ -57,7 +58,7 @@ public class ChangelogPopupBehaviour : UberInfoPage
             m_RightArrow.AddValueChangedDelegate(PressArrow);
             m_RightArrow.Data = true;
             ShowPageDots(m_amountOfPages, m_backgroundForDots);
-            m_pageDotButtons[0].SetControlState(UIButton.CONTROL_STATE.DISABLED);
+            m_pageDotButtons[m_currentPage].SetControlState(UIButton.CONTROL_STATE.DISABLED);
         }
         else
         {
@@ -129,6 +130,7 @@ public class ChangelogPopupBehaviour : UberInfoPage
                 WorldStats.GetInstance().CalculateCurrentEndOfSet();
                 ItemSetStats currentSet = WorldStats.GetInstance().GetCurrentItemSetStats();
                 int specialAttackID = currentSet.GetSpecialAttackID();
+                www.Dispose();
                 www = new WWW(GetBaseUrl(false) + "static/changelog/skill_" + specialAttackID + "_changelog.txt");
                 yield return www;
                 if ((www.error == null) || (www.error == string.Empty))
@@ -137,6 +139,7 @@ public class ChangelogPopupBehaviour : UberInfoPage
                 }
                 else
                 {
+                    www.Dispose();
                     m_statsDownloading = false;
                     yield break;
                 }
@@ -153,6 +156,7 @@ public class ChangelogPopupBehaviour : UberInfoPage
         else
         {
             Debug.LogWarning("Failed to download changelog");
+            www.Dispose();
             m_statsDownloading = false;
             yield break;
         }
@@ -217,6 +221,7 @@ public class ChangelogPopupBehaviour : UberInfoPage
                 string imageName = string.Empty;
                 if (www.error != null || www.assetBundle == null)
                 {
+                    www.Dispose();
                     www = null;
                     yield return new WaitForSeconds(1);
                     continue;
@@ -229,6 +234,10 @@ public class ChangelogPopupBehaviour : UberInfoPage
                         if (www.assetBundle.Contains(imageName))
                         {
                             m_listOfTextures.Add(www.assetBundle.Load(imageName) as Texture2D);
+                        }
+                        else
+                        {
+                            m_listOfTextures.Add(new Texture2D(8, 8));
                         }
                     }
                     www.assetBundle.Unload(false);
@@ -264,6 +273,10 @@ public class ChangelogPopupBehaviour : UberInfoPage
         if (this.m_listOfTextures[page].width == 8 && this.m_listOfTextures[page].height == 8)
         {
             this.m_downloadedPicture.Hide(true);
+        }
+        else
+        {
+            this.m_downloadedPicture.Hide(false);
         }
 
         SetChangeLogTexts();
@@ -319,6 +332,15 @@ public class ChangelogPopupBehaviour : UberInfoPage
                 dot.transform.localScale = m_pageDotPrefab.transform.localScale;
                 m_pageDotButtons[i] = dot.GetComponent<UIButton>();
                 m_pageDotButtons[i].AddValueChangedDelegate(PressPageDot);
+                m_pageDotButtons[i].Data = i;
+            }
+        }
+        else
+        {
+            for (int i = 0; i < amount; i++)
+            {
+                m_pageDotButtons[i] = listOfDotsContainer.transform.GetChild(i).GetComponent<UIButton>();
+                m_pageDotButtons[i].SetValueChangedDelegate(PressPageDot);
                 m_pageDotButtons[i].Data = i;
             }
         }
