@@ -2,9 +2,10 @@ using ZaltaRix;
 //analysis disable once CSharpWarnings::CS0236
 using UnityEngine;
 
-public class ChartboostHandler
+public class ChartboostHandler : MonoBehaviour
 {
 	private static CBManager cbManager;
+	private static ChartboostHandler instance;
 	
     private static bool visualsEnabled = false;
 	
@@ -15,6 +16,12 @@ public class ChartboostHandler
 	public static void Initialize()
 	{
 		CBBinding.init(GameSettings.ChartboostAppID, GameSettings.ChartboostAppSignature);
+		if (instance == null)
+		{
+			GameObject handlerObject = new GameObject("ChartboostHandler");
+			DontDestroyOnLoad(handlerObject);
+			instance = handlerObject.AddComponent<ChartboostHandler>();
+		}
 		CreateGameObject();
 	}
 	
@@ -182,7 +189,7 @@ public class ChartboostHandler
 		CBBinding.pause(paused);
 	}
 	
-	void OnDisable()
+	void OnDestroy()
 	{
 		CBBinding.destroy();
 	}
