@@ -60,6 +60,7 @@ public class ChatLockBehaviour : GenericPopupBehaviour
 
     public void OnScreenIsEmpty()
     {
+        m_LastTime = 0;
         Display();
         SoundManager.Instance.PlaySound(104);
     }
