@@ -393,6 +393,7 @@ public class ChatPanel : MonoBehaviour
 				
 				ConnectWorld();
 				
+				GameManager.GetPlayerData().GuildStatusChangedEvent -= CheckGuildStatus;
 				GameManager.GetPlayerData().GuildStatusChangedEvent += CheckGuildStatus;
 				
 				SetChatStateVisual();
@@ -566,7 +567,7 @@ public class ChatPanel : MonoBehaviour
 			return;
 		}
 		
-		long userInChatBlocked = ((GameManager.GetPlayerData().creationDateTime.Ticks + TimeSpan.TicksPerDay * 10)/TimeSpan.TicksPerMillisecond);
+		long userInChatBlocked = GameManager.GetPlayerData() == null ? 0 : ((GameManager.GetPlayerData().creationDateTime.Ticks + TimeSpan.TicksPerDay * 10)/TimeSpan.TicksPerMillisecond);
 		if(GameManager.GetPlayerData() != null && (userInChatBlocked - GameManager.GetTimeNowInMiliseconds()) > 0)
 		{
 			ChatLockBehaviour.m_chatLockLeftInMillis = userInChatBlocked;
@@ -844,8 +845,11 @@ public class ChatPanel : MonoBehaviour
 		
 		if(CheckAntiFlood())
 		{
+			messageSendersWorld.Add(string.Empty);
 			OnMessageWorldInternal(Color.red + "{chat_antiflood_on}" + WHITE);
+			messageSendersGuild.Add(string.Empty);
 			OnMessageGuildInternal(Color.red + "{chat_antiflood_on}" + WHITE);
+			messageSendersRecruit.Add(string.Empty);
 			OnMessageRecruitInternal(Color.red + "{chat_antiflood_on}" + WHITE);
 			
 			return;
@@ -1051,7 +1055,7 @@ public class ChatPanel : MonoBehaviour
 		
 		long messageTimeStamp = 0;
 		double parseToDouble = 0;
-		if(double.TryParse(data[1], out parseToDouble))
+		if(data.Length >= 2 && double.TryParse(data[1], out parseToDouble))
 			messageTimeStamp = (long)parseToDouble;
 		
 		if(data.Length >= 2)
@@ -1100,7 +1104,7 @@ public class ChatPanel : MonoBehaviour
 	{
 		if(GameManager.GetPlayerData().ignoredOnChat.Contains(sender))
 			return;
-		if((ChatState == 1) && (WorldChatButton.controlIsEnabled == false) && (historyMessage == false))
+		if((ChatState == 1) && (RecruitChatButton.controlIsEnabled == false) && (historyMessage == false))
 			AddUnseenMessage();
 		messageSendersRecruit.Add(sender);
 		Role role = CheckChatRole(sender);
@@ -1197,8 +1201,11 @@ public class ChatPanel : MonoBehaviour
 			{
 				antiFloodProtectionTimer = 0;
 				
+				messageSendersGuild.Add(string.Empty);
 				OnMessageGuildInternal(Color.green + "{chat_antiflood_off}" + WHITE);
+				messageSendersWorld.Add(string.Empty);
 				OnMessageWorldInternal(Color.green + "{chat_antiflood_off}" + WHITE);
+				messageSendersRecruit.Add(string.Empty);
 				OnMessageRecruitInternal(Color.green + "{chat_antiflood_off}" + WHITE);
 			}
 		}
@@ -1311,7 +1318,14 @@ public class ChatPanel : MonoBehaviour
 	{
 		ChatPanel chatPanelIstance = FindChatPanel();
 		if(chatPanelIstance != null)
-			chatPanelIstance.SetGlobalUsersInternal(message);
+			chatPanelIstance.SetRecruitUsersInternal(message);
+	}
+	
+	private void SetRecruitUsersInternal(string users)
+	{
+		string label = RecruitChatButtonLabel.Text;
+		int paren = label.LastIndexOf(" (");
+		RecruitChatButtonLabel.Text = (paren >= 0 ? label.Substring(0, paren) : label) + " (" + users + ")";
 	}
 	private bool threadSetGuildChatButton;
 	private string threadUsers = string.Empty;
@@ -1460,7 +1474,7 @@ public class ChatPanel : MonoBehaviour
 			{
 				messageIndex = senders.Count - messageIndex - 1;
 				
-				if(senders[messageIndex] != GameManager.GetPlayerData().pseudo && CheckChatRole(senders[messageIndex]) == Role.None)
+				if(senders[messageIndex].Length > 0 && senders[messageIndex] != GameManager.GetPlayerData().pseudo && CheckChatRole(senders[messageIndex]) == Role.None)
 				{
 					if(contextMenu.transform.localScale.x == 0.0f)
 						contextMenu.BringIn();
