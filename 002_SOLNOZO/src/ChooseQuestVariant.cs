@@ -169,7 +169,14 @@ class ChooseQuestVariant : GuildQuestVariant {
 	}
 
 	private void OnCancelConfirm(IUIObject obj) {
-		GameManager.Instance.GetNetworkManager().CancelGuildQuests(m_guild.Id, m_guild.currentQuestId, OnGuildQuestRequestComplete);
+		GameManager.Instance.GetNetworkManager().CancelGuildQuests(m_guild.Id, m_guild.currentQuestId, OnCancelQuestComplete);
+	}
+
+	private void OnCancelQuestComplete(GuildQuestRequest req) {
+		if(req.Result != Request.ResultType.Success) return;
+		m_questProgress = null;
+		m_loading.SetActive(true);
+		GetAvailableQuestList();
 	}
 
 	private void OnConfirmationClose() {
