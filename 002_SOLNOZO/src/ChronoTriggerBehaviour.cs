@@ -200,7 +200,7 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
         {
             MonoBehaviorExt.StartSecureCoroutine(this, AnimateMovement(hero), null);
         }
-        else
+        else if (!show || hero == null)
         {
             isAuraActive = false;
         }
