@@ -51,6 +51,7 @@ public class ContributionPage: MonoBehaviour {
         if (guild == null) {
             var panel = GenericPopupBehaviour.GetPopup("Guild Panel");
             panel.GetComponent<GuildPanelPopupBehaviour>().Close();
+            return;
         }
 
         this.UpdateHonorPageValues();
