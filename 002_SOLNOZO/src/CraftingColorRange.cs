@@ -10,7 +10,7 @@ public class CraftingColorRange : MonoBehaviour
 
 	private PackedSprite ps;
 
-	private int prevColor;
+	private int prevColor = -1;
 
 	private void Start()
 	{
