@@ -95,6 +95,10 @@ public class CreateGuildPanelPopupBehaviour : GenericPopupBehaviour
         if (refresh == true)
         {
             CreatingGuild = true;     
+            selectableList.GetItem(SelectedEmlbem).transform.localScale = new Vector3(1f, 1f, 1f);
+            Vector3 oldPos = selectableList.GetItem(SelectedEmlbem).transform.localPosition;
+            oldPos.z = 0;
+            selectableList.GetItem(SelectedEmlbem).transform.localPosition = oldPos;
             SelectedEmlbem = 0;
             CreateGuildButtonLabel.Text = "{guild_search_create}\n20000" + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Gold);
             GuildNameInputField.Text = "{create_guild_enter_name}";
