@@ -82,7 +82,7 @@ public class CreateNicknamePopupBehaviour : GenericPopupBehaviour
     public void ConfirmNick(IKeyFocusable control)
     {
         TextField.Text = UppercaseFirst(TextField.Text.ToLower());
-        if (TextField.Text.Length > CreateNicknamePopupBehaviour.MIN_NICK_LENGTH && TextField.Text.Length <= CreateNicknamePopupBehaviour.MAX_NICK_LENGTH)
+        if (TextField.Text.Length >= CreateNicknamePopupBehaviour.MIN_NICK_LENGTH && TextField.Text.Length <= CreateNicknamePopupBehaviour.MAX_NICK_LENGTH)
         {
             GameManager.Instance.GetNetworkManager().SetPseudo(TextField.Text, OnSetPseudoResponse);
 
@@ -188,7 +188,7 @@ public class CreateNicknamePopupBehaviour : GenericPopupBehaviour
 			UIManager.instance.FocusObject = TextField;
 		}
 
-        if (TextField.Text.Length > CreateNicknamePopupBehaviour.MIN_NICK_LENGTH && TextField.Text.Length <= CreateNicknamePopupBehaviour.MAX_NICK_LENGTH)
+        if (TextField.Text.Length >= CreateNicknamePopupBehaviour.MIN_NICK_LENGTH && TextField.Text.Length <= CreateNicknamePopupBehaviour.MAX_NICK_LENGTH)
         {
             if (previousName == TextField.Text)
             {
