@@ -67,6 +67,7 @@ public class CrossPromotionPopup : GenericPopupBehaviour {
         if (!String.IsNullOrEmpty(www.error))
         {
             Debug.LogWarning("Failed to download crosspromo stats");
+            www.Dispose();
             m_statsDownloading = false;
             yield break;
         }
@@ -103,6 +104,7 @@ public class CrossPromotionPopup : GenericPopupBehaviour {
                     yield return www;
                     if (www.error != null || www.assetBundle == null)
                     {
+                        www.Dispose();
                         www = null;
                         yield return new WaitForSeconds(1);
                         continue;
@@ -140,7 +142,7 @@ public class CrossPromotionPopup : GenericPopupBehaviour {
             }
         }
 
-        if (ImportantGameObjectHolder.editUIManager != null && !GameManager.Instance.PlayerData.IsInTutorial())
+        if (ImportantGameObjectHolder.editUIManager != null && GameManager.Instance.PlayerData != null && !GameManager.Instance.PlayerData.IsInTutorial())
         {
             ImportantGameObjectHolder.editUIManager.Arrange3ButtonRightBottomSide();
         }
