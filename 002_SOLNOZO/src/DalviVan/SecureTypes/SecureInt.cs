@@ -56,6 +56,15 @@ namespace DalviVan.SecureTypes
 			this.m_internalFloatValue = value;
 		}
 
+		/// <summary>
+		/// Exchanges the all-zero code with the code of 0, so never-encoded zero bits decode to 0.
+		/// </summary>
+		private static int SwapZeroCode(int value)
+		{
+			int zeroCode = (int)((XOR_MAGIC & 0xFF00FF00L) >> 8) | ((XOR_MAGIC & 0x00FF00FF) << 8);
+			return value == 0 ? zeroCode : (value == zeroCode ? 0 : value);
+		}
+
 		public void Encode()
 		{
 			// XOR first, then swap bytes 0 and 1 and bytes 2 and 3, so 0x11223344 becomes
@@ -63,12 +72,14 @@ namespace DalviVan.SecureTypes
 			// non-negative value and no sign bit is copied into the top byte.
 			this.m_internalIntValue = this.m_internalIntValue ^ XOR_MAGIC;
 			this.m_internalIntValue = (int)((this.m_internalIntValue & 0xFF00FF00L) >> 8) | ((this.m_internalIntValue & 0x00FF00FF) << 8);
+			this.m_internalIntValue = SwapZeroCode(this.m_internalIntValue);
 		}
 
 		public void Decode()
 		{
 			// Each step undoes itself, since swapping twice or XORing twice restores the input, so
-			// Decode runs the two steps in the reverse order of Encode.
+			// Decode runs the steps in the reverse order of Encode.
+			this.m_internalIntValue = SwapZeroCode(this.m_internalIntValue);
 			this.m_internalIntValue = (int)((this.m_internalIntValue & 0xFF00FF00L) >> 8) | ((this.m_internalIntValue & 0x00FF00FF) << 8);
 			this.m_internalIntValue = this.m_internalIntValue ^ XOR_MAGIC;
 		}
@@ -111,6 +122,15 @@ namespace DalviVan.SecureTypes
 			this.m_internalDoubleValue = value;
 		}
 
+		/// <summary>
+		/// Exchanges the all-zero code with the code of 0, so never-encoded zero bits decode to 0.
+		/// </summary>
+		private static long SwapZeroCode(long value)
+		{
+			long zeroCode = (long)((ulong)(XOR_MAGIC & unchecked((long)0xFF00FF00FF00FF00L)) >> 8) | ((XOR_MAGIC & 0x00FF00FF00FF00FF) << 8);
+			return value == 0 ? zeroCode : (value == zeroCode ? 0 : value);
+		}
+
 		public void Encode()
 		{
 			this.m_internalLongValue ^= XOR_MAGIC;
@@ -118,11 +138,13 @@ namespace DalviVan.SecureTypes
 			// The masked value is shifted as ulong so that zeros, not sign bits, fill from the
 			// left.
 			this.m_internalLongValue = (long)((ulong)(this.m_internalLongValue & unchecked((long)0xFF00FF00FF00FF00L)) >> 8) | ((this.m_internalLongValue & 0x00FF00FF00FF00FF) << 8);
+			this.m_internalLongValue = SwapZeroCode(this.m_internalLongValue);
 		}
 
 		public void Decode()
 		{
-			// Swap first, then XOR, reversing the order of Encode.
+			// Exchange the zero code, swap, then XOR, reversing the order of Encode.
+			this.m_internalLongValue = SwapZeroCode(this.m_internalLongValue);
 			this.m_internalLongValue = (long)((ulong)(this.m_internalLongValue & unchecked((long)0xFF00FF00FF00FF00L)) >> 8) | ((this.m_internalLongValue & 0x00FF00FF00FF00FF) << 8);
 			this.m_internalLongValue ^= XOR_MAGIC;
 		}
@@ -138,8 +160,8 @@ namespace DalviVan.SecureTypes
 	{
 		/// <summary>
 		/// Holds encoded bits. Only the constructor and SetValue write this field, and both encode
-		/// at once. A field left at default(SecureInt) holds zero bits that were never encoded, so
-		/// GetValue decodes them rather than returning 0.
+		/// at once. A field left at default(SecureInt) holds zero bits that were never encoded, and
+		/// GetValue decodes them to 0.
 		/// </summary>
 		InternalValue4 m_internalValue;
 
