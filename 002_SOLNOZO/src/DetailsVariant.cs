@@ -527,7 +527,7 @@ public class DetailsVariant : WarPageVariant
         {
             listItem.GetComponent<PackedSprite>().Color = Color.white;
         }
-        listItem.transform.Find("Details").GetComponent<UIButton>().AddValueChangedDelegate(OnDetailsButton);
+        listItem.transform.Find("Details").GetComponent<UIButton>().SetValueChangedDelegate(OnDetailsButton);
         listItem.transform.Find("Details").GetComponent<UIButton>().Data = warMembers[i].id;
 
         listItem.SetActive(true);
