@@ -390,6 +390,15 @@ public class DonateToGuildPanelBehaviour : GenericPopupBehaviour
 			
 		}
 		
+		if(req.Result != Request.ResultType.Success) //request failed, so get everything back
+		{
+			GameManager.GetPlayerData().StoreCurrency((type == GuildDonationStats.Type.DONATION_SIZE ? BuildingStats.BuildingProductionType.Beer : BuildingStats.BuildingProductionType.Gold), (int)donationValue.Get());
+			if(GameManager.GetPlayerData().GetHonorLevel() < WorldStats.GetInstance().GetHonorStats().Count)
+			{
+				GameManager.GetPlayerData().SubstractHonorExp(honorGained);
+			}
+			donateButton.controlIsEnabled = true;
+		}
 		showLevelUp = false;
 		honorGained = 0;
 		GameManager.Instance.ResumePlayerDataAutosave();
