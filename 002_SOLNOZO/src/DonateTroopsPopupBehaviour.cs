@@ -44,6 +44,7 @@ public class DonateTroopsPopupBehaviour : GenericPopupBehaviour {
 		this.capacity = capacity;
 		gift = null;
 		donatedTroops.Clear();
+		noneFrame.SetActive(true);
 		UpdateSelectableList();
 
 		showLevelUp = false;
@@ -201,6 +202,7 @@ public class DonateTroopsPopupBehaviour : GenericPopupBehaviour {
 		if (GameManager.GetPlayerData().IsInTutorial()) return;
 		if (pointer.evt == POINTER_INFO.INPUT_EVENT.PRESS) {
 			troopMouseOver = (TroopStats) ((IEZDragDrop) pointer.targetObj).Data;
+			this.ignoreOneBuyClick = false;
 			this.timerToBuyTroops = 0f;
 			this.xListPos = selectableList.ScrollPosition;
 		}
