@@ -616,7 +616,7 @@ public class EditMapManager : MapManager
 		{
 			if(selectedBuilding != null)
 			{
-				Vector3 point = Input.touches[0].position;
+				Vector3 point = Input.touchCount > 0 ? (Vector3)Input.touches[0].position : Input.mousePosition;
 				SOLNOZO.Model.Point point2 = SOLNOZO.Model.WorldStats.ScreenToMap(Camera.main.ScreenToWorldPoint(point) - FixedLocalPosition);
 				point2.X -= BuildingDraggedOffset.X;
 				point2.Y -= BuildingDraggedOffset.Y;
@@ -657,7 +657,7 @@ public class EditMapManager : MapManager
 		}
 		if (GetUIManager().IsArchitectMode() && GetUIManager().GetWholeSelection() != null)
 		{
-			Vector3 point = Input.touches[0].position;
+			Vector3 point = Input.touchCount > 0 ? (Vector3)Input.touches[0].position : Input.mousePosition;
 			HandleMouseDrag(point);
 			BuildingEditBehaviour[] selectedBuildings = GetUIManager().GetWholeSelection().ToArray();
 			if(isMultiselectionMovePossible && selectedBuildings.Length > 0 && MultiselectionNewPosition != null
@@ -1210,6 +1210,26 @@ public class EditMapManager : MapManager
 			SOLNOZO.Model.Point firstPosition = selectionList[0].GetBuildingData().GetMapPosition();
 			SOLNOZO.Model.Point selectionMinCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
 			SOLNOZO.Model.Point selectionMaxCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
+			foreach (BuildingEditBehaviour scannedBuilding in selectionList)
+			{
+				SOLNOZO.Model.Point scannedCoordinates = scannedBuilding.GetBuildingData().GetMapPosition();
+				if (scannedCoordinates.Y < selectionMinCoordinates.Y)
+				{
+					selectionMinCoordinates.Y = scannedCoordinates.Y;
+				}
+				if (scannedCoordinates.Y > selectionMaxCoordinates.Y)
+				{
+					selectionMaxCoordinates.Y = scannedCoordinates.Y;
+				}
+				if (scannedCoordinates.X < selectionMinCoordinates.X)
+				{
+					selectionMinCoordinates.X = scannedCoordinates.X;
+				}
+				if (scannedCoordinates.X > selectionMaxCoordinates.X)
+				{
+					selectionMaxCoordinates.X = scannedCoordinates.X;
+				}
+			}
 			SOLNOZO.Model.Point selectionMiddlePoint = new SOLNOZO.Model.Point(selectionMaxCoordinates.X + (-selectionMaxCoordinates.X+selectionMinCoordinates.X-1)/2,
 				selectionMinCoordinates.Y + (selectionMaxCoordinates.Y-selectionMinCoordinates.Y+1)/2);
 			foreach (BuildingEditBehaviour building in selectionList)
@@ -1334,6 +1354,15 @@ public class EditMapManager : MapManager
 		return false;
 	}
 
+	private SOLNOZO.Model.Building GetMapBuildingOrNull (SOLNOZO.Model.Building[,] map, int x, int y)
+	{
+		if (x < 0 || x >= WIDTH || y < 0 || y >= WIDTH)
+		{
+			return null;
+		}
+		return map[x, y];
+	}
+
 	public void SelectRowOfWalls (BuildingEditBehaviour building)
 	{
 		SOLNOZO.Model.Point buildingMapPosition = building.GetBuildingData().GetMapPosition();
@@ -1366,8 +1395,8 @@ public class EditMapManager : MapManager
 				factor++;
 			    SOLNOZO.Model.Building[] testWallOffsets = new []
 			    {
-			        map[testedPoint.X + wallOffsets[0].X, testedPoint.Y + wallOffsets[0].Y],
-			        map[testedPoint.X + wallOffsets[1].X, testedPoint.Y + wallOffsets[1].Y],
+			        GetMapBuildingOrNull(map, testedPoint.X + wallOffsets[0].X, testedPoint.Y + wallOffsets[0].Y),
+			        GetMapBuildingOrNull(map, testedPoint.X + wallOffsets[1].X, testedPoint.Y + wallOffsets[1].Y),
 			    };
 				
 				if (testWallOffsets[0] != null && testWallOffsets[0].IsWall())
@@ -1887,7 +1916,7 @@ public class EditMapManager : MapManager
 				switch (stateOnStart)
 				{
 					case SOLNOZO.Model.Building.BuildingState.Normal:
-						continue;
+						break;
 				case SOLNOZO.Model.Building.BuildingState.Upgrading:
 					b.OnUpgradeBuilding(b.GetBuildingData());
 					EventsManager.Instance.LogBuildingUpgraded(b.GetBuildingData());
@@ -2003,12 +2032,13 @@ public class EditMapManager : MapManager
 			}
 		}
 
-		lowLevelHeroThroneBuilding = heroThroneBuilding;
+		if (lowLevelHeroThroneBuilding == null)
+			lowLevelHeroThroneBuilding = heroThroneBuilding;
 		if (buildingData.IsHeroThrone())
 		{
-			if (heroThroneBuilding == null ? buildingData.hero != null :
-				(heroThroneBuilding.GetBuildingData().hero != null && buildingData.hero != null && 
-					buildingData.hero.GetLevel() < heroThroneBuilding.GetBuildingData().hero.GetLevel()))
+			if (lowLevelHeroThroneBuilding == null ? buildingData.hero != null :
+				(lowLevelHeroThroneBuilding.GetBuildingData().hero != null && buildingData.hero != null && 
+					buildingData.hero.GetLevel() < lowLevelHeroThroneBuilding.GetBuildingData().hero.GetLevel()))
 			{
 				lowLevelHeroThroneBuilding = building;
 			}
