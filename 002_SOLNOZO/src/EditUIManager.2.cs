@@ -430,7 +430,7 @@ public partial class EditUIManager : MonoBehaviour
         {
             UIButton rearmButton = rearmAllButtonGo.GetComponent<UIButton>();
             rearmButton.Color = Color.gray;
-            rearmButtonGo.transform.FindChild("control_text").GetComponent<SpriteText>().Color = Color.gray;
+            rearmAllButtonGo.transform.FindChild("control_text").GetComponent<SpriteText>().Color = Color.gray;
             rearmButton.scriptWithMethodToInvoke = null;
             rearmButton.controlIsEnabled = false;
         }
