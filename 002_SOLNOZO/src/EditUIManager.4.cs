@@ -184,7 +184,7 @@ public partial class EditUIManager : MonoBehaviour {
             }
         }
         // Get and parse Esc input
-        if (Input.GetKeyDown(KeyCode.Escape) && !GameManager.GetPlayerData().IsInTutorial())
+        if (Input.GetKeyDown(KeyCode.Escape) && GameManager.GetPlayerData() != null && !GameManager.GetPlayerData().IsInTutorial())
         {
             MessagePopupBehaviour test = GameObject.Find("Message Panel").GetComponent<MessagePopupBehaviour>();
             // if in architect mode, exit to normal
