@@ -51,7 +51,7 @@ public partial class EditUIManager : MonoBehaviour
         BeerProgressBar.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetBeer().ToString());
         BeerProgressBarMax.Text = "{max} " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetBeerCapacity().ToString());
 
-        NectarProgressBar.Value = (float)player.GetNectar() / (float)player.GetNectarCapacity();
+        NectarProgressBar.Value = (player.GetNectarCapacity() == 0) ? 0.0f : (float)player.GetNectar() / (float)player.GetNectarCapacity();
         NectarProgressBar.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetNectar().ToString());
         NectarProgressBarMax.Text = "{max} " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetNectarCapacity().ToString());
 
