@@ -391,7 +391,7 @@ public class EventsManager
 		bool playerAtWar = player.IsAtWar(GameManager.GetTimeNowInMiliseconds());
 
 		string lastBattleStatus = EVENT_VALUE_BATTLE_NOT_PRESENT;
-		if(lastBattleTime > 0 && lastBattleTime <= LAST_BATTLE_TIMEFRAME)
+		if(lastBattleTime > 0 && SessionLength() - lastBattleTime <= LAST_BATTLE_TIMEFRAME)
 			lastBattleStatus = lastBattleWon ? EVENT_VALUE_BATTLE_WON : EVENT_VALUE_BATTLE_LOST;
 
 		int sessionTimeValue = CalculateBucket(sessionTimeBuckets, SessionLength()/60f);
