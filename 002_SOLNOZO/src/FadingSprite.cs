@@ -70,7 +70,7 @@ public class FadingSprite : MonoBehaviour
 				ratio = m_maxRatio;
 			}
 			
-			packedSprite.SetSize(ratio, 600);
+			spriteRoot.SetSize(ratio, 600);
 		}
 	}
 	
