@@ -196,7 +196,17 @@ public class FinishUpgradePopupBehaviour : GenericPopupBehaviour
 	
 	private void AppendRomanNumeral(StringBuilder stringBuilder, int number)
 	{
-		if(number >= 5)
+		if(number >= 10)
+		{
+			stringBuilder.Append("X");
+			AppendRomanNumeral(stringBuilder, number - 10);
+		}
+		else if(number >= 9)
+		{
+			stringBuilder.Append("IX");
+			AppendRomanNumeral(stringBuilder, number - 9);
+		}
+		else if(number >= 5)
 		{
 			stringBuilder.Append("V");
 			AppendRomanNumeral(stringBuilder, number - 5);
