@@ -16,9 +16,12 @@ public class FlashVarLoader : VarLoader
 		var tUrlParams = strInfo.Split('|');
 		foreach (string info in tUrlParams)
 		{
-			string key = info.Substring(0, info.IndexOf('='));
-			string val = info.Substring(info.IndexOf('=') + 1);
-			this.Vars.Add(key, val);
+			int eq = info.IndexOf('=');
+			if (eq < 0)
+				continue;
+			string key = info.Substring(0, eq);
+			string val = info.Substring(eq + 1);
+			this.Vars[key] = val;
 		}
 	}
 }
