@@ -25,6 +25,7 @@ public class FriendSelectorPopup: GenericPopupBehaviour
     private int page;
     private Dictionary<GameObject, bool> friendsSelected = new Dictionary<GameObject, bool>();
     private List<GameObject> friendsItems = new List<GameObject>();
+    private Dictionary<PackedSprite, Texture2D> loadedPictures = new Dictionary<PackedSprite, Texture2D>();
     private int friendItemsRows = 6;
     private int friendItemscolumns = 8;
 
@@ -227,7 +228,7 @@ public class FriendSelectorPopup: GenericPopupBehaviour
             SelectAllButton.transform.FindChild("Select").GetComponent<PackedSprite>().SetColor(TickInactiveColor);
         }
 
-        SentRequestsProgress.Value = (float)(maxFriends - friends.Count) / (float)maxFriends;
+        SentRequestsProgress.Value = (maxFriends > 0) ? (float)(maxFriends - friends.Count) / (float)maxFriends : 0f;
         SentRequestsProgress.SetText("{friend_min_from_max}", new Dictionary<string, string> { { "$min", (maxFriends - friends.Count).ToString() }, { "$max", maxFriends.ToString() } }, false);
 
         if (friends.Count == 0)
@@ -268,7 +269,13 @@ public class FriendSelectorPopup: GenericPopupBehaviour
         var www = new WWW(pictureURL);
         yield return www;
 
-        picture.renderer.material.mainTexture = www.texture;
+        Texture2D previous;
+        if (loadedPictures.TryGetValue(picture, out previous) && previous != null)
+            Destroy(previous);
+        Texture2D loaded = www.texture;
+        loadedPictures[picture] = loaded;
+        picture.renderer.material.mainTexture = loaded;
+        www.Dispose();
         picture.gameObject.SetActive(true);
     }
 
