@@ -70,6 +70,12 @@ public class FriendsManager : MonoBehaviour
 				{
 					var dict = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;   
 					ParseFriendsList(dict["data"] as List<object>);
+					//Move the friends installed the game to the front.
+					friends.Sort(delegate(Friend f1, Friend f2) 
+					{
+						if (f1.isPlaying == f2.isPlaying) return 0;
+						return f1.isPlaying ? -1 : 1;
+					});
 				}
 			});
 		}
@@ -200,7 +206,10 @@ public class FriendsManager : MonoBehaviour
 			buffer.Append(id.ToString());
 			buffer.Append(',');
 		}
-		buffer.Length = buffer.Length - 1;
+		if (buffer.Length > 0)
+		{
+			buffer.Length = buffer.Length - 1;
+		}
 
 		this.StartSecureCoroutine (SendFacebookRequests (buffer.ToString (), idsList, requestType, handler, data));
 	}
