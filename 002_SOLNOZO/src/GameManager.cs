@@ -2032,7 +2032,7 @@ public class GameManager : MonoBehaviour {
 
     private IEnumerator SetPicture(PackedSprite picture, string name)
     {
-        if (this == null || picture == null || picture.renderer == null || !m_downloadedImages.ContainsKey(name))
+        if (this == null || picture == null || picture.renderer == null || !m_downloadedImages.ContainsKey(name) || m_downloadedImages[name] == null)
         {
             yield break;
         }
@@ -2255,6 +2255,7 @@ public class GameManager : MonoBehaviour {
 		Flurry.StopSession();
         LanguageHelper.Instance.RemoveLanguageChangeCallback(GameLanguageChanged);
         LanguageHelper.Instance.RemoveChatLanguageChangeCallback(ChatLanguageChanged);
+        ServicePointManager.ServerCertificateValidationCallback -= RemoteCertificateValidationCallback;
     }
 
     void Update() {
