@@ -166,7 +166,7 @@ InitEmblemInGuildJoin);
 
     private void AddMissingListElements()
     {
-        while (m_selectableList.Count < m_guild.Members.Count)
+        while (m_selectableList.Count < WarDatas.Count)
         {
             GameObject entity = Instantiate(m_listItemPrefab) as GameObject;
             m_selectableList.AddItem(entity);
