@@ -89,7 +89,8 @@ public class GuildCountryPopupBehaviour : GenericPopupBehaviour
     public void OnLanguageButton(IUIObject obj)
     {
 
-        m_countryListEntities[m_activeCountryIndex].SetChosen(false);
+        if (m_countryListEntities.Count > m_activeCountryIndex)
+            m_countryListEntities[m_activeCountryIndex].SetChosen(false);
         m_activeCountryIndex = (int)(obj as IEZDragDrop).Data;
         m_countryListEntities[m_activeCountryIndex].SetChosen(true);
     }
