@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SOLNOZO.Model;
 
 public class GuildDataRequest : Request
@@ -476,7 +477,7 @@ public short bucketID;
                 if (this.searchForGuildResponse == SearchGuildResponse.GuildsListReceived)
                 {
                     string[] timePieces = responseWithoutFirstOption.Substring(1).Split('|');
-                    this.guildPlaceInBucketSize = float.Parse(timePieces[0]);
+                    this.guildPlaceInBucketSize = float.Parse(timePieces[0], CultureInfo.InvariantCulture);
                     this.guildsWarSearchExpTime = WorldStats.ParseDateTime(timePieces[1]);
                     ReadOpponentsList(timePieces[2]);
                 }
