@@ -59,6 +59,8 @@ public class GuildHallOfFamePanelPopupBehaviour : GenericPopupBehaviour
 		
 		RankingType = HallOfFameDataRequest.RankingType.Global;
 		RankingOrder = HallOfFameDataRequest.RankingOrder.Crowns;
+		SortButtonText.Text = "{show_warscore}";
+		SortHeaderText.Text = "{crowns}";
 		ButtonGlobal.controlIsEnabled = false;
 		ButtonNational.controlIsEnabled = false;
 		NationLabel.Text = "...";
