@@ -116,7 +116,7 @@ public class GuildJoinPanelPopupBehaviour : GenericPopupBehaviour
 		}
 		
 		Emblem.transform.parent = null;
-		Destroy( Emblem );
+		Destroy( Emblem.gameObject );
 		Emblem = spawn.GetComponent<PackedSprite>();
 	}
 	#region update
