@@ -146,6 +146,7 @@ public class GuildMemberHallOfFamePopupBehaviour : GenericPopupBehaviour
 		{
             membersForHallOfFameList = req.membersForHallOfFameList;
             membersCount = membersForHallOfFameList.Count;
+            scrollTo = 0;
 
 			this.ShowPage(this.page);
 		}
