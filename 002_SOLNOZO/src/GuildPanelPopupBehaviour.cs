@@ -407,7 +407,7 @@ public class GuildPanelPopupBehaviour : GenericPopupBehaviour
                 {
 					leaveGuild.Text = "{guild_button_disband}";
 				}
-				else
+				else if (GameManager.GetPlayerData().guildRole >= 0)
 				{
 					leaveGuild.Text = "{guild_button_leave_guild}";
 				}
@@ -577,6 +577,10 @@ public class GuildPanelPopupBehaviour : GenericPopupBehaviour
 				GameManager.Instance.GetNetworkManager().LeaveGuild(GameManager.GetPlayerData().id, GameManager.GetPlayerData().gid, OnGuildDataRequestCompleteHandler);
 			}
 		}
+		else
+		{
+			OnCancelLeaveGuild(null);
+		}
 	}
 
 	public void OnCancelLeaveGuild(IUIObject obj)
@@ -642,7 +646,7 @@ public class GuildPanelPopupBehaviour : GenericPopupBehaviour
 			rb.transform.localScale = new Vector3(0.6f, 0.6f, 1f);
 			rb.targetObject = panel.transform;
 			rb.animateObject = panel;
-			rb.Init(rb.transform.localPosition, Mathf.Min(expPerStar, exp));
+			rb.Init(rb.transform.localPosition, i == numberOfLootIcons - 1 ? exp : Mathf.Min(expPerStar, exp));
 			
 			exp -= expPerStar;
 
