@@ -33,6 +33,7 @@ class GuildQuestPage : MonoBehaviour {
         if (guild == null) {
             var panel = GenericPopupBehaviour.GetPopup("Guild Panel");
             panel.GetComponent<GuildPanelPopupBehaviour>().Close();
+            return;
         }
 
         this.nextUpdateTimestamp = GameManager.GetTimeNowInMiliseconds() + 30 * 1000;
