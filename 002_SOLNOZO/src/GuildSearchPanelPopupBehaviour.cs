@@ -94,14 +94,14 @@ public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 	}
 	
 	/// <summary>
-	/// When an earlier result exists, the old-state display runs first, and the rest of this method
-	/// still runs afterward.
+	/// When an earlier result exists, only the old-state display runs.
 	/// </summary>
 	public new void Display()
 	{
 		if(lastRequest != null)
 		{
 			DisplayWithOldState();
+			return;
 		}
 		if(!GameManager.Instance.notificationManager.IsScreenEmpty())
 			return;
@@ -200,7 +200,13 @@ public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 			// If there is last request
 			if(lastRequest != null)
 			{
-				OnGuildDataRequestCompleteHandler(lastRequest);
+				if(page > 0)
+				{
+					loadingMessage.SetActive(false);
+					selectableList.gameObject.SetActive(true);
+				}
+				else
+					OnGuildDataRequestCompleteHandler(lastRequest);
 			}
 			else
 			{
@@ -221,9 +227,9 @@ public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 	{
 		// Setting -1 before the request makes the handler rebuild the list from the top and skip
 		// the more item, since search results are not paged.
-		page = -1;
 		if(SearchInputField.Text.Length > 2)
 		{
+			page = -1;
 			GuildDataRequest.PrivateGuildsFilter privateFilter = (FilterShowAlsoPrivateGuilds) ? GuildDataRequest.PrivateGuildsFilter.All : GuildDataRequest.PrivateGuildsFilter.NotPrivate;
 			GameManager.Instance.GetNetworkManager().FindGuild(SearchInputField.Text, privateFilter, OnGuildDataRequestCompleteHandler);
 			
@@ -414,6 +420,8 @@ public class GuildSearchPanelPopupBehaviour : GenericPopupBehaviour
 		{
 			loadingMessage.SetActive(false);
 			selectableList.gameObject.SetActive(false);
+			if(page > 0)
+				page--;
 			if(req.ErrorMessageState == GuildDataRequest.ErrorMessageType.TooManyRequests)
 			{
 				GameObject.Find("Notification").GetComponent<NotificationPanel>().AddText("{guild_search_too_many_req}", null);
