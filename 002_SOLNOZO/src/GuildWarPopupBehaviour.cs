@@ -83,6 +83,9 @@ public class GuildWarPopupBehaviour : GenericPopupBehaviour {
 		loading.SetActive(true);
 		selectableList.gameObject.SetActive(false);
 		readyToShow = false;
+		guild = null;
+		warMembers = null;
+		StopCoroutine("FillList");
 		RequestDataFromServer();
 		
 		panel.AddTempTransitionDelegate(PanelTransitionEnd);
@@ -125,7 +128,7 @@ public class GuildWarPopupBehaviour : GenericPopupBehaviour {
 		if(guild == null || warMembers == null)
 			return;
 		
-		StartCoroutine(FillList());
+		StartCoroutine("FillList");
 	}
 	
 	public IEnumerator FillList()
@@ -252,7 +255,7 @@ public class GuildWarPopupBehaviour : GenericPopupBehaviour {
 		PlayerGuildName.Text = war.guildName;
 		// The text starts with a color prefix: green when ahead, red when behind, none on a tie.
 		PlayerGuildScore.Text = (war.guildScore > war.oponentGuildScore ? Green.ToString() : (war.guildScore < war.oponentGuildScore ? Red.ToString() : string.Empty));
-		PlayerGuildScore.Text += (war.guildScore < 0 ? '\u00AD'.ToString() : string.Empty) + war.guildScore;
+		PlayerGuildScore.Text += (war.guildScore < 0 ? '\u00AD'.ToString() : string.Empty) + Mathf.Abs(war.guildScore);
 		
 		// Slots 0 and 1 show the player's guild emblem, slots 2 and 3 the opponent's. A slot not
 		// yet named "IconHolder" is still a placeholder and is registered for a download callback;
@@ -279,7 +282,7 @@ public class GuildWarPopupBehaviour : GenericPopupBehaviour {
 		// Mirrors UpdatePlayerGuild with the comparison reversed, so exactly one side is green
 		// when the scores differ.
 		OponentGuildScore.Text = (war.oponentGuildScore > war.guildScore ? Green.ToString() : (war.oponentGuildScore < war.guildScore ? Red.ToString() : string.Empty));
-		OponentGuildScore.Text += (war.oponentGuildScore < 0 ? '\u00AD'.ToString() : string.Empty) + war.oponentGuildScore;
+		OponentGuildScore.Text += (war.oponentGuildScore < 0 ? '\u00AD'.ToString() : string.Empty) + Mathf.Abs(war.oponentGuildScore);
 
 		if(GuildEmblems[2].name != "IconHolder") {
 			GameManager.Instance.resourceManager.RegisterSpriteToUpdate(GuildEmblems[2].gameObject,"IconHolder",OnIconDownloadedWarPapoup);
@@ -391,12 +394,14 @@ public class GuildWarPopupBehaviour : GenericPopupBehaviour {
 	public void CloseWithoutReturning()
 	{
 		// Rows are cleared on every close, so the next Display rebuilds them.
+		StopCoroutine("FillList");
 		selectableList.ClearList(true);
 		base.Close();
 	}
 	
 	public void CloseWithoutReturningAndFading()
 	{
+		StopCoroutine("FillList");
 		selectableList.ClearList(true);
 		CloseWithoutFading();
 	}
