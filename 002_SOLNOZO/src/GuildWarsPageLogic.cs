@@ -101,6 +101,9 @@ public class GuildWarsPageLogic {
             warsSelectableList.gameObject.SetActive(true);
             warsSelectableList.SetupCameraAndSizes();
             guildPanel.StartCoroutine(FillList(guildPosition));
+        } else {
+            WarsLoadingMessage.SetActive(false);
+            GameObject.Find("Notification").GetComponent<NotificationPanel>().AddText("Could not load the guild war list, please try again");
         }
     }
 
