@@ -31,7 +31,7 @@ public class GuildmateBonusFrameBehaviour : MonoBehaviour
 			return;
 		}
 
-		m_isResourcesBonus = (option.GuildBonuses[0] is SOLNOZO.Model.CurrencyBonus);
+		m_isResourcesBonus = (option.GuildBonuses[0] is SOLNOZO.Model.FixedCurrencyBonus);
 		
 		m_resourcesFrame.SetActive(m_isResourcesBonus);
 		m_noResourcesFrame.SetActive(!m_isResourcesBonus);
