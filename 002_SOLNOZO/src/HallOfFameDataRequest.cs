@@ -306,7 +306,7 @@ public class HallOfFameDataRequest : Request
                         user2.id = -1;
                         user2.emblemId = -1;
                         user2.crowns = user.crowns + 1;
-                        user.warscore += 1;
+                        user2.warscore = user.warscore + 1;
                         list.Add(user2);
                     }
                 }
