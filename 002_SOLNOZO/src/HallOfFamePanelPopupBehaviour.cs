@@ -25,6 +25,7 @@ public class HallOfFamePanelPopupBehaviour:GenericPopupBehaviour
 	public UIButton googleAchievementsButton;
 
     private Dictionary<int, int> guildEmblemIDs = new Dictionary<int, int>();
+	private int hallOfFameRequestId;
 	// Use this for initialization
 	public void Start()
 	{
@@ -112,7 +113,14 @@ public class HallOfFamePanelPopupBehaviour:GenericPopupBehaviour
 	// how the rankings should be displayed.
 	public void LoadHallOfFame(HallOfFameDataRequest.RankingType rankingType)
 	{
-        GameManager.Instance.GetNetworkManager().GetHallOfFame(OnHallOfFameDataRequestCompleteHandler, rankingType);
+		int requestId = ++hallOfFameRequestId;
+        GameManager.Instance.GetNetworkManager().GetHallOfFame(req =>
+		{
+			if (requestId == hallOfFameRequestId)
+			{
+				OnHallOfFameDataRequestCompleteHandler(req);
+			}
+		}, rankingType);
 	}
 
 	void SelectRankingType(HallOfFameDataRequest.RankingType rankingType)
