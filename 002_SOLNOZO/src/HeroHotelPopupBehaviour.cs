@@ -378,6 +378,10 @@ public class HeroHotelPopupBehaviour : GenericPopupBehaviour
 
     public void OnTransactionFinishedHandler(TransactionsHelper helper)
     {
+        if (helper.Success)
+        {
+            GameManager.GetPlayerData().UnlockHero(currentHeroType);
+        }
         if (helper.Canceled || helper.Success)
         {
             // Reason the transaction was cancelled was not because of capacity.
@@ -385,10 +389,6 @@ public class HeroHotelPopupBehaviour : GenericPopupBehaviour
             {
                 Display();
             }
-        }
-        if (helper.Success && GameManager.GetPlayerData().UnlockHero(currentHeroType))
-        {
-            Display();
         }
     }
 
