@@ -540,13 +540,20 @@ public class HeroInfoPopupBehaviour : GenericPopupBehaviour {
     }
 
     /// <summary>
-    /// Frames are built once, for the current hero's maxInventorySize; later heroes reuse the same
-    /// count. Frames go three per UIListItemContainer at y 100, 0 and -100. Each full container is
+    /// Frames are built for the current hero's maxInventorySize; later heroes with no more slots
+    /// reuse them, and a hero with more slots rebuilds them. Frames go three per
+    /// UIListItemContainer at y 100, 0 and -100. Each full container is
     /// added to the scroll list, and a partial last one is added after the loop. Seven slots give
     /// containers of 3, 3 and 1. Six give exactly two. Zero still adds one empty container.
     /// </summary>
     private void FillInventoryList()
     {
+        if (inventoryItemsList.Count != 0 && inventoryItemsList.Count < currentHero.maxInventorySize)
+        {
+            this.selectableList.ClearList(true);
+            inventoryItemsList.Clear();
+        }
+
         if (inventoryItemsList.Count == 0)
         {
             GameObject itemContainer = new GameObject("ItemContainer");
@@ -919,6 +926,7 @@ public class HeroInfoPopupBehaviour : GenericPopupBehaviour {
     /// </summary>
     public void OnCancelSwitch(IUIObject obj)
     {
+        inventorySeen = false;
         Display();
     }
     #endregion
