@@ -103,6 +103,7 @@ public class HeroLevelUpPopupBehaviour : GenericPopupBehaviour
                 statsList[i].transform.FindChild("Value Label").GetComponent<SpriteText>().Text = bonusColor + HeroTypeStats.GetStatDiffBetweenLevelsString(statType, previousLevel, currentLevel);
                 statsList[i].transform.FindChild("Thumb").GetComponent<PackedSprite>().Color = colordDisable;
                 statsList[i].transform.localScale = UnityEngine.Vector3.zero ;
+                statsList[i].SetActive(true);
             }
             else
             {
