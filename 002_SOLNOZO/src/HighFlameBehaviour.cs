@@ -142,6 +142,10 @@ public class HighFlameBehaviour : SpecialAttackBehaviour
 	public int GetExplosionDamage( int index)
 	{
 		int last = (int)ExplosionsAmount - 1;
+		if( last == 0)
+		{
+			return (int)Damage;
+		}
 		return Mathf.RoundToInt((int)Damage * ((float)m_lastDamageMultiplier + (1f - (float)m_lastDamageMultiplier) * (last - index) / last));
 	}
 
