@@ -14,6 +14,12 @@ public class HoleDig : Poolable
 
     void Start()
     {
+        // Restart has already looked up the sprite and started the animation.
+        if (m_holeSprite != null)
+        {
+            return;
+        }
+
         m_holeSprite = GetComponent<PackedSprite>();
 
         if (m_holeSprite != null)
