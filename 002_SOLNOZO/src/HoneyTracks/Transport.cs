@@ -130,7 +130,7 @@ namespace HoneyTracks
 							postData.Append(PostFieldName).Append("[").Append(i).Append("]");
 							try {
 								postData.Append("[").Append(data.Key).Append("]=");
-								postData.Append(Uri.EscapeUriString(data.Value)).Append("&");
+								postData.Append(Uri.EscapeDataString(data.Value)).Append("&");
 							} catch {
 								throw new Exception("UTF-8 not supported");
 							}
