@@ -154,6 +154,7 @@ public class ItemCraftPopupBehaviour : GenericPopupBehaviour
             ClickCollider.gameObject.SetActive(false);
         }
         HammerContainer.transform.localPosition = HAMMER_RESET_POSITION;
+        ClickStack = 0;
 
         StarContainer.SetActive(false);
 
