@@ -272,7 +272,11 @@ public class JobsManager
       WaitHandle.WaitAny(m_threadProcessJobEvents.ToArray());
       for (int queueIndex = (int) JobPriority.High; queueIndex <= (int) JobPriority.Low; queueIndex++)
       {
-        ExecuteJobsQueue(m_jobs[(int) JobQueueType.Thread, queueIndex]);
+        CircularArray threadQueue = m_jobs[(int) JobQueueType.Thread, queueIndex];
+        while (HasJobs(threadQueue))
+        {
+          ExecuteJobsQueue(threadQueue);
+        }
       }
 
       Thread.Sleep(0);
@@ -284,11 +288,23 @@ public class JobsManager
     {
       m_criticalThreadProcessJobEvent.WaitOne();
 
-      ExecuteJobsQueue(m_jobs[(int) JobQueueType.Thread, (int) JobPriority.Critical]);
+      CircularArray criticalQueue = m_jobs[(int) JobQueueType.Thread, (int) JobPriority.Critical];
+      while (HasJobs(criticalQueue))
+      {
+        ExecuteJobsQueue(criticalQueue);
+      }
 
       Thread.Sleep(0);
 		}
 	}
+
+  private bool HasJobs(CircularArray queue)
+  {
+    lock (queue)
+    {
+      return queue.Count > 0;
+    }
+  }
 
   private void ExecuteJobsQueue(CircularArray queue)
   {
