@@ -33,7 +33,8 @@ public class LightningSprite: FadingSprite
 		StopToNormal();
 		StartFade();
 		
-		for(int i = 0; i < Random.Range(minBlinks, maxBlinks); i++)
+		int blinkCount = Random.Range(minBlinks, maxBlinks);
+		for(int i = 0; i < blinkCount; i++)
 		{
 			yield return new WaitForSeconds(timeItTakesToFade);
 			StopToNormal();
