@@ -240,7 +240,7 @@ public class LoadingBehaviour : MonoBehaviour
 				deserialisedUrls.Add (trimmedElement);
 			}
 		}
-		urlsOffset = UnityEngine.Random.Range (0, deserialisedUrls.Count - 1);
+		urlsOffset = UnityEngine.Random.Range (0, deserialisedUrls.Count);
 	}
 	
 	public void PromptForAuthenticationMethod() {
