@@ -104,7 +104,7 @@ public class LoadingPanel : UnityEngine.MonoBehaviour
     {
         if (!isWorking)
             return;
-        if (GameManager.Instance.resourceManager.IsReady())
+        if (GameManager.Instance.resourceManager == null || GameManager.Instance.resourceManager.IsReady())
             return;
 
         float progress = GameManager.Instance.resourceManager.GetProgressOfOverallDownloading();
