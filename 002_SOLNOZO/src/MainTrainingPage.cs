@@ -353,6 +353,7 @@ public class MainTrainingPage : TrainingPage {
         if (pointer.evt == POINTER_INFO.INPUT_EVENT.PRESS) {
             troopMouseOver = pointer.targetObj.Data as TroopStats;
             timerToBuyTroops = 0;
+            ignoreOneBuyClick = false;
         } else if (pointer.evt == POINTER_INFO.INPUT_EVENT.TAP || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE) {
             ClearHoldMouseInfo();
         } 
@@ -362,6 +363,7 @@ public class MainTrainingPage : TrainingPage {
         if (pointer.evt == POINTER_INFO.INPUT_EVENT.PRESS) {
             removeTroopIdMouseOver = (int) pointer.targetObj.Data;
             timerToBuyTroops = 0;
+            ignoreOneBuyClick = false;
             xListPos = m_queuedList.ScrollPosition;
         } else if (pointer.evt == POINTER_INFO.INPUT_EVENT.TAP || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE) {
             ClearHoldMouseInfo();
