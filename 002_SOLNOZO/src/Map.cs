@@ -370,18 +370,18 @@ public class Map : MonoBehaviour
         if (node.lifeTime <= 1)
         {
             node.lifeTime += Time.deltaTime * UnityEngine.Random.value * lifeOfWavesFactor;
-            Color waveColor = Color.white;
+            Color tint = waveColor;
 
             if (node.lifeTime < 0.5f)
             {
-                waveColor = new Color(1f, 1f, 1f, node.lifeTime * 2);
+                tint = new Color(waveColor.r, waveColor.g, waveColor.b, node.lifeTime * 2);
             }
             else
             {
-                waveColor = new Color(1f, 1f, 1f, 1f - (node.lifeTime - 0.5f) * 2);
+                tint = new Color(waveColor.r, waveColor.g, waveColor.b, 1f - (node.lifeTime - 0.5f) * 2);
             }
 
-            ((PackedSprite)node.wave.GetComponent<PackedSprite>()).Color = waveColor;
+            ((PackedSprite)node.wave.GetComponent<PackedSprite>()).Color = tint;
             node.wave.transform.localPosition += node.direction.normalized * (Time.deltaTime * waveSpeed);
             node.wave.transform.localScale = new Vector3(node.lifeTime, node.lifeTime, 1);
         }
