@@ -331,15 +331,15 @@ public class MapManager : MonoBehaviour
 		//mouse
 		if (!introZooming && Input.GetAxis("Mouse ScrollWheel") > 0 && GameManager.Instance.notificationManager.IsScreenEmpty())
 		{
-			// Each wheel notch in one frame changes the size by 70, starting from the camera's
-			// actual size (which includes any head-tracking offset) and never going past the
-			// ZoomIn or ZoomOut setting.
-			cameraSize = Mathf.Max(Camera.main.orthographicSize - 70, GameSettings.Get<float>(GameSettings.Type.ZoomIn));
+			// Each wheel notch in one frame changes the size by 70, starting from the base size
+			// (without any head-tracking offset) and never going past the ZoomIn or ZoomOut
+			// setting.
+			cameraSize = Mathf.Max(cameraSize - 70, GameSettings.Get<float>(GameSettings.Type.ZoomIn));
 			CheckCameraOutOfMap();
 		}
 		if (!introZooming && Input.GetAxis("Mouse ScrollWheel") < 0 && GameManager.Instance.notificationManager.IsScreenEmpty())
 		{
-			cameraSize = Mathf.Min(Camera.main.orthographicSize + 70, GameSettings.Get<float>(GameSettings.Type.ZoomOut));
+			cameraSize = Mathf.Min(cameraSize + 70, GameSettings.Get<float>(GameSettings.Type.ZoomOut));
 			CheckCameraOutOfMap();
 		}
 		
