@@ -272,11 +272,15 @@ public class MergeAccountsChoicePanelBehaviour : GenericPopupBehaviour
 		this.devicePlayerName.Text = this.devicePlayerData.pseudo;
 		this.deviceLevel.Text = this.devicePlayerData.level.Get().ToString();
 		this.deviceCrowns.Text = "{merge_accounts_crowns} " + this.devicePlayerData.GetCrowns() + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Crowns);
-		// Without guild data the label keeps whatever text it already had; the same holds for the
+		// Without guild data the label is emptied; the same holds for the
 		// Facebook column below.
 		if(this.deviceGuildData != null)
 		{
 			this.deviceGuild.Text = "{guild}: " + this.deviceGuildData.Name;
+		}
+		else
+		{
+			this.deviceGuild.Text = string.Empty;
 		}
 		this.deviceTownhall.Text = "{merge_accounts_townhall} " + this.devicePlayerData.townHall.level.Get();
 		this.deviceWorkers.Text = "{merge_accounts_workers} x" + this.devicePlayerData.GetBuildersMaxCount();
@@ -289,6 +293,10 @@ public class MergeAccountsChoicePanelBehaviour : GenericPopupBehaviour
 		if(this.facebookGuildData != null)
 		{
 			this.facebookGuild.Text = "{guild}: " + this.facebookGuildData.Name;
+		}
+		else
+		{
+			this.facebookGuild.Text = string.Empty;
 		}
 		this.facebookTownhall.Text = "{merge_accounts_townhall} " + this.facebookPlayerData.townHall.level.Get();
 		this.facebookWorkers.Text = "{merge_accounts_workers} x" + this.facebookPlayerData.GetBuildersMaxCount();
