@@ -302,7 +302,7 @@ public class MessagePopupBehaviour : GenericPopupBehaviour
 
 	public static void DismissWithoutFading()
 	{
-		GenericPopupBehaviour messagePanel = GetPopup();
+		MessagePopupBehaviour messagePanel = GetPopup();
 		if (messagePanel == null)
 		{
 			return;
