@@ -217,6 +217,7 @@ public class MessagesPopup : UberInfoPage
                         if(!ids.Contains(gift.senderFBID))
                         {   
                             count++;
+                            ids.Add(gift.senderFBID);
                             if(pictures.Count < 4)
                             {           
                                 FriendsManager.Friend sender = GameManager.Instance.friendsManager.GetFriend(gift.senderFBID);
