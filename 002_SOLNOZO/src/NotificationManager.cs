@@ -203,8 +203,9 @@ public class NotificationManager : MonoBehaviour
 		// that panel closes and the queue is restarted.
 		if (delegates.Count > 0 && panelOnScreen == null)
         {
-			delegates[0]();
+			OnSceenIsEmpty next = delegates[0];
             delegates.RemoveAt(0);
+			next();
         }
 	}
 
