@@ -221,10 +221,10 @@ public class ParticleGenerator : MonoBehaviour
 			// Cloud mode always passes; single mode passes with probability randomGeneration.
 			if(isExplosion || Random.value < randomGeneration)
 			{
-				// countOccurence is incremented before the comparison. With maxOccurence 3, only
-				// ticks where the count reaches 1 and 2 spawn, so there are two spawns, not three.
+				// countOccurence is incremented before the comparison. With maxOccurence 3, the
+				// ticks where the count reaches 1, 2 and 3 spawn, so there are three spawns.
 				// -1 skips the check entirely.
-				if(maxOccurence == -1 || ++countOccurence < maxOccurence)
+				if(maxOccurence == -1 || ++countOccurence <= maxOccurence)
 				{
 					if(isExplosion)
 					{
@@ -269,6 +269,7 @@ public class ParticleGenerator : MonoBehaviour
 			// particleWindAcceleration, unlike the centred jitter used for clouds.
 			clone.windAcceleration = Random.value * particleWindAcceleration;
 	        clone.flyInitialSpeed = particleFlyInitialSpeed;
+	        clone.flyAcceleration = particleFlyAcceleration;
 	        clone.rotationSpeed = particleRotationSpeed;
 	        clone.fadeInitialValue = particleFadeInitialValue;
 	        clone.fadeSpeed = particleFadeSpeed;
@@ -335,7 +336,7 @@ public class ParticleGenerator : MonoBehaviour
 	/// </summary>
 	public void Stop()
 	{
-		// The next eligible tick raises the count to 2, which fails 2 < 1, so nothing more spawns.
+		// The next eligible tick raises the count to 2, which fails 2 <= 1, so nothing more spawns.
 		// Particles already out are untouched, and Restart undoes this by copying the counters.
 		maxOccurence = 1;
 		countOccurence = 1;
