@@ -48,7 +48,8 @@ public class PlayerDataVerifier {
 	}
 	
 	private static byte[] GetHash(string inputString) {
-	    HashAlgorithm algorithm = MD5.Create();
-	    return algorithm.ComputeHash(Encoding.UTF8.GetBytes(inputString));
+	    using (HashAlgorithm algorithm = MD5.Create()) {
+	        return algorithm.ComputeHash(Encoding.UTF8.GetBytes(inputString));
+	    }
 	}
 }
