@@ -384,6 +384,11 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 			}
 			GameManager.GetPlayerData().UpdateGuildWarAchievements(req.playerScore.Get());
 		}
+		else
+		{
+			MessagePopupBehaviour.DisplayMessage("{error}", "{message_guilddatacorrupted_text}", "{ok}", null);
+			MapManager.FadeBlackBackground(-1.0f, -1.0f, -1.0f, -1.0f, 0.6f, -1, true, string.Empty);
+		}
 	}
 	
 	public void OnPromoteButton(IUIObject obj)
@@ -456,6 +461,12 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 			{
 				MessagePopupBehaviour.DisplayMessage("{success}", "{message_guildkick_text}", "{ok}", null);
 			}
+		}
+		else
+		{
+			waitingForLeaveGuildConfirmation = false;
+			MessagePopupBehaviour.DisplayMessage("{error}", "{message_guilddatacorrupted_text}", "{ok}", null);
+			MapManager.FadeBlackBackground(-1.0f, -1.0f, -1.0f, -1.0f, 0.6f, -1, true, string.Empty);
 		}
 	}
 	
