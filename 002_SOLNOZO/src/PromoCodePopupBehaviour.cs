@@ -62,6 +62,7 @@ public class PromoCodePopupBehaviour : UberInfoPage
         {
             Debug.LogWarning("Failed to download promocode data");
             m_statsDownloading = false;
+            www.Dispose();
             yield break;
         }
         
@@ -92,7 +93,8 @@ public class PromoCodePopupBehaviour : UberInfoPage
             MAIN_TEXT  = strings[1];
             MAIN_IMAGE = strings[2];
 			
-			ImportantGameObjectHolder.editUIManager.Arrange3ButtonRightBottomSide();
+			if (ImportantGameObjectHolder.editUIManager != null)
+				ImportantGameObjectHolder.editUIManager.Arrange3ButtonRightBottomSide();
         }
     }
 
@@ -109,10 +111,10 @@ public class PromoCodePopupBehaviour : UberInfoPage
 	public override void DisplayPage()
 	{
         //loads texture form server
-        if (m_texture == null && !string.IsNullOrEmpty(MAIN_IMAGE))
+        mainTextLabel.SetText(MAIN_TEXT);
+        if (m_texture == null && !string.IsNullOrEmpty(MAIN_IMAGE) && !m_picsDownloading)
         {
             MonoBehaviorExt.StartSecureCoroutine(this, LoadPictureFromAssetsBunde(), null);
-            mainTextLabel.SetText(MAIN_TEXT);
         }
         else if (m_picsDownloading == false)
         {
@@ -175,6 +177,7 @@ public class PromoCodePopupBehaviour : UberInfoPage
                 yield return www;
                 if (www.error != null || www.assetBundle == null)
                 {
+                    www.Dispose();
                     www = null;
                     yield return new WaitForSeconds(1);
                     continue;
