@@ -74,7 +74,7 @@ public class PvpUnlockPopupBehaviour : GenericPopupBehaviour
         if (timer == min || timer == max) switcher = !switcher;
 
         Shining1.transform.localScale = ShiningSize1 * (min + (max - timer));
-        Shining2.transform.localScale = ShiningSize11 * timer;
+        Shining11.transform.localScale = ShiningSize11 * timer;
         Shining2.transform.localScale = ShiningSize2 * (min + (max - timer));
         Shining22.transform.localScale = ShiningSize22 * timer;
         Shining3.transform.localScale = ShiningSize3 * (min + (max - timer));
