@@ -16,6 +16,8 @@ public class QuestInfoCloudBehaviour : MonoBehaviour
 
     private bool closed = true;
 
+    private int closeCount = 0;
+
     public void PopUp(QuestDiary diary)
     {
         int questRewardSeen = PlayerPrefs.GetInt("QuestRewardSeen", 0);
@@ -65,8 +67,10 @@ public class QuestInfoCloudBehaviour : MonoBehaviour
 
     private IEnumerator WaitAndPopIn(float time)
     {
+        int startCloseCount = closeCount;
         yield return new WaitForSeconds(time);
-        PopIn();
+        if (startCloseCount == closeCount)
+            PopIn();
     }
 
     public void PopIn()
@@ -74,6 +78,7 @@ public class QuestInfoCloudBehaviour : MonoBehaviour
         if (!closed)
         {
             closed = true;
+            closeCount++;
             GetComponent<UIPanel>().StartTransition(UIPanelManager.SHOW_MODE.DismissForward);
             ImportantGameObjectHolder.editUIManager.RotateActivities.QuestInfoCloudClosed();
         }
