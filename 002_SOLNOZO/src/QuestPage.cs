@@ -109,7 +109,7 @@ public class QuestPage : Page
             return;
         }
 
-        DisplayVariant(_currentVariant);
+        DisplayVariant(_currentVariant == QuestPageVariant.Finished ? QuestPageVariant.Intro : _currentVariant);
         SetupData();
     }
 
