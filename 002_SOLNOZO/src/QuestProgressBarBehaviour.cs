@@ -56,7 +56,7 @@ class QuestProgressBarBehaviour : MonoBehaviour
         int duration = 0;
         for (int i = 0; i < totalChapters; i++)
         {
-            long compareCurrTime = duration * 1000;
+            long compareCurrTime = duration * 1000L;
             m_totalDurationForChapter.Add(duration);
 
             WarTotemBehaviour newTotem;
@@ -142,12 +142,16 @@ class QuestProgressBarBehaviour : MonoBehaviour
             duration += quest.Chapters[i].Duration * 3600;
         }
 
-        long questDurationMs = totalChaptersDuration * 1000;
+        long questDurationMs = totalChaptersDuration * 1000L;
         GetComponent<UIProgressBar>().Value = Mathf.Lerp(0, 1, currTime / (float)questDurationMs);
 
         if (m_chapterToBeUnlocked == -1)
         {
             m_chapterTimeLeft.gameObject.SetActive(false);
+        }
+        else
+        {
+            m_chapterTimeLeft.gameObject.SetActive(true);
         }
     }
 
