@@ -76,6 +76,7 @@ public class RateGamePopup {
                 new string[] {"{NativeNotifications_NoThanks}", "{NativeNotifications_RateNow}", "{NativeNotifications_RemindMe}"}, 
                 (buttonIndex) => {
                     GameManager.Instance.notificationManager.SetPanelOffScreen(fakeGameObject);
+                    UnityEngine.Object.Destroy(fakeGameObject);
                     fakeGameObject = null;
 
                     OnPopupButtonPressed(buttonIndex);
