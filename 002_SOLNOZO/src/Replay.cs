@@ -84,7 +84,7 @@ public class Replay
         output.Append(divider);
         output.Append(revenged == false ? "0" : "1");
         output.Append(divider);
-        output.Append(version.ToString());
+        output.Append(version);
         output.Append(divider);
         output.Append(leagueType.ToString());
         output.Append(divider);
