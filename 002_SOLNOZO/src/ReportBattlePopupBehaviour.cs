@@ -131,8 +131,9 @@ public class ReportBattlePopupBehaviour : GenericPopupBehaviour
 		}
 		else
 		{
-			reportSent = true;
-			ImportantGameObjectHolder.notificationPanel.AddText("{notification_requestcooldownexceeded}", NotificationPanel.NotificationType.Error);
+			if (req.Result == Request.ResultType.Success)
+				reportSent = true;
+			ImportantGameObjectHolder.notificationPanel.AddText(req.Result == Request.ResultType.Success ? "{notification_requestcooldownexceeded}" : "{notification_reporterror}", NotificationPanel.NotificationType.Error);
 		}
 	}
 	
