@@ -291,7 +291,7 @@ public class ResourceManager : MonoBehaviour
 		}
 		if (AssetBundleDownloading.ContainsKey(bundleName)) // if it is downloading put a lock
 		{
-			while (AssetBundleDownloading[bundleName])
+			while (AssetBundleDownloading.ContainsKey(bundleName) && AssetBundleDownloading[bundleName])
 				yield return null;
 			
 			UpdateAssetFromExistingBundle(name, bundleName, assetType);			
@@ -318,6 +318,8 @@ public class ResourceManager : MonoBehaviour
 		if (www.error != null || www.assetBundle == null)
 		{
 			numberOfAssetBundlesDownloading --;
+			AssetBundleDownloading.Remove(bundleName);
+			www.Dispose();
 			www = null;
 			yield break;
 		}
