@@ -56,6 +56,7 @@ public class RewardBehaviour : MonoBehaviour {
 		else
 		{
 			Device.ChangeFeatureCount(Device.GameFeature.RewardBehaviourEffect, 1);
+			lifetime += collectLifeTime;
 
 			Destroy();
 		}
