@@ -39,7 +39,7 @@ public class RewardConfirmationPopupBehaviour : GenericPopupBehaviour
         this.returnToAchievement = returnToAchievement;
         this.title.Text = title;
         this.id = id;
-        // Callbacks are added rather than replaced and build up until OnButtonOk clears them.
+        // Callbacks are added rather than replaced and build up until OnButtonOk or Close clears them.
         this.onRewardConfirmed += onRewardConfirmed;
         this.onRewardCanceled += onRewardCanceled;
 
@@ -137,6 +137,8 @@ public class RewardConfirmationPopupBehaviour : GenericPopupBehaviour
         {
             onRewardCanceled(id);
         }
+        onRewardConfirmed = null;
+        onRewardCanceled = null;
         base.Close();
     }
 
