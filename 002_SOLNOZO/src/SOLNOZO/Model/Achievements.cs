@@ -183,12 +183,15 @@ namespace SOLNOZO.Model
 				else
 				{
 					newProgression = progression[i][j];
-					for (int k = 0; k < progression[i].Count - 1; k++)
+					for (int k = 0; k < progression[i].Count; k++)
 					{
 						if (newProgression == ACHIEVEMENT_COLLECTED)
 						{
 							collectedAchievements++;
-							newProgression = progression[i][++j];
+							if (++j < progression[i].Count)
+							{
+								newProgression = progression[i][j];
+							}
 						}
 					}
 				}
@@ -281,7 +284,7 @@ namespace SOLNOZO.Model
 								//Unlock continuation for multilevel achievements
 								if (this.progression[ID].Count > 1 && j < (this.progression[ID].Count - 1))
 								{
-									this.progression[ID][j + 1] = this.progression[ID][j];
+									this.progression[ID][j + 1] = this.progression[ID][j] - (categoryType == AchievementStats.TYPE_ADDITIVE ? value : 0);
 								}
 								//Unlock level
 								this.progression[ID][j] = ACHIEVEMENT_COMPLETED;
