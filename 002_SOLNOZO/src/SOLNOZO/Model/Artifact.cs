@@ -69,6 +69,7 @@ namespace SOLNOZO.Model
         public Artifact(Artifact artifact, Rarity rarity)
         {
             m_craftingType = artifact.m_craftingType;
+            m_version = artifact.m_version;
             m_stats = artifact.m_stats;
             m_forcedRarity = (Rarity)rarity;
             if (artifact.IsSpecial())
