@@ -75,7 +75,7 @@ namespace SOLNOZO.Model
                     artifactPriceStats.priceInGems = int.Parse(stats[statsIndex++]);
                 }
 
-                if (!dataList.ContainsKey(version))
+                if (stats != null && stats.Length > 2 && !dataList.ContainsKey(version))
                 {
                     dataList.Add(version, artifactPriceStats);
                     Artifact.AcknlowledgeVersion(version);
