@@ -1,6 +1,7 @@
 using DalviVan.SecureTypes;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace SOLNOZO.Model
@@ -78,9 +79,9 @@ namespace SOLNOZO.Model
                    
                     int version = int.Parse(stats[statsIndex++]);
                     statsIndex++;//artifact rarity is no longer used here
-                    artifactRarityStats.sellMultipiler = float.Parse(stats[statsIndex++]);
-                    artifactRarityStats.generationProbablility = float.Parse(stats[statsIndex++]);
-                    artifactRarityStats.generationMasterProbablility = float.Parse(stats[statsIndex++]);
+                    artifactRarityStats.sellMultipiler = float.Parse(stats[statsIndex++], CultureInfo.InvariantCulture);
+                    artifactRarityStats.generationProbablility = float.Parse(stats[statsIndex++], CultureInfo.InvariantCulture);
+                    artifactRarityStats.generationMasterProbablility = float.Parse(stats[statsIndex++], CultureInfo.InvariantCulture);
                     artifactRarityStats.gemCost = int.Parse(stats[statsIndex++]);
 
                     if (!dataList.ContainsKey(version))
