@@ -2,6 +2,7 @@ namespace SOLNOZO.Model {
   using System;
   using System.Collections.Generic;
   using System.Linq;
+  using System.Globalization;
   using DalviVan.SecureTypes;
   using SOLNOZO.Helpers;
   
@@ -101,8 +102,8 @@ namespace SOLNOZO.Model {
               Debug.LogError("ArtifactStats: Unknown effect type: " + effectTypes[j].Trim());
             }
 
-            var maxValue = Single.Parse(maxValues[j].Trim());
-            var minValue = Single.Parse(minValues[j].Trim());
+            var maxValue = Single.Parse(maxValues[j].Trim(), CultureInfo.InvariantCulture);
+            var minValue = Single.Parse(minValues[j].Trim(), CultureInfo.InvariantCulture);
             stats.m_effects.Add(effectType, new ArtifactStats.Effect(minValue, maxValue));
           }
           
@@ -135,7 +136,7 @@ namespace SOLNOZO.Model {
       var values = data.Split(',');
       var ret = new List<double>();
       for (int j = 0; j < values.Length; ++j) {
-        ret.Add(Double.Parse(values[j].Trim()));
+        ret.Add(Double.Parse(values[j].Trim(), CultureInfo.InvariantCulture));
       }
       return ret.ToArray();
     }
