@@ -32,6 +32,7 @@ namespace SOLNOZO.Model {
           key = key.Replace("Attack", string.Empty);
           key = key.Replace("Edit", string.Empty);
           key = key.Replace("Undead", string.Empty);
+          key = key.Trim();
           if (!ret.Contains(key)) {
             ret.Add(key);
           }
