@@ -1102,7 +1102,7 @@ namespace SOLNOZO.Model
 					}
 					else
 					{
-						this.attackerCrownsDiffFromStartOfBattle.Set(this.attackerCrownsDiffFromStartOfBattle.Get() - this.attackerCrownsRemoved.Get());
+						this.attackerCrownsDiffFromStartOfBattle.Set(this.attackerCrownsDiffFromStartOfBattle.Get() + this.attackerCrownsRemoved.Get());
 						this.defenderCrownsDiff.Set(this.GetCrownsIfDefenderWins());
 						if (!isTestBattle)
 						{
