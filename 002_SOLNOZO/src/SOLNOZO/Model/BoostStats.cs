@@ -85,10 +85,10 @@ namespace SOLNOZO.Model {
           
           var colIndex = 0;
           stats.m_level = new IntProtected(Int32.Parse(columns[colIndex++]));
-          stats.m_dmgMultiplier = (SecureFloat)Single.Parse(columns[colIndex++]);
-          stats.m_critChance = (SecureFloat)Single.Parse(columns[colIndex++]);
-          stats.m_critMultiplier = (SecureFloat)Single.Parse(columns[colIndex++]);
-          stats.m_protMultiplier = (SecureFloat)Single.Parse(columns[colIndex++]);
+          stats.m_dmgMultiplier = (SecureFloat)Single.Parse(columns[colIndex++], System.Globalization.CultureInfo.InvariantCulture);
+          stats.m_critChance = (SecureFloat)Single.Parse(columns[colIndex++], System.Globalization.CultureInfo.InvariantCulture);
+          stats.m_critMultiplier = (SecureFloat)Single.Parse(columns[colIndex++], System.Globalization.CultureInfo.InvariantCulture);
+          stats.m_protMultiplier = (SecureFloat)Single.Parse(columns[colIndex++], System.Globalization.CultureInfo.InvariantCulture);
           stats.m_switchTime = new IntProtected(Int32.Parse(columns[colIndex++]) * 60);
           stats.m_switchCost = new IntProtected(Int32.Parse(columns[colIndex++]));
           
