@@ -993,7 +993,7 @@ namespace SOLNOZO.Model
         {
             float skipProportion = effectModifier / (1f + effectModifier);
 
-            long actionTimeRun = GameManager.GetTimeNowInMiliseconds() - artifactActivationTime;
+            long actionTimeRun = GameManager.GetTimeNowInMiliseconds() - LongMax(artifactActivationTime, actionStartedTimestampInMilliseconds);
 
             long skippedTimeToRemove = (long)(actionTimeRun * skipProportion);
 
@@ -1434,7 +1434,7 @@ namespace SOLNOZO.Model
                 }
 
                 TroopStats troopStat = WorldStats.GetInstance().GetTroopStats(type);
-                if (trainingQueue.Count + troopStat.GetSize() > GetCapacity())
+                if (GetTrainingQueueSpaceUsage() + troopStat.GetSize() > GetCapacity())
                     return false;
 
                 // One entry per troop type: a repeat increments the existing count. With

@@ -1379,6 +1379,8 @@ namespace SOLNOZO.Model
 
         public bool InsertTroopInTrainingQueue(Building trainCamp, int type, bool forceAtStart = false)
         {
+            if (trainCamp.GetTrainingQueueSpaceUsage() + WorldStats.GetInstance().GetTroopStats(type).GetSize() > trainCamp.GetCapacity())
+                return false;
             if (!trainCamp.IsNectarTavern())
             {
                 if (GetBeer() >= GetTroopUpgrade(type).GetTrainingCost())
