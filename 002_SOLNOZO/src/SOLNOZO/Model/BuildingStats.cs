@@ -455,21 +455,21 @@ namespace SOLNOZO.Model
                 temp.productionType = (BuildingProductionType)int.Parse(values[lineIndex++]);
                 temp.productionRatePerHour = new IntProtected(int.Parse(values[lineIndex++]));
 
-                temp.shootingSpeed = (SecureFloat)float.Parse(values[lineIndex++]);
+                temp.shootingSpeed = (SecureFloat)float.Parse(values[lineIndex++], System.Globalization.CultureInfo.InvariantCulture);
                 temp.shootingRange = (SecureInt)int.Parse(values[lineIndex++]);
 
                 // if we need different starting height for shooting
                 temp.shootingStartingHeight = (SecureInt)int.Parse(values[lineIndex++]);
                 temp.shootingMaxHeight = (SecureInt)int.Parse(values[lineIndex++]);
 
-                temp.weaponSpeed = (SecureFloat)float.Parse(values[lineIndex++]);
+                temp.weaponSpeed = (SecureFloat)float.Parse(values[lineIndex++], System.Globalization.CultureInfo.InvariantCulture);
 
                 // damage of given object, it is a range, since number gets calculated everytime a new bullet is formed and creates
                 // a new damage you can not exactly make the dps until second shoot
                 temp.damages = new IntProtected(int.Parse(values[lineIndex++]));
                 temp.damageRange = new IntProtected(int.Parse(values[lineIndex++]));
                 temp.impactEffect = short.Parse(values[lineIndex++]);
-                temp.impactShakeTime = (SecureFloat)float.Parse(values[lineIndex++]);
+                temp.impactShakeTime = (SecureFloat)float.Parse(values[lineIndex++], System.Globalization.CultureInfo.InvariantCulture);
 
                  temp.townhallLevelRequired = new IntProtected(int.Parse(values[lineIndex++]));
 
