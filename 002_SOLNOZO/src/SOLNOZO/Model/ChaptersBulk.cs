@@ -56,7 +56,7 @@ namespace SOLNOZO.Model
                     case Chapter.Type.Adventure: chapter = AdventureChapter.FromString(fields[fieldIndex++]); break;
                     case Chapter.Type.Training: chapter = TrainingChapter.FromString(fields[fieldIndex++]); break;
                     case Chapter.Type.Achievement: chapter = AchievementChapter.FromString(fields[fieldIndex++]); break;
-                    default: chapter = null; break;
+                    default: chapter = null; ++fieldIndex; break;
                 }
 
                 if (chapter != null)
