@@ -210,6 +210,11 @@ public class ConsoleCommands
 
 	private static void AddGrave(string[] args)
 	{
+		EditMapManager emm = GetEditMapManager();
+		if (emm == null)
+		{
+			return;
+		}
 		if (args.Length != 2)
 		{
 			EngineConsole.Print("Wrong number of arguments");
@@ -231,6 +236,11 @@ public class ConsoleCommands
 
 	private static void AddBuilding(string[] args)
 	{
+		EditMapManager emm = GetEditMapManager();
+		if (emm == null)
+		{
+			return;
+		}
 		if (args.Length != 2)
 		{
 			EngineConsole.Print("Wrong number of arguments");
@@ -299,9 +309,9 @@ public class ConsoleCommands
 		if (!placed)
 		{
 			#region Try and place building in free map space by going through the map in other direction
-			for (int i = xStart; i >= 0; i--)
+			for (int i = 41; i >= 0; i--)
 			{
-				for (int j = yStart; j >= 0; j--)
+				for (int j = 41; j >= 0; j--)
 				{
 					if (GameManager.GetPlayerData().TryMoveBuilding(new Point(0, 0), new Point(i, j), size, false, false, false))
 					{
@@ -449,6 +459,11 @@ public class ConsoleCommands
 
     private static void PrintPolynomialValues(string[] args)
     {
+        if (args.Length < 2)
+        {
+            EngineConsole.Print("Insufficient arguments");
+            return;
+        }
         double[] polynomial = MathUtilities.ReadCoeffictients(args[1]);
         int startValue = args.Length < 3 ? 1 : int.Parse(args[2]);
         int endValue = args.Length < 4 ? 100 : int.Parse(args[3]);
