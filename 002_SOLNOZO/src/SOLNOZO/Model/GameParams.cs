@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 using DalviVan.SecureTypes;
 
@@ -47,10 +48,10 @@ namespace SOLNOZO.Model {
 			string[] items = gameParams.Split(ITEM_SEPARATOR);
 
 			int it = 0;
-			minWarBonus = float.Parse(items[it++]);
-			maxWarBonus = float.Parse(items[it++]);
-			minSeasonBonus = float.Parse(items[it++]);
-			maxSeasonBonus = float.Parse(items[it++]);
+			minWarBonus = float.Parse(items[it++], CultureInfo.InvariantCulture);
+			maxWarBonus = float.Parse(items[it++], CultureInfo.InvariantCulture);
+			minSeasonBonus = float.Parse(items[it++], CultureInfo.InvariantCulture);
+			maxSeasonBonus = float.Parse(items[it++], CultureInfo.InvariantCulture);
 			maxLevelDiffForEvenFight = WorldStats.ParseInt(items[it++]);
 			minGoldWorthyLevel = WorldStats.ParseInt(items[it++]);
 		}
