@@ -141,7 +141,7 @@ namespace SOLNOZO.Model
 		
 		public SenderType GetSenderType()
 		{
-			if (this.senderId <= 0 && this.senderId > -Enum.GetNames(typeof(SenderType)).Length + 2 )
+			if (this.senderId <= 0 && Enum.IsDefined(typeof(SenderType), this.senderId) )
 			{
 				return (SenderType) senderId;
 			}
@@ -361,6 +361,7 @@ namespace SOLNOZO.Model
 					credentials.Append(gift.giftId);
 
 					GameManager.Instance.SendCustomLog(credentials.ToString(), null);
+					i = retData.Length - 1;
 				}
 				gift.senderName = retData[ i++ ];
 			}
@@ -386,6 +387,7 @@ namespace SOLNOZO.Model
 					credentials.Append(gift.giftId);
 					
 					GameManager.Instance.SendCustomLog(credentials.ToString(), null);
+					i = retData.Length - 4;
 				}
 				gift.senderName = retData[ i++ ];
 				gift.guildName = retData[ i++ ];
