@@ -198,7 +198,7 @@ namespace SOLNOZO.Model
 				guild.currentQuestId = WorldStats.ParseInt( globalData[ index++ ] );
 			
 			if ( index < globalData.Length )
-				guild.experience = WorldStats.ParseInt( globalData[ index++ ] );
+				guild.experience = WorldStats.ParseLong( globalData[ index++ ] );
 			if ( index < globalData.Length )
 				guild.level = WorldStats.ParseInt( globalData[ index++ ] );
 			
