@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace SOLNOZO.Model
@@ -68,7 +69,7 @@ namespace SOLNOZO.Model
             if (index < 0) {
                 return "{special_bucket_name}";
             }
-            return listOfSubNames[index % listOfSubNames.Count] + (index <= listOfSubNames.Count ? "" : " " + ((int) Mathf.Ceil((float) (index / listOfSubNames.Count))));
+            return listOfSubNames[index % listOfSubNames.Count] + (index < listOfSubNames.Count ? "" : " " + ((int) Mathf.Ceil((float) (index / listOfSubNames.Count))));
         }
 
         public List<string> GetSubNames() {
@@ -141,7 +142,7 @@ namespace SOLNOZO.Model
                 }
                 temp.otherMaxReward = int.Parse(values[lineIndex++]);
                 temp.otherMinReward = int.Parse(values[lineIndex++]);
-                temp.weight = float.Parse(values[lineIndex++]);
+                temp.weight = float.Parse(values[lineIndex++], CultureInfo.InvariantCulture);
                 temp.name = values[lineIndex++];
                 temp.otherRewardDivisions = int.Parse(values[lineIndex++]);
                 temp.fullName = values[lineIndex++];
