@@ -170,10 +170,7 @@ namespace SOLNOZO.Model
             {
                 for (int i = 0; i < m_connections.Length; i++)
                 {
-                    if (m_connections[i] != null && m_connections[i].IsPassable(progress))
-                    {
-                        m_availableDirections[i] = true;
-                    }
+                    m_availableDirections[i] = m_connections[i] != null && m_connections[i].IsPassable(progress);
                 }
 
                 return m_availableDirections;
