@@ -8,6 +8,7 @@
  * to those stats, with this war passed in.
  */
 using System;
+using System.Globalization;
 using UnityEngine;
 using SOLNOZO.Model;
 
@@ -202,7 +203,7 @@ namespace SOLNOZO.Model
 			// Field order is: war id, attacker id, receiver id, attacker name, receiver name, then
 			// attacker/receiver pairs for score, reward, points-vs-all, emblem and compass, then
 			// the end time. TryParse leaves 0 for an unparsable number instead of throwing, and
-			// float.TryParse follows the current culture. Fewer than 16 fields still throws
+			// float.TryParse uses the invariant culture. Fewer than 16 fields still throws
 			// IndexOutOfRangeException.
 			int.TryParse (split [partIndex++], out warId);
 
@@ -218,8 +219,8 @@ namespace SOLNOZO.Model
 			int.TryParse (split [partIndex++], out attackerReward);
 			int.TryParse (split [partIndex++], out reciverReward);
 
-			float.TryParse (split [partIndex++], out attackerPointsVsAll);
-			float.TryParse (split [partIndex++], out reciverPointsVsAll);
+			float.TryParse (split [partIndex++], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out attackerPointsVsAll);
+			float.TryParse (split [partIndex++], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out reciverPointsVsAll);
 
 			int.TryParse (split [partIndex++], out attackerEmblem);
 			int.TryParse (split [partIndex++], out reciverEmblem);
