@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using DalviVan.SecureTypes;
 
 
@@ -133,26 +134,26 @@ namespace SOLNOZO.Model
 					else if(values.Length > 8)
 					{
 						int pos = 0;
-						gw.power = float.Parse(values[pos++]);
-						gw.scaleGF = float.Parse(values[pos++]);
-						gw.scalePvP = float.Parse(values[pos++]);
-						gw.handicap = float.Parse(values[pos++]);
-						gw.guildFightHandicap = float.Parse(values[pos++]);
+						gw.power = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.scaleGF = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.scalePvP = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.handicap = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.guildFightHandicap = float.Parse(values[pos++], CultureInfo.InvariantCulture);
 						gw.handicapRange = int.Parse(values[pos++]);
 						
-						gw.starModifiers[0] = float.Parse(values[pos++]);
-						gw.starModifiers[1] = float.Parse(values[pos++]);
-						gw.starModifiers[2] = float.Parse(values[pos++]);
-						gw.starModifiers[3] = float.Parse(values[pos++]);
+						gw.starModifiers[0] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.starModifiers[1] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.starModifiers[2] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+						gw.starModifiers[3] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
 
 					}
 				}
 				else if(fileType == DIFFICULTY_STATS && i > 0 && values.Length > 3)
 				{
 					int pos = 1;
-					gw.difficultyModifier[i-1] = float.Parse(values[pos++]);
-					gw.difficultyTowerDamageMod[i-1] = float.Parse(values[pos++]);
-					gw.difficultyTroopDamageMod[i-1] = float.Parse(values[pos++]);
+					gw.difficultyModifier[i-1] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+					gw.difficultyTowerDamageMod[i-1] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
+					gw.difficultyTroopDamageMod[i-1] = float.Parse(values[pos++], CultureInfo.InvariantCulture);
 					
 				}
 			}
