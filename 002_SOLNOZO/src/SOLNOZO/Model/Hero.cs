@@ -520,7 +520,7 @@ namespace SOLNOZO.Model
                     xpAdded -= xpForNextLevel - xp;
                     this.xp.Set(0);
                     xp = 0;
-                    xpForNextLevel = this.heroStats.GetXpForLevel(level);
+                    xpForNextLevel = this.heroStats.GetXpForLevel(level + 1);
                     this.xpForNextLevel.Set(xpForNextLevel);
                     levelUp = true;
                 }
@@ -817,6 +817,7 @@ namespace SOLNOZO.Model
         public void IncreaseHeroLevelByTraining()
         {
             level.Set(GetTargetLevel());
+            RefreshCache();
         }
 
         public bool IsActive()
@@ -934,8 +935,8 @@ namespace SOLNOZO.Model
             if ( k < split.Length )
                 hero.lastItemId = int.Parse(split[k++]);
             
-            if ( k < split.Length && split[k] != string.Empty )
-                hero.itemsSeen = int.Parse(split[k++]);
+            if ( k < split.Length && split[k++] != string.Empty )
+                hero.itemsSeen = int.Parse(split[k - 1]);
             else
                 hero.itemsSeen = 0;
             
