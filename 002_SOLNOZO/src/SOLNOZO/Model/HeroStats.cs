@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using SOLNOZO.Helpers;
 using DalviVan.SecureTypes;
 
@@ -343,7 +344,7 @@ namespace SOLNOZO.Model
 						//constant first
 						if (values[index].Length > 0)
 						{
-							heroStat.statsConstantValues [j] = float.Parse (values[index++]);
+							heroStat.statsConstantValues [j] = float.Parse (values[index++], CultureInfo.InvariantCulture);
 						}
 						else
 						{
@@ -359,7 +360,7 @@ namespace SOLNOZO.Model
 					
 					heroStat.buyPrice = new IntProtected(int.Parse(values[index++]));
 					heroStat.currType = (ShopStats.Currency)(int.Parse(values[index++]));
-					heroStat.wallDamageMod = float.Parse (values[index++]);
+					heroStat.wallDamageMod = float.Parse (values[index++], CultureInfo.InvariantCulture);
 					
 					heroStats.Add(heroStat);
 				}
