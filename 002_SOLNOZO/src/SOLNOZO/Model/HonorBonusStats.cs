@@ -67,9 +67,9 @@ public class HonorBonusStats
 			stats.bonusValue = float.Parse(values[index++]);
 
 			
-			// Adds an inner list when the count has not yet passed the ID. For a first row with ID
+			// Adds an inner list when the count has not yet reached the ID. For a first row with ID
 			// 1, the count goes from 0 to 1 and the row lands at index 0.
-			if(listOfStats.Count <= stats.ID)
+			if(listOfStats.Count < stats.ID)
 			{
 				listOfStats.Add(new List<HonorBonusStats>());
 			}
