@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using SOLNOZO.Helpers;
 using DalviVan.SecureTypes;
 
@@ -117,11 +118,11 @@ namespace SOLNOZO.Model
 					honor.level						= int.Parse(values[index++]);
 					honor.totalXpNeededForThisLevel = new IntProtected(int.Parse(values[index++]));
 					honor.xpNeededForThisLevelDifferenceFromPreviuos = new IntProtected(int.Parse(values[index++]));
-					honor.goldLoot					= float.Parse(values[index++]);
-					honor.beerLoot					= float.Parse(values[index++]);
+					honor.goldLoot					= float.Parse(values[index++], CultureInfo.InvariantCulture);
+					honor.beerLoot					= float.Parse(values[index++], CultureInfo.InvariantCulture);
 					honor.defenseCapacity			= new IntProtected(int.Parse(values[index++]));
-					honor.honorLostPercentageWhenLeavingTheGuild = float.Parse(values[index++]);
-					honor.percentageOfCrownsInUse    = float.Parse(values[index++]);
+					honor.honorLostPercentageWhenLeavingTheGuild = float.Parse(values[index++], CultureInfo.InvariantCulture);
+					honor.percentageOfCrownsInUse    = float.Parse(values[index++], CultureInfo.InvariantCulture);
 
 					honorStats.Add(honor);
 				}
