@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using DalviVan;
 
 namespace SOLNOZO.Model
@@ -134,10 +135,10 @@ namespace SOLNOZO.Model
 				{
 					ItemGemCraftingStats ks = new ItemGemCraftingStats();
 					int index = 1;
-					ks.specialChance = float.Parse(split[index++]);
-					ks.legendaryChance = float.Parse(split[index++]);
-					ks.rareChance = float.Parse(split[index++]);
-					ks.forceTypeChance = float.Parse(split[index++]);
+					ks.specialChance = float.Parse(split[index++], CultureInfo.InvariantCulture);
+					ks.legendaryChance = float.Parse(split[index++], CultureInfo.InvariantCulture);
+					ks.rareChance = float.Parse(split[index++], CultureInfo.InvariantCulture);
+					ks.forceTypeChance = float.Parse(split[index++], CultureInfo.InvariantCulture);
 					ks.maxCrafts = int.Parse(split[index++]);
 					if (ks.maxCrafts == -1)
 					{
