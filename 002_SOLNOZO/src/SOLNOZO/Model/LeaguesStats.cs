@@ -95,7 +95,7 @@ namespace SOLNOZO.Model
 			{
 				string line = Lines[i];
 				string[] split = line.Split('\t');			
-				if (split != null && split.Length > 5)
+				if (split != null && split.Length > 6)
 				{
 				
 					LeaguesStats ks = new LeaguesStats();
