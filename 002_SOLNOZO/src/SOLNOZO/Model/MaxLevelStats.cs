@@ -57,7 +57,7 @@ namespace SOLNOZO.Model {
 					for (int type = 0; type < 14; type++)
 					{
 						//debug to check buildings without levels
-						if (!int.TryParse (split[type + 2], out max))
+						if (type + 2 >= split.Length || !int.TryParse (split[type + 2], out max))
 							max = 0;
 
 						retVal.maxLevels[buildingType, type + 1] = max;
