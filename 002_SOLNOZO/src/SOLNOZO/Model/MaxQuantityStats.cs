@@ -54,7 +54,7 @@ namespace SOLNOZO.Model {
 					int buildingType = int.Parse (split[1]);
 					
 					int max = 0;
-					for (int type = 0; type < 14; type++)
+					for (int type = 0; type < 14 && type + 2 < split.Length; type++)
 					{
 						//debug to check buildings without levels
 						if (!int.TryParse (split[type + 2], out max))
