@@ -98,7 +98,7 @@ namespace SOLNOZO.Model
 						transformingBonusList.Add(original.Bonuses[i]);
 					}
 
-					if (stats.IsNectarTavernUnit())
+					else if (stats.IsNectarTavernUnit())
 					{
 						totalNectarCost += playerData.GetTroopUpgrade(tBonus.Troop).GetTrainingCost() * tBonus.Amount;
 					}
