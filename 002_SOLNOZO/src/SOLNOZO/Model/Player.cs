@@ -2320,8 +2320,11 @@ namespace SOLNOZO.Model
             // 1st model: try to see if we do not fragment types over multiple taverns
             beerTroops.Sort((TroopBonusElement a, TroopBonusElement b) => { return b.stats.GetSize().CompareTo(a.stats.GetSize()); });
             nectarTroops.Sort((TroopBonusElement a, TroopBonusElement b) => { return b.stats.GetSize().CompareTo(a.stats.GetSize()); });
+            fit = true;
             CheckPutTroopsInTavernsBruteforce1(beerTroops, beerTaverns, ref fit);
+            bool beerFit = fit;
             CheckPutTroopsInTavernsBruteforce1(nectarTroops, nectarTaverns, ref fit);
+            fit = fit && beerFit;
 
             if (fit)
             {
@@ -2338,8 +2341,11 @@ namespace SOLNOZO.Model
             beerTaverns.Sort((Building a, Building b) => { return b.GetTrainingSpaceLeft().CompareTo(a.GetTrainingSpaceLeft()); });
             nectarTaverns.Sort((Building a, Building b) => { return b.GetTrainingSpaceLeft().CompareTo(a.GetTrainingSpaceLeft()); });
 
+            fit = true;
             CheckPutTroopsInTavernsBruteforce2(beerTroops, beerTaverns, ref fit);
+            beerFit = fit;
             CheckPutTroopsInTavernsBruteforce2(nectarTroops, nectarTaverns, ref fit);
+            fit = fit && beerFit;
 
             if (fit && putin)
             {
@@ -2391,7 +2397,7 @@ namespace SOLNOZO.Model
 
         private void CheckPutTroopsInTavernsBruteforce1(List<TroopBonusElement> troops, List<Building> taverns, ref bool fit)
         {
-            if (troops.Count > 1)
+            if (troops.Count > 0)
             {
                 fit = true;
                 int tavernsCount = taverns.Count;
@@ -2426,7 +2432,7 @@ namespace SOLNOZO.Model
 
         private void PutTroopsInTavernsBruteforce1(List<TroopBonusElement> troops, List<Building> taverns)
         {
-            if (troops.Count > 1)
+            if (troops.Count > 0)
             {
                 int tavernsCount = taverns.Count;
                 for (int i = 0; i < troops.Count; ++i)
@@ -2452,7 +2458,7 @@ namespace SOLNOZO.Model
 
         private void CheckPutTroopsInTavernsBruteforce2(List<TroopBonusElement> troops, List<Building> taverns, ref bool fit)
         {
-            if (troops.Count > 1)
+            if (troops.Count > 0)
             {
                 fit = true;
                 int troopsCount = troops.Count;
@@ -2486,7 +2492,7 @@ namespace SOLNOZO.Model
 
         private void PutTroopsInTavernsBruteforce2(List<TroopBonusElement> troops, List<Building> taverns)
         {
-            if (troops.Count > 1)
+            if (troops.Count > 0)
             {
                 int troopsCount = troops.Count;
                 int[] amountToFit = new int[troopsCount];
@@ -2650,10 +2656,11 @@ namespace SOLNOZO.Model
                 if (!ArmyTemplates.ContainsKey(tavern.ID))
                 {
                     ArmyTemplates[tavern.ID] = new List<ArmyTemplate>();
+                    findNewIds.Add(tavern.ID);
                 }
             }
 
-            foreach (int tavernId in ArmyTemplates.Keys)
+            foreach (int tavernId in ArmyTemplates.Keys.ToList())
             {
                 if (!validTavernIds.Contains(tavernId))
                 {
@@ -2661,8 +2668,8 @@ namespace SOLNOZO.Model
                     {
                         // Reasonably, we should not have more than 1 new ID popping out.
                         ArmyTemplates[findNewIds[0]] = ArmyTemplates[tavernId];
-                        ArmyTemplates.Remove(tavernId);
                     }
+                    ArmyTemplates.Remove(tavernId);
                 }
             }
         }
@@ -3207,7 +3214,8 @@ namespace SOLNOZO.Model
 
                     foreach(var building in buildingsWithInvalidId)
                     {
-                        player.RefreshBuildingId(building, buildingMaxId);
+                        player.RefreshBuildingId(building, ++buildingMaxId);
+                        player.lastBuildingID = Mathf.Max(player.lastBuildingID, buildingMaxId);
                     }
 
                     player.AddHeroesReferenceToThrones();
@@ -3486,7 +3494,7 @@ namespace SOLNOZO.Model
         public void DeserializeDamagedBuildingsString(string data)
         {
             CreateListOfBuildingCache();
-            string[] splits = data.Split('|');
+            string[] splits = data.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             Dictionary<int, Building> buildingCache = new Dictionary<int, Building>();
             for (int i = 0; i < allBuildingsCache.Count; ++i)
             {
@@ -5878,9 +5886,9 @@ namespace SOLNOZO.Model
                 }
             }
 
-            for (int i = 0; i < 41; i++)
+            for (int i = 0; i < 42; i++)
             {
-                for (int j = 0; j < 41; j++)
+                for (int j = 0; j < 42; j++)
                 {
                     int oldMapI = 42 - i - 1;
                     int oldMapJ = 42 - j - 1;
