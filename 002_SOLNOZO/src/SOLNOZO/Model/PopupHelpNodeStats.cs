@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -28,9 +29,9 @@ namespace SOLNOZO.Model
 					PopupHelpNodeStats nodeStats = new PopupHelpNodeStats();
 
 					int curr = 0;
-					nodeStats.Position = new Vector2(float.Parse(columns[curr++]), float.Parse(columns[curr++]));
-					nodeStats.Size = new Vector2(float.Parse(columns[curr++]), float.Parse(columns[curr++]));
-					nodeStats.Arrow = float.Parse(columns[curr++]);
+					nodeStats.Position = new Vector2(float.Parse(columns[curr++], CultureInfo.InvariantCulture), float.Parse(columns[curr++], CultureInfo.InvariantCulture));
+					nodeStats.Size = new Vector2(float.Parse(columns[curr++], CultureInfo.InvariantCulture), float.Parse(columns[curr++], CultureInfo.InvariantCulture));
+					nodeStats.Arrow = float.Parse(columns[curr++], CultureInfo.InvariantCulture);
 					nodeStats.Text = columns[curr++];
 					allNodeStats.Add(nodeStats);
 				}
