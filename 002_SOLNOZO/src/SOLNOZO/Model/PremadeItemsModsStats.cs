@@ -66,7 +66,7 @@ namespace SOLNOZO.Model
                     ks.m_bonusMultiplier = new SecureFloat[bonusQuantity];
                     for (int bonusIndex = 0; bonusIndex < bonusQuantity; bonusIndex++)
                     {
-                        ks.m_bonusMultiplier[bonusIndex] = float.Parse(split[index++]);
+                        ks.m_bonusMultiplier[bonusIndex] = float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     retVal.Add(ks);
