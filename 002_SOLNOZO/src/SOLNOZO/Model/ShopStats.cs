@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SOLNOZO.Helpers;
 using UnityEngine;
 
@@ -239,10 +240,10 @@ namespace SOLNOZO.Model
                     stats.imageId = int.Parse(fields[index++]);
                     stats.itemId = int.Parse(fields[index++]);
                     stats.priceCurrency = (Currency)int.Parse(fields[index++]);
-                    stats.price = (DalviVan.SecureTypes.SecureFloat)float.Parse(fields[index++]);
+                    stats.price = (DalviVan.SecureTypes.SecureFloat)float.Parse(fields[index++], CultureInfo.InvariantCulture);
 
                     // New stats list
-                    if (statsCategories.Count <= (int)stats.category)
+                    while (statsCategories.Count <= (int)stats.category)
                     {
                         statsCategories.Add(new List<ShopStats>());
                     }
