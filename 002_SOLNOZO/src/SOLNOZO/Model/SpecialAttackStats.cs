@@ -135,7 +135,7 @@ namespace SOLNOZO.Model
 
                     stats.name = fields[index++];
 
-                    stats.fatigue = (DalviVan.SecureTypes.SecureFloat)float.Parse(fields[index++]);
+                    stats.fatigue = (DalviVan.SecureTypes.SecureFloat)float.Parse(fields[index++], System.Globalization.CultureInfo.InvariantCulture);
                     stats.cooldown = new IntProtected(int.Parse(fields[index++]));
 
                     stats.values = MathUtilities.ReadCoeffictients(fields[index++]);
