@@ -367,7 +367,7 @@ namespace SOLNOZO.Model
         if (critChance > 0 && GetNextRandom(RandType.Critical) <= critChance)
         {
           damage = damage * GetCriticalCoef();
-          AbilityActivatedEvent(RandomAbility.Critical);
+          RaiseAbilityActivatedEvent(RandomAbility.Critical);
         }
 
         damage = damage * effects.GetShootingDamageMod();
@@ -391,7 +391,7 @@ namespace SOLNOZO.Model
       float evasionChance = GetEvasionChance();
       if (!cancelEvasion && evasionChance > 0 && GetNextRandom(RandType.Evasion) <= evasionChance)
       {
-        AbilityActivatedEvent(RandomAbility.Evasion);
+        RaiseAbilityActivatedEvent(RandomAbility.Evasion);
       }
       else if (!Effects.IsActive(TroopEffectType.Reflection))
       {
@@ -421,7 +421,7 @@ namespace SOLNOZO.Model
 
         if (hp != oldHp)
         {
-          HealedEvent(selfHealing);
+          if (HealedEvent != null) HealedEvent(selfHealing);
           return true;
         }
         else
