@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SOLNOZO.Helpers;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -354,20 +355,20 @@ namespace SOLNOZO.Model
 
                     stats.maxHp = new IntProtected(int.Parse(fields[index++]));
                     stats.size = new IntProtected(int.Parse(fields[index++]));
-                    stats.walkingSpeed = float.Parse(fields[index++]);
-                    stats.shootingSpeed = float.Parse(fields[index++]);
+                    stats.walkingSpeed = float.Parse(fields[index++], CultureInfo.InvariantCulture);
+                    stats.shootingSpeed = float.Parse(fields[index++], CultureInfo.InvariantCulture);
                     stats.shootingRange = new IntProtected(int.Parse(fields[index++]));
                     stats.shootingStartingHeight = int.Parse(fields[index++]);
                     stats.shootingMaxHeight = int.Parse(fields[index++]);
 
-                    stats.weaponSpeed = float.Parse(fields[index++]);
+                    stats.weaponSpeed = float.Parse(fields[index++], CultureInfo.InvariantCulture);
                     stats.damages = new IntProtected(int.Parse(fields[index++]));
                     stats.damageRange = new IntProtected(int.Parse(fields[index++]));
 
-                    stats.damageMultiplicator = float.Parse(fields[index++]);
+                    stats.damageMultiplicator = float.Parse(fields[index++], CultureInfo.InvariantCulture);
 
                     stats.impactEffect = Int16.Parse(fields[index++]);
-                    stats.impactShakeTime = float.Parse(fields[index++]);
+                    stats.impactShakeTime = float.Parse(fields[index++], CultureInfo.InvariantCulture);
 
                     stats.costToTrain = new IntProtected(int.Parse(fields[index++]));
                     stats.timeToTrain = new IntProtected(int.Parse(fields[index++]));
@@ -393,11 +394,11 @@ namespace SOLNOZO.Model
                     }
 
                     int.TryParse(fields[index++], out stats.explosionSoundIndex);
-                    stats.berserkActivationLevel = float.Parse(fields[index++]);
+                    stats.berserkActivationLevel = float.Parse(fields[index++], CultureInfo.InvariantCulture);
                     stats.isNectarTavernTroop = int.Parse(fields[index++]) == 1;
 
                     // New stats list
-                    if (troopsData.Count <= stats.type)
+                    while (troopsData.Count < stats.type)
                     {
                         troopsData.Add(new List<TroopStats>());
                     }
