@@ -71,7 +71,7 @@ namespace SOLNOZO.Model
 
                     string type = fields[index++].Trim();
                     if (type == "RearmTrapsGemsCostFactor" && length >= 2)
-                        stats.RearmTrapsGemsCostFactor = float.Parse(fields[index++]);
+                        stats.RearmTrapsGemsCostFactor = float.Parse(fields[index++], System.Globalization.CultureInfo.InvariantCulture);
 
                     if (type == "SeasonLenght" && length >= 2)
                         stats.SeasonLength = int.Parse(fields[index++]);
