@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using SOLNOZO.Helpers;
 using System;
+using System.Globalization;
 using DalviVan.SecureTypes;
 
 namespace SOLNOZO.Model
@@ -142,8 +143,8 @@ namespace SOLNOZO.Model
                     upgradeStats.line = int.Parse(values[index++]);
                     upgradeStats.upgradeType = values[index++].Trim();
                     upgradeStats.upgradeTypeId = upgradeStats.GetUpgradeTypeIDFromString(upgradeStats.upgradeType);
-                    upgradeStats.upgradeValue = float.Parse(values[index++]);
-                    upgradeStats.chance = float.Parse(values[index++]);
+                    upgradeStats.upgradeValue = float.Parse(values[index++], CultureInfo.InvariantCulture);
+                    upgradeStats.chance = float.Parse(values[index++], CultureInfo.InvariantCulture);
                     upgradeStats.upgradeCost =  new IntProtected(int.Parse(values[index++])); ;
                     upgradeStats.upgradeTime =  new IntProtected(int.Parse(values[index++])); ;
                     upgradeStats.unlockLevelCondition =  new IntProtected(int.Parse(values[index++]));
