@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace SOLNOZO.Model
@@ -103,9 +104,9 @@ namespace SOLNOZO.Model
                     {
                         stats.seasonReward[j] = int.Parse(values[index++]);
                     }
-                    float topAwarded = float.Parse(values[index++]);
+                    float topAwarded = float.Parse(values[index++], CultureInfo.InvariantCulture);
                     int topReward = int.Parse(values[index++]);
-                    float nextAwarded = float.Parse(values[index++]);
+                    float nextAwarded = float.Parse(values[index++], CultureInfo.InvariantCulture);
                     int nextReward = int.Parse(values[index++]);
                     stats.TopRewardGroup = new RewardGroup(topReward, 0, topAwarded);
                     stats.NextRewardGroup = new RewardGroup(nextReward, topAwarded, nextAwarded);
