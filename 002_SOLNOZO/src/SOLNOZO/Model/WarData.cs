@@ -242,7 +242,7 @@ namespace SOLNOZO.Model
             char sep = '|';
             string[] fields = data.Split(sep);
 
-            if (fields.Length < 4)
+            if (fields.Length < 5)
             {
                 return GetPenaltedData();
             }
