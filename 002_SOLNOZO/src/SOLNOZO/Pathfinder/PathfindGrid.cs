@@ -259,7 +259,7 @@ namespace SOLNOZO.Pathfinder
         /// <summary>
         /// Finds the nearest target by Manhattan distance, searching ring by ring of buckets.
         /// distance is the largest number of rings from the origin bucket to any table edge. In a
-        /// 32×32 table, origin (10,30) is bucket (5,15): lower is 15, upper is max(27,17)=27, so up
+        /// 32×32 table, origin (10,30) is bucket (5,15): lower is 16, upper is max(27,17)=27, so up
         /// to 27 rings are searched.
         /// </summary>
         public Point GetClosestTargetPoint_Faster(Point origin)
@@ -267,8 +267,8 @@ namespace SOLNOZO.Pathfinder
             int qox = origin.X / TargetTableFactor;
             int qoy = origin.Y / TargetTableFactor;
 
-            int lowerXDist = qox;
-            int lowerYDist = qoy;
+            int lowerXDist = qox + 1;
+            int lowerYDist = qoy + 1;
             int lowerDist = lowerXDist <= lowerYDist ? lowerYDist : lowerXDist;
             int upperXDist = m_targetsTable.GetLength(0) - qox;
             int upperYDist = m_targetsTable.GetLength(1) - qoy;
@@ -308,7 +308,7 @@ namespace SOLNOZO.Pathfinder
                 // After the first ring with a hit, one more ring is scanned before returning. A
                 // point in the next ring's buckets can be fewer cells away than one in a corner
                 // bucket of the current ring. If that extra pass does not happen within the loop
-                // bound, null is returned.
+                // bound, the closest point found so far is returned.
                 if (closestTargetPoint != null)
                 {
                     if (hasFound)
@@ -322,7 +322,7 @@ namespace SOLNOZO.Pathfinder
                 }
             }
 
-			return null;
+			return closestTargetPoint;
         }
 
         /// <summary>
@@ -336,8 +336,8 @@ namespace SOLNOZO.Pathfinder
             int qox = origin.X / TargetTableFactor;
             int qoy = origin.Y / TargetTableFactor;
 
-            int lowerXDist = qox;
-            int lowerYDist = qoy;
+            int lowerXDist = qox + 1;
+            int lowerYDist = qoy + 1;
             int lowerDist = lowerXDist <= lowerYDist ? lowerYDist : lowerXDist;
             int upperXDist = m_targetsTable.GetLength(0) - qox;
             int upperYDist = m_targetsTable.GetLength(1) - qoy;
