@@ -66,6 +66,7 @@ public class SeasonPage : MonoBehaviour {
         this.m_inBuckets.SetActive(false);
         this.m_bucketVariant.gameObject.SetActive(true);
 
+        this.m_endOfSeason = WorldStats.GetInstance().CalculateCurrentSeasonEndDateTime().Ticks / 10000;
         this.m_bucketVariant.Load();
     }
 
@@ -82,6 +83,7 @@ public class SeasonPage : MonoBehaviour {
         this.m_playerGuild = guild;
 
         if (bucketId == 0) {
+            this.m_endOfSeason = WorldStats.GetInstance().CalculateCurrentSeasonEndDateTime().Ticks / 10000;
             this.m_bucketVariant.Load();
         }
         else {
