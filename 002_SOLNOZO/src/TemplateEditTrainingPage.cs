@@ -345,6 +345,7 @@ public class TemplateEditTrainingPage : TrainingPage
 		{
 			m_troopMouseOver = (SOLNOZO.Model.TroopStats)pointer.targetObj.Data;
 			m_timerToBuyTroops = 0f;
+			m_ignoreOneBuyClick = false;
 		}
 		else if (pointer.evt == POINTER_INFO.INPUT_EVENT.TAP || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
@@ -358,6 +359,7 @@ public class TemplateEditTrainingPage : TrainingPage
 		{
 			m_removeTroopIdMouseOver = (int)pointer.targetObj.Data;
 			m_timerToBuyTroops = 0f;
+			m_ignoreOneBuyClick = false;
 			m_xListPos = m_queuedList.ScrollPosition;
 		}
 		else if (pointer.evt == POINTER_INFO.INPUT_EVENT.TAP || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF || pointer.evt == POINTER_INFO.INPUT_EVENT.RELEASE)
