@@ -64,7 +64,7 @@ public class HonorBonusStats
 			int index = 1;
 			stats.ID = int.Parse(values[index++]);
 			stats.level = int.Parse(values[index++]);
-			stats.bonusValue = float.Parse(values[index++]);
+			stats.bonusValue = float.Parse(values[index++], System.Globalization.CultureInfo.InvariantCulture);
 
 			
 			// Adds an inner list when the count has not yet reached the ID. For a first row with ID

@@ -249,11 +249,11 @@ namespace SOLNOZO.Model {
 					{
 						if(split.Length>(index+3))
 						{
-							ks.titleSize[j]=float.Parse(split[index++]);
+							ks.titleSize[j]=float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
 							string[] titles = GetTitleFromString(split[index++], ks.type);
 							ks.title[j]=titles[0];
                             ks.parameter[j] = titles[1];
-							ks.textSize[j]=float.Parse(split[index++]);
+							ks.textSize[j]=float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
 							ks.text[j]=split[index++];
 						}
 						else
