@@ -34,10 +34,12 @@ public class WebplayerVarLoader :  VarLoader
 		foreach (string pair in varPairs) 
 		{
 			
+			if (pair.IndexOf('=') < 0)
+				continue;
 			string key = pair.Substring(0, pair.IndexOf('='));
 			string value = pair.Substring(pair.IndexOf('=') + 1);
 			
-			Vars.Add (key, value);
+			Vars[key] = value;
 		}
 	}
 }
