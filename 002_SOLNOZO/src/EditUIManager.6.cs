@@ -306,11 +306,11 @@ public partial class EditUIManager :MonoBehaviour
                 reward.targetObject = targetProgressBar.transform;
 
                 reward.Init(new Vector3(reward.transform.localPosition.x + 15f, reward.transform.localPosition.y, -1),
-                                    Mathf.Min(expPerStar, exp));                    
+                                    i == numberOfLootIcons - 1 ? exp : Mathf.Min(expPerStar, exp));                    
             } else {                
                 reward.transform.localScale = new Vector3(0.5f, 0.5f, 1.0f);
                 reward.Init(new Vector3(reward.transform.localPosition.x + 15f, reward.transform.localPosition.y, -1),
-                                              Mathf.Min(expPerStar, exp), true);
+                                              i == numberOfLootIcons - 1 ? exp : Mathf.Min(expPerStar, exp), true);
                 targetProgressBar.GetComponent<ProgressBarBehaviour>().UpdateToNewValue();
             }
 
