@@ -102,8 +102,10 @@ public class GuildHallOfFamePanelPopupBehaviour : GenericPopupBehaviour
 	#endregion
 	
 	#region leaguelist
+	private int guildHallOfFameRequestId;
 	public void LoadGuildHallOfFame() {
-		GameManager.Instance.GetNetworkManager().GetGuildHallOfFame( OnGuildHallOfFameDataRequestCompleteHandler, RankingType, RankingOrder, GameManager.GetPlayerData().gid, CountryId );
+		int requestId = ++guildHallOfFameRequestId;
+		GameManager.Instance.GetNetworkManager().GetGuildHallOfFame( req => { if( requestId == guildHallOfFameRequestId ) OnGuildHallOfFameDataRequestCompleteHandler( req ); }, RankingType, RankingOrder, GameManager.GetPlayerData().gid, CountryId );
 	}
 	
 	public void PanelTransitionEnd( UIPanelBase panel, EZTransition transition )
