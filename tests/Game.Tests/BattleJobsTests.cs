@@ -133,6 +133,8 @@ namespace Game.Tests
 				AttackMapManager map = ImportantGameObjectHolder.attackMapManager;
 				Assert.Contains(map.GetComponentsInChildren<UIPanel>(), p => p.name == map.TargetPrefab.name + "(Clone)");
 				Assert.Equal(3, battle.GetNumberOfStarsEarned());
+				// the mission's village holds no nectar: its loot bar stays empty
+				Assert.Equal(0f, Object.FindObjectOfType<AttackUIManager>().NectarProgressBar.Value);
 				// the stars show, and the grass of a destroyed building its burn
 				Transform stars = Object.FindObjectOfType<AttackUIManager>().StarEarnedPanel.transform;
 				Assert.True(Run(() => !stars.Find("Star3").GetComponent<PackedSprite>().IsHidden(), 5), "no third star");

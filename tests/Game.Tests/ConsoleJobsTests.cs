@@ -63,8 +63,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The console's own commands and those that only print: the textures in memory, the debug
-		/// log switch, memory numbers, a polynomial's values, the editor-only item stats, a quest
-		/// step while no quest is loaded; clear empties the log.
+		/// log switch, memory numbers, a polynomial's values (asked for when missing), the editor-only
+		/// item stats, a quest step while no quest is loaded; clear empties the log.
 		/// </summary>
 		[Fact]
 		public void PrintingCommandsAnswerInTheConsole()
@@ -82,6 +82,7 @@ namespace Game.Tests
 				string values = Type("m_printpolyval 2;1 1 3");
 				Assert.Contains("Value for x = 1 is 3", values);
 				Assert.Contains("Value for x = 3 is 7", values);
+				Assert.Contains("Insufficient arguments", Type("m_printpolyval"));
 				Assert.Contains("This is avaliable only in Unity Editor", Type("h_showItem"));
 				Assert.Contains("No active quest", Type("p_progressQuest"));
 				Type("clear");

@@ -345,12 +345,13 @@ namespace Game.Tests
 		/// <summary>
 		/// D3: the throne's train button shows the hero's training; its basic training starts on the
 		/// throne with a builder (saved); the speed-up button ends it at once (acc) and the hero's
-		/// level cap rises, which the server's village keeps.
+		/// level cap rises, which the server's village keeps. With a hero of a higher level beside,
+		/// the master training, sped up, raises the hero's level and its health.
 		/// </summary>
 		[Fact]
 		public void HeroIsTrainedAndTheTrainingSpedUp()
 		{
-			Player player = EnterWithThrone(0, 0);
+			Player player = EnterWithThrone(0, 0, HeroStats.Type.Fenrir);
 			using (m_server)
 			{
 				Hero thor = player.GetHero(HeroStats.Type.Thor);
@@ -368,6 +369,18 @@ namespace Game.Tests
 				Assert.True(Run(() => throne.GetState() == Building.BuildingState.Normal, 5), "the training did not end");
 				Assert.Equal(1, thor.GetHeroLevelCapIndex());
 				Assert.True(Run(() => Stored().GetHero(HeroStats.Type.Thor).GetHeroLevelCapIndex() == 1, 60), "the trained hero was not saved");
+				// the master training, with a hero of a higher level beside, raises the hero's level and its stats
+				player.GetHero(HeroStats.Type.Fenrir).SetSpecificLevel(3);
+				int hp = thor.GetMaxHP();
+				Tap(throne);
+				GameStart.Perform("tap TrainHeroButtonPrefab(Clone)");
+				GameStart.Perform("tap trainButtonMaster");
+				Assert.Equal(Building.BuildingState.TrainingHeroMaster, throne.GetState());
+				Assert.True(Run(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Any(b => b.name == "AccelerateButtonPrefab(Clone)"), 5), "no speed-up button");
+				GameStart.Perform("tap AccelerateButtonPrefab(Clone)");
+				Assert.True(Run(() => throne.GetState() == Building.BuildingState.Normal, 5), "the master training did not end");
+				Assert.Equal(3, thor.GetLevel());
+				Assert.True(thor.GetMaxHP() > hp, "the hero's health stayed at its old level's");
 			}
 		}
 
