@@ -1207,31 +1207,7 @@ public class EditMapManager : MapManager
 		        return false;
 		    }
 		    //FlipWalls
-			SOLNOZO.Model.Point firstPosition = selectionList[0].GetBuildingData().GetMapPosition();
-			SOLNOZO.Model.Point selectionMinCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
-			SOLNOZO.Model.Point selectionMaxCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
-			foreach (BuildingEditBehaviour scannedBuilding in selectionList)
-			{
-				SOLNOZO.Model.Point scannedCoordinates = scannedBuilding.GetBuildingData().GetMapPosition();
-				if (scannedCoordinates.Y < selectionMinCoordinates.Y)
-				{
-					selectionMinCoordinates.Y = scannedCoordinates.Y;
-				}
-				if (scannedCoordinates.Y > selectionMaxCoordinates.Y)
-				{
-					selectionMaxCoordinates.Y = scannedCoordinates.Y;
-				}
-				if (scannedCoordinates.X < selectionMinCoordinates.X)
-				{
-					selectionMinCoordinates.X = scannedCoordinates.X;
-				}
-				if (scannedCoordinates.X > selectionMaxCoordinates.X)
-				{
-					selectionMaxCoordinates.X = scannedCoordinates.X;
-				}
-			}
-			SOLNOZO.Model.Point selectionMiddlePoint = new SOLNOZO.Model.Point(selectionMaxCoordinates.X + (-selectionMaxCoordinates.X+selectionMinCoordinates.X-1)/2,
-				selectionMinCoordinates.Y + (selectionMaxCoordinates.Y-selectionMinCoordinates.Y+1)/2);
+			SOLNOZO.Model.Point selectionMiddlePoint = GetSelectionMiddlePoint(selectionList);
 			foreach (BuildingEditBehaviour building in selectionList)
 			{
 				SOLNOZO.Model.Building wall = building.GetBuildingData();
@@ -1251,6 +1227,37 @@ public class EditMapManager : MapManager
 		return areFlipsPossible;
 	}
 	
+	/// <summary>The point the selected walls are flipped around: the middle of their limits.</summary>
+	private SOLNOZO.Model.Point GetSelectionMiddlePoint (List<BuildingEditBehaviour> selectionList)
+	{
+		SOLNOZO.Model.Point firstPosition = selectionList[0].GetBuildingData().GetMapPosition();
+		SOLNOZO.Model.Point selectionMinCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
+		SOLNOZO.Model.Point selectionMaxCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
+		foreach (BuildingEditBehaviour building in selectionList)
+		{
+			SOLNOZO.Model.Point scannedCoordinates = building.GetBuildingData().GetMapPosition();
+			//finding the limits of the wall lying along |\ /| line
+			if (scannedCoordinates.Y < selectionMinCoordinates.Y)
+			{
+				selectionMinCoordinates.Y = scannedCoordinates.Y;
+			}
+			if (scannedCoordinates.Y > selectionMaxCoordinates.Y)
+			{
+				selectionMaxCoordinates.Y = scannedCoordinates.Y;
+			}
+			if (scannedCoordinates.X < selectionMinCoordinates.X)
+			{
+				selectionMinCoordinates.X = scannedCoordinates.X;
+			}
+			if (scannedCoordinates.X > selectionMaxCoordinates.X)
+			{
+				selectionMaxCoordinates.X = scannedCoordinates.X;
+			}
+		}
+		return new SOLNOZO.Model.Point(selectionMaxCoordinates.X + (-selectionMaxCoordinates.X+selectionMinCoordinates.X-1)/2,
+			selectionMinCoordinates.Y + (selectionMaxCoordinates.Y-selectionMinCoordinates.Y+1)/2);
+	}
+	
 	public void FlipRowOfWalls ()
 	{
 		List<BuildingEditBehaviour> selectionList = GetUIManager().GetWholeSelection();
@@ -1258,32 +1265,7 @@ public class EditMapManager : MapManager
 		{
 			selectionList = GetUIManager().GetWholeSelection();
 			//FlipWalls
-			SOLNOZO.Model.Point firstPosition = selectionList[0].GetBuildingData().GetMapPosition();
-			SOLNOZO.Model.Point selectionMinCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
-			SOLNOZO.Model.Point selectionMaxCoordinates = new SOLNOZO.Model.Point(firstPosition.X, firstPosition.Y);
-			foreach (BuildingEditBehaviour building in selectionList)
-			{
-				SOLNOZO.Model.Point scannedCoordinates = building.GetBuildingData().GetMapPosition();
-				//finding the limits of the wall lying along |\ /| line
-				if (scannedCoordinates.Y < selectionMinCoordinates.Y)
-				{
-					selectionMinCoordinates.Y = scannedCoordinates.Y;
-				}
-				if (scannedCoordinates.Y > selectionMaxCoordinates.Y)
-				{
-					selectionMaxCoordinates.Y = scannedCoordinates.Y;
-				}
-				if (scannedCoordinates.X < selectionMinCoordinates.X)
-				{
-					selectionMinCoordinates.X = scannedCoordinates.X;
-				}
-				if (scannedCoordinates.X > selectionMaxCoordinates.X)
-				{
-					selectionMaxCoordinates.X = scannedCoordinates.X;
-				}
-			}
-			SOLNOZO.Model.Point selectionMiddlePoint = new SOLNOZO.Model.Point(selectionMaxCoordinates.X + (-selectionMaxCoordinates.X+selectionMinCoordinates.X-1)/2,
-				selectionMinCoordinates.Y + (selectionMaxCoordinates.Y-selectionMinCoordinates.Y+1)/2);
+			SOLNOZO.Model.Point selectionMiddlePoint = GetSelectionMiddlePoint(selectionList);
 			//moving the walls
 			SOLNOZO.Model.Point flipedMapPosition;
 			foreach (BuildingEditBehaviour building in selectionList)
