@@ -184,42 +184,13 @@ public class FinishUpgradePopupBehaviour : GenericPopupBehaviour
 			if(stat.GetID() >= 10)
 			{
 				sb.Append(" ");
-				AppendRomanNumeral(sb, 1 + (stat.GetID() % 10));
+				ImprovePopupBehaviour.AppendRomanNumeral(sb, 1 + (stat.GetID() % 10));
 			}
 			return sb.ToString();
 		}
 		else
 		{
 			return "{" + stat.GetUpgradeType() + "}";
-		}
-	}
-	
-	private void AppendRomanNumeral(StringBuilder stringBuilder, int number)
-	{
-		if(number >= 10)
-		{
-			stringBuilder.Append("X");
-			AppendRomanNumeral(stringBuilder, number - 10);
-		}
-		else if(number >= 9)
-		{
-			stringBuilder.Append("IX");
-			AppendRomanNumeral(stringBuilder, number - 9);
-		}
-		else if(number >= 5)
-		{
-			stringBuilder.Append("V");
-			AppendRomanNumeral(stringBuilder, number - 5);
-		}
-		else if(number >= 4)
-		{
-			stringBuilder.Append("IV");
-			AppendRomanNumeral(stringBuilder, number - 4);
-		}
-		else if(number >= 1)
-		{
-			stringBuilder.Append("I");
-			AppendRomanNumeral(stringBuilder, number - 1);
 		}
 	}
 	

@@ -659,12 +659,23 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
   }
 
   /// <summary>
-  /// Appends numerals by repeatedly taking the largest of 5, 4 or 1 that fits: 6 gives "V" then
-  /// "I"; zero or negative input appends nothing.
+  /// Appends numerals by repeatedly taking the largest of 10, 9, 5, 4 or 1 that fits: 6 gives "V"
+  /// then "I", 9 gives "IX"; zero or negative input appends nothing. The upgrade popups' titles
+  /// number the berserk upgrades with it.
   /// </summary>
-  private static void AppendRomanNumeral(StringBuilder stringBuilder, int number)
+  public static void AppendRomanNumeral(StringBuilder stringBuilder, int number)
   {
-    if (number >= 5)
+    if (number >= 10)
+    {
+      stringBuilder.Append("X");
+      AppendRomanNumeral(stringBuilder, number - 10);
+    }
+    else if (number >= 9)
+    {
+      stringBuilder.Append("IX");
+      AppendRomanNumeral(stringBuilder, number - 9);
+    }
+    else if (number >= 5)
     {
       stringBuilder.Append("V");
       AppendRomanNumeral(stringBuilder, number - 5);

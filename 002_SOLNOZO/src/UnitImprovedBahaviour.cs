@@ -113,7 +113,7 @@ public class UnitImprovedBahaviour : GenericPopupBehaviour
 			if (stat.GetID() >= 10)
 			{
 				builder.Append(" ");
-				AppendRomanNumeral(builder, 1 + (stat.GetID() % 10));
+				ImprovePopupBehaviour.AppendRomanNumeral(builder, 1 + (stat.GetID() % 10));
 			}
 			
 			return builder.ToString();
@@ -140,24 +140,5 @@ public class UnitImprovedBahaviour : GenericPopupBehaviour
 			return string.Empty;
 		}
 		return stat.GetUpgradeValueText();
-	}
-
-	private void AppendRomanNumeral(StringBuilder stringBuilder, int number)
-	{
-		if (number >= 5)
-		{
-			stringBuilder.Append("V");
-			AppendRomanNumeral(stringBuilder, number - 5);
-		}
-		else if (number >= 4)
-		{
-			stringBuilder.Append("IV");
-			AppendRomanNumeral(stringBuilder, number - 4);
-		}
-		else if (number >= 1)
-		{
-			stringBuilder.Append("I");
-			AppendRomanNumeral(stringBuilder, number - 1);
-		}
 	}
 }
