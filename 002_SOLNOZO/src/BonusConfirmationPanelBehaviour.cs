@@ -53,6 +53,13 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
     /// </summary>
     private bool m_closeOnFinalize = true;
 
+    /// <summary>Whether the bonus gets no row: a hero bonus without player data, or for a hero already owned.</summary>
+    private static bool IsSkipped(Bonus bonus)
+    {
+        var player = GameManager.GetPlayerData();
+        return (bonus as HeroBonus != null) && ((player == null) || (player.GetHero((bonus as HeroBonus).Hero) != null));
+    }
+
     public void Display(Bonus[] bonuses, int giftId, System.Action<int> confirmationCallback, string title = null)
     {
         m_giftId = giftId;
@@ -73,11 +80,10 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
         // skipped.
         m_showWaitInfo = Bonus.IsGemBonusPresent(bonuses);
 
-        var playerData = GameManager.GetPlayerData();
         int shownCount = 0;
         foreach(Bonus b in bonuses)
         {
-            if(!((b as HeroBonus != null) && ((playerData == null) || (playerData.GetHero((b as HeroBonus).Hero) != null))))
+            if(!IsSkipped(b))
             {
                 shownCount++;
             }
@@ -86,11 +92,10 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
         bonusItemsList = new List<GameObject>();
         foreach(Bonus bonus in bonuses)
         {
-            var player = GameManager.GetPlayerData();
             // A hero bonus is skipped when there is no player data or the player already owns that
             // hero, so bonusItemsList can be shorter than bonuses. The prefab and fill mode follow
             // the number of shown rows, so they match the layout.
-            if((bonus as HeroBonus != null) && ((player == null) || (player.GetHero((bonus as HeroBonus).Hero) != null)))
+            if(IsSkipped(bonus))
             {
                 continue;
             }
