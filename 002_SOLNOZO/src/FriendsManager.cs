@@ -70,12 +70,7 @@ public class FriendsManager : MonoBehaviour
 				{
 					var dict = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;   
 					ParseFriendsList(dict["data"] as List<object>);
-					//Move the friends installed the game to the front.
-					friends.Sort(delegate(Friend f1, Friend f2) 
-					{
-						if (f1.isPlaying == f2.isPlaying) return 0;
-						return f1.isPlaying ? -1 : 1;
-					});
+					SortPlayingFriendsFirst();
 				}
 			});
 		}
@@ -108,6 +103,11 @@ public class FriendsManager : MonoBehaviour
 			Debug.Log("Friends list parsing error: " + ex.Message + "\n" + ex.StackTrace);
 		}
 
+		SortPlayingFriendsFirst();
+	}
+
+	private void SortPlayingFriendsFirst()
+	{
 		//Move the friends installed the game to the front.
 		friends.Sort(delegate(Friend f1, Friend f2) 
 		{
