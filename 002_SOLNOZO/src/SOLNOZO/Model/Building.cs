@@ -1419,6 +1419,12 @@ namespace SOLNOZO.Model
 
         public UpgradeStats GetCurrentUpgradeStat() { return currentUpgradeStat; }
 
+        /// <summary>Whether a troop of the type fits in the space the training queue leaves.</summary>
+        public bool HasTrainingSpaceFor(int type)
+        {
+            return GetTrainingQueueSpaceUsage() + WorldStats.GetInstance().GetTroopStats(type).GetSize() <= GetCapacity();
+        }
+
         /// <summary>
         /// Entering Training from Normal restarts the timer. A camp already training keeps its
         /// running timer while troops are added.
@@ -1433,8 +1439,7 @@ namespace SOLNOZO.Model
                     actionStartedTimestampInMilliseconds = GameManager.GetTimeNowInMiliseconds();
                 }
 
-                TroopStats troopStat = WorldStats.GetInstance().GetTroopStats(type);
-                if (GetTrainingQueueSpaceUsage() + troopStat.GetSize() > GetCapacity())
+                if (!HasTrainingSpaceFor(type))
                     return false;
 
                 // One entry per troop type: a repeat increments the existing count. With

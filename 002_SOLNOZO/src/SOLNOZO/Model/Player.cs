@@ -1379,7 +1379,7 @@ namespace SOLNOZO.Model
 
         public bool InsertTroopInTrainingQueue(Building trainCamp, int type, bool forceAtStart = false)
         {
-            if (trainCamp.GetTrainingQueueSpaceUsage() + WorldStats.GetInstance().GetTroopStats(type).GetSize() > trainCamp.GetCapacity())
+            if (!trainCamp.HasTrainingSpaceFor(type))
                 return false;
             if (!trainCamp.IsNectarTavern())
             {
