@@ -83,8 +83,7 @@ public class SeasonPage : MonoBehaviour {
         this.m_playerGuild = guild;
 
         if (bucketId == 0) {
-            this.m_endOfSeason = WorldStats.GetInstance().CalculateCurrentSeasonEndDateTime().Ticks / 10000;
-            this.m_bucketVariant.Load();
+            this.Load();
         }
         else {
             InitVisuals(bucketId, guild.bucketType, guild.bucketSubname);
