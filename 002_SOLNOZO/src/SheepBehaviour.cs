@@ -6,7 +6,7 @@ using UnityEngine;
 public class SheepBehaviour : TroopBehaviour
 {
     bool idle = false;
-    private Point destinationGrass = new Point(0, 0);
+    private Point destinationGrass = null;
 
     private int hordeId = -1;
     private int hordeCount = -1;
@@ -29,6 +29,7 @@ public class SheepBehaviour : TroopBehaviour
         Point p = FindRandomPieceOfGrass();
         if (p != null)
         {
+            destinationGrass = p;
             this.troop.SetScreenPosition(WorldStats.MapToScreen(p.X, p.Y, 1));
 
             transform.localPosition = this.troop.GetScreenPosition();
@@ -259,15 +260,20 @@ public class SheepBehaviour : TroopBehaviour
         yield return new WaitForSeconds((UnityEngine.Random.value * 4.0f) + 4.0f);
 
         destinationGrass = FindRandomPieceOfGrass();
+        idle = false;
         if (destinationGrass != null)
         {
-            idle = false;
             DeterminePathToTarget(GameManager.GetPlayerData().GetPathfindGrid(destinationGrass), 0, GameManager.GetPlayerData().GetFullMapCache(), false);
         }
     }
 
     void OnDestroy()
     {
+        if (destinationGrass != null)
+        {
+            sheepsTargets[destinationGrass.X, destinationGrass.Y] = 0;
+            destinationGrass = null;
+        }
         troop = null;
         packedSprite = null;
         movesToTarget = null;
