@@ -49,8 +49,8 @@ public class ShopMenuPopupBehaviour : GenericPopupBehaviour
 	// Token: 0x060000F4 RID: 244 RVA: 0x00003FC4 File Offset: 0x000023C4
 	private void Start()
 	{
-		// If the crosspromo stat is not loaded
-		if (WorldStats.GetInstance().CrossPromoStats == null)
+		// If the shop extra stat is not loaded
+		if (WorldStats.GetInstance().ShopExtraStatsInst == null)
 			ImportantGameObjectHolder.editUIManager.StartSecureCoroutine(this.LoadStats(), null);
 		
 		// Set triggers
@@ -191,6 +191,7 @@ public class ShopMenuPopupBehaviour : GenericPopupBehaviour
 			// Warning
 			UnityEngine.Debug.LogWarning("Failed to download shopextra stats");
 			this.m_statsDownloading = false;
+			www.Dispose();
 		}
 		else
 		{
