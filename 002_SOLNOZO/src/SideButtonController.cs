@@ -13,7 +13,7 @@ public class SideButtonController : MonoBehaviour
     {
         _endTimeMillis = endTimeMillis;
         _timeFormat = timeFormat;
-        if(Name != null)
+        if(Name != null && _buttonName != null)
         {
             Name.SetText(_buttonName);
         }
