@@ -422,7 +422,7 @@ public class SocialPlatformsManager
                     if (isLinked)
                     {
                         Popup.Display(false, SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
-                            int.Parse(mamRequest.townhallLevel == string.Empty ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
+                            int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
                             {
                                 if (isConfirmed)
                                 {
@@ -467,7 +467,7 @@ public class SocialPlatformsManager
 					if( isLinked )
 					{
 						Popup.Display( true, SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
-								int.Parse(mamRequest.townhallLevel == string.Empty? "1": mamRequest.townhallLevel), ( isConfirmed ) =>
+								int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel)? "1": mamRequest.townhallLevel), ( isConfirmed ) =>
 						{
 							if( isConfirmed )
 							{
@@ -602,8 +602,8 @@ public class SocialPlatformsManager
 
 						FinalizeLoggingByGA(gaId, session);
 					}
-				} );
 					inLoginProcess = false;
+				} );
         }
         else
         {
@@ -626,7 +626,7 @@ public class SocialPlatformsManager
                         if (GameManager.GetPlayerData().id != mamRequest.playerId) //kullanici bulunuyor fb de.
                         {
                             Popup.Display(false, (!IsGuestPlayer()? SocialPlatformPopupBehaviour.State.LoadWarning: SocialPlatformPopupBehaviour.State.Load), mamRequest.username,
-                                isLinked ? int.Parse(mamRequest.townhallLevel == string.Empty ? "1" : mamRequest.townhallLevel) : 0, (isConfirmed) =>
+                                isLinked ? int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel) : 0, (isConfirmed) =>
                                 {
                                     if (isConfirmed)
                                     {
@@ -702,7 +702,7 @@ public class SocialPlatformsManager
                         if (GameManager.GetPlayerData().id != mamRequest.playerId)
                         {
                             Popup.Display(true, !IsGuestPlayer() ? SocialPlatformPopupBehaviour.State.LoadWarning : SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
-                                              int.Parse(mamRequest.townhallLevel == string.Empty ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
+                                              int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
                                               {
                                                   if (isConfirmed)
                                                   {
