@@ -122,7 +122,7 @@ public class SpecialOffer
                         options[i].Bonuses[k] = Bonus.FromString(bonuses[k]);
                     }
                 }
-                if (namedGuildBonuses.Length <= i)
+                if (namedGuildBonuses.Length <= i || string.IsNullOrEmpty(namedGuildBonuses[i]))
                 {
                     options[i].GuildBonuses = null;
                 }
@@ -166,7 +166,7 @@ public class SpecialOffer
             so.SecondaryTextLang = new string[Enum.GetValues(typeof(Language)).Length];
             for (int i = 0; i < Enum.GetValues(typeof(Language)).Length; ++i)
             {
-                if (rows.Length <= index +4)
+                if (rows.Length < index +4)
                     break;
                 so.MainTitleLang[i] = rows[index++];
                 so.IconTitleLang[i] = rows[index++];
