@@ -70,10 +70,12 @@ public class SystemAlertPopup : MonoBehaviour {
     private void OnButtonPressed(string buttonIndex)   {
         isShowed = false;
         if (buttonPressedAction.Count > 0 && buttonPressedAction[buttonPressedAction.Count - 1] != null) {
-            // For example the string "2" parses to 2 and is passed to the top callback before it
+            // For example the string "2" parses to 2 and is passed to the top callback after it
             // is popped; a non-numeric string makes Int32.Parse throw.
-            buttonPressedAction[buttonPressedAction.Count - 1](Int32.Parse(buttonIndex));
+            int index = Int32.Parse(buttonIndex);
+            Action<int> action = buttonPressedAction[buttonPressedAction.Count - 1];
             buttonPressedAction.RemoveAt(buttonPressedAction.Count - 1);
+            action(index);
         }
     }
 
