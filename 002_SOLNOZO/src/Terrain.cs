@@ -318,10 +318,14 @@ public class Terrain : MonoBehaviour
         {
             num *= 0.5f;
         }
+        if (num <= 0f)
+        {
+            return;
+        }
         float num2 = 0f;
         int num3 = 0;
-        // The loop advances by num each pass, so it ends only when num is positive. It always
-        // emits at least one tile.
+        // The loop advances by num each pass, so it ends only when num is positive. It emits at
+        // least one tile whenever it runs.
         do
         {
             num2 += num;
