@@ -219,9 +219,15 @@ public class TransactionsHelper
         }
         else
         {
-            // For every other currency, the shortfall is taken from hard currency and reported as
-            // missing gems.
+            // For every other currency, the shortfall is taken from hard currency and, when
+            // positive, reported as missing gems.
             this.Needed = this.Cost - playerData.GetHardCurrency();
+            if (this.Needed <= 0)
+            {
+                this.Success = true;
+                this.Finish();
+                return;
+            }
             this.DisplayMissingGemMessage(this.Needed);
         }
     }
