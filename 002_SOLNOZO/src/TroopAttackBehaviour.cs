@@ -976,7 +976,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             Point position = building.GetMapPosition();
 
             //going out of bounds
-            if((position.Y + direction.y > 42) && (position.Y + direction.y < 0))
+            if((position.Y + direction.y > 41) || (position.Y + direction.y < 0))
             {
                 return null;
             }
@@ -984,7 +984,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
             // Checks the +X neighbour first, then either the -X neighbour or the tile one further
             // along the scan.
-            if(position.X != 42 && map[position.X+1, position.Y] is Building && map[position.X+1, position.Y].IsLiveWall())
+            if(position.X != 41 && map[position.X+1, position.Y] is Building && map[position.X+1, position.Y].IsLiveWall())
             {
                 if(position.X != 0 && map[position.X-1, position.Y] is Building && map[position.X-1, position.Y].IsLiveWall())
                 {
@@ -1005,14 +1005,14 @@ public class TroopAttackBehaviour : TroopBehaviour
             Point position = building.GetMapPosition();
 
             //going out of bounds
-            if((position.X + direction.x > 42) && (position.X + direction.x < 0))
+            if((position.X + direction.x > 41) || (position.X + direction.x < 0))
             {
                 return null;
             }
 
             // Horizontal scan: the same test with the axes swapped, using the Y neighbours and the
             // next tile along X.
-            if (position.Y != 42 && map [position.X, position.Y + 1] is Building && map [position.X, position.Y + 1].IsLiveWall ())
+            if (position.Y != 41 && map [position.X, position.Y + 1] is Building && map [position.X, position.Y + 1].IsLiveWall ())
             {
                 if (position.Y != 0 && map [position.X, position.Y - 1] is Building && map [position.X, position.Y - 1].IsLiveWall ())
                 {
@@ -1165,28 +1165,28 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         Point position = building.GetMapPosition();
 
-        if(IsInRange(0, 42, position.X+1))
+        if(IsInRange(0, 41, position.X+1))
         {
             if(map[position.X+1, position.Y] is Building && map[position.X+1, position.Y].IsLiveWall())
             {
                 count += 1;
             }
         }
-        if(IsInRange(0, 42, position.X-1))
+        if(IsInRange(0, 41, position.X-1))
         {
             if(map[position.X-1, position.Y] is Building && map[position.X-1, position.Y].IsLiveWall())
             {
                 count += 1;
             }
         }
-        if(IsInRange(0, 42, position.Y+1))
+        if(IsInRange(0, 41, position.Y+1))
         {
             if(map[position.X, position.Y+1] is Building && map[position.X, position.Y+1].IsLiveWall())
             {
                 count += 1;
             }
         }
-        if(IsInRange(0, 42, position.Y-1))
+        if(IsInRange(0, 41, position.Y-1))
         {
             if(map[position.X, position.Y-1] is Building && map[position.X, position.Y-1].IsLiveWall())
             {
@@ -3627,7 +3627,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
             if (forcedAttackStop)
             {
-                attackStep = attackStepsTotal;
+                break;
             }
 
             for (int i = 0; i < animationDelayAfter; i++)
