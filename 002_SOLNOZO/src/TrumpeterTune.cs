@@ -46,8 +46,8 @@ public class TrumpeterTune : MonoBehaviour
 		float riseTime = 0f;
 		while (riseTime < 0.2f)
 		{
-			this.currScale.x -= Time.deltaTime * 5f;
-			this.currScale.y -= Time.deltaTime * 5f;
+			this.currScale.x += Time.deltaTime * 5f;
+			this.currScale.y += Time.deltaTime * 5f;
 			this.currPos.y += 100f * Time.deltaTime;
 			yield return null;
 			riseTime += Time.deltaTime;
