@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SOLNOZO.Model;
 using System;
+using System.Globalization;
 
 public class TutorialEngine : MonoBehaviour 
 {
@@ -413,7 +414,7 @@ public class TutorialEngine : MonoBehaviour
     IEnumerator Delay(Command command)
     {
         wait = true;
-        yield return new WaitForSeconds(float.Parse(command.args[0]));
+        yield return new WaitForSeconds(float.Parse(command.args[0], CultureInfo.InvariantCulture));
         wait = false;
     }
 
@@ -481,8 +482,8 @@ public class TutorialEngine : MonoBehaviour
 
 	private void PointBuilding(Command command)
 	{
-		Vector3	cursorPosition = new Vector3(float.Parse(command.args[1]), float.Parse(command.args[2]), 0.0f);
-		float zoom = float.Parse(command.args[3]);
+		Vector3	cursorPosition = new Vector3(float.Parse(command.args[1], CultureInfo.InvariantCulture), float.Parse(command.args[2], CultureInfo.InvariantCulture), 0.0f);
+		float zoom = float.Parse(command.args[3], CultureInfo.InvariantCulture);
 		Transform building = GameObject.Find(command.args[0]).transform;
 	
 		FadingSprite fadeScript = building.gameObject.GetComponent<BuildingEditBehaviour>().GetBuildingPrefabObject().AddComponent<FadingSprite>();
@@ -508,10 +509,10 @@ public class TutorialEngine : MonoBehaviour
 
     private void PointPosition(Command command)
     {
-        Vector3 position = new Vector3(float.Parse(command.args[0]), float.Parse(command.args[1]), 0.0f);
-        Vector3 size = new Vector3(float.Parse(command.args[2]), float.Parse(command.args[3]), 0.0f);
-        Vector3 cursorPosition = new Vector3(float.Parse(command.args[4]), float.Parse(command.args[5]), 0.0f);
-        float zoom = float.Parse(command.args[6]);
+        Vector3 position = new Vector3(float.Parse(command.args[0], CultureInfo.InvariantCulture), float.Parse(command.args[1], CultureInfo.InvariantCulture), 0.0f);
+        Vector3 size = new Vector3(float.Parse(command.args[2], CultureInfo.InvariantCulture), float.Parse(command.args[3], CultureInfo.InvariantCulture), 0.0f);
+        Vector3 cursorPosition = new Vector3(float.Parse(command.args[4], CultureInfo.InvariantCulture), float.Parse(command.args[5], CultureInfo.InvariantCulture), 0.0f);
+        float zoom = float.Parse(command.args[6], CultureInfo.InvariantCulture);
 
         objectToPointAt.SetPosition(position, size);
 
@@ -532,9 +533,9 @@ public class TutorialEngine : MonoBehaviour
 
     private void Zoom(Command command)
     {
-        Vector3 center = new Vector3(float.Parse(command.args[0]), float.Parse(command.args[1]), 0.0f);
-        Vector3 cursorPosition = new Vector3(float.Parse(command.args[2]), float.Parse(command.args[3]), 0.0f);
-        float zoom = float.Parse(command.args[4]);
+        Vector3 center = new Vector3(float.Parse(command.args[0], CultureInfo.InvariantCulture), float.Parse(command.args[1], CultureInfo.InvariantCulture), 0.0f);
+        Vector3 cursorPosition = new Vector3(float.Parse(command.args[2], CultureInfo.InvariantCulture), float.Parse(command.args[3], CultureInfo.InvariantCulture), 0.0f);
+        float zoom = float.Parse(command.args[4], CultureInfo.InvariantCulture);
 
 		if(zoom > -1)
 		{
@@ -555,12 +556,12 @@ public class TutorialEngine : MonoBehaviour
 		else
 		{
 			Transform building = GameObject.Find(command.args[0]).transform;
-			Vector3	cursorPosition = new Vector3(float.Parse(command.args[1]), float.Parse(command.args[2]), 0.0f);
-			float zoom = float.Parse(command.args[3]);
+			Vector3	cursorPosition = new Vector3(float.Parse(command.args[1], CultureInfo.InvariantCulture), float.Parse(command.args[2], CultureInfo.InvariantCulture), 0.0f);
+			float zoom = float.Parse(command.args[3], CultureInfo.InvariantCulture);
 
 			if (zoom >= 0.0f)
 			{
-				this.StartSecureCoroutine(mapManager.GetComponent<MapManager>().ZoomToPosition(building.transform.localPosition, cursorPosition, float.Parse(command.args[3])), null);
+				this.StartSecureCoroutine(mapManager.GetComponent<MapManager>().ZoomToPosition(building.transform.localPosition, cursorPosition, float.Parse(command.args[3], CultureInfo.InvariantCulture)), null);
 			}
 			else
 			{
@@ -685,8 +686,8 @@ public class TutorialEngine : MonoBehaviour
 	{
         if (command.args.Count > 3)
         {
-            Vector3 position = new Vector3(float.Parse(command.args[0]), float.Parse(command.args[1]), 0.0f);
-            Vector3 size = new Vector3(float.Parse(command.args[2]), float.Parse(command.args[3]), 0.0f);
+            Vector3 position = new Vector3(float.Parse(command.args[0], CultureInfo.InvariantCulture), float.Parse(command.args[1], CultureInfo.InvariantCulture), 0.0f);
+            Vector3 size = new Vector3(float.Parse(command.args[2], CultureInfo.InvariantCulture), float.Parse(command.args[3], CultureInfo.InvariantCulture), 0.0f);
 			objectOnlyActive.SetPosition(position, size);
 
             if (command.args.Count > 4 && command.args[4] == "showArea")
@@ -710,7 +711,7 @@ public class TutorialEngine : MonoBehaviour
 
     void SpawnTroops(Command command)
     {
-        Vector3 position = new Vector3(float.Parse(command.args[0]), float.Parse(command.args[1]), 0.0f);
+        Vector3 position = new Vector3(float.Parse(command.args[0], CultureInfo.InvariantCulture), float.Parse(command.args[1], CultureInfo.InvariantCulture), 0.0f);
         int amount = int.Parse(command.args[2]);
         int type = int.Parse(command.args[3]);
         
