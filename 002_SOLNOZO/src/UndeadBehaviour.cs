@@ -65,8 +65,8 @@ public class UndeadBehaviour : TroopBehaviour
 		{
 			for(int posY = offsetLeftBottom.Y; posY < offsetRightTop.Y; ++posY)
 			{
-				int checkX = (posX + rX) % offsetRightTop.X;
-				int checkY = (posY + rY) % offsetRightTop.Y;
+				int checkX = offsetLeftBottom.X + (posX - offsetLeftBottom.X + rX) % (offsetRightTop.X - offsetLeftBottom.X);
+				int checkY = offsetLeftBottom.Y + (posY - offsetLeftBottom.Y + rY) % (offsetRightTop.Y - offsetLeftBottom.Y);
 				
 				if (checkX < offsetLeftBottom.X)
 				{
