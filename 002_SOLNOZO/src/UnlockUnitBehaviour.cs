@@ -17,16 +17,23 @@ public class UnlockUnitBehaviour : GenericPopupBehaviour
 	
 	private GameObject troop;
 	
+	private bool displayRegistered;
+	
 	public void DisplayQueue(int troopTypeTMP, BuildingEditBehaviour forge)
 	{
 		troopTypeList.Add(troopTypeTMP);
 		this.forge = forge;
 		
-		GameManager.Instance.notificationManager.RegisterInQueue(DisplayUnit);
+		if(!displayRegistered)
+		{
+			displayRegistered = true;
+			GameManager.Instance.notificationManager.RegisterInQueue(DisplayUnit);
+		}
 	}
 	
 	public void DisplayUnit()
 	{
+		displayRegistered = false;
 		transform.localPosition = new Vector3(transform.localPosition.x, 610, transform.localPosition.z);
 		troopType = troopTypeList[0];
 		SetDescriptions();
@@ -52,8 +59,9 @@ public class UnlockUnitBehaviour : GenericPopupBehaviour
 	{
 		base.Close();
 		transform.localPosition = new Vector3(transform.localPosition.x, 610, transform.localPosition.z);
-		if(troopTypeList.Count > 0)
+		if(troopTypeList.Count > 0 && !displayRegistered)
 		{
+			displayRegistered = true;
 			GameManager.Instance.notificationManager.RegisterInQueue(DisplayUnit);
 		}
 	}
@@ -71,8 +79,9 @@ public class UnlockUnitBehaviour : GenericPopupBehaviour
 		popupBeh.Display(forge, troopType);
 		base.Close();
 		transform.localPosition = new Vector3(transform.localPosition.x, 610, transform.localPosition.z);
-		if(troopTypeList.Count > 0)
+		if(troopTypeList.Count > 0 && !displayRegistered)
 		{
+			displayRegistered = true;
 			GameManager.Instance.notificationManager.RegisterInQueue(DisplayUnit);
 		}
 	}
