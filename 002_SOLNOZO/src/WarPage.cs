@@ -112,6 +112,11 @@ public class WarPage : MonoBehaviour{
         }
     }
 
+    // Parameterless wrapper so the opponents request can be scheduled with Invoke
+    private void PollOpponents(){
+        GetOpponents(false);
+    }
+
     // Find opponents button listener
     private void FindOpponents(){
         SetActiveVariant(m_loadingVariant);
@@ -137,7 +142,7 @@ public class WarPage : MonoBehaviour{
                     ShowFailPanel(GuildWarFailedPopupBehaviour.FailureReason.NoGuildsFoundForWar);
                     break;
                 case GuildDataRequest.SearchGuildResponse.SearchInProgress:
-                    Invoke("GetOpponents", 0.1f);
+                    Invoke("PollOpponents", 0.1f);
                     break;
                 default:
                     ShowFailPanel(GuildWarFailedPopupBehaviour.FailureReason.YouAtWar);
