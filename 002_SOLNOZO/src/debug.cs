@@ -45,9 +45,9 @@ public static class Debug
     {
         if (isDebugBuild)
         {
-            // Warnings pass message.ToString(), so a null message throws here, while Log and
-            // LogError pass the object itself.
-            UnityEngine.Debug.LogWarning(message.ToString());
+            // Like Log and LogError, this passes the message object itself, so a null
+            // message does not throw here.
+            UnityEngine.Debug.LogWarning(message);
         }
     }
 
