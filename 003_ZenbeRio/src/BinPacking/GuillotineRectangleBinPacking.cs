@@ -246,7 +246,7 @@ namespace BinPacking
                 found = false;
 
                 // Horizontal merge
-                m_openRects.Sort((a, b) => cmdLessRectHorz(a, b) ? -1 : 1);
+                m_openRects.Sort((a, b) => cmdLessRectHorz(a, b) ? -1 : (cmdLessRectHorz(b, a) ? 1 : 0));
 
                 for (int i = 0; i < m_openRects.Count; ++i)
                 {
@@ -275,7 +275,7 @@ namespace BinPacking
                 }
 
                 // Vertical merge
-                m_openRects.Sort((a, b) => cmdLessRectVert(a, b) ? -1 : 1);
+                m_openRects.Sort((a, b) => cmdLessRectVert(a, b) ? -1 : (cmdLessRectVert(b, a) ? 1 : 0));
 
                 for (int i = 0; i < m_openRects.Count; ++i)
                 {
