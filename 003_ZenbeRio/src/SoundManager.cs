@@ -410,7 +410,6 @@ public class SoundManager : MonoBehaviour
 	
 	public void StopLoopedSound(int index)
 	{
-		if(playSound)
 		{
 			// If the clip is loaded, one playing copy is stopped; otherwise the loop may still be
 			// waiting on its load, so the pending coroutines are stopped instead.
@@ -433,16 +432,18 @@ public class SoundManager : MonoBehaviour
 		if(clips.ContainsKey(index))
 		{
 			int oldChan = musicChan;
-			if(oldChan >= 0)
-			{
-				// The old music fades out over 1 s, and Update stops it once it is silent.
-				SetVolume(oldChan,0.0f,1.0f);
-			}
-			
 			// The new track starts silent on a free channel and rises to 0.5 over 5 s.
-			musicChan = PlayClip(clips[index], 0.0f, true);
-			
-			SetVolume(musicChan, 0.5f, 5.0f);
+			int newChan = PlayClip(clips[index], 0.0f, true);
+			if(newChan >= 0)
+			{
+				if(oldChan >= 0)
+				{
+					// The old music fades out over 1 s, and Update stops it once it is silent.
+					SetVolume(oldChan,0.0f,1.0f);
+				}
+				musicChan = newChan;
+				SetVolume(musicChan, 0.5f, 5.0f);
+			}
 		}
 	}
 	
