@@ -9,7 +9,7 @@ namespace ZenbeRio
 			int at = rawJId.IndexOf('@');
 			int slash = rawJId.IndexOf('/');
 			
-			this.Node = rawJId.Substring(0, at);
+			this.Node = at == -1 ? string.Empty : rawJId.Substring(0, at);
 			if (slash == -1) {
 				this.Domain = rawJId.Substring(at + 1);
 				this.Resource = string.Empty;
