@@ -68,6 +68,7 @@ namespace ZenbeRio
       {
 				// Stop Thread
 				m_exitEvent.Set();
+        m_thread.Join();
 
         if (m_dataReaderStack.Count > 0)
         {
@@ -92,8 +93,6 @@ namespace ZenbeRio
 
           m_socket.Close();
         }
-
-        m_thread.Join();
       }
       catch(Exception ex)
       {
@@ -166,7 +165,7 @@ namespace ZenbeRio
     {
 			try
 			{
-        SendMessageInternal("groupchat", roomName + "@" + m_configuration.MucVirtualHost, message);
+        SendMessageInternal("groupchat", System.Security.SecurityElement.Escape(roomName) + "@" + m_configuration.MucVirtualHost, message);
 			}
 			catch(Exception ex)
 			{
@@ -307,7 +306,7 @@ namespace ZenbeRio
 			}
 			catch(Exception ex)
 			{
-				// once Close has told the thread to stop, it closes the socket under it: not an error
+				// once Close has told the thread to stop, an error is not reported
 				if (false == m_exitEvent.WaitOne(0))
 					OnError(ex);
 			}
@@ -377,6 +376,7 @@ namespace ZenbeRio
         }
         catch(Exception)
         {
+          throw;
         }
       }
     }
@@ -444,7 +444,9 @@ namespace ZenbeRio
         else
         {
           // this should be unreachable
-          new System.Exception("Unknown sstream element");
+          m_stringBuffer = m_stringBuffer.TrimStart();
+          if (m_stringBuffer.Length > 0 && m_stringBuffer[0] != '<')
+            throw new System.Exception("Unknown sstream element");
         }
 
         // get data to be parsed
@@ -594,7 +596,7 @@ namespace ZenbeRio
 
     private void SendEnterRoom(string roomName, string roomPassword, string uniqueNick)
     {
-      JId roomJId = string.Format("{0}@{1}/{2}", roomName, m_configuration.MucVirtualHost, uniqueNick);
+      JId roomJId = string.Format("{0}@{1}/{2}", System.Security.SecurityElement.Escape(roomName), m_configuration.MucVirtualHost, System.Security.SecurityElement.Escape(uniqueNick));
 
       string enterStr = string.Empty;
       if (string.IsNullOrEmpty(roomPassword))
@@ -611,7 +613,7 @@ namespace ZenbeRio
 
     private void SendLeaveRoom(string roomName, string uniqueNick)
     {
-      JId roomJId = string.Format("{0}@{1}/{2}", roomName, m_configuration.MucVirtualHost, uniqueNick);
+      JId roomJId = string.Format("{0}@{1}/{2}", System.Security.SecurityElement.Escape(roomName), m_configuration.MucVirtualHost, System.Security.SecurityElement.Escape(uniqueNick));
 
       string leaveStr = string.Format("<presence from='{0}' to='{1}' type='unavailable'/>", m_jid, roomJId);
 
