@@ -29,7 +29,8 @@ public class WebplayerVarLoader :  VarLoader
 	public  static string vars = "?b=1";
 	public WebplayerVarLoader() 
 	{
-		string[] varPairs = Application.srcValue.Split(new char[] { '?' })[1].Split('&');
+		string[] srcParts = Application.srcValue.Split(new char[] { '?' });
+		string[] varPairs = srcParts.Length > 1 ? srcParts[1].Split('&') : new string[0];
 		
 		foreach (string pair in varPairs) 
 		{
