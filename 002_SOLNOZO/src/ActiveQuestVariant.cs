@@ -626,7 +626,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		if (!GameManager.GetPlayerData().BuyGuildQuestAttackRefill())
 		{
 			m_guildPanel.Close();
-			TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, guildQuestAttackRefillPrice - GameManager.GetPlayerData().GetHardCurrency(), OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
+			TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, guildQuestAttackRefillPrice, OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
 		}
 		else
 		{

@@ -504,7 +504,7 @@ public class MainTrainingPage : TrainingPage {
         if(GameManager.Instance.ShouldDisplayGemSpendingConfirmation(price)) {
             if (price > GameManager.GetPlayerData().GetHardCurrency()) {
                 m_parentPanel.Close();
-                TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, price - GameManager.GetPlayerData().GetHardCurrency(), OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
+                TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, price, OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
             } else {
                 NewConfirmationPopupBehaviour confirmationPanel = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
                 string title = "{newconfirm_title}";
@@ -534,7 +534,7 @@ public class MainTrainingPage : TrainingPage {
         int price = WorldStats.GetPriceForAccelerationInSeconds(timeToAccelerate);
         if (!GameManager.GetPlayerData().AccelerateTraining(building)) {
             m_parentPanel.Close();
-            TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, price - GameManager.GetPlayerData().GetHardCurrency(), OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
+            TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, price, OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
         } else {
             SoundManager.Instance.PlaySound(76);
             building.stateOnStart = Building.BuildingState.Training;

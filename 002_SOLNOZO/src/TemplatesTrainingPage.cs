@@ -161,7 +161,7 @@ public class TemplatesTrainingPage : TrainingPage
         if (!GameManager.GetPlayerData().BuyTemplatesPack())
         {
             m_parentPanel.CloseFast();
-            TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, price - GameManager.GetPlayerData().GetHardCurrency(), OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
+            TransactionsHelper.StartTransaction(ShopStats.Currency.Gems, price, OnTransactionGemsFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);
         }
         else
         {
