@@ -263,6 +263,11 @@ namespace Game.Tests
 					Assert.Single(UIManager.ShownWidgets("m_infoButton"));
 					GameStart.Perform("tap m_infoButton");
 					Assert.True(UnityEngine.Object.FindObjectOfType<ArtifactDetailsPopupBehaviour>().isVisible, "no artifact details");
+					// an offer without its end time keeps its one language's titles
+					File.WriteAllText(Path.Combine(server.Store.Root, "sale.txt"), "10#1#1#4.99#500#400#2;0;500##Pack#0#-1#0#Pack#Pack#Gems#Now");
+					Type("o_getpackoffer 101");
+					Assert.True(Run(() => SpecialOfferPopupBehaviour.CachedSaleData?.Id == 10, 10), "no second offer");
+					Assert.Equal("Pack", SpecialOfferPopupBehaviour.CachedSaleData.MainTitle());
 				}
 				finally
 				{
