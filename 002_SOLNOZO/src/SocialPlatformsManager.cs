@@ -422,7 +422,7 @@ public class SocialPlatformsManager
                     if (isLinked)
                     {
                         Popup.Display(false, SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
-                            int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
+                            TownhallLevelOf(mamRequest), (isConfirmed) =>
                             {
                                 if (isConfirmed)
                                 {
@@ -456,6 +456,13 @@ public class SocialPlatformsManager
             }
         });
 		}
+
+	/// <summary>The linked account's town hall level, 1 when it came back empty or missing.</summary>
+	private static int TownhallLevelOf(MobileAccountModificationRequest mamRequest)
+	{
+		return int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel);
+	}
+
 	public void LoginFirstTime()
 	{
 		gameAccountConnector.CheckConnection( ( isConnected ) =>
@@ -467,7 +474,7 @@ public class SocialPlatformsManager
 					if( isLinked )
 					{
 						Popup.Display( true, SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
-								int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel)? "1": mamRequest.townhallLevel), ( isConfirmed ) =>
+								TownhallLevelOf(mamRequest), ( isConfirmed ) =>
 						{
 							if( isConfirmed )
 							{
@@ -568,7 +575,7 @@ public class SocialPlatformsManager
 								else
 								{
 									Popup.Display( true, isLinked ? SocialPlatformPopupBehaviour.State.LoadWarning : SocialPlatformPopupBehaviour.State.Link, 
-											mamRequest.username, isLinked ? int.Parse( mamRequest.townhallLevel == string.Empty? "1": mamRequest.townhallLevel ) : 0, (isConfirmed) =>
+											mamRequest.username, isLinked ? TownhallLevelOf(mamRequest) : 0, (isConfirmed) =>
 									{
 										if ( isConfirmed )
 										{
@@ -626,7 +633,7 @@ public class SocialPlatformsManager
                         if (GameManager.GetPlayerData().id != mamRequest.playerId) //kullanici bulunuyor fb de.
                         {
                             Popup.Display(false, (!IsGuestPlayer()? SocialPlatformPopupBehaviour.State.LoadWarning: SocialPlatformPopupBehaviour.State.Load), mamRequest.username,
-                                isLinked ? int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel) : 0, (isConfirmed) =>
+                                isLinked ? TownhallLevelOf(mamRequest) : 0, (isConfirmed) =>
                                 {
                                     if (isConfirmed)
                                     {
@@ -702,7 +709,7 @@ public class SocialPlatformsManager
                         if (GameManager.GetPlayerData().id != mamRequest.playerId)
                         {
                             Popup.Display(true, !IsGuestPlayer() ? SocialPlatformPopupBehaviour.State.LoadWarning : SocialPlatformPopupBehaviour.State.Load, mamRequest.username,
-                                              int.Parse(string.IsNullOrEmpty(mamRequest.townhallLevel) ? "1" : mamRequest.townhallLevel), (isConfirmed) =>
+                                              TownhallLevelOf(mamRequest), (isConfirmed) =>
                                               {
                                                   if (isConfirmed)
                                                   {
