@@ -24,6 +24,12 @@ public class UnlockUnitBehaviour : GenericPopupBehaviour
 		troopTypeList.Add(troopTypeTMP);
 		this.forge = forge;
 		
+		RegisterDisplay();
+	}
+
+	/// <summary>Queues one DisplayUnit, unless one is already waiting.</summary>
+	private void RegisterDisplay()
+	{
 		if(!displayRegistered)
 		{
 			displayRegistered = true;
@@ -59,10 +65,9 @@ public class UnlockUnitBehaviour : GenericPopupBehaviour
 	{
 		base.Close();
 		transform.localPosition = new Vector3(transform.localPosition.x, 610, transform.localPosition.z);
-		if(troopTypeList.Count > 0 && !displayRegistered)
+		if(troopTypeList.Count > 0)
 		{
-			displayRegistered = true;
-			GameManager.Instance.notificationManager.RegisterInQueue(DisplayUnit);
+			RegisterDisplay();
 		}
 	}
 	
@@ -79,10 +84,9 @@ public class UnlockUnitBehaviour : GenericPopupBehaviour
 		popupBeh.Display(forge, troopType);
 		base.Close();
 		transform.localPosition = new Vector3(transform.localPosition.x, 610, transform.localPosition.z);
-		if(troopTypeList.Count > 0 && !displayRegistered)
+		if(troopTypeList.Count > 0)
 		{
-			displayRegistered = true;
-			GameManager.Instance.notificationManager.RegisterInQueue(DisplayUnit);
+			RegisterDisplay();
 		}
 	}
 	private void Start()
