@@ -1,7 +1,7 @@
 // Stand-in for the game's server: the command line.
 //   GameServer --port N [--data DIR] [--resources DIR]
 // --data is the folder of the stored state (default ./game-server-data), --resources the game's
-// 002_SOLNOZO/Resources (default: found above the program, as the engine stand-in finds it).
+// Game/Resources (default: found above the program, as the engine stand-in finds it).
 using System;
 using System.IO;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: assets built into the player, read from 002_SOLNOZO/Resources.
+// Stand-in for the Unity engine: assets built into the player, read from Game/Resources.
 using System;
 using System.IO;
 
@@ -22,7 +22,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// The folder of the built-in assets: UNITY_RESOURCES if set, else the nearest
-		/// 002_SOLNOZO/Resources above the program.
+		/// Game/Resources above the program.
 		/// </summary>
 		public static string Root
 		{
@@ -32,8 +32,8 @@ namespace UnityEngine
 					return s_root;
 				s_root = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
 				for (var dir = new DirectoryInfo(AppContext.BaseDirectory); s_root == null && dir != null; dir = dir.Parent)
-					if (Directory.Exists(Path.Combine(dir.FullName, "002_SOLNOZO", "Resources")))
-						s_root = Path.Combine(dir.FullName, "002_SOLNOZO", "Resources");
+					if (Directory.Exists(Path.Combine(dir.FullName, "Game", "Resources")))
+						s_root = Path.Combine(dir.FullName, "Game", "Resources");
 				return s_root;
 			}
 			set { s_root = value; }

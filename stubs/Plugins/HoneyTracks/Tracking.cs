@@ -1,5 +1,5 @@
 // Stand-in for the HoneyTracks SDK (Tracking, Config, Item): each tracking call becomes an event of
-// the SDK's Transport, which the game holds as its own code (002_SOLNOZO/src/HoneyTracks) and which
+// the SDK's Transport, which the game holds as its own code (Game/HoneyTracks) and which
 // posts the events through the game to the tracker's address. That address is a setting
 // (Config.DefaultTrackerUrl) that the program points at its server. Built into the game's assembly,
 // as the SDK's sources were, since the Transport is internal to it.
