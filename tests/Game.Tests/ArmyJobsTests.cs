@@ -32,7 +32,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C1: two taps on the warrior in the army camp's training popup queue two warriors for their
+		/// Two taps on the warrior in the army camp's training popup queue two warriors for their
 		/// beer; the queue's list shows them. The autosave stores them (queued or trained) on the
 		/// server, and the next login gets them back.
 		/// </summary>
@@ -62,7 +62,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C2: the training popup's gem button trains the whole queue at once: the troops join the
+		/// The training popup's gem button trains the whole queue at once: the troops join the
 		/// boats, the gems go, and the server (acc) keeps both.
 		/// </summary>
 		[Fact]
@@ -107,7 +107,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C3: in a tavern of level 6 the training popup's templates page buys the first template for
+		/// In a tavern of level 6 the training popup's templates page buys the first template for
 		/// gems (buy, shop 60), which applied empty queues nothing, and names it; its page takes two warriors and is saved; back on the first page the
 		/// template's button queues them for their beer. The server keeps the template and the gems
 		/// paid, and the next login gets the template back.

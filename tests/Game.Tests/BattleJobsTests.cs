@@ -88,7 +88,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F1: the village's attack button opens the attack panel. A player who has won no mission
+		/// The village's attack button opens the attack panel. A player who has won no mission
 		/// yet sees the campaign with its first level's flag open, the later ones hidden behind
 		/// skulls, and PvP locked.
 		/// </summary>
@@ -111,7 +111,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F6: the first level's flag shows the mission's details; its attack button loads the
+		/// The first level's flag shows the mission's details; its attack button loads the
 		/// mission's map from the server. Troops released on the map (the first showing the ellipse
 		/// over its target) destroy it; the summary leads
 		/// home, and the mission's three stars are the player's, kept on the server, and open the
@@ -152,7 +152,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F2, F5: after two missions PvP opens; its fight button finds another stored player by the
+		/// After two missions PvP opens; its fight button finds another stored player by the
 		/// game's own request. Troops released on that village destroy it: the summary shows the
 		/// crowns the player wins, and the server keeps the battle, takes the defender's lost crowns and
 		/// gives it its replay line.
@@ -183,7 +183,7 @@ namespace Game.Tests
 			}
 		}
 			/// <summary>
-		/// F4: before the first troop is released, the battle's next button pays the town hall's
+		/// Before the first troop is released, the battle's next button pays the town hall's
 		/// price in gold and the game's request finds an opponent again, whose village is loaded.
 		/// </summary>
 		[Fact]
@@ -210,7 +210,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F14, F5: the console's b_selfattack fights a copy of the player's own village (the copy's id
+		/// The console's b_selfattack fights a copy of the player's own village (the copy's id
 		/// negated, as the game marks it), its hidden graveyard and its buildings on the map's edge
 		/// included. The next button goes with the first troop; the finish button, once confirmed,
 		/// ends the battle early with its summary, and a test battle gives no one a replay.
@@ -239,7 +239,7 @@ namespace Game.Tests
 			}
 		}
 			/// <summary>
-		/// F3: a tap on the village itself releases no troop; the battle shows the zone where troops
+		/// A tap on the village itself releases no troop; the battle shows the zone where troops
 		/// may not be dropped instead, and a tap outside it then releases the hero on the throne, who
 		/// is chosen first; his special attack goes off.
 		/// </summary>
@@ -278,7 +278,7 @@ namespace Game.Tests
 			}
 		}
 			/// <summary>
-		/// F11: in a battle the report button opens the report form once the server allows one; a
+		/// In a battle the report button opens the report form once the server allows one; a
 		/// title and a description typed in it are sent as typed and kept, and the form closes. The
 		/// form's fields hide the phone keyboard's own input line, which once showed their text as stars.
 		/// </summary>
@@ -319,7 +319,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C7: after a mission whose end the server answers with a good roll, leaving the battle shows
+		/// After a mission whose end the server answers with a good roll, leaving the battle shows
 		/// the troops won back (the game's share of those used, each in a row copied from the hidden
 		/// template); collecting them tells the server,
 		/// adds them to the camps and goes home.
@@ -350,9 +350,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C8: the summary's instant battle button offers the troops used again for gems; buying
+		/// The summary's instant battle button offers the troops used again for gems; buying
 		/// them pays the server (irt), puts them back in the camps and starts the next mission, which
-		/// the finish button leaves before the first troop (F5).
+		/// the finish button leaves before the first troop.
 		/// </summary>
 		[Fact]
 		public void InstantBattleRecruitsTheTroopsUsedAndStartsTheNextMission()
@@ -381,7 +381,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F10: the solo quest's adventure chapter shows the fight button on the quest page; it
+		/// The solo quest's adventure chapter shows the fight button on the quest page; it
 		/// loads the chapter's map (gmm) into a battle whose stars progress the diary, which the
 		/// server keeps.
 		/// </summary>
@@ -406,7 +406,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F12: on the guild quest's page, the attack button of an island with battle restrictions
+		/// On the guild quest's page, the attack button of an island with battle restrictions
 		/// (the second quest's island bars the warriors, a new player's only troops) opens the
 		/// restrictions panel, which shows them locked (its all-restrictions view the small icons instead); its attack button starts the battle, where
 		/// their button is locked and a tap on the map releases nothing.
@@ -438,7 +438,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F13: recording a battle is switched off in the game's own code: even in the tutorial's
+		/// Recording a battle is switched off in the game's own code: even in the tutorial's
 		/// battle, where it would be offered, neither the record button nor the share button shows.
 		/// </summary>
 		[Fact]

@@ -39,9 +39,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// J1, J2: the village connects the chat and joins its world room; a line typed in the open
+		/// The village connects the chat and joins its world room; a line typed in the open
 		/// chat goes to the room and comes back from it into the world output, under the nickname.
-		/// J6: the game sent to the background logs the chat out and clears it.
+		/// The game sent to the background logs the chat out and clears it.
 		/// </summary>
 		[Fact]
 		public void WorldChatLineComesBackFromTheRoomIntoTheOutput()
@@ -63,7 +63,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>J3: a guild's member joins its guild room, which the chat opens on; a line typed there comes back into the guild output.</summary>
+		/// <summary>A guild's member joins its guild room, which the chat opens on; a line typed there comes back into the guild output.</summary>
 		[Fact]
 		public void GuildChatLineComesBackFromTheGuildRoom()
 		{
@@ -80,7 +80,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>J5: an account younger than ten days may not write: opening the chat shows the lock's countdown instead, which its close button closes.</summary>
+		/// <summary>An account younger than ten days may not write: opening the chat shows the lock's countdown instead, which its close button closes.</summary>
 		[Fact]
 		public void NewAccountsChatShowsTheWriteLockCountdown()
 		{
@@ -134,7 +134,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// J4: a line of another player in the world room, tapped in the open chat, opens the context
+		/// A line of another player in the world room, tapped in the open chat, opens the context
 		/// menu on its sender; muting them (confirmed) puts them in the player's muted list.
 		/// </summary>
 		[Fact]
@@ -152,7 +152,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// J4, H1: the context menu's details button of another player's line opens his card, loaded
+		/// The context menu's details button of another player's line opens his card, loaded
 		/// by his name (gpdbn) with his place in his league (llm).
 		/// </summary>
 		[Fact]

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// L: the developer console's commands typed into the running game (key F12 opens it, a typed
+	/// The developer console's commands typed into the running game (key F12 opens it, a typed
 	/// line runs), each doing what its help says to the village, the battle and the server.
 	/// </summary>
 	public class ConsoleJobsTests : GameRun, System.IDisposable

@@ -60,7 +60,7 @@ namespace Game.Tests
 			return UnityEngine.Object.FindObjectOfType<T>();
 		}
 
-		/// <summary>G1: with the guild house in ruins (level 1) the guild button tells the castle is not repaired.</summary>
+		/// <summary>With the guild house in ruins (level 1) the guild button tells the castle is not repaired.</summary>
 		[Fact]
 		public void GuildButtonWithoutAGuildHouseShowsTheCastleNotRepaired()
 		{
@@ -83,7 +83,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G4: the guilds page's create button opens the guild creation, where a name typed in and
+		/// The guilds page's create button opens the guild creation, where a name typed in and
 		/// the create button make the guild for 20000 gold (cgd): the player is its master, the
 		/// server keeps it and, once the success message is closed, the panel shows its lobby.
 		/// </summary>
@@ -119,7 +119,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G4: a name typed into the guild creation after it was closed and opened again is the
+		/// A name typed into the guild creation after it was closed and opened again is the
 		/// only text of the field (the keyboard went with the closed panel, so the tap on the field
 		/// clears its placeholder again).
 		/// </summary>
@@ -146,7 +146,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G3: a listed guild's details show its members; the join button there joins the public
+		/// A listed guild's details show its members; the join button there joins the public
 		/// guild (jg): the server keeps the player as a member and, once the message is closed, the
 		/// panel shows the guild's lobby with both members.
 		/// </summary>
@@ -172,7 +172,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G5: a member's guild button opens the guild's lobby; its leave button asks to confirm,
+		/// A member's guild button opens the guild's lobby; its leave button asks to confirm,
 		/// and yes leaves the guild (lg): the server and the game have the player in no guild, and
 		/// the game says so.
 		/// </summary>
@@ -198,7 +198,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G6: the master's lobby shows a player asking to join with accept and deny buttons;
+		/// The master's lobby shows a player asking to join with accept and deny buttons;
 		/// accept (ag) makes the player a member on the server, and the lobby comes back without
 		/// the buttons.
 		/// </summary>
@@ -223,7 +223,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G6: the master opens a member's details from the lobby; its promote button makes the member
+		/// The master opens a member's details from the lobby; its promote button makes the member
 		/// an officer (spp), and its kick button, once confirmed, puts the officer out of the guild (lg).
 		/// </summary>
 		[Fact]
@@ -263,7 +263,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G6: the master's give lead button in an officer's details hands the guild over (spp): the
+		/// The master's give lead button in an officer's details hands the guild over (spp): the
 		/// server has the officer as master and the old master as an officer, as the game has.
 		/// </summary>
 		[Fact]
@@ -281,7 +281,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G5: a master with an officer leaves from the lobby (gmlg): the officer is the guild's master on
+		/// A master with an officer leaves from the lobby (gmlg): the officer is the guild's master on
 		/// the server and the player is in no guild.
 		/// </summary>
 		[Fact]
@@ -299,7 +299,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G12: in the automated wars the master's settings button in the lobby opens the guild's
+		/// In the automated wars the master's settings button in the lobby opens the guild's
 		/// settings, whose war switch and update button sign the guild up for the wars (ugd): the
 		/// server keeps it ready, and the war page tells the guild is ready for war.
 		/// </summary>
@@ -331,7 +331,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G4: the guild's settings choose its country in the Guild Country Popup, which lists the
+		/// The guild's settings choose its country in the Guild Country Popup, which lists the
 		/// countries; its OK button shows the country chosen on the settings, whose button keeps it on
 		/// the server (ugd).
 		/// </summary>
@@ -383,7 +383,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G9: the vault page lists the guild's donation kinds; the first (the guild's size, in gold)
+		/// The vault page lists the guild's donation kinds; the first (the guild's size, in gold)
 		/// opens the donation, whose donate button gives 1000 gold (dong): the guild keeps it on the
 		/// server, the player's gold drops, and the vault says when the next donation may come.
 		/// </summary>
@@ -411,7 +411,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G11: in the old wars' group, the master's war page lists three guilds ready for war (gtw),
+		/// In the old wars' group, the master's war page lists three guilds ready for war (gtw),
 		/// each frame filled with its emblem; the second's fight button asks to confirm, and
 		/// confirming starts the war against it (cgw).
 		/// </summary>
@@ -469,7 +469,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G13: during a war the war page shows both guilds (ggw); its attack button takes the player
+		/// During a war the war page shows both guilds (ggw); its attack button takes the player
 		/// to a battle of the war.
 		/// </summary>
 		[Fact]
@@ -495,7 +495,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G13: during a war the war page's details button shows the war's details, its members with
+		/// During a war the war page's details button shows the war's details, its members with
 		/// their war points as the server counts them (gwmp), once the guilds' emblem art has come; its
 		/// participation button the guild's part in the wars.
 		/// </summary>
@@ -543,7 +543,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G13 in the old wars: the war page's guild fight button opens the Guild Attack Panel, which
+		/// In the old wars, the war page's guild fight button opens the Guild Attack Panel, which
 		/// lists the enemy guild's members (ggmwd); a member's attack button takes the player to a war
 		/// battle against that member (gwbd).
 		/// </summary>
@@ -567,7 +567,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F1/G13 at war: the attack panel of a player past the first missions shows the war page; its
+		/// At war, the attack panel of a player past the first missions shows the war page; its
 		/// guild fight button lists the enemy guild's members, and its fight button starts a battle in the war.
 		/// </summary>
 		[Fact]
@@ -592,7 +592,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G16: the master's quest page, with no quest going, browses the guild's quests (ggql); a
+		/// The master's quest page, with no quest going, browses the guild's quests (ggql); a
 		/// quest's start button opens its difficulty, whose start button starts it (sgq): the server
 		/// keeps the guild's quest.
 		/// </summary>
@@ -631,7 +631,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G16: the master's retreat from the guild's quest (its row among the other quests) ends it
+		/// The master's retreat from the guild's quest (its row among the other quests) ends it
 		/// on the server (cgq); the quest page, opened again, tells the quest is canceled (gcgqp),
 		/// with none of the island's details that were shown while it was selected.
 		/// </summary>
@@ -663,7 +663,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G18: the quest page's chronicles button lists the guild's finished quests (ggqcl), none and no
+		/// The quest page's chronicles button lists the guild's finished quests (ggqcl), none and no
 		/// map button while the quest goes on; once it has ended, it shows the first one's difficulty and its map.
 		/// </summary>
 		[Fact]
@@ -717,7 +717,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G17: a member's quest page shows the guild's quest going on its map (gcgqp, ggqd, ggqmll);
+		/// A member's quest page shows the guild's quest going on its map (gcgqp, ggqd, ggqmll);
 		/// an island next to the entry, once tapped, offers its attack, which loads the island's
 		/// village (ggqm) for a battle. The page was left on the guild's previous quest with an island
 		/// selected that this one has not.
@@ -737,7 +737,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G17: a quest fight's end (fgqm) gives the island the share of its village's buildings that
+		/// A quest fight's end (fgqm) gives the island the share of its village's buildings that
 		/// the battle destroyed, walls left out, and keeps their ids; the rest of the saved village
 		/// (its achievements) is no building.
 		/// </summary>
@@ -803,7 +803,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G15: the season page lists the leagues' buckets (gls); the first league's bucket shows its
+		/// The season page lists the leagues' buckets (gls); the first league's bucket shows its
 		/// season table (gst), the guilds by war score, each with its emblem; the guild panel's war
 		/// ranges button shows the wars' gem rewards, with the guild's war score (ggr).
 		/// </summary>
@@ -862,7 +862,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G7: the master's edit button in the lobby opens the guild message; a typed message and
+		/// The master's edit button in the lobby opens the guild message; a typed message and
 		/// OK store it (sgm), and the lobby's message board shows it.
 		/// </summary>
 		[Fact]
@@ -887,7 +887,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G8: the lobby's log button shows the guild's log (gglog); its filters take out the
+		/// The lobby's log button shows the guild's log (gglog); its filters take out the
 		/// messages' and then the joins' lines, which leaves the log telling there is nothing.
 		/// </summary>
 		[Fact]
@@ -917,7 +917,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G10: the hall of fame's guilds tab lists the guilds (ggh) with the player's own; its sort
+		/// The hall of fame's guilds tab lists the guilds (ggh) with the player's own; its sort
 		/// button ranks them by war score instead; its national button lists the guilds of the own
 		/// guild's country alone, in rows whose emblems are kept.
 		/// </summary>
@@ -950,7 +950,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G10: the lobby's hall of fame button shows the members' hall of fame (gghf); its battles
+		/// The lobby's hall of fame button shows the members' hall of fame (gghf); its battles
 		/// tab shows its own list and sort buttons, no longer the wars tab's.
 		/// </summary>
 		[Fact]
@@ -980,7 +980,7 @@ namespace Game.Tests
 				.Where(d => d.gameObject.activeSelf).Select(d => d.FindChild("Name").GetComponent<SpriteText>().Text).ToArray();
 		}
 
-		/// <summary>G3's rule: a guild as full as its size level allows (10 at level 1) offers no join button.</summary>
+		/// <summary>A guild as full as its size level allows (10 at level 1) offers no join button.</summary>
 		[Fact]
 		public void FullGuildOffersNoJoin()
 		{
@@ -1016,7 +1016,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G4's rule: a village whose gold storage holds less than the guild's 20000 gold can't buy
+		/// A village whose gold storage holds less than the guild's 20000 gold can't buy
 		/// the rest: the create button makes no guild and takes no gold.
 		/// </summary>
 		[Fact]
@@ -1066,7 +1066,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G1, G2: a player with a guild house and no guild gets the guild panel on its Guilds page,
+		/// A player with a guild house and no guild gets the guild panel on its Guilds page,
 		/// which lists the stored guilds (ggl); a name typed in the search field finds the guilds
 		/// of that name (fg).
 		/// </summary>
@@ -1108,7 +1108,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C5: a guild mate's request shows a donate button in the lobby; it opens the troops to give,
+		/// A guild mate's request shows a donate button in the lobby; it opens the troops to give,
 		/// where a warrior added and the donate button send it (dtm): the mate's request shrinks by
 		/// its size and a troops gift waits for the mate on the server, and the warrior leaves the village.
 		/// </summary>
@@ -1132,7 +1132,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B15: a troop donation that brings the honor the player lacked for the next rank shows the
+		/// A troop donation that brings the honor the player lacked for the next rank shows the
 		/// honor level-up popup with the new rank's name; its OK button closes it.
 		/// </summary>
 		[Fact]
@@ -1153,7 +1153,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C6: the player's own row in the lobby asks the guild for troops (rtm): the server keeps the
+		/// The player's own row in the lobby asks the guild for troops (rtm): the server keeps the
 		/// request, and the request comes back from the guild's chat room into the guild output.
 		/// </summary>
 		[Fact]
@@ -1191,7 +1191,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G19: a guildmate's bonus gift (50 gems from Sigrid) waits on the uber info popup's guild
+		/// A guildmate's bonus gift (50 gems from Sigrid) waits on the uber info popup's guild
 		/// bonus page; its collect button gives the gems and tells the server (ugm), which drops the gift.
 		/// </summary>
 		[Fact]
@@ -1215,7 +1215,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G14: the war's start gift (3 war horns) is a row of the uber info popup's war log once the
+		/// The war's start gift (3 war horns) is a row of the uber info popup's war log once the
 		/// war's data has come (ggw); its OK button gives the horns and tells the server (ugm), which
 		/// drops the gift.
 		/// </summary>
@@ -1240,7 +1240,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K7/G14: after the guild's war ended, with no row in the war log, the war log shows the
+		/// After the guild's war ended, with no row in the war log, the war log shows the
 		/// banner of no war, whose button opens the guild panel on its war page.
 		/// </summary>
 		[Fact]
@@ -1293,7 +1293,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// G14: the won war's end gift is a row of the war log; its OK button gives the war's crowns
+		/// The won war's end gift is a row of the war log; its OK button gives the war's crowns
 		/// and tells the server (ugm), which drops the gift.
 		/// </summary>
 		[Fact]

@@ -81,7 +81,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// E1: the hall of ancestors' craft button opens the artifact crafting; its basic craft pays
+		/// The hall of ancestors' craft button opens the artifact crafting; its basic craft pays
 		/// the nectar and asks the server (cim) for the artifact's hash, from which the artifact is
 		/// made and put in the storage; the crafting's hammer popup shows it (its icon from the art
 		/// bundle, with no fault reported), taps break its stones until its details show, the
@@ -157,7 +157,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// E1's rule: with less nectar than the basic artifact costs, its craft keeps the nectar, makes
+		/// With less nectar than the basic artifact costs, its craft keeps the nectar, makes
 		/// no artifact and offers to buy the nectar; the offer closed, the next craft shows its details.
 		/// </summary>
 		[Fact]
@@ -188,7 +188,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// E2: the hall of ancestors' artifacts button shows the storage with its artifact selected;
+		/// The hall of ancestors' artifacts button shows the storage with its artifact selected;
 		/// its activate button activates it (saved, upd), its deactivate button asks and on yes
 		/// deactivates it, and its sell button asks and on yes takes it out of the storage for its
 		/// nectar; the server's village follows each step.
@@ -222,7 +222,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D1: the Asgard gate's button shows the heroes with the first selected; its unlock button
+		/// The Asgard gate's button shows the heroes with the first selected; its unlock button
 		/// pays the hero's gems and the hero is the player's (bhe), which the server's village keeps.
 		/// </summary>
 		[Fact]
@@ -247,7 +247,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>D1's rule: with fewer gems than the hero costs, the unlock button buys nothing and gives way to the offer to buy gems.</summary>
+		/// <summary>With fewer gems than the hero costs, the unlock button buys nothing and gives way to the offer to buy gems.</summary>
 		[Fact]
 		public void HeroIsNotBoughtWithoutTheGems()
 		{
@@ -300,7 +300,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D2: the throne's hero button shows Thor's info; its switch button shows the heroes on no
+		/// The throne's hero button shows Thor's info; its switch button shows the heroes on no
 		/// throne; the one tapped is summoned on the throne in Thor's place, which the server's
 		/// village keeps.
 		/// </summary>
@@ -327,7 +327,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>D2's rule: with every hero on a throne, the hero's info offers no switch.</summary>
+		/// <summary>With every hero on a throne, the hero's info offers no switch.</summary>
 		[Fact]
 		public void NoSwitchIsOfferedWithoutAHeroOffTheThrone()
 		{
@@ -343,7 +343,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D3: the throne's train button shows the hero's training; its basic training starts on the
+		/// The throne's train button shows the hero's training; its basic training starts on the
 		/// throne with a builder (saved); the speed-up button ends it at once (acc) and the hero's
 		/// level cap rises, which the server's village keeps. With a hero of a higher level beside,
 		/// the master training, sped up, raises the hero's level and its health.
@@ -385,7 +385,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D3: a restart while the builder works on the training throne's scaffold ends the village
+		/// A restart while the builder works on the training throne's scaffold ends the village
 		/// with no fault reported (the throne's end frees no builder of a map already ended).
 		/// </summary>
 		[Fact]
@@ -407,7 +407,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D5: the throne's craft button shows the item crafting for its hero; the basic craft pays
+		/// The throne's craft button shows the item crafting for its hero; the basic craft pays
 		/// the nectar (logged, nlm) and asks the server (cim) for the item's hash, from which the item
 		/// is made in the hero's inventory; the crafting popup shows it and the autosave keeps it.
 		/// </summary>
@@ -433,7 +433,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D5's master craft: it pays the chosen set's price in gems, which the server takes (cim),
+		/// The master craft: it pays the chosen set's price in gems, which the server takes (cim),
 		/// and the item is made from the server's hash.
 		/// </summary>
 		[Fact]
@@ -457,7 +457,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D5's master craft with a crafting token that the account keeps (given at the login): it
+		/// The master craft with a crafting token that the account keeps (given at the login): it
 		/// is free, and the server takes the token (cim with no price).
 		/// </summary>
 		[Fact]
@@ -481,7 +481,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D4: the throne's hero button shows the hero's stats; the equipment tab shows the hero's
+		/// The throne's hero button shows the hero's stats; the equipment tab shows the hero's
 		/// item in the inventory's first frame, and a tap on it shows the item's details.
 		/// </summary>
 		[Fact]
@@ -509,7 +509,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D6: a new item shows its details when the hero's info is asked for; its equip button
+		/// A new item shows its details when the hero's info is asked for; its equip button
 		/// equips it (uim) and the hero's equipment shows it, which the server keeps; tapped there,
 		/// its details' sell button takes it from the hero for its nectar, which the server keeps.
 		/// </summary>
@@ -541,7 +541,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// D6's rule: with the nectar containers full, the sale asks first; only on yes is the item
+		/// With the nectar containers full, the sale asks first; only on yes is the item
 		/// taken from the hero.
 		/// </summary>
 		[Fact]
@@ -563,7 +563,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>D6's branch: a set item's sale is sent to the server (sim), whose village no longer holds it.</summary>
+		/// <summary>A set item's sale is sent to the server (sim), whose village no longer holds it.</summary>
 		[Fact]
 		public void SetItemSaleIsSentToTheServer()
 		{
@@ -582,7 +582,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C4: the forge's improve button shows its troops and the first troop's upgrade tree; the
+		/// The forge's improve button shows its troops and the first troop's upgrade tree; the
 		/// first upgrade's leaf shows its details, whose buy button pays its beer and starts the
 		/// upgrade in the forge (its smith at work), which the server's village keeps. The busy
 		/// forge shows the upgrade under way, and another bought meanwhile follows its speed-up;
@@ -650,7 +650,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// C4: the forge's first upgrade shows its gain and the training price it adds; bought and sped
+		/// The forge's first upgrade shows its gain and the training price it adds; bought and sped
 		/// up, the warrior's damage grows by that gain (as its troop info shows) and its training takes the price shown.
 		/// </summary>
 		[Fact]
@@ -720,7 +720,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// E3: with a battle artifact active, the battle shows the artifact's bonus (its description)
+		/// With a battle artifact active, the battle shows the artifact's bonus (its description)
 		/// once the first troop is released, not before.
 		/// </summary>
 		[Fact]

@@ -9,7 +9,7 @@ namespace Game.Tests
 	/// <summary>The library parts (M) where the running game uses them.</summary>
 	public class LibraryPartsTests : GameRun
 	{
-		/// <summary>M11: an error the running game logs goes through its log reporter to the reports address, this machine's server.</summary>
+		/// <summary>An error the running game logs goes through its log reporter to the reports address, this machine's server.</summary>
 		[Fact]
 		public void ErrorLoggedInTheGameIsReportedToTheServer()
 		{
@@ -24,7 +24,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// M18, M26: the analytics hub tracks the login through HoneyTracks; its Transport posts the
+		/// The analytics hub tracks the login through HoneyTracks; its Transport posts the
 		/// event, with the player as the customer, to the tracker's address, this machine's server.
 		/// </summary>
 		[Fact]
@@ -45,7 +45,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// M13, M14: the village's music plays through the sound manager (its clip by the sound
+		/// The village's music plays through the sound manager (its clip by the sound
 		/// table); the settings' Music button turns it off, and it fades out, also on the next start.
 		/// </summary>
 		[Fact]
@@ -58,10 +58,10 @@ namespace Game.Tests
 				GameStart.Perform("tap SettingsButton");
 				GameStart.Perform("tap MusicButton");
 				Assert.True(Run(() => !Playing("music_edit_mode"), 10), "the music went on");
-				// K11: the game language's button opens the choice of languages
+				// The game language's button opens the choice of languages
 				GameStart.Perform("tap Game Language Set");
 				Assert.True(UnityEngine.Object.FindObjectOfType<LanguagePopupBehaviour>().isVisible, "no language choice");
-				// K11: the setting is kept; the next start plays no music
+				// The setting is kept; the next start plays no music
 				GameManager.RestartGame();
 				WaitForRestartIntoVillage();
 				Assert.False(Run(() => Playing("music_edit_mode"), 3), "the music played again");

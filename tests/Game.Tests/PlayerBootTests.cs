@@ -80,7 +80,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A5: the chat's arrow asks a player without a nickname for one; the typed name is sent and kept.</summary>
+		/// <summary>The chat's arrow asks a player without a nickname for one; the typed name is sent and kept.</summary>
 		[Fact]
 		public void NicknameTypedInTheVillageIsStored()
 		{
@@ -95,7 +95,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A8: the server goes into maintenance; the next save is refused, the game restarts to its
+		/// The server goes into maintenance; the next save is refused, the game restarts to its
 		/// loading screen and the device's alert gives the message with the time left. Once the
 		/// maintenance ends, reconnect enters the village again.
 		/// </summary>
@@ -116,7 +116,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A3: Facebook is not connected here (its sign-in ends cancelled); the game's branch for that registers a device account instead.</summary>
+		/// <summary>Facebook is not connected here (its sign-in ends cancelled); the game's branch for that registers a device account instead.</summary>
 		[Fact]
 		public void FacebookNotConnectedRegistersADeviceAccount()
 		{
@@ -131,7 +131,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A10: the settings' logout asks in the device's alert; its yes quits the game, which ends the session on the server.</summary>
+		/// <summary>The settings' logout asks in the device's alert; its yes quits the game, which ends the session on the server.</summary>
 		[Fact]
 		public void LogoutConfirmedQuitsAndEndsTheSession()
 		{
@@ -148,7 +148,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A8: the session ends on the server; the next save is refused, the game restarts and the
+		/// The session ends on the server; the next save is refused, the game restarts and the
 		/// device's alert offers to reconnect, which logs the account in again with a new session.
 		/// </summary>
 		[Fact]
@@ -169,7 +169,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A7: the game sent to the background saves the player; brought back to the village it
+		/// The game sent to the background saves the player; brought back to the village it
 		/// restarts and logs the account in again with a new session.
 		/// </summary>
 		[Fact]
@@ -188,7 +188,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A9: the settings' Facebook button starts a Facebook login; the Facebook stand-in is never
+		/// The settings' Facebook button starts a Facebook login; the Facebook stand-in is never
 		/// connected, so the account stays unlinked and the settings open again showing it disconnected.
 		/// </summary>
 		[Fact]
@@ -209,7 +209,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A11: once the player is loaded, the device's push registration reaches the server as the
+		/// Once the player is loaded, the device's push registration reaches the server as the
 		/// account's token, and the install referral the program was started with (its AdX parameters) as its campaign.
 		/// </summary>
 		[Fact]
@@ -233,7 +233,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A8: another player's attack (its start as the game sends it) locks the player for a few
+		/// Another player's attack (its start as the game sends it) locks the player for a few
 		/// seconds; the game started again as that player, logged in minutes before, shows the lock with the time left and, once it
 		/// ends, logs in again by itself and enters the village.
 		/// </summary>
@@ -271,7 +271,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A8: a server that requires a newer game refuses its login as a wrong version; the update popup shows.</summary>
+		/// <summary>A server that requires a newer game refuses its login as a wrong version; the update popup shows.</summary>
 		[Fact]
 		public void WrongGameVersionShowsTheUpdatePopup()
 		{

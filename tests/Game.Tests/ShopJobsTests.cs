@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The shop's jobs (area I, and the village's B2 and B12), from the program's start against the game-server stand-in.</summary>
+	/// <summary>The shop's jobs (with the village's new buildings and top-bar shortcuts), from the program's start against the game-server stand-in.</summary>
 	public class ShopJobsTests : GameRun
 	{
 		readonly GameServer.Server m_server;
@@ -82,7 +82,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I1, B2: the build button opens the shop's menu; its first option the list of resource
+		/// The build button opens the shop's menu; its first option the list of resource
 		/// buildings, each with its price and how many stand of how many allowed. The brewery's buy
 		/// button closes the shop and puts a new brewery on the map in buy mode; a tap on free ground
 		/// moves it there and the accept button builds it: its gold is paid, a builder starts on it,
@@ -147,7 +147,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B12, I3: the top bar's protection button shows the shop's shields; the first one's buy
+		/// The top bar's protection button shows the shop's shields; the first one's buy
 		/// button pays its gems (buy), which the server takes, and protects the village for a day;
 		/// the shop closes. The two-day shield's gems (which the game sends as 0) are taken by the
 		/// server at the shop's price, and a later login gets the gems and the protection back.
@@ -181,7 +181,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>I3's rule: with fewer gems than the shield costs, its buy button says so and nothing is bought.</summary>
+		/// <summary>With fewer gems than the shield costs, its buy button says so and nothing is bought.</summary>
 		[Fact]
 		public void ShieldIsNotBoughtWithoutTheGems()
 		{
@@ -202,7 +202,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B12, I2: each of the top bar's add buttons shows its shop list: the gems, gold, beer and
+		/// Each of the top bar's add buttons shows its shop list: the gems, gold, beer and
 		/// nectar buttons the currencies, with the gem packs the store (the billing stand-in) lists at
 		/// the shop's own prices, the builder button the resource buildings. The store takes no money:
 		/// a gem pack bought ends unpaid, with no gems and nothing sent to the server.
@@ -236,7 +236,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I3: the top bar's gold button shows the currencies; the gold refill's buy button fills the
+		/// The top bar's gold button shows the currencies; the gold refill's buy button fills the
 		/// gold stores for the gems its label gives, which the server takes (buy); the top bar shows
 		/// the new gold and a later login gets the gold and the gems back.
 		/// </summary>
@@ -266,7 +266,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I1: the shop's extra option takes its text and link from the server's shop-extra file
+		/// The shop's extra option takes its text and link from the server's shop-extra file
 		/// (static/shopextra), downloaded when the village opens; its tap closes the shop and opens
 		/// the link.
 		/// </summary>
@@ -289,7 +289,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I3: a player of the group that confirms gem spending gets the confirmation before the
+		/// A player of the group that confirms gem spending gets the confirmation before the
 		/// shield is paid; its "don't show again" box and OK button buy it and log the choice (cblm);
 		/// the next shield is then bought at once.
 		/// </summary>
@@ -324,7 +324,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I3, B12: the top bar's builder button shows the resource buildings, where the second
+		/// The top bar's builder button shows the resource buildings, where the second
 		/// builder's hut is free (a hut is paid with gems): bought and placed, it gives a builder
 		/// more for no gold and no gems, the autosave stores it and a later login gets it back.
 		/// </summary>
@@ -369,7 +369,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I2: with the store paying, a gem pack bought in the store
+		/// With the store paying, a gem pack bought in the store
 		/// counts only once the server has checked the store's receipt (iapac): while the server
 		/// knows no store key it gives nothing, with the key its gems are the player's, on the server too.
 		/// </summary>
@@ -409,7 +409,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I5: the server's one-time sale (sld) opens by itself in the village with its three
+		/// The server's one-time sale (sld) opens by itself in the village with its three
 		/// options priced by the store; an option bought in the store is checked by the server, and
 		/// its gems are the player's there.
 		/// </summary>
@@ -442,7 +442,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I5: a sale that runs until its end (not a one-time offer) shows its side button to a
+		/// A sale that runs until its end (not a one-time offer) shows its side button to a
 		/// player of level 5; the button opens the sale, again after it is closed.
 		/// </summary>
 		[Fact]
@@ -469,7 +469,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I5: a player of level 5 with two builders, whose account is a week old, gets the free
+		/// A player of level 5 with two builders, whose account is a week old, gets the free
 		/// builder's offer at the start (its gems, countdown and price from the shop's table); its
 		/// side button opens it again, and its buy ends unpaid, with no gems and no builder token.
 		/// </summary>
@@ -511,7 +511,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I6: the server's crafting pack discount (sed), given to a player with a hero, shows its button in
+		/// The server's crafting pack discount (sed), given to a player with a hero, shows its button in
 		/// the village (in turn with the solo quest's), which opens
 		/// the discount page with the pack; its buy button pays the pack's discounted gems (bcp),
 		/// which the server takes, and gives its crafting tokens, which the account keeps.
@@ -555,7 +555,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K5: a running gold discount shows on the activities' discount tab with its percent and its
+		/// A running gold discount shows on the activities' discount tab with its percent and its
 		/// ok button, which opens the gold purchase.
 		/// </summary>
 		[Fact]
@@ -578,7 +578,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I10: the rating is asked for once a day has passed since the clock started, after a town
+		/// The rating is asked for once a day has passed since the clock started, after a town
 		/// hall upgrade's popup is closed; its rate button opens the store's page and the game
 		/// version counts as rated.
 		/// </summary>
@@ -603,7 +603,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// I9: a running cross-promotion (the server's cross-promotion text, its pictures in bundle
+		/// A running cross-promotion (the server's cross-promotion text, its pictures in bundle
 		/// 403) brings its button into the village with the promotion's title; the button opens the
 		/// popup with the promotion's texts and its play button opens the promoted game's link.
 		/// </summary>

@@ -10,9 +10,9 @@ namespace Game.Tests
 	public class SocialJobsTests : GameRun
 	{
 		/// <summary>
-		/// H3: a league reward in the player's reply is shown (30 beer) and claimed (cls); the
+		/// A league reward in the player's reply is shown (30 beer) and claimed (cls); the
 		/// hall-of-fame button opens the league panel, which lists the league's stored players with
-		/// their crowns and rewards, and whose info button lists the leagues. H2: its general tab
+		/// their crowns and rewards, and whose info button lists the leagues. Its general tab
 		/// opens the hall of fame, whose global ranking lists every stored player.
 		/// </summary>
 		[Fact]
@@ -50,7 +50,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// H1, F9: the hall of fame's details button of the other player (first, with more crowns)
+		/// The hall of fame's details button of the other player (first, with more crowns)
 		/// opens his card with his guild and league rank; its visit button shows his village in the fight scene without a battle,
 		/// and returning brings the player home.
 		/// </summary>
@@ -91,7 +91,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// H5: the uber info popup's gifts page lists the gifts of a player's Facebook friends from the server
+		/// The uber info popup's gifts page lists the gifts of a player's Facebook friends from the server
 		/// only when the player's linked Facebook account is connected
 		/// (ggm); a guest has none linked, so the page asks to connect and lists nothing, and offers no requests to friends.
 		/// </summary>
@@ -117,7 +117,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// H4: Facebook is not logged in, so no friends are loaded after login; gold missing for the
+		/// Facebook is not logged in, so no friends are loaded after login; gold missing for the
 		/// town hall's upgrade is offered for gems and as a fill-up, but asking friends (the friend
 		/// selector) is not.
 		/// </summary>
@@ -140,7 +140,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// H7: a won war's end row of the war log has no share button while Facebook is not logged in.
+		/// A won war's end row of the war log has no share button while Facebook is not logged in.
 		/// </summary>
 		[Fact]
 		public void WarEndRowOffersNoShareWithoutFacebook()
@@ -155,7 +155,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// H8: an account linked to a Google game account shows the achievements' Google button; its
+		/// An account linked to a Google game account shows the achievements' Google button; its
 		/// tap finds no Google Play plugin (the activity has no such method), so no native window opens.
 		/// </summary>
 		[Fact]

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// K7 and the jobs that run through it: the village's uber info popup (news, replays, war log,
+	/// The jobs that run through the village's uber info popup (news, replays, war log,
 	/// guild bonus, promo code), the defence replays listed there (watched, revenged) and the promo
 	/// code redeemed on its page; the console's replay of a finished battle.
 	/// </summary>
@@ -88,7 +88,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K7: at the village's start the popup opens by itself on the news (the server's changelog);
+		/// At the village's start the popup opens by itself on the news (the server's changelog);
 		/// its menu switches to the replays page, which says there are none. Closed, the notification
 		/// button opens it again on the replays, the news being seen. The start reports no exception.
 		/// </summary>
@@ -115,7 +115,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K6: with three news in the server's changelog the popup opens on the first; its arrows and
+		/// With three news in the server's changelog the popup opens on the first; its arrows and
 		/// page dots turn the pages, each page seen told to the server (clm), and the third's show-me
 		/// button opens the achievements.
 		/// </summary>
@@ -146,7 +146,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// F7: an attack's replay line offers revenge; it attacks the attacker's village (the battle
+		/// An attack's replay line offers revenge; it attacks the attacker's village (the battle
 		/// is a revenge, against Sigrid), the server marks the line revenged and, the battle saved,
 		/// gives Sigrid its replay line.
 		/// </summary>
@@ -168,7 +168,7 @@ namespace Game.Tests
 			}
 		}
 		/// <summary>
-		/// H6, F8: the player's revenge on Sigrid is fought; back home, the phone becomes Sigrid's
+		/// The player's revenge on Sigrid is fought; back home, the phone becomes Sigrid's
 		/// (her account takes the device) and the game logs in again. Her replays list the attack,
 		/// and the guild tab the same battle as a guild battle's; that row's replay button loads the
 		/// battle from the server and plays it: the attacker's troops
@@ -254,7 +254,7 @@ namespace Game.Tests
 			}
 		}
 		/// <summary>
-		/// I7: where the server offers a promo code (its environment "ha", the promo text switched
+		/// Where the server offers a promo code (its environment "ha", the promo text switched
 		/// on), the village's redeem button opens the popup's promo code page; the code typed there
 		/// is redeemed by the server once, and its gift, the exclusive board game building, is the
 		/// player's to place; the redeem button goes.

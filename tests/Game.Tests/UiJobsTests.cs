@@ -9,7 +9,7 @@ namespace Game.Tests
 	/// <summary>Quest, achievement, event, tutorial and interface jobs (K) from the village.</summary>
 	public class UiJobsTests : GameRun
 	{
-		/// <summary>K10: the settings' help button opens the help on its Basics page, with every page of the help table listed.</summary>
+		/// <summary>The settings' help button opens the help on its Basics page, with every page of the help table listed.</summary>
 		[Fact]
 		public void HelpOpensOnTheBasicsPageWithEveryPageListed()
 		{
@@ -30,7 +30,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K11: the settings' chat language button opens the choice of chat languages; the one chosen
+		/// The settings' chat language button opens the choice of chat languages; the one chosen
 		/// goes to the server (sgl), which keeps it and starts the wait until the next change, for which
 		/// the button is locked.
 		/// </summary>
@@ -53,7 +53,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K3: the achievements button lists the achievements by the table; collecting one that is
+		/// The achievements button lists the achievements by the table; collecting one that is
 		/// done gives its gems, which the server (arm) keeps.
 		/// </summary>
 		[Fact]
@@ -127,7 +127,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K1: at level 5 the game asks the server for its solo quest (gqm); the diary begins the
+		/// At level 5 the game asks the server for its solo quest (gqm); the diary begins the
 		/// quest, its introduction shows, and the activities popup opens on the quest page with the
 		/// first chapter, its story and the shortcut to its goal (training).
 		/// </summary>
@@ -153,7 +153,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K2: a chapter whose goal is reached shows its collect button on the quest page; collecting
+		/// A chapter whose goal is reached shows its collect button on the quest page; collecting
 		/// gives its reward (500 gold), the page then tells to wait for the next chapter, and the
 		/// server (pqm) keeps the village with the gold and the diary with the reward taken.
 		/// </summary>
@@ -175,7 +175,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K1: the last chapter's reward collected once the quest's time is over finishes the quest:
+		/// The last chapter's reward collected once the quest's time is over finishes the quest:
 		/// its popup shows the quest's name once the activities are closed; the next start begins the
 		/// next quest.
 		/// </summary>
@@ -240,7 +240,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K5: the activities popup opens on the quest page; its war tab switches to the war page,
+		/// The activities popup opens on the quest page; its war tab switches to the war page,
 		/// which asks the server for the player's guild (ggd) and, with none, shows the no-guild view;
 		/// its discount tab shows that no discount runs.
 		/// </summary>
@@ -268,7 +268,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K4: an arena event the server gives (sed) shows its side button beside the quest's; it opens the activities
+		/// An arena event the server gives (sed) shows its side button beside the quest's; it opens the activities
 		/// popup on the event's page with its tiers, whose fight button goes to the attack panel, which shows the event's button.
 		/// </summary>
 		[Fact]
@@ -299,7 +299,7 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>K4: the attack panel's event button opens the activities on the event's page, also before they were ever shown.</summary>
+		/// <summary>The attack panel's event button opens the activities on the event's page, also before they were ever shown.</summary>
 		[Fact]
 		public void AttackPanelsEventButtonOpensTheEventPage()
 		{
@@ -318,9 +318,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K12: a town hall upgrade started by a player linked to neither Facebook nor Google shows, once the
+		/// A town hall upgrade started by a player linked to neither Facebook nor Google shows, once the
 		/// screen is free, the reminder to save the village; its settings button closes it and opens the
-		/// settings, whose buttons link the account (A9).
+		/// settings, whose buttons link the account.
 		/// </summary>
 		[Fact]
 		public void TownhallUpgradeRemindsToSaveTheVillageAndLeadsToTheSettings()
@@ -340,7 +340,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// K13: the village's first frame lays its interface out to the screen's edges as the resize guard
+		/// The village's first frame lays its interface out to the screen's edges as the resize guard
 		/// sees the screen: the settings at the right edge, the chat at the bottom left, the top bar at the top left.
 		/// </summary>
 		[Fact]

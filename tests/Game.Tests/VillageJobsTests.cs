@@ -98,7 +98,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B6: a gold mine that has produced for two hours (full) is tapped, which collects it
+		/// A gold mine that has produced for two hours (full) is tapped, which collects it
 		/// (EditUIManager.Collect, as its collect button does): what it made is added to the player's
 		/// gold, the top bar counts up to it, the autosave stores it and a later login gets it back.
 		/// </summary>
@@ -123,9 +123,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B7, B8: a gem tree beside the village (moved on screen in the stored village) is tapped;
+		/// A gem tree beside the village (moved on screen in the stored village) is tapped;
 		/// its remove button takes its cost and a builder, and once its time is up the tree is gone
-		/// from the map and the scene and its gems come in; the architect mode (B5) opens after it.
+		/// from the map and the scene and its gems come in; the architect mode opens after it.
 		/// The saved village has it no more at the next login.
 		/// </summary>
 		[Fact]
@@ -143,10 +143,10 @@ namespace Game.Tests
 				Assert.Equal(gold - WorldStats.GetInstance().GetBuildingStats(tree.GetType(), tree.GetLevel()).GetDeleteCost(), player.GetGold());
 				Assert.Equal(builders - 1, player.GetBuildersAvailable());
 				Assert.True(Run(() => ById(player, 13) == null && !UnityEngine.Object.FindObjectsOfType<BuildingEditBehaviour>().Any(b => b.GetBuildingData() == tree), 30), "the tree was not removed");
-				// B8: a gem tree cut down gives the gems the server drew (ctg), which the account keeps
+				// A gem tree cut down gives the gems the server drew (ctg), which the account keeps
 				Assert.True(Run(() => player.GetHardCurrency() > 0 && m_server.Store.Get("accounts", id).GetInt("gems") == player.GetHardCurrency(), 20), "the tree gave no gems");
 				Assert.True(Saved(v => ById(v, 13) == null, id), "the village without the tree was not saved");
-				// B5: the architect mode opens without the removed tree
+				// The architect mode opens without the removed tree
 				GameStart.Perform("tap OrganizeButton");
 				Assert.True(UnityEngine.Object.FindObjectOfType<EditUIManager>().IsArchitectMode(), "no architect mode");
 				Assert.Null(ById(LogInAgain(), 13));
@@ -154,7 +154,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B3, B4: a gold mine at the town hall's highest level for it shows in the upgrade popup that
+		/// A gold mine at the town hall's highest level for it shows in the upgrade popup that
 		/// it can't go further, with no upgrade button. The town hall's upgrade button pays the next
 		/// level's cost and starts its upgrade with a builder, which the server is told of (tup). The
 		/// speed-up button it then shows ends it at once (acc; under a quarter of an hour it costs no
@@ -188,7 +188,7 @@ namespace Game.Tests
 				Assert.Equal(gold - next.GetBuildCost(), player.GetGold());
 				Assert.Equal(builders - 1, player.GetBuildersAvailable());
 				Assert.True(Run(() => m_server.Store.ReadList("logs", id).Any(l => l.Contains(" tup ")), 5), "the upgrade was not sent");
-				// B11: with the builder busy, another upgrade offers the builders' popup, whose close button closes it and spends nothing
+				// With the builder busy, another upgrade offers the builders' popup, whose close button closes it and spends nothing
 				BuyMoreResourcesPopupBehaviour noBuilder = UnityEngine.Object.FindObjectOfType<BuyMoreResourcesPopupBehaviour>();
 				void UpgradeTheCamp()
 				{
@@ -224,7 +224,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B3: a wall's row button selects its row; the upgrade popup's button upgrades the three walls
+		/// A wall's row button selects its row; the upgrade popup's button upgrades the three walls
 		/// at once for the price of all, and the server's village keeps them at the new level.
 		/// </summary>
 		[Fact]
@@ -253,7 +253,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B13: a building's info button shows the info popup with the building's bars: a mine its
+		/// A building's info button shows the info popup with the building's bars: a mine its
 		/// production per hour, its capacity and its health.
 		/// </summary>
 		[Fact]
@@ -275,8 +275,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B7's rule: with less gold than a tree's removal costs, its remove button leaves the tree, the gold and the
-		/// builders as they were and offers the missing gold; bought with gems (B8), the removal starts with it.
+		/// With less gold than a tree's removal costs, its remove button leaves the tree, the gold and the
+		/// builders as they were and offers the missing gold; bought with gems, the removal starts with it.
 		/// </summary>
 		[Fact]
 		public void TreeRemovalWaitsForTheMissingGoldBoughtWithGems()
@@ -307,7 +307,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B14: the online bonus button shows the day's next bonus (the gems of the table's first
+		/// The online bonus button shows the day's next bonus (the gems of the table's first
 		/// one, whose wait is over), whose claim toggle shows its mark; its collect button gives them: the server adds them to the
 		/// account (cbg) and the saved village is at the day's next bonus. A bonus of troops (a
 		/// table's row given them, with no wait) opens the choice where they go, with their icon:
@@ -351,7 +351,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B10: a boost tower's boost button shows its three boosts; the critical one, confirmed,
+		/// A boost tower's boost button shows its three boosts; the critical one, confirmed,
 		/// starts the first switch (free, and over at once): the tower gives the critical boost, its
 		/// builder is free again and the autosave stores the boost.
 		/// </summary>
@@ -376,7 +376,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B5: the organize button starts the architect mode; a building dragged there to a free
+		/// The organize button starts the architect mode; a building dragged there to a free
 		/// square (the finger rests on it a moment, which picks it up) moves there; the save button
 		/// keeps the new map and ends the mode, and the autosave (organizing=1) stores the moved building.
 		/// </summary>
@@ -402,7 +402,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B5: in the architect mode the remove mode stashes the gold mine, whose row in the stash puts
+		/// In the architect mode the remove mode stashes the gold mine, whose row in the stash puts
 		/// it back to be placed on a free square and accepted; a wall's row (four walls in a line) is
 		/// selected and flipped; the save keeps the new places. A second visit stashes everything, puts
 		/// the town hall back and leaves without saving: the village is as saved.
@@ -459,7 +459,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B15: a town hall whose upgrade ends shows, once the screen is free, the town hall popup
+		/// A town hall whose upgrade ends shows, once the screen is free, the town hall popup
 		/// with its new level and the list of what the level unlocks; its OK button closes it.
 		/// </summary>
 		[Fact]
@@ -479,7 +479,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B11: a town hall upgrade without the gold for it offers to buy what is missing; its button
+		/// A town hall upgrade without the gold for it offers to buy what is missing; its button
 		/// buys the gold for gems, which the server takes (buy, the gold refill's shop id), and the
 		/// upgrade starts with that gold.
 		/// </summary>
@@ -509,7 +509,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B9: a trap that has gone off (a hammer trap put in the stored village unarmed) shows its
+		/// A trap that has gone off (a hammer trap put in the stored village unarmed) shows its
 		/// rearm buttons; the rearm button pays its gold and arms it, which the autosave stores.
 		/// </summary>
 		[Fact]
@@ -544,7 +544,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B9: two traps gone off show the rearm dialog at login; closed, it comes again from a trap's
+		/// Two traps gone off show the rearm dialog at login; closed, it comes again from a trap's
 		/// rearm-all button, whose instant rearm pays the traps' gold and arms both, which the autosave stores.
 		/// </summary>
 		[Fact]
@@ -571,7 +571,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B9: the rearm dialog's automatic rearm takes the gems it shows and gives the traps gone
+		/// The rearm dialog's automatic rearm takes the gems it shows and gives the traps gone
 		/// off their full lives; the server takes the gems and stores the lives.
 		/// </summary>
 		[Fact]
@@ -595,7 +595,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B1: a finger dragged across the village scrolls it: the map moves with the finger (at
+		/// A finger dragged across the village scrolls it: the map moves with the finger (at
 		/// least as far, as it glides on once let go) and the tap selects nothing.
 		/// </summary>
 		[Fact]
@@ -614,7 +614,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B15: a town hall upgrade that ends with the XP the player lacked for the next level
+		/// A town hall upgrade that ends with the XP the player lacked for the next level
 		/// shows the level-up popup with the new level; its OK button closes it.
 		/// </summary>
 		[Fact]
@@ -638,7 +638,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B1: two fingers spread apart on the village zoom it in (the camera shows less of it) as
+		/// Two fingers spread apart on the village zoom it in (the camera shows less of it) as
 		/// far as the game's closest zoom; pinched together they zoom it out again.
 		/// </summary>
 		[Fact]
@@ -657,7 +657,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B16: a new player's tutorial, once its battle is won and the village entered, plays the
+		/// A new player's tutorial, once its battle is won and the village entered, plays the
 		/// fake attack: four zombies come at the village's cannon, which shoots them down; then the
 		/// tutorial ends.
 		/// </summary>
@@ -682,7 +682,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B16: a new player whose village is on the undead map (map type 1): its ground (MapUndead)
+		/// A new player whose village is on the undead map (map type 1): its ground (MapUndead)
 		/// loads into the village, where the tutorial's zombies then come at the cannon.
 		/// </summary>
 		[Fact]
@@ -704,7 +704,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B15: a player who has won the first mission wins the second from the attack panel; back
+		/// A player who has won the first mission wins the second from the attack panel; back
 		/// in the village the popup that PvP is open shows, and its OK button closes it.
 		/// </summary>
 		[Fact]
@@ -731,7 +731,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// B15: a forge whose troop improvement ended while the player was away shows at the next
+		/// A forge whose troop improvement ended while the player was away shows at the next
 		/// login the popup of the improved troop, with the improvement and its XP, which the player
 		/// gets.
 		/// </summary>
