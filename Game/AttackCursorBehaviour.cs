@@ -55,7 +55,7 @@ public class AttackCursorBehaviour : MonoBehaviour
             cachedTransform.position = point;
 
             Point mapPos = WorldStats.ScreenToMap(transform.localPosition);
-            if (mapPos.X < 0 || mapPos.Y < 0 || mapPos.X >= 42 || mapPos.Y >= 42)
+            if (mapPos.X < 0 || mapPos.Y < 0 || mapPos.X >= WorldStats.MAP_WIDTH || mapPos.Y >= WorldStats.MAP_HEIGHT)
             {
                 MakeRed();
             }

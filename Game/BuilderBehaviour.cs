@@ -130,13 +130,13 @@ public class BuilderBehaviour : TroopBehaviour {
             // The scan starts at a random cell and wraps modulo 42: with drifts 40 and 5 it checks
             // (40,5) … (40,41), (40,0) … (40,4), then column 41, then column 0. It returns null
             // only when all 1764 cells are occupied.
-            int driftX = (int)(UnityEngine.Random.value*42);
-            int driftY = (int)(UnityEngine.Random.value*42);
+            int driftX = (int)(UnityEngine.Random.value*WorldStats.MAP_WIDTH);
+            int driftY = (int)(UnityEngine.Random.value*WorldStats.MAP_HEIGHT);
 
-            for(int x = 0; x < 42; x++) {
-                for (int y = 0; y < 42; y++) {
-                    if (fullMap[(x + driftX) % 42, (y + driftY) % 42] == null) {
-                        return new Point((x + driftX)%42, (y + driftY)%42);
+            for(int x = 0; x < WorldStats.MAP_WIDTH; x++) {
+                for (int y = 0; y < WorldStats.MAP_HEIGHT; y++) {
+                    if (fullMap[(x + driftX) % WorldStats.MAP_WIDTH, (y + driftY) % WorldStats.MAP_HEIGHT] == null) {
+                        return new Point((x + driftX)%WorldStats.MAP_WIDTH, (y + driftY)%WorldStats.MAP_HEIGHT);
                     }
                 }
             }
@@ -220,7 +220,7 @@ public class BuilderBehaviour : TroopBehaviour {
     }
 
     private bool IsPointOnMap(Point pos) {
-        if(pos.X < 0 || pos.X >= 42 || pos.Y < 0 || pos.Y >= 42)
+        if(pos.X < 0 || pos.X >= WorldStats.MAP_WIDTH || pos.Y < 0 || pos.Y >= WorldStats.MAP_HEIGHT)
             return false;
         return true;
     }

@@ -882,7 +882,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             if(goOn[0])
             {
                 //check left
-                if((troopPos.X+x) < 42)
+                if((troopPos.X+x) < WorldStats.MAP_WIDTH)
                 {
                     Building buildingX = mapCache[troopPos.X + x, troopPos.Y];
                     if (buildingX != null && buildingX.IsLiveWall ())
@@ -902,7 +902,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             if(goOn[1])
             {
                 //check up
-                if((troopPos.Y+x)  < 42)
+                if((troopPos.Y+x)  < WorldStats.MAP_HEIGHT)
                 {
                     Building buildingY = mapCache[troopPos.X, troopPos.Y+x];
                     if (buildingY != null && buildingY.IsLiveWall())
@@ -1089,7 +1089,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         for(int i = 1; i <= 42; i++)
         {
-            if(startPosition.Y + (wallBreakerDirection.Y * i) < 42 && startPosition.Y + (wallBreakerDirection.Y * i) > 0 && startPosition.X + (wallBreakerDirection.X * i) < 42 && startPosition.X + (wallBreakerDirection.X * i) > 0)
+            if(startPosition.Y + (wallBreakerDirection.Y * i) < WorldStats.MAP_HEIGHT && startPosition.Y + (wallBreakerDirection.Y * i) > 0 && startPosition.X + (wallBreakerDirection.X * i) < WorldStats.MAP_WIDTH && startPosition.X + (wallBreakerDirection.X * i) > 0)
             {
                 Building check = map[startPosition.X + (wallBreakerDirection.X * i), startPosition.Y + (wallBreakerDirection.Y * i)];
                 if(check != null && check.IsLiveWall())
@@ -1135,7 +1135,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         for(int i = 1; i <= 42; i++)
         {
-            if(startPosition.Y + (wallBreakerDirection.Y * i) < 42 && startPosition.Y + (wallBreakerDirection.Y * i) > 0 && startPosition.X + (wallBreakerDirection.X * i) < 42 && startPosition.X + (wallBreakerDirection.X * i) > 0)
+            if(startPosition.Y + (wallBreakerDirection.Y * i) < WorldStats.MAP_HEIGHT && startPosition.Y + (wallBreakerDirection.Y * i) > 0 && startPosition.X + (wallBreakerDirection.X * i) < WorldStats.MAP_WIDTH && startPosition.X + (wallBreakerDirection.X * i) > 0)
             {
                 Building check = map[startPosition.X + (wallBreakerDirection.X * i), startPosition.Y + (wallBreakerDirection.Y * i)];
                 if(check != null && check.IsLiveWall())
@@ -2873,7 +2873,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                         int dxi = dx + i;
                         int dyj = dy + j;
 
-                        if (dxi >= 0 && dxi < 42 && dyj >= 0 && dyj < 42)
+                        if (dxi >= 0 && dxi < WorldStats.MAP_WIDTH && dyj >= 0 && dyj < WorldStats.MAP_HEIGHT)
                         {
                             Building currentBuilding = GameManager.GetBattleContext().Defender.GetFullMapCache()[dxi, dyj];
 

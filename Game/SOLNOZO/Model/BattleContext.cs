@@ -692,7 +692,7 @@ namespace SOLNOZO.Model
 			// alive attackable building; other types need a droppable tile (not attack zone, tree
 			// or invisible tower). A wall breaker special target needs a live wall in the attack
 			// zone. Other non-special types must also pass the guild quest edge check.
-			if (checkPos.X < 0 || checkPos.Y < 0 || checkPos.X >= 42 || checkPos.Y >= 42 || ((TroopStats.IsTypeWithSpecialTargeting(type) ? !this.IsAttackableBuildingOnMapPosition(checkPos) : !this.CanDropOnMapPosition(checkPos)) && !wallBreakerSpecialTarget) || (wallBreakerSpecialTarget && !this.BuildingIsWall(checkPos)) || (!wallBreakerSpecialTarget && !TroopStats.IsTypeWithSpecialTargeting(type) && !this.IsMapPositionAvaliable(checkPos)))
+			if (checkPos.X < 0 || checkPos.Y < 0 || checkPos.X >= WorldStats.MAP_WIDTH || checkPos.Y >= WorldStats.MAP_HEIGHT || ((TroopStats.IsTypeWithSpecialTargeting(type) ? !this.IsAttackableBuildingOnMapPosition(checkPos) : !this.CanDropOnMapPosition(checkPos)) && !wallBreakerSpecialTarget) || (wallBreakerSpecialTarget && !this.BuildingIsWall(checkPos)) || (!wallBreakerSpecialTarget && !TroopStats.IsTypeWithSpecialTargeting(type) && !this.IsMapPositionAvaliable(checkPos)))
 				return null;
 
 			if (this.battleRestrictions != null && this.battleRestrictions.IsTroopBlocked(type))
@@ -820,7 +820,7 @@ namespace SOLNOZO.Model
 
 		private bool IsInMapBorder(Point p)
 		{
-			return p.X >= 0 && p.X < 42 && p.Y >= 0 && p.Y < 42;
+			return p.X >= 0 && p.X < WorldStats.MAP_WIDTH && p.Y >= 0 && p.Y < WorldStats.MAP_HEIGHT;
 		}
 
 		/// <summary>
@@ -879,7 +879,7 @@ namespace SOLNOZO.Model
 		public bool ReleaseHero(Hero troop, Vector3 position)
 		{
 			Point checkPos = WorldStats.ScreenToMap(position);
-			if (checkPos.X < 0 || checkPos.Y < 0 || checkPos.X >= 42 || checkPos.Y >= 42 || this.cachedAttackZoneMap[checkPos.X, checkPos.Y] || (this.Defender.GetFullMapCache()[checkPos.X, checkPos.Y] != null && (this.Defender.GetFullMapCache()[checkPos.X, checkPos.Y].IsTree() || this.Defender.GetFullMapCache()[checkPos.X, checkPos.Y].IsInvisibleTower()) || !IsMapPositionAvaliable(checkPos)))
+			if (checkPos.X < 0 || checkPos.Y < 0 || checkPos.X >= WorldStats.MAP_WIDTH || checkPos.Y >= WorldStats.MAP_HEIGHT || this.cachedAttackZoneMap[checkPos.X, checkPos.Y] || (this.Defender.GetFullMapCache()[checkPos.X, checkPos.Y] != null && (this.Defender.GetFullMapCache()[checkPos.X, checkPos.Y].IsTree() || this.Defender.GetFullMapCache()[checkPos.X, checkPos.Y].IsInvisibleTower()) || !IsMapPositionAvaliable(checkPos)))
 				return false;
 
 			if (this.battleRestrictions != null && this.battleRestrictions.IsHeroBlocked((int)troop.GetHeroType()))
@@ -2267,9 +2267,9 @@ namespace SOLNOZO.Model
 
 				if (isGuildQuestMap)
 				{
-					for (int i = 0; i < 42; i++)
+					for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
 					{
-						for (int j = 0; j < 42; j++)
+						for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
 						{
 							if (!IsMapPositionAvaliable(new Point(i, j)))
 							{

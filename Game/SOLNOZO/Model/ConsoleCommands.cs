@@ -287,13 +287,13 @@ public class ConsoleCommands
 	{
 		bool placed = false;
 
-		int xStart = Random.Range(0, 42);
-		int yStart = Random.Range(0, 42);
+		int xStart = Random.Range(0, WorldStats.MAP_WIDTH);
+		int yStart = Random.Range(0, WorldStats.MAP_HEIGHT);
 
 		#region Try and place building in any (random) place on free map space
-		for (int i = xStart; i < 42; i++)
+		for (int i = xStart; i < WorldStats.MAP_WIDTH; i++)
 		{
-			for (int j = yStart; j < 42; j++)
+			for (int j = yStart; j < WorldStats.MAP_HEIGHT; j++)
 			{
 				if (GameManager.GetPlayerData().TryMoveBuilding(new Point(0, 0), new Point(i, j), size, false, false, false))
 				{

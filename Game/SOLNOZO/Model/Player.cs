@@ -18,7 +18,7 @@ namespace SOLNOZO.Model
         private const int WALLBREAKER_CACHE_INDEX = 200;
         private const int LAST_BUILDING_ID_LIMIT = 1000000;
 
-        public Building[,] map = new Building[42, 42];
+        public Building[,] map = new Building[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
         public List<Building> aliveBuildingsCache;
         public int id;
         public int gameCenterID;
@@ -384,7 +384,7 @@ namespace SOLNOZO.Model
         {
             Point position = building.GetMapPosition();
 
-            if (position.X < 42 && position.Y < 42 && (map[position.X, position.Y] == null || (map[position.X, position.Y] != null && !map[position.X, position.Y].IsRenderable())))
+            if (position.X < WorldStats.MAP_WIDTH && position.Y < WorldStats.MAP_HEIGHT && (map[position.X, position.Y] == null || (map[position.X, position.Y] != null && !map[position.X, position.Y].IsRenderable())))
             {
                 if (building.GetState() != Building.BuildingState.Deleted)
                 {
@@ -535,7 +535,7 @@ namespace SOLNOZO.Model
 
             if (!canBeAnywhereNearWater && !nearWaterButNotOnCorners) //Building in the middle of the map
             {
-                if (destination.X < 2 || destination.Y < 2 || destination.X > 42 - (size) - 2 || destination.Y > 42 - (size) - 2)
+                if (destination.X < 2 || destination.Y < 2 || destination.X > WorldStats.MAP_WIDTH - (size) - 2 || destination.Y > WorldStats.MAP_HEIGHT - (size) - 2)
                 {
                     return false;
                 }
@@ -544,8 +544,8 @@ namespace SOLNOZO.Model
             if (canBeAnywhereNearWater)
             {
                 if (destination.X < 0 || destination.Y < 0 ||
-                    destination.X > (42) - size || destination.Y > (42) - size || //Check if border is not too big
-                    (destination.X > 0 && destination.Y > 0 && destination.X < (42) - size && destination.Y < (42) - size)) //Check if border is not in the middle
+                    destination.X > WorldStats.MAP_WIDTH - size || destination.Y > WorldStats.MAP_HEIGHT - size || //Check if border is not too big
+                    (destination.X > 0 && destination.Y > 0 && destination.X < WorldStats.MAP_WIDTH - size && destination.Y < WorldStats.MAP_HEIGHT - size)) //Check if border is not in the middle
                 {
                     return false;
                 }
@@ -554,12 +554,12 @@ namespace SOLNOZO.Model
             if (nearWaterButNotOnCorners)
             {
                 if (destination.X < 0 || destination.Y < 0 ||
-                    destination.X > (42) - size || destination.Y > (42) - size || //Check if border is not too big
-                    (destination.X > 0 && destination.Y > 0 && destination.X < (42) - size && destination.Y < (42) - size) || //Check if border is not in the middle
+                    destination.X > WorldStats.MAP_WIDTH - size || destination.Y > WorldStats.MAP_HEIGHT - size || //Check if border is not too big
+                    (destination.X > 0 && destination.Y > 0 && destination.X < WorldStats.MAP_WIDTH - size && destination.Y < WorldStats.MAP_HEIGHT - size) || //Check if border is not in the middle
                     (destination.X < 7 && destination.Y < 7) ||
-                    (destination.X < 7 && destination.Y > 42 - size - 7) ||
-                    (destination.X > 42 - size - 7 && destination.Y < 7) ||
-                    (destination.X > 42 - size - 7 && destination.Y > 42 - size - 7))
+                    (destination.X < 7 && destination.Y > WorldStats.MAP_HEIGHT - size - 7) ||
+                    (destination.X > WorldStats.MAP_WIDTH - size - 7 && destination.Y < 7) ||
+                    (destination.X > WorldStats.MAP_WIDTH - size - 7 && destination.Y > WorldStats.MAP_HEIGHT - size - 7))
                 {
                     return false;
                 }
@@ -583,7 +583,7 @@ namespace SOLNOZO.Model
             {
                 for (int j = 0; j < size; j++)
                 {
-                    if (destination.X >= 0 && destination.Y >= 0 && destination.X + i < 42 && destination.Y + j < 42 && newBuildingMap[destination.X + i, destination.Y + j] != null)
+                    if (destination.X >= 0 && destination.Y >= 0 && destination.X + i < WorldStats.MAP_WIDTH && destination.Y + j < WorldStats.MAP_HEIGHT && newBuildingMap[destination.X + i, destination.Y + j] != null)
                     {
                         // bottom-left corner is proper, but larger buildings may collide with some building
                         canInsert = false;
@@ -761,9 +761,9 @@ namespace SOLNOZO.Model
         {
             int quantity = 0;
 
-            for (int i = 0; i < 42; ++i)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
             {
-                for (int j = 0; j < 42; ++j)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                 {
                     if (map[i, j] != null && map[i, j].GetType() == buildingType)
                         quantity++;
@@ -1065,9 +1065,9 @@ namespace SOLNOZO.Model
             {
                 if (artifact is AccelerationArtifact)
                 {
-                    for (int i = 0; i < 42; i++)
+                    for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
                     {
-                        for (int j = 0; j < 42; j++)
+                        for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                         {
                             if (map[i, j] != null && map[i, j].HasActionInProgress())
                             {
@@ -1098,9 +1098,9 @@ namespace SOLNOZO.Model
 
             if (artifact is AccelerationArtifact)
             {
-                for (int i = 0; i < 42; i++)
+                for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
                 {
-                    for (int j = 0; j < 42; j++)
+                    for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                     {
                         if (map[i, j] != null && map[i, j].HasActionInProgress())
                         {
@@ -1111,9 +1111,9 @@ namespace SOLNOZO.Model
             }
             else if (artifact is ProductionArtifact)
             {
-                for (int i = 0; i < 42; i++)
+                for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
                 {
-                    for (int j = 0; j < 42; j++)
+                    for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                     {
                         if (map[i, j] != null && map[i, j].IsFactory())
                         {
@@ -1776,9 +1776,9 @@ namespace SOLNOZO.Model
 
         private bool IsAnyDefenseAlive()
         {
-            for (int i = 0; i < 42; i++)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
             {
-                for (int j = 0; j < 42; j++)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                 {
                     if (map[i, j] != null && map[i, j].IsDefense() && !map[i, j].IsTrap() && map[i, j].IsAlive())
                     {
@@ -1791,9 +1791,9 @@ namespace SOLNOZO.Model
 
         public bool IsAnyWallAlive()
         {
-            for (int i = 0; i < 42; i++)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
             {
-                for (int j = 0; j < 42; j++)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                 {
                     if (map[i, j] != null && map[i, j].IsWall() && map[i, j].IsAlive())
                     {
@@ -1861,7 +1861,7 @@ namespace SOLNOZO.Model
             {
                 for (int j = 0; j < 64; ++j)
                 {
-                    if (i >= 42 || j >= 42)
+                    if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
                         FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         continue;
@@ -1914,7 +1914,7 @@ namespace SOLNOZO.Model
             {
                 for (int j = 0; j < 64; ++j)
                 {
-                    if (i >= 42 || j >= 42)
+                    if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
                         FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         continue;
@@ -1952,7 +1952,7 @@ namespace SOLNOZO.Model
             {
                 for (int j = 0; j < 64; ++j)
                 {
-                    if (i >= 42 || j >= 42)
+                    if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
                         FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         continue;
@@ -2000,7 +2000,7 @@ namespace SOLNOZO.Model
                 {
                     for (int j = 0; j < 64; ++j)
                     {
-                        if (i >= 42 || j >= 42)
+                        if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                         {
                             FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         }
@@ -2037,7 +2037,7 @@ namespace SOLNOZO.Model
                 {
                     for (int j = 0; j < 64; ++j)
                     {
-                        if (i >= 42 || j >= 42)
+                        if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                         {
                             FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         }
@@ -2117,7 +2117,7 @@ namespace SOLNOZO.Model
             {
                 for (int j = 0; j < 64; ++j)
                 {
-                    if (i >= 42 || j >= 42)
+                    if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
                         FillUpSquare(result, i, j, SOLNOZO.Pathfinder.CellContent.Blocked, null);
                         continue;
@@ -3066,15 +3066,15 @@ namespace SOLNOZO.Model
                 int mapWidth = int.Parse(split[dataCounter++]);
                 int mapHeight = int.Parse(split[dataCounter++]);
 
-                player.map = new Building[42, 42];
+                player.map = new Building[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
 
-                int xOffset = mapWidth < 42 ? (42 - mapWidth) / 2 : 0;
+                int xOffset = mapWidth < WorldStats.MAP_WIDTH ? (WorldStats.MAP_WIDTH - mapWidth) / 2 : 0;
 
-                if (mapWidth < 42)
+                if (mapWidth < WorldStats.MAP_WIDTH)
                 {
-                    for (int i = 0; i < 42; ++i)
+                    for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
                     {
-                        for (int j = 0; j < 42; ++j)
+                        for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                         {
                             player.map[i, j] = new Building(i, j);
                         }
@@ -3711,9 +3711,9 @@ namespace SOLNOZO.Model
         /// </summary>
         public void ProcessAllActionsInProgress()
         {
-            for (int i = 0; i < 42; ++i)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
             {
-                for (int j = 0; j < 42; ++j)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                 {
                     if (map[i, j] != null && map[i, j].HasActionInProgress())
                     {
@@ -3748,7 +3748,7 @@ namespace SOLNOZO.Model
 
         public void MakeMapCopy()
         {
-            this.mapCopy = new Building[42, 42];
+            this.mapCopy = new Building[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
             for (int i = 0; i < map.GetLength(0); ++i)
             {
                 for (int j = 0; j < map.GetLength(1); ++j)
@@ -4102,9 +4102,9 @@ namespace SOLNOZO.Model
 
                 Building currentBuilding;
                 int currentBuildingType = -1;
-                for (int i = 0; i < 42; ++i)
+                for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
                 {
-                    for (int j = 0; j < 42; ++j)
+                    for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                     {
                         currentBuilding = map[i, j];
                         if(currentBuilding == null)
@@ -4204,12 +4204,12 @@ namespace SOLNOZO.Model
                 return fullMapCache;
             }
 
-            fullMapCache = new Building[42, 42];
+            fullMapCache = new Building[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
 
             // generate full map cache
-            for (int i = 0; i < 42; ++i)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
             {
-                for (int j = 0; j < 42; ++j)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                 {
                     if (map[i, j] != null && map[i, j].IsRenderable())
                     {
@@ -4233,12 +4233,12 @@ namespace SOLNOZO.Model
                 return attackZoneMapCache;
             }
 
-            attackZoneMapCache = new bool[42, 42];
+            attackZoneMapCache = new bool[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
 
             // generate attack zone map cache
-            for (int i = 0; i < 42; ++i)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
             {
-                for (int j = 0; j < 42; ++j)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                 {
                     if (map[i, j] != null && map[i, j].IsRenderable() && !map[i, j].IsTree() &&
                         !map[i, j].IsTrap() && !map[i, j].IsGrave() && !map[i, j].IsInvisibleTower() && !map[i, j].IsLokisSon())
@@ -4251,7 +4251,7 @@ namespace SOLNOZO.Model
                                 {
                                     attackZoneMapCache[i + w, j + h] = true;
                                 }
-                                else if (i + w >= 0 && i + w < 42 && j + h >= 0 && j + h < 42)
+                                else if (i + w >= 0 && i + w < WorldStats.MAP_WIDTH && j + h >= 0 && j + h < WorldStats.MAP_HEIGHT)
                                 {
                                     if (GetFullMapCache()[i + w, j + h] == map[i, j])
                                     {
@@ -4947,9 +4947,9 @@ namespace SOLNOZO.Model
 
         public void RepairAllBuildings()
         {
-            for (int i = 0; i < 42; ++i)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; ++i)
             {
-                for (int j = 0; j < 42; ++j)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; ++j)
                 {
                     if (map[i, j] != null)
                     {
@@ -5876,22 +5876,22 @@ namespace SOLNOZO.Model
 
         public void PivotMap()
         {
-            Building[,] pivotedMap = new Building[42, 42];
+            Building[,] pivotedMap = new Building[WorldStats.MAP_WIDTH, WorldStats.MAP_HEIGHT];
 
-            for (int i = 0; i < 42; i++)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
             {
-                for (int j = 0; j < 42; j++)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                 {
                     pivotedMap[i, j] = new Building(i, j);
                 }
             }
 
-            for (int i = 0; i < 42; i++)
+            for (int i = 0; i < WorldStats.MAP_WIDTH; i++)
             {
-                for (int j = 0; j < 42; j++)
+                for (int j = 0; j < WorldStats.MAP_HEIGHT; j++)
                 {
-                    int oldMapI = 42 - i - 1;
-                    int oldMapJ = 42 - j - 1;
+                    int oldMapI = WorldStats.MAP_WIDTH - i - 1;
+                    int oldMapJ = WorldStats.MAP_HEIGHT - j - 1;
                     int pivotI = i - (map[oldMapI, oldMapJ].GetWidth() - 1);
                     int pivotJ = j - (map[oldMapI, oldMapJ].GetHeight() - 1);
                     if (map[oldMapI, oldMapJ].IsRenderable())
