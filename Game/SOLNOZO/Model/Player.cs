@@ -1848,7 +1848,7 @@ namespace SOLNOZO.Model
             int key = (int)targetType + (isFlying ? 5 : 0);
             if(!pathFinderGridCache.ContainsKey(key))
             {
-                pathFinderGridCache[key] = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
+                pathFinderGridCache[key] = new SOLNOZO.Pathfinder.PathfindGrid(WorldStats.MAP_PATHFIND_WIDTH, WorldStats.MAP_PATHFIND_HEIGHT);
             }
 
             if (pathFinderGridCache[key].IsFilled) 
@@ -1857,9 +1857,9 @@ namespace SOLNOZO.Model
             }
 
             SOLNOZO.Pathfinder.PathfindGrid result = pathFinderGridCache[key];
-            for (int i = 0; i < 64; ++i)
+            for (int i = 0; i < WorldStats.MAP_PATHFIND_WIDTH; ++i)
             {
-                for (int j = 0; j < 64; ++j)
+                for (int j = 0; j < WorldStats.MAP_PATHFIND_HEIGHT; ++j)
                 {
                     if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
@@ -1909,10 +1909,10 @@ namespace SOLNOZO.Model
         {
             CreateListOfBuildingCache();
 
-            SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
-            for (int i = 0; i < 64; ++i)
+            SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(WorldStats.MAP_PATHFIND_WIDTH, WorldStats.MAP_PATHFIND_HEIGHT);
+            for (int i = 0; i < WorldStats.MAP_PATHFIND_WIDTH; ++i)
             {
-                for (int j = 0; j < 64; ++j)
+                for (int j = 0; j < WorldStats.MAP_PATHFIND_HEIGHT; ++j)
                 {
                     if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
@@ -1947,10 +1947,10 @@ namespace SOLNOZO.Model
 
         public SOLNOZO.Pathfinder.PathfindGrid GetPathfindGrid(Point position, bool isFlying = false)
         {
-            SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
-            for (int i = 0; i < 64; ++i)
+            SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(WorldStats.MAP_PATHFIND_WIDTH, WorldStats.MAP_PATHFIND_HEIGHT);
+            for (int i = 0; i < WorldStats.MAP_PATHFIND_WIDTH; ++i)
             {
-                for (int j = 0; j < 64; ++j)
+                for (int j = 0; j < WorldStats.MAP_PATHFIND_HEIGHT; ++j)
                 {
                     if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
@@ -1989,16 +1989,16 @@ namespace SOLNOZO.Model
 
             if(!pathFinderGridCache.ContainsKey(WALLBREAKER_CACHE_INDEX))
             {
-                pathFinderGridCache[WALLBREAKER_CACHE_INDEX] = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
+                pathFinderGridCache[WALLBREAKER_CACHE_INDEX] = new SOLNOZO.Pathfinder.PathfindGrid(WorldStats.MAP_PATHFIND_WIDTH, WorldStats.MAP_PATHFIND_HEIGHT);
             }
 
             result = pathFinderGridCache[WALLBREAKER_CACHE_INDEX];
 
             if (!pathFinderGridCache[WALLBREAKER_CACHE_INDEX].IsFilled)
             {
-                for (int i = 0; i < 64; ++i)
+                for (int i = 0; i < WorldStats.MAP_PATHFIND_WIDTH; ++i)
                 {
-                    for (int j = 0; j < 64; ++j)
+                    for (int j = 0; j < WorldStats.MAP_PATHFIND_HEIGHT; ++j)
                     {
                         if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                         {
@@ -2030,12 +2030,12 @@ namespace SOLNOZO.Model
 
         public SOLNOZO.Pathfinder.PathfindGrid GetPathfindForNewWallBreaker(Building target)
         {
-            SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
+            SOLNOZO.Pathfinder.PathfindGrid result = new SOLNOZO.Pathfinder.PathfindGrid(WorldStats.MAP_PATHFIND_WIDTH, WorldStats.MAP_PATHFIND_HEIGHT);
             if (!result.IsFilled)
             {
-                for (int i = 0; i < 64; ++i)
+                for (int i = 0; i < WorldStats.MAP_PATHFIND_WIDTH; ++i)
                 {
-                    for (int j = 0; j < 64; ++j)
+                    for (int j = 0; j < WorldStats.MAP_PATHFIND_HEIGHT; ++j)
                     {
                         if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                         {
@@ -2104,7 +2104,7 @@ namespace SOLNOZO.Model
             int key = (isDefender ? 1: 0) + (isFlying ? 2 : 0) + (canDestroyWalls ? 4 : 0);
             if(!noTargetsPathFinderGridCache.ContainsKey(key))
             {
-                noTargetsPathFinderGridCache[key] = new SOLNOZO.Pathfinder.PathfindGrid(64, 64);
+                noTargetsPathFinderGridCache[key] = new SOLNOZO.Pathfinder.PathfindGrid(WorldStats.MAP_PATHFIND_WIDTH, WorldStats.MAP_PATHFIND_HEIGHT);
             }
             if (noTargetsPathFinderGridCache[key].IsFilled)
             {
@@ -2113,9 +2113,9 @@ namespace SOLNOZO.Model
 
             SOLNOZO.Pathfinder.PathfindGrid result = noTargetsPathFinderGridCache[key];
 
-            for (int i = 0; i < 64; ++i)
+            for (int i = 0; i < WorldStats.MAP_PATHFIND_WIDTH; ++i)
             {
-                for (int j = 0; j < 64; ++j)
+                for (int j = 0; j < WorldStats.MAP_PATHFIND_HEIGHT; ++j)
                 {
                     if (i >= WorldStats.MAP_WIDTH || j >= WorldStats.MAP_HEIGHT)
                     {
@@ -2150,7 +2150,7 @@ namespace SOLNOZO.Model
             {
                 for (int j = 0; j < height; j++)
                 {
-                    if (x + i < 64 && y + j < 64)
+                    if (x + i < WorldStats.MAP_PATHFIND_WIDTH && y + j < WorldStats.MAP_PATHFIND_HEIGHT)
                     {
                         if (val == SOLNOZO.Pathfinder.CellContent.Blocked && width > 1)
                         {
