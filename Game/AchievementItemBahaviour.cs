@@ -109,7 +109,7 @@ public class AchievementItemBahaviour : MonoBehaviour
 		stamp.gameObject.SetActive( achievementsUnlocked[ID] > 0 );
 		if (achievementsUnlocked[ID] > 0)
         {
-            achievementsUnlocked[ID] = (short)AchievementStats.ACHIEVEMENT_SEEN;
+            achievementsUnlocked[ID] = AchievementStats.ACHIEVEMENT_SEEN;
             extraSpaces = "     ";
         }
         	

@@ -157,7 +157,7 @@ public class ActivitiesWarPage : Page
             var remainingTime = _seasonEndDate.GetTotalMiliseconds() - GameManager.GetTimeNowInMiliseconds();
             
             SeasonTimeLeft.SetText("{time_left}: " + WorldStats.ConvertSecondsToStringDHM((int)(remainingTime / 1000L)));
-            SeasonProgress.Value = 1f - ((float) remainingTime / (float) totalTime);
+            SeasonProgress.Value = 1f - (remainingTime / (float) totalTime);
         }
     }
 

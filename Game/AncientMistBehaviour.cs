@@ -273,7 +273,7 @@ public class AncientMistBehaviour : SpecialAttackBehaviour
         {
             if (durationLeft % shadowIntervalInFrames == appearanceFrame)
             {
-                shadow.transform.localEulerAngles = new Vector3(0f, 0f, (float)Random.Range(0, 359));
+                shadow.transform.localEulerAngles = new Vector3(0f, 0f, Random.Range(0, 359));
                 shadow.SetActive(true);
                 shadowSprite.PlayAnim(0);
             }

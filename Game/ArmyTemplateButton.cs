@@ -25,7 +25,7 @@ public class ArmyTemplateButton : MonoBehaviour
 	// Token: 0x06000378 RID: 888 RVA: 0x0000E5B8 File Offset: 0x0000C9B8
 	public void Init(SOLNOZO.Model.ArmyTemplate template)
 	{
-		this.Init(TROOP_ICONS[(int)template.ImageId]);
+		this.Init(TROOP_ICONS[template.ImageId]);
 	}
 
 	// Token: 0x06000379 RID: 889 RVA: 0x0000E5C7 File Offset: 0x0000C9C7

@@ -121,7 +121,7 @@ public class ArtifactInfoBehaviour : MonoBehaviour {
 				m_durationTime.transform.localPosition = -DURATION_ACTIVE;
 			}
 
-			m_durationBar.Value = (float)seconds / (float)(m_currentArtifact.GetDuration() / 1000);
+			m_durationBar.Value = seconds / (float)(m_currentArtifact.GetDuration() / 1000);
 		} else {
             // Not active, show duration
 			// Time

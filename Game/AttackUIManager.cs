@@ -848,7 +848,7 @@ public class AttackUIManager : MonoBehaviour
         GameObject tooltip = GameObject.Find("ActionsButtonsPanel");
         if (guiCamera.aspect < 1.60f)
         {
-            float scale = ((float)guiCamera.pixelWidth / 960f) * 600f / (float)guiCamera.pixelHeight;
+            float scale = (guiCamera.pixelWidth / 960f) * 600f / guiCamera.pixelHeight;
             tooltip.transform.localScale = new Vector3(scale, scale, 1);
             if (heroTransform != null)
                 heroTransform.localScale = new Vector3(scale, scale, 1);
@@ -934,7 +934,7 @@ public class AttackUIManager : MonoBehaviour
             rewardBehaviour.transform.localPosition = building.GetScreenPosition();
             rewardBehaviour.fallOnSide = true;
 
-            rewardBehaviour.Init(new Vector3(rewardBehaviour.transform.localPosition.x + (float)15,
+            rewardBehaviour.Init(new Vector3(rewardBehaviour.transform.localPosition.x + 15,
                                              rewardBehaviour.transform.localPosition.y,
                                              -2.0f),
                                  0,
@@ -1363,7 +1363,7 @@ public class AttackUIManager : MonoBehaviour
                 t.Find("Hero Level").GetComponent<SpriteText>().Text = "{level} " + heroObj.GetLevel();
                 UIProgressBar heroHealth = t.Find("Hero Health").GetComponent<UIProgressBar>();
 
-                float ratio = (float)(heroObj.GetHP()) / (float)(heroObj.GetMaxHP());
+                float ratio = heroObj.GetHP() / (float)(heroObj.GetMaxHP());
 
                 heroHealth.Value = ratio;
                 heroHealth.Text = Mathf.CeilToInt(ratio * 100).ToString();
@@ -1567,7 +1567,7 @@ public class AttackUIManager : MonoBehaviour
     {
         Hero hero = ImportantGameObjectHolder.attackMapManager.ReleasedHero;
 
-        float ratio = (float)(hero.GetHP()) / (float)(hero.GetMaxHP());
+        float ratio = hero.GetHP() / (float)(hero.GetMaxHP());
 
         activeHeroHealthBar.Value = ratio;
         activeHeroHealthBar.Text = hero.IsAlive() == false?"0":Mathf.CeilToInt(ratio * 100).ToString();
@@ -1603,7 +1603,7 @@ public class AttackUIManager : MonoBehaviour
     {
         specialAttackCooldown.gameObject.SetActive(true);
 
-        specialAttackCooldown.Value = 1.0f - ((float)left / (float)total);
+        specialAttackCooldown.Value = 1.0f - (left / (float)total);
         specialAttackCooldown.Text = left + "{seconds_left}";
     }
 

@@ -113,7 +113,7 @@ public class BattleDataRequest : Request
     {
         string responseString = req.GetStringResponse();
         
-        if (responseString == null || responseString[0] != ((char)SUCCESS))
+        if (responseString == null || responseString[0] != SUCCESS)
         {
             HandleError(responseString);
         }

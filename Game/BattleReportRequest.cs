@@ -50,7 +50,7 @@ public class BattleReportRequest : Request
     public override void OnDownloadCompleteHandler(HTTPProtocol req)
     {
         string responseString = req.GetStringResponse();
-        if (responseString == null || responseString[0] != ((char)SUCCESS))
+        if (responseString == null || responseString[0] != SUCCESS)
         {
             HandleError(responseString);
         }

@@ -288,12 +288,12 @@ public class ChangelogPopupBehaviour : UberInfoPage
 
     private void UpdateShowMeButtons(NewsStats news)
     {
-        this.m_2buttonShowMe.SetActive((int)news.GetType() == (int)NewsStats.EnumOptions.SHOW_ME_DOUBLE);
-        this.m_showMe.gameObject.SetActive((int)news.GetType() != (int)NewsStats.EnumOptions.SHOW_ME_DOUBLE);
-        if ((int)news.GetType() != (int)NewsStats.EnumOptions.SHOW_ME_DOUBLE)
+        this.m_2buttonShowMe.SetActive(news.GetType() == (int)NewsStats.EnumOptions.SHOW_ME_DOUBLE);
+        this.m_showMe.gameObject.SetActive(news.GetType() != (int)NewsStats.EnumOptions.SHOW_ME_DOUBLE);
+        if (news.GetType() != (int)NewsStats.EnumOptions.SHOW_ME_DOUBLE)
         {
-            this.m_showMe.gameObject.SetActive((int)news.GetType() != (int)NewsStats.EnumOptions.SHOW_ME_NONE);
-            if ((int)news.GetType() == (int)NewsStats.EnumOptions.SHOW_ME_QUEST && WorldStats.GetInstance().CurrentQuest == null)
+            this.m_showMe.gameObject.SetActive(news.GetType() != (int)NewsStats.EnumOptions.SHOW_ME_NONE);
+            if (news.GetType() == (int)NewsStats.EnumOptions.SHOW_ME_QUEST && WorldStats.GetInstance().CurrentQuest == null)
             {
                 this.m_showMe.gameObject.SetActive(false);
             }

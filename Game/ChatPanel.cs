@@ -683,7 +683,7 @@ public class ChatPanel : MonoBehaviour
 		if (guiCamera != null)
 		{
 			float screenHeightInGameUnits = guiCamera.orthographicSize * 2;
-			float yOffsetRatio = (float)keyboardHeightInPixels / (float)Screen.height;
+			float yOffsetRatio = (float)keyboardHeightInPixels / Screen.height;
 			
 			float offset = yOffsetRatio * screenHeightInGameUnits;
 			

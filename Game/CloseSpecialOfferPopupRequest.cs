@@ -17,7 +17,7 @@ public class CloseSpecialOfferPopupRequest : Request
     public override void OnDownloadCompleteHandler(HTTPProtocol req)
     {
         string responseString = req.GetStringResponse();
-        if (responseString == null || responseString[0] != ((char)SUCCESS))
+        if (responseString == null || responseString[0] != SUCCESS)
         {
             HandleError(responseString);
         }

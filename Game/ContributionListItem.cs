@@ -119,7 +119,7 @@ class ContributionListItem : MonoBehaviour
 
 		if (donationsLevel < maxLevel)
 		{
-			m_progressBar.Value = (float)(donations - donationStats[(int)this.m_type][donationsLevel - 1].GetTotalPrice()) / (float)donationStats[(int)this.m_type][donationsLevel].GetPriceDiffFromPreviousLevel();
+			m_progressBar.Value = (donations - donationStats[(int)this.m_type][donationsLevel - 1].GetTotalPrice()) / (float)donationStats[(int)this.m_type][donationsLevel].GetPriceDiffFromPreviousLevel();
 			m_progressBarText.Text = WorldStats.AddSpacesForBigNumbers((donationStats[(int)this.m_type][donationsLevel].GetTotalPrice() - donations).ToString());
 		}
 
@@ -180,7 +180,7 @@ class ContributionListItem : MonoBehaviour
 				GameObject gameObject = UnityEngine.Object.Instantiate(this.m_starPrefab, Vector3.zero, Quaternion.identity) as GameObject;
 				gameObject.transform.parent = m_starsParent.transform;
 				gameObject.layer = this.m_starsParent.layer;
-				gameObject.transform.localPosition = new Vector3(starXStartPoint + starXSpacing * (float)j, 0f, -0.1f);
+				gameObject.transform.localPosition = new Vector3(starXStartPoint + starXSpacing * j, 0f, -0.1f);
 				gameObject.transform.localScale = gameObject.transform.localScale * 3f;
 			}
 		}

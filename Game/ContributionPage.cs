@@ -99,7 +99,7 @@ public class ContributionPage: MonoBehaviour {
         m_honorCongratulations.SetActive(honorLevel >= ranks.Count - 1);
 
         if (honorLevel < ranks.Count - 1) {
-            m_rankProgressBar.Value = (float)(myHonorXP - ranks[honorLevel].GetTotalXpNeededForThisLevel()) / (float)ranks[honorLevel + 1].GetXpDifferenceFromPreviuos();
+            m_rankProgressBar.Value = (myHonorXP - ranks[honorLevel].GetTotalXpNeededForThisLevel()) / (float)ranks[honorLevel + 1].GetXpDifferenceFromPreviuos();
             m_rankProgressBar.transform.FindChild("RankProgressLabel").GetComponent<SpriteText>().Text = (myHonorXP - ranks[honorLevel].GetTotalXpNeededForThisLevel()).ToString() + "/" + ranks[honorLevel + 1].GetXpDifferenceFromPreviuos().ToString();
         }
     }

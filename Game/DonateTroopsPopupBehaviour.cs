@@ -147,7 +147,7 @@ public class DonateTroopsPopupBehaviour : GenericPopupBehaviour {
 		} else {
 			donateButton.controlIsEnabled = false;
 		}
-		spaceUsed.Value = ((float) troopsSize / (float) capacity);
+		spaceUsed.Value = (troopsSize / (float) capacity);
 		spaceUsed.Text = troopsSize.ToString() + "/" + capacity.ToString();
 
 	}

@@ -47,15 +47,15 @@ public partial class EditUIManager : MonoBehaviour
             return;
 
         //resources
-        BeerProgressBar.Value = (float)player.GetBeer() / (float)player.GetBeerCapacity();
+        BeerProgressBar.Value = player.GetBeer() / (float)player.GetBeerCapacity();
         BeerProgressBar.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetBeer().ToString());
         BeerProgressBarMax.Text = "{max} " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetBeerCapacity().ToString());
 
-        NectarProgressBar.Value = (player.GetNectarCapacity() == 0) ? 0.0f : (float)player.GetNectar() / (float)player.GetNectarCapacity();
+        NectarProgressBar.Value = (player.GetNectarCapacity() == 0) ? 0.0f : player.GetNectar() / (float)player.GetNectarCapacity();
         NectarProgressBar.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetNectar().ToString());
         NectarProgressBarMax.Text = "{max} " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetNectarCapacity().ToString());
 
-        GoldProgressBar.Value = (float)player.GetGold() / (float)player.GetGoldCapacity();
+        GoldProgressBar.Value = player.GetGold() / (float)player.GetGoldCapacity();
         GoldProgressBar.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetGold().ToString());
         GoldProgressBarMax.Text = "{max} " + SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers(player.GetGoldCapacity().ToString());
 
@@ -723,18 +723,18 @@ public partial class EditUIManager : MonoBehaviour
                     SOLNOZO.Model.ShopStats sstats = protoBuildings[j];
                     if (sstats != null)
                     {
-                        if ((int)sstats.GetType() == 0)
+                        if (sstats.GetType() == 0)
                         {
-                            if (sstats.GetItemID() == (int)SOLNOZO.Model.Building.Type.TROPHY)
+                            if (sstats.GetItemID() == SOLNOZO.Model.Building.Type.TROPHY)
                                 continue;
-                            SOLNOZO.Model.BuildingStats bstats = SOLNOZO.Model.WorldStats.GetInstance().GetBuildingStats((int)sstats.GetItemID(), 1);
+                            SOLNOZO.Model.BuildingStats bstats = SOLNOZO.Model.WorldStats.GetInstance().GetBuildingStats(sstats.GetItemID(), 1);
                             int max = SOLNOZO.Model.WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(bstats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(bstats.GetType()));
 
-                            if (bstats.GetType() == (int)SOLNOZO.Model.Building.Type.NECTAR_TANK && GameManager.GetPlayerData().GetNectarCapacity() == 0)
+                            if (bstats.GetType() == SOLNOZO.Model.Building.Type.NECTAR_TANK && GameManager.GetPlayerData().GetNectarCapacity() == 0)
                                 max = 0;
 
                             //hide board game if  boardGameContent=false
-                            if (bstats.GetType() == (int)SOLNOZO.Model.Building.Type.OPEN_BOARD_GAME && GameManager.GetPlayerData()!=null && !GameManager.GetPlayerData().BoardGameContent)
+                            if (bstats.GetType() == SOLNOZO.Model.Building.Type.OPEN_BOARD_GAME && GameManager.GetPlayerData()!=null && !GameManager.GetPlayerData().BoardGameContent)
                                 max = 0;
 
                             numberOfBuildingsByCategory[i] += max - GameManager.GetPlayerData().GetBuildingQuantityOfBuildedBuildingsFromCache(bstats.GetType(), false);

@@ -35,7 +35,7 @@ public partial class EditUIManager : MonoBehaviour {
             
             {
                 // showing the "almost full storage" when needed
-                if (AttackButton.GetComponent<FadingSprite>() == null && (float)GameManager.GetPlayerData().GetTotalStoredTroopsSpaceUsage() / (float)GameManager.GetPlayerData().GetTotalBoatsCapacity() > 0.9f)
+                if (AttackButton.GetComponent<FadingSprite>() == null && GameManager.GetPlayerData().GetTotalStoredTroopsSpaceUsage() / (float)GameManager.GetPlayerData().GetTotalBoatsCapacity() > 0.9f)
                 {
                     if (GameManager.GetPlayerData().GetNumberOfCollectedAchievements() > 0) 
                     { // there are achievements for collection

@@ -125,7 +125,7 @@ public partial class EditUIManager : MonoBehaviour
     public void UpdateExperienceProgressBar()
     {
         Player playerData = GameManager.GetPlayerData();
-        ExperienceProgressBar.Value = (float)playerData.GetSubstractedExp() / (float)playerData.GetSubstractedExpForNextLevel();
+        ExperienceProgressBar.Value = playerData.GetSubstractedExp() / (float)playerData.GetSubstractedExpForNextLevel();
         ExperienceProgressBar.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers((playerData.GetSubstractedExpForNextLevel() - playerData.GetSubstractedExp()).ToString());
     }
 

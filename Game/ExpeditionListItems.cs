@@ -29,7 +29,7 @@ public class ExpeditionGuildItem : MonoBehaviour
         m_showDetails = showDetails;
         m_name.Text = record.Name;
         m_difficulty.Text = (record.Difficulty + 1).ToString();
-        m_duration.Text = WorldStats.ConvertSecondsToShortString((int)record.Time);
+        m_duration.Text = WorldStats.ConvertSecondsToShortString(record.Time);
     }
 
     void OnDetails()

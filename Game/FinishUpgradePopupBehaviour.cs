@@ -124,11 +124,11 @@ public class FinishUpgradePopupBehaviour : GenericPopupBehaviour
 		//Change of air and sea units icons
 		if(stats.GetUpgradeType() == "DMU")
 		{
-			if(stats.GetTroopType() == (int)TroopType.Airship)
+			if(stats.GetTroopType() == TroopType.Airship)
 			{
 				typeFrame += 3;
 			}
-			else if(stats.GetTroopType() == (int) TroopType.Shaman)
+			else if(stats.GetTroopType() == TroopType.Shaman)
 			{
 				typeFrame += 6;
 			}
@@ -169,7 +169,7 @@ public class FinishUpgradePopupBehaviour : GenericPopupBehaviour
 	{
 		if(stat.GetUpgradeType() == "DMU")
 		{
-			if(troopUpgrade.GetTroopType() == (int) TroopType.Shaman)
+			if(troopUpgrade.GetTroopType() == TroopType.Shaman)
 			{
 				return "{" + stat.GetUpgradeType() + "_Shaman}";
 			}
@@ -202,7 +202,7 @@ public class FinishUpgradePopupBehaviour : GenericPopupBehaviour
 		}
 		else if(stat.GetUpgradeType() == "DMU")
 		{
-			if(stat.GetTroopType() == (int) TroopType.Shaman)
+			if(stat.GetTroopType() == TroopType.Shaman)
 			{
 				return "+" + ((int)((1 - (stat.GetUpgradeValue())) * 100)) + "%";
 			}

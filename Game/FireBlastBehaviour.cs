@@ -36,7 +36,7 @@ public class FireBlastBehaviour : SpecialAttackBehaviour
 
         // Add parameters
         explosionRange = (float)stats.GetValue(EXPLOSION_RANGE);
-        stepDamagePercentage = (double)stats.GetValue(STEPS_DAMAGE_PERCENTAGE);
+        stepDamagePercentage = stats.GetValue(STEPS_DAMAGE_PERCENTAGE);
         numberOfSteps = (int)stats.GetValue(NUMBER_OF_STEPS);
 
         secondsBetweenSteps = (float)(stats.GetValue(STEPS_EXECUTION_TIME) / (stats.GetValue(NUMBER_OF_STEPS) - 1));

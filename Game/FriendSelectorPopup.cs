@@ -228,7 +228,7 @@ public class FriendSelectorPopup: GenericPopupBehaviour
             SelectAllButton.transform.FindChild("Select").GetComponent<PackedSprite>().SetColor(TickInactiveColor);
         }
 
-        SentRequestsProgress.Value = (maxFriends > 0) ? (float)(maxFriends - friends.Count) / (float)maxFriends : 0f;
+        SentRequestsProgress.Value = (maxFriends > 0) ? (maxFriends - friends.Count) / (float)maxFriends : 0f;
         SentRequestsProgress.SetText("{friend_min_from_max}", new Dictionary<string, string> { { "$min", (maxFriends - friends.Count).ToString() }, { "$max", maxFriends.ToString() } }, false);
 
         if (friends.Count == 0)
@@ -359,11 +359,11 @@ public class FriendSelectorPopup: GenericPopupBehaviour
         if (!cancelled)
         {
             int buildCost = SOLNOZO.Model.WorldStats.GetInstance().GetBuildingStats(1, Mathf.Clamp(GameManager.GetPlayerData().townHall.GetLevel() + 1, 1, 8)).GetBuildCost();
-            float speedUsersCountFactor = Mathf.Pow((float)GameManager.Instance.friendsManager.playingFriendsCount / 2000f, 0.25f);
-            float maxWantedResourcesCount = Mathf.Min(50000.0f + (0.05f * buildCost), (float)buildCost * 0.4f);
+            float speedUsersCountFactor = Mathf.Pow(GameManager.Instance.friendsManager.playingFriendsCount / 2000f, 0.25f);
+            float maxWantedResourcesCount = Mathf.Min(50000.0f + (0.05f * buildCost), buildCost * 0.4f);
             float totalResourcesGuessed = (maxWantedResourcesCount * speedUsersCountFactor) + (maxWantedResourcesCount / 10.0f) * (1.0f - speedUsersCountFactor);
 
-            int resAmount = Mathf.Clamp((int)(totalResourcesGuessed / (float)GameManager.Instance.friendsManager.playingFriendsCount), 1, 50000);
+            int resAmount = Mathf.Clamp((int)(totalResourcesGuessed / GameManager.Instance.friendsManager.playingFriendsCount), 1, 50000);
 
             GameManager.Instance.GetNetworkManager().RequestResources(idsList, requestType == FriendsManager.RequestType.BeerRequest ? SOLNOZO.Model.Gift.GiftType.BeerRequest : SOLNOZO.Model.Gift.GiftType.GoldRequest, resAmount, null);
         }

@@ -72,7 +72,7 @@ public class GrendelSmashBehaviour : SpecialAttackBehaviour
         explosionDelta *= (float)m_distBetweenExplosions;
 
         Vector3 nextExplosionPos = heroPosition + firstDelta;
-        Vector3 finalExplosionPos = heroPosition + firstDelta + explosionDelta * (float)(m_explosionsTotal - 1);
+        Vector3 finalExplosionPos = heroPosition + firstDelta + explosionDelta * (m_explosionsTotal - 1);
 
         GameObject explosionPrefab = mapManager.ExplosionPrefab[stats.GetImpactPrefabId()];
         string explosionPrefabName = string.Empty;

@@ -110,7 +110,7 @@ public class GuildLobbyLogic {
         
         long expLevelDiff = WorldStats.GetGuildXpNeededForLevel(guild.level + 1) - WorldStats.GetGuildXpNeededForLevel(guild.level);
         long expLevelProgress = guild.experience - WorldStats.GetGuildXpNeededForLevel(guild.level);
-        GuildExperienceBar.Value = (float)((double)expLevelProgress / (double)expLevelDiff);
+        GuildExperienceBar.Value = (float)(expLevelProgress / (double)expLevelDiff);
         GuildXpToNextLevel.SetText((expLevelDiff - expLevelProgress).ToString());
     }
     

@@ -80,7 +80,7 @@ public class GuildWarsGemRewards : GenericPopupBehaviour
         else if (state == State.ShortList)
         {
             // ShortList
-            int playerLeagueIndex = Mathf.Max(Mathf.Min((int)m_guild.bucketType, stats.Count - 3), 2);
+            int playerLeagueIndex = Mathf.Max(Mathf.Min(m_guild.bucketType, stats.Count - 3), 2);
             foreach (Transform child in m_rewardsHolderShortList)
                 Destroy(child.gameObject);
             InstantiateList(m_rewardsHolderShortList, playerLeagueIndex + 2, playerLeagueIndex - 2);

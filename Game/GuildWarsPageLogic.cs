@@ -50,7 +50,7 @@ public class GuildWarsPageLogic {
             WarsLoadingMessage.GetComponent<SpriteText>().Text = "Something went terribly wrong! Please contact Alex!"; 
             return;
         }
-        WarBucketsStats warStats = WorldStats.GetInstance().getWarBucketsStats()[(int)guild.BucketID];
+        WarBucketsStats warStats = WorldStats.GetInstance().getWarBucketsStats()[guild.BucketID];
         CantJoinPage.SetActive(!shouldWarListLoad(warStats, guild));
         WarListPage.SetActive(shouldWarListLoad(warStats, guild));
         if(shouldWarListLoad(warStats, guild)) {
@@ -113,7 +113,7 @@ public class GuildWarsPageLogic {
         bool playerIsAtWar = GameManager.Instance.PlayerData.IsActiveInWar() &&
                              GameManager.Instance.PlayerData.IsAtWar(GameManager.GetTimeNowInMiliseconds());
 
-        int guildCooldownTimeLeftInSeconds = (int)((((long)guild.CooldownTimeStamp.Ticks) - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
+        int guildCooldownTimeLeftInSeconds = (int)((guild.CooldownTimeStamp.Ticks - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
 
         bool showFightButtons = playerIsAdmin && !playerIsAtWar && guild.currentWarId == 0 && !(guildCooldownTimeLeftInSeconds > 0);
 
@@ -160,8 +160,8 @@ public class GuildWarsPageLogic {
             listItem.transform.FindChild("Details").GetComponent<UIButton>().SetValueChangedDelegate(OnDetailsButton);
             listItem.transform.FindChild("Details").GetComponent<UIButton>().Data = i;
             
-            int protectionTimeLeftInSeconds = (int)((((long)guildsList[i].protectionEnd.Ticks) - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
-            int cooldownTimeLeftInSeconds = (int)((((long)guildsList[i].cooldonwEnd.Ticks) - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
+            int protectionTimeLeftInSeconds = (int)((guildsList[i].protectionEnd.Ticks - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
+            int cooldownTimeLeftInSeconds = (int)((guildsList[i].cooldonwEnd.Ticks - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
             
             fightButton.gameObject.SetActive(false);
             if(protectionTimeLeftInSeconds > 0) {
@@ -258,7 +258,7 @@ public class GuildWarsPageLogic {
        int minutesSinceTheStartOfSeason = (11520 - minutesTillTheEndOfSeason);
        
        if(hoursTillTheEndOfSeason >= 4 && minutesSinceTheStartOfSeason >= 30) {
-            int protectionTimeLeftInSeconds = (int)((((long)guildsList[guildPosition].protectionEnd.Ticks) - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
+            int protectionTimeLeftInSeconds = (int)((guildsList[guildPosition].protectionEnd.Ticks - GameManager.GetTimeNowInMiliseconds() * 10000) / 10000000);
             
             int bucketFactorP = RoundUpBucketFactor((guildPosition + 1) / (float)guildsList.Count);
             int bucketFactorE = RoundUpBucketFactor(((int)((IEZDragDrop)obj).Data + 1) / (float)guildsList.Count);

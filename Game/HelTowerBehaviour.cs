@@ -61,7 +61,7 @@ public class HelTowerBehaviour : BuildingAttackBehaviour
     {
         if (isTowerFrozen && !freeze)
         {
-            m_lastZombieSpawn = (float)GameManager.GetBattleContext().frameNumber;
+            m_lastZombieSpawn = GameManager.GetBattleContext().frameNumber;
         }
         base.FreezeTower(freeze);
     }
@@ -72,7 +72,7 @@ public class HelTowerBehaviour : BuildingAttackBehaviour
         int frameNumber = battleContext.frameNumber;
         if (m_lastZombieSpawn + building.stats.GetCapacity() * WorldStats.FRAME_NUMBER_FOR_100MS < frameNumber)
         {
-            m_lastZombieSpawn = (float)frameNumber;
+            m_lastZombieSpawn = frameNumber;
 			if (!CheckIfCanSpawnMore()) { return; }
             if (CanPlayInvokeAnim())
             {

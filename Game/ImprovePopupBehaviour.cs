@@ -148,7 +148,7 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
     {
       return;
     }
-    Display(building, (int) TroopClassType.T_MELEE);
+    Display(building, TroopClassType.T_MELEE);
   }
 
   /// <summary>
@@ -162,7 +162,7 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
     // A fresh display drops any upgrade left waiting from an earlier finish popup.
     nextUpgrade = null;
     detailPanel.Close();
-    isNectarMode = troopType >= (int)TroopClassType.T_HERO_1;
+    isNectarMode = troopType >= TroopClassType.T_HERO_1;
     SwitchButtonUpdate();
     base.Display();
     ImportantGameObjectHolder.editMapManager.CheckTavernsMaxLevels();
@@ -179,9 +179,9 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
   {
     isNectarMode = !isNectarMode;
     SwitchButtonUpdate();
-    selectedTroop = !isNectarMode ? (int) TroopClassType.T_MELEE : (int) TroopClassType.T_HERO_2;
+    selectedTroop = !isNectarMode ? TroopClassType.T_MELEE : TroopClassType.T_HERO_2;
     UpdateSelectableList(selectedTroop);
-    selectedTroop = !isNectarMode ? (int) TroopClassType.T_MELEE : (int) TroopClassType.T_HERO_2;
+    selectedTroop = !isNectarMode ? TroopClassType.T_MELEE : TroopClassType.T_HERO_2;
     UpdateTree();
   }
 
@@ -705,11 +705,11 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
     {
       // DMU icons are moved further along for the two hero types, and type ids above 10 are moved
       // by 6; type id 2 done gives 6 + 1 = 7.
-      if (upgrade.GetTroopType() == (int)TroopClassType.T_HERO_1)
+      if (upgrade.GetTroopType() == TroopClassType.T_HERO_1)
       {
         row += 3;
       }
-      else if (upgrade.GetTroopType() == (int)TroopClassType.T_HERO_2)
+      else if (upgrade.GetTroopType() == TroopClassType.T_HERO_2)
       {
         row += 6;
       }

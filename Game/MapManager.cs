@@ -1115,7 +1115,7 @@ public class MapManager : MonoBehaviour
 		
 		// For Normal, toBeTransparent is MAP_WIDTH while index stops at MAP_WIDTH-2, so every
 		// index takes the full-line branch. The result is a complete grid from 2 to MAP_WIDTH-2.
-		int toBeTransparent = gridType != GridType.Normal ? building.GetBuildingData().GetWidth() : (int)SOLNOZO.Model.WorldStats.MAP_WIDTH;
+		int toBeTransparent = gridType != GridType.Normal ? building.GetBuildingData().GetWidth() : SOLNOZO.Model.WorldStats.MAP_WIDTH;
 		int leadingBoundary = gridType != GridType.Normal ? (int)SOLNOZO.Model.WorldStats.MAP_WIDTH : (int)SOLNOZO.Model.WorldStats.MAP_WIDTH-2;
 		int from = gridType != GridType.Normal ? 0 : 2;
 		
@@ -1182,7 +1182,7 @@ public class MapManager : MonoBehaviour
 						3, new Color(0f, 0f, 0f, 0.4f), architectGridContainer.transform, LineShaderPrefab);
 							
 					LinesLR.CreateLine(SOLNOZO.Model.WorldStats.MapToScreen(leadingBoundary-toBeTransparent, index, 0, false),
-						SOLNOZO.Model.WorldStats.MapToScreen((int)SOLNOZO.Model.WorldStats.MAP_WIDTH, index, 0, false), 
+						SOLNOZO.Model.WorldStats.MapToScreen(SOLNOZO.Model.WorldStats.MAP_WIDTH, index, 0, false), 
 						3, new Color(0f, 0f, 0f, 0.4f), architectGridContainer.transform, LineShaderPrefab);
 							
 					LinesLR.CreateLine(SOLNOZO.Model.WorldStats.MapToScreen(index, 0, 0, false),
@@ -1288,7 +1288,7 @@ public class MapManager : MonoBehaviour
 					{
 						// Cells on the last row or column cannot extend further, so their side is
 						// 1.
-						if (i+1 >= (int)SOLNOZO.Model.WorldStats.MAP_WIDTH || j+1 >= (int)SOLNOZO.Model.WorldStats.MAP_WIDTH) 
+						if (i+1 >= SOLNOZO.Model.WorldStats.MAP_WIDTH || j+1 >= SOLNOZO.Model.WorldStats.MAP_WIDTH) 
 						{
 							sq[i,j] = 1;
 						}

@@ -225,7 +225,7 @@ public class MobileAccountModificationRequest : Request
 					// Field 1 is the Facebook id, and the rest are pairs of a tag and an encrypted
 					// login. For example, 6 parts give 6 / 2 - 1 = 2 platforms, read from indices
 					// 2-3 and 4-5. With 7 parts, the odd last field is ignored.
-					int numOfPlatforms = (int)(responseParts.Length / 2) - 1;
+					int numOfPlatforms = responseParts.Length / 2 - 1;
 					socialPlatforms = new string[numOfPlatforms, 2];
 					for (int i = 0; i < numOfPlatforms; i++) {
 						socialPlatforms[i, 0] = responseParts[2*i + 2];

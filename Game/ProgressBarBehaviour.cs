@@ -32,21 +32,21 @@ public class ProgressBarBehaviour : MonoBehaviour
 		this.animating = true;
 		int currentValueOnBar = this.GetCurrentValueFromBar();
 		int currentValue = (this.resourceType != BuildingStats.BuildingProductionType.Beer) ? ((this.resourceType != BuildingStats.BuildingProductionType.Gold) ? ((this.resourceType != BuildingStats.BuildingProductionType.Nectar) ? ((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? this.GetGemsToDisplay() : GameManager.GetPlayerData().GetSubstractedExp()) : GameManager.GetPlayerData().GetNectar()) : GameManager.GetPlayerData().GetGold()) : GameManager.GetPlayerData().GetBeer();
-		float valueToShow = (float)currentValueOnBar;
+		float valueToShow = currentValueOnBar;
 		while (currentValue != currentValueOnBar)
 		{
 			currentValueOnBar = this.GetCurrentValueFromBar();
 			currentValue = ((this.resourceType != BuildingStats.BuildingProductionType.Beer) ? ((this.resourceType != BuildingStats.BuildingProductionType.Gold) ? ((this.resourceType != BuildingStats.BuildingProductionType.Nectar) ? ((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? this.GetGemsToDisplay() : GameManager.GetPlayerData().GetSubstractedExp()) : GameManager.GetPlayerData().GetNectar()) : GameManager.GetPlayerData().GetGold()) : GameManager.GetPlayerData().GetBeer());
 			if (this.resourceType == BuildingStats.BuildingProductionType.Experience && currentValueOnBar > currentValue)
 			{
-				valueToShow = (float)currentValue;
+				valueToShow = currentValue;
 			}
 			else
 			{
-				valueToShow += (float)(currentValue - currentValueOnBar) * Time.deltaTime * 2f;
+				valueToShow += (currentValue - currentValueOnBar) * Time.deltaTime * 2f;
 			}
 			this.progressBar.Text = WorldStats.AddSpacesForBigNumbers(((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? ((int)valueToShow) : (GameManager.GetPlayerData().GetSubstractedExpForNextLevel() - (int)valueToShow)).ToString());
-			this.progressBar.Value = (float)((int)valueToShow / ((this.resourceType != BuildingStats.BuildingProductionType.Beer) ? ((this.resourceType != BuildingStats.BuildingProductionType.Gold) ? ((this.resourceType != BuildingStats.BuildingProductionType.Nectar) ? ((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? ((float)this.GetGemsToDisplay()) : ((float)GameManager.GetPlayerData().GetSubstractedExpForNextLevel())) : ((float)GameManager.GetPlayerData().GetNectarCapacity())) : ((float)GameManager.GetPlayerData().GetGoldCapacity())) : ((float)GameManager.GetPlayerData().GetBeerCapacity())));
+			this.progressBar.Value = (float)((int)valueToShow / ((this.resourceType != BuildingStats.BuildingProductionType.Beer) ? ((this.resourceType != BuildingStats.BuildingProductionType.Gold) ? ((this.resourceType != BuildingStats.BuildingProductionType.Nectar) ? ((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? this.GetGemsToDisplay() : GameManager.GetPlayerData().GetSubstractedExpForNextLevel()) : GameManager.GetPlayerData().GetNectarCapacity()) : GameManager.GetPlayerData().GetGoldCapacity()) : ((float)GameManager.GetPlayerData().GetBeerCapacity())));
 			yield return null;
 		}
 		this.animating = false;

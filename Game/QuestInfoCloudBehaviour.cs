@@ -48,7 +48,7 @@ public class QuestInfoCloudBehaviour : MonoBehaviour
             m_symbol.gameObject.SetActive(false);
         }
 
-        m_progressBar.Value = (float)diary.QuestProgress / (float)chapter.GetRequirements();
+        m_progressBar.Value = diary.QuestProgress / (float)chapter.GetRequirements();
         m_progressBar.Text = diary.QuestProgress + " / " + chapter.GetRequirements();
 
         GetComponent<UIPanel>().StartTransition(UIPanelManager.SHOW_MODE.BringInForward);

@@ -218,7 +218,7 @@ public class QuestPage : Page
 
         m_background.SetColor(_currentQuest.BackgroundColor);
 
-        m_chapterProgressBar.Value = (float)player.Diary.QuestProgress / (float)chapter.GetRequirements();
+        m_chapterProgressBar.Value = player.Diary.QuestProgress / (float)chapter.GetRequirements();
         m_chapterProgressBar.Text = player.Diary.QuestProgress + " / " + chapter.GetRequirements();
 
         m_chapterTitleIntro.Text = "{Quest_Chapter} " + (chapterToDisplay + 1);
@@ -296,7 +296,7 @@ public class QuestPage : Page
         int chapterToDisplay = diary.ChapterId;
         Chapter chapterData = diary.GetCurrentChapter();
 
-        this.StartSecureCoroutine(ChapterProgress(m_chapterProgressBar.Value, (float)diary.QuestProgress / (float)chapterData.GetRequirements(), 0.5f));
+        this.StartSecureCoroutine(ChapterProgress(m_chapterProgressBar.Value, diary.QuestProgress / (float)chapterData.GetRequirements(), 0.5f));
         m_chapterProgressBar.Text = diary.QuestProgress + " / " + chapterData.GetRequirements();
 
         if (diary.QuestProgress == chapterData.GetRequirements())

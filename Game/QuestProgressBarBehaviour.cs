@@ -174,7 +174,7 @@ class QuestProgressBarBehaviour : MonoBehaviour
         {
             int currTime = (int)(GameManager.GetTimeNowInSeconds() - m_quest.StartDate.GetTotalSeconds());
             // Update progressbar value
-            GetComponent<UIProgressBar>().Value = Mathf.Lerp(0, 1f, ((float)currTime) / ((float)m_totalDurationForChapter[m_totalDurationForChapter.Count-1]));
+            GetComponent<UIProgressBar>().Value = Mathf.Lerp(0, 1f, currTime / ((float)m_totalDurationForChapter[m_totalDurationForChapter.Count-1]));
 
             // Update chapterBeingUnlocked's value
             int timeLeft = m_totalDurationForChapter[m_chapterToBeUnlocked] - currTime;

@@ -37,9 +37,9 @@ public class RadiationZone : MonoBehaviour
 
         lifeTime = attacker.GetShootingSpeed() / (float)WorldStats.FRAME_NUMBER_FOR_1000MS * RADIATION_ZONE_LIFE_TIME_TO_SHOOTING_SPEED;
 
-        lifeTimeInFixedFrames = Mathf.RoundToInt(lifeTime * (float)WorldStats.FRAME_NUMBER_FOR_1000MS);
+        lifeTimeInFixedFrames = Mathf.RoundToInt(lifeTime * WorldStats.FRAME_NUMBER_FOR_1000MS);
         
-        damagePerFixedFrame = Mathf.RoundToInt((attacker.GetShootingDamages() * attacker.GetDamageOverTime()) / (float)lifeTimeInFixedFrames);
+        damagePerFixedFrame = Mathf.RoundToInt((attacker.GetShootingDamages() * attacker.GetDamageOverTime()) / lifeTimeInFixedFrames);
 
         zoneRange = attacker.GetDamageRange();
 
@@ -77,7 +77,7 @@ public class RadiationZone : MonoBehaviour
                                 && troop.hp > 0
                                 && WorldStats.IsInScreenOval(targetScreenPos.x, targetScreenPos.y, zoneRange, troop.screenPosition.x, troop.screenPosition.y)
                                 && !context.isBattleFinished()
-                                && !troop.Effects.IsActive(TroopEffectType.RadiationProtection, (long)context.frameNumber))
+                                && !troop.Effects.IsActive(TroopEffectType.RadiationProtection, context.frameNumber))
                             {
                                 troop.ReceiveDamageFromRadiationZone(damagePerFixedFrame * (troop is Hero ? 3 : 1), context.frameNumber);
                             }

@@ -82,7 +82,7 @@ public class RegainTroopsPopupBehaviour : GenericPopupBehaviour {
 		
 		foreach (int troopType in troopsRegained.Keys) {
 			total += troopsRegained[troopType];
-			UpdateTroop(troopType, (int) troopsRegained[troopType]);
+			UpdateTroop(troopType, troopsRegained[troopType]);
 		}
 		
 		if (total == 1)	popupText.Text = "{regain_troops_unit}";

@@ -254,7 +254,7 @@ public class ResourceManager : MonoBehaviour
 		foreach (WWW www in actualWWWDownloading)
 			actualWWWProgress += www.progress;
 
-		return ((float)numberOfAssetBundlesDownloaded + (int)actualWWWProgress) / ((float)numberOfAssetBundlesDownloading) + (actualWWWProgress - (int)actualWWWProgress) / numberOfAssetBundlesDownloading;
+		return ((float)numberOfAssetBundlesDownloaded + (int)actualWWWProgress) / numberOfAssetBundlesDownloading + (actualWWWProgress - (int)actualWWWProgress) / numberOfAssetBundlesDownloading;
 	}
 
 	// download core of the tutorial assets for buildings and troops before tutorial begin

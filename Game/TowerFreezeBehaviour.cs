@@ -81,7 +81,7 @@ public class TowerFreezeBehaviour : SpecialAttackBehaviour
         {
             return false;
         }
-        float distanceBetween = Mathf.Sqrt((float)Point.SquaredDistance(heroTroop.GetMapPosition(), building.GetMapPosition()));
+        float distanceBetween = Mathf.Sqrt(Point.SquaredDistance(heroTroop.GetMapPosition(), building.GetMapPosition()));
 
         if (distanceBetween > range)
         {
@@ -258,7 +258,7 @@ public class TowerFreezeBehaviour : SpecialAttackBehaviour
 
     public void Attack(IAttackable target)
     {
-        target.ReceiveDamages((int)Mathf.RoundToInt((float)MathUtilities.Horner(damagePolynomial, GetLevel(heroTroop))), true);
+        target.ReceiveDamages(Mathf.RoundToInt((float)MathUtilities.Horner(damagePolynomial, GetLevel(heroTroop))), true);
     }
 
     public int GetDamageRange()

@@ -61,7 +61,7 @@ public class TownhallUpPopupBehaviour:GenericPopupBehaviour
     {
         if (GameManager.GetPlayerData() == null) return;
 
-        int p_newLevel = (int)GameManager.GetPlayerData().GetTownhallLevel();
+        int p_newLevel = GameManager.GetPlayerData().GetTownhallLevel();
         int p_pointsGotten = GuildWar.GetBonusTHPoints(p_newLevel);
         Transform p_levelTransform = Level.transform.parent;
 

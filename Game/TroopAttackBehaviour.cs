@@ -398,7 +398,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         {
             // Runs only on the first call for a real wall breaker, while wallBreakerStart is still
             // null.
-            if(troop.GetType () == (int)TroopType.WALL_BREAKER && wallBreakerStart == null)
+            if(troop.GetType () == TroopType.WALL_BREAKER && wallBreakerStart == null)
             {
                 PathfindGrid pathfindGrid = defender.GetPathfindForWallBreaker (defender.townHall);
                 DeterminePathToTarget (pathfindGrid, troop.GetShootingRange (), defender.GetFullMapCache (), false);
@@ -605,7 +605,7 @@ public class TroopAttackBehaviour : TroopBehaviour
     /// </summary>
     public void InitPartial(AttackMapManager mapManager, Troop troop, Vector3 deltaForDisplay, bool isPlaceholder, Vector3 destination)
     {
-        if (troop.GetType() == (int)TroopType.SPECIAL_DRAGON)
+        if (troop.GetType() == TroopType.SPECIAL_DRAGON)
         {
             if (eggCounterGO == null)
             {
@@ -621,17 +621,17 @@ public class TroopAttackBehaviour : TroopBehaviour
             EnableEggCounter(mapManager.CheckCounterVisability(this));
             // The value from GetShootingStartingHeight is used here as the hatching time in
             // seconds.
-            dragonCounter = (SecureFloat)(float)troop.GetShootingStartingHeight();
+            dragonCounter = (SecureFloat)troop.GetShootingStartingHeight();
         }
-        else if (troop.GetType() == (int)TroopType.WHISPERING_DRAGON)
+        else if (troop.GetType() == TroopType.WHISPERING_DRAGON)
         {
-            dragonCounter = (SecureFloat)(float)troop.GetShootingStartingHeight();
+            dragonCounter = (SecureFloat)troop.GetShootingStartingHeight();
             if (customAnimOnStart == -1)
             {
                 mapManager.PlayerSpawnDragon();
             }
         }
-        else if (troop.GetType() == (int)TroopType.GHOST)
+        else if (troop.GetType() == TroopType.GHOST)
         {
             packedSprite.Color = new Color(1f, 1f, 1f, 0.5f);
             troop.Effects.SetSpriteAlphaLock(true);
@@ -653,7 +653,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             return false;
         }
 
-        if (troop.GetType() == (int)TroopType.SPECIAL_DRAGON)
+        if (troop.GetType() == TroopType.SPECIAL_DRAGON)
         {
             dragonCounter = (SecureFloat)((float)dragonCounter - Time.fixedDeltaTime);
 
@@ -687,7 +687,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         // partialReturn keeps it still. When that second runs out, an egg is released at its
         // position and the countdown restarts. If spawning was not allowed, only the countdown
         // restarts.
-        if (troop.GetType() == (int)TroopType.WHISPERING_DRAGON)
+        if (troop.GetType() == TroopType.WHISPERING_DRAGON)
         {
             dragonCounter = (SecureFloat)((float)dragonCounter - Time.fixedDeltaTime);
 
@@ -724,14 +724,14 @@ public class TroopAttackBehaviour : TroopBehaviour
                 {
                     // Releases the egg, restarts the timer, and chooses a new target, because the
                     // troop stood still for the whole phase.
-                    mapManager.ReleaseTroopOnGroundWithoutCheck((int)TroopType.SPECIAL_DRAGON, troop.GetScreenPosition(), -1, null);
-                    dragonCounter = (SecureFloat)(float)troop.GetShootingStartingHeight();
+                    mapManager.ReleaseTroopOnGroundWithoutCheck(TroopType.SPECIAL_DRAGON, troop.GetScreenPosition(), -1, null);
+                    dragonCounter = (SecureFloat)troop.GetShootingStartingHeight();
                     spawningDragon = false;
                     ResetTarget();
                 }
                 else
                 {
-                    dragonCounter = (SecureFloat)(float)troop.GetShootingStartingHeight();
+                    dragonCounter = (SecureFloat)troop.GetShootingStartingHeight();
                 }
             }
         }
@@ -766,7 +766,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         // The egg can be killed during the wait, and then no dragon is released.
         if (troop != null && troop.IsAlive())
         {
-            mapManager.ReleaseTroopOnGroundWithoutCheck((int)TroopType.WHISPERING_DRAGON, troop.GetScreenPosition(), 25, null);
+            mapManager.ReleaseTroopOnGroundWithoutCheck(TroopType.WHISPERING_DRAGON, troop.GetScreenPosition(), 25, null);
             DestroyNow();
         }
     }
@@ -798,7 +798,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         abilityMarker.CancelLastingEffect();
 
-        if (troop.GetType() == (int)TroopType.WHISPERING_DRAGON)
+        if (troop.GetType() == TroopType.WHISPERING_DRAGON)
         {
             mapManager.DragonDead();
         }
@@ -1263,7 +1263,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             lifeBar = lifeBarGO.GetComponent<HealthBar>();
             lifeBar.transform.parent = transform;
             // Vertical offset of the life bar for taller troop types; every other type uses 100.
-            lifeBar.transform.localPosition = new Vector3(0, (troop.GetType() == (int)TroopType.HREIDMAR) ? 400 : (troop.GetType() == (int)TroopType.ATTACKING_HORSE) ? 260 : (troop.GetType() == (int)TroopType.JOTNAR_TOWER) ? 180 : (troop.GetType() == (int)TroopType.RAGNAR) ? 190 : (troop.GetType() == (int)TroopType.PALADIN) ? 190 : 100, -0.1f);
+            lifeBar.transform.localPosition = new Vector3(0, (troop.GetType() == TroopType.HREIDMAR) ? 400 : (troop.GetType() == TroopType.ATTACKING_HORSE) ? 260 : (troop.GetType() == TroopType.JOTNAR_TOWER) ? 180 : (troop.GetType() == TroopType.RAGNAR) ? 190 : (troop.GetType() == TroopType.PALADIN) ? 190 : 100, -0.1f);
             lifeBar.gameObject.SetActive(false);
             lifeBar.MaximumValue = troop.GetMaxHP();
             lifeBar.CurrentValue = lifeBar.MaximumValue;
@@ -1292,11 +1292,11 @@ public class TroopAttackBehaviour : TroopBehaviour
         troop.ImmobilizeEvent += OnImmobilize;
 
         // The trumpeter's "Tune" child stays hidden until the troop lands.
-        if(troop.GetType() == (int)TroopType.WAR_TRUMPETER) 
+        if(troop.GetType() == TroopType.WAR_TRUMPETER) 
 		{
 			(packedSprite.transform.Find("Tune") as Transform).gameObject.SetActive(false);
 		}
-		if (troop.GetType() == (int)TroopType.SHIELD_MAIDEN)
+		if (troop.GetType() == TroopType.SHIELD_MAIDEN)
 		{
 			troop.Effects.Activate(TroopEffectType.HealthRegen, GameManager.GetBattleContext().frameNumber);
 		}
@@ -1363,7 +1363,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         {
             // Wall breakers treat the destination as a player-chosen wall. The queue is built, and
             // then normal targeting starts with hasDestination false.
-            if (troop.GetType() == (int)TroopType.WALL_BREAKER)
+            if (troop.GetType() == TroopType.WALL_BREAKER)
             {
                 //tutorial destination
                 hasDestination = false;
@@ -1552,7 +1552,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         {
             if (!isPlaceholder)
             {
-                if(troop.type == (int)TroopType.WAR_TRUMPETER)
+                if(troop.type == TroopType.WAR_TRUMPETER)
                 {
                     (packedSprite.transform.Find("Tune") as Transform).gameObject.SetActive(true);
                 }
@@ -1569,7 +1569,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                 if (troop.HasAura())
                 {
                     delta = (troop.GetShootingRange()) / (3f * packedSprite.transform.localScale.x);
-                    if(troop.type == (int)TroopType.DVERGAR_BEER_BRAWLER)
+                    if(troop.type == TroopType.DVERGAR_BEER_BRAWLER)
                     {
                         Vector3 scaleFrom = new Vector3(0f, 0f, 1f);
                         Vector3 scaleTo = new Vector3(1f, 1f, 1f);
@@ -1590,11 +1590,11 @@ public class TroopAttackBehaviour : TroopBehaviour
 
             // Trumpeter and shaman start looping sound coroutines that run for the rest of the
             // object's life.
-            if (troop.type == (int)TroopType.WAR_TRUMPETER)
+            if (troop.type == TroopType.WAR_TRUMPETER)
             {
                 MonoBehaviorExt.StartSecureCoroutine(this, PlayTrumpeterWalkingSound(), null);
             }
-            else if (troop.type == (int)TroopType.SHAMAN)
+            else if (troop.type == TroopType.SHAMAN)
             {
                 MonoBehaviorExt.StartSecureCoroutine(this, PlayShamanChantSound(), null);
             }
@@ -1899,9 +1899,9 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         pacifistCounter = 0;
 		
-        bool encourage = (troop.GetType() == (int)TroopType.WAR_TRUMPETER);
-		bool enforce = (troop.GetType() == (int)TroopType.SHAMAN);
-        bool dvergarBuff = (troop.GetType() == (int)TroopType.DVERGAR_BEER_BRAWLER);
+        bool encourage = (troop.GetType() == TroopType.WAR_TRUMPETER);
+		bool enforce = (troop.GetType() == TroopType.SHAMAN);
+        bool dvergarBuff = (troop.GetType() == TroopType.DVERGAR_BEER_BRAWLER);
 
         int effectRange = troop.GetDamageRange();
         float effectParam = 0;
@@ -1965,7 +1965,7 @@ public class TroopAttackBehaviour : TroopBehaviour
     void UpdateInvisibility()
     {
         // check if is stealth
-        if (troop.GetType() != (int)TroopType.NINJA)
+        if (troop.GetType() != TroopType.NINJA)
             return;
 
         if (lastShootingFrame < 0)
@@ -2089,7 +2089,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                     }
                     else
                     {
-                        if (troop.type == (int)TroopType.ARTILERY_CANNON)
+                        if (troop.type == TroopType.ARTILERY_CANNON)
                         {
                             // The cannon has 16 facings and other troops 8. The remainder keeps
                             // the current facing for the idle animation.
@@ -2297,7 +2297,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         if (!base.PlayIdleAnimation(curAnimIndex, isAttack))
             return false;
 
-        if (troop.type == (int)TroopType.SHAMAN)
+        if (troop.type == TroopType.SHAMAN)
         {
             resetShamanSoundTimer = true;
         }
@@ -2631,7 +2631,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         int direction = 0;
         int animIndex = 0;
 
-        if (troop.type == (int)TroopType.ARTILERY_CANNON)
+        if (troop.type == TroopType.ARTILERY_CANNON)
         {
             direction = ComputeDirection(targetPosition.y + deltaForDisplay.y - troop.GetScreenPosition().y, targetPosition.x + deltaForDisplay.x - troop.GetScreenPosition().x, 16);
             animIndex = 16 + ((16 - direction + 4) % 16);
@@ -2686,7 +2686,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 				if (target.IsAlive())
 				{
                     int direction;
-                    if (troop.type == (int)TroopType.ARTILERY_CANNON )
+                    if (troop.type == TroopType.ARTILERY_CANNON)
                     {
                         direction = ComputeDirection(targetPosition.y + deltaForDisplay.y - troop.GetScreenPosition().y, targetPosition.x + deltaForDisplay.x - troop.GetScreenPosition().x, 16);
                     }
@@ -2704,7 +2704,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
 					// Ranged troops and the attacking horse hit through projectiles. All others
 					// deal damage directly after a delay.
-					if (troop.GetShootingRange() > 0 || troop.GetType() == (int)TroopType.ATTACKING_HORSE)
+					if (troop.GetShootingRange() > 0 || troop.GetType() == TroopType.ATTACKING_HORSE)
 					{
 						MonoBehaviorExt.StartSecureCoroutine(this, FireBullet(), null);
 					}
@@ -2733,7 +2733,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 			{
                 // Between shots, troops with an idle animation play it while keeping their current
                 // facing.
-                if (troop.type == (int)TroopType.ARTILERY_CANNON)
+                if (troop.type == TroopType.ARTILERY_CANNON)
                 {
                     PlayIdleAnimation((packedSprite.CurAnimIndex % 16), true);
                 }
@@ -2760,7 +2760,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         int animIndex;
 
-        if (troop.type == (int)TroopType.ARTILERY_CANNON)
+        if (troop.type == TroopType.ARTILERY_CANNON)
         {
             animIndex = 16 + ((16 - direction + 4) % 16);
         }
@@ -2776,7 +2776,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         bool isSuicidal = (troop != null && troop.IsSuicidal());
         int troopType = troop.type;
-        for (int i = 0; i < ((isSuicidal) ? WorldStats.FRAME_NUMBER_FOR_200MS : ((troopType == (int)TroopType.MORTAR) ? WorldStats.FRAME_NUMBER_FOR_1000MS : WorldStats.FRAME_NUMBER_FOR_500MS)); i++)
+        for (int i = 0; i < ((isSuicidal) ? WorldStats.FRAME_NUMBER_FOR_200MS : ((troopType == TroopType.MORTAR) ? WorldStats.FRAME_NUMBER_FOR_1000MS : WorldStats.FRAME_NUMBER_FOR_500MS)); i++)
         {
             if (!isPlayingAttackAnimation)
             {
@@ -2804,7 +2804,7 @@ public class TroopAttackBehaviour : TroopBehaviour
     /// </summary>
     private IEnumerator DamageTarget()
     {
-        if (troop.type != (int)TroopType.RAGNAR && troop.type != (int)TroopType.ALVISS)
+        if (troop.type != TroopType.RAGNAR && troop.type != TroopType.ALVISS)
         {
             int waitFrames = ((troop != null && troop.IsSuicidal()) ? WorldStats.FRAME_NUMBER_FOR_200MS : WorldStats.FRAME_NUMBER_FOR_400MS);
             for (int i = 0; i < waitFrames; i++)
@@ -2815,12 +2815,12 @@ public class TroopAttackBehaviour : TroopBehaviour
 
         if (!attack)
         {
-            if (troop != null && troop.type == (int)TroopType.RAGNAR)
+            if (troop != null && troop.type == TroopType.RAGNAR)
             {
                 if (this.storedAttackTarget == null)
                     yield break;
             }
-            else if (troop != null && troop.type == (int)TroopType.ALVISS)
+            else if (troop != null && troop.type == TroopType.ALVISS)
             {
                 if (this.storedAttackTarget == null)
                     yield break;
@@ -2863,7 +2863,7 @@ public class TroopAttackBehaviour : TroopBehaviour
 
                 int dx = damageCenter.X;
                 int dy = damageCenter.Y;
-                Vector2 damageCenterVector = new Vector2((float)dx + (float)targetWidth / 2.0f, (float)dy + (float)targetHeight / 2.0f); 
+                Vector2 damageCenterVector = new Vector2(dx + targetWidth / 2.0f, dy + targetHeight / 2.0f); 
                 int damageRange = troop.GetDamageRange();
 
                 for (int i = -damageRange; i <= damageRange; i++)
@@ -2927,11 +2927,11 @@ public class TroopAttackBehaviour : TroopBehaviour
                 {
                     // Ragnar and Alviss hit the target captured when their attack started, even if
                     // the live target has changed since.
-                    if (troop.type == (int)TroopType.RAGNAR && storedAttackTarget != null)
+                    if (troop.type == TroopType.RAGNAR && storedAttackTarget != null)
                     {
                         troop.Attack(storedAttackTarget);
                     }
-                    else if (troop.type == (int)TroopType.ALVISS && storedAttackTarget != null)
+                    else if (troop.type == TroopType.ALVISS && storedAttackTarget != null)
                     {
                         troop.Attack(storedAttackTarget);
                     }
@@ -2955,14 +2955,14 @@ public class TroopAttackBehaviour : TroopBehaviour
             }
 
             //for playing troopdestroyed voice
-            if (troop.type == (int)TroopType.RAGNAR)
+            if (troop.type == TroopType.RAGNAR)
             {
                 if (storedAttackTarget != null && !storedAttackTarget.IsAlive ())
                     mapManager.PlayTroopExplosionVoice (troop);
 
                 storedAttackTarget = null;
             }
-            else if (troop.type == (int)TroopType.ALVISS)
+            else if (troop.type == TroopType.ALVISS)
             {
                 if (storedAttackTarget != null && !storedAttackTarget.IsAlive ())
                     mapManager.PlayTroopExplosionVoice (troop);
@@ -2984,7 +2984,7 @@ public class TroopAttackBehaviour : TroopBehaviour
     /// </summary>
     private IEnumerator FireBullet()
     {
-        int waitTime = (troop.type == (int)TroopType.GRENDEL) ? WorldStats.FRAME_NUMBER_FOR_600MS : WorldStats.FRAME_NUMBER_FOR_300MS;
+        int waitTime = (troop.type == TroopType.GRENDEL) ? WorldStats.FRAME_NUMBER_FOR_600MS : WorldStats.FRAME_NUMBER_FOR_300MS;
 
         for (int i = 0; i < waitTime; i++)
         {
@@ -3000,7 +3000,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         {
             if (targetBuilding != null || targetTroop != null)
             {
-                if (troop.type == (int)TroopType.RAGNAR)
+                if (troop.type == TroopType.RAGNAR)
                 {
                     if (targetBuilding != null)
                     {
@@ -3011,7 +3011,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                         MonoBehaviorExt.StartSecureCoroutine(this, StartRagnarAttack(targetTroop.GetScreenPosition()), null);
                     }
                 }
-                else if (troop.type == (int)TroopType.ALVISS)
+                else if (troop.type == TroopType.ALVISS)
                 {
                     if (targetBuilding != null)
                     {
@@ -3036,7 +3036,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                         // around the mortar and flies to a randomised spot around the target, with
                         // a 50 ms pause after the third rocket. The second volley follows 350 ms
                         // later only if the troop and the target still live.
-                        if (troop.type == (int)TroopType.MORTAR)
+                        if (troop.type == TroopType.MORTAR)
                         {
                             for (int i = 0; i < WorldStats.FRAME_NUMBER_FOR_100MS; i++)
                             {
@@ -3118,7 +3118,7 @@ public class TroopAttackBehaviour : TroopBehaviour
                                 }
                             }
                         }
-                        else if (troop.type == (int)TroopType.FREYA)
+                        else if (troop.type == TroopType.FREYA)
                         {
                             // Freya's three bolts run in their own coroutine, and this one waits
                             // for it to finish.
@@ -3128,13 +3128,13 @@ public class TroopAttackBehaviour : TroopBehaviour
                         {
                             GameObject bullet = GameManager.Instance.resourceManager.GetObjectFromPool(mapManager.WeaponsPrefab[weapon].name, mapManager.WeaponsPrefab[weapon], mapManager.transform, false);
 
-                            if(troop.type == (int)TroopType.ARTILERY_CANNON)
+                            if(troop.type == TroopType.ARTILERY_CANNON)
                             {
                                 // The cannon and Grendel launch from a muzzle offset chosen by
                                 // their current facing.
                                 bullet.transform.localPosition = troop.GetScreenPosition() + SiegeCannonShootingPosition();
                             }
-                            else if(troop.type == (int)TroopType.GRENDEL)
+                            else if(troop.type == TroopType.GRENDEL)
                             {
                                 bullet.transform.localPosition = troop.GetScreenPosition() + GrendelShootingPosition();
                             }
@@ -3959,7 +3959,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             directedElements.gameObject.SetActive(false);
         }
 
-        if (troop.GetType() != (int)TroopType.JOTNAR_BARRICADE && troop.GetType() != (int)TroopType.JOTNAR_TOWER)
+        if (troop.GetType() != TroopType.JOTNAR_BARRICADE && troop.GetType() != TroopType.JOTNAR_TOWER)
         {
             PlayDeathSound(isHero);
         }
@@ -4051,7 +4051,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         SpawnSingleSubunit();
         for (int i = 1; i < subunitsToSpawn; ++i)
         {
-            for (int j = 0; j < Mathf.RoundToInt((float)troop.GetShootingSpeed(GameManager.GetBattleContext().frameNumber) / (float)(subunitsToSpawn - 1)); ++j)
+            for (int j = 0; j < Mathf.RoundToInt(troop.GetShootingSpeed(GameManager.GetBattleContext().frameNumber) / (float)(subunitsToSpawn - 1)); ++j)
             {
                 yield return new WaitForFixedUpdate();
 
@@ -4084,7 +4084,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             subunitLocation = FindPositionNextToTarget(targetBuildingWidth, targetBuildingPosition, buildingRadius, angle);
         }
 
-        mapManager.ReleaseTroopWithoutCheck((int)TroopType.SUBUNIT, subunitLocation, false);
+        mapManager.ReleaseTroopWithoutCheck(TroopType.SUBUNIT, subunitLocation, false);
     }
 
     /// <summary>
@@ -4104,14 +4104,14 @@ public class TroopAttackBehaviour : TroopBehaviour
 	/// </summary>
 	private void GenerateParticles()
 	{
-        if (troop.type == (int)TroopType.RAGNAR)
+        if (troop.type == TroopType.RAGNAR)
         {
             if (this.storedAttackTarget != null)
             {
                 GenerateParticles (this.storedAttackTarget.GetScreenPosition ());
             }
         }
-		else if (troop.type == (int)TroopType.ALVISS)
+		else if (troop.type == TroopType.ALVISS)
 		{
 			// Alviss effect is handled by a different function that is called while the target is in range
 		}
@@ -4149,11 +4149,11 @@ public class TroopAttackBehaviour : TroopBehaviour
             explosion.transform.localPosition = impactCenter + new Vector3(0, 10, -0.5f);
 
             if (troop.GetImpactEffect() == 12) { // smoke
-                if (troop.GetType() == (int)TroopType.HIGH_EXPLOSIVE_SCOUT) {
+                if (troop.GetType() == TroopType.HIGH_EXPLOSIVE_SCOUT) {
                     if (explosion.GetComponent<SmokeParticle>() != null) {
                         explosion.GetComponent<SmokeParticle>().scaleMaxSize = 0.3f;
                     }
-                } else if (troop.GetType() == (int)TroopType.NINJA) {
+                } else if (troop.GetType() == TroopType.NINJA) {
                     if (explosion.GetComponent<SmokeParticle>() != null) {
                         explosion.GetComponent<SmokeParticle>().scaleMaxSize = 0.75f;
                     }
@@ -4162,7 +4162,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             }
 
             //does not apply with ragnar and alviss
-            if(troop.type != (int)TroopType.RAGNAR && troop.type != (int)TroopType.ALVISS)
+            if(troop.type != TroopType.RAGNAR && troop.type != TroopType.ALVISS)
             {
                 explosion.transform.localPosition += new Vector3(UnityEngine.Random.value * 80 - 40, UnityEngine.Random.value * 80 - 40, -0.5f);
             }
@@ -4181,7 +4181,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         {
             if ((building.IsWall() && !troop.IsFlying()) || targetBuilding.IsWall())
             {
-                if(troop.type != (int)TroopType.WALL_BREAKER || (troop.type == (int)TroopType.WALL_BREAKER && targetBuilding == building))
+                if(troop.type != TroopType.WALL_BREAKER || (troop.type == TroopType.WALL_BREAKER && targetBuilding == building))
                 {
                     attack = false;
                     targetBuilding = null;
@@ -4355,12 +4355,12 @@ public class TroopAttackBehaviour : TroopBehaviour
         
         abilityMarker.CancelLastingEffect();
         
-        if(troop.GetType() == (int)TroopType.WHISPERING_DRAGON)
+        if(troop.GetType() == TroopType.WHISPERING_DRAGON)
         {
             mapManager.DragonDead ();
         }
 
-        if(troop.GetType() == (int)TroopType.SPECIAL_DRAGON)
+        if(troop.GetType() == TroopType.SPECIAL_DRAGON)
         {
             EnableEggCounter (false);
             mapManager.RemoveEgg (this);
@@ -4523,7 +4523,7 @@ public class TroopAttackBehaviour : TroopBehaviour
     {
         if (troop != null)
         {
-            int wait = (troop.GetType() == (int)TroopType.BERSERKER) ? WorldStats.FRAME_NUMBER_FOR_400MS : (troop.GetType() == (int)TroopType.ARCHER) ? WorldStats.FRAME_NUMBER_FOR_200MS : (troop.GetType() == (int)TroopType.FREYA) ? WorldStats.FRAME_NUMBER_FOR_600MS : 0;
+            int wait = (troop.GetType() == TroopType.BERSERKER) ? WorldStats.FRAME_NUMBER_FOR_400MS : (troop.GetType() == TroopType.ARCHER) ? WorldStats.FRAME_NUMBER_FOR_200MS : (troop.GetType() == TroopType.FREYA) ? WorldStats.FRAME_NUMBER_FOR_600MS : 0;
             for (int i = 0; i < wait; i++)
             {
                 yield return new WaitForFixedUpdate();

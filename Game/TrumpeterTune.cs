@@ -19,7 +19,7 @@ public class TrumpeterTune : MonoBehaviour
 
 	private IEnumerator AnimateTune()
 	{
-		yield return new WaitForSeconds(0.01f * (float)UnityEngine.Random.Range(0, 100));
+		yield return new WaitForSeconds(0.01f * UnityEngine.Random.Range(0, 100));
 		this.packedSprite.SetFrame(0, UnityEngine.Random.Range(0, 4));
 		this.currScale = new Vector3(0f, 0f, 1f);
 		this.currPos = new Vector3(0f, 95f, 0.01f);

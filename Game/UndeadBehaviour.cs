@@ -94,8 +94,8 @@ public class UndeadBehaviour : TroopBehaviour
 			return point;
 		}
 		Building[,] buildingsMap = GameManager.GetBattleContext().Defender.GetFullMapCache();
-		int rX = (int)(UnityEngine.Random.value * (float)WorldStats.MAP_WIDTH);
-		int rY = (int)(UnityEngine.Random.value * (float)WorldStats.MAP_WIDTH);
+		int rX = (int)(UnityEngine.Random.value * WorldStats.MAP_WIDTH);
+		int rY = (int)(UnityEngine.Random.value * WorldStats.MAP_WIDTH);
 		for(int posX = 0; posX < WorldStats.MAP_WIDTH; ++posX)
 		{
 			for(int posY = 0; posY < WorldStats.MAP_WIDTH; ++posY)

@@ -47,9 +47,9 @@ public class UnitImprovedBahaviour : GenericPopupBehaviour
 
 	private void SetImproveBar(System.Collections.Generic.Dictionary<int, UpgradeStats> stats)
 	{
-		float val = (float)troopUpgradeTMP.HowManyUpgradesTreeHave() / (float)stats.Count;
+		float val = troopUpgradeTMP.HowManyUpgradesTreeHave() / (float)stats.Count;
 
-		progressBar.Value = (float)(troopUpgradeTMP.HowManyUpgradesTreeHave() - 1) / (float)stats.Count;
+		progressBar.Value = (troopUpgradeTMP.HowManyUpgradesTreeHave() - 1) / (float)stats.Count;
 		progressBarImproves.Value = val;
 		progressBarLabel.Text = (int)(val*100) + " %";
 	}

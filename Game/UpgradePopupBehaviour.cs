@@ -168,8 +168,8 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 			if( buildingGameObject.GetBuildingData().IsFactory() )
 			{
 				EnableProgressBar(0, true);
-				ProgressBars[0].Value = (float)currentLevelBuildingStats.GetProductionRatePerHour() / (float)maxLevelBuildingStats.GetProductionRatePerHour();
-				ProgressBarUpgrades[0].Value = (float)nextLevelBuildingStats.GetProductionRatePerHour() / (float)maxLevelBuildingStats.GetProductionRatePerHour();
+				ProgressBars[0].Value = currentLevelBuildingStats.GetProductionRatePerHour() / (float)maxLevelBuildingStats.GetProductionRatePerHour();
+				ProgressBarUpgrades[0].Value = nextLevelBuildingStats.GetProductionRatePerHour() / (float)maxLevelBuildingStats.GetProductionRatePerHour();
 				int diff = (nextLevelBuildingStats.GetProductionRatePerHour() - currentLevelBuildingStats.GetProductionRatePerHour());
 				ProgressBarLabels[0].Text = "{info_factory_pph} ("+currentLevelBuildingStats.GetProductionRatePerHour()+(diff  <= 0 ? string.Empty : " + " +diff)+")";
 
@@ -180,8 +180,8 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 				ProgressBarLabels[1].Text = "{info_building_cap} ("+currentLevelBuildingStats.GetCapacity()+(diff <= 0 ? string.Empty : " + " + diff)+")";
 
 				EnableProgressBar(2, true);
-				ProgressBars[2].Value = (float)currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
-				ProgressBarUpgrades[2].Value = (float)nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBars[2].Value = currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBarUpgrades[2].Value = nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
 				diff = (nextLevelBuildingStats.GetMaxHP() - currentLevelBuildingStats.GetMaxHP());
 				ProgressBarLabels[2].Text = "{info_building_hp} ("+currentLevelBuildingStats.GetMaxHP()+(diff <= 0 ? string.Empty : " + " +diff)+")";
 
@@ -199,14 +199,14 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 				ProgressBarLabels[0].Text = "{info_tower_dps} ("+ current +(floatdiff > 0 ? " + " +diff : string.Empty)+")";
 				
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = (float)currentLevelBuildingStats.GetShootingRange() / (float)maxLevelBuildingStats.GetShootingRange();
-				ProgressBarUpgrades[1].Value = (float)nextLevelBuildingStats.GetShootingRange() / (float)maxLevelBuildingStats.GetShootingRange();
+				ProgressBars[1].Value = currentLevelBuildingStats.GetShootingRange() / (float)maxLevelBuildingStats.GetShootingRange();
+				ProgressBarUpgrades[1].Value = nextLevelBuildingStats.GetShootingRange() / (float)maxLevelBuildingStats.GetShootingRange();
 				floatdiff = (nextLevelBuildingStats.GetShootingRange() - currentLevelBuildingStats.GetShootingRange());
 				ProgressBarLabels[1].Text = "{info_tower_range} ("+currentLevelBuildingStats.GetShootingRange()+(floatdiff > 0 ? " + " +floatdiff : string.Empty)+")";
 				
 				EnableProgressBar(2, true);
-				ProgressBars[2].Value = (float)currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
-				ProgressBarUpgrades[2].Value = (float)nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBars[2].Value = currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBarUpgrades[2].Value = nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
 				floatdiff = (nextLevelBuildingStats.GetMaxHP() - currentLevelBuildingStats.GetMaxHP());
 				ProgressBarLabels[2].Text = "{info_building_hp} ("+currentLevelBuildingStats.GetMaxHP()+(floatdiff > 0 ? " + " +floatdiff : string.Empty)+")";
 
@@ -229,8 +229,8 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 				ProgressBarLabels[0].Text = "{info_building_cap} ("+currentLevelBuildingStats.GetCapacity()+(diff <= 0 ? string.Empty : " + " +diff)+")";
 				
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = (float)currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
-				ProgressBarUpgrades[1].Value = (float)nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBars[1].Value = currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBarUpgrades[1].Value = nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
 				diff = (nextLevelBuildingStats.GetMaxHP() - currentLevelBuildingStats.GetMaxHP());
 				ProgressBarLabels[1].Text = "{info_building_hp} ("+currentLevelBuildingStats.GetMaxHP()+(diff <= 0 ? string.Empty : " + " +diff)+")";
 				
@@ -241,15 +241,15 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 			else if( buildingGameObject.GetBuildingData().IsTrainingCamp() || buildingGameObject.GetBuildingData().IsTroopGatherer() )
 			{
 				EnableProgressBar(0, true);
-				ProgressBars[0].Value = (float)currentLevelBuildingStats.GetCapacity() / (float)maxLevelBuildingStats.GetCapacity();
-				ProgressBarUpgrades[0].Value = (float)nextLevelBuildingStats.GetCapacity() / (float)maxLevelBuildingStats.GetCapacity();
+				ProgressBars[0].Value = currentLevelBuildingStats.GetCapacity() / (float)maxLevelBuildingStats.GetCapacity();
+				ProgressBarUpgrades[0].Value = nextLevelBuildingStats.GetCapacity() / (float)maxLevelBuildingStats.GetCapacity();
 				int diff = (nextLevelBuildingStats.GetCapacity() - currentLevelBuildingStats.GetCapacity());
 				string cap = !buildingGameObject.GetBuildingData().IsTrainingCamp() ? !buildingGameObject.GetBuildingData().IsTroopGatherer() ? "{info_building_cap}" : "{info_boat_cap}" : "{info_tavern_cap}";
 				ProgressBarLabels[0].Text = cap+" ("+currentLevelBuildingStats.GetCapacity()+(diff <= 0 ? string.Empty : " + " +diff)+")";
 				
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = (float)currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
-				ProgressBarUpgrades[1].Value = (float)nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBars[1].Value = currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBarUpgrades[1].Value = nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
 				diff = (nextLevelBuildingStats.GetMaxHP() - currentLevelBuildingStats.GetMaxHP());
 				ProgressBarLabels[1].Text = "{info_building_hp} ("+currentLevelBuildingStats.GetMaxHP()+(diff <= 0 ? string.Empty : " + " +diff)+")";
 				
@@ -264,8 +264,8 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 			else
 			{
 				EnableProgressBar(0, true);
-				ProgressBars[0].Value = (float)currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
-				ProgressBarUpgrades[0].Value = (float)nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBars[0].Value = currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+				ProgressBarUpgrades[0].Value = nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
 				
 				int diff = (nextLevelBuildingStats.GetMaxHP() - currentLevelBuildingStats.GetMaxHP());
 				ProgressBarLabels[0].Text = "{info_building_hp} ("+currentLevelBuildingStats.GetMaxHP()+(diff <= 0 ? string.Empty : " + " +diff)+")";
@@ -281,8 +281,8 @@ public class UpgradePopupBehaviour : GenericPopupBehaviour
 	void AdaptForBoostTower ()
 	{
 		EnableProgressBar(0, true);
-		ProgressBars[0].Value = (float)currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
-		ProgressBarUpgrades[0].Value = (float)nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+		ProgressBars[0].Value = currentLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
+		ProgressBarUpgrades[0].Value = nextLevelBuildingStats.GetMaxHP() / (float)maxLevelBuildingStats.GetMaxHP();
 		
 		int tempDiff = (nextLevelBuildingStats.GetMaxHP() - currentLevelBuildingStats.GetMaxHP());
 		ProgressBarLabels[0].Text = "{info_building_hp} ("+currentLevelBuildingStats.GetMaxHP()+(tempDiff <= 0 ? string.Empty : " + " +tempDiff)+")";

@@ -107,7 +107,7 @@ namespace SOLNOZO.Model
 			if(artifact.m_stats.TryGetEffect((int)accType, artifact.PercentRoll, out modifier))
 			{	
 				float fixedModifier = modifier / (1 + modifier);
-				float nonModifierTime = Mathf.Min((artifact.GetExpirationTimeMillis() - GameManager.GetTimeNowInMiliseconds()) / 1000f, (float)totalSeconds) * (float)Math.Round(fixedModifier, 2);
+				float nonModifierTime = Mathf.Min((artifact.GetExpirationTimeMillis() - GameManager.GetTimeNowInMiliseconds()) / 1000f, totalSeconds) * (float)Math.Round(fixedModifier, 2);
 				int newTime = Mathf.Max(Mathf.RoundToInt(totalSeconds - nonModifierTime), 0);
 				return  TEXT_COLOR.ToString() + WorldStats.ConvertSecondsToString(newTime);
 			}	

@@ -39,7 +39,7 @@ namespace SOLNOZO.Model
             if (artifact.IsActive(currentTime))
             {
                 //Scaled remaining turns between 0 and 1
-                float usedForCurrentTimeActivation = ((float)artifact.GetRemainingTime(currentTime) / (float)artifact.GetDuration()) / artifact.GetMaxUses();
+                float usedForCurrentTimeActivation = (artifact.GetRemainingTime(currentTime) / (float)artifact.GetDuration()) / artifact.GetMaxUses();
                 modifier += usedForCurrentTimeActivation;
             }
 

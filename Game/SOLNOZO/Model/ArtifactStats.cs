@@ -122,11 +122,11 @@ namespace SOLNOZO.Model {
           if (ret[(int)stats.m_type, (int)stats.m_rarity] == null) {
             ret[(int)stats.m_type, (int)stats.m_rarity] = new Dictionary<int, List<ArtifactStats>>();
           }
-          if (!ret[(int)stats.m_type, (int)stats.m_rarity].ContainsKey((int)version)) {
-            ret[(int)stats.m_type, (int)stats.m_rarity][(int)version] = new List<ArtifactStats>();
+          if (!ret[(int)stats.m_type, (int)stats.m_rarity].ContainsKey(version)) {
+            ret[(int)stats.m_type, (int)stats.m_rarity][version] = new List<ArtifactStats>();
             Artifact.AcknlowledgeVersion(version);
           }
-          ret[(int)stats.m_type, (int)stats.m_rarity][(int)version].Add(stats);
+          ret[(int)stats.m_type, (int)stats.m_rarity][version].Add(stats);
         }
       }
       return ret;

@@ -113,7 +113,7 @@ namespace SOLNOZO.Model
             RemoveUsedArtifacts();
             foreach (Artifact artifact in m_artifacts)
             {
-                if ((int)artifact.StorageID == storageId)
+                if (artifact.StorageID == storageId)
                     return artifact;
             }
 

@@ -340,7 +340,7 @@ namespace SOLNOZO.Model
 
         public float GetExactDPS()
         {
-            return (((float)this.GetShootingDamages()) * (1f / (float)(this.GetShootingSpeed()))) * (float)targetsCount;
+            return (this.GetShootingDamages() * (1f / (float)(this.GetShootingSpeed()))) * targetsCount;
         }
 
         public int GetDPS()

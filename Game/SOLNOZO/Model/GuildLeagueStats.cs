@@ -69,7 +69,7 @@ namespace SOLNOZO.Model
             if (index < 0) {
                 return "{special_bucket_name}";
             }
-            return listOfSubNames[index % listOfSubNames.Count] + (index < listOfSubNames.Count ? "" : " " + ((int) Mathf.Ceil((float) (index / listOfSubNames.Count))));
+            return listOfSubNames[index % listOfSubNames.Count] + (index < listOfSubNames.Count ? "" : " " + ((int) Mathf.Ceil(index / listOfSubNames.Count)));
         }
 
         public List<string> GetSubNames() {
@@ -95,7 +95,7 @@ namespace SOLNOZO.Model
 
         public int GetRewardBucket(int place, int totalGuilds) {
             int skippedPlaces = GetBonusPlacesCount();
-            return Mathf.Min(Mathf.FloorToInt((float)(place - 4 - skippedPlaces) / Math.Max(1, (float)totalGuilds - 4 - skippedPlaces) * otherRewardDivisions), otherRewardDivisions - 1);
+            return Mathf.Min(Mathf.FloorToInt((place - 4 - skippedPlaces) / Math.Max(1, (float)totalGuilds - 4 - skippedPlaces) * otherRewardDivisions), otherRewardDivisions - 1);
         }
 
         public int CalculateRewardBucketDifference() {

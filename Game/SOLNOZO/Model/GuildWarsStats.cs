@@ -38,12 +38,12 @@ namespace SOLNOZO.Model
 
 		public int GetCrownsToWin(GuildWar war)
 		{
-			return Mathf.RoundToInt(Mathf.Lerp((float)MAXCROWNS, (float)MINCROWNS, war.guildPlaceInBucketSize));
+			return Mathf.RoundToInt(Mathf.Lerp(MAXCROWNS, MINCROWNS, war.guildPlaceInBucketSize));
 		}
 
 		public int GetCrownsToLose(GuildWar war)
 		{
-			return Mathf.RoundToInt(Mathf.Lerp((float)MINCROWNS, (float)MAXCROWNS, war.guildPlaceInBucketSize));
+			return Mathf.RoundToInt(Mathf.Lerp(MINCROWNS, MAXCROWNS, war.guildPlaceInBucketSize));
 		}
 
 		public int GetGemsToWin(GuildWar war)

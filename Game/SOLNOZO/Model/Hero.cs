@@ -176,7 +176,7 @@ namespace SOLNOZO.Model
             //Recompute xpForNextLevel
             this.xpForNextLevel = new IntProtected(this.heroStats.GetXpForLevel(level + 1));
             //Recompute maxHP
-            float newMaxHP = (float)this.heroStats.GetHP(level);
+            float newMaxHP = this.heroStats.GetHP(level);
             newMaxHP += GetEquipmentBonus(HeroStats.BonusType.Health);
             if (heroStats.IsStatInfluenced(HeroStats.BonusType.Armor))
                 newMaxHP *= heroStats.GetArmor(level) + GetEquipmentBonus(HeroStats.BonusType.Armor);

@@ -91,13 +91,13 @@ namespace SOLNOZO.Model
 		
 		public int GetXpForLevel(int level)
 		{
-			return (int) MathUtilities.Horner(xpCoeffs, (double) level);
+			return (int) MathUtilities.Horner(xpCoeffs, level);
 		}
 		
 		public int GetHP(int level)
 		{
 			int f = Array.IndexOf(influencedStats, BonusType.Health);
-			return f < 0 ? troopStats.GetMaxHP() : (int)MathUtilities.Horner(statsBonusCoeffs[f], (double) level);
+			return f < 0 ? troopStats.GetMaxHP() : (int)MathUtilities.Horner(statsBonusCoeffs[f], level);
 		}
 		
 		public float GetAttackSpeed(int level)
@@ -115,7 +115,7 @@ namespace SOLNOZO.Model
 		public int GetDamageDealt(int level)
 		{
 			int f = Array.IndexOf(influencedStats, BonusType.Damage);
-			return f < 0 ? troopStats.GetShootingDamages() : (int) MathUtilities.Horner(statsBonusCoeffs[f], (double) level);
+			return f < 0 ? troopStats.GetShootingDamages() : (int) MathUtilities.Horner(statsBonusCoeffs[f], level);
 		}
 		
 		public float GetEvasionChance(int level)

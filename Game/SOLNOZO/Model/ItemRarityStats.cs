@@ -78,8 +78,8 @@ namespace SOLNOZO.Model
 				{
 					ItemRarityStats ks = new ItemRarityStats();
 					int index = 1;
-					ks.sellMultipiler = (float)float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
-					ks.generationProbablility = (float)float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
+					ks.sellMultipiler = float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
+					ks.generationProbablility = float.Parse(split[index++], System.Globalization.CultureInfo.InvariantCulture);
 					retVal.Add(ks);
 				}
 			}

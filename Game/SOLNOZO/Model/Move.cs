@@ -88,7 +88,7 @@ namespace SOLNOZO.Model {
             int i = 0;
             Move move = new Move ();
             move.moveType = (MoveType)int.Parse (splitData [i++]);
-            move.troopType = (int)int.Parse (splitData [i++]);
+            move.troopType = int.Parse(splitData[i++]);
             move.screenPositionX = float.Parse (splitData [i++]);
             move.screenPositionY = float.Parse (splitData [i++]);
 

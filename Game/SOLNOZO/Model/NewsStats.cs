@@ -193,7 +193,7 @@ namespace SOLNOZO.Model {
 
 		private static string[] GetTitleFromString(string titleSerialized, int type)
 		{
-			if ((int)type != GOTO_ADDRESS)
+			if (type != GOTO_ADDRESS)
 				return new string[2] { titleSerialized, null };
 
 			char separator = '#';

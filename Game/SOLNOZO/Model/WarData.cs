@@ -89,7 +89,7 @@ namespace SOLNOZO.Model
 
         public static int GetStarsRequiredToLevel(int level)
         {
-            return (int)(1d + level * (1.5d + 0.5d * (double)level));
+            return (int)(1d + level * (1.5d + 0.5d * level));
         }
 
         private void ReadStars(int starsTotal)
