@@ -69,8 +69,8 @@ public class ReplayInfo : MonoBehaviour
     public void Init(Replay replay, bool showPlayersCrowns, EZValueChangedDelegate ReplayCallback, EZValueChangedDelegate RevengeCallback, EZValueChangedDelegate VisitCallback)
     {
         this.replay = replay;
-        UIListItemContainer component = base.transform.GetComponent<UIListItemContainer>();
-        bool flag = replay.type == Replay.ReplayType.GuildBattle;
+        UIListItemContainer listItemContainer = base.transform.GetComponent<UIListItemContainer>();
+        bool isGuildBattle = replay.type == Replay.ReplayType.GuildBattle;
         if (!ReplayInfo.IsReplayVersionMatchingClientOne(replay.version) || !replay.replayAvailable)
         {
             this.m_buttonReplay.Hide(true);
@@ -80,7 +80,7 @@ public class ReplayInfo : MonoBehaviour
             this.m_buttonReplay.SetValueChangedDelegate(ReplayCallback);
             this.m_buttonReplay.Data = replay;
         }
-        if (!flag)
+        if (!isGuildBattle)
         {
             if (replay.opponentId == 0 || replay.revenged)
             {
@@ -103,7 +103,7 @@ public class ReplayInfo : MonoBehaviour
             this.m_messageFrameShine.SetActive(false);
         }
         this.m_playerName.Text = replay.name;
-        if (!flag)
+        if (!isGuildBattle)
         {
             if (GameManager.GetPlayerData().GetNectarCapacity() <= 0)
             {
@@ -146,7 +146,7 @@ public class ReplayInfo : MonoBehaviour
                 GameManager.Instance.resourceManager.RegisterSpriteToUpdate(this.m_guildEmblem, "IconHolder", new OnSpriteDownloaded(this.OnEmblemDownloaded));
             }
         }
-        if (flag)
+        if (isGuildBattle)
         {
             this.m_timeLabel.gameObject.SetActive(replay.won);
             this.m_crownsLabel.gameObject.SetActive(!replay.won);
@@ -163,8 +163,8 @@ public class ReplayInfo : MonoBehaviour
         }
         else
         {
-            int num = (int)((GameManager.GetTimeNowInMiliseconds() - replay.timeOfAttackInMilliseconds) / 1000L);
-            this.m_timeLabel.SetText("{time_ago}", "$time", WorldStats.ConvertSecondsToString(num), false);
+            int secondsSinceAttack = (int)((GameManager.GetTimeNowInMiliseconds() - replay.timeOfAttackInMilliseconds) / 1000L);
+            this.m_timeLabel.SetText("{time_ago}", "$time", WorldStats.ConvertSecondsToString(secondsSinceAttack), false);
             this.m_victoryLabel.Text = ((!replay.won) ? "{replay_title_lost}" : "{replay_title_won}");
             this.m_crownsLabel.Text = ((!replay.won) ? string.Empty : "+") + replay.crowns + " " + WorldStats.GetCurrencyCharacter(ShopStats.Currency.Crowns);
         }
@@ -199,33 +199,33 @@ public class ReplayInfo : MonoBehaviour
         {
             return;
         }
-        GameObject gameObject = UnityEngine.Object.Instantiate(iconHolder) as GameObject;
-        gameObject.transform.parent = placeholder.transform.parent;
-        gameObject.transform.localPosition = placeholder.transform.localPosition;
-        gameObject.transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame(this.replay.guildEmblemId, 0);
-        gameObject.layer = placeholder.layer;
-        gameObject.transform.FindChild("Icon").gameObject.layer = placeholder.layer;
-        gameObject.transform.localScale = new Vector3(0.2f, 0.1f, 1f);
-        gameObject.name = "IconHolder";
+        GameObject emblem = UnityEngine.Object.Instantiate(iconHolder) as GameObject;
+        emblem.transform.parent = placeholder.transform.parent;
+        emblem.transform.localPosition = placeholder.transform.localPosition;
+        emblem.transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame(this.replay.guildEmblemId, 0);
+        emblem.layer = placeholder.layer;
+        emblem.transform.FindChild("Icon").gameObject.layer = placeholder.layer;
+        emblem.transform.localScale = new Vector3(0.2f, 0.1f, 1f);
+        emblem.name = "IconHolder";
         placeholder.transform.parent = null;
         UnityEngine.Object.Destroy(placeholder);
     }
 
     private static bool IsReplayVersionMatchingClientOne(string replayVersion)
     {
-        string[] array = replayVersion.Split(new char[]
+        string[] replayVersionParts = replayVersion.Split(new char[]
         {
             '.'
         });
-        int num = int.Parse(array[0].Substring(1));
-        int num2 = int.Parse(array[1]);
-        string[] array2 = WorldStats.GetInstance().GetVersion().Split(new char[]
+        int replayMajor = int.Parse(replayVersionParts[0].Substring(1));
+        int replayMinor = int.Parse(replayVersionParts[1]);
+        string[] clientVersionParts = WorldStats.GetInstance().GetVersion().Split(new char[]
         {
             '.'
         });
-        int num3 = int.Parse(array2[0].Substring(1));
-        int num4 = int.Parse(array2[1]);
-        bool result = num == num3 && num2 == num4;
+        int clientMajor = int.Parse(clientVersionParts[0].Substring(1));
+        int clientMinor = int.Parse(clientVersionParts[1]);
+        bool result = replayMajor == clientMajor && replayMinor == clientMinor;
         return result;
     }
 }
