@@ -82,14 +82,14 @@ public class TicketsVariant : WarPageVariant
         m_loading.SetActive(value: true);
         warData = GameManager.GetPlayerData().War;
         GameManager.Instance.GetNetworkManager().GetGuildWarData(guild.currentWarId, guild.Id, OnWarDataRequestComplete);
-        m_pvpPointsPerAttack.Text = "0-" + GuildWar.GetMaxPointsToWin(GameManager.GetPlayerData().townHall.level.Get(), 14, false, 0, warData);
+        m_pvpPointsPerAttack.Text = "0-" + GuildWar.GetMaxPointsToWin(GameManager.GetPlayerData().townHall.level.Get(), WorldStats.MAX_TOWNHALL_LEVEL, false, 0, warData);
         m_guildPointsPerAttack.gameObject.SetActive(value: true);
         m_guildPointsPerAttack.Text = "?";
         m_townhallBonusPoints.SetText("{guild_ticket_thbonus}", "$val", GuildWar.GetBonusTHPoints(GameManager.GetPlayerData().GetTownhallLevel()).ToString());
         if (!Feature.RunOldWars.IsEnabled(GameManager.Instance.PlayerData.AbGroup))
         {
             m_participationButton.gameObject.SetActive(value: true);
-            m_detailsButton.transform.localPosition = new Vector3(-230f, m_detailsButton.transform.localPosition.y, m_detailsButton.transform.localPosition.z);
+            m_detailsButton.transform.localPosition = new Vector3(-FOOT_BUTTON_OFFSET, m_detailsButton.transform.localPosition.y, m_detailsButton.transform.localPosition.z);
         }
         else
         {
@@ -115,30 +115,30 @@ public class TicketsVariant : WarPageVariant
         else if (req.Method == "ggmwd")
         {
             GameManager.GetPlayerData().War.GuildFightOpponents = req.membersWarData;
-            int num = -1;
-            int num2 = int.MaxValue;
+            int maxPoints = -1;
+            int minPoints = int.MaxValue;
             foreach (GuildDataRequest.GuildMemberWithWarData membersWarDatum in req.membersWarData)
             {
                 CountPointsRemaining(membersWarDatum);
                 int difficulty = warData.GetDifficulty(membersWarDatum.ID);
                 if (membersWarDatum.MaxPointsToGet.Length > difficulty)
                 {
-                    int num3 = membersWarDatum.MaxPointsToGet[difficulty];
-                    num = Mathf.Max(num, num3);
-                    num2 = Mathf.Min(num2, num3);
+                    int memberMaxPoints = membersWarDatum.MaxPointsToGet[difficulty];
+                    maxPoints = Mathf.Max(maxPoints, memberMaxPoints);
+                    minPoints = Mathf.Min(minPoints, memberMaxPoints);
                 }
             }
-            if (num < 0)
+            if (maxPoints < 0)
             {
                 m_guildPointsPerAttack.gameObject.SetActive(value: false);
             }
-            else if (num == num2)
+            else if (maxPoints == minPoints)
             {
-                m_guildPointsPerAttack.Text = num.ToString();
+                m_guildPointsPerAttack.Text = maxPoints.ToString();
             }
             else
             {
-                m_guildPointsPerAttack.Text = num2 + "-" + num;
+                m_guildPointsPerAttack.Text = minPoints + "-" + maxPoints;
             }
             SetGuildFightActive(tf: true);
         }
@@ -146,14 +146,14 @@ public class TicketsVariant : WarPageVariant
 
     private void CountPointsRemaining(GuildDataRequest.GuildMemberWithWarData data)
     {
-        int[] array = GameManager.GetPlayerData().War.GetStarsEarnedOnPlayer(data.ID);
+        int[] starsEarned = GameManager.GetPlayerData().War.GetStarsEarnedOnPlayer(data.ID);
         int townhallLevel = GameManager.GetPlayerData().townHall.level.Get();
         int townhallLevelOnStart = data.War.TownhallLevelOnStart;
         data.MaxPointsToGet = new int[3]
         {
-            GuildWar.GetMaxPointsToWin(townhallLevel, townhallLevelOnStart, true, 0) - GuildWar.CalculatePointsToWin(0, townhallLevel, townhallLevelOnStart, array[0], true, 0),
-            GuildWar.GetMaxPointsToWin(townhallLevel, townhallLevelOnStart, true, 1) - GuildWar.CalculatePointsToWin(0, townhallLevel, townhallLevelOnStart, array[1], true, 1),
-            GuildWar.GetMaxPointsToWin(townhallLevel, townhallLevelOnStart, true, 2) - GuildWar.CalculatePointsToWin(0, townhallLevel, townhallLevelOnStart, array[2], true, 2)
+            GuildWar.GetMaxPointsToWin(townhallLevel, townhallLevelOnStart, true, 0) - GuildWar.CalculatePointsToWin(0, townhallLevel, townhallLevelOnStart, starsEarned[0], true, 0),
+            GuildWar.GetMaxPointsToWin(townhallLevel, townhallLevelOnStart, true, 1) - GuildWar.CalculatePointsToWin(0, townhallLevel, townhallLevelOnStart, starsEarned[1], true, 1),
+            GuildWar.GetMaxPointsToWin(townhallLevel, townhallLevelOnStart, true, 2) - GuildWar.CalculatePointsToWin(0, townhallLevel, townhallLevelOnStart, starsEarned[2], true, 2)
         };
     }
 
@@ -169,9 +169,9 @@ public class TicketsVariant : WarPageVariant
     private void SetGuildFightActive(bool tf)
     {
         m_guildFightButton.controlIsEnabled = tf;
-        float num = (!tf) ? 0.7f : 1f;
-        m_guildFightButton.SetColor(new Color(m_guildFightButton.Color.r, m_guildFightButton.Color.g, m_guildFightButton.Color.b, num));
-        m_guildFightButton.transform.GetChild(0).GetComponent<SpriteText>().SetColor(new Color(num, num, num, num));
+        float alpha = (!tf) ? 0.7f : 1f;
+        m_guildFightButton.SetColor(new Color(m_guildFightButton.Color.r, m_guildFightButton.Color.g, m_guildFightButton.Color.b, alpha));
+        m_guildFightButton.transform.GetChild(0).GetComponent<SpriteText>().SetColor(new Color(alpha, alpha, alpha, alpha));
     }
 
     public void UpdateWarInfo()
@@ -223,7 +223,7 @@ public class TicketsVariant : WarPageVariant
             }
             else
             {
-                ((PackedSprite)GuildEmblems[0].transform.FindChild("Icon").GetComponent<PackedSprite>()).SetFrame(war.guildEmblem);
+                GuildEmblems[0].transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame(war.guildEmblem);
             }
         }
     }
@@ -242,34 +242,34 @@ public class TicketsVariant : WarPageVariant
             }
             else
             {
-                ((PackedSprite)GuildEmblems[1].transform.FindChild("Icon").GetComponent<PackedSprite>()).SetFrame(war.oponentGuildEmblem);
+                GuildEmblems[1].transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame(war.oponentGuildEmblem);
             }
         }
     }
 
     public void OnIconDownloadedWarPapoup(GameObject placeholder, GameObject iconHolder)
     {
-        int num = -1;
+        int emblemIndex = -1;
         for (int i = 0; i < 2; i++)
         {
             if (GuildEmblems[i].gameObject == placeholder)
             {
-                num = i;
+                emblemIndex = i;
             }
         }
-        if (num != -1 && base.gameObject.activeSelf)
+        if (emblemIndex != -1 && base.gameObject.activeSelf)
         {
-            GameObject gameObject = Object.Instantiate(iconHolder) as GameObject;
-            gameObject.transform.parent = placeholder.transform.parent;
-            gameObject.transform.localPosition = placeholder.transform.localPosition;
-            ((PackedSprite)gameObject.transform.FindChild("Icon").GetComponent<PackedSprite>()).SetFrame((num < 1) ? war.guildEmblem : war.oponentGuildEmblem);
-            gameObject.layer = placeholder.layer;
-            gameObject.transform.FindChild("Icon").gameObject.layer = placeholder.layer;
-            gameObject.transform.localScale = new Vector3(0.4f, 0.4f, 1f);
-            gameObject.name = "IconHolder";
+            GameObject emblem = Object.Instantiate(iconHolder) as GameObject;
+            emblem.transform.parent = placeholder.transform.parent;
+            emblem.transform.localPosition = placeholder.transform.localPosition;
+            emblem.transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame((emblemIndex < 1) ? war.guildEmblem : war.oponentGuildEmblem);
+            emblem.layer = placeholder.layer;
+            emblem.transform.FindChild("Icon").gameObject.layer = placeholder.layer;
+            emblem.transform.localScale = new Vector3(0.4f, 0.4f, 1f);
+            emblem.name = "IconHolder";
             placeholder.transform.parent = null;
             Object.Destroy(placeholder);
-            GuildEmblems[num] = gameObject.GetComponent<PackedSprite>();
+            GuildEmblems[emblemIndex] = emblem.GetComponent<PackedSprite>();
         }
     }
 
