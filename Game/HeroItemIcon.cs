@@ -290,20 +290,20 @@ public class HeroItemIcon : MonoBehaviour
 	{
 		this.item = item;
 		this.destroyVisual();
-		bool flag = false;
-		GameObject original = null;
-		int num = (int)item.Type;
-		string text = this.itemPrefabs[(int)(item.ItemRarity + Enum.GetNames(typeof(Item.Rarity)).Length * num)];
-		GameManager.Instance.resourceManager.GetItemPrefab(text, ref original, ref flag);
-		this.instance = (UnityEngine.Object.Instantiate(original) as GameObject);
+		bool isPlaceholder = false;
+		GameObject prefab = null;
+		int itemTypeIndex = (int)item.Type;
+		string prefabName = this.itemPrefabs[(int)(item.ItemRarity + Enum.GetNames(typeof(Item.Rarity)).Length * itemTypeIndex)];
+		GameManager.Instance.resourceManager.GetItemPrefab(prefabName, ref prefab, ref isPlaceholder);
+		this.instance = (UnityEngine.Object.Instantiate(prefab) as GameObject);
 		this.instance.transform.parent = base.transform;
 		this.instance.transform.localPosition = new Vector3(0f, 0f, 0f);
 		this.instance.transform.localScale = new Vector3(0.8f, 0.8f, 1f);
-		this.instance.name = text;
-		if (flag)
+		this.instance.name = prefabName;
+		if (isPlaceholder)
 		{
-			GameManager.Instance.resourceManager.RegisterItemToUpdate(base.gameObject, text);
-			(this.instance.GetComponent(typeof(PackedSprite)) as PackedSprite).SetFrame(0, num);
+			GameManager.Instance.resourceManager.RegisterItemToUpdate(base.gameObject, prefabName);
+			(this.instance.GetComponent(typeof(PackedSprite)) as PackedSprite).SetFrame(0, itemTypeIndex);
 		}
 		else
 		{
@@ -324,11 +324,11 @@ public class HeroItemIcon : MonoBehaviour
 
 	public void RefreshVisuals()
 	{
-		short[][] array = (item.Type != ItemType.Belt) ? ((item.Type != ItemType.Hammer) ? ((item.Type != ItemType.Pendant) ? ((item.Type != ItemType.FenrirWeapon) ? ((item.Type != ItemType.Shield) ? ((item.Type != ItemType.Rod) ? HIDE_PARTS_WANDS : HIDE_PARTS_RODS) : HIDE_PARTS_SHIELDS) : HIDE_PARTS_FENRIR) : HIDE_PARTS_PENDANTS) : HIDE_PARTS_Hammers) : HIDE_PARTS_BELTS;
+		short[][] partVisibility = (item.Type != ItemType.Belt) ? ((item.Type != ItemType.Hammer) ? ((item.Type != ItemType.Pendant) ? ((item.Type != ItemType.FenrirWeapon) ? ((item.Type != ItemType.Shield) ? ((item.Type != ItemType.Rod) ? HIDE_PARTS_WANDS : HIDE_PARTS_RODS) : HIDE_PARTS_SHIELDS) : HIDE_PARTS_FENRIR) : HIDE_PARTS_PENDANTS) : HIDE_PARTS_Hammers) : HIDE_PARTS_BELTS;
 		if (item.Type == ItemType.Belt && item.ItemRarity != Item.Rarity.Legendary && item.ItemRarity != Item.Rarity.Special && item.ItemRarity != Item.Rarity.BonusSpecial)
 		{
-			int num = (item.Level >= 50) ? ((item.Level >= 75) ? ((item.Level >= 100) ? 3 : 2) : 1) : 0;
-			if (array[num][3] != 1 && (array[num][1] != 1 || item.ItemRarity != Item.Rarity.Rare))
+			int levelTier = (item.Level >= 50) ? ((item.Level >= 75) ? ((item.Level >= 100) ? 3 : 2) : 1) : 0;
+			if (partVisibility[levelTier][3] != 1 && (partVisibility[levelTier][1] != 1 || item.ItemRarity != Item.Rarity.Rare))
 			{
 				this.instance.transform.localPosition += new Vector3(0f, -28f, 0f);
 			}
@@ -354,24 +354,24 @@ public class HeroItemIcon : MonoBehaviour
 		}
 		if (item.ItemRarity == Item.Rarity.Special || item.ItemRarity == Item.Rarity.BonusSpecial)
 		{
-			int num2 = 0;
-			GameObject gameObject = this.instance.transform.Find("Part" + (num2 + 1)).gameObject;
-			while (gameObject != null)
+			int partIndex = 0;
+			GameObject part = this.instance.transform.Find("Part" + (partIndex + 1)).gameObject;
+			while (part != null)
 			{
-				gameObject.layer = base.gameObject.layer;
-				gameObject.GetComponent<CraftingTest>().IsSpecial = true;
-				if (gameObject.GetComponent<CraftingTest>().Colors.Length > item.SpecialSetID)
+				part.layer = base.gameObject.layer;
+				part.GetComponent<CraftingTest>().IsSpecial = true;
+				if (part.GetComponent<CraftingTest>().Colors.Length > item.SpecialSetID)
 				{
-					gameObject.GetComponent<CraftingTest>().ColorID = (int)item.SpecialSetID;
+					part.GetComponent<CraftingTest>().ColorID = item.SpecialSetID;
 				}
-				gameObject.GetComponent<CraftingTest>().Frame = (int)item.SpecialSetID;
-				if (this.instance.transform.Find("Part" + (++num2 + 1)) != null)
+				part.GetComponent<CraftingTest>().Frame = item.SpecialSetID;
+				if (this.instance.transform.Find("Part" + (++partIndex + 1)) != null)
 				{
-					gameObject = this.instance.transform.Find("Part" + (num2 + 1)).gameObject;
+					part = this.instance.transform.Find("Part" + (partIndex + 1)).gameObject;
 				}
 				else
 				{
-					gameObject = null;
+					part = null;
 				}
 			}
 		}
@@ -379,32 +379,32 @@ public class HeroItemIcon : MonoBehaviour
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				Transform transform = this.instance.transform.Find("Part" + (i + 1));
-				if (transform == null)
+				Transform partTransform = this.instance.transform.Find("Part" + (i + 1));
+				if (partTransform == null)
 				{
 					break;
 				}
-				GameObject gameObject2 = transform.gameObject;
-				gameObject2.layer = base.gameObject.layer;
-				gameObject2.GetComponent<CraftingTest>().ColorID = (int)item.Parts[i].color;
-				if ((gameObject2.GetComponent<PackedSprite>() as PackedSprite).animations[0].GetFrameCount() != 0)
+				GameObject part = partTransform.gameObject;
+				part.layer = base.gameObject.layer;
+				part.GetComponent<CraftingTest>().ColorID = item.Parts[i].color;
+				if (part.GetComponent<PackedSprite>().animations[0].GetFrameCount() != 0)
 				{
-					gameObject2.GetComponent<CraftingTest>().Frame = (int)item.Parts[i].id % (gameObject2.GetComponent<PackedSprite>() as PackedSprite).animations[0].GetFrameCount();
+					part.GetComponent<CraftingTest>().Frame = item.Parts[i].id % part.GetComponent<PackedSprite>().animations[0].GetFrameCount();
 				}
 				else
 				{
-					gameObject2.GetComponent<CraftingTest>().Frame = (int)item.Parts[i].id;
+					part.GetComponent<CraftingTest>().Frame = item.Parts[i].id;
 				}
 				if (item.ItemRarity < Item.Rarity.Legendary)
 				{
-					int num3 = (item.Level >= 50) ? ((item.Level >= 75) ? ((item.Level >= 100) ? 3 : 2) : 1) : 0;
-					if (array[num3][i] != 1)
+					int levelTier = (item.Level >= 50) ? ((item.Level >= 75) ? ((item.Level >= 100) ? 3 : 2) : 1) : 0;
+					if (partVisibility[levelTier][i] != 1)
 					{
-						(gameObject2.GetComponent<PackedSprite>() as PackedSprite).Hide(true);
+						part.GetComponent<PackedSprite>().Hide(true);
 						continue;
 					}
 				}
-				(gameObject2.GetComponent<PackedSprite>() as PackedSprite).Hide(false);
+				part.GetComponent<PackedSprite>().Hide(false);
 			}
 		}
 	}
