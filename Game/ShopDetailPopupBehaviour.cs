@@ -157,7 +157,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 							{
 								continue;
 							}
-							if (GameManager.GetPlayerData().GetNectarCapacity() == 0 && category == ShopStats.Category.Currencies && (i == 13 || i == 14 || i == 15))
+							if (GameManager.GetPlayerData().GetNectarCapacity() == 0 && category == ShopStats.Category.Currencies && (i == NECTAR_25_PACK || i == NECTAR_50_PACK || i == NECTAR_100_PACK))
 							{
 								continue;
 							}
@@ -178,258 +178,256 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 							{
 								prefab = this.shieldTemplatePrefab;
 							}
-							UIListItemContainer uilistItemContainer = (UIListItemContainer)this.selectableList.CreateItem(prefab);
-							Transform transform = uilistItemContainer.gameObject.transform.FindChild("ButtonBuy");
-							transform.GetComponent<UIButton>().AddValueChangedDelegate(new EZValueChangedDelegate(this.BuyCallback));
-							transform.GetComponent<UIButton>().Data = shopStats;
-							transform.name = category + "Shop" + i;
-							Transform transform2 = uilistItemContainer.gameObject.transform.FindChild("Name");
-							transform2.GetComponent<SpriteText>().Text = "{Shop_Names" + shopStats.GetShopId() + "}";
+							UIListItemContainer listItem = (UIListItemContainer)this.selectableList.CreateItem(prefab);
+							Transform buyButtonTransform = listItem.gameObject.transform.FindChild("ButtonBuy");
+							buyButtonTransform.GetComponent<UIButton>().AddValueChangedDelegate(new EZValueChangedDelegate(this.BuyCallback));
+							buyButtonTransform.GetComponent<UIButton>().Data = shopStats;
+							buyButtonTransform.name = category + "Shop" + i;
+							Transform nameTransform = listItem.gameObject.transform.FindChild("Name");
+							nameTransform.GetComponent<SpriteText>().Text = "{Shop_Names" + shopStats.GetShopId() + "}";
 							if (shopStats.GetType() == ShopStats.ItemType.Building)
 							{
-								uilistItemContainer.gameObject.SetActive(true);
-								Transform transform3 = uilistItemContainer.gameObject.transform.FindChild("Image");
-								uilistItemContainer.gameObject.SetActive(true);
-								transform3.GetComponent<PackedSprite>().SetFrame(0, shopStats.GetImageID());
+								listItem.gameObject.SetActive(true);
+								Transform imageTransform = listItem.gameObject.transform.FindChild("Image");
+								listItem.gameObject.SetActive(true);
+								imageTransform.GetComponent<PackedSprite>().SetFrame(0, shopStats.GetImageID());
 								if (shopStats.GetShopId() == 12)
 								{
-									transform3.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
+									imageTransform.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
 								}
 								else
 								{
-									transform3.transform.localScale = new Vector3(2f, 2f, 1f);
+									imageTransform.transform.localScale = new Vector3(2f, 2f, 1f);
 								}
 								BuildingStats buildingStats = WorldStats.GetInstance().GetBuildingStats(shopStats.GetItemID(), 1);
 								int buildingMaxQuantityAtTownhallLevel = WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType()));
-								bool flag = (buildingStats.GetType() == 30 || buildingStats.IsHallOfAncestors()) && GameManager.GetPlayerData().GetNectarCapacity() == 0;
-								if (!flag)
+								bool isLocked = (buildingStats.GetType() == BuildingStats.TYPE_NECTAR_FACTORY || buildingStats.IsHallOfAncestors()) && GameManager.GetPlayerData().GetNectarCapacity() == 0;
+								if (!isLocked)
 								{
-									flag = (GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()) >= buildingMaxQuantityAtTownhallLevel);
+									isLocked = (GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()) >= buildingMaxQuantityAtTownhallLevel);
 								}
-								Transform transform4 = transform.FindChild("Price");
-								int num;
+								Transform priceTransform = buyButtonTransform.FindChild("Price");
+								int price;
 								if (shopStats.GetPriceCurrency() == ShopStats.Currency.Gems)
 								{
-									num = (int)shopStats.GetPrice(null, false);
+									price = (int)shopStats.GetPrice(null, false);
 								}
 								else
 								{
-									num = (int)buildingStats.GetBuildCost();
+									price = (int)buildingStats.GetBuildCost();
 								}
-								if (shopStats.GetItemID() == 8)
+								if (shopStats.GetItemID() == BuildingStats.TYPE_BUILDER)
 								{
-									num = WorldStats.GetNextBuilderHousePrice(GameManager.GetPlayerData(), shopStats);
+									price = WorldStats.GetNextBuilderHousePrice(GameManager.GetPlayerData(), shopStats);
 								}
-								bool flag2;
-								if ((shopStats.GetPriceCurrency() == ShopStats.Currency.Gold && num > GameManager.GetPlayerData().GetGold()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Beer && num > GameManager.GetPlayerData().GetBeer()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Nectar && num > GameManager.GetPlayerData().GetNectar()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Gems && num > GameManager.GetPlayerData().GetHardCurrency()))
+								bool cannotAfford;
+								if ((shopStats.GetPriceCurrency() == ShopStats.Currency.Gold && price > GameManager.GetPlayerData().GetGold()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Beer && price > GameManager.GetPlayerData().GetBeer()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Nectar && price > GameManager.GetPlayerData().GetNectar()) || (shopStats.GetPriceCurrency() == ShopStats.Currency.Gems && price > GameManager.GetPlayerData().GetHardCurrency()))
 								{
-									flag2 = true;
-								}
-								else
-								{
-									flag2 = false;
-								}
-								bool flag3 = flag2;
-								if (num == 0)
-								{
-									transform4.GetComponent<SpriteText>().Text = "{free}";
+									cannotAfford = true;
 								}
 								else
 								{
-									transform4.GetComponent<SpriteText>().Text = string.Concat(new object[]
+									cannotAfford = false;
+								}
+								if (price == 0)
+								{
+									priceTransform.GetComponent<SpriteText>().Text = "{free}";
+								}
+								else
+								{
+									priceTransform.GetComponent<SpriteText>().Text = string.Concat(new object[]
 									{
-										(!flag3) ? "[#FFFFFFFF]" : "[#D12F1FFF]",
-										num,
+										(!cannotAfford) ? "[#FFFFFFFF]" : "[#D12F1FFF]",
+										price,
 										"[#FFFFFFFF] ",
 										WorldStats.GetCurrencyCharacter(shopStats.GetPriceCurrency())
 									});
 								}
-								Transform transform5 = uilistItemContainer.gameObject.transform.FindChild("Time");
+								Transform timeTransform = listItem.gameObject.transform.FindChild("Time");
 								AccelerationArtifact activeAcceleration = GameManager.GetPlayerData().Artifacts.GetActiveAcceleration();
-								transform5.GetComponent<SpriteText>().Text = AccelerationArtifact.GetTimeText(AccelerationArtifact.AccType.Build, activeAcceleration, buildingStats.GetBuildTimeInSeconds());
-								Transform transform6 = uilistItemContainer.gameObject.transform.FindChild("Quantity");
+								timeTransform.GetComponent<SpriteText>().Text = AccelerationArtifact.GetTimeText(AccelerationArtifact.AccType.Build, activeAcceleration, buildingStats.GetBuildTimeInSeconds());
+								Transform quantityTransform = listItem.gameObject.transform.FindChild("Quantity");
 								int buildingQuantityOfBuildedBuildingsFromCache = GameManager.GetPlayerData().GetBuildingQuantityOfBuildedBuildingsFromCache(buildingStats.GetType(), false);
-								int num2 = WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType()));
-								transform6.GetComponent<SpriteText>().Text = buildingQuantityOfBuildedBuildingsFromCache + "/" + num2;
-								if (buildingStats.GetType() == 30 && GameManager.GetPlayerData().GetNectarCapacity() == 0)
+								int maxQuantity = WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType()));
+								quantityTransform.GetComponent<SpriteText>().Text = buildingQuantityOfBuildedBuildingsFromCache + "/" + maxQuantity;
+								if (buildingStats.GetType() == BuildingStats.TYPE_NECTAR_FACTORY && GameManager.GetPlayerData().GetNectarCapacity() == 0)
 								{
-									num2 = 0;
+									maxQuantity = 0;
 								}
-								if (shopStats.GetItemID() != 8)
+								if (shopStats.GetItemID() != BuildingStats.TYPE_BUILDER)
 								{
-									uilistItemContainer.transform.Find("Stamp").gameObject.SetActive(num2 > buildingQuantityOfBuildedBuildingsFromCache);
-									uilistItemContainer.transform.Find("Stamp").Find("Label").GetComponent<SpriteText>().Text = (num2 - buildingQuantityOfBuildedBuildingsFromCache).ToString();
+									listItem.transform.Find("Stamp").gameObject.SetActive(maxQuantity > buildingQuantityOfBuildedBuildingsFromCache);
+									listItem.transform.Find("Stamp").Find("Label").GetComponent<SpriteText>().Text = (maxQuantity - buildingQuantityOfBuildedBuildingsFromCache).ToString();
 								}
 								else
 								{
-									uilistItemContainer.transform.Find("Stamp").gameObject.SetActive(false);
+									listItem.transform.Find("Stamp").gameObject.SetActive(false);
 								}
-								UIButton component = uilistItemContainer.gameObject.transform.FindChild("InfoButtonContainer").FindChild("InfoButton").GetComponent<UIButton>();
-								component.Data = shopStats.GetItemID();
-								component.AddValueChangedDelegate(new EZValueChangedDelegate(this.OnInfoButton));
+								UIButton infoButton = listItem.gameObject.transform.FindChild("InfoButtonContainer").FindChild("InfoButton").GetComponent<UIButton>();
+								infoButton.Data = shopStats.GetItemID();
+								infoButton.AddValueChangedDelegate(new EZValueChangedDelegate(this.OnInfoButton));
 								if (Device.IsMobile() && !Device.IsIPad())
 								{
-									component.transform.parent.localScale = new Vector3(1.5f, 1.5f, 1f);
-									component.colliderScale = new Vector2(1.5f, 1.5f);
+									infoButton.transform.parent.localScale = new Vector3(1.5f, 1.5f, 1f);
+									infoButton.colliderScale = new Vector2(1.5f, 1.5f);
 								}
-								if (flag)
+								if (isLocked)
 								{
-									transform3.GetComponent<PackedSprite>().Color = this.lockedColor;
-									transform4.GetComponent<SpriteText>().Color = this.lockedColor;
-									transform5.GetComponent<SpriteText>().Color = ((!(transform5.GetComponent<SpriteText>().Color == SOLNOZO.Model.Artifact.TEXT_COLOR)) ? this.lockedColor : SOLNOZO.Model.Artifact.TEXT_COLOR_INACTIVE);
-									transform6.GetComponent<SpriteText>().Color = this.lockedColor;
-									transform.GetComponent<UIButton>().Color = this.lockedColor;
-									transform2.GetComponent<SpriteText>().Color = this.lockedColor;
-									uilistItemContainer.GetComponent<PackedSprite>().Color = this.lockedColor;
-									Transform transform7 = uilistItemContainer.gameObject.transform.FindChild("Banner");
-									transform7.GetComponent<PackedSprite>().Color = this.lockedBannerColor;
-									Transform transform8 = uilistItemContainer.gameObject.transform.FindChild("Locked");
-									int num3 = 0;
-									int num4 = GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType());
-									while (num4 <= 14)
+									imageTransform.GetComponent<PackedSprite>().Color = this.lockedColor;
+									priceTransform.GetComponent<SpriteText>().Color = this.lockedColor;
+									timeTransform.GetComponent<SpriteText>().Color = ((!(timeTransform.GetComponent<SpriteText>().Color == SOLNOZO.Model.Artifact.TEXT_COLOR)) ? this.lockedColor : SOLNOZO.Model.Artifact.TEXT_COLOR_INACTIVE);
+									quantityTransform.GetComponent<SpriteText>().Color = this.lockedColor;
+									buyButtonTransform.GetComponent<UIButton>().Color = this.lockedColor;
+									nameTransform.GetComponent<SpriteText>().Color = this.lockedColor;
+									listItem.GetComponent<PackedSprite>().Color = this.lockedColor;
+									Transform bannerTransform = listItem.gameObject.transform.FindChild("Banner");
+									bannerTransform.GetComponent<PackedSprite>().Color = this.lockedBannerColor;
+									Transform lockedTransform = listItem.gameObject.transform.FindChild("Locked");
+									int unlockLevel = 0;
+									int townhallLevel = GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType());
+									while (townhallLevel <= WorldStats.MAX_TOWNHALL_LEVEL)
 									{
-										if (WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), num4) > GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()))
+										if (WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), townhallLevel) > GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()))
 										{
-											num3 = num4;
+											unlockLevel = townhallLevel;
 											break;
 										}
-										num4++;
+										townhallLevel++;
 									}
-									if (buildingStats.GetType() == 25)
+									if (buildingStats.GetType() == BuildingStats.TYPE_BUNKER)
 									{
 										if (buildingMaxQuantityAtTownhallLevel == 0)
 										{
-											transform8.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_guildhouse}", "$level", (num3 - 1).ToString(), false);
+											lockedTransform.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_guildhouse}", "$level", (unlockLevel - 1).ToString(), false);
 										}
-										else if (num3 > 0)
+										else if (unlockLevel > 0)
 										{
-											transform8.GetComponent<SpriteText>().SetText("{shopdetail_more_at_guildhouse}", "$level", (num3 - 1).ToString(), false);
+											lockedTransform.GetComponent<SpriteText>().SetText("{shopdetail_more_at_guildhouse}", "$level", (unlockLevel - 1).ToString(), false);
 										}
 										else
 										{
-											transform8.GetComponent<SpriteText>().Text = string.Empty;
+											lockedTransform.GetComponent<SpriteText>().Text = string.Empty;
 										}
 									}
-									else if (buildingStats.GetType() == 30 || buildingStats.IsHallOfAncestors())
+									else if (buildingStats.GetType() == BuildingStats.TYPE_NECTAR_FACTORY || buildingStats.IsHallOfAncestors())
 									{
 										if (GameManager.GetPlayerData().GetNectarCapacity() == 0)
 										{
-											transform8.GetComponent<SpriteText>().Text = "{shopdetail_unlock_at_nectar}";
+											lockedTransform.GetComponent<SpriteText>().Text = "{shopdetail_unlock_at_nectar}";
 										}
 										else if (buildingMaxQuantityAtTownhallLevel == 0)
 										{
-											transform8.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_townhall}", "$level", num3.ToString(), false);
+											lockedTransform.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_townhall}", "$level", unlockLevel.ToString(), false);
 										}
-										else if (num3 > 0)
+										else if (unlockLevel > 0)
 										{
-											transform8.GetComponent<SpriteText>().SetText("{shopdetail_more_at_townhall}", "$level", num3.ToString(), false);
+											lockedTransform.GetComponent<SpriteText>().SetText("{shopdetail_more_at_townhall}", "$level", unlockLevel.ToString(), false);
 										}
 										else
 										{
-											transform8.GetComponent<SpriteText>().Text = string.Empty;
+											lockedTransform.GetComponent<SpriteText>().Text = string.Empty;
 										}
 									}
 									else if (buildingMaxQuantityAtTownhallLevel == 0)
 									{
-										transform8.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_townhall}", "$level", num3.ToString(), false);
+										lockedTransform.GetComponent<SpriteText>().SetText("{shopdetail_unlock_at_townhall}", "$level", unlockLevel.ToString(), false);
 									}
-									else if (num3 > 0)
+									else if (unlockLevel > 0)
 									{
-										transform8.GetComponent<SpriteText>().SetText("{shopdetail_more_at_townhall}", "$level", num3.ToString(), false);
+										lockedTransform.GetComponent<SpriteText>().SetText("{shopdetail_more_at_townhall}", "$level", unlockLevel.ToString(), false);
 									}
 									else
 									{
-										transform8.GetComponent<SpriteText>().Text = string.Empty;
+										lockedTransform.GetComponent<SpriteText>().Text = string.Empty;
 									}
 								}
 							}
 							else
 							{
-								Transform transform9 = uilistItemContainer.gameObject.transform.FindChild("Image");
-								uilistItemContainer.gameObject.SetActive(true);
-								transform9.GetComponent<PackedSprite>().SetFrame(0, shopStats.GetImageID());
+								Transform imageTransform = listItem.gameObject.transform.FindChild("Image");
+								listItem.gameObject.SetActive(true);
+								imageTransform.GetComponent<PackedSprite>().SetFrame(0, shopStats.GetImageID());
 								if (shopStats.GetCategory() == ShopStats.Category.Shields)
 								{
-									transform9.transform.localPosition -= new Vector3(0f, 20f, 0f);
+									imageTransform.transform.localPosition -= new Vector3(0f, 20f, 0f);
 								}
-								Transform transform10 = uilistItemContainer.gameObject.transform.FindChild("Label");
+								Transform descriptionTransform = listItem.gameObject.transform.FindChild("Label");
 								Dictionary<string, string> parameters = null;
-								float num5 = shopStats.GetPrice(null, false);
-								bool flag4 = false;
-								int num6 = 0;
-								string arg = string.Empty;
+								float price = shopStats.GetPrice(null, false);
+								bool isDiscounted = false;
+								int originalPrice = 0;
+								string discountPercent = string.Empty;
 								EventData cachedDiscountEventData = GameManager.Instance.CachedDiscountEventData;
 								if (shopStats.GetType() == ShopStats.ItemType.Currency && (shopStats.GetItemID() == 1 || shopStats.GetItemID() == 2 || shopStats.GetItemID() == 3))
 								{
-									int num7 = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
-									int num8 = (int)(shopStats.GetPrice(null, false) * (float)num7);
-									Dictionary<string, string> dictionary = new Dictionary<string, string>();
-									dictionary.Add("$q", num8.ToString());
-									parameters = dictionary;
+									int freeCapacity = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
+									int refillAmount = (int)(shopStats.GetPrice(null, false) * freeCapacity);
+									parameters = new Dictionary<string, string>();
+									parameters.Add("$q", refillAmount.ToString());
 									ShopStats.Currency currency = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer) : ShopStats.Currency.Gold;
-									num5 = (float)WorldStats.GetPriceForCurrencyQuantity(currency, num8, GameManager.GetPlayerData().AbGroup, null, false);
-									if (num5 > 0f && cachedDiscountEventData != null && ((currency == ShopStats.Currency.Gold && cachedDiscountEventData.type == EventData.Type.Discount_Gold) || (currency == ShopStats.Currency.Beer && cachedDiscountEventData.type == EventData.Type.Discount_Beer) || (currency == ShopStats.Currency.Nectar && cachedDiscountEventData.type == EventData.Type.Discount_Nectar)))
+									price = WorldStats.GetPriceForCurrencyQuantity(currency, refillAmount, GameManager.GetPlayerData().AbGroup, null, false);
+									if (price > 0f && cachedDiscountEventData != null && ((currency == ShopStats.Currency.Gold && cachedDiscountEventData.type == EventData.Type.Discount_Gold) || (currency == ShopStats.Currency.Beer && cachedDiscountEventData.type == EventData.Type.Discount_Beer) || (currency == ShopStats.Currency.Nectar && cachedDiscountEventData.type == EventData.Type.Discount_Nectar)))
 									{
-										flag4 = true;
-										num6 = WorldStats.GetPriceForCurrencyQuantity(currency, num8, GameManager.GetPlayerData().AbGroup, null, true);
-										arg = cachedDiscountEventData.GetDiscountProcent();
+										isDiscounted = true;
+										originalPrice = WorldStats.GetPriceForCurrencyQuantity(currency, refillAmount, GameManager.GetPlayerData().AbGroup, null, true);
+										discountPercent = cachedDiscountEventData.GetDiscountProcent();
 									}
 								}
 								if (shopStats.GetType() == ShopStats.ItemType.Shield && cachedDiscountEventData != null && cachedDiscountEventData.type == EventData.Type.Discount_Protection)
 								{
-									flag4 = true;
-									num6 = (int)shopStats.GetPrice(null, true);
-									arg = cachedDiscountEventData.GetDiscountProcent();
+									isDiscounted = true;
+									originalPrice = (int)shopStats.GetPrice(null, true);
+									discountPercent = cachedDiscountEventData.GetDiscountProcent();
 								}
-								transform10.GetComponent<SpriteText>().SetText("{Shop_Desc" + shopStats.GetImageID() + "}", parameters, false);
-								Transform transform11 = uilistItemContainer.gameObject.transform.FindChild("Price");
+								descriptionTransform.GetComponent<SpriteText>().SetText("{Shop_Desc" + shopStats.GetImageID() + "}", parameters, false);
+								Transform priceTransform = listItem.gameObject.transform.FindChild("Price");
 								if (shopStats.GetPriceCurrency() == ShopStats.Currency.Money)
 								{
-									transform9.transform.localScale = new Vector3(this.gemsImageScale[i], this.gemsImageScale[i], 1f);
+									imageTransform.transform.localScale = new Vector3(this.gemsImageScale[i], this.gemsImageScale[i], 1f);
 									if (i == 0)
 									{
-										transform11.GetComponent<SpriteText>().Text = "{Shop_DescR" + shopStats.GetImageID() + "}";
+										priceTransform.GetComponent<SpriteText>().Text = "{Shop_DescR" + shopStats.GetImageID() + "}";
 									}
 									else
 									{
-										SpriteText component2 = transform11.GetComponent<SpriteText>();
-										string text = InAppPurchaseManager.InAppProductId(shopStats.GetShopId());
-										if (text != null)
+										SpriteText priceLabel = priceTransform.GetComponent<SpriteText>();
+										string productId = InAppPurchaseManager.InAppProductId(shopStats.GetShopId());
+										if (productId != null)
 										{
-											IAPProduct product = InAppPurchaseManager.Instance.GetProduct(text);
+											IAPProduct product = InAppPurchaseManager.Instance.GetProduct(productId);
 											if (product != null)
 											{
-												component2.Text = InAppPurchaseManager.FormatPrice(product, num5);
+												priceLabel.Text = InAppPurchaseManager.FormatPrice(product, price);
 											}
 											else
 											{
-												this.AddInAppProduct(new ShopDetailPopupBehaviour.InAppDataUpdateHelper(text, component2, transform.GetComponent<UIButton>(), num5));
+												this.AddInAppProduct(new ShopDetailPopupBehaviour.InAppDataUpdateHelper(productId, priceLabel, buyButtonTransform.GetComponent<UIButton>(), price));
 											}
 										}
 										else
 										{
-											component2.Text = WorldStats.GetCurrencyCharacterAndPrice(ShopStats.Currency.Money, num5);
+											priceLabel.Text = WorldStats.GetCurrencyCharacterAndPrice(ShopStats.Currency.Money, price);
 										}
 										if (i >= 1)
 										{
-											uilistItemContainer.gameObject.transform.FindChild("GemBackground").renderer.enabled = true;
-											uilistItemContainer.gameObject.transform.FindChild("GemAmount").renderer.enabled = true;
-											uilistItemContainer.gameObject.transform.FindChild("GemAmount").GetComponent<SpriteText>().Text = "{Shop_Names" + shopStats.GetShopId() + "}";
-											uilistItemContainer.gameObject.transform.FindChild("Name").renderer.enabled = false;
+											listItem.gameObject.transform.FindChild("GemBackground").renderer.enabled = true;
+											listItem.gameObject.transform.FindChild("GemAmount").renderer.enabled = true;
+											listItem.gameObject.transform.FindChild("GemAmount").GetComponent<SpriteText>().Text = "{Shop_Names" + shopStats.GetShopId() + "}";
+											listItem.gameObject.transform.FindChild("Name").renderer.enabled = false;
 										}
 										if (i >= 2)
 										{
-											uilistItemContainer.gameObject.transform.FindChild("OldAmountLine").renderer.enabled = true;
-											uilistItemContainer.gameObject.transform.FindChild("OldAmount").renderer.enabled = true;
-											uilistItemContainer.gameObject.transform.FindChild("OldAmount").GetComponent<SpriteText>().Text = "{Shop_Was" + shopStats.GetShopId() + "}";
+											listItem.gameObject.transform.FindChild("OldAmountLine").renderer.enabled = true;
+											listItem.gameObject.transform.FindChild("OldAmount").renderer.enabled = true;
+											listItem.gameObject.transform.FindChild("OldAmount").GetComponent<SpriteText>().Text = "{Shop_Was" + shopStats.GetShopId() + "}";
 										}
 										if (i >= 3)
 										{
-											uilistItemContainer.gameObject.transform.FindChild("ExtraText").renderer.enabled = true;
-											uilistItemContainer.gameObject.transform.FindChild("ExtraBack").renderer.enabled = true;
+											listItem.gameObject.transform.FindChild("ExtraText").renderer.enabled = true;
+											listItem.gameObject.transform.FindChild("ExtraBack").renderer.enabled = true;
 											shopStats.GoldAmount = ShopStats.GetBonusFreeResource(GameManager.GetPlayerData(), ShopStats.Currency.Gold, shopStats.GetShopId());
 											shopStats.BeerAmount = ShopStats.GetBonusFreeResource(GameManager.GetPlayerData(), ShopStats.Currency.Beer, shopStats.GetShopId());
-											uilistItemContainer.gameObject.transform.FindChild("ExtraText").GetComponent<SpriteText>().Text = string.Concat(new string[]
+											listItem.gameObject.transform.FindChild("ExtraText").GetComponent<SpriteText>().Text = string.Concat(new string[]
 											{
 												"[#FFF9C2FF]+",
 												(shopStats.GoldAmount < 1000000) ? shopStats.GoldAmount.ToString("### ##0") : shopStats.GoldAmount.ToString("# ### ##0"),
@@ -442,33 +440,33 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 											});
 										}
 									}
-									uilistItemContainer.gameObject.transform.FindChild("Blink1").renderer.enabled = true;
-									uilistItemContainer.gameObject.transform.FindChild("Blink2").renderer.enabled = true;
-									uilistItemContainer.gameObject.transform.FindChild("Blink3").renderer.enabled = true;
-									uilistItemContainer.gameObject.transform.FindChild("Shine").renderer.enabled = true;
-									uilistItemContainer.gameObject.transform.FindChild("Shine").transform.localPosition = new Vector3(0f, (float)this.gemsItemsYPosition[i] - ((shopStats.GetItemID() != 0) ? 0f : 20f), 0.02f);
-									uilistItemContainer.gameObject.transform.FindChild("Shine").transform.localScale = new Vector3(this.gemsItemsScale[i], this.gemsItemsScale[i], 1f);
-									uilistItemContainer.gameObject.transform.FindChild("Shine2").renderer.enabled = true;
-									uilistItemContainer.gameObject.transform.FindChild("Shine2").transform.localPosition = new Vector3(0f, (float)this.gemsItemsYPosition[i] - ((shopStats.GetItemID() != 0) ? 0f : 20f), 0.021f);
-									uilistItemContainer.gameObject.transform.FindChild("Shine2").transform.localScale = new Vector3(this.gemsItemsScale[i], this.gemsItemsScale[i], 1f);
-									transform9.transform.localPosition = new Vector3(0f, (float)this.gemsItemsYPosition[i], -0.05f);
+									listItem.gameObject.transform.FindChild("Blink1").renderer.enabled = true;
+									listItem.gameObject.transform.FindChild("Blink2").renderer.enabled = true;
+									listItem.gameObject.transform.FindChild("Blink3").renderer.enabled = true;
+									listItem.gameObject.transform.FindChild("Shine").renderer.enabled = true;
+									listItem.gameObject.transform.FindChild("Shine").transform.localPosition = new Vector3(0f, this.gemsItemsYPosition[i] - ((shopStats.GetItemID() != 0) ? 0f : 20f), 0.02f);
+									listItem.gameObject.transform.FindChild("Shine").transform.localScale = new Vector3(this.gemsItemsScale[i], this.gemsItemsScale[i], 1f);
+									listItem.gameObject.transform.FindChild("Shine2").renderer.enabled = true;
+									listItem.gameObject.transform.FindChild("Shine2").transform.localPosition = new Vector3(0f, this.gemsItemsYPosition[i] - ((shopStats.GetItemID() != 0) ? 0f : 20f), 0.021f);
+									listItem.gameObject.transform.FindChild("Shine2").transform.localScale = new Vector3(this.gemsItemsScale[i], this.gemsItemsScale[i], 1f);
+									imageTransform.transform.localPosition = new Vector3(0f, this.gemsItemsYPosition[i], -0.05f);
 									if (i > 1)
 									{
-										uilistItemContainer.gameObject.transform.FindChild("RedDotLabel").renderer.enabled = true;
-										uilistItemContainer.gameObject.transform.FindChild("TextBestValue").renderer.enabled = true;
-										uilistItemContainer.gameObject.transform.FindChild("TextBestValue").GetComponent<SpriteText>().Text = "{Shop_DescR" + shopStats.GetImageID() + "}";
+										listItem.gameObject.transform.FindChild("RedDotLabel").renderer.enabled = true;
+										listItem.gameObject.transform.FindChild("TextBestValue").renderer.enabled = true;
+										listItem.gameObject.transform.FindChild("TextBestValue").GetComponent<SpriteText>().Text = "{Shop_DescR" + shopStats.GetImageID() + "}";
 									}
-									uilistItemContainer.GetComponent<PackedSprite>().SetFrame(0, 0);
+									listItem.GetComponent<PackedSprite>().SetFrame(0, 0);
 								}
 								else
 								{
-									transform11.GetComponent<SpriteText>().Text = string.Concat(new object[]
+									priceTransform.GetComponent<SpriteText>().Text = string.Concat(new object[]
 									{
-										num5,
+										price,
 										" ",
 										WorldStats.GetCurrencyCharacter(shopStats.GetPriceCurrency())
 									});
-									EditUIManager.AlignDiscountedPriceButton(transform11.gameObject, flag4, arg, num6);
+									EditUIManager.AlignDiscountedPriceButton(priceTransform.gameObject, isDiscounted, discountPercent, originalPrice);
 								}
 							}
 						}
@@ -567,7 +565,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 					else
 					{
 						ShopStats.Currency currencyToBuy = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer) : ShopStats.Currency.Gold;
-						NewConfirmationPopupBehaviour component = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
+						NewConfirmationPopupBehaviour confirmationPopup = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
 						string topMessage = "{newconfirm_title}";
 						string mainMessage = "{newconfirm_refill_text}";
 						EZValueChangedDelegate onYesCallback = new EZValueChangedDelegate(this.OnBuyCurrencyConfirm);
@@ -576,7 +574,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 						dictionary.Add("$amount", priceForCurrencyQuantity.ToString());
 						dictionary.Add("$refill", num2.ToString());
 						dictionary.Add("$currency", WorldStats.GetCurrencyCharacter(currencyToBuy));
-						component.Display(topMessage, mainMessage, onYesCallback, null, shrinkPanel, dictionary);
+						confirmationPopup.Display(topMessage, mainMessage, onYesCallback, null, shrinkPanel, dictionary);
 					}
 				}
 				else
@@ -626,7 +624,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 			}
 			else
 			{
-				NewConfirmationPopupBehaviour component = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
+				NewConfirmationPopupBehaviour confirmationPopup = GenericPopupBehaviour.GetPopupWithoutActivation("NewConfirmationPanel").GetComponent<NewConfirmationPopupBehaviour>();
 				string topMessage = "{newconfirm_title}";
 				string mainMessage = "{newconfirm_buy_text}";
 				EZValueChangedDelegate onYesCallback = new EZValueChangedDelegate(this.OnBuyProtectionConfirm);
@@ -634,7 +632,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				dictionary.Add("$amount", num.ToString());
 				dictionary.Add("$item", stat.GetName());
-				component.Display(topMessage, mainMessage, onYesCallback, null, shrinkPanel, dictionary);
+				confirmationPopup.Display(topMessage, mainMessage, onYesCallback, null, shrinkPanel, dictionary);
 			}
 		}
 		else
@@ -689,8 +687,8 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 	{
 		this.CloseWithoutFading();
 		Building building = new Building((int)obj.Data, 1, 0, 0, 0, 0, 0L, 0L, false);
-		InfoPopupBehaviour component = GenericPopupBehaviour.GetPopup("Info Panel").GetComponent<InfoPopupBehaviour>();
-		component.Display(building, true);
+		InfoPopupBehaviour infoPopup = GenericPopupBehaviour.GetPopup("Info Panel").GetComponent<InfoPopupBehaviour>();
+		infoPopup.Display(building, true);
 	}
 
 	public override void Close()
@@ -709,8 +707,8 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 
 	private void DisplayShopPopup()
 	{
-		ShopMenuPopupBehaviour component = GenericPopupBehaviour.GetPopup("Shop Menu Panel").GetComponent<ShopMenuPopupBehaviour>();
-		component.BringBack();
+		ShopMenuPopupBehaviour shopMenu = GenericPopupBehaviour.GetPopup("Shop Menu Panel").GetComponent<ShopMenuPopupBehaviour>();
+		shopMenu.BringBack();
 	}
 
 	private IEnumerator BuyGems(ShopStats item)
