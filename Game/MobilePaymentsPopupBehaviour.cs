@@ -270,16 +270,16 @@ public class MobilePaymentsPopupBehaviour : GenericPopupBehaviour {
     private void DisplayThankYouMessage(int itemId, bool fadeOutBackground) {
         base.Close();
         
-        string message1 = "{mobilepay_congrats_title}";
-        string message2 = "{mobilepay_congrats_message}";
-        string message3 = "{mobilepay_congrats_button}";
+        string title = "{mobilepay_congrats_title}";
+        string body = "{mobilepay_congrats_message}";
+        string buttonText = "{mobilepay_congrats_button}";
         
-        EZValueChangedDelegate button1Delegate = delegate(IUIObject obj) {
+        EZValueChangedDelegate clickDelegate = delegate(IUIObject obj) {
             MessagePopupBehaviour.Dismiss();
             base.Display();
         };
         
-        EZValueChangedDelegate button2Delegate = delegate(IUIObject obj) {
+        EZValueChangedDelegate closeDelegate = delegate(IUIObject obj) {
             base.Display();
         };
         
@@ -288,6 +288,6 @@ public class MobilePaymentsPopupBehaviour : GenericPopupBehaviour {
         Dictionary<string,string> textReplacement = new Dictionary<string,string>();
         textReplacement.Add("$amount", itemsAmounts[itemId].ToString());
                 
-        MessagePopupBehaviour.DisplayMessage(message1, message2, message3, button1Delegate, button2Delegate, forceTextScaling,  textReplacement, fadeOutBackground);
+        MessagePopupBehaviour.DisplayMessage(title, body, buttonText, clickDelegate, closeDelegate, forceTextScaling,  textReplacement, fadeOutBackground);
     }
 }
