@@ -111,8 +111,8 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
             Vector3 diff = finalPosition - startingPosition;
             if (diff.magnitude > 50)
             {
-                int w = ((SOLNOZO.Model.Building)hero.GetHeroTarget()).GetWidth();
-                float gap = Mathf.Sqrt(0.5f * w * w);
+                int buildingWidth = ((SOLNOZO.Model.Building)hero.GetHeroTarget()).GetWidth();
+                float gap = Mathf.Sqrt(0.5f * buildingWidth * buildingWidth);
                 diff = new Vector3(0, gap * 32, 0.05f);
                 finalPosition = finalPosition - diff;
             }
@@ -173,9 +173,9 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
                                 TroopAttackBehaviour releasedTrrop = mapManager.releasedTroops.Find(delegate(TroopAttackBehaviour o) { return o.troop.ID == troop.ID; });
                                 if (releasedTrrop != null)
                                 {
-                                    float rand1 = (float)troop.GetNextRandom(Troop.RandType.General);
-                                    float rand2 = (float)troop.GetNextRandom(Troop.RandType.General);
-                                    Vector3 offset = new Vector3(rand1 * 50f - 25f, rand2 * 40f - 20f, 0);
+                                    float randomX = (float)troop.GetNextRandom(Troop.RandType.General);
+                                    float randomY = (float)troop.GetNextRandom(Troop.RandType.General);
+                                    Vector3 offset = new Vector3(randomX * 50f - 25f, randomY * 40f - 20f, 0);
                                     releasedTrrop.troop.screenPosition = finalPosition + offset;
                                     releasedTrrop.troop.UpdateMapPosition(releasedTrrop.troop.screenPosition);
                                     releasedTrrop.SmoothePosition(releasedTrrop.troop.screenPosition, releasedTrrop.troop.screenPosition);
@@ -218,7 +218,7 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
 
     private IEnumerator AnimateCircle(Vector3 screenPosition, int index)
     {
-        for (float currentTime = 0; currentTime < (float)index * 0.5f; currentTime += Time.deltaTime)
+        for (float currentTime = 0; currentTime < index * 0.5f; currentTime += Time.deltaTime)
         {
             yield return new WaitForEndOfFrame();
         }
