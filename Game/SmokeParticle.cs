@@ -119,37 +119,37 @@ public class SmokeParticle : Poolable
 	protected void Update()
 	{
 		this.InternalUpdate();
-		float num = 0.02f * this.maxLife;
+		float maxLifeSeconds = life_FixedToSeconds * this.maxLife;
 		this.cachedTransform.localPosition += this.cachedPosition;
 		this.cachedPosition.Set(0f, 0f, 0f);
 		if (this.scaleSpeed != 0f)
 		{
-			float d = this.life / num;
-			float num2 = this.scaleInitialSize + (this.scaleMaxSize - this.scaleInitialSize) * d;
-			this.scaleVector.Set((!this.flipV) ? num2 : (-num2), (!this.flipH) ? num2 : (-num2), 1f);
+			float lifeFraction = this.life / maxLifeSeconds;
+			float scale = this.scaleInitialSize + (this.scaleMaxSize - this.scaleInitialSize) * lifeFraction;
+			this.scaleVector.Set((!this.flipV) ? scale : (-scale), (!this.flipH) ? scale : (-scale), 1f);
 			this.cachedTransform.localScale = this.scaleVector;
 		}
 		if (this.sprite != null)
 		{
-			float b = 1f - Mathf.Max(0f, (this.life / num - 0.5f) / 0.5f);
-			float num3 = (!this.linearFading) ? (this.fadeInitialValue * b) : Mathf.Max(0f, this.fadeInitialValue - this.fadeSpeed * this.life);
-			this.cachedColor.a = num3;
+			float fadeFactor = 1f - Mathf.Max(0f, (this.life / maxLifeSeconds - 0.5f) / 0.5f);
+			float alpha = (!this.linearFading) ? (this.fadeInitialValue * fadeFactor) : Mathf.Max(0f, this.fadeInitialValue - this.fadeSpeed * this.life);
+			this.cachedColor.a = alpha;
 			this.sprite.Color = this.cachedColor;
 		}
 	}
 
 	protected void InternalUpdate()
 	{
-		float num = 0.02f * this.maxLife;
-		if (this.life <= num)
+		float maxLifeSeconds = life_FixedToSeconds * this.maxLife;
+		if (this.life <= maxLifeSeconds)
 		{
 			float deltaTime = Time.deltaTime;
 			this.life += deltaTime;
-			float num2 = 25f * deltaTime;
+			float fixedSteps = fixedToSeconds * deltaTime;
 			this.windVector.Set(this.windInitialSpeed, this.flyInitialSpeed, 0f);
-			this.cachedPosition += this.windVector * num2;
-			this.flyInitialSpeed += this.flyAcceleration * num2;
-			this.windInitialSpeed += this.windAcceleration * num2;
+			this.cachedPosition += this.windVector * fixedSteps;
+			this.flyInitialSpeed += this.flyAcceleration * fixedSteps;
+			this.windInitialSpeed += this.windAcceleration * fixedSteps;
 		}
 		else if (this.IsPoolable() && GameManager.Instance.resourceManager != null)
 		{
