@@ -62,7 +62,7 @@ public class ExplosionParticleBehaviour : Poolable
 		cachedColor = new Color(1f, 1f, 1f, 1f);
 		if ((bool)packedSprite)
 		{
-			((SpriteRoot)packedSprite).Color = ((SpriteRoot)originalPrefab.GetComponent<PackedSprite>()).Color;
+			packedSprite.Color = originalPrefab.GetComponent<PackedSprite>().Color;
 		}
 	}
 
@@ -74,13 +74,13 @@ public class ExplosionParticleBehaviour : Poolable
 		cachedTransform.localPosition = SOLNOZO.Model.WorldStats.WorldToScreen(startWorld);
 		this.targetWorld = targetWorld;
 		shadowTargetWorld = targetWorld;
-		float num = (0.5f + UnityEngine.Random.value) * (float)maxHeight;
-		speed = num / 200f;
+		float flyHeight = (0.5f + UnityEngine.Random.value) * maxHeight;
+		speed = flyHeight / 200f;
 		startingHeight = Mathf.Min(startWorld.z, targetWorld.z);
-		height = startingHeight - num;
+		height = startingHeight - flyHeight;
 		packedSprite = GetComponent<PackedSprite>();
-		int num2 = (int)(UnityEngine.Random.value * (float)packedSprite.animations[0].GetFrameCount());
-		((AutoSpriteBase)packedSprite).SetFrame(0, num2);
+		int frame = (int)(UnityEngine.Random.value * packedSprite.animations[0].GetFrameCount());
+		packedSprite.SetFrame(0, frame);
 		if (addShadow)
 		{
 			string name = base.gameObject.name;
@@ -92,8 +92,8 @@ public class ExplosionParticleBehaviour : Poolable
 			if (shadow != null)
 			{
 				shadow.transform.localPosition = SOLNOZO.Model.WorldStats.WorldToScreen(shadowStartWorld);
-				((SpriteRoot)shadow.GetComponent<PackedSprite>()).Color = new Color(0f, 0f, 0f, 0.3f);
-				((AutoSpriteBase)shadow.GetComponent<PackedSprite>()).SetFrame(0, num2);
+				shadow.GetComponent<PackedSprite>().Color = new Color(0f, 0f, 0f, 0.3f);
+				shadow.GetComponent<PackedSprite>().SetFrame(0, frame);
 				UnityEngine.Object.Destroy(shadow.GetComponent<ParticleGenerator>());
 				UnityEngine.Object.Destroy(shadow.GetComponent<ExplosionParticleBehaviour>());
 				shadow.AddComponent<Poolable>().SetPoolable(true);
@@ -111,22 +111,22 @@ public class ExplosionParticleBehaviour : Poolable
 		if (bounce >= 1 && fade > 0.05f)
 		{
 			cachedColor.a = fade;
-			((SpriteRoot)packedSprite).Color = cachedColor;
+			packedSprite.Color = cachedColor;
 			if (shadow != null)
 			{
-				PackedSprite component = shadow.GetComponent<PackedSprite>();
-				((SpriteRoot)component).Color -= shadowColorDecrement;
+				PackedSprite shadowSprite = shadow.GetComponent<PackedSprite>();
+				shadowSprite.Color -= shadowColorDecrement;
 			}
 		}
-		Vector3 v = SOLNOZO.Model.WorldStats.WorldFlyTowards(shadowStartWorld, shadowTargetWorld, Mathf.Min(shadowStartWorld.z, shadowTargetWorld.z) - 1f, speed, t);
-		Vector3 v2 = SOLNOZO.Model.WorldStats.WorldFlyTowards(startWorld, targetWorld, height, speed, t);
-		Vector3 v3 = SOLNOZO.Model.WorldStats.WorldToScreen(v2);
-		Vector3 v4 = SOLNOZO.Model.WorldStats.UpdateZPosition(v);
-		cachedPosition.Set(v3.x, v3.y, v4.z);
+		Vector3 shadowWorldPosition = SOLNOZO.Model.WorldStats.WorldFlyTowards(shadowStartWorld, shadowTargetWorld, Mathf.Min(shadowStartWorld.z, shadowTargetWorld.z) - 1f, speed, t);
+		Vector3 worldPosition = SOLNOZO.Model.WorldStats.WorldFlyTowards(startWorld, targetWorld, height, speed, t);
+		Vector3 screenPosition = SOLNOZO.Model.WorldStats.WorldToScreen(worldPosition);
+		Vector3 depthPosition = SOLNOZO.Model.WorldStats.UpdateZPosition(shadowWorldPosition);
+		cachedPosition.Set(screenPosition.x, screenPosition.y, depthPosition.z);
 		cachedTransform.localPosition = cachedPosition;
 		if (shadow != null)
 		{
-			shadow.transform.localPosition = SOLNOZO.Model.WorldStats.WorldToScreen(v);
+			shadow.transform.localPosition = SOLNOZO.Model.WorldStats.WorldToScreen(shadowWorldPosition);
 		}
 	}
 
@@ -136,26 +136,26 @@ public class ExplosionParticleBehaviour : Poolable
 		{
 			return;
 		}
-		float num = 25f * Time.deltaTime;
-		t += 0.06f * num;
-		if (bounce >= 1 && fade > 0.05f * num)
+		float fixedSteps = fixedToSeconds * Time.deltaTime;
+		t += 0.06f * fixedSteps;
+		if (bounce >= 1 && fade > 0.05f * fixedSteps)
 		{
-			fade -= 0.02f * num;
+			fade -= 0.02f * fixedSteps;
 		}
 		if (t >= speed)
 		{
 			if (bounce < 3)
 			{
 				bounce++;
-				Vector3 vector = (targetWorld - startWorld) / 4f;
+				Vector3 bounceOffset = (targetWorld - startWorld) / 4f;
 				startWorld = targetWorld;
 				shadowStartWorld = targetWorld;
-				targetWorld = startWorld + vector;
+				targetWorld = startWorld + bounceOffset;
 				shadowTargetWorld = targetWorld;
 				startingHeight = Mathf.Min(startWorld.z, targetWorld.z);
 				height = startingHeight - 10f;
 				t = 0.1f;
-				speed = 1f / (float)bounce;
+				speed = 1f / bounce;
 			}
 			else
 			{
