@@ -190,75 +190,75 @@ public class Terrain : MonoBehaviour
             this.m_mesh.name = "TerrainMesh";
         }
         // Half extents. Corners are placed at plus or minus these values.
-        Vector2 a = this.m_size * 0.5f;
+        Vector2 halfSize = this.m_size * 0.5f;
         List<Vector3> positions = new List<Vector3>();
         List<Vector2> uvs = new List<Vector2>();
-        List<int> list = new List<int>();
+        List<int> firstPartIndices = new List<int>();
         // Clearing first means old triangle lists never refer past a new vertex array that may be
         // shorter.
         this.m_mesh.Clear();
         this.m_mesh.subMeshCount = ((!this.m_useTwoParts) ? 1 : 2);
         if (this.m_useTwoParts)
         {
-            List<int> list2 = new List<int>();
-            int count = positions.Count;
+            List<int> secondPartIndices = new List<int>();
+            int leftHalfStart = positions.Count;
             // Vertex order is top-left, top-right, bottom-left, bottom-right. The indices (0,1,2)
             // and (2,1,3) make two triangles. Each half gets the full 0 to 1 UV range, so each
             // material covers one half exactly.
-            positions.Add(new Vector3(-a.x, a.y, 0f));
-            positions.Add(new Vector3(0f, a.y, 0f));
-            positions.Add(new Vector3(-a.x, -a.y, 0f));
-            positions.Add(new Vector3(0f, -a.y, 0f));
+            positions.Add(new Vector3(-halfSize.x, halfSize.y, 0f));
+            positions.Add(new Vector3(0f, halfSize.y, 0f));
+            positions.Add(new Vector3(-halfSize.x, -halfSize.y, 0f));
+            positions.Add(new Vector3(0f, -halfSize.y, 0f));
             uvs.Add(new Vector3(0f, 1f));
             uvs.Add(new Vector3(1f, 1f));
             uvs.Add(new Vector3(0f, 0f));
             uvs.Add(new Vector3(1f, 0f));
-            list.Add(count);
-            list.Add(count + 1);
-            list.Add(count + 2);
-            list.Add(count + 2);
-            list.Add(count + 1);
-            list.Add(count + 3);
+            firstPartIndices.Add(leftHalfStart);
+            firstPartIndices.Add(leftHalfStart + 1);
+            firstPartIndices.Add(leftHalfStart + 2);
+            firstPartIndices.Add(leftHalfStart + 2);
+            firstPartIndices.Add(leftHalfStart + 1);
+            firstPartIndices.Add(leftHalfStart + 3);
             // Left water goes into the first submesh's index list, so it is drawn with the first
             // material.
             if (this.m_leftWaterExtend > 0f)
             {
-                this.AddWaterExtend(true, this.m_leftWaterExtend, positions, uvs, list);
+                this.AddWaterExtend(true, this.m_leftWaterExtend, positions, uvs, firstPartIndices);
             }
             // Taken after the left water vertices, so the right half's indices point at its own
             // four vertices.
-            int count2 = positions.Count;
-            positions.Add(new Vector3(0f, a.y, 0f));
-            positions.Add(new Vector3(a.x, a.y, 0f));
-            positions.Add(new Vector3(0f, -a.y, 0f));
-            positions.Add(new Vector3(a.x, -a.y, 0f));
+            int rightHalfStart = positions.Count;
+            positions.Add(new Vector3(0f, halfSize.y, 0f));
+            positions.Add(new Vector3(halfSize.x, halfSize.y, 0f));
+            positions.Add(new Vector3(0f, -halfSize.y, 0f));
+            positions.Add(new Vector3(halfSize.x, -halfSize.y, 0f));
             uvs.Add(new Vector3(0f, 1f));
             uvs.Add(new Vector3(1f, 1f));
             uvs.Add(new Vector3(0f, 0f));
             uvs.Add(new Vector3(1f, 0f));
-            list2.Add(count2);
-            list2.Add(count2 + 1);
-            list2.Add(count2 + 2);
-            list2.Add(count2 + 2);
-            list2.Add(count2 + 1);
-            list2.Add(count2 + 3);
+            secondPartIndices.Add(rightHalfStart);
+            secondPartIndices.Add(rightHalfStart + 1);
+            secondPartIndices.Add(rightHalfStart + 2);
+            secondPartIndices.Add(rightHalfStart + 2);
+            secondPartIndices.Add(rightHalfStart + 1);
+            secondPartIndices.Add(rightHalfStart + 3);
             if (this.m_rightWaterExtend > 0f)
             {
-                this.AddWaterExtend(false, this.m_rightWaterExtend, positions, uvs, list2);
+                this.AddWaterExtend(false, this.m_rightWaterExtend, positions, uvs, secondPartIndices);
             }
             // Every vertex, water included, gets opaque white.
-            Color32[] array = new Color32[positions.Count];
-            for (int i = 0; i < array.Length; i++)
+            Color32[] colors = new Color32[positions.Count];
+            for (int i = 0; i < colors.Length; i++)
             {
-                array[i] = new Color32(255, 255, 255, 255);
+                colors[i] = new Color32(255, 255, 255, 255);
             }
             this.m_mesh.vertices = positions.ToArray();
             this.m_mesh.uv = uvs.ToArray();
-            this.m_mesh.colors32 = array;
+            this.m_mesh.colors32 = colors;
             // Submesh 0 holds the left half and left water; submesh 1 holds the right half and
             // right water.
-            this.m_mesh.SetTriangles(list.ToArray(), 0);
-            this.m_mesh.SetTriangles(list2.ToArray(), 1);
+            this.m_mesh.SetTriangles(firstPartIndices.ToArray(), 0);
+            this.m_mesh.SetTriangles(secondPartIndices.ToArray(), 1);
             this.m_mesh.RecalculateNormals();
             this.m_mesh.RecalculateBounds();
         }
@@ -266,37 +266,37 @@ public class Terrain : MonoBehaviour
         {
             // A single quad spans the full width with one 0 to 1 UV range. Water on both sides
             // shares its only submesh.
-            positions.Add(new Vector3(-a.x, a.y, 0f));
-            positions.Add(new Vector3(a.x, a.y, 0f));
-            positions.Add(new Vector3(-a.x, -a.y, 0f));
-            positions.Add(new Vector3(a.x, -a.y, 0f));
+            positions.Add(new Vector3(-halfSize.x, halfSize.y, 0f));
+            positions.Add(new Vector3(halfSize.x, halfSize.y, 0f));
+            positions.Add(new Vector3(-halfSize.x, -halfSize.y, 0f));
+            positions.Add(new Vector3(halfSize.x, -halfSize.y, 0f));
             uvs.Add(new Vector3(0f, 1f));
             uvs.Add(new Vector3(1f, 1f));
             uvs.Add(new Vector3(0f, 0f));
             uvs.Add(new Vector3(1f, 0f));
-            list.Add(0);
-            list.Add(1);
-            list.Add(2);
-            list.Add(2);
-            list.Add(1);
-            list.Add(3);
+            firstPartIndices.Add(0);
+            firstPartIndices.Add(1);
+            firstPartIndices.Add(2);
+            firstPartIndices.Add(2);
+            firstPartIndices.Add(1);
+            firstPartIndices.Add(3);
             if (this.m_leftWaterExtend > 0f)
             {
-                this.AddWaterExtend(true, this.m_leftWaterExtend, positions, uvs, list);
+                this.AddWaterExtend(true, this.m_leftWaterExtend, positions, uvs, firstPartIndices);
             }
             if (this.m_rightWaterExtend > 0f)
             {
-                this.AddWaterExtend(false, this.m_rightWaterExtend, positions, uvs, list);
+                this.AddWaterExtend(false, this.m_rightWaterExtend, positions, uvs, firstPartIndices);
             }
-            Color32[] array2 = new Color32[positions.Count];
-            for (int j = 0; j < array2.Length; j++)
+            Color32[] colors = new Color32[positions.Count];
+            for (int j = 0; j < colors.Length; j++)
             {
-                array2[j] = new Color32(255, 255, 255, 255);
+                colors[j] = new Color32(255, 255, 255, 255);
             }
             this.m_mesh.vertices = positions.ToArray();
             this.m_mesh.uv = uvs.ToArray();
-            this.m_mesh.colors32 = array2;
-            this.m_mesh.triangles = list.ToArray();
+            this.m_mesh.colors32 = colors;
+            this.m_mesh.triangles = firstPartIndices.ToArray();
             this.m_mesh.RecalculateNormals();
             this.m_mesh.RecalculateBounds();
         }
@@ -309,61 +309,61 @@ public class Terrain : MonoBehaviour
     /// </summary>
     private void AddWaterExtend(bool isLeft, float extendSize, List<Vector3> positions, List<Vector2> uvs, List<int> indices)
     {
-        Vector2 a = this.m_size * 0.5f;
+        Vector2 halfSize = this.m_size * 0.5f;
         // World width of one full tile. Example: size.x 10 and tile size 0.1 give 1 unit, or 0.5
         // in two-part mode. There each half spans only 5 units for its 0 to 1 UV range, so a tile
         // still covers 0.1 of its texture.
-        float num = this.m_waterTileSize * this.m_size.x;
+        float tileWidth = this.m_waterTileSize * this.m_size.x;
         if (this.m_useTwoParts)
         {
-            num *= 0.5f;
+            tileWidth *= 0.5f;
         }
-        if (num <= 0f)
+        if (tileWidth <= 0f)
         {
             return;
         }
-        float num2 = 0f;
-        int num3 = 0;
-        // The loop advances by num each pass, so it ends only when num is positive. It emits at
+        float coveredWidth = 0f;
+        int tileIndex = 0;
+        // The loop advances by tileWidth each pass, so it ends only when tileWidth is positive. It emits at
         // least one tile whenever it runs.
         do
         {
-            num2 += num;
-            int count = positions.Count;
-            float num4 = 0f;
-            // num4 is how far this tile would overshoot extendSize. num5 is the UV width left
+            coveredWidth += tileWidth;
+            int firstVertex = positions.Count;
+            float overshoot = 0f;
+            // overshoot is how far this tile would overshoot extendSize. tileUvWidth is the UV width left
             // after trimming that overshoot.
-            if (num2 > extendSize)
+            if (coveredWidth > extendSize)
             {
-                num4 = num2 - extendSize;
+                overshoot = coveredWidth - extendSize;
             }
-            // Example with num 1, tile 0.1 and extendSize 2.5: the third pass has num2 3 and num4
-            // 0.5, so num5 is 0.1 - 0.1 * 0.5 / 1 = 0.05. That tile spans x from -7.5 to -7 (with
-            // a.x 5), and the loop then stops.
-            float num5 = this.m_waterTileSize - this.m_waterTileSize * num4 / num;
+            // Example with tileWidth 1, tile 0.1 and extendSize 2.5: the third pass has coveredWidth 3 and overshoot
+            // 0.5, so tileUvWidth is 0.1 - 0.1 * 0.5 / 1 = 0.05. That tile spans x from -7.5 to -7 (with
+            // halfSize.x 5), and the loop then stops.
+            float tileUvWidth = this.m_waterTileSize - this.m_waterTileSize * overshoot / tileWidth;
             if (isLeft)
             {
                 // Vertices 0 and 2 are the outer edge, pulled in by the overshoot. Vertices 1 and
                 // 3 are the inner edge, one tile width from the previous tile.
-                positions.Add(new Vector3(-a.x - num2 + num4, a.y, 0f));
-                positions.Add(new Vector3(-a.x - num2 + num, a.y, 0f));
-                positions.Add(new Vector3(-a.x - num2 + num4, -a.y, 0f));
-                positions.Add(new Vector3(-a.x - num2 + num, -a.y, 0f));
+                positions.Add(new Vector3(-halfSize.x - coveredWidth + overshoot, halfSize.y, 0f));
+                positions.Add(new Vector3(-halfSize.x - coveredWidth + tileWidth, halfSize.y, 0f));
+                positions.Add(new Vector3(-halfSize.x - coveredWidth + overshoot, -halfSize.y, 0f));
+                positions.Add(new Vector3(-halfSize.x - coveredWidth + tileWidth, -halfSize.y, 0f));
                 // Even tiles mirror the texture's left edge: inner u is 0, where the ground's edge
-                // is, and outer u is num5. Odd tiles run from about 0 back up to the tile size.
+                // is, and outer u is tileUvWidth. Odd tiles run from about 0 back up to the tile size.
                 // Neighbouring tiles therefore meet at equal u values and show no seam.
-                if (num3 % 2 == 0)
+                if (tileIndex % 2 == 0)
                 {
-                    uvs.Add(new Vector3(num5, 1f));
+                    uvs.Add(new Vector3(tileUvWidth, 1f));
                     uvs.Add(new Vector3(0f, 1f));
-                    uvs.Add(new Vector3(num5, 0f));
+                    uvs.Add(new Vector3(tileUvWidth, 0f));
                     uvs.Add(new Vector3(0f, 0f));
                 }
                 else
                 {
-                    uvs.Add(new Vector3(this.m_waterTileSize - num5, 1f));
+                    uvs.Add(new Vector3(this.m_waterTileSize - tileUvWidth, 1f));
                     uvs.Add(new Vector3(this.m_waterTileSize, 1f));
-                    uvs.Add(new Vector3(this.m_waterTileSize - num5, 0f));
+                    uvs.Add(new Vector3(this.m_waterTileSize - tileUvWidth, 0f));
                     uvs.Add(new Vector3(this.m_waterTileSize, 0f));
                 }
             }
@@ -371,36 +371,36 @@ public class Terrain : MonoBehaviour
             {
                 // On the right, vertices 0 and 2 are the inner edge and vertices 1 and 3 are the
                 // outer, trimmed edge. UVs mirror about u = 1 in the same alternating pattern.
-                positions.Add(new Vector3(a.x + num2 - num, a.y, 0f));
-                positions.Add(new Vector3(a.x + num2 - num4, a.y, 0f));
-                positions.Add(new Vector3(a.x + num2 - num, -a.y, 0f));
-                positions.Add(new Vector3(a.x + num2 - num4, -a.y, 0f));
-                if (num3 % 2 == 0)
+                positions.Add(new Vector3(halfSize.x + coveredWidth - tileWidth, halfSize.y, 0f));
+                positions.Add(new Vector3(halfSize.x + coveredWidth - overshoot, halfSize.y, 0f));
+                positions.Add(new Vector3(halfSize.x + coveredWidth - tileWidth, -halfSize.y, 0f));
+                positions.Add(new Vector3(halfSize.x + coveredWidth - overshoot, -halfSize.y, 0f));
+                if (tileIndex % 2 == 0)
                 {
                     uvs.Add(new Vector3(1f, 1f));
-                    uvs.Add(new Vector3(1f - num5, 1f));
+                    uvs.Add(new Vector3(1f - tileUvWidth, 1f));
                     uvs.Add(new Vector3(1f, 0f));
-                    uvs.Add(new Vector3(1f - num5, 0f));
+                    uvs.Add(new Vector3(1f - tileUvWidth, 0f));
                 }
                 else
                 {
                     uvs.Add(new Vector3(1f - this.m_waterTileSize, 1f));
-                    uvs.Add(new Vector3(1f - this.m_waterTileSize + num5, 1f));
+                    uvs.Add(new Vector3(1f - this.m_waterTileSize + tileUvWidth, 1f));
                     uvs.Add(new Vector3(1f - this.m_waterTileSize, 0f));
-                    uvs.Add(new Vector3(1f - this.m_waterTileSize + num5, 0f));
+                    uvs.Add(new Vector3(1f - this.m_waterTileSize + tileUvWidth, 0f));
                 }
             }
             // Uses the same two-triangle pattern as the ground quads, offset to this tile's first
             // vertex.
-            indices.Add(count);
-            indices.Add(count + 1);
-            indices.Add(count + 2);
-            indices.Add(count + 2);
-            indices.Add(count + 1);
-            indices.Add(count + 3);
-            num3++;
+            indices.Add(firstVertex);
+            indices.Add(firstVertex + 1);
+            indices.Add(firstVertex + 2);
+            indices.Add(firstVertex + 2);
+            indices.Add(firstVertex + 1);
+            indices.Add(firstVertex + 3);
+            tileIndex++;
         }
-        while (num2 < extendSize);
+        while (coveredWidth < extendSize);
     }
 
     /// <summary>
