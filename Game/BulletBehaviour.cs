@@ -104,7 +104,7 @@ public class BulletBehaviour : MonoBehaviour
 			{
 				shadow.transform.parent = cachedTransform.parent;
 				shadow.transform.position = cachedTransform.position;
-				((SpriteRoot)shadow.GetComponent<PackedSprite>()).Color = new Color(0f, 0f, 0f, 0.4f);
+				shadow.GetComponent<PackedSprite>().Color = new Color(0f, 0f, 0f, 0.4f);
 				if (shadow.GetComponent<ParticleGenerator>() != null)
 				{
 					UnityEngine.Object.Destroy(shadow.GetComponent<ParticleGenerator>());
@@ -175,14 +175,14 @@ public class BulletBehaviour : MonoBehaviour
 		if (shadow != null)
 		{
 			shadow.transform.localPosition = m_shadowPositionSmoother.GetSmoothedPositionForBullet();
-			float num = Mathf.Lerp(shadowMinSize, shadowMaxSize, Mathf.Abs(Mathf.Min(startShadowWorld.z, targetShadowWorld.z)) / Mathf.Abs(currentHeight));
-			shadow.transform.localScale = new Vector3(num, num, 1f);
+			float shadowScale = Mathf.Lerp(shadowMinSize, shadowMaxSize, Mathf.Abs(Mathf.Min(startShadowWorld.z, targetShadowWorld.z)) / Mathf.Abs(currentHeight));
+			shadow.transform.localScale = new Vector3(shadowScale, shadowScale, 1f);
 		}
 		if (followCurve && life + 0.001f < lifeTime)
 		{
-			Vector3 vector = SOLNOZO.Model.WorldStats.UpdateZPosition(GetCurrentScreenPosition(0.001f));
-			int num2 = Mathf.RoundToInt(Mathf.Atan2(vector.y - smoothedPositionForBullet.y, vector.x - smoothedPositionForBullet.x) * 180f / (float)Math.PI);
-			cachedTransform.rotation = Quaternion.Euler(0f, 0f, num2 + extraRotation);
+			Vector3 nextScreenPosition = SOLNOZO.Model.WorldStats.UpdateZPosition(GetCurrentScreenPosition(0.001f));
+			int angle = Mathf.RoundToInt(Mathf.Atan2(nextScreenPosition.y - smoothedPositionForBullet.y, nextScreenPosition.x - smoothedPositionForBullet.x) * 180f / (float)Math.PI);
+			cachedTransform.rotation = Quaternion.Euler(0f, 0f, angle + extraRotation);
 		}
 	}
 
@@ -198,20 +198,20 @@ public class BulletBehaviour : MonoBehaviour
 			return;
 		}
 		life += 2.5f * Time.fixedDeltaTime;
-		Vector3 localPosition = cachedTransform.localPosition;
+		Vector3 previousPosition = cachedTransform.localPosition;
 		sharedVector.Set(0f, 0f, -0.5f);
 		position = ((!comeFromBehind || alwaysOnTop) ? (SOLNOZO.Model.WorldStats.UpdateZPosition(GetCurrentScreenPosition(0f)) + sharedVector) : SOLNOZO.Model.WorldStats.UpdateZPosition(GetCurrentScreenPosition(0f)));
-		m_positionSmoother.SetData(localPosition, position);
+		m_positionSmoother.SetData(previousPosition, position);
 		if (shadow != null)
 		{
-			Vector3 localPosition2 = shadow.transform.localPosition;
+			Vector3 previousShadowPosition = shadow.transform.localPosition;
 			shadowPosition = SOLNOZO.Model.WorldStats.WorldToScreen(SOLNOZO.Model.WorldStats.WorldFlyTowards(startShadowWorld, targetShadowWorld, Mathf.Min(startShadowWorld.z, targetShadowWorld.z) - 1f, lifeTime, life));
-			m_shadowPositionSmoother.SetData(localPosition2, shadowPosition);
+			m_shadowPositionSmoother.SetData(previousShadowPosition, shadowPosition);
 		}
-		float sqrMagnitude = (position - localPosition).sqrMagnitude;
-		float sqrMagnitude2 = (target - localPosition).sqrMagnitude;
-		float sqrMagnitude3 = (target - position).sqrMagnitude;
-		if ((attacker.GetDamageRange() == 0 && (sqrMagnitude3 < proximity * proximity || (sqrMagnitude2 < sqrMagnitude && sqrMagnitude3 < sqrMagnitude))) || (attacker.GetDamageRange() > 0 && life >= lifeTime - 0.05f))
+		float stepSqrDistance = (position - previousPosition).sqrMagnitude;
+		float previousSqrDistanceToTarget = (target - previousPosition).sqrMagnitude;
+		float sqrDistanceToTarget = (target - position).sqrMagnitude;
+		if ((attacker.GetDamageRange() == 0 && (sqrDistanceToTarget < proximity * proximity || (previousSqrDistanceToTarget < stepSqrDistance && sqrDistanceToTarget < stepSqrDistance))) || (attacker.GetDamageRange() > 0 && life >= lifeTime - 0.05f))
 		{
 			DetermineImpact();
 		}
@@ -233,9 +233,9 @@ public class BulletBehaviour : MonoBehaviour
 			currentHeight = Mathf.Lerp(maxHeight, Mathf.Min(startShadowWorld.z, targetShadowWorld.z), life / lifeTime);
 			return Vector3.Lerp(start, target, (life + lifeDelta) / lifeTime);
 		}
-		Vector3 vector = SOLNOZO.Model.WorldStats.WorldFlyTowards(startWorld, targetWorld, maxHeight, lifeTime, life + lifeDelta);
-		currentHeight = vector.z;
-		return SOLNOZO.Model.WorldStats.WorldToScreen(vector);
+		Vector3 worldPosition = SOLNOZO.Model.WorldStats.WorldFlyTowards(startWorld, targetWorld, maxHeight, lifeTime, life + lifeDelta);
+		currentHeight = worldPosition.z;
+		return SOLNOZO.Model.WorldStats.WorldToScreen(worldPosition);
 	}
 
 	private void DetermineImpact()
@@ -254,10 +254,10 @@ public class BulletBehaviour : MonoBehaviour
 			if (attacker.IsBuilding())
 			{
 				int killedCounter = 0;
-				SOLNOZO.Model.Point point = SOLNOZO.Model.WorldStats.ScreenToMap(currentBulletPosition);
+				SOLNOZO.Model.Point impactPoint = SOLNOZO.Model.WorldStats.ScreenToMap(currentBulletPosition);
 				int attackerDamageRange = attacker.GetDamageRange();
 				SOLNOZO.Model.BuildingStats.TargetType attackerTargetType = attacker.GetIAttackerTargetType();
-				GameManager.GetBattleContext().DetermineTarget(attackerDamageRange, point, false, delegate(SOLNOZO.Model.Troop[][] troopsStack, int[] troppStackLengths, int troopStackCount)
+				GameManager.GetBattleContext().DetermineTarget(attackerDamageRange, impactPoint, false, delegate(SOLNOZO.Model.Troop[][] troopsStack, int[] troppStackLengths, int troopStackCount)
 				{
 					for (int i = 0; i < troopStackCount; i++)
 					{
@@ -265,14 +265,14 @@ public class BulletBehaviour : MonoBehaviour
 						{
 							continue;
 						}
-						SOLNOZO.Model.Troop[] array = troopsStack[i];
+						SOLNOZO.Model.Troop[] troops = troopsStack[i];
 						for (int j = 0; j < troppStackLengths[i]; j++)
 						{
-							if (j >= array.Length)
+							if (j >= troops.Length)
 							{
 								break;
 							}
-							SOLNOZO.Model.Troop troop = array[j];
+							SOLNOZO.Model.Troop troop = troops[j];
 							if (troop == null || troop.hp <= 0 || !SOLNOZO.Model.WorldStats.IsInScreenOval(currentBulletPosition.x, currentBulletPosition.y, attackerDamageRange, troop.screenPosition.x, troop.screenPosition.y))
 							{
 								continue;
@@ -299,31 +299,31 @@ public class BulletBehaviour : MonoBehaviour
 			}
 			else
 			{
-				List<SOLNOZO.Model.Building> list = new List<SOLNOZO.Model.Building>();
-				Vector2 vector = SOLNOZO.Model.WorldStats.ScreenToMapVector(target);
-				int num = Mathf.RoundToInt(vector.x);
-				int num2 = Mathf.RoundToInt(vector.y);
+				List<SOLNOZO.Model.Building> hitBuildings = new List<SOLNOZO.Model.Building>();
+				Vector2 targetMapPosition = SOLNOZO.Model.WorldStats.ScreenToMapVector(target);
+				int targetX = Mathf.RoundToInt(targetMapPosition.x);
+				int targetY = Mathf.RoundToInt(targetMapPosition.y);
 				int damageRange = attacker.GetDamageRange();
 				SOLNOZO.Model.Building[,] fullMapCache = GameManager.GetBattleContext().Defender.GetFullMapCache();
 				for (int i = -damageRange; i <= damageRange; i++)
 				{
 					for (int j = -damageRange; j <= damageRange; j++)
 					{
-						int num3 = num + i;
-						int num4 = num2 + j;
-						if (num3 < 0 || num3 >= 42 || num4 < 0 || num4 >= 42)
+						int cellX = targetX + i;
+						int cellY = targetY + j;
+						if (cellX < 0 || cellX >= SOLNOZO.Model.WorldStats.MAP_WIDTH || cellY < 0 || cellY >= SOLNOZO.Model.WorldStats.MAP_HEIGHT)
 						{
 							continue;
 						}
-						SOLNOZO.Model.Building building = fullMapCache[num3, num4];
-						if (building != null && !list.Contains(building) && building.IsAlive() && building.isActive && building.IsAttackable() && !GameManager.GetBattleContext().isBattleFinished() && SOLNOZO.Model.WorldStats.IsInMapCircle(vector, damageRange * damageRange, num3, num4, false))
+						SOLNOZO.Model.Building building = fullMapCache[cellX, cellY];
+						if (building != null && !hitBuildings.Contains(building) && building.IsAlive() && building.isActive && building.IsAttackable() && !GameManager.GetBattleContext().isBattleFinished() && SOLNOZO.Model.WorldStats.IsInMapCircle(targetMapPosition, damageRange * damageRange, cellX, cellY, false))
 						{
 							attacker.Attack(building);
-							list.Add(building);
+							hitBuildings.Add(building);
 						}
 					}
 				}
-				GameManager.GetBattleContext().DetermineTarget(damageRange * 2, new SOLNOZO.Model.Point(num, num2), true, delegate(SOLNOZO.Model.Troop[][] troopsStack, int[] troppStackLengths, int troopStackCount)
+				GameManager.GetBattleContext().DetermineTarget(damageRange * 2, new SOLNOZO.Model.Point(targetX, targetY), true, delegate(SOLNOZO.Model.Troop[][] troopsStack, int[] troppStackLengths, int troopStackCount)
 				{
 					for (int k = 0; k < troopStackCount; k++)
 					{
@@ -331,20 +331,20 @@ public class BulletBehaviour : MonoBehaviour
 						{
 							continue;
 						}
-						SOLNOZO.Model.Troop[] array2 = troopsStack[k];
+						SOLNOZO.Model.Troop[] troops = troopsStack[k];
 						for (int l = 0; l < troppStackLengths[k]; l++)
 						{
-							if (l >= array2.Length)
+							if (l >= troops.Length)
 							{
 								break;
 							}
-							SOLNOZO.Model.Troop troop2 = array2[l];
-							if (troop2 != null && troop2.hp > 0)
+							SOLNOZO.Model.Troop troop = troops[l];
+							if (troop != null && troop.hp > 0)
 							{
-								Vector2 screenPosition = ((!troop2.isFalling) ? troop2.GetScreenPosition() : troop2.landingPosition);
+								Vector2 screenPosition = ((!troop.isFalling) ? troop.GetScreenPosition() : troop.landingPosition);
 								if (SOLNOZO.Model.WorldStats.IsInScreenOval(target, damageRange * 2f, screenPosition))
 								{
-									attacker.Attack(troop2);
+									attacker.Attack(troop);
 								}
 							}
 						}
@@ -416,11 +416,11 @@ public class BulletBehaviour : MonoBehaviour
 		DestroyWithDelay(SOLNOZO.Model.WorldStats.FRAME_NUMBER_FOR_1000MS);
 	}
 
-	public bool IsPoolable(GameObject obj)
+	public bool IsPoolable(GameObject prefab)
 	{
-		if (obj != null && obj.GetComponent<Poolable>() != null)
+		if (prefab != null && prefab.GetComponent<Poolable>() != null)
 		{
-			return obj.GetComponent<Poolable>().IsPoolable();
+			return prefab.GetComponent<Poolable>().IsPoolable();
 		}
 		return false;
 	}
@@ -435,32 +435,32 @@ public class BulletBehaviour : MonoBehaviour
 			}
 			if (mapManager.ExplosionPrefab.Length > (int)attacker.GetImpactEffect() && mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()] != null)
 			{
-				GameObject gameObject = null;
-				gameObject = ((!IsPoolable(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()])) ? (UnityEngine.Object.Instantiate(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()]) as GameObject) : GameManager.Instance.resourceManager.GetObjectFromPool(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()].name, mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()], mapManager.transform, false));
+				GameObject explosion = null;
+				explosion = ((!IsPoolable(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()])) ? (UnityEngine.Object.Instantiate(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()]) as GameObject) : GameManager.Instance.resourceManager.GetObjectFromPool(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()].name, mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()], mapManager.transform, false));
 				sharedVector.Set(0f, 0f, -0.5f);
-				gameObject.transform.localPosition = impactCenter + sharedVector;
+				explosion.transform.localPosition = impactCenter + sharedVector;
 				if (attacker.GetImpactEffect() == SOLNOZO.Model.AttackerStats.ImpactEffect.Scattered)
 				{
 					sharedVector.Set(UnityEngine.Random.value * 60f - 30f, UnityEngine.Random.value * 60f - 30f, -0.5f);
-					gameObject.transform.localPosition += sharedVector;
+					explosion.transform.localPosition += sharedVector;
 				}
-				ExplosionGenerator component = gameObject.GetComponent<ExplosionGenerator>();
-				if (component != null)
+				ExplosionGenerator explosionGenerator = explosion.GetComponent<ExplosionGenerator>();
+				if (explosionGenerator != null)
 				{
-					component.transform.parent = mapManager.transform;
-					component.Explode(targetWorld);
+					explosionGenerator.transform.parent = mapManager.transform;
+					explosionGenerator.Explode(targetWorld);
 				}
-				ParticleGenerator component2 = gameObject.GetComponent<ParticleGenerator>();
-				if (component2 != null)
+				ParticleGenerator particleGenerator = explosion.GetComponent<ParticleGenerator>();
+				if (particleGenerator != null)
 				{
 					if (Device.IsFeatureEnabled(Device.GameFeature.BulletImpactParticles))
 					{
-						component2.InstantiateNewParticleCloud();
+						particleGenerator.InstantiateNewParticleCloud();
 					}
 					else
 					{
-						component2.Stop();
-						component2.enabled = false;
+						particleGenerator.Stop();
+						particleGenerator.enabled = false;
 					}
 				}
 			}
