@@ -213,7 +213,7 @@ namespace SOLNOZO.Pathfinder
                             }
                         }
                     }
-                    else if (gridXPos >= 0 && gridXPos < 42 && gridYPos >= 0 && gridYPos < 42)
+                    else if (gridXPos >= 0 && gridXPos < WorldStats.MAP_WIDTH && gridYPos >= 0 && gridYPos < WorldStats.MAP_HEIGHT)
                     {
                         if (mGrid[gridXPos][gridYPos] != 0 && mGrid[gridXPos][gridYPos] == 1)
 						{
@@ -251,15 +251,15 @@ namespace SOLNOZO.Pathfinder
         public List<PathFinderNode> PathfindNew(PathfindGrid pGrid, Point start, int radius, bool useListOfTargetsOnly)
         {
             // Only starts within 0..41 on both axes are searched.
-            if (pGrid == null || pGrid.grid == null || start.X < 0 || start.Y < 0 || start.X >= 42 || start.Y >= 42)
+            if (pGrid == null || pGrid.grid == null || start.X < 0 || start.Y < 0 || start.X >= WorldStats.MAP_WIDTH || start.Y >= WorldStats.MAP_HEIGHT)
             {
                 return null;
             }
 
-            List<PathFinderNode> res = pGrid.FindPathfinderPath(start, radius, useListOfTargetsOnly);
-            if (res != null)
+            List<PathFinderNode> cachedPath = pGrid.FindPathfinderPath(start, radius, useListOfTargetsOnly);
+            if (cachedPath != null)
             {
-                return res;
+                return cachedPath;
             }
 
             mGrid = pGrid.grid;
@@ -323,7 +323,7 @@ namespace SOLNOZO.Pathfinder
         /// </summary>
         public List<PathFinderNode> PathfindNewRandom(PathfindGrid pGrid, Point start, int radius, Troop troop, bool useListOfTargetsOnly)
         {
-            if (pGrid == null || pGrid.grid == null || start.X < 0 || start.Y < 0 || start.X >= 42 || start.Y >= 42)
+            if (pGrid == null || pGrid.grid == null || start.X < 0 || start.Y < 0 || start.X >= WorldStats.MAP_WIDTH || start.Y >= WorldStats.MAP_HEIGHT)
             {
                 return null;
             }
@@ -379,7 +379,7 @@ namespace SOLNOZO.Pathfinder
         /// </summary>
         public List<PathFinderNode> FindPathToPosition(PathfindGrid pGrid, Point start, Point end)
         {
-            if (pGrid == null || pGrid.grid == null || end.X < 0 || end.Y < 0 || end.X >= 42 || end.Y >= 42)
+            if (pGrid == null || pGrid.grid == null || end.X < 0 || end.Y < 0 || end.X >= WorldStats.MAP_WIDTH || end.Y >= WorldStats.MAP_HEIGHT)
             {
                 return null;
             }
@@ -417,7 +417,7 @@ namespace SOLNOZO.Pathfinder
         /// </summary>
         public List<PathFinderNode> FindPathToBuilding(PathfindGrid pGrid, Point start, Point end)
         {
-            if (pGrid == null || pGrid.grid == null || end.X < 0 || end.Y < 0 || end.X >= 42 || end.Y >= 42)
+            if (pGrid == null || pGrid.grid == null || end.X < 0 || end.Y < 0 || end.X >= WorldStats.MAP_WIDTH || end.Y >= WorldStats.MAP_HEIGHT)
             {
                 return null;
             }
