@@ -177,18 +177,18 @@ public class EditMapManager : MapManager
 		{
 			for (int j = 0; j < WIDTH; j++)
 			{
-				SOLNOZO.Model.Building b = map [i, j];
-				if (b == null || !b.IsRenderable ())
+				SOLNOZO.Model.Building building = map [i, j];
+				if (building == null || !building.IsRenderable ())
 				{
 					continue;
 				}
-				if (b.IsGrave ())
+				if (building.IsGrave ())
 				{
-					graves.Add (b);
+					graves.Add (building);
 				}
-				else if (!buildings.ContainsKey (b.ID))
+				else if (!buildings.ContainsKey (building.ID))
 				{
-					buildings.Add (b.ID, b);
+					buildings.Add (building.ID, building);
 				}
 			}
 		}
@@ -617,11 +617,11 @@ public class EditMapManager : MapManager
 			if(selectedBuilding != null)
 			{
 				Vector3 point = Input.touchCount > 0 ? (Vector3)Input.touches[0].position : Input.mousePosition;
-				SOLNOZO.Model.Point point2 = SOLNOZO.Model.WorldStats.ScreenToMap(Camera.main.ScreenToWorldPoint(point) - FixedLocalPosition);
-				point2.X -= BuildingDraggedOffset.X;
-				point2.Y -= BuildingDraggedOffset.Y;
-				selectedBuilding.TryMoveTo(point2);
-				selectedBuilding.MoveTo(point2);
+				SOLNOZO.Model.Point mapPosition = SOLNOZO.Model.WorldStats.ScreenToMap(Camera.main.ScreenToWorldPoint(point) - FixedLocalPosition);
+				mapPosition.X -= BuildingDraggedOffset.X;
+				mapPosition.Y -= BuildingDraggedOffset.Y;
+				selectedBuilding.TryMoveTo(mapPosition);
+				selectedBuilding.MoveTo(mapPosition);
 				selectedBuilding.TryToBuyBuilding = true;
 				
 				if (selectedBuilding.GetBuildingData().IsWall() && !GetUIManager().IsBuyMode())
@@ -1004,9 +1004,9 @@ public class EditMapManager : MapManager
 		{
 			if (GetUIManager().GetWholeSelection() != null)
 			{
-				foreach (BuildingEditBehaviour b in GetUIManager().GetWholeSelection())
+				foreach (BuildingEditBehaviour selected in GetUIManager().GetWholeSelection())
 				{
-					b.UnSelect();
+					selected.UnSelect();
 				}
 			}
 			else
@@ -1841,9 +1841,9 @@ public class EditMapManager : MapManager
 			// Compare mouse with Map point
 			for (int i = 0; i < clickSearchOffset.Length; ++i)
 			{
-				SOLNOZO.Model.Point temp = new SOLNOZO.Model.Point(selectedMapPoint.X + clickSearchOffset[i].X, selectedMapPoint.Y + clickSearchOffset[i].Y);
-				if (temp.X >= buildingPos.X && temp.X < buildingPos.X + selectedBuilding.GetBuildingData().GetWidth()
-					&& temp.Y >= buildingPos.Y && temp.Y < buildingPos.Y + selectedBuilding.GetBuildingData().GetWidth() )
+				SOLNOZO.Model.Point searchPoint = new SOLNOZO.Model.Point(selectedMapPoint.X + clickSearchOffset[i].X, selectedMapPoint.Y + clickSearchOffset[i].Y);
+				if (searchPoint.X >= buildingPos.X && searchPoint.X < buildingPos.X + selectedBuilding.GetBuildingData().GetWidth()
+					&& searchPoint.Y >= buildingPos.Y && searchPoint.Y < buildingPos.Y + selectedBuilding.GetBuildingData().GetWidth() )
 				{
 					return true;
 				}
@@ -1852,11 +1852,11 @@ public class EditMapManager : MapManager
 		return false;
 	}
 
-	public BuildingEditBehaviour FindBuilding(SOLNOZO.Model.Building b)
+	public BuildingEditBehaviour FindBuilding(SOLNOZO.Model.Building buildingData)
 	{
 		foreach (BuildingEditBehaviour building in buildingsList)
 		{
-			if (building.GetBuildingData() == b)
+			if (building.GetBuildingData() == buildingData)
 			{
 				return building;
 			}
@@ -1890,43 +1890,43 @@ public class EditMapManager : MapManager
 			}
 		}
 
-		foreach (BuildingEditBehaviour b in buildingsList)
+		foreach (BuildingEditBehaviour building in buildingsList)
 		{
-			SOLNOZO.Model.Building.BuildingState stateOnStart = b.GetBuildingData().stateOnStart;
-			if (stateOnStart != b.GetBuildingData().GetState())
+			SOLNOZO.Model.Building.BuildingState stateOnStart = building.GetBuildingData().stateOnStart;
+			if (stateOnStart != building.GetBuildingData().GetState())
 			{
 				switch (stateOnStart)
 				{
 					case SOLNOZO.Model.Building.BuildingState.Normal:
 						break;
 				case SOLNOZO.Model.Building.BuildingState.Upgrading:
-					b.OnUpgradeBuilding(b.GetBuildingData());
-					EventsManager.Instance.LogBuildingUpgraded(b.GetBuildingData());
+					building.OnUpgradeBuilding(building.GetBuildingData());
+					EventsManager.Instance.LogBuildingUpgraded(building.GetBuildingData());
 					break;
 				case SOLNOZO.Model.Building.BuildingState.UpgradingTroop:
-					b.OnTroopUpgraded(b.GetBuildingData().lastUpgradeStat);
-					b.GetBuildingData().lastUpgradeStat = null;
+					building.OnTroopUpgraded(building.GetBuildingData().lastUpgradeStat);
+					building.GetBuildingData().lastUpgradeStat = null;
 					break;
 				case SOLNOZO.Model.Building.BuildingState.Building:
-					EventsManager.Instance.LogBuildingFinished(b.GetBuildingData());
+					EventsManager.Instance.LogBuildingFinished(building.GetBuildingData());
 					break;
 				case SOLNOZO.Model.Building.BuildingState.SwitchingBoost:
-					b.OnBoostSwitched(b.GetBuildingData());
+					building.OnBoostSwitched(building.GetBuildingData());
 					break;
 				}
 			}
-			if (b.GetBuildingData().lastTrainedTroop != null)
+			if (building.GetBuildingData().lastTrainedTroop != null)
 			{
-				SOLNOZO.Model.Troop troop = b.GetBuildingData().lastTrainedTroop;
-				EventsManager.Instance.LogTroopRecruited(b.GetBuildingData().lastTrainedTroop, GetPlayerData().GetTroopUpgrade(troop.type).GetTrainingCost(), SOLNOZO.Model.WorldStats.GetInstance().GetTroopStats(troop.type).IsNectarTavernUnit());
-				b.GetBuildingData().lastTrainedTroop = null;
+				SOLNOZO.Model.Troop troop = building.GetBuildingData().lastTrainedTroop;
+				EventsManager.Instance.LogTroopRecruited(building.GetBuildingData().lastTrainedTroop, GetPlayerData().GetTroopUpgrade(troop.type).GetTrainingCost(), SOLNOZO.Model.WorldStats.GetInstance().GetTroopStats(troop.type).IsNectarTavernUnit());
+				building.GetBuildingData().lastTrainedTroop = null;
 			}
 
-			if (b.GetBuildingData().IsBoostTower())
+			if (building.GetBuildingData().IsBoostTower())
 			{
-				b.UpdateBoostTowerVisuals();
+				building.UpdateBoostTowerVisuals();
 			}
-			b.GetBuildingData().stateOnStart = SOLNOZO.Model.Building.BuildingState.Normal;
+			building.GetBuildingData().stateOnStart = SOLNOZO.Model.Building.BuildingState.Normal;
 		}
 	}
 
@@ -2150,16 +2150,16 @@ public class EditMapManager : MapManager
 		}
 	}
 	
-	public void OnEditModeChapterProgress (SOLNOZO.Model.Chapter c)
+	public void OnEditModeChapterProgress (SOLNOZO.Model.Chapter chapter)
 	{
-		if(c.GetChapterType () == SOLNOZO.Model.Chapter.Type.Training || c.GetChapterType () == SOLNOZO.Model.Chapter.Type.Achievement)
+		if(chapter.GetChapterType () == SOLNOZO.Model.Chapter.Type.Training || chapter.GetChapterType () == SOLNOZO.Model.Chapter.Type.Achievement)
 		{
 			if (GetUIManager() != null)
 			{
 				SOLNOZO.Model.QuestDiary diary = GetPlayerData().Diary;
 				TabbedPopupBehaviour activitiesPanelBehaviour = GenericPopupBehaviour.GetPopup("ActivitiesPanel").GetComponent<TabbedPopupBehaviour>();
 
-				if (diary.QuestProgress == c.GetRequirements())
+				if (diary.QuestProgress == chapter.GetRequirements())
 				{
 					// Display quests
 					activitiesPanelBehaviour.Display(TabbedPopupBehaviour.PageType.Quest);
@@ -2170,7 +2170,7 @@ public class EditMapManager : MapManager
 				{
 					page.UpdateChapterProgress(diary);
 				}
-				else if (diary.QuestProgress == c.GetRequirements())
+				else if (diary.QuestProgress == chapter.GetRequirements())
 				{
 					ImportantGameObjectHolder.editUIManager.RotateActivities.ShowQuestInfoCloud();
 				}
@@ -2387,23 +2387,23 @@ public class EditMapManager : MapManager
 	public void PointAtForge (bool notWorking = false)
 	{
 		BuildingEditBehaviour forgeToPoint = null;
-		foreach(BuildingEditBehaviour b in forgeBuildings)
+		foreach(BuildingEditBehaviour forge in forgeBuildings)
 		{
 			if (notWorking)
 			{
 				// we search for the first one that is not upgrading
-				if (b != null && !b.GetBuildingData().HasActionInProgress())
+				if (forge != null && !forge.GetBuildingData().HasActionInProgress())
 				{
 					// we found one that is not upgrading
-					forgeToPoint = b;
+					forgeToPoint = forge;
 					break;
 				}
 			}
 			else
 			{
-				if(forgeToPoint == null || forgeToPoint.GetBuildingData().GetLevel() < b.GetBuildingData().GetLevel())
+				if(forgeToPoint == null || forgeToPoint.GetBuildingData().GetLevel() < forge.GetBuildingData().GetLevel())
 				{
-					forgeToPoint = b;
+					forgeToPoint = forge;
 				}
 			}
 		}
@@ -2431,11 +2431,11 @@ public class EditMapManager : MapManager
 	public BuildingEditBehaviour GetForgeWithHighestLevel()
 	{
 		BuildingEditBehaviour forgeToPoint = null;
-		foreach (BuildingEditBehaviour b in forgeBuildings)
+		foreach (BuildingEditBehaviour forge in forgeBuildings)
 		{
-			if(forgeToPoint == null || forgeToPoint.GetBuildingData().GetLevel() < b.GetBuildingData().GetLevel())
+			if(forgeToPoint == null || forgeToPoint.GetBuildingData().GetLevel() < forge.GetBuildingData().GetLevel())
 			{
-				forgeToPoint = b;
+				forgeToPoint = forge;
 			}
 		}
 		return forgeToPoint;
@@ -2585,15 +2585,15 @@ public class EditMapManager : MapManager
 			List<int> keys = new List<int>(troops.Keys);
 			for (int i = 0; i < keys.Count; i++)
 			{
-				List<TroopEditBehaviour> list = troops [keys [i]];
-				for (int j = 0; j < list.Count; j++)
+				List<TroopEditBehaviour> troopsOfType = troops [keys [i]];
+				for (int j = 0; j < troopsOfType.Count; j++)
 				{
-					if (list[j] != null)
+					if (troopsOfType[j] != null)
 					{
-						Destroy(list[j].gameObject);
+						Destroy(troopsOfType[j].gameObject);
 					}
 				}
-				list.Clear ();
+				troopsOfType.Clear ();
 			}
 			troops.Clear ();
 			troops = null;
@@ -2679,7 +2679,7 @@ public class EditMapManager : MapManager
 	public void TrySpawnTree ()
 	{
 		SOLNOZO.Model.Building[,] map = GameManager.GetPlayerData ().map;
-		int num = 0;
+		int treeCount = 0;
 		// count number of trees on the map
 		for (int i = 0; i < WIDTH; i++)
 		{
@@ -2688,12 +2688,12 @@ public class EditMapManager : MapManager
 				if (map[j, i] != null && map[j, i].IsRenderable() // so it isn't a wall nor is destroyed
 				    && SOLNOZO.Model.Building.IsTreeWithGems (map [j, i]))
 				{
-					num++;
+					treeCount++;
 				}
 			}
 		}
 		// don't spawn more tree when a certain amount are already om the map
-		if (num >= 25)
+		if (treeCount >= SOLNOZO.Model.BuildingStats.MAXTREESONMAP)
 		{
 			return;
 		}
@@ -2879,17 +2879,17 @@ public class EditMapManager : MapManager
 		
 		List<BuildingEditBehaviour> taverns = FindTaverns ();
 		
-		foreach (BuildingEditBehaviour b in taverns)
+		foreach (BuildingEditBehaviour tavern in taverns)
 		{
-			if (b.GetBuildingData().IsNectarTavern ())
+			if (tavern.GetBuildingData().IsNectarTavern ())
 			{
-				if (b.GetBuildingData().GetLevel () > maxNectarTavernLevel)
-					maxNectarTavernLevel = b.GetBuildingData().GetLevel ();
+				if (tavern.GetBuildingData().GetLevel () > maxNectarTavernLevel)
+					maxNectarTavernLevel = tavern.GetBuildingData().GetLevel ();
 			}
 			else
 			{
-				if (b.GetBuildingData().GetLevel () > maxTavernLevel)
-					maxTavernLevel = b.GetBuildingData().GetLevel ();
+				if (tavern.GetBuildingData().GetLevel () > maxTavernLevel)
+					maxTavernLevel = tavern.GetBuildingData().GetLevel ();
 			}
 		}
 	
