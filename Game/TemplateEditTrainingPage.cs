@@ -119,90 +119,90 @@ public class TemplateEditTrainingPage : TrainingPage
 	private void UpdateTroopsList(bool nectarTroops)
 	{
 		List<SOLNOZO.Model.TroopStats> uPList = SOLNOZO.Model.WorldStats.GetInstance().GetTroopStatsPerUnlockOrder(nectarTroops);
-		float num = 0f;
-		int num2 = 0;
-		float num3 = 0f;
-		float num4 = (!nectarTroops) ? 286 : 325;
-		float num5 = 325f;
-		int num6 = (!nectarTroops) ? 5 : 3;
-		int num7 = (!nectarTroops) ? uPList.Count : 6;
-		List<UIListItemContainer> list = (!nectarTroops) ? m_listOfTroops : m_listOfNectarTroops;
-		GameObject gameObject = (!nectarTroops) ? m_troopIconsHolder : m_nectarTroopIconsHolder;
+		float xPos = 0f;
+		int column = 0;
+		float yPos = 0f;
+		float xOffset = (!nectarTroops) ? 286 : 325;
+		float yOffset = 325f;
+		int columnCount = (!nectarTroops) ? 5 : 3;
+		int slotCount = (!nectarTroops) ? uPList.Count : 6;
+		List<UIListItemContainer> listOfTroops = (!nectarTroops) ? m_listOfTroops : m_listOfNectarTroops;
+		GameObject iconsHolder = (!nectarTroops) ? m_troopIconsHolder : m_nectarTroopIconsHolder;
 		for (int i = 0; i < uPList.Count; i++)
 		{
 			SOLNOZO.Model.TroopStats data = uPList[i];
-			if (data != null && list.Count < uPList.Count)
+			if (data != null && listOfTroops.Count < uPList.Count)
 			{
-				if (num2 == 0)
+				if (column == 0)
 				{
-					num = num4 * ((num7 - i <= num6) ? (num7 - i) : num6) * -0.5f + num4 * 0.5f;
+					xPos = xOffset * ((slotCount - i <= columnCount) ? (slotCount - i) : columnCount) * -0.5f + xOffset * 0.5f;
 				}
-				GameObject gameObject2 = UnityEngine.Object.Instantiate(m_troopSelectableListTemplatePrefab) as GameObject;
-				UIListItemContainer component = gameObject2.GetComponent<UIListItemContainer>();
-				((Component)component).transform.parent = gameObject.transform;
-				((Component)component).transform.localPosition = new Vector3(num + num4 * (float)num2, num3, -0.1f);
-				list.Add(component);
-				Transform child = ((Component)component).gameObject.transform.FindChild("BigThumbTroops");
-				((Component)component).gameObject.SetActive(true);
-				child.GetComponent<PackedSprite>().SetFrame(0, data.GetType() - 1);
-				((Component)component).transform.localScale = new Vector3(0.8f, 0.8f, 1f);
-				((ControlBase)component).Data = m_normalStatus;
-				Transform child2 = ((Component)component).transform.FindChild("ButtonAddTroop");
-				child2.GetComponent<UIActionBtn>().SetValueChangedDelegate(AddTroopCallback);
-				child2.GetComponent<UIActionBtn>().Data = data;
-				child2.GetComponent<UIActionBtn>().SetInputDelegate(ButtonInputMouseInput);
-				Transform child3 = ((Component)component).transform.FindChild("Frame");
-				child3.GetComponent<UIButton>().SetValueChangedDelegate(AddTroopCallback);
-				child3.GetComponent<UIButton>().Data = data;
-				child3.GetComponent<UIButton>().SetInputDelegate(ButtonInputMouseInput);
-				UIButton component2 = ((Component)component).transform.FindChild("InfoButtonContainer").FindChild("InfoButton").GetComponent<UIButton>();
-				component2.Data = data.GetType();
-				component2.SetValueChangedDelegate(OnInfoButton);
-				ProcessSpecialTargetIcon(data, component);
+				GameObject newObject = UnityEngine.Object.Instantiate(m_troopSelectableListTemplatePrefab) as GameObject;
+				UIListItemContainer newItem = newObject.GetComponent<UIListItemContainer>();
+				((Component)newItem).transform.parent = iconsHolder.transform;
+				((Component)newItem).transform.localPosition = new Vector3(xPos + xOffset * column, yPos, -0.1f);
+				listOfTroops.Add(newItem);
+				Transform packedThumb = ((Component)newItem).gameObject.transform.FindChild("BigThumbTroops");
+				((Component)newItem).gameObject.SetActive(true);
+				packedThumb.GetComponent<PackedSprite>().SetFrame(0, data.GetType() - 1);
+				((Component)newItem).transform.localScale = new Vector3(0.8f, 0.8f, 1f);
+				((ControlBase)newItem).Data = m_normalStatus;
+				Transform trainButton = ((Component)newItem).transform.FindChild("ButtonAddTroop");
+				trainButton.GetComponent<UIActionBtn>().SetValueChangedDelegate(AddTroopCallback);
+				trainButton.GetComponent<UIActionBtn>().Data = data;
+				trainButton.GetComponent<UIActionBtn>().SetInputDelegate(ButtonInputMouseInput);
+				Transform troopFrame = ((Component)newItem).transform.FindChild("Frame");
+				troopFrame.GetComponent<UIButton>().SetValueChangedDelegate(AddTroopCallback);
+				troopFrame.GetComponent<UIButton>().Data = data;
+				troopFrame.GetComponent<UIButton>().SetInputDelegate(ButtonInputMouseInput);
+				UIButton infoButton = ((Component)newItem).transform.FindChild("InfoButtonContainer").FindChild("InfoButton").GetComponent<UIButton>();
+				infoButton.Data = data.GetType();
+				infoButton.SetValueChangedDelegate(OnInfoButton);
+				ProcessSpecialTargetIcon(data, newItem);
 				if (Device.IsMobile() && !Device.IsIPad())
 				{
-					((Component)component2).transform.parent.localScale = new Vector3(1.5f, 1.5f, 1f);
-					component2.colliderScale = new Vector2(1.5f, 1.5f);
+					((Component)infoButton).transform.parent.localScale = new Vector3(1.5f, 1.5f, 1f);
+					infoButton.colliderScale = new Vector2(1.5f, 1.5f);
 				}
-				((UnityEngine.Object)child2).name = "TrainUnit" + (list.Count - 1);
-				((UnityEngine.Object)child3).name = "FrameTrainUnit" + (list.Count - 1);
+				((UnityEngine.Object)trainButton).name = "TrainUnit" + (listOfTroops.Count - 1);
+				((UnityEngine.Object)troopFrame).name = "FrameTrainUnit" + (listOfTroops.Count - 1);
 				int trainingCost = GameManager.GetPlayerData().GetTroopUpgrade(data.GetType()).GetTrainingCost();
-				Transform child4 = ((Component)child2).transform.FindChild("Price");
-				((Component)child4).GetComponent<SpriteText>().Text = trainingCost + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!nectarTroops) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar);
-				num2++;
-				if (num2 >= num6)
+				Transform price = ((Component)trainButton).transform.FindChild("Price");
+				((Component)price).GetComponent<SpriteText>().Text = trainingCost + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!nectarTroops) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar);
+				column++;
+				if (column >= columnCount)
 				{
-					num2 = 0;
-					num3 -= num5;
+					column = 0;
+					yPos -= yOffset;
 				}
 			}
 		}
-		if (list.Count < num7)
+		if (listOfTroops.Count < slotCount)
 		{
-			for (int j = list.Count; j < num7; j++)
+			for (int j = listOfTroops.Count; j < slotCount; j++)
 			{
-				if (num2 == 0)
+				if (column == 0)
 				{
-					num = num4 * ((num7 - j <= num6) ? (num7 - j) : num6) * -0.5f + num4 * 0.5f;
+					xPos = xOffset * ((slotCount - j <= columnCount) ? (slotCount - j) : columnCount) * -0.5f + xOffset * 0.5f;
 				}
-				GameObject gameObject3 = UnityEngine.Object.Instantiate(m_troopSelectableListTemplatePrefab) as GameObject;
-				UIListItemContainer component3 = gameObject3.GetComponent<UIListItemContainer>();
-				((Component)component3).transform.parent = gameObject.transform;
-				((Component)component3).transform.localPosition = new Vector3(num + num4 * (float)num2, num3, -0.1f);
-				list.Add(component3);
-				((Component)component3).gameObject.SetActive(true);
-				((Component)component3).transform.localScale = new Vector3(0.8f, 0.8f, 1f);
-				((Component)((Component)component3).transform.FindChild("ButtonAddTroop")).gameObject.SetActive(false);
-				((Component)((Component)component3).transform.FindChild("InfoButtonContainer")).gameObject.SetActive(false);
-				((Component)((Component)component3).transform.FindChild("SpecialInfoButtonContainer")).gameObject.SetActive(false);
-				((Component)((Component)component3).transform.FindChild("QuestionMark")).gameObject.SetActive(true);
-				Transform child5 = ((Component)component3).gameObject.transform.FindChild("BigThumbTroops");
-				((Component)child5).gameObject.SetActive(false);
-				num2++;
-				if (num2 >= num6)
+				GameObject newObject = UnityEngine.Object.Instantiate(m_troopSelectableListTemplatePrefab) as GameObject;
+				UIListItemContainer newItem = newObject.GetComponent<UIListItemContainer>();
+				((Component)newItem).transform.parent = iconsHolder.transform;
+				((Component)newItem).transform.localPosition = new Vector3(xPos + xOffset * column, yPos, -0.1f);
+				listOfTroops.Add(newItem);
+				((Component)newItem).gameObject.SetActive(true);
+				((Component)newItem).transform.localScale = new Vector3(0.8f, 0.8f, 1f);
+				((Component)((Component)newItem).transform.FindChild("ButtonAddTroop")).gameObject.SetActive(false);
+				((Component)((Component)newItem).transform.FindChild("InfoButtonContainer")).gameObject.SetActive(false);
+				((Component)((Component)newItem).transform.FindChild("SpecialInfoButtonContainer")).gameObject.SetActive(false);
+				((Component)((Component)newItem).transform.FindChild("QuestionMark")).gameObject.SetActive(true);
+				Transform packedThumb = ((Component)newItem).gameObject.transform.FindChild("BigThumbTroops");
+				((Component)packedThumb).gameObject.SetActive(false);
+				column++;
+				if (column >= columnCount)
 				{
-					num2 = 0;
-					num3 -= num5;
+					column = 0;
+					yPos -= yOffset;
 				}
 			}
 		}
@@ -210,79 +210,79 @@ public class TemplateEditTrainingPage : TrainingPage
 
 	private void ProcessSpecialTargetIcon(SOLNOZO.Model.TroopStats stats, UIListItemContainer newItem)
 	{
-		UIButton component = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButton")).GetComponent<UIButton>();
-		UIButton component2 = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButtonBlack")).GetComponent<UIButton>();
+		UIButton infoButtonWall = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButton")).GetComponent<UIButton>();
+		UIButton infoButtonWallBlack = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButtonBlack")).GetComponent<UIButton>();
 		if (stats.GetType() != 10)
 		{
-			((Component)component).gameObject.SetActive(false);
-			((Component)component2).gameObject.SetActive(false);
+			((Component)infoButtonWall).gameObject.SetActive(false);
+			((Component)infoButtonWallBlack).gameObject.SetActive(false);
 			return;
 		}
 		m_wallBreakerIcon = newItem;
-		component.Data = stats.GetType();
-		component.SetValueChangedDelegate(OnInfoButton);
-		component2.Data = stats.GetType();
-		component2.SetValueChangedDelegate(OnInfoButton);
+		infoButtonWall.Data = stats.GetType();
+		infoButtonWall.SetValueChangedDelegate(OnInfoButton);
+		infoButtonWallBlack.Data = stats.GetType();
+		infoButtonWallBlack.SetValueChangedDelegate(OnInfoButton);
 		UpdateWallBreakerIcons(newItem);
 	}
 
 	private void UpdateWallBreakerIcons(UIListItemContainer newItem)
 	{
-		UIButton component = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButton")).GetComponent<UIButton>();
-		UIButton component2 = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButtonBlack")).GetComponent<UIButton>();
+		UIButton infoButtonWall = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButton")).GetComponent<UIButton>();
+		UIButton infoButtonWallBlack = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButtonBlack")).GetComponent<UIButton>();
 		Dictionary<int, SOLNOZO.Model.UpgradeStats> troopUpgradeStats = SOLNOZO.Model.WorldStats.GetInstance().GetTroopUpgradeStats(10);
 		TroopUpgrade troopUpgrade = GameManager.GetPlayerData().GetTroopUpgrade(10);
-		bool flag = false;
-		foreach (int item in troopUpgradeStats.Keys)
+		bool hasTargetUpgrade = false;
+		foreach (int key in troopUpgradeStats.Keys)
 		{
-			if (troopUpgradeStats[item].GetUpgradeType() == "TAR" && troopUpgrade != null && troopUpgrade.HasUpgrade(troopUpgradeStats[item].GetID()))
+			if (troopUpgradeStats[key].GetUpgradeType() == "TAR" && troopUpgrade != null && troopUpgrade.HasUpgrade(troopUpgradeStats[key].GetID()))
 			{
-				flag = true;
+				hasTargetUpgrade = true;
 			}
 		}
-		if (flag)
+		if (hasTargetUpgrade)
 		{
-			((Component)component).gameObject.SetActive(true);
-			((Component)component2).gameObject.SetActive(false);
+			((Component)infoButtonWall).gameObject.SetActive(true);
+			((Component)infoButtonWallBlack).gameObject.SetActive(false);
 			if (!GameManager.GetPlayerData().wallBreakerSpecialTarget)
 			{
-				((Component)component).gameObject.SetActive(false);
-				((Component)component2).gameObject.SetActive(true);
+				((Component)infoButtonWall).gameObject.SetActive(false);
+				((Component)infoButtonWallBlack).gameObject.SetActive(true);
 			}
 		}
 		else
 		{
-			((Component)component).gameObject.SetActive(false);
-			((Component)component2).gameObject.SetActive(false);
+			((Component)infoButtonWall).gameObject.SetActive(false);
+			((Component)infoButtonWallBlack).gameObject.SetActive(false);
 		}
 	}
 
 	private void UpdateSelectableListStatus()
 	{
 		List<SOLNOZO.Model.TroopStats> troopStatsPerUnlockOrder = SOLNOZO.Model.WorldStats.GetInstance().GetTroopStatsPerUnlockOrder(m_isNectarTavern);
-		List<UIListItemContainer> list = (!m_isNectarTavern) ? m_listOfTroops : m_listOfNectarTroops;
+		List<UIListItemContainer> listOfTroops = (!m_isNectarTavern) ? m_listOfTroops : m_listOfNectarTroops;
 		int size = m_currentTemplate.GetSize();
 		for (int i = 0; i < troopStatsPerUnlockOrder.Count; i++)
 		{
-			UIListItemContainer current = list[i];
+			UIListItemContainer current = listOfTroops[i];
 			SOLNOZO.Model.TroopStats stats = troopStatsPerUnlockOrder[i];
-			SpriteText component = ((Component)current.transform.FindChild("Locked")).GetComponent<SpriteText>();
-			Transform child = current.transform.FindChild("TrainUnit" + i).FindChild("Price");
-			((Component)child).GetComponent<SpriteText>().Text = GameManager.GetPlayerData().GetTroopUpgrade(stats.GetType()).GetTrainingCost() + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!m_isNectarTavern) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar);
-			bool flag = m_parentPanel.Restrictions != null && m_parentPanel.Restrictions.IsTroopBlocked(stats.GetType());
-			((Component)current.transform.FindChild("LockedIcon")).gameObject.SetActive(flag);
+			SpriteText lockedLabel = ((Component)current.transform.FindChild("Locked")).GetComponent<SpriteText>();
+			Transform price = current.transform.FindChild("TrainUnit" + i).FindChild("Price");
+			((Component)price).GetComponent<SpriteText>().Text = GameManager.GetPlayerData().GetTroopUpgrade(stats.GetType()).GetTrainingCost() + " " + SOLNOZO.Model.WorldStats.GetCurrencyCharacter((!m_isNectarTavern) ? SOLNOZO.Model.ShopStats.Currency.Beer : SOLNOZO.Model.ShopStats.Currency.Nectar);
+			bool isTroopBlocked = m_parentPanel.Restrictions != null && m_parentPanel.Restrictions.IsTroopBlocked(stats.GetType());
+			((Component)current.transform.FindChild("LockedIcon")).gameObject.SetActive(isTroopBlocked);
 			if (m_parentPanel.CurrentBuilding.GetLevel() < i + 1)
 			{
 				if (((ControlBase)current).Data != m_needTownhallStatus)
 				{
 					((ControlBase)current).Data = m_needTownhallStatus;
-					component.Text = "{training_upgrade_tavern} " + (i + 1);
+					lockedLabel.Text = "{training_upgrade_tavern} " + (i + 1);
 					ChangeSelectableItemColors(current, m_lockedColor, i);
 				}
 			}
 			else
 			{
-				component.Text = string.Empty;
+				lockedLabel.Text = string.Empty;
 				if (size + stats.GetSize() > m_parentPanel.CurrentBuilding.GetCapacity())
 				{
 					if (((ControlBase)current).Data != m_lockedStatus)
@@ -303,14 +303,14 @@ public class TemplateEditTrainingPage : TrainingPage
 	private void ChangeSelectableItemColors(UIListItemContainer item, Color color, int i)
 	{
 		((SpriteRoot)((Component)item).GetComponent<PackedSprite>()).Color = color;
-		Transform child = ((Component)item).transform.FindChild("BigThumbTroops");
-		Transform child2 = ((Component)item).transform.FindChild("TrainUnit" + i);
-		Transform child3 = ((Component)child2).transform.FindChild("Price");
-		Transform child4 = ((Component)item).transform.FindChild("FrameTrainUnit" + i);
-		((SpriteRoot)((Component)child2).GetComponent<UIActionBtn>()).Color = color;
-		((Component)child3).GetComponent<SpriteText>().Color = color;
-		((SpriteRoot)((Component)child).GetComponent<PackedSprite>()).Color = color;
-		((SpriteRoot)((Component)child4).GetComponent<UIButton>()).Color = color;
+		Transform packedThumb = ((Component)item).transform.FindChild("BigThumbTroops");
+		Transform trainButton = ((Component)item).transform.FindChild("TrainUnit" + i);
+		Transform price = ((Component)trainButton).transform.FindChild("Price");
+		Transform troopFrame = ((Component)item).transform.FindChild("FrameTrainUnit" + i);
+		((SpriteRoot)((Component)trainButton).GetComponent<UIActionBtn>()).Color = color;
+		((Component)price).GetComponent<SpriteText>().Color = color;
+		((SpriteRoot)((Component)packedThumb).GetComponent<PackedSprite>()).Color = color;
+		((SpriteRoot)((Component)troopFrame).GetComponent<UIButton>()).Color = color;
 	}
 
 	private void UpdateTrainingQueue()
@@ -320,11 +320,11 @@ public class TemplateEditTrainingPage : TrainingPage
 			List<SOLNOZO.Model.TroopBulk> troops = m_currentTemplate.Troops;
 			while (troops.Count > m_queuedList.Count)
 			{
-				UIListItemContainer uIListItemContainer = (UIListItemContainer)m_queuedList.CreateItem(m_troopQueuedListTemplatePrefab);
-				((AutoSpriteControlBase)((Component)uIListItemContainer).GetComponent<QueuedTroopItemBehaviour>().ButtonRemoveTroop).SetValueChangedDelegate(RemoveTroopCallback);
-				((AutoSpriteControlBase)((Component)uIListItemContainer).GetComponent<QueuedTroopItemBehaviour>().ButtonRemoveTroop).SetInputDelegate(RemoveButtonMouseInput);
-				((AutoSpriteControlBase)((Component)uIListItemContainer).GetComponent<QueuedTroopItemBehaviour>().Frame).SetValueChangedDelegate(RemoveTroopCallback);
-				((AutoSpriteControlBase)((Component)uIListItemContainer).GetComponent<QueuedTroopItemBehaviour>().Frame).SetInputDelegate(RemoveButtonMouseInput);
+				UIListItemContainer newItem = (UIListItemContainer)m_queuedList.CreateItem(m_troopQueuedListTemplatePrefab);
+				((AutoSpriteControlBase)((Component)newItem).GetComponent<QueuedTroopItemBehaviour>().ButtonRemoveTroop).SetValueChangedDelegate(RemoveTroopCallback);
+				((AutoSpriteControlBase)((Component)newItem).GetComponent<QueuedTroopItemBehaviour>().ButtonRemoveTroop).SetInputDelegate(RemoveButtonMouseInput);
+				((AutoSpriteControlBase)((Component)newItem).GetComponent<QueuedTroopItemBehaviour>().Frame).SetValueChangedDelegate(RemoveTroopCallback);
+				((AutoSpriteControlBase)((Component)newItem).GetComponent<QueuedTroopItemBehaviour>().Frame).SetInputDelegate(RemoveButtonMouseInput);
 			}
 			while (troops.Count < m_queuedList.Count)
 			{
@@ -391,7 +391,7 @@ public class TemplateEditTrainingPage : TrainingPage
 
 	private void AddToTemplate(SOLNOZO.Model.TroopStats stats)
 	{
-		bool flag = false;
+		bool added = false;
 		if (m_currentTemplate.GetSize() + stats.GetSize() > m_parentPanel.CurrentBuilding.GetCapacity())
 		{
 			if (!GameManager.GetPlayerData().IsInTutorial())
@@ -410,9 +410,9 @@ public class TemplateEditTrainingPage : TrainingPage
 		{
 			m_currentTemplate.AddTroop(stats.GetType());
 			UpdateTrainingQueue();
-			flag = true;
+			added = true;
 		}
-		if (!flag)
+		if (!added)
 		{
 			ClearHoldMouseInfo();
 		}
@@ -425,22 +425,22 @@ public class TemplateEditTrainingPage : TrainingPage
 		{
 			m_parentPanel.CloseWithoutResetting();
 			GameObject popup = GenericPopupBehaviour.GetPopup("Troop Info Panel");
-			TroopInfoPopupBehaviour component = popup.GetComponent<TroopInfoPopupBehaviour>();
-			component.Display((int)obj.Data);
+			TroopInfoPopupBehaviour troopInfo = popup.GetComponent<TroopInfoPopupBehaviour>();
+			troopInfo.Display((int)obj.Data);
 		}
 	}
 
 	private void RemoveTroopHolding(int troopType)
 	{
-		bool flag = false;
+		bool inTemplate = false;
 		foreach (SOLNOZO.Model.TroopBulk troop in m_currentTemplate.Troops)
 		{
 			if (troop.Troop == troopType)
 			{
-				flag = true;
+				inTemplate = true;
 			}
 		}
-		if (!flag)
+		if (!inTemplate)
 		{
 			ClearHoldMouseInfo();
 		}
