@@ -55,31 +55,31 @@ public class InfoVariantAutomatedWars : WarPageVariant
 		if (!(GameManager.Instance == null))
 		{
 			Player playerData = GameManager.GetPlayerData();
-			bool flag = Model.DateTimeExtension.GetTotalMiliseconds(guild.CooldownTimeStamp) > GameManager.GetTimeNowInMiliseconds();
-			bool flag2 = Model.DateTimeExtension.GetTotalMiliseconds(guild.ProtectionTimeStamp) > GameManager.GetTimeNowInMiliseconds();
-			int num = 0;
-			int num2 = 3;
-			int num3 = 0;
+			bool onCooldown = Model.DateTimeExtension.GetTotalMiliseconds(guild.CooldownTimeStamp) > GameManager.GetTimeNowInMiliseconds();
+			bool underProtection = Model.DateTimeExtension.GetTotalMiliseconds(guild.ProtectionTimeStamp) > GameManager.GetTimeNowInMiliseconds();
+			int starsEarned = 0;
+			int starsToNextLevel = 3;
+			int ticketsCurrent = 0;
 			if (playerData.War != null)
 			{
-				num = playerData.War.StarsEarned;
-				num2 = playerData.War.StarsToNextLevel;
-				num3 = playerData.War.TicketsCurrent;
+				starsEarned = playerData.War.StarsEarned;
+				starsToNextLevel = playerData.War.StarsToNextLevel;
+				ticketsCurrent = playerData.War.TicketsCurrent;
 			}
-			m_compassCount.Text = num3 + "$co";
-			bool flag3 = playerData.War != null && playerData.War.IsOnCompassCap();
-			bool flag4 = !GameManager.Instance.IsGuildWarActive() && Model.WorldStats.GetInstance().GetUncategorizedStats().IsWarSeasonLockActive();
-			m_compassCapLabel.gameObject.SetActive(flag3);
-			m_compassCooldownLabel.gameObject.SetActive(flag4 && !flag3);
-			m_nextCompassProgress.gameObject.SetActive(!flag4 && !flag3);
-			if (flag3)
+			m_compassCount.Text = ticketsCurrent + "$co";
+			bool onCompassCap = playerData.War != null && playerData.War.IsOnCompassCap();
+			bool seasonLockActive = !GameManager.Instance.IsGuildWarActive() && Model.WorldStats.GetInstance().GetUncategorizedStats().IsWarSeasonLockActive();
+			m_compassCapLabel.gameObject.SetActive(onCompassCap);
+			m_compassCooldownLabel.gameObject.SetActive(seasonLockActive && !onCompassCap);
+			m_nextCompassProgress.gameObject.SetActive(!seasonLockActive && !onCompassCap);
+			if (onCompassCap)
 			{
 				m_compassCapLabel.SetText("{guild_compasscap_label}", "$val", Model.WarData.GetWarScoreMultiplier(true).ToString());
 			}
-			else if (!flag4)
+			else if (!seasonLockActive)
 			{
-				m_nextCompassProgress.Value = (float)num / (float)num2;
-				m_nextCompassProgress.Text = num + "/" + num2 + "$st";
+				m_nextCompassProgress.Value = (float)starsEarned / (float)starsToNextLevel;
+				m_nextCompassProgress.Text = starsEarned + "/" + starsToNextLevel + "$st";
 			}
 			m_makeReadyForWarButton.gameObject.SetActive(false);
 			if (guild.readyForWarStatus < 1)
@@ -98,11 +98,11 @@ public class InfoVariantAutomatedWars : WarPageVariant
 			{
 				ShowWaitingForResults();
 			}
-			else if (flag)
+			else if (onCooldown)
 			{
 				ShowGuildCooldown(Model.DateTimeExtension.GetTotalMiliseconds(guild.CooldownTimeStamp));
 			}
-			else if (flag2)
+			else if (underProtection)
 			{
 				ShowGuildProtection(Model.DateTimeExtension.GetTotalMiliseconds(guild.ProtectionTimeStamp));
 			}
@@ -207,8 +207,8 @@ public class InfoVariantAutomatedWars : WarPageVariant
 		{
 			int previous = Mathf.RoundToInt(m_cooldownLeft.Value);
 			this.m_cooldownLeft = m_cooldownLeft - Time.deltaTime;
-			int num = Mathf.RoundToInt(m_cooldownLeft.Value);
-			if (num < 0)
+			int secondsLeft = Mathf.RoundToInt(m_cooldownLeft.Value);
+			if (secondsLeft < 0)
 			{
 				if (!m_showSoonMessage)
 				{
@@ -222,9 +222,9 @@ public class InfoVariantAutomatedWars : WarPageVariant
 					m_showSoonMessage = false;
 				}
 			}
-			else if (num != previous && !m_showSoonMessage)
+			else if (secondsLeft != previous && !m_showSoonMessage)
 			{
-				m_noticeText.SetText("{Guild_Panel_Lobby_Page_War_Info_Time_Left}", "$t", Model.WorldStats.ConvertSecondsToStringDHM(num));
+				m_noticeText.SetText("{Guild_Panel_Lobby_Page_War_Info_Time_Left}", "$t", Model.WorldStats.ConvertSecondsToStringDHM(secondsLeft));
 			}
 		}
 	}
