@@ -110,32 +110,32 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
         
         foreach (LevelPosition level in levelPositions)
         {
-        	GameObject obj = null;
+        	GameObject levelOnMap = null;
       
             if (GameManager.Instance.MissionsData != null && GameManager.Instance.MissionsData.GetLastLevel() + 1 == levelNumber)
              {
-                 obj = Instantiate(LastUnlockedLevelPrefab) as GameObject;
+                 levelOnMap = Instantiate(LastUnlockedLevelPrefab) as GameObject;
             }
              else
              {      
-                obj = Instantiate(LevelPrefab) as GameObject;
+                levelOnMap = Instantiate(LevelPrefab) as GameObject;
             }
             
-            obj.name = "LevelOnMap" + levelNumber;
+            levelOnMap.name = "LevelOnMap" + levelNumber;
             
-            obj.transform.FindChild("Flag").name = "LevelFlag" + levelNumber;
+            levelOnMap.transform.FindChild("Flag").name = "LevelFlag" + levelNumber;
             
-            obj.transform.FindChild("LevelFlag" + levelNumber).GetComponent<UIButton>().Data = levelNumber;
-            obj.transform.FindChild("LevelFlag" + levelNumber).GetComponent<UIButton>().SetValueChangedDelegate(LevelButtonClickedCallback);
-            obj.transform.FindChild("LevelFlag" + levelNumber).GetComponent<UIButton>().Hide(true);
-            obj.transform.FindChild("Skull").gameObject.SetActive(true);
+            levelOnMap.transform.FindChild("LevelFlag" + levelNumber).GetComponent<UIButton>().Data = levelNumber;
+            levelOnMap.transform.FindChild("LevelFlag" + levelNumber).GetComponent<UIButton>().SetValueChangedDelegate(LevelButtonClickedCallback);
+            levelOnMap.transform.FindChild("LevelFlag" + levelNumber).GetComponent<UIButton>().Hide(true);
+            levelOnMap.transform.FindChild("Skull").gameObject.SetActive(true);
         	
-            SetLevelStars(obj.transform.FindChild("LevelFlag" + levelNumber).GetChild(0), true, 0);
+            SetLevelStars(levelOnMap.transform.FindChild("LevelFlag" + levelNumber).GetChild(0), true, 0);
             
-           	obj.transform.parent = LevelHolder;
+           	levelOnMap.transform.parent = LevelHolder;
            	
-			obj.transform.localPosition= new Vector3(level.xy[0], level.xy[1], -0.1f);
-            obj.transform.localScale = new Vector3(1, 1, 1);
+			levelOnMap.transform.localPosition= new Vector3(level.xy[0], level.xy[1], -0.1f);
+            levelOnMap.transform.localScale = new Vector3(1, 1, 1);
             
             levelNumber++;
         }
@@ -145,11 +145,11 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
 	
     public void SetMissionInfo()
     {
-        Missions m = GameManager.Instance.MissionsData;
+        Missions missions = GameManager.Instance.MissionsData;
         
-        if (m != null)
+        if (missions != null)
         {
-            for (int i = 0; i < Mathf.Min(m.GetLastLevel() + 1, LevelHolder.childCount); i++)
+            for (int i = 0; i < Mathf.Min(missions.GetLastLevel() + 1, LevelHolder.childCount); i++)
             {
 				if (i == 2)
 				{
@@ -159,14 +159,14 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
                 LevelHolder.GetChild(i).transform.FindChild("LevelFlag" + (i + 1)).GetComponent<UIButton>().Hide(false);
                 LevelHolder.GetChild(i).transform.FindChild("LevelFlag" + (i + 1)).GetComponent<UIButton>().controlIsEnabled = true;
                 
-                int nr = 0;
-                Missions.LevelInfo levelInfo = m.GetLevelInfo(i + 1);
+                int stars = 0;
+                Missions.LevelInfo levelInfo = missions.GetLevelInfo(i + 1);
                 if (levelInfo != null)
                 {
-                    nr = levelInfo.stars;
+                    stars = levelInfo.stars;
                 }
                 
-                SetLevelStars(LevelHolder.GetChild(i).FindChild("LevelFlag" + (i + 1)).GetChild(0), false, nr);
+                SetLevelStars(LevelHolder.GetChild(i).FindChild("LevelFlag" + (i + 1)).GetChild(0), false, stars);
 
                	LevelHolder.GetChild(i).FindChild("Skull").gameObject.SetActive(false);
             }
@@ -315,11 +315,11 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
     
     public void ScrollListToLastMission()
     {
-        Missions m = GameManager.Instance.MissionsData;
-        if (m != null)
+        Missions missions = GameManager.Instance.MissionsData;
+        if (missions != null)
         {
             selectableList.ScrollListTo(0);
-            int lastMissionIndex = Mathf.Clamp(m.GetLastLevel() - 1, 0, 59);
+            int lastMissionIndex = Mathf.Clamp(missions.GetLastLevel() - 1, 0, 59);
             
             if (lastMissionIndex < 5)
                 return;
