@@ -104,7 +104,7 @@ public class BulletBehaviour : MonoBehaviour
 			{
 				shadow.transform.parent = cachedTransform.parent;
 				shadow.transform.position = cachedTransform.position;
-				shadow.GetComponent<PackedSprite>().Color = new Color(0f, 0f, 0f, 0.4f);
+				((SpriteRoot)shadow.GetComponent<PackedSprite>()).Color = new Color(0f, 0f, 0f, 0.4f);
 				if (shadow.GetComponent<ParticleGenerator>() != null)
 				{
 					UnityEngine.Object.Destroy(shadow.GetComponent<ParticleGenerator>());

@@ -62,7 +62,7 @@ public class ExplosionParticleBehaviour : Poolable
 		cachedColor = new Color(1f, 1f, 1f, 1f);
 		if ((bool)packedSprite)
 		{
-			packedSprite.Color = originalPrefab.GetComponent<PackedSprite>().Color;
+			((SpriteRoot)packedSprite).Color = ((SpriteRoot)originalPrefab.GetComponent<PackedSprite>()).Color;
 		}
 	}
 
@@ -80,7 +80,7 @@ public class ExplosionParticleBehaviour : Poolable
 		height = startingHeight - flyHeight;
 		packedSprite = GetComponent<PackedSprite>();
 		int frame = (int)(UnityEngine.Random.value * packedSprite.animations[0].GetFrameCount());
-		packedSprite.SetFrame(0, frame);
+		((AutoSpriteBase)packedSprite).SetFrame(0, frame);
 		if (addShadow)
 		{
 			string name = base.gameObject.name;
@@ -92,8 +92,8 @@ public class ExplosionParticleBehaviour : Poolable
 			if (shadow != null)
 			{
 				shadow.transform.localPosition = SOLNOZO.Model.WorldStats.WorldToScreen(shadowStartWorld);
-				shadow.GetComponent<PackedSprite>().Color = new Color(0f, 0f, 0f, 0.3f);
-				shadow.GetComponent<PackedSprite>().SetFrame(0, frame);
+				((SpriteRoot)shadow.GetComponent<PackedSprite>()).Color = new Color(0f, 0f, 0f, 0.3f);
+				((AutoSpriteBase)shadow.GetComponent<PackedSprite>()).SetFrame(0, frame);
 				UnityEngine.Object.Destroy(shadow.GetComponent<ParticleGenerator>());
 				UnityEngine.Object.Destroy(shadow.GetComponent<ExplosionParticleBehaviour>());
 				shadow.AddComponent<Poolable>().SetPoolable(true);
@@ -111,11 +111,11 @@ public class ExplosionParticleBehaviour : Poolable
 		if (bounce >= 1 && fade > 0.05f)
 		{
 			cachedColor.a = fade;
-			packedSprite.Color = cachedColor;
+			((SpriteRoot)packedSprite).Color = cachedColor;
 			if (shadow != null)
 			{
 				PackedSprite shadowSprite = shadow.GetComponent<PackedSprite>();
-				shadowSprite.Color -= shadowColorDecrement;
+				((SpriteRoot)shadowSprite).Color -= shadowColorDecrement;
 			}
 		}
 		Vector3 shadowWorldPosition = SOLNOZO.Model.WorldStats.WorldFlyTowards(shadowStartWorld, shadowTargetWorld, Mathf.Min(shadowStartWorld.z, shadowTargetWorld.z) - 1f, speed, t);
