@@ -94,27 +94,27 @@ public class TransactionsHelper
         {
             // True only when a friend request can still be sent for this currency; for Nectar it
             // is never true.
-            bool flag = this.IsRequestPossible(this.Currency);
-            int num = 0;
-            int num2 = 0;
+            bool canAskFriends = this.IsRequestPossible(this.Currency);
+            int currentAmount = 0;
+            int capacity = 0;
             if (currency == SOLNOZO.Model.ShopStats.Currency.Gold)
             {
-                num = playerData.GetGold();
-                num2 = playerData.GetGoldCapacity();
+                currentAmount = playerData.GetGold();
+                capacity = playerData.GetGoldCapacity();
             }
             else if (currency == SOLNOZO.Model.ShopStats.Currency.Beer)
             {
-                num = playerData.GetBeer();
-                num2 = playerData.GetBeerCapacity();
+                currentAmount = playerData.GetBeer();
+                capacity = playerData.GetBeerCapacity();
             }
             else
             {
-                num = playerData.GetNectar();
-                num2 = playerData.GetNectarCapacity();
+                currentAmount = playerData.GetNectar();
+                capacity = playerData.GetNectarCapacity();
             }
             // No purchase can help when the cost exceeds storage, so the transaction is canceled
             // at once.
-            if (this.Cost > num2)
+            if (this.Cost > capacity)
             {
                 // When Nectar storage is zero, the player is sent to the shop, and
                 // CancellingReason stays None.
@@ -128,9 +128,9 @@ public class TransactionsHelper
                     // Compares the cost with the largest capacity allowed for this production
                     // type. Above it, the no-capacity text is shown; otherwise the player is told
                     // to upgrade, and the map points at the matching storage building.
-                    bool flag2 = this.Cost > BuildingStats.PRODUCTION_MAX_CAPACITY[(int)BuildingStats.CastToProductionType(currency)];
+                    bool aboveMaxCapacity = this.Cost > BuildingStats.PRODUCTION_MAX_CAPACITY[(int)BuildingStats.CastToProductionType(currency)];
                     MapManager.FadeBlackBackground(-1f, -1f, 0.1f, -1.7f, -1f, 0, false, string.Empty);
-                    ImportantGameObjectHolder.notificationPanel.AddText((!flag2) ? "{notification_needtoupgrade}" : "{notification_nocapacity}", new Dictionary<string, string>
+                    ImportantGameObjectHolder.notificationPanel.AddText((!aboveMaxCapacity) ? "{notification_needtoupgrade}" : "{notification_nocapacity}", new Dictionary<string, string>
                     {
                         {
                             "$currency",
@@ -147,7 +147,7 @@ public class TransactionsHelper
             else
             {
                 // Shortfall. Zero or less means the player already has enough.
-                this.Needed = this.Cost - num;
+                this.Needed = this.Cost - currentAmount;
                 if (this.Needed <= 0)
                 {
                     this.Success = true;
@@ -158,7 +158,7 @@ public class TransactionsHelper
                     this.Price = WorldStats.GetPriceForCurrencyQuantity(this.Currency, this.Needed, playerData.AbGroup, null, false);
                     // Free storage space, capacity minus current amount, for the same currency.
                     // The bundle is sized from this.
-                    int num3 = (this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
+                    int freeSpace = (this.Currency != SOLNOZO.Model.ShopStats.Currency.Gold) ? ((this.Currency != SOLNOZO.Model.ShopStats.Currency.Beer) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
                     this.BundlePercent = 0f;
                     // Raises the bundle share in steps of 0.05 until it reaches 5000 units or
                     // about the whole free space. Example: 20000 free stops at 0.25 with 5000
@@ -166,7 +166,7 @@ public class TransactionsHelper
                     while (true)
                     {
                         this.BundlePercent += 0.05f;
-                        this.BundleAmount = (int)(this.BundlePercent * (float)num3);
+                        this.BundleAmount = (int)(this.BundlePercent * (float)freeSpace);
                         if (this.BundleAmount >= 5000 || this.BundlePercent >= 1f)
                         {
                             break;
@@ -175,12 +175,12 @@ public class TransactionsHelper
                     // The bundle is offered only if it leaves at least 1.5 times the cost in
                     // stock. Example: 1000 owned, cost 3000, bundle 5000 gives 6000 against 4500,
                     // so the bundle popup is used.
-                    if ((float)(this.BundleAmount + num) < (float)this.Cost * 1.5f)
+                    if ((float)(this.BundleAmount + currentAmount) < (float)this.Cost * 1.5f)
                     {
                         // With no friend request possible, a plain message offers to buy the
                         // shortfall for Price gems. Otherwise the popup also offers asking
                         // friends, with zeros for the bundle fields.
-                        if (!flag)
+                        if (!canAskFriends)
                         {
                             MessagePopupBehaviour.DisplayMessage("{message_notenough_title}", "{message_notenough_text}", this.Price.ToString() + " " + WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Gems), new EZValueChangedDelegate(this.OnBuyWhatYouNeed), new EZValueChangedDelegate(this.OnCanceled), true, new Dictionary<string, string>
                             {
@@ -205,7 +205,7 @@ public class TransactionsHelper
                         // When friends can be asked, the popup pairs the bundle with the friend
                         // option and passes zeros for the exact shortfall; otherwise it offers the
                         // shortfall and the bundle.
-                        if (flag)
+                        if (canAskFriends)
                         {
                             GenericPopupBehaviour.GetPopup("BuyMoreResources").GetComponent<BuyMoreResourcesPopupBehaviour>().Display(this.Currency, 0, 0, (int)(this.BundlePercent * 100f), this.BundlePrice, this.BundleAmount, new EZValueChangedDelegate(this.OnBuyBundle), new EZValueChangedDelegate(this.OnAsksFriends), new EZValueChangedDelegate(this.OnCanceledBuyMoreResources));
                         }
@@ -253,13 +253,13 @@ public class TransactionsHelper
             // the popup also shows GetNextBuilderHousePrice and a route to the shop.
             if (playerData.GetBuildersMaxCount() == WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(8, playerData.townHall.level.Get()))
             {
-                string text = WorldStats.GetInstance().GetBuildingStats(cheapestAcceleration.GetType(), cheapestAcceleration.GetLevel()).GetName();
-                text = LanguageDictionary.Instance.GetText(text);
+                string buildingName = WorldStats.GetInstance().GetBuildingStats(cheapestAcceleration.GetType(), cheapestAcceleration.GetLevel()).GetName();
+                buildingName = LanguageDictionary.Instance.GetText(buildingName);
                 MessagePopupBehaviour.DisplayMessage("{message_buildersbusy_title}", "{message_buildersbusy_text}", this.Price.ToString() + " " + WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Gems), new EZValueChangedDelegate(this.OnAccelerateBuilding), new EZValueChangedDelegate(this.OnCanceled), true, new Dictionary<string, string>
                 {
                     {
                         "$building",
-                        text
+                        buildingName
                     }
                 }, true);
             }
