@@ -723,8 +723,8 @@ public class WorldStats
             gender = "male";
         }
 
-        var b = Resources.Load(gender + "_viking_names") as TextAsset;
-        return b.text;
+        var namesAsset = Resources.Load(gender + "_viking_names") as TextAsset;
+        return namesAsset.text;
     }
 
 
@@ -1690,8 +1690,8 @@ public class WorldStats
     {
         ShopStats stats = GetShopStatsByShopId(60);
 
-        int num = templates.Count - (postFactum ? 1 : 0);
-        float coeff = num == 0 ? 1.0f - ArmyTemplate.FIRST_TEMPLATE_DISCOUNT : (num == 5 ? 0.0f : 1.0f);
+        int templateCount = templates.Count - (postFactum ? 1 : 0);
+        float coeff = templateCount == 0 ? 1.0f - ArmyTemplate.FIRST_TEMPLATE_DISCOUNT : (templateCount == 5 ? 0.0f : 1.0f);
 
         return (int)(coeff * stats.GetPrice(null));
     }
@@ -1852,14 +1852,14 @@ public class WorldStats
 
     public static int MonthToDays(int year, int month)
     {
-        int num = 0;
+        int leapDay = 0;
         int days = 0;
 
         if (year % 4 == 0)
         {
             if (year % 100 != 0 || year % 100 == 0 && year % 400 == 0)
             {
-                num = 1;
+                leapDay = 1;
             }
         }
 
@@ -1907,7 +1907,7 @@ public class WorldStats
 
         if (month > 1)
         {
-            days += num;
+            days += leapDay;
         }
         return days;
     }
@@ -1944,16 +1944,16 @@ public class WorldStats
 
     public static long DateToTicks(int year, int month, int day)
     {
-        int num = (year - 1) * 365;
-        int num2 = (year - 1) / 4;
-        int num3 = (year - 1) / 100;
-        int num4 = num + num2 - num3;
-        int num5 = (year - 1) / 400;
-        int num6 = num4 + num5;
-        int num7 = MonthToDays(year, month - 1);
-        int num8 = num6 + num7 + day;
-        int num9 = num8 - 1;
-        return num9 * oneDayInTick;
+        int daysInPriorYears = (year - 1) * 365;
+        int yearsDivisibleBy4 = (year - 1) / 4;
+        int yearsDivisibleBy100 = (year - 1) / 100;
+        int daysWithCenturyRule = daysInPriorYears + yearsDivisibleBy4 - yearsDivisibleBy100;
+        int yearsDivisibleBy400 = (year - 1) / 400;
+        int daysBeforeYear = daysWithCenturyRule + yearsDivisibleBy400;
+        int daysBeforeMonth = MonthToDays(year, month - 1);
+        int dayNumber = daysBeforeYear + daysBeforeMonth + day;
+        int daysBeforeDate = dayNumber - 1;
+        return daysBeforeDate * oneDayInTick;
     }
 
     public static long TimeToTicks(int hour, int minute, int second)
