@@ -178,10 +178,10 @@ public class SpecialEventPopupBehaviour : GenericPopupBehaviour
 				return;
 			}
 			tiersGemsText[index].gameObject.SetActive(true);
-			SpriteText text1 = tiers[index].transform.FindChild("tierText1").GetComponent<SpriteText>();
-			SpriteText text2 = tiersGemsText[index];
-			text1.Text = eventData.tiers[index].battleNum.Get().ToString();
-			text2.Text = eventData.tiers[index].gemsNum.Get() + " [#ffffff]" + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Gems);
+			SpriteText battlesText = tiers[index].transform.FindChild("tierText1").GetComponent<SpriteText>();
+			SpriteText gemsText = tiersGemsText[index];
+			battlesText.Text = eventData.tiers[index].battleNum.Get().ToString();
+			gemsText.Text = eventData.tiers[index].gemsNum.Get() + " [#ffffff]" + SOLNOZO.Model.WorldStats.GetCurrencyCharacter(SOLNOZO.Model.ShopStats.Currency.Gems);
 			
 			if (GameManager.Instance.PlayerData.numOfBattlesInSpecialEvent.Get() < eventData.tiers[index].battleNum.Get() && completedTier != false)
 			{
@@ -189,8 +189,8 @@ public class SpecialEventPopupBehaviour : GenericPopupBehaviour
 			}
 			else if (completedTier == false)
 			{
-				text1.Color = new Color(text1.Color.r, text1.Color.g, text1.Color.b, 0.47f);
-				text2.Color = new Color(text2.Color.r, text2.Color.g, text2.Color.b, 0.47f);
+				battlesText.Color = new Color(battlesText.Color.r, battlesText.Color.g, battlesText.Color.b, 0.47f);
+				gemsText.Color = new Color(gemsText.Color.r, gemsText.Color.g, gemsText.Color.b, 0.47f);
 			}
 		}
 
