@@ -408,11 +408,11 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 
 		if (artifact.IsSpecial()) {
 			// Get activation stats.
-			GameObject obj2 = new GameObject();
-			obj2.transform.parent = ImportantGameObjectHolder.editMapManager.transform;
-			obj2.transform.localPosition = Vector3.zero;
-			obj2.transform.localScale = Vector3.one;
-			Destroy(obj2);
+			GameObject tempObject = new GameObject();
+			tempObject.transform.parent = ImportantGameObjectHolder.editMapManager.transform;
+			tempObject.transform.localPosition = Vector3.zero;
+			tempObject.transform.localScale = Vector3.one;
+			Destroy(tempObject);
 			ArtifactSpecialStats.Type type = (ArtifactSpecialStats.Type)artifact.GetSpecialID();
 			SpecialArtifactBehaviour specialBehaviour = SpecialArtifactBehaviour.FromType(type);
 			GameManager.Instance.ActivateSpecialArtifact(artifact, specialBehaviour.OnRequestComplete);
@@ -594,8 +594,8 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 	/// </summary>
 	private void OnHelpButton() {
 		CloseWithoutFading();
-		GameObject obj = GenericPopupBehaviour.GetPopup("Help Panel");
-		obj.GetComponent<HelpPopupBehaviour>().Display(HelpPopupBehaviour.Page.Artifacts);
+		GameObject helpPanel = GenericPopupBehaviour.GetPopup("Help Panel");
+		helpPanel.GetComponent<HelpPopupBehaviour>().Display(HelpPopupBehaviour.Page.Artifacts);
 	}
 
 	private void BackToDisplay(object obj) {
@@ -730,13 +730,13 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 	/// <summary>
 	///   <para>Displays selected artifact's information.</para>
 	/// </summary>
-	public void OnArtifactClicked(IUIObject obj) {
+	public void OnArtifactClicked(IUIObject button) {
 		RemoveListShadow();
-		Artifact artifact = (Artifact)obj.gameObject.GetComponent<UIButton>().Data;
+		Artifact artifact = (Artifact)button.gameObject.GetComponent<UIButton>().Data;
 
 		// Adapt info panel display.
 		AdaptArtifactInfo(artifact);
-		AdaptListShadow(obj.gameObject);
+		AdaptListShadow(button.gameObject);
 	}
 
 	private void OnActiveArtifactClicked(Artifact artifact) {
@@ -758,15 +758,15 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 	}
 
 
-	private void AdaptListShadow(GameObject obj) {
-		if (m_selectedArtifact == null || obj == null) {
+	private void AdaptListShadow(GameObject listItem) {
+		if (m_selectedArtifact == null || listItem == null) {
 			return;
 		}
 
 		if (m_listShadow == null) {
 			m_listShadow = Instantiate(m_artifactFramePrefab) as GameObject;
 			Destroy(m_listShadow.GetComponent<UIButton>());
-			m_listShadow.SetLayerRecursively(obj.gameObject.layer);
+			m_listShadow.SetLayerRecursively(listItem.gameObject.layer);
 			for (int i = m_listShadow.transform.childCount - 1; i >= 0; i--) {
 				Transform child = m_listShadow.transform.GetChild(i);
 				FadingSprite fadingSprite = child.gameObject.AddComponent<FadingSprite>();
@@ -777,7 +777,7 @@ public class ArtifactStoragePopupBehaviour : GenericPopupBehaviour {
 			m_listShadow.SetActive(true);
 		}
 
-		m_listShadow.transform.parent = obj.transform;
+		m_listShadow.transform.parent = listItem.transform;
 		m_listShadow.transform.localPosition = new Vector3(0.0f, 0.0f, -0.001f);
 		m_listShadow.transform.localScale = Vector3.one;
 		m_listShadow.GetComponent<ItemFrameBehaviour>().SetFrameType(m_selectedArtifact.GetRarity());
