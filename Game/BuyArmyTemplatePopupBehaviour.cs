@@ -8,32 +8,32 @@ public class BuyArmyTemplatePopupBehaviour : MonoBehaviour
 	public void Init(Player player, int tavernId)
 	{
 		// Get normal price
-		int priceForArmyTemplate = WorldStats.GetInstance().GetPriceForArmyTemplate(player.ArmyTemplates[tavernId], false);
-		int priceForArmyTemplate2 = WorldStats.GetInstance().GetPriceForArmyTemplate(player.ArmyTemplates, false);
+		int singlePrice = WorldStats.GetInstance().GetPriceForArmyTemplate(player.ArmyTemplates[tavernId], false);
+		int packPrice = WorldStats.GetInstance().GetPriceForArmyTemplate(player.ArmyTemplates, false);
 		int fullPriceForArmyTemplate = WorldStats.GetInstance().GetFullPriceForArmyTemplate(player.ArmyTemplates, false);
 		
 		// Set single price
-		this.m_buySingle.Text = priceForArmyTemplate + " $ge";
-		int num2 = 0;
+		this.m_buySingle.Text = singlePrice + " $ge";
+		int tavernsWithFreeSlots = 0;
 		
 		// Loop
-		foreach (List<ArmyTemplate> list in player.ArmyTemplates.Values)
+		foreach (List<ArmyTemplate> tavernTemplates in player.ArmyTemplates.Values)
 		{
 			// If it has less than 5 templates
-			if (list.Count < 5)
+			if (tavernTemplates.Count < 5)
 			{
-				num2++;
+				tavernsWithFreeSlots++;
 			}
 		}
 		
 		// If its more than 1
-		if (num2 > 1)
+		if (tavernsWithFreeSlots > 1)
 		{
 			this.m_singleIcon.transform.localPosition = new Vector3(-393.78f, this.m_singleIcon.transform.localPosition.y, this.m_singleIcon.transform.localPosition.z);
 			this.m_packIcon.SetActive(true);
-			this.m_buyPack.Text = priceForArmyTemplate2 + " $ge";
+			this.m_buyPack.Text = packPrice + " $ge";
 			this.m_oldPrice.Text = fullPriceForArmyTemplate + " $ge";
-			this.m_packDescription.SetText("{tavern_buytemplate_multi}", "$qt", num2.ToString(), false);
+			this.m_packDescription.SetText("{tavern_buytemplate_multi}", "$qt", tavernsWithFreeSlots.ToString(), false);
 			
 			return;
 		}
