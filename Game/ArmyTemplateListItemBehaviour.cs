@@ -76,19 +76,19 @@ public class ArmyTemplateListItemBehaviour : MonoBehaviour
 		this.m_name.Text = template.Name;
 		this.m_icon.Init(template);
 		this.m_icon.Text = (id + 1).ToString();
-		int num = 0;
-		int num2 = 0;
-		template.GetCost(GameManager.GetPlayerData(), ref num, ref num2);
-		bool flag = num2 > 0;
+		int beerCost = 0;
+		int nectarCost = 0;
+		template.GetCost(GameManager.GetPlayerData(), ref beerCost, ref nectarCost);
+		bool costsNectar = nectarCost > 0;
 		
 		// If empty
-		if (!flag && num == 0)
+		if (!costsNectar && beerCost == 0)
 		{
 			this.m_costLabel.Text = "None";
 		}
 		else
 		{
-			this.m_costLabel.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers((long)((!flag) ? num : num2)) + ((!flag) ? " $be" : " $ne");
+			this.m_costLabel.Text = SOLNOZO.Model.WorldStats.AddSpacesForBigNumbers((!costsNectar) ? beerCost : nectarCost) + ((!costsNectar) ? " $be" : " $ne");
 		}
 		
 		// Loop
@@ -98,20 +98,20 @@ public class ArmyTemplateListItemBehaviour : MonoBehaviour
 			if (troopList.Count <= i)
 			{
 				// Get troop
-				var gameObject = (GameObject)Instantiate(m_troopIconPrefab);
+				var troopIcon = (GameObject)Instantiate(m_troopIconPrefab);
 				
 				// Set parent
-				gameObject.transform.parent = m_listHolder.transform;
+				troopIcon.transform.parent = m_listHolder.transform;
 				
 				// Get width
-				gameObject.transform.localPosition = new Vector3((TROOP_ICON_WIDTH + 0f) * (i + 0.5f), 0f, -0.1f);
-				gameObject.transform.localScale = new Vector3(1.5f, 1.5f, 0.1f);
+				troopIcon.transform.localPosition = new Vector3((TROOP_ICON_WIDTH + 0f) * (i + 0.5f), 0f, -0.1f);
+				troopIcon.transform.localScale = new Vector3(1.5f, 1.5f, 0.1f);
 				
 				// Set layers
-				gameObject.SetLayerRecursively(m_listHolder.layer);
+				troopIcon.SetLayerRecursively(m_listHolder.layer);
 				
 				// Add buttom
-				troopList.Add(gameObject.GetComponent<ArmyTemplateButton>());
+				troopList.Add(troopIcon.GetComponent<ArmyTemplateButton>());
 			}
 			
 			// Set active
