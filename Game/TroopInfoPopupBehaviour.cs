@@ -107,17 +107,17 @@ public class TroopInfoPopupBehaviour : GenericPopupBehaviour
         this.AttackType.Text = "{TargetType_" + troopStats.GetTargetType().ToString() + "}";
         this.Size.Text = troopStats.GetSize().ToString();
         this.Special.Text = "{TroopSpecialInfo_" + this.troopType + "}";
-        int num = troopStats.GetTrainingTimeInSeconds();
-        int num2 = num / 60;
-        num %= 60;
+        int seconds = troopStats.GetTrainingTimeInSeconds();
+        int minutes = seconds / 60;
+        seconds %= 60;
 
-        if (num + num2 == 0)
+        if (seconds + minutes == 0)
         {
             this.TrainingTime.Text = "-";
         }
         else
         {
-            this.TrainingTime.Text = ((num2 <= 0) ? string.Empty : (num2 + "{minutes_cut} ")) + ((num <= 0) ? string.Empty : (num + "{seconds_short} "));
+            this.TrainingTime.Text = ((minutes <= 0) ? string.Empty : (minutes + "{minutes_cut} ")) + ((seconds <= 0) ? string.Empty : (seconds + "{seconds_short} "));
         }
     }
 
@@ -128,7 +128,7 @@ public class TroopInfoPopupBehaviour : GenericPopupBehaviour
         this.ProgressBars[1].Value = this.currentSpeed / this.maxSpeed;
         this.ProgressBars[1].Text = "{SPE}: " + (int)this.currentSpeed + this.bonusSpeed;
 
-        if ((this.troopType == 22) || (this.troopType == 17))
+        if ((this.troopType == TroopStats.TROOP_TYPE_SHAMAN) || (this.troopType == TroopStats.TROOP_TYPE_TRUMPETER))
         {
             this.ProgressBars[2].gameObject.SetActive(false);
         }
@@ -139,7 +139,7 @@ public class TroopInfoPopupBehaviour : GenericPopupBehaviour
             this.ProgressBars[2].Text = "{DAM}: " + (int)this.currentAttack + this.bonusAttack;
         }
 
-        if ((this.troopType == 22) || (this.troopType == 17) || (this.troopType == 10) || (this.troopType == 21))
+        if ((this.troopType == TroopStats.TROOP_TYPE_SHAMAN) || (this.troopType == TroopStats.TROOP_TYPE_TRUMPETER) || (this.troopType == TroopStats.TROOP_TYPE_WALL_BREAKER) || (this.troopType == TroopStats.TROOP_TYPE_DWARF))
         {
             this.ProgressBars[3].gameObject.SetActive(false);
         }
@@ -164,8 +164,8 @@ public class TroopInfoPopupBehaviour : GenericPopupBehaviour
 
     public override void Close()
     {
-        TrainingPopupBehaviour component = GenericPopupBehaviour.GetPopup("Training Panel").GetComponent<TrainingPopupBehaviour>();
-        component.Display();
+        TrainingPopupBehaviour trainingPopup = GenericPopupBehaviour.GetPopup("Training Panel").GetComponent<TrainingPopupBehaviour>();
+        trainingPopup.Display();
         this.CloseWithoutFading();
     }
 
@@ -176,19 +176,19 @@ public class TroopInfoPopupBehaviour : GenericPopupBehaviour
 
     private void SetCheckBox()
     {
-        if (this.troopType == 10)
+        if (this.troopType == TroopStats.TROOP_TYPE_WALL_BREAKER)
         {
-            TroopUpgrade troopUpgrade = GameManager.GetPlayerData().GetTroopUpgrade(10);
-            Dictionary<int, UpgradeStats> troopUpgradeStats = WorldStats.GetInstance().GetTroopUpgradeStats(10);
-            bool flag = false;
-            foreach (int current in troopUpgradeStats.Keys)
+            TroopUpgrade troopUpgrade = GameManager.GetPlayerData().GetTroopUpgrade(TroopStats.TROOP_TYPE_WALL_BREAKER);
+            Dictionary<int, UpgradeStats> troopUpgradeStats = WorldStats.GetInstance().GetTroopUpgradeStats(TroopStats.TROOP_TYPE_WALL_BREAKER);
+            bool hasTargetUpgrade = false;
+            foreach (int upgradeId in troopUpgradeStats.Keys)
             {
-                if (troopUpgradeStats[current].GetUpgradeType() == "TAR" && troopUpgrade != null && troopUpgrade.HasUpgrade(troopUpgradeStats[current].GetID()))
+                if (troopUpgradeStats[upgradeId].GetUpgradeType() == "TAR" && troopUpgrade != null && troopUpgrade.HasUpgrade(troopUpgradeStats[upgradeId].GetID()))
                 {
-                    flag = true;
+                    hasTargetUpgrade = true;
                 }
             }
-            if (flag)
+            if (hasTargetUpgrade)
             {
                 this.toogleOBJ.SetActive(true);
                 this.toogleSelect.SetActive(this.toogleValue);
@@ -211,19 +211,19 @@ public class TroopInfoPopupBehaviour : GenericPopupBehaviour
     {
         this.m_switchStatsButton.scriptWithMethodToInvoke = this;
 
-        bool active = (this.troopType == 24) || (this.troopType == 25);
+        bool active = (this.troopType == TroopStats.TROOP_TYPE_RANGERS_POD) || (this.troopType == TroopStats.TROOP_TYPE_RANGER);
         this.m_switchStatsButton.gameObject.SetActive(active);
         if (active)
         {
-            if (this.troopType == 24)
+            if (this.troopType == TroopStats.TROOP_TYPE_RANGERS_POD)
             {
                 this.m_switchTroopSprite.SetFrame(0, 24);
-                this.m_switchStatsButton.data = 25;
+                this.m_switchStatsButton.data = TroopStats.TROOP_TYPE_RANGER;
             }
             else
             {
                 this.m_switchTroopSprite.SetFrame(0, 23);
-                this.m_switchStatsButton.data = 24;
+                this.m_switchStatsButton.data = TroopStats.TROOP_TYPE_RANGERS_POD;
             }
         }
     }
