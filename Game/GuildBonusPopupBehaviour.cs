@@ -45,14 +45,14 @@ internal class GuildBonusListEntity : MonoBehaviour
 
     public void Display(Gift gift)
     {
-        long num = GameManager.GetTimeNowInSeconds() - gift.timestamp.Ticks / 10000 / 1000;
-        string text = LanguageDictionary.Instance.GetText("time_ago").Replace("$time", WorldStats.ConvertSecondsToShortString((int)num));
+        long secondsAgo = GameManager.GetTimeNowInSeconds() - gift.timestamp.Ticks / 10000 / 1000;
+        string timeAgoText = LanguageDictionary.Instance.GetText("time_ago").Replace("$time", WorldStats.ConvertSecondsToShortString((int)secondsAgo));
         m_sender.Text = gift.senderName;
         m_guild.Text = gift.guildName;
         m_giftIcon.DisplayBigIcon(new List<Bonus>(gift.bonuses));
         m_gift = gift;
         m_collect.scriptWithMethodToInvoke = this;
-        m_timeAgo.Text = text;
+        m_timeAgo.Text = timeAgoText;
         if (gift.bonuses[0] is CurrencyBonus)
         {
             CurrencyBonus currencyBonus = gift.bonuses[0] as CurrencyBonus;
@@ -70,7 +70,7 @@ internal class GuildBonusListEntity : MonoBehaviour
         }
         else
         {
-            ((PackedSprite)m_guildEmblem.transform.FindChild("Icon").GetComponent<PackedSprite>()).SetFrame(gift.guildEmblemId);
+            m_guildEmblem.transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame(gift.guildEmblemId);
         }
         if (!gift.IsGuildmateBonusAvailable())
         {
@@ -78,25 +78,25 @@ internal class GuildBonusListEntity : MonoBehaviour
             m_collect.gameObject.SetActive(value: false);
             return;
         }
-        string text2 = LanguageDictionary.Instance.GetText("(time)_left").Replace("$time", WorldStats.ConvertSecondsToShortStringHours((int)gift.GetGuildmateBonusTimeLeftInSeconds()));
-        m_timeLeft.Text = text2;
+        string timeLeftText = LanguageDictionary.Instance.GetText("(time)_left").Replace("$time", WorldStats.ConvertSecondsToShortStringHours((int)gift.GetGuildmateBonusTimeLeftInSeconds()));
+        m_timeLeft.Text = timeLeftText;
     }
 
     public void OnIconDownloaded(GameObject placeholder, GameObject iconHolder)
     {
         if (!(this == null))
         {
-            GameObject gameObject = Object.Instantiate(iconHolder) as GameObject;
-            gameObject.transform.parent = placeholder.transform.parent;
-            gameObject.transform.localPosition = placeholder.transform.localPosition;
-            ((PackedSprite)gameObject.transform.FindChild("Icon").GetComponent<PackedSprite>()).SetFrame((m_gift.guildEmblemId >= 0) ? m_gift.guildEmblemId : 0);
-            gameObject.layer = placeholder.layer;
-            gameObject.transform.FindChild("Icon").gameObject.layer = placeholder.layer;
-            gameObject.transform.localScale = new Vector3(0.4f, 0.4f, 1f);
-            gameObject.name = "IconHolder";
+            GameObject emblem = Object.Instantiate(iconHolder) as GameObject;
+            emblem.transform.parent = placeholder.transform.parent;
+            emblem.transform.localPosition = placeholder.transform.localPosition;
+            emblem.transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame((m_gift.guildEmblemId >= 0) ? m_gift.guildEmblemId : 0);
+            emblem.layer = placeholder.layer;
+            emblem.transform.FindChild("Icon").gameObject.layer = placeholder.layer;
+            emblem.transform.localScale = new Vector3(0.4f, 0.4f, 1f);
+            emblem.name = "IconHolder";
             placeholder.transform.parent = null;
             Object.Destroy(placeholder);
-            m_guildEmblem = gameObject;
+            m_guildEmblem = emblem;
         }
     }
 
@@ -139,9 +139,9 @@ internal class GuildBonusListEntity : MonoBehaviour
     {
         if (base.gameObject.activeSelf && m_gift != null)
         {
-            long num = GameManager.GetTimeNowInSeconds() - m_gift.timestamp.Ticks / 10000 / 1000;
-            string text = LanguageDictionary.Instance.GetText("time_ago").Replace("$time", WorldStats.ConvertSecondsToShortString((int)num));
-            m_timeAgo.Text = text;
+            long secondsAgo = GameManager.GetTimeNowInSeconds() - m_gift.timestamp.Ticks / 10000 / 1000;
+            string timeAgoText = LanguageDictionary.Instance.GetText("time_ago").Replace("$time", WorldStats.ConvertSecondsToShortString((int)secondsAgo));
+            m_timeAgo.Text = timeAgoText;
         }
     }
 }
@@ -165,9 +165,9 @@ public class GuildBonusPopupBehaviour : UberInfoPage
     {
         selectableList.gameObject.SetActive(value: true);
         AddTempTransitionDelegate(PanelTransitionEnd);
-        foreach (Gift item in giftsPending)
+        foreach (Gift pendingGift in giftsPending)
         {
-            InsertGiftIntoSelectableList(item);
+            InsertGiftIntoSelectableList(pendingGift);
         }
         giftsPending.Clear();
         AdjustBackground();
@@ -187,8 +187,8 @@ public class GuildBonusPopupBehaviour : UberInfoPage
     {
         if (gift.IsGuildmateBonusAvailable())
         {
-            UIListItemContainer uIListItemContainer = (UIListItemContainer)selectableList.CreateItem(GuildBonusPrefab);
-            uIListItemContainer.GetComponent<GuildBonusListEntity>().Display(gift);
+            UIListItemContainer listItem = (UIListItemContainer)selectableList.CreateItem(GuildBonusPrefab);
+            listItem.GetComponent<GuildBonusListEntity>().Display(gift);
         }
     }
 
@@ -216,15 +216,15 @@ public class GuildBonusPopupBehaviour : UberInfoPage
     {
         for (int i = 0; i < selectableList.Count; i++)
         {
-            GuildBonusListEntity component = selectableList.GetItem(i).gameObject.GetComponent<GuildBonusListEntity>();
-            if (component != null && component.GiftId == gift.giftId)
+            GuildBonusListEntity listEntity = selectableList.GetItem(i).gameObject.GetComponent<GuildBonusListEntity>();
+            if (listEntity != null && listEntity.GiftId == gift.giftId)
             {
                 return;
             }
         }
-        foreach (Gift item in giftsPending)
+        foreach (Gift pendingGift in giftsPending)
         {
-            if (item != null && item.giftId == gift.giftId)
+            if (pendingGift != null && pendingGift.giftId == gift.giftId)
             {
                 return;
             }
