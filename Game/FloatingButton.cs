@@ -52,26 +52,26 @@ public class FloatingButton : MonoBehaviour
 	{
 		if (this.startPosition != Vector3.zero)
 		{
-			Vector3 vector = (!this.inPackedSprite) ? this.cachedTransform.localPosition : this.cachedPackedSprite.offset;
+			Vector3 position = (!this.inPackedSprite) ? this.cachedTransform.localPosition : this.cachedPackedSprite.offset;
 			this.time += this.speed;
 			this.time = ((!(this.time > this.amplitude * 2f)) ? ((!(this.time < 0f)) ? this.time : 0f) : (this.amplitude * 2f));
 			if (this.time <= this.amplitude)
 			{
-				float num = Mathf.Pow(this.time / this.amplitude, 0.4f);
-				vector = new Vector3(vector.x, this.startPosition.y + num * this.time, vector.z);
+				float easeFactor = Mathf.Pow(this.time / this.amplitude, 0.4f);
+				position = new Vector3(position.x, this.startPosition.y + easeFactor * this.time, position.z);
 			}
 			else
 			{
-				float num2 = Mathf.Pow((this.amplitude * 2f - this.time) / this.amplitude, 0.4f);
-				vector = new Vector3(vector.x, this.startPosition.y + num2 * (this.amplitude * 2f - this.time), vector.z);
+				float easeFactor = Mathf.Pow((this.amplitude * 2f - this.time) / this.amplitude, 0.4f);
+				position = new Vector3(position.x, this.startPosition.y + easeFactor * (this.amplitude * 2f - this.time), position.z);
 			}
 			if (this.inPackedSprite)
 			{
-				this.cachedPackedSprite.SetOffset(vector);
+				this.cachedPackedSprite.SetOffset(position);
 			}
 			else
 			{
-				this.cachedTransform.localPosition = vector;
+				this.cachedTransform.localPosition = position;
 			}
 			if (this.time >= this.amplitude * 2f)
 			{
