@@ -67,15 +67,15 @@ namespace SOLNOZO.Model
 
         public float GetVillageHPBoost(Node node, GuildQuestProgress progress)
         {
-            float tmp = 1;
+            float hpBoost = 1;
             for (int i = 0; i < m_boostVillages.Count; i++)
             {
                 if (node.IsInRangeOfBoostVillage(m_boostVillages[i], progress))
                 {
-                    tmp += m_boostVillages[i].m_boostHP;
+                    hpBoost += m_boostVillages[i].m_boostHP;
                 }
             }
-            return tmp;
+            return hpBoost;
         }
 
         public float GetVillageDamageBoost(int nodeId, GuildQuestProgress progress)
@@ -85,15 +85,15 @@ namespace SOLNOZO.Model
 
         public float GetVillageDamageBoost(Node node, GuildQuestProgress progress)
         {
-            float tmp = 1;
+            float damageBoost = 1;
             for (int i = 0; i < m_boostVillages.Count; i++)
             {
                 if (node.IsInRangeOfBoostVillage(m_boostVillages[i], progress))
                 {
-                    tmp += m_boostVillages[i].m_boostDMG;
+                    damageBoost += m_boostVillages[i].m_boostDMG;
                 }
             }
-            return tmp;
+            return damageBoost;
         }
 
         public bool IsNodeInRangeOfBoost(Node node, GuildQuestProgress progress)
@@ -211,26 +211,26 @@ namespace SOLNOZO.Model
             {
                 string[] dataArr = data.Split(':');
                 int currentId = 0;
-                Node n = new Node(id, int.Parse(dataArr[currentId++]), int.Parse(dataArr[currentId++]), (VillageType)int.Parse(dataArr[currentId++]), int.Parse(dataArr[currentId++]));
+                Node node = new Node(id, int.Parse(dataArr[currentId++]), int.Parse(dataArr[currentId++]), (VillageType)int.Parse(dataArr[currentId++]), int.Parse(dataArr[currentId++]));
 
-                if (n.m_type != VillageType.entryPoint)
+                if (node.m_type != VillageType.entryPoint)
                 {
-                    n.m_mapIndex = int.Parse(dataArr[currentId++]);
+                    node.m_mapIndex = int.Parse(dataArr[currentId++]);
 
-                    if (n.m_type == VillageType.boost)
+                    if (node.m_type == VillageType.boost)
                     {
-                        n.m_boostRange = int.Parse(dataArr[currentId++]) * m_extraDistance;
-                        n.m_boostDMG = int.Parse(dataArr[currentId++]) * 0.01f;
-                        n.m_boostHP = int.Parse(dataArr[currentId++]) * 0.01f;
+                        node.m_boostRange = int.Parse(dataArr[currentId++]) * m_extraDistance;
+                        node.m_boostDMG = int.Parse(dataArr[currentId++]) * 0.01f;
+                        node.m_boostHP = int.Parse(dataArr[currentId++]) * 0.01f;
                     }
 
                     if (currentId < dataArr.Length)
                     {
-                        n.m_battleRestriction = BattleRestrictions.FromString(dataArr[currentId++]);
+                        node.m_battleRestriction = BattleRestrictions.FromString(dataArr[currentId++]);
                     }
                 }
 
-                return n;
+                return node;
             }
         }
 
@@ -305,10 +305,10 @@ namespace SOLNOZO.Model
             public static Connection FromString(string data, List<Node> nodes)
             {
                 string[] splitData = data.Split(':');
-                int n1 = int.Parse(splitData[0]);
-                int n2 = int.Parse(splitData[1]);
-                if (n1 != n2)
-                    return new Connection(nodes[n1], nodes[n2]);
+                int firstNodeIndex = int.Parse(splitData[0]);
+                int secondNodeIndex = int.Parse(splitData[1]);
+                if (firstNodeIndex != secondNodeIndex)
+                    return new Connection(nodes[firstNodeIndex], nodes[secondNodeIndex]);
                 return null;
             }
         }
@@ -317,32 +317,32 @@ namespace SOLNOZO.Model
             GuildQuestMap map = new GuildQuestMap();
             char splitChar = '$';
             int currentArrayId = 0;
-            string[] arr = data.Split('|');
-            string[] questNodes = arr[currentArrayId++].Split(splitChar);
+            string[] sections = data.Split('|');
+            string[] questNodes = sections[currentArrayId++].Split(splitChar);
             map.m_nodes = new List<Node>(questNodes.Length);
             map.m_strongholds = new List<Node>();
             map.m_boostVillages = new List<Node>();
-            int x = 0, y = 0;
-            Node n = null;
+            int maxX = 0, maxY = 0;
+            Node node = null;
             int i;
             for (i = 0; i < questNodes.Length; i++)
             {
-                n = Node.FromString(questNodes[i], map.m_nodes.Count);
-                map.m_nodes.Add(n);
-                x = Mathf.Max(x, map.m_nodes[i].m_x);
-                y = Mathf.Max(y, map.m_nodes[i].m_y);
-                if(n.m_type == Node.VillageType.stronghold)
+                node = Node.FromString(questNodes[i], map.m_nodes.Count);
+                map.m_nodes.Add(node);
+                maxX = Mathf.Max(maxX, map.m_nodes[i].m_x);
+                maxY = Mathf.Max(maxY, map.m_nodes[i].m_y);
+                if(node.m_type == Node.VillageType.stronghold)
                 {
-                    map.m_strongholds.Add(n);
+                    map.m_strongholds.Add(node);
                 }
-                if(n.m_type == Node.VillageType.boost)
+                if(node.m_type == Node.VillageType.boost)
                 {
-                    map.m_boostVillages.Add(n);
+                    map.m_boostVillages.Add(node);
                 }
             }
-            map.m_sizeX = x + 1;
-            map.m_sizeY = y + 1;
-            questNodes = arr[currentArrayId++].Split(splitChar);
+            map.m_sizeX = maxX + 1;
+            map.m_sizeY = maxY + 1;
+            questNodes = sections[currentArrayId++].Split(splitChar);
             map.m_connections = new List<Connection>(questNodes.Length);
             Connection connection = null;
 
@@ -435,16 +435,16 @@ namespace SOLNOZO.Model
         public static GuildQuest FromString(string data)
         {
             int currentId = 0;
-            string[] arr = data.Split('%');
-            GuildQuest q = new GuildQuest(
-                    int.Parse(arr[currentId++]),
-                    arr[currentId++],
-                    int.Parse(arr[currentId++]),
-                    int.Parse(arr[currentId++]),
-                    int.Parse(arr[currentId++]),
-                    GuildQuestMap.FromString(arr[currentId++]));
+            string[] fields = data.Split('%');
+            GuildQuest quest = new GuildQuest(
+                    int.Parse(fields[currentId++]),
+                    fields[currentId++],
+                    int.Parse(fields[currentId++]),
+                    int.Parse(fields[currentId++]),
+                    int.Parse(fields[currentId++]),
+                    GuildQuestMap.FromString(fields[currentId++]));
 
-            return q;
+            return quest;
         }
     }
 }
