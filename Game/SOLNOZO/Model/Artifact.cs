@@ -71,7 +71,7 @@ namespace SOLNOZO.Model
             m_craftingType = artifact.m_craftingType;
             m_version = artifact.m_version;
             m_stats = artifact.m_stats;
-            m_forcedRarity = (Rarity)rarity;
+            m_forcedRarity = rarity;
             if (artifact.IsSpecial())
                 m_forcedType = artifact.GetArtifactType();
             m_hash = artifact.m_hash;
@@ -105,11 +105,11 @@ namespace SOLNOZO.Model
                     m_artifactType < 0)
                     m_artifactType = (int)GetTypeFromHash();
 
-                List<ArtifactStats> tmp = WorldStats.GetInstance().GetArtifactStats(GetArtifactType(), GetRarity(), Version);
-                if (StatsNumber >= tmp.Count)
-                    m_hash = Craft.ReplaceHex(m_hash, (int)(((float)StatsNumber / 0xff) * tmp.Count) % tmp.Count, 8, 2);
+                List<ArtifactStats> availableStats = WorldStats.GetInstance().GetArtifactStats(GetArtifactType(), GetRarity(), Version);
+                if (StatsNumber >= availableStats.Count)
+                    m_hash = Craft.ReplaceHex(m_hash, (int)(((float)StatsNumber / 0xff) * availableStats.Count) % availableStats.Count, 8, 2);
 
-                m_stats = tmp[(int)StatsNumber];
+                m_stats = availableStats[(int)StatsNumber];
             }
         }
 
@@ -129,7 +129,7 @@ namespace SOLNOZO.Model
         public int StorageID
         {
             get { return m_storageId; }
-            set { m_storageId = (int)value; }
+            set { m_storageId = value; }
         }
 
         protected double PercentRoll { get { return Craft.GetRollFromHex(m_hash.Substring(10, 2)); } }
@@ -419,16 +419,16 @@ namespace SOLNOZO.Model
         {
             String[] lines = data.Split(Artifact.Separator[0]);
 
-            int l = 0;
+            int fieldIndex = 0;
 
             Type? forcedType = null;
-            int version = Int32.Parse(lines[l++]);
+            int version = Int32.Parse(lines[fieldIndex++]);
             Artifact artifact = null;
             if (version > 1)
-                forcedType = (Type)Int32.Parse(lines[l++]);
+                forcedType = (Type)Int32.Parse(lines[fieldIndex++]);
             
-            string hash = lines[l++];
-            Craft.CraftingType craftingType = (Craft.CraftingType)Int32.Parse(lines[l++]);
+            string hash = lines[fieldIndex++];
+            Craft.CraftingType craftingType = (Craft.CraftingType)Int32.Parse(lines[fieldIndex++]);
 
             Artifact hashArtifact = new Artifact(hash, craftingType, storage, version, forcedType);
 
@@ -455,10 +455,10 @@ namespace SOLNOZO.Model
             artifact.m_artifactType = (int)type;
             artifact.m_hash = hashArtifact.m_hash; 
             artifact.m_craftingType = craftingType;
-            artifact.m_activationTime = WorldStats.ParseLong(lines[l++]) * 1000;
-            artifact.m_expirationTime = WorldStats.ParseLong(lines[l++]) * 1000;
-            artifact.m_chargesUsed = Int32.Parse(lines[l++]);
-            artifact.m_storageId = Int32.Parse(lines[l++]);
+            artifact.m_activationTime = WorldStats.ParseLong(lines[fieldIndex++]) * 1000;
+            artifact.m_expirationTime = WorldStats.ParseLong(lines[fieldIndex++]) * 1000;
+            artifact.m_chargesUsed = Int32.Parse(lines[fieldIndex++]);
+            artifact.m_storageId = Int32.Parse(lines[fieldIndex++]);
             if (!artifact.IsSpecial())
                 artifact.m_stats = WorldStats.GetInstance().GetArtifactStats(type, artifact.GetRarity(), artifact.Version)[(int)artifact.StatsNumber];
 
