@@ -129,9 +129,9 @@ public class SocialPlatformsManager
 	{
 		if( socialPlatforms != null )
 		{
-			foreach( string[] item in socialPlatforms )
+			foreach( string[] account in socialPlatforms )
 			{
-				if( item[0] == PLATFORM )
+				if( account[0] == PLATFORM )
 				{
 					return true;
 				}
@@ -772,10 +772,10 @@ public class SocialPlatformsManager
     private void ShowErrorOnServerAndClose()
     {
         string title = "{NativeNotifications_Problem_Occured}";
-        string text = "{NativeNotifications_Error_On_Server}";
+        string message = "{NativeNotifications_Error_On_Server}";
         string button1 = "{OK}";
 
-        SystemAlertPopup.Show(title, text, button1, (int buttonIndex) =>
+        SystemAlertPopup.Show(title, message, button1, (int buttonIndex) =>
         {
             GameManager.Quit();
         });
