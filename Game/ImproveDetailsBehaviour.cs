@@ -62,8 +62,8 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 		{
 			EditMapManager m_editMapManager = ImportantGameObjectHolder.editMapManager;
 			int m_maxTavernLevel = m_editMapManager.maxTavernLevel;
-			bool isNectarUpgrade = selectedTroop.IsNectarTavernUnit();
-			if (isNectarUpgrade)
+			bool isNectarTavernUnit = selectedTroop.IsNectarTavernUnit();
+			if (isNectarTavernUnit)
 			{
 				m_maxTavernLevel = m_editMapManager.maxNectarTavernLevel;
 			}
@@ -72,7 +72,7 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 				selectedUpgrade.GetID(),
 				building.GetLevel(),
 				m_maxTavernLevel);
-			bool isNectarUpgrade2 = selectedUpgrade.IsNectarUpgrade();
+			bool isNectarUpgrade = selectedUpgrade.IsNectarUpgrade();
 			
 			Building.BuildingState buildingState = building.GetState();
 			if(troopUpgrade != null && isUpgradeLocked)
@@ -87,7 +87,7 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 				
 				if( thisLevelIsLocked)
 				{
-					SetUnlockedAtText(isNectarUpgrade, lockedLevel);
+					SetUnlockedAtText(isNectarTavernUnit, lockedLevel);
 				}
 				else
 				{
@@ -99,8 +99,8 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 			else if((buildingState == Building.BuildingState.UpgradingTroop && building.GetCurrentUpgradeStat() == selectedUpgrade) || 
 			        GameManager.GetPlayerData().IsUpgradeInProgress(selectedUpgrade) )
 			{
-				Building building2 = GameManager.GetPlayerData().GetForgeUpgradingTroopType(selectedUpgrade.GetTroopType());
-				int accelerationCost = WorldStats.GetPriceForAccelerationInSeconds(building2, building2.GetCurrentActionTimeLeftInSeconds());
+				Building upgradingForge = GameManager.GetPlayerData().GetForgeUpgradingTroopType(selectedUpgrade.GetTroopType());
+				int accelerationCost = WorldStats.GetPriceForAccelerationInSeconds(upgradingForge, upgradingForge.GetCurrentActionTimeLeftInSeconds());
 
 				m_buyButton.controlIsEnabled = false;
 				m_buyButton.gameObject.SetActive(false);
@@ -112,7 +112,7 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 				if (cachedDiscount != null && cachedDiscount.type == EventData.Type.Discount_Acceleration)
 				{
 					m_discountOldPrice.gameObject.SetActive(true);
-					m_discountOldPrice.Text = WorldStats.GetPriceForAccelerationInSeconds(building2, building2.GetCurrentActionTimeLeftInSeconds(), null, true) + " $ge";
+					m_discountOldPrice.Text = WorldStats.GetPriceForAccelerationInSeconds(upgradingForge, upgradingForge.GetCurrentActionTimeLeftInSeconds(), null, true) + " $ge";
 
 					m_discountValue.gameObject.SetActive(true);
 					m_discountValue.Text = cachedDiscount.GetDiscountProcent();
@@ -123,9 +123,9 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 				m_buyButton.controlIsEnabled = true;
 				m_buyButton.SetColor((buildingState != Building.BuildingState.UpgradingTroop && !GameManager.GetPlayerData().GetTroopsUpgradingNow().Contains(selectedTroop.GetType())) ? m_buyUpgradeActiveColor : m_buyUpgradeLockedColor);
 			
-				bool cannotAfford = selectedUpgrade.GetUpgradeCost() > (isNectarUpgrade2?GameManager.GetPlayerData().GetNectar():GameManager.GetPlayerData().GetBeer());
+				bool cannotAfford = selectedUpgrade.GetUpgradeCost() > (isNectarUpgrade?GameManager.GetPlayerData().GetNectar():GameManager.GetPlayerData().GetBeer());
 			
-				m_priceLabel.Text = (cannotAfford ? "[#FF231DFF]" : "[#FFFFFFFF]") + selectedUpgrade.GetUpgradeCost() + "[#FFFFFFFF] " + (!isNectarUpgrade2?WorldStats.GetCurrencyCharacter(ShopStats.Currency.Beer) : WorldStats.GetCurrencyCharacter(ShopStats.Currency.Nectar));
+				m_priceLabel.Text = (cannotAfford ? "[#FF231DFF]" : "[#FFFFFFFF]") + selectedUpgrade.GetUpgradeCost() + "[#FFFFFFFF] " + (!isNectarUpgrade?WorldStats.GetCurrencyCharacter(ShopStats.Currency.Beer) : WorldStats.GetCurrencyCharacter(ShopStats.Currency.Nectar));
 
 				m_priceLabel.transform.localScale = new Vector3(1.2f,1.2f,1);
 			}
@@ -209,7 +209,7 @@ public class ImproveDetailsBehaviour : MonoBehaviour
 			if(troopCurrentMaxLevel > troopActualLevel)
 			{
 				System.Collections.Generic.List<TroopLevelStats.Level> troopStats = WorldStats.GetInstance().GetTroopLevelStatsForType(troopUpgrade.GetTroopType());
-				m_trainingLabel.Text = "[#F4EE8E]{improve_detail_cost} [#FFFFFF]+" + (troopStats[troopCurrentMaxLevel].Cost - troopStats[troopActualLevel].Cost) + " " + (!isNectarUpgrade2?WorldStats.GetCurrencyCharacter(ShopStats.Currency.Beer) : WorldStats.GetCurrencyCharacter(ShopStats.Currency.Nectar));
+				m_trainingLabel.Text = "[#F4EE8E]{improve_detail_cost} [#FFFFFF]+" + (troopStats[troopCurrentMaxLevel].Cost - troopStats[troopActualLevel].Cost) + " " + (!isNectarUpgrade?WorldStats.GetCurrencyCharacter(ShopStats.Currency.Beer) : WorldStats.GetCurrencyCharacter(ShopStats.Currency.Nectar));
 				m_newLevelsLabel.Text = "+" + (troopCurrentMaxLevel - troopActualLevel);
 			}
 
