@@ -364,47 +364,47 @@ namespace SOLNOZO.Model
         /// Attackable types are 1 to 16 excluding trees, plus a fixed list of higher types. Type 24
         /// counts only above level 1.
         /// </summary>
-        public bool IsAttackable() { return !IsTree() && type > 0 && (type <= 16 || type == 22 || type == 29 || type == 31 || type == 30 || (type == 24 && GetLevel() > 1) || type == 25 || type == 32 || 
-            type == 33 || type == 34 || type == 35 || type == 37 || type == 38 || type == 43 || type == 39); }
+        public bool IsAttackable() { return !IsTree() && type > 0 && (type <= 16 || type == BuildingStats.TYPE_CANON_TUTORIAL || type == BuildingStats.TYPE_INVISIBLE_TOWER || type == BuildingStats.TYPE_NECTAR_CONTAINER || type == BuildingStats.TYPE_NECTAR_FACTORY || (type == BuildingStats.TYPE_GUILD_HOUSE && GetLevel() > 1) || type == BuildingStats.TYPE_BUNKER || type == BuildingStats.TYPE_HERO_THRONE || 
+            type == BuildingStats.TYPE_ASGARD_GATE || type == BuildingStats.TYPE_NECTAR_TAVERN || type == BuildingStats.TYPE_LOKIS_LENS || type == BuildingStats.TYPE_SHOCKWAVE_TOWER || type == BuildingStats.TYPE_GRENDEL_TOWER || type == BuildingStats.TYPE_HEL_TOWER || type == BuildingStats.TYPE_BOOST_TOWER); }
         /// <summary>
         /// Walls can be attacked but are excluded from targeting.
         /// </summary>
         public bool IsTargetable() { return IsRenderable() && !IsWall() && IsAttackable(); }
-        public bool IsInvisibleTower() { return type == 29; }
-        public bool IsHeroThrone() { return type == 32; }
-        public bool IsBoostTower() { return type == 39; }
+        public bool IsInvisibleTower() { return type == BuildingStats.TYPE_INVISIBLE_TOWER; }
+        public bool IsHeroThrone() { return type == BuildingStats.TYPE_HERO_THRONE; }
+        public bool IsBoostTower() { return type == BuildingStats.TYPE_BOOST_TOWER; }
         /// <summary>
         /// A tower is any targetable building whose stats give positive shooting damage, so towers
         /// are identified from their stats rather than from a list of types.
         /// </summary>
         public bool IsTower() { return IsDefense() && IsTargetable(); }
 
-        public bool IsWall() { return type == 9; }
-        public bool IsLiveWall() { if (type == 9 && hp.Get() > 0) return true; else return false; }
+        public bool IsWall() { return type == BuildingStats.TYPE_WALL; }
+        public bool IsLiveWall() { if (type == BuildingStats.TYPE_WALL && hp.Get() > 0) return true; else return false; }
         public bool HasEffectManager() { return IsAttackable() && !IsWall(); }
         public bool IsWallOnTheSameLevel(Building building) { return IsWall() && building.IsWall() && GetLevel() == building.GetLevel(); }
-        public bool IsTree() { return type == 15 || type == 19; }
-        public bool IsUndeadPropOrTreeOrGrave() { return type == 15 || type == 19 || type == 17 || type == 18 || type == 23; }
+        public bool IsTree() { return type == BuildingStats.TYPE_TREE1 || type == BuildingStats.TYPE_TREE_2x2; }
+        public bool IsUndeadPropOrTreeOrGrave() { return type == BuildingStats.TYPE_TREE1 || type == BuildingStats.TYPE_TREE_2x2 || type == BuildingStats.TYPE_UNDEAD_PROPS || type == BuildingStats.TYPE_UNDEAD_2x2 || type == BuildingStats.TYPE_GRAVE; }
         public bool IsTrap() {
-            return type == 21 || type == 20 || type == 27 || type == 28 || type == 26 ||
-                   type == 36 || type == 41;
+            return type == BuildingStats.TYPE_TRAP_ICE || type == BuildingStats.TYPE_TRAP_HAMMER || type == BuildingStats.TYPE_TRAP_COW || type == BuildingStats.TYPE_TRAP_ROCKET || type == BuildingStats.TYPE_TRAP_LIGHTNING ||
+                   type == BuildingStats.TYPE_HERO_TRAP || type == BuildingStats.TYPE_MOLE_TRAP;
         }
 
         public bool IsAnimatedTrap() { 
-            return type == 41;
+            return type == BuildingStats.TYPE_MOLE_TRAP;
         }
 
-        public bool ShowTrapAfterUse() { return type == 26 || type == 41; }
-        public bool IsGrave() { return type == 23; }
-        public bool IsTownhall() { return type == 1; }
-        public bool IsGuildHouse() { return type == 24; }
-        public bool IsBunker() { return type == 25; }
+        public bool ShowTrapAfterUse() { return type == BuildingStats.TYPE_TRAP_LIGHTNING || type == BuildingStats.TYPE_MOLE_TRAP; }
+        public bool IsGrave() { return type == BuildingStats.TYPE_GRAVE; }
+        public bool IsTownhall() { return type == BuildingStats.TYPE_TOWNHALL; }
+        public bool IsGuildHouse() { return type == BuildingStats.TYPE_GUILD_HOUSE; }
+        public bool IsBunker() { return type == BuildingStats.TYPE_BUNKER; }
 
-        public bool IsCowTrap() { return type == 27; }
-        public bool IsLightningTrap() { return type == 26; }
+        public bool IsCowTrap() { return type == BuildingStats.TYPE_TRAP_COW; }
+        public bool IsLightningTrap() { return type == BuildingStats.TYPE_TRAP_LIGHTNING; }
 
-        public bool IsNectarContainer() {return type == 31; }
-        public bool IsNectarTavern() {return type == 34; }
+        public bool IsNectarContainer() {return type == BuildingStats.TYPE_NECTAR_CONTAINER; }
+        public bool IsNectarTavern() {return type == BuildingStats.TYPE_NECTAR_TAVERN; }
         #endregion
 
         #region Expirience/ExternalstatsGetter
@@ -558,7 +558,7 @@ namespace SOLNOZO.Model
         {
             // To be safe we suppose that this function won't be called on others tower that the LockPicker, BUT the inverse is possible!
             // that's why I call this function here, even if it's the awfullest thing ever :s
-            return type == 43 ? GetProductionRatePerHour() : GetShootingRange();
+            return type == BuildingStats.TYPE_HEL_TOWER ? GetProductionRatePerHour() : GetShootingRange();
         }
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace SOLNOZO.Model
         {
             // To be safe we suppose that this function won't be called on others tower that the LockPicker, BUT the inverse is possible!
             // that's why I call this function here, even if it's the awfullest thing ever :s
-            return type == 43 ? stats.GetCancelCost() : 0;
+            return type == BuildingStats.TYPE_HEL_TOWER ? stats.GetCancelCost() : 0;
         }
 
         public int GetShootingRange()
@@ -813,7 +813,7 @@ namespace SOLNOZO.Model
         public void Attack(IAttackable target)
         {
             int shootingDamages = Mathf.RoundToInt(GetShootingDamages() * GetDamageMultiplicator(target as Troop));
-			if (type == 35 && (target as Troop).Effects.IsActive(TroopEffectType.RadiationProtection)) {
+			if (type == BuildingStats.TYPE_LOKIS_LENS && (target as Troop).Effects.IsActive(TroopEffectType.RadiationProtection)) {
 				shootingDamages = 0;
 			}
             if (boostManager != null)
@@ -845,13 +845,13 @@ namespace SOLNOZO.Model
         /// </summary>
         private float GetDamageMultiplicator(Troop target)
         {
-            if (IsInvisibleTower() && target.GetType() == 13)
+            if (IsInvisibleTower() && target.GetType() == TroopStats.TROOP_TYPE_PIG_TANK)
                 return 2f;
-            else if (type == 35 && target is Hero)
+            else if (type == BuildingStats.TYPE_LOKIS_LENS && target is Hero)
                 return 3f;
-            else if (type == 10 && target.type == 14)
+            else if (type == BuildingStats.TYPE_CANON && target.type == TroopStats.TROOP_TYPE_UNDEAD)
 				return 40f;
-            else if (type == 41 && !target.IsTank())
+            else if (type == BuildingStats.TYPE_MOLE_TRAP && !target.IsTank())
                 return GetWeaponSpeed();
 
             return 1f;
@@ -1374,7 +1374,7 @@ namespace SOLNOZO.Model
         #endregion
 
         #region Building ForgeSpecificFunctions
-        public bool IsForge() { return type == 16; }
+        public bool IsForge() { return type == BuildingStats.TYPE_FORGE; }
 
         /// <summary>
         /// The upgrade stat is kept until completion. It sets the action's duration and is passed
@@ -1413,7 +1413,7 @@ namespace SOLNOZO.Model
         #endregion
 
         #region Building TrainingCampSpecificFunctions
-        public bool IsTrainingCamp() { return type == 6 || type == 34; }
+        public bool IsTrainingCamp() { return type == BuildingStats.TYPE_TRAIN_CAMP || type == BuildingStats.TYPE_NECTAR_TAVERN; }
 
         public List<IntProtected[]> GetTrainingQueue() { return trainingQueue; }
 
@@ -1601,9 +1601,9 @@ namespace SOLNOZO.Model
 
         #region TroopGathererIHallOfAncestorsSpecificFunctions
 
-        public bool IsTroopGatherer() { return type == 7; }
-        public bool IsHallOfAncestors() { return type == 40;  }
-        public bool IsLokisSon() { return type == 42; }
+        public bool IsTroopGatherer() { return type == BuildingStats.TYPE_TROUP_GATHERER; }
+        public bool IsHallOfAncestors() { return type == BuildingStats.TYPE_HALL_OF_ANCESTORS;  }
+        public bool IsLokisSon() { return type == BuildingStats.TYPE_LOKIS_SON; }
 
         public bool IsPlacedOnEdge()
         { return IsTroopGatherer() || IsHallOfAncestors() || IsLokisSon(); }
@@ -1717,9 +1717,9 @@ namespace SOLNOZO.Model
             {
                 foreach (Troop troop in troopsStored)
                 {
-                    if (!isMission && troop.type == 16)
+                    if (!isMission && troop.type == TroopStats.TROOP_TYPE_LOKI)
                         continue;
-                    else if (troop.GetType() == 17)
+                    else if (troop.GetType() == TroopStats.TROOP_TYPE_TRUMPETER)
                         continue;
                     else
                         count++;
@@ -1842,7 +1842,7 @@ namespace SOLNOZO.Model
         /// <summary>
         /// Type 1 counts as a container alongside types 4, 5 and 31.
         /// </summary>
-        public bool IsResourceContainer() { return type == 5 || type == 4 || type == 31 || type == 1; }
+        public bool IsResourceContainer() { return type == BuildingStats.TYPE_BEER_CONTAINER || type == BuildingStats.TYPE_GOLD_CONTAINER || type == BuildingStats.TYPE_NECTAR_CONTAINER || type == BuildingStats.TYPE_TOWNHALL; }
 
         public bool IsContainerFull() { return quantity.Get() >= GetCapacity(); }
 
@@ -1970,7 +1970,7 @@ namespace SOLNOZO.Model
                 // Types 30 and 31 yield 10% of stock capped at 2500; others yield 20% capped at
                 // 85000, both scaled by lootRatio. Example: 500000 stock at ratio 0.5 gives
                 // min(100000, 85000) x 0.5 = 42500.
-                if (type == 31 || type == 30)
+                if (type == BuildingStats.TYPE_NECTAR_CONTAINER || type == BuildingStats.TYPE_NECTAR_FACTORY)
                     lootableQuantity.Set((int)(Mathf.Min(quantity.Get() * 0.1f, 2500)* lootRatio)); //nectar extractor and its resource
                 else
                     lootableQuantity.Set((int)(Mathf.Min(quantity.Get() * 0.2f, 85000) * lootRatio)); //other resource producers
@@ -2027,7 +2027,7 @@ namespace SOLNOZO.Model
 
         public bool IsBuilder()
         {
-            return type == 8;
+            return type == BuildingStats.TYPE_BUILDER;
         }
         #endregion removeThirdFromStart
         #region removeSecondFromStart
@@ -2203,16 +2203,16 @@ namespace SOLNOZO.Model
                     // Only types 7 and 24 get a fresh list and re-store their troops, which
                     // rebuilds troopsCountCache. For other types the troop records are parsed and
                     // discarded.
-                    if (type == 7 || type == 24)
+                    if (type == BuildingStats.TYPE_TROUP_GATHERER || type == BuildingStats.TYPE_GUILD_HOUSE)
                     {
                         building.troopsStored = new List<Troop>(troopsStoredCount);
                     }
                     for (int j = 0; j < troopsStoredCount; j++)
                     {
                         Troop troop = Troop.FromStringV01(buildingDataSplit[buildingDataIndex++]);
-                        if (type == 7) // levelOfTroopBoat
+                        if (type == BuildingStats.TYPE_TROUP_GATHERER) // levelOfTroopBoat
                             building.StoreTroop(troop);
-                        else if(type == 24)
+                        else if(type == BuildingStats.TYPE_GUILD_HOUSE)
 							building.StoreGuildTroop(troop);
                     }
                 }
@@ -2269,7 +2269,7 @@ namespace SOLNOZO.Model
         /// </summary>
         public static bool IsTreeWithGems(Building building)
         {
-            if (building.GetType() == 15)
+            if (building.GetType() == BuildingStats.TYPE_TREE1)
             {
                 if (building.GetLevel() == 4 || building.GetLevel() == 5 || building.GetLevel()>16)
                 {
@@ -2278,7 +2278,7 @@ namespace SOLNOZO.Model
                 else
                     return true;
             }
-            else if (building.GetType() == 19)
+            else if (building.GetType() == BuildingStats.TYPE_TREE_2x2)
             {
                 if (building.GetLevel() == 1 || building.GetLevel() == 2 || building.GetLevel()==11)
                     return true;
