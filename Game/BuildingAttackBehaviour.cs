@@ -89,9 +89,9 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 
 		prefabName = gameObject.name;
 		isDefensive = building.GetShootingRange() > 0;
-		isGuildHouseOrBunker = building.IsGuildHouse() || building.IsBunker() || building.GetType() == 43;
-		isAbleToAttack = !isGuildHouseOrBunker || building.GetType() == 43;
-		isIceTrap = (building.GetType() == 21);
+		isGuildHouseOrBunker = building.IsGuildHouse() || building.IsBunker() || building.GetType() == BuildingStats.TYPE_HEL_TOWER;
+		isAbleToAttack = !isGuildHouseOrBunker || building.GetType() == BuildingStats.TYPE_HEL_TOWER;
+		isIceTrap = (building.GetType() == BuildingStats.TYPE_TRAP_ICE);
 		
 		if (GameManager.GetBattleContext().healDamagedBuildingsOnStart)
 			building.RepairDamages(1);
@@ -162,8 +162,8 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		else
 			AdaptVisualBasedOnLevelAndQuantity();
 
-		deltaXOfAngle = building.GetType() != 10 && building.GetType () != 22 && !building.IsInvisibleTower() ? 30 : 1;
-		heightOfAngle = building.GetType() != 10 && building.GetType () != 22 ? (!building.IsInvisibleTower() ? 60 : 30) : 40;
+		deltaXOfAngle = building.GetType() != BuildingStats.TYPE_CANON && building.GetType () != BuildingStats.TYPE_CANON_TUTORIAL && !building.IsInvisibleTower() ? 30 : 1;
+		heightOfAngle = building.GetType() != BuildingStats.TYPE_CANON && building.GetType () != BuildingStats.TYPE_CANON_TUTORIAL ? (!building.IsInvisibleTower() ? 60 : 30) : 40;
 		
 		if (isGuildHouseOrBunker)
 		{
@@ -330,7 +330,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 			if (battleContext == null || battleContext.IsReplayFinished())
 				return;
 			
-			if (determineTargetFrameCalled >= battleContext.frameNumber && !building.IsTrap() && building.GetType() != 29 && building.GetType () != 37)
+			if (determineTargetFrameCalled >= battleContext.frameNumber && !building.IsTrap() && building.GetType() != BuildingStats.TYPE_INVISIBLE_TOWER && building.GetType () != BuildingStats.TYPE_SHOCKWAVE_TOWER)
 				return;
 			
 			determineTargetFrameCalled = battleContext.frameNumber;
@@ -480,7 +480,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 	/**
 	 *	Private Methods
 	 */
-	private Vector3 GetTargetPosition (int i) { return targets == null || targets.Length <= i ? Vector3.zero : building.GetType() == 11 && targets[i].isFalling ? targets[i].landingPosition : targets[i].screenPosition; }
+	private Vector3 GetTargetPosition (int i) { return targets == null || targets.Length <= i ? Vector3.zero : building.GetType() == BuildingStats.TYPE_SHEEP_CANON && targets[i].isFalling ? targets[i].landingPosition : targets[i].screenPosition; }
 	
 	/**
 	 * Using the radius and position of the building, determine the position of the enemy Troop closest to the building but outside of the clipped range of the structure
@@ -493,7 +493,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 			int buildingMinShootingRange = building.GetMinShootingRange();
 			bool buildingIsInvisibleTower = building.IsInvisibleTower();
 			
-			bool lookForRadiationFreeTarget = building.GetType () == 35 && mapManager.GetActiveRadiationZones().Count > 0;
+			bool lookForRadiationFreeTarget = building.GetType () == BuildingStats.TYPE_LOKIS_LENS && mapManager.GetActiveRadiationZones().Count > 0;
 			
 			BuildingStats.TargetType buildingTargetType = building.GetTargetType();
 			
@@ -557,8 +557,8 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 											bool replaceHunterWithHog = false;
 											if (buildingIsInvisibleTower && GetTarget(index) != null)
 											{
-												if (GetTarget (index).GetType() == 13 && attackable.type != 13) continue;
-												if (GetTarget (index).GetType() != 13 && attackable.type == 13) replaceHunterWithHog = true;
+												if (GetTarget (index).GetType() == TroopStats.TROOP_TYPE_PIG_TANK && attackable.type != TroopStats.TROOP_TYPE_PIG_TANK) continue;
+												if (GetTarget (index).GetType() != TroopStats.TROOP_TYPE_PIG_TANK && attackable.type == TroopStats.TROOP_TYPE_PIG_TANK) replaceHunterWithHog = true;
 											}
 											
 											if (GetTarget (index) != null || fallbackTarget != null)
@@ -693,7 +693,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 								break;
 							
 		                  Troop attackable = troops[j];
-		                  if (attackable != null && attackable.IsAlive() && attackable.GetType() != 30 && 
+		                  if (attackable != null && attackable.IsAlive() && attackable.GetType() != TroopStats.TROOP_TYPE_ALVISS && 
 		                      !attackable.Effects.IsActive(TroopEffectType.Freeze, GameManager.GetBattleContext().frameNumber) &&
 		                      WorldStats.IsInScreenOval(buildingPosition.x, buildingPosition.y, building.GetShootingRange(), attackable.screenPosition.x, attackable.screenPosition.y))
 		                  {
@@ -960,7 +960,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 					if (building.IsTrap())
 					{
 						// Heartwood Tower
-						if (building.GetType() == 36)
+						if (building.GetType() == BuildingStats.TYPE_HERO_TRAP)
 						{
 							if (!(GetTarget(0) as Hero).TrapMark)
 								this.StartSecureCoroutine(ActivateHeroTrap()); 
@@ -971,19 +971,19 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 							this.StartSecureCoroutine(AnimateTrap());
 						}
 					}
-					else if (building.GetType() == 13)
+					else if (building.GetType() == BuildingStats.TYPE_SORCERER_TOWER)
 					{
 						this.StartSecureCoroutine(FireBulletSorceressTower());
 					}
-					else if (building.GetType() == 29)
+					else if (building.GetType() == BuildingStats.TYPE_INVISIBLE_TOWER)
 					{
 						this.StartSecureCoroutine(AnimateInvisibleTowerFireAttack());
 					}
-					else if (building.GetType() == 35)
+					else if (building.GetType() == BuildingStats.TYPE_LOKIS_LENS)
 					{
 						this.StartSecureCoroutine(FireLokisLens());
 					}
-					else if (building.GetType() == 37)
+					else if (building.GetType() == BuildingStats.TYPE_SHOCKWAVE_TOWER)
 					{
 						this.StartSecureCoroutine(HitWithShockwave());
 					}
@@ -1023,7 +1023,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 
 			weaponGameObject.transform.localPosition = WorldStats.UpdateZPosition(cachedTransform.localPosition + new Vector3(-bulletXSpawn + 5,  -bulletYSpawn, 0));
 
-			if (building.GetType() == 10 || building.GetType() == 22)
+			if (building.GetType() == BuildingStats.TYPE_CANON || building.GetType() == BuildingStats.TYPE_CANON_TUTORIAL)
 			{
 				// Play Cannon animation
 				bulletXSpawn = (building.GetBulletEjectionRadius () + 15) * Mathf.Cos (rAngle);
@@ -1031,7 +1031,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 				this.StartSecureCoroutine(AnimateCanonFire(bulletXSpawn, bulletYSpawn, index));
 			}
 			
-			if (building.GetType() == 12)
+			if (building.GetType() == BuildingStats.TYPE_CHICKEN_TOWER)
 			{
 				// Kickstart particle effect
 				float xb = 40 * Mathf.Cos (rAngle);
@@ -1041,7 +1041,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 				this.StartSecureCoroutine(AnimateChickenFire());
 			}
 			
-			if (building.GetType() == 11 && !isPlaceholder)
+			if (building.GetType() == BuildingStats.TYPE_SHEEP_CANON && !isPlaceholder)
 			{
 				SoundManager.Instance.PlaySound(9);
 				
@@ -1050,16 +1050,16 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 				GenerateParticleCloud(0, 20);
 			}
 			
-			if (building.GetType() == 14)
+			if (building.GetType() == BuildingStats.TYPE_AIR_TOWER)
 			{
 				// Play Pig animation
 				AnimatePigFire();
 			}
 			
-			if (building.GetType() == 20)
+			if (building.GetType() == BuildingStats.TYPE_TRAP_HAMMER)
 			{
 				// Use a placeholder troop at the building as target
-				SetTarget(index, new Troop(1));
+				SetTarget(index, new Troop(TroopStats.TROOP_TYPE_WARRIOR));
 				GetTarget(index).SetScreenPosition(buildingPosition);
 			}
 			
@@ -1168,15 +1168,15 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		if (building == null)
 			yield break;
 		
-		if (building.GetType() == 20)
+		if (building.GetType() == BuildingStats.TYPE_TRAP_HAMMER)
 		{
 			FireBullet(0);
 		}
-		else if (building.GetType() == 21)
+		else if (building.GetType() == BuildingStats.TYPE_TRAP_ICE)
 		{
 			FireIceTrap();
 		}
-		else if (building.GetType() == 26)
+		else if (building.GetType() == BuildingStats.TYPE_TRAP_LIGHTNING)
 		{
 			// Move the lightning trap onto its victim
 			foreach(TroopAttackBehaviour t in mapManager.releasedTroops)
@@ -1197,7 +1197,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 			yield break;
 		
 		// Show trap explosion
-		if (building.GetType() != 26)
+		if (building.GetType() != BuildingStats.TYPE_TRAP_LIGHTNING)
 		{
 			packedSprite.Hide(false);
 			packedSprite.Color = new Color (1, 1, 1, 0);
@@ -1215,10 +1215,10 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		if (building == null)
 			yield break;
 		
-		if (building.GetType() == 20 || building.GetType() == 21) 
+		if (building.GetType() == BuildingStats.TYPE_TRAP_HAMMER || building.GetType() == BuildingStats.TYPE_TRAP_ICE) 
 		{
 			// Wait a while before triggering explosion
-			int delay = building.GetType() == 20 ? (8 * WorldStats.FRAME_NUMBER_FOR_1000MS) : (5 * WorldStats.FRAME_NUMBER_FOR_1000MS);
+			int delay = building.GetType() == BuildingStats.TYPE_TRAP_HAMMER ? (8 * WorldStats.FRAME_NUMBER_FOR_1000MS) : (5 * WorldStats.FRAME_NUMBER_FOR_1000MS);
 			for (int i = 0 ; i < delay; ++i)
 			{
 				yield return YieldExtension.WaitForFixedUpdateOnce;
@@ -1239,20 +1239,20 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 					yield break;
 			}
 		}
-		else if (building.GetType() == 27)
+		else if (building.GetType() == BuildingStats.TYPE_TRAP_COW)
 		{
 			yield return this.StartSecureCoroutine(AnimateCowTrap());
 		}
-		else if (building.GetType() == 28)
+		else if (building.GetType() == BuildingStats.TYPE_TRAP_ROCKET)
 		{
 			yield return this.StartSecureCoroutine(AnimateRocketTrap());
 		}
-		else if (building.GetType() == 26)
+		else if (building.GetType() == BuildingStats.TYPE_TRAP_LIGHTNING)
 		{
 			smokeObject = packedSprite.transform.FindChild("Smoke").gameObject;
 			yield return this.StartSecureCoroutine(AnimateLightningTrap(targetBehaviour, smokeObject));
 		}
-		else if (building.GetType() == 41)
+		else if (building.GetType() == BuildingStats.TYPE_MOLE_TRAP)
 		{
 			yield return this.StartSecureCoroutine(ActivateMoleTrap());
 		}
@@ -1268,7 +1268,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		Selfdestruct();
 
 		// Stop the smoke particles later so that they stay visible for a while
-		if (building.GetType () == 26)
+		if (building.GetType () == BuildingStats.TYPE_TRAP_LIGHTNING)
 		{
 			for (int i = 0; i < WorldStats.FRAME_NUMBER_FOR_3000MS; ++i)
 			{
@@ -1304,7 +1304,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 								break;
 							
 		                  Troop attackable = troops[j];
-		                  if (attackable != null && attackable.hp > 0 && attackable.GetType() != 30)
+		                  if (attackable != null && attackable.hp > 0 && attackable.GetType() != TroopStats.TROOP_TYPE_ALVISS)
 		                  {
 		                     Vector3 position = cachedTransform.localPosition;
 		                     if (WorldStats.IsInScreenOval(position.x, cachedTransform.localPosition.y, damageRange, attackable.screenPosition.x, attackable.screenPosition.y))
@@ -1352,19 +1352,19 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		shockedUnit.Hide (false);
 		switch (targets[0].GetType())
 		{
-		case 3:
+		case TroopStats.TROOP_TYPE_BEAR:
 			shockedUnit.SetOffset(new Vector3(0, 30, 0));
 			shockedUnit.PlayAnim(0);
 			break;
-		case 6:
+		case TroopStats.TROOP_TYPE_BONE_CRUSHER:
 			shockedUnit.SetOffset(new Vector3(0, 30, 0));
 			shockedUnit.PlayAnim(1);
 			break;
-		case 13:
+		case TroopStats.TROOP_TYPE_PIG_TANK:
 			shockedUnit.SetOffset(new Vector3(0, 50, 0));
 			shockedUnit.PlayAnim(2);
 			break;
-		case 29:
+		case TroopStats.TROOP_TYPE_MORTAR:
 			shockedUnit.SetOffset(new Vector3(0, 30, 0));
 			shockedUnit.PlayAnim(3);
 			break;
@@ -1477,7 +1477,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 		                  Troop attackable = troops[j];
 		                  if (attackable != null && attackable.hp > 0)
 						   {
-							   if (attackable.type == 11 || attackable.type == 5)
+							   if (attackable.type == TroopStats.TROOP_TYPE_FAIRIES || attackable.type == TroopStats.TROOP_TYPE_FLYING_GOBLIN)
 							   {
 								   Vector3 position = cachedTransform.localPosition;
 								   if (WorldStats.IsInScreenOval(position.x, cachedTransform.localPosition.y, damageRange, attackable.screenPosition.x, attackable.screenPosition.y))
@@ -1936,7 +1936,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 										// Drop the current target if a priority unit appears
 										if (GetTarget (0) != null)
 										{
-											if (GetTarget (0).type != 13 && attackable.type == 13)
+											if (GetTarget (0).type != TroopStats.TROOP_TYPE_PIG_TANK && attackable.type == TroopStats.TROOP_TYPE_PIG_TANK)
 											{
 												ClearTarget(0);
 											}
