@@ -419,7 +419,7 @@ namespace SOLNOZO.Model
             {
                 forges.Add(building);
             }
-            if(building.GetType() == 33)
+            if(building.GetType() == BuildingStats.TYPE_ASGARD_GATE)
             {
                 asgardGate = building;
             }
@@ -664,7 +664,7 @@ namespace SOLNOZO.Model
         {
             CreateListOfBuildingCache();
 
-            if (type == 25)
+            if (type == BuildingStats.TYPE_BUNKER)
             {
                 return guildHouse == null ? 1 : guildHouse.GetLevel();
             }
@@ -1356,7 +1356,7 @@ namespace SOLNOZO.Model
 
         public int UpgradeTroopStats(Building building, UpgradeStats upgrade)
         {
-            if (building.GetType() == 16 && building.GetLevel() >= upgrade.GetUnlockLevelCondition())
+            if (building.GetType() == BuildingStats.TYPE_FORGE && building.GetLevel() >= upgrade.GetUnlockLevelCondition())
             {
                 BuildingStats.BuildingProductionType currency = upgrade.IsNectarUpgrade() ? BuildingStats.BuildingProductionType.Nectar : BuildingStats.BuildingProductionType.Beer;
                 if (SpendCurrency(currency, upgrade.GetUpgradeCost()))
@@ -1560,15 +1560,15 @@ namespace SOLNOZO.Model
         public void AddWarHorns(int count)
         {
             int currentHorns = 0;
-            if (GetTroopsCountPerType().ContainsKey(17))
+            if (GetTroopsCountPerType().ContainsKey(TroopStats.TROOP_TYPE_TRUMPETER))
             {
-                currentHorns = GetTroopsCountPerType()[17];
+                currentHorns = GetTroopsCountPerType()[TroopStats.TROOP_TYPE_TRUMPETER];
             }
 
             int maxHorns = WorldStats.GetInstance().GetGuildDonationStats()[1][WorldStats.GetInstance().GetGuildDonationStats()[1].Count - 1].GetValue();
             for (int i = 0; i < Mathf.Min(maxHorns - currentHorns, count); i++)
             {
-                Troop horn = new Troop(17);
+                Troop horn = new Troop(TroopStats.TROOP_TYPE_TRUMPETER);
                 Building container = StoreTroop(horn, true);
                 if (container != null && TroopTrainedEvent != null)
                 {
@@ -2697,41 +2697,41 @@ namespace SOLNOZO.Model
             float unitPoints = 0;
             foreach(Building building in allBuildingsCache)
             {
-                if(building.GetType() == 10 || building.GetType() == 11 || building.GetType() == 12 ||
-                    building.GetType() == 13 || building.GetType() == 14 || building.GetType() == 29 ||
-                    building.GetType() == 35 || building.GetType() == 37)
+                if(building.GetType() == BuildingStats.TYPE_CANON || building.GetType() == BuildingStats.TYPE_SHEEP_CANON || building.GetType() == BuildingStats.TYPE_CHICKEN_TOWER ||
+                    building.GetType() == BuildingStats.TYPE_SORCERER_TOWER || building.GetType() == BuildingStats.TYPE_AIR_TOWER || building.GetType() == BuildingStats.TYPE_INVISIBLE_TOWER ||
+                    building.GetType() == BuildingStats.TYPE_LOKIS_LENS || building.GetType() == BuildingStats.TYPE_SHOCKWAVE_TOWER)
                         {
                     hpPoints += building.GetMaxHP() * 10 / 100f;
                     switch (building.GetType())
                     {
-                        case 10: //Cannon
+                        case BuildingStats.TYPE_CANON: //Cannon
                             dpsWeight = 1;
                             break;
-                        case 12: //Archer Tower
+                        case BuildingStats.TYPE_CHICKEN_TOWER: //Archer Tower
                             dpsWeight = 1;
                             break;
-                        case 11: //Mortar
+                        case BuildingStats.TYPE_SHEEP_CANON: //Mortar
                             dpsWeight = 4;
                             break;
-                        case 14: //Diviner Tower
+                        case BuildingStats.TYPE_AIR_TOWER: //Diviner Tower
                             dpsWeight = 2;
                             break;
-                        case 13: //Wizard Tower
+                        case BuildingStats.TYPE_SORCERER_TOWER: //Wizard Tower
                             dpsWeight = 3;
                             break;
-                        case 35: //Everfrost Tower
+                        case BuildingStats.TYPE_LOKIS_LENS: //Everfrost Tower
                             dpsWeight = 8.5f;
                             break;
-                        case 37: //Fire Spitter
+                        case BuildingStats.TYPE_SHOCKWAVE_TOWER: //Fire Spitter
                             dpsWeight = 4.5f;
                             break;
-                        case 29: //Cult Temple
+                        case BuildingStats.TYPE_INVISIBLE_TOWER: //Cult Temple
                             dpsWeight = 6;
                             break;
                     }
                     dpsPoints += building.GetDPS() * dpsWeight ;
                 }
-                else if(building.GetType() == 20 || building.GetType() == 21 || building.GetType() == 26 || building.GetType() == 27 || building.GetType() == 28 || building.GetType() == 36 || building.GetType() == 41)
+                else if(building.GetType() == BuildingStats.TYPE_TRAP_HAMMER || building.GetType() == BuildingStats.TYPE_TRAP_ICE || building.GetType() == BuildingStats.TYPE_TRAP_LIGHTNING || building.GetType() == BuildingStats.TYPE_TRAP_COW || building.GetType() == BuildingStats.TYPE_TRAP_ROCKET || building.GetType() == BuildingStats.TYPE_HERO_TRAP || building.GetType() == BuildingStats.TYPE_MOLE_TRAP)
                 {
                     unitPoints += 25;
                 }
@@ -2739,7 +2739,7 @@ namespace SOLNOZO.Model
                 {
                     hpPoints += building.GetMaxHP() * 10 / 100f;
                 }
-                else if (building.GetType() == 24) // Guild House
+                else if (building.GetType() == BuildingStats.TYPE_GUILD_HOUSE) // Guild House
                 {
                     hpPoints += building.GetMaxHP() * 10 / 100f;
                     switch (building.GetLevel())
@@ -3736,12 +3736,12 @@ namespace SOLNOZO.Model
 
         public void UpdateMobileFacebookAchievement()
         {
-            float percentageProgress = achievements.GetPercentageProgress(36, 0);
+            float percentageProgress = achievements.GetPercentageProgress(AchievementStats.ACHIEVEMENT_MOBILE_FACEBOOK_BONUS, 0);
             if (percentageProgress != -2f && percentageProgress != -1f)
             {
                 if (GameManager.Instance.SocialPlatformsManager.IsFBLinked())
                 {
-                    UpdateSpecificAchievement(36, 1, true);
+                    UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_MOBILE_FACEBOOK_BONUS, 1, true);
                 }
             }
         }
@@ -4120,23 +4120,23 @@ namespace SOLNOZO.Model
                         {
                             lootableBuildingsCache.Add(currentBuilding);
                         }
-                        if (currentBuildingType == 31) //nectar storage
+                        if (currentBuildingType == BuildingStats.TYPE_NECTAR_CONTAINER) //nectar storage
                         {
                             nectarContainerBuildingsCache.Add(currentBuilding);
                         }
-                        if (currentBuildingType == 5) //beer storage
+                        if (currentBuildingType == BuildingStats.TYPE_BEER_CONTAINER) //beer storage
                         {
                             beerContainerBuildingsCache.Add(currentBuilding);
                         }
-                        if (currentBuildingType == 4 || currentBuilding.IsTownhall())//gold storage + townhall
+                        if (currentBuildingType == BuildingStats.TYPE_GOLD_CONTAINER || currentBuilding.IsTownhall())//gold storage + townhall
                         {
                             goldContainerBuildingsCache.Add(currentBuilding);
                         }
-                        if (currentBuildingType == 7) //boat
+                        if (currentBuildingType == BuildingStats.TYPE_TROUP_GATHERER) //boat
                         {
                             troopContainerBuildingsCache.Add(currentBuilding);
                         }
-                        if (currentBuildingType == 8)
+                        if (currentBuildingType == BuildingStats.TYPE_BUILDER)
                         {
                             builderBuildingsCache.Add(currentBuilding);
                         }
@@ -4147,7 +4147,7 @@ namespace SOLNOZO.Model
                         if (currentBuilding.IsTrainingCamp())
                         {
                             trainingBuildingsCache.Add(currentBuilding);
-                            if (currentBuildingType == 6)
+                            if (currentBuildingType == BuildingStats.TYPE_TRAIN_CAMP)
                             {
                                 currentBuilding.tavernIndex = ++baraqueIndice;
                             }
@@ -4180,7 +4180,7 @@ namespace SOLNOZO.Model
                         {
                             forges.Add(currentBuilding);
                         }
-                        if (currentBuilding.GetType() == 33)
+                        if (currentBuilding.GetType() == BuildingStats.TYPE_ASGARD_GATE)
                         {
                             asgardGate = currentBuilding;
                         }
@@ -4193,7 +4193,7 @@ namespace SOLNOZO.Model
 
                 if (usedTreesCount == 0)
                 {
-                    this.UpdateSpecificAchievement(50, 1);
+                    this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_CLEAR_TREES, 1);
                 }
             }
         }
@@ -5105,7 +5105,7 @@ namespace SOLNOZO.Model
             int counter = 0;
             foreach (Building building in lootableBuildingsCache)
             {
-                if (building.GetType() == 30 && counter < maxLvlIndice)
+                if (building.GetType() == BuildingStats.TYPE_NECTAR_FACTORY && counter < maxLvlIndice)
                 {
                     levels[counter] = building.GetLevel();
                     counter++;
@@ -5739,8 +5739,8 @@ namespace SOLNOZO.Model
 
         public void UpdateTechTreeAchievements()
         {
-            this.achievements.UpdateTechTreeAchievements(IsTechTreeComplete(), (GetTroopUpgrade(13).IsUpgradeTreeCompleted()),
-                                                         (GetTroopUpgrade(2).IsUpgradeTreeCompleted()), GetAmountOfCompletedUpgrades());
+            this.achievements.UpdateTechTreeAchievements(IsTechTreeComplete(), (GetTroopUpgrade(TroopStats.TROOP_TYPE_PIG_TANK).IsUpgradeTreeCompleted()),
+                                                         (GetTroopUpgrade(TroopStats.TROOP_TYPE_ARCHER).IsUpgradeTreeCompleted()), GetAmountOfCompletedUpgrades());
         }
 
         /// <summary>
@@ -5774,20 +5774,20 @@ namespace SOLNOZO.Model
 
         public void UpdateBuildingAchievements()
         {
-            this.UpdateSpecificAchievement(15, this.CountBuildedBuildingsFromCache(this.trainingBuildingsCache));
+            this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_X_TAVERNS, this.CountBuildedBuildingsFromCache(this.trainingBuildingsCache));
 
-            this.UpdateSpecificAchievement(12, this.CountBuildedBuildingsFromCache(this.troopContainerBuildingsCache));
+            this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_X_BOATS, this.CountBuildedBuildingsFromCache(this.troopContainerBuildingsCache));
             this.achievements.UpdateBuildingRelatedAchievements(this);
         }
 
         public void UpdateGuildAchievement()
         {
-            this.UpdateSpecificAchievement(24, gid);
+            this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_GET_IN_GUILD_OR_CREATE_GUILD, gid);
         }
 
         public void UpdateCrownsAchievement()
         {
-            this.UpdateSpecificAchievement(47, this.crowns.Get());
+            this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_GET_CROWNS, this.crowns.Get());
         }
 
         public void UpdateUnlockUnitAchievement()
@@ -5802,7 +5802,7 @@ namespace SOLNOZO.Model
             }
 
             if (maxTrainingBuildingLevel > 0)
-                this.UpdateSpecificAchievement(49, maxTrainingBuildingLevel);
+                this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_TAVERN_LVL, maxTrainingBuildingLevel);
         }
 
         public void UpdateGuildWarAchievements(int points)
