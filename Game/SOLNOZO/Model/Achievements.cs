@@ -302,40 +302,40 @@ namespace SOLNOZO.Model
 
 		public void UpdateTroopRecruitAchievement(int type)
 		{
-			if(type == 2 || type == 1 || type == 4)
+			if(type == TroopStats.TROOP_TYPE_ARCHER || type == TroopStats.TROOP_TYPE_WARRIOR || type == TroopStats.TROOP_TYPE_ASSASSIN)
 			{
-				this.UpdateSpecificAchievement(4, 1);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_WALKING_UNITS, 1);
 
-				if(type == 2)
+				if(type == TroopStats.TROOP_TYPE_ARCHER)
 				{
-					this.UpdateSpecificAchievement(52, 1);
+					this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_ARCHERS, 1);
 				}
-				else if(type == 1)
+				else if(type == TroopStats.TROOP_TYPE_WARRIOR)
 				{
-					this.UpdateSpecificAchievement(59, 1);
+					this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_VIKINGS, 1);
 				}
 			}
-			else if(type == 3 || type == 10)
+			else if(type == TroopStats.TROOP_TYPE_BEAR || type == TroopStats.TROOP_TYPE_WALL_BREAKER)
 			{
-				this.UpdateSpecificAchievement(5, 1);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_MOUNTED_UNITS, 1);
 
-				if(type == 10)
+				if(type == TroopStats.TROOP_TYPE_WALL_BREAKER)
 				{
-					this.UpdateSpecificAchievement(61, 1);
+					this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_WALL_BREAKERS, 1);
 				}
 			}
-			else if(type == 11 || type == 5)
+			else if(type == TroopStats.TROOP_TYPE_FAIRIES || type == TroopStats.TROOP_TYPE_FLYING_GOBLIN)
 			{
-				this.UpdateSpecificAchievement(6, 1);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_FLYING_UNITS, 1);
 			}
-			else if(type == 12 || type == 6 || type == 13)
+			else if(type == TroopStats.TROOP_TYPE_SORCERESS || type == TroopStats.TROOP_TYPE_BONE_CRUSHER || type == TroopStats.TROOP_TYPE_PIG_TANK)
 			{
-				this.UpdateSpecificAchievement(7, 1);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_RECRUIT_X_POWERFUL_UNITS, 1);
 			}
 
 			if(WorldStats.GetInstance().GetTroopStats(type).IsNectarTavernUnit())
 			{
-				this.UpdateSpecificAchievement(76, 1);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_X_NECTAR_UNITS, 1);
 			}
 		}
 		
@@ -343,69 +343,69 @@ namespace SOLNOZO.Model
 		{
 			if (type == BuildingStats.BuildingProductionType.Gold)
 			{
-				this.UpdateSpecificAchievement(2, resourceQuantity);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_X_GOLD_UNITS_STORED, resourceQuantity);
 			}
 			else if (type == BuildingStats.BuildingProductionType.Beer)
 			{
-				this.UpdateSpecificAchievement(3, resourceQuantity);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_X_BEER_UNITS_STORED, resourceQuantity);
 			}
 		}
 
 		public void UpdateTechTreeAchievements(bool allTechTreeCompleted, bool pigatorTechTree, bool archerTechTree, int amountOfUpgrades)
 		{
 			int allTechTree = allTechTreeCompleted == false ? 0 : 1;
-			UpdateSpecificAchievement(22, allTechTree);
+			UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMPLETE_ALL_TECH_TREE, allTechTree);
 			int pigTechTree = pigatorTechTree == false ? 0 : 1;
-			UpdateSpecificAchievement(20, pigTechTree);
+			UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMPLETE_PIGATOR_TECH_TREE, pigTechTree);
 			int archerTree = archerTechTree == false ? 0 : 1;
-			UpdateSpecificAchievement(21, archerTree);
-			UpdateSpecificAchievement(19, amountOfUpgrades);
+			UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMPLETE_ARCHER_TECH_TREE, archerTree);
+			UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMPLETE_X_FORGE_UPGRADES, amountOfUpgrades);
 		}
 		
 		public void UpdateBuildingRelatedAchievements(Player player)
 		{
-			this.UpdateSpecificAchievement(11, player.GetTownhallLevel());
-			this.UpdateSpecificAchievement(13, player.GetBuildersMaxCount());
-			this.UpdateSpecificAchievement(14, player.GetForgeMaxLevel());
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UNLOCK_TOWNHALL_LEVEL_X, player.GetTownhallLevel());
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_X_WORKERS_HOUSE, player.GetBuildersMaxCount());
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_A_X_LEVEL_FORGE, player.GetForgeMaxLevel());
 
-			int fortBuildingsBuilt = player.GetBuildingQuantityOfBuildedBuildingsFromCache(2, true);
-			this.UpdateSpecificAchievement(16, fortBuildingsBuilt);
+			int fortBuildingsBuilt = player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_GOLD_FACTORY, true);
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_X_GOLD_FACTORY, fortBuildingsBuilt);
 
-			this.UpdateSpecificAchievement(17, player.GetBuildingQuantityOfBuildedBuildingsFromCache(3, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_X_BEER_FACTORY, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_BEER_FACTORY, true));
 
-			this.UpdateSpecificAchievement(18, player.GetBuildingQuantityOfBuildedBuildingsFromCache(9, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HAVE_X_WALLS, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_WALL, true));
 			
 			//Update Alliance House Level
-			this.UpdateSpecificAchievement(37, player.GetGuildHouseLevel());
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_REPAIR_GUILD_HOUSE, player.GetGuildHouseLevel());
 
-			this.UpdateSpecificAchievement(51, player.GetBuildingQuantityOfBuildedBuildingsFromCache(10, true));
-			this.UpdateSpecificAchievement(54, player.GetBuildingQuantityOfBuildedBuildingsFromCache(2, true));
-			this.UpdateSpecificAchievement(55, player.GetBuildingQuantityOfBuildedBuildingsFromCache(3, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_X_CANNONS, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_CANON, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_GOLD_MINE, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_GOLD_FACTORY, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_BEER_FACTORY, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_BEER_FACTORY, true));
 
-			this.UpdateSpecificAchievement(62, player.GetBuildingQuantityOfBuildedBuildingsFromCache(12, true));
-			this.UpdateSpecificAchievement(63, player.GetBuildingQuantityOfBuildedBuildingsFromCache(20, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_CHICKEN_TOWER, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_CHICKEN_TOWER, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_HAMMER_TRAP, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_TRAP_HAMMER, true));
 
-			this.UpdateSpecificAchievement(65, player.GetBuildingQuantityOfBuildedBuildingsFromCache(11, true));
-			this.UpdateSpecificAchievement(66, player.GetBuildingQuantityOfBuildedBuildingsFromCache(33, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_SHEEP_TOWER, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_SHEEP_CANON, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_ASGARD_GATE, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_ASGARD_GATE, true));
 
-			this.UpdateSpecificAchievement(68, player.GetBuildingQuantityOfBuildedBuildingsFromCache(4, true));
-			this.UpdateSpecificAchievement(69, player.GetBuildingQuantityOfBuildedBuildingsFromCache(26, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_SECON_GOLD_CONTAINER, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_GOLD_CONTAINER, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_THUNDER_TRAP, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_TRAP_LIGHTNING, true));
 
-			this.UpdateSpecificAchievement(71, player.GetBuildingQuantityOfBuildedBuildingsFromCache(31, true));
-			this.UpdateSpecificAchievement(72, player.GetBuildingQuantityOfBuildedBuildingsFromCache(30, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_NECTAR_CONTAINER, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_NECTAR_CONTAINER, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_NECTAR_FACTORY, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_NECTAR_FACTORY, true));
 
-			this.UpdateSpecificAchievement(75, player.GetBuildingQuantityOfBuildedBuildingsFromCache(34, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_BUILD_NECTAR_TAVERN, player.GetBuildingQuantityOfBuildedBuildingsFromCache(BuildingStats.TYPE_NECTAR_TAVERN, true));
 
-			this.UpdateSpecificAchievement(56, player.GetBuildingHighestLevelFromCache(2, true));
-			this.UpdateSpecificAchievement(57, player.GetBuildingHighestLevelFromCache(3, true));
-			this.UpdateSpecificAchievement(70, player.GetBuildingHighestLevelFromCache(5, true));
-			this.UpdateSpecificAchievement(58, player.GetBuildingHighestLevelFromCache(6, true));
-			this.UpdateSpecificAchievement(60, player.GetBuildingHighestLevelFromCache(4, true));
-			this.UpdateSpecificAchievement(73, player.GetBuildingHighestLevelFromCache(31, true));
-			this.UpdateSpecificAchievement(74, player.GetBuildingHighestLevelFromCache(33, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_GOLD_MINE_TO_LEVEL, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_GOLD_FACTORY, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_BEER_FACTORY_TO_LEVEL, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_BEER_FACTORY, true));
+			this.UpdateSpecificAchievement(AchievementStats.UPGRADE_BEER_CONTAINER_TO_LEVEL_X_NEWMISSIONS, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_BEER_CONTAINER, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_TAVERN_TO_LEVEL, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_TRAIN_CAMP, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_YOUR_GOLD_CONTAINER_TO_LEVEL_X, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_GOLD_CONTAINER, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_NECTAR_CONTAINER, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_NECTAR_CONTAINER, true));
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_ASGARD_GATE_TO_LVL_2, player.GetBuildingHighestLevelFromCache(BuildingStats.TYPE_ASGARD_GATE, true));
 
 			int thLevel = player.GetTownhallLevel();
-			this.UpdateSpecificAchievement(64, thLevel);
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_UPGRADE_TH_TO_LEVEL_3, thLevel);
 		}
 		
 		public void UpdateHeroAchievements(Player player)
@@ -422,25 +422,25 @@ namespace SOLNOZO.Model
 			
 			if(maxHeroLevel != 0)
 			{
-				this.UpdateSpecificAchievement(41, maxHeroLevel);
-				this.UpdateSpecificAchievement(42, maxHeroLevel);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HERO_LEVEL, maxHeroLevel);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HERO_LEVEL_ADVANCED, maxHeroLevel);
 			}
 			
 			if(isAnyHeroEquiped)
 			{
-				this.UpdateSpecificAchievement(43, 1);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_HERO_FULLY_EQUIPED, 1);
 			}
 			
 			if(highestRarityEquiped > 0)
 			{
-				this.UpdateSpecificAchievement(44, highestRarityEquiped);
+				this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_ITEM_RARITY, highestRarityEquiped);
 			}
 		}
 
 		public void UpdateGuildWarAchievements(int points)
 		{
-			this.UpdateSpecificAchievement(45, (points >= 0)? points : 0);
-			this.UpdateSpecificAchievement(46, (points >= 0)? points : 0);
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_WAR_POINTS, (points >= 0)? points : 0);
+			this.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_WAR_POINTS_ADVANCED, (points >= 0)? points : 0);
 		}
 
 		public void UpdateAttackerBattleAchievements(BattleContext battle)
@@ -450,18 +450,18 @@ namespace SOLNOZO.Model
 			
 			if (battle.starTownhallEarned && !battle.isMission && !battle.isGuildQuestMap)
 			{
-				battle.Attacker.UpdateSpecificAchievement(1, 1);
+				battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_DESTROY_X_PLAYER_TOWNHALL, 1);
 			}
 			
 			if (battle.AttackerWins())
 			{
 				if (battle.isMission)
 				{
-					battle.Attacker.UpdateSpecificAchievement(53, 1);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_WIN_ADVENTURE_MODE, 1);
 				}
 				else if (!battle.isGuildQuestMap)
 				{
-					battle.Attacker.UpdateSpecificAchievement(67, 1);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_WIN_X_PVP_BATTLES, 1);
 				}
 				
 				int releasedTrooperDead = 0;
@@ -481,42 +481,42 @@ namespace SOLNOZO.Model
 				
 				if (battle.releasedTroops.Count - releasedTrooperDead < 4 && (battle.releasedTroops.Count - releasedTrooperDead) > 0)
 				{
-					battle.Attacker.UpdateSpecificAchievement(28, 1, !battle.isMission);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_WIN_WITH_4_UNITS_LEFT, 1, !battle.isMission);
 				}
 
 				if (battle.releasedTroops.Count > 0 && battle.releasedTroops[0].IsAlive())
 				{
-					battle.Attacker.UpdateSpecificAchievement(26, 1, !battle.isMission);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_KEEP_FIRST_SPWANED_UNIT_ALIVE_UNTIL_THE_END, 1, !battle.isMission);
 				}
 
-				if (trooperCountByType[2] > 0 && trooperCountByType[3] > 0)
+				if (trooperCountByType[TroopStats.TROOP_TYPE_ARCHER] > 0 && trooperCountByType[TroopStats.TROOP_TYPE_BEAR] > 0)
 				{
-					battle.Attacker.UpdateSpecificAchievement(32, 1, !battle.isMission);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMBINE_BEARS_AND_ARCHERS, 1, !battle.isMission);
 				}
 
-				if (trooperCountByType[1] > 0 && trooperCountByType[10] > 0)
+				if (trooperCountByType[TroopStats.TROOP_TYPE_WARRIOR] > 0 && trooperCountByType[TroopStats.TROOP_TYPE_WALL_BREAKER] > 0)
 				{
-					battle.Attacker.UpdateSpecificAchievement(33, 1, !battle.isMission);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMBINE_WALLBREAKERS_AND_VIKINGS, 1, !battle.isMission);
 				}
 
-				if (trooperCountByType[11] > 0 && trooperCountByType[4] > 0)
+				if (trooperCountByType[TroopStats.TROOP_TYPE_FAIRIES] > 0 && trooperCountByType[TroopStats.TROOP_TYPE_ASSASSIN] > 0)
 				{
-					battle.Attacker.UpdateSpecificAchievement(34, 1, !battle.isMission);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMBINE_FARRIES_AND_SPY, 1, !battle.isMission);
 				}
 
-				if (trooperCountByType[13] > 0 && trooperCountByType[5] > 0)
+				if (trooperCountByType[TroopStats.TROOP_TYPE_PIG_TANK] > 0 && trooperCountByType[TroopStats.TROOP_TYPE_FLYING_GOBLIN] > 0)
 				{
-					battle.Attacker.UpdateSpecificAchievement(35, 1, !battle.isMission);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_COMBINE_PIGATOR_AND_HELICOPTER, 1, !battle.isMission);
 				}
 
 				if (!battle.isMission && !battle.isGuildQuestMap && battle.star100PercentEarned)
 				{
-					battle.Attacker.UpdateSpecificAchievement(39, 1);
-					battle.Attacker.UpdateSpecificAchievement(40, 1);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_3_STAR_VICTORIES, 1);
+					battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_ADVANCED_3_STAR_VICTORIES, 1);
 				}
 			}
 			
-			battle.Attacker.UpdateSpecificAchievement(48, battle.GetGoldLooted(), !battle.isMission);
+			battle.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_LOOT_GOLD, battle.GetGoldLooted(), !battle.isMission);
 
 			//TH9 colour based achievement unlocking
 			battle.Attacker.RefreshAchievementsWithTownHallLevel(battle.Attacker.GetTownhallLevel());
@@ -537,12 +537,12 @@ namespace SOLNOZO.Model
 			
 			if (!battle.isMission)
 			{
-				battle.Defender.UpdateSpecificAchievement(10, releasedTrooperDead);
+				battle.Defender.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_KILL_X_UNITS_ATTACKING, releasedTrooperDead);
 			}
 		
 			if (!battle.isMission && battle.defenderHPLeftRatio == 1f)
 			{
-				battle.Defender.UpdateSpecificAchievement(30, 1);
+				battle.Defender.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_NO_BUILDING_DESTROYED_DURING_DEFENCE, 1);
 			}
 			
 			if (!battle.isMission)
@@ -553,7 +553,7 @@ namespace SOLNOZO.Model
 
 		public void UpdateRevengeAchievement()
 		{
-			UpdateSpecificAchievement(9, 1);
+			UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_REVENGE_X_TIMES, 1);
 		}
 		
 		public static Achievements FromString(string data)
