@@ -33,8 +33,8 @@ public class AchievementHelper : MonoBehaviour
 	{
 		Player playerData = GameManager.GetPlayerData();
 		playerData.UpdateCurrencyAchievements();
-		playerData.UpdateSpecificAchievement(0, GameManager.Instance.MissionsData.GetLastLevel(), true);
-		playerData.UpdateSpecificAchievement(38, GameManager.Instance.MissionsData.GetLastLevel(), true);
+		playerData.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_ADVENTURES, GameManager.Instance.MissionsData.GetLastLevel(), true);
+		playerData.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_ADVENTURES_ADVANCED, GameManager.Instance.MissionsData.GetLastLevel(), true);
 		playerData.UpdateBuildingAchievements();
 		playerData.UpdateTechTreeAchievements();
 		playerData.RefreshAchievementsWithTownHallLevel(playerData.GetTownhallLevel());
@@ -50,8 +50,8 @@ public class AchievementHelper : MonoBehaviour
 		BattleContext battleContext = GameManager.GetBattleContext();
 		if (battleContext.isMission)
 		{
-			battleContext.Attacker.UpdateSpecificAchievement(0, GameManager.Instance.MissionsData.GetLastLevel(), true);
-			battleContext.Attacker.UpdateSpecificAchievement(38, GameManager.Instance.MissionsData.GetLastLevel(), true);			
+			battleContext.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_ADVENTURES, GameManager.Instance.MissionsData.GetLastLevel(), true);
+			battleContext.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_ADVENTURES_ADVANCED, GameManager.Instance.MissionsData.GetLastLevel(), true);			
 		}
 		achievementsCompleted = false;
 	}
