@@ -15,7 +15,7 @@ namespace SOLNOZO.Model {
 				return;
 			}
 
-			if(type == 32){
+			if(type == TroopStats.TROOP_TYPE_SIEGECANNON){
 				selfProtectionInFrames = (SecureInt)Mathf.RoundToInt((float)stats.GetValue(0)*WorldStats.FRAME_NUMBER_FOR_1000MS);
 				selfHPReductionPercents = (SecureFloat)((float)stats.GetValue(1)/WorldStats.FRAME_NUMBER_FOR_1000MS);
 				
@@ -25,14 +25,14 @@ namespace SOLNOZO.Model {
 				this.maxHP = new IntProtected(Mathf.RoundToInt((float)MathUtilities.Horner(maxHPEquation, GetLevel( itemAttack, hero ))));
 				this.shootingDamage = new IntProtected(Mathf.RoundToInt((float)MathUtilities.Horner(shootingDamageEquation, GetLevel( itemAttack, hero ))));
 			}
-			else if(type == 36) {
+			else if(type == TroopStats.TROOP_TYPE_LOKI_CLONE) {
 				selfProtectionInFrames = (SecureInt)Mathf.RoundToInt((float)stats.GetValue(1)*WorldStats.FRAME_NUMBER_FOR_1000MS);
 				selfHPReductionPercents = (SecureFloat)((float)stats.GetValue(2)/WorldStats.FRAME_NUMBER_FOR_1000MS);
 				
 				this.maxHP = new IntProtected(Mathf.RoundToInt( hero.GetMaxHP() * (float)stats.GetValue(3)));
 				this.shootingDamage = new IntProtected(0);
 			}
-			else if(type == 38) {
+			else if(type == TroopStats.TROOP_TYPE_HEL_ZOMBIE) {
 				selfProtectionInFrames = (SecureInt)Mathf.RoundToInt((float)stats.GetValue(4)*WorldStats.FRAME_NUMBER_FOR_1000MS);
 				selfHPReductionPercents = (SecureFloat)((float)stats.GetValue(5)/WorldStats.FRAME_NUMBER_FOR_1000MS);
 
@@ -73,13 +73,13 @@ namespace SOLNOZO.Model {
 		}
 
 		public static int GetSpecialAttackId(int troopType) {
-			if(troopType == 32){
+			if(troopType == TroopStats.TROOP_TYPE_SIEGECANNON){
 				return 10;
 			}
-			else if(troopType == 36) {
+			else if(troopType == TroopStats.TROOP_TYPE_LOKI_CLONE) {
 				return 15;
 			}
-			else if(troopType == 38) {
+			else if(troopType == TroopStats.TROOP_TYPE_HEL_ZOMBIE) {
 				return 17;
 			}
 			return -1;
