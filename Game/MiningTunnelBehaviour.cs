@@ -62,7 +62,7 @@ public class MiningTunnelBehaviour : SpecialAttackBehaviour
 
         if (base.CanActivate(mapManager, hero))
         {
-            if (hero.heroFinalDestination == null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == 9)
+            if (hero.heroFinalDestination == null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == BuildingStats.TYPE_WALL)
             {
                 failureReason = "{HERO_SPECIAL_ATTACK-Mining Tunnel Incorrect Target}";
                 return false;
@@ -108,7 +108,7 @@ public class MiningTunnelBehaviour : SpecialAttackBehaviour
                 (hero.GetHeroTarget() == null ? WorldStats.MapToScreen( finalPoint.X, finalPoint.Y, 1 ) : hero.GetHeroTarget().GetScreenPosition()) : 
                     hero.GetHeroTargetBuilding().GetScreenPosition();
 
-        if (hero.heroFinalDestination != null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == 9)
+        if (hero.heroFinalDestination != null && hero.GetHeroTargetBuilding() != null && hero.GetHeroTargetBuilding().GetType() == BuildingStats.TYPE_WALL)
         {
             finalPoint = hero.heroFinalDestination;
             finalPosition = WorldStats.MapToScreen(finalPoint.X, finalPoint.Y, 1);
@@ -126,7 +126,7 @@ public class MiningTunnelBehaviour : SpecialAttackBehaviour
             }
         }
 
-        bool isDvergar = hero.troop.type == 31;
+        bool isDvergar = hero.troop.type == TroopStats.TROOP_TYPE_DVERGAR;
 
         hero.troop.Effects.SetSpriteAlphaLock(true);
         this.StartSecureCoroutine(PlaceHole(true, isDvergar));
