@@ -186,7 +186,7 @@ namespace SOLNOZO.Model
 
     public bool IsTank()
     {
-      return (type == 3 || type == 6 || type == 13 || type == 29);
+      return (type == TroopStats.TROOP_TYPE_BEAR || type == TroopStats.TROOP_TYPE_BONE_CRUSHER || type == TroopStats.TROOP_TYPE_PIG_TANK || type == TroopStats.TROOP_TYPE_MORTAR);
     }
 
     public bool IsSuicidal()
@@ -213,7 +213,7 @@ namespace SOLNOZO.Model
 
     public bool HasAura()
     {
-      return (type == 31);
+      return (type == TroopStats.TROOP_TYPE_DVERGAR);
     }
 
     public bool HasIdleAnimation()
