@@ -126,7 +126,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 				ProgressBars[0].Text = ProductionArtifact.GetProductionText(building.GetProductionType(), GameManager.GetPlayerData().Artifacts.GetActiveProduction(), building.GetProductionRatePerHour());
 				
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = UpgradePopupBehaviour.AdaptRatio(currentLevelBuildingStats.GetCapacity(), (building.GetType() == 30 ? 400 : 20000), maxLevelBuildingStats.GetCapacity());
+				ProgressBars[1].Value = UpgradePopupBehaviour.AdaptRatio(currentLevelBuildingStats.GetCapacity(), (building.GetType() == BuildingStats.TYPE_NECTAR_FACTORY ? 400 : 20000), maxLevelBuildingStats.GetCapacity());
 				ProgressBars[1].Text = "{info_building_cap} (" + currentLevelBuildingStats.GetCapacity() + ")";
 					
 				EnableProgressBar(2, true);
@@ -144,7 +144,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 				EnableProgressBar(0, true);
 				if(building.IsResourceContainer())
 				{
-					ProgressBars[0].Value = UpgradePopupBehaviour.AdaptRatio(currentLevelBuildingStats.GetCapacity(), (currentLevelBuildingStats.IsTownhall() ? 20000 : (currentLevelBuildingStats.GetType() == 31 ? 15000 : 75000)), maxLevelBuildingStats.GetCapacity());
+					ProgressBars[0].Value = UpgradePopupBehaviour.AdaptRatio(currentLevelBuildingStats.GetCapacity(), (currentLevelBuildingStats.IsTownhall() ? 20000 : (currentLevelBuildingStats.GetType() == BuildingStats.TYPE_NECTAR_CONTAINER ? 15000 : 75000)), maxLevelBuildingStats.GetCapacity());
 				}
 				else
 				{
