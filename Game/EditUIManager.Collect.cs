@@ -796,7 +796,7 @@ public partial class EditUIManager :MonoBehaviour
             }
 
 
-            if (building.GetType() == 1) //if town hall
+            if (building.GetType() == BuildingStats.TYPE_TOWNHALL) //if town hall
             {
                 GameManager.Instance.LogTownhallUpgrade();
                 GetBonusOfferFromPack(101);
