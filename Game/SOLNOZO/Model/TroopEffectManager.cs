@@ -309,7 +309,7 @@ namespace SOLNOZO.Model
                 case TroopEffectType.OnFire:
                     if ((currentFrameNumber - this.troopEffects[(Int32)type].TimestampInFrames) % this.onFireDamageIntervalInFrames == 0)
                     {
-                        this.parent.ReceiveDamages(Mathf.Max(1, (Int32)(this.parent.GetMaxHP() * 0.1f * (this.parent.GetType() != 13 ? 0.1f : 0.15f))), true);
+                        this.parent.ReceiveDamages(Mathf.Max(1, (Int32)(this.parent.GetMaxHP() * 0.1f * (this.parent.GetType() != TroopStats.TROOP_TYPE_PIG_TANK ? 0.1f : 0.15f))), true);
                     }
                     break;
                 case TroopEffectType.PoisonCloud:
