@@ -126,7 +126,7 @@ namespace SOLNOZO.Model
                     if (troopsList[troopType] > 0)
                     {
                         int cost = GetTroopCost(troopType, player);
-                        if (troopType == 2 || troopType == 1 || troopType == 11)
+                        if (troopType == TroopStats.TROOP_TYPE_ARCHER || troopType == TroopStats.TROOP_TYPE_WARRIOR || troopType == TroopStats.TROOP_TYPE_FAIRIES)
                         {
                             int weWillAdd = 5;
                             if (troopsList[troopType] < weWillAdd)
