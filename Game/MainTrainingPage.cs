@@ -216,7 +216,7 @@ public class MainTrainingPage : TrainingPage {
         UIButton infoButtonWall = (UIButton)newItem.transform.Find("SpecialInfoButtonContainer/InfoButton").GetComponent(typeof(UIButton));
         UIButton infoButtonWallBlack = (UIButton)newItem.transform.Find("SpecialInfoButtonContainer/InfoButtonBlack").GetComponent(typeof(UIButton));
 
-        if (stats.GetType() != 10) {
+        if (stats.GetType() != TroopStats.TROOP_TYPE_WALL_BREAKER) {
             infoButtonWall.gameObject.SetActive(false);
             infoButtonWallBlack.gameObject.SetActive(false);
         } else {
@@ -235,8 +235,8 @@ public class MainTrainingPage : TrainingPage {
         UIButton infoButtonWall = (UIButton)newItem.transform.Find("SpecialInfoButtonContainer/InfoButton").GetComponent(typeof(UIButton));
         UIButton infoButtonWallBlack = (UIButton)newItem.transform.Find("SpecialInfoButtonContainer/InfoButtonBlack").GetComponent(typeof(UIButton));
 
-        Dictionary<int, UpgradeStats> wallBreakerUpgradesStats = WorldStats.GetInstance().GetTroopUpgradeStats(10);
-        TroopUpgrade wallBreakerPlayerUpgrades = GameManager.GetPlayerData().GetTroopUpgrade(10);
+        Dictionary<int, UpgradeStats> wallBreakerUpgradesStats = WorldStats.GetInstance().GetTroopUpgradeStats(TroopStats.TROOP_TYPE_WALL_BREAKER);
+        TroopUpgrade wallBreakerPlayerUpgrades = GameManager.GetPlayerData().GetTroopUpgrade(TroopStats.TROOP_TYPE_WALL_BREAKER);
         bool wallBreakerUpgradesBought = false;
 
         foreach (int key in wallBreakerUpgradesStats.Keys) {
