@@ -1454,7 +1454,7 @@ namespace SOLNOZO.Model
 					// when no time is left.
 					if (!this.isReplay && !this.isVisit && this.GetTimeLeftBeforeBattleEnds() > 120)
 					{
-						this.Attacker.UpdateSpecificAchievement(25, 1, true);
+						this.Attacker.UpdateSpecificAchievement(AchievementStats.ACHIEVEMENT_DESTROY_ENEMY_TOWNHALL_IN_LESS_THAN_MINUTE, 1, true);
 					}
 				}
 				// The third star is earned only when no defender HP is left.
