@@ -1281,7 +1281,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 	
 	private void FireIceTrap()
 	{
-		GameObject explosionPrefab = mapManager.ExplosionPrefab[(int)building.GetImpactEffect()];
+		GameObject explosionPrefab = mapManager.ExplosionPrefab[building.GetImpactEffect()];
 		if (explosionPrefab == null)
 			return;
 		
@@ -1400,7 +1400,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 	
 	private IEnumerator AnimateCowTrap()
 	{
-		GameObject explosionPrefab = mapManager.ExplosionPrefab[(int)building.GetImpactEffect()];
+		GameObject explosionPrefab = mapManager.ExplosionPrefab[building.GetImpactEffect()];
 		if (explosionPrefab == null)
 			yield break;
 		
@@ -1747,7 +1747,7 @@ public class BuildingAttackBehaviour : BuildingBehaviour
 	
 	private void AnimateExplosion(Vector3 pos, float scale)
 	{
-		ExplosionGenerator explosion = GameManager.Instance.resourceManager.GetObjectFromPool(mapManager.ExplosionPrefab[(int)building.GetImpactEffect()].name, mapManager.ExplosionPrefab[(int)building.GetImpactEffect()], mapManager.transform).GetComponent<ExplosionGenerator>();
+		ExplosionGenerator explosion = GameManager.Instance.resourceManager.GetObjectFromPool(mapManager.ExplosionPrefab[building.GetImpactEffect()].name, mapManager.ExplosionPrefab[building.GetImpactEffect()], mapManager.transform).GetComponent<ExplosionGenerator>();
 		explosion.transform.localPosition = pos - new Vector3(0, 0, 0.02f);
 		explosion.transform.localScale = new Vector3(explosion.transform.localScale.x * scale, explosion.transform.localScale.y * scale, 1);
 		explosion.Explode(WorldStats.ScreenToWorld(pos));

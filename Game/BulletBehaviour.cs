@@ -427,13 +427,13 @@ public class BulletBehaviour : MonoBehaviour
 
 	private void StartImpactEffect(Vector3 impactCenter)
 	{
-		if ((int)attacker.GetImpactEffect() >= 0)
+		if (attacker.GetImpactEffect() >= 0)
 		{
 			if ((bool)base.renderer)
 			{
 				base.renderer.enabled = false;
 			}
-			if (mapManager.ExplosionPrefab.Length > (int)attacker.GetImpactEffect() && mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()] != null)
+			if (mapManager.ExplosionPrefab.Length > attacker.GetImpactEffect() && mapManager.ExplosionPrefab[attacker.GetImpactEffect()] != null)
 			{
 				GameObject explosion = null;
 				explosion = ((!IsPoolable(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()])) ? (UnityEngine.Object.Instantiate(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()]) as GameObject) : GameManager.Instance.resourceManager.GetObjectFromPool(mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()].name, mapManager.ExplosionPrefab[(int)attacker.GetImpactEffect()], mapManager.transform, false));

@@ -52,7 +52,7 @@ public class ChronoTriggerBehaviour : SpecialAttackBehaviour
     {
         base.Start();
         effectRange = (float)stats.GetValue(EFFECT_RANGE);
-        freezeDuration = (float)(Mathf.RoundToInt((float)stats.GetValue(FREEZE_DURATION) * WorldStats.FRAME_NUMBER_FOR_1000MS));
+        freezeDuration = Mathf.RoundToInt((float)stats.GetValue(FREEZE_DURATION) * WorldStats.FRAME_NUMBER_FOR_1000MS);
         transform.localPosition = Vector3.zero;
 
         circlesSprites = new PackedSprite[m_circles.Length];

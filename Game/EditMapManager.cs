@@ -1804,7 +1804,7 @@ public class EditMapManager : MapManager
 	public void ProposeToBuyCurrency (SOLNOZO.Model.ShopStats buildingShopStats)
 	{
 		transactionInProgress = true;
-		if (buildingShopStats.GetItemID() == (int) SOLNOZO.Model.Building.Type.BuilderHut)
+		if (buildingShopStats.GetItemID() == SOLNOZO.Model.Building.Type.BuilderHut)
 		{
 			int nextPrice = SOLNOZO.Model.WorldStats.GetNextBuilderHousePrice(GameManager.GetPlayerData(), buildingShopStats);
 			TransactionsHelper.StartTransaction(SOLNOZO.Model.ShopStats.Currency.Gems, nextPrice, OnTransactionFinishedHandler, null, TransactionsHelper.TransactionType.Currencies);   

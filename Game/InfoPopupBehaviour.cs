@@ -122,7 +122,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 			if(building.IsFactory())
 			{
 				EnableProgressBar(0, true);
-				ProgressBars[0].Value = ((float)currentLevelBuildingStats.GetProductionRatePerHour()) / ((float)maxLevelBuildingStats.GetProductionRatePerHour());
+				ProgressBars[0].Value = currentLevelBuildingStats.GetProductionRatePerHour() / ((float)maxLevelBuildingStats.GetProductionRatePerHour());
 				ProgressBars[0].Text = ProductionArtifact.GetProductionText(building.GetProductionType(), GameManager.GetPlayerData().Artifacts.GetActiveProduction(), building.GetProductionRatePerHour());
 				
 				EnableProgressBar(1, true);
@@ -130,7 +130,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 				ProgressBars[1].Text = "{info_building_cap} (" + currentLevelBuildingStats.GetCapacity() + ")";
 					
 				EnableProgressBar(2, true);
-				ProgressBars[2].Value = ((float)currentLevelBuildingStats.GetMaxHP()) / ((float)maxLevelBuildingStats.GetMaxHP());
+				ProgressBars[2].Value = currentLevelBuildingStats.GetMaxHP() / ((float)maxLevelBuildingStats.GetMaxHP());
 				ProgressBars[2].Text = "{info_building_hp} (" + currentLevelBuildingStats.GetMaxHP() + ")";
 				
 				EnableProgressBar(3, false);
@@ -148,13 +148,13 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 				}
 				else
 				{
-					ProgressBars[0].Value = ((float)currentLevelBuildingStats.GetCapacity()) / ((float)maxLevelBuildingStats.GetCapacity());
+					ProgressBars[0].Value = currentLevelBuildingStats.GetCapacity() / ((float)maxLevelBuildingStats.GetCapacity());
 				}
 				string strLabel = (building.IsTrainingCamp()? "{info_tavern_cap}" : building.IsTroopGatherer() ? "{info_boat_cap}" : "{info_building_cap}");
 				ProgressBars[0].Text = strLabel + " (" + currentLevelBuildingStats.GetCapacity() + ")"; 
 					
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = ((float)currentLevelBuildingStats.GetMaxHP()) / ((float)maxLevelBuildingStats.GetMaxHP());
+				ProgressBars[1].Value = currentLevelBuildingStats.GetMaxHP() / ((float)maxLevelBuildingStats.GetMaxHP());
 				ProgressBars[1].Text = "{info_building_hp} (" + currentLevelBuildingStats.GetMaxHP() + ")";
 				
 				EnableProgressBar(2, false);
@@ -172,7 +172,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 				ProgressBars[0].Text = "{info_guildhouse_slots} (" + building.GetGuildHouseSpaceUsage() + "/" + (int)slotCapacity + ")";
 					
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = ((float)currentLevelBuildingStats.GetMaxHP()) / ((float)maxLevelBuildingStats.GetMaxHP());
+				ProgressBars[1].Value = currentLevelBuildingStats.GetMaxHP() / ((float)maxLevelBuildingStats.GetMaxHP());
 				ProgressBars[1].Text = "{info_building_hp} (" + currentLevelBuildingStats.GetMaxHP() + ")";
 				
 				EnableProgressBar(2, false);
@@ -185,15 +185,15 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 			if(building.GetShootingDamages() > 0)
 			{
 				EnableProgressBar(0, true);
-				ProgressBars[0].Value = ((float)currentLevelBuildingStats.GetDPS()) / ((float)maxLevelBuildingStats.GetDPS());
+				ProgressBars[0].Value = currentLevelBuildingStats.GetDPS() / ((float)maxLevelBuildingStats.GetDPS());
 				ProgressBars[0].Text = "{info_tower_dps} (" + currentLevelBuildingStats.GetDPS() + ")"; 
 					
 				EnableProgressBar(1, true);
-				ProgressBars[1].Value = ((float)currentLevelBuildingStats.GetShootingRange()) / ((float)maxLevelBuildingStats.GetShootingRange());
+				ProgressBars[1].Value = currentLevelBuildingStats.GetShootingRange() / ((float)maxLevelBuildingStats.GetShootingRange());
 				ProgressBars[1].Text = "{info_tower_range} (" + currentLevelBuildingStats.GetShootingRange() + ")";
 				
 				EnableProgressBar(2, true);
-				ProgressBars[2].Value = ((float)currentLevelBuildingStats.GetMaxHP()) / ((float)maxLevelBuildingStats.GetMaxHP());
+				ProgressBars[2].Value = currentLevelBuildingStats.GetMaxHP() / ((float)maxLevelBuildingStats.GetMaxHP());
 				ProgressBars[2].Text = "{info_building_hp} (" + currentLevelBuildingStats.GetMaxHP() + ")";
 				
 				EnableProgressBar(3, false);
@@ -210,7 +210,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 			
 			//Anything else
 			EnableProgressBar(0, true);
-			ProgressBars[0].Value = ((float)currentLevelBuildingStats.GetMaxHP()) / ((float)maxLevelBuildingStats.GetMaxHP());
+			ProgressBars[0].Value = currentLevelBuildingStats.GetMaxHP() / ((float)maxLevelBuildingStats.GetMaxHP());
 			ProgressBars[0].Text = "{info_building_hp} (" + currentLevelBuildingStats.GetMaxHP() + ")";
 			
 			EnableProgressBar(1, false);
@@ -240,7 +240,7 @@ public class InfoPopupBehaviour : GenericPopupBehaviour
 		ProgressBars[2].Text = "{info_boost_prot} (" + BoostStats.TEXT_COLORS[3] + currentBoost.GetProtMultiplierString() + BoostStats.TEXT_COLORS[0] + ")";
 		
 		EnableProgressBar(3, true);
-		ProgressBars[3].Value = ((float)currentLevelBuildingStats.GetMaxHP()) / ((float)maxLevelBuildingStats.GetMaxHP());
+		ProgressBars[3].Value = currentLevelBuildingStats.GetMaxHP() / ((float)maxLevelBuildingStats.GetMaxHP());
 		ProgressBars[3].Text = "{info_building_hp} (" + currentLevelBuildingStats.GetMaxHP() + ")";
 		
 		ArrangeProgressBar(4);

@@ -72,7 +72,7 @@ public class InfoVariant : WarPageVariant
 			}
 			else if (!seasonLockActive)
 			{
-				m_nextCompassProgress.Value = (float)starsEarned / (float)starsToNextLevel;
+				m_nextCompassProgress.Value = starsEarned / (float)starsToNextLevel;
 				m_nextCompassProgress.Text = starsEarned + "/" + starsToNextLevel + "$st";
 			}
 			if (guild.IsTooSmallForWars())
@@ -156,7 +156,7 @@ public class InfoVariant : WarPageVariant
 		m_noticeText.Text = string.Empty;
 		if (cooldown > GameManager.GetTimeNowInMiliseconds())
 		{
-			m_cooldownLeft = (float)(cooldown - GameManager.GetTimeNowInMiliseconds()) / 1000f;
+			m_cooldownLeft = (cooldown - GameManager.GetTimeNowInMiliseconds()) / 1000f;
 		}
 	}
 

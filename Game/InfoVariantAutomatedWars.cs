@@ -78,7 +78,7 @@ public class InfoVariantAutomatedWars : WarPageVariant
 			}
 			else if (!seasonLockActive)
 			{
-				m_nextCompassProgress.Value = (float)starsEarned / (float)starsToNextLevel;
+				m_nextCompassProgress.Value = starsEarned / (float)starsToNextLevel;
 				m_nextCompassProgress.Text = starsEarned + "/" + starsToNextLevel + "$st";
 			}
 			m_makeReadyForWarButton.gameObject.SetActive(false);
@@ -179,7 +179,7 @@ public class InfoVariantAutomatedWars : WarPageVariant
 		m_noticeText.Text = string.Empty;
 		if (cooldown > GameManager.GetTimeNowInMiliseconds())
 		{
-			m_cooldownLeft = (float)(cooldown - GameManager.GetTimeNowInMiliseconds()) / 1000f;
+			m_cooldownLeft = (cooldown - GameManager.GetTimeNowInMiliseconds()) / 1000f;
 		}
 	}
 

@@ -85,7 +85,7 @@ public class MiningTunnelBehaviour : SpecialAttackBehaviour
         if (heroTroop == null || targetPosition == null)
             return false;
 
-        float distance = Mathf.Sqrt((float) Point.SquaredDistance(heroTroop.GetMapPosition(), targetPosition));
+        float distance = Mathf.Sqrt(Point.SquaredDistance(heroTroop.GetMapPosition(), targetPosition));
         return (distance <= range);
     }
 

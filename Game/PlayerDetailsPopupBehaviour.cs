@@ -115,7 +115,7 @@ public class PlayerDetailsPopupBehaviour : GenericPopupBehaviour
 		{
 			LeagueLogo.Hide(false);
 			if (!LeagueLogo.IsHidden())
-				LeagueLogo.SetFrame(0, 6 - (int)player.serverLeagueType);
+				LeagueLogo.SetFrame(0, 6 - player.serverLeagueType);
 		}
 		else
 			LeagueLogo.Hide(true);

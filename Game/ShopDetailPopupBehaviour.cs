@@ -214,7 +214,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 								}
 								else
 								{
-									price = (int)buildingStats.GetBuildCost();
+									price = buildingStats.GetBuildCost();
 								}
 								if (shopStats.GetItemID() == BuildingStats.TYPE_BUILDER)
 								{
@@ -552,7 +552,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 			if (shopStats.GetItemID() == 1 || shopStats.GetItemID() == 2 || shopStats.GetItemID() == 3)
 			{
 				int num = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
-				int num2 = (int)(shopStats.GetPrice(null, false) * (float)num);
+				int num2 = (int)(shopStats.GetPrice(null, false) * num);
 				BuildingStats.BuildingProductionType type = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? BuildingStats.BuildingProductionType.Nectar : BuildingStats.BuildingProductionType.Beer) : BuildingStats.BuildingProductionType.Gold;
 				int priceForCurrencyQuantity = WorldStats.GetPriceForCurrencyQuantity(type.ToCurrency(), num2, GameManager.GetPlayerData().AbGroup, null, false);
 				this.currencyStat = shopStats;
@@ -650,7 +650,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 	{
 		ShopStats shopStats = this.currencyStat;
 		int num = (shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? (GameManager.GetPlayerData().GetNectarCapacity() - GameManager.GetPlayerData().GetNectar()) : (GameManager.GetPlayerData().GetBeerCapacity() - GameManager.GetPlayerData().GetBeer())) : (GameManager.GetPlayerData().GetGoldCapacity() - GameManager.GetPlayerData().GetGold());
-		int num2 = (int)(shopStats.GetPrice(null, false) * (float)num);
+		int num2 = (int)(shopStats.GetPrice(null, false) * num);
 		if (GameManager.GetPlayerData().BuyCurrency((shopStats.GetItemID() != 1) ? ((shopStats.GetItemID() != 2) ? BuildingStats.BuildingProductionType.Nectar : BuildingStats.BuildingProductionType.Beer) : BuildingStats.BuildingProductionType.Gold, num2))
 		{
 			GameManager.Instance.BuyItem(shopStats, num2, null);

@@ -198,7 +198,7 @@ public class SpecialEventPopupBehaviour : GenericPopupBehaviour
 
 		if (eventData.tiers[0].battleNum.Get() >= GameManager.Instance.PlayerData.numOfBattlesInSpecialEvent.Get())
 		{
-			value = (float)GameManager.Instance.PlayerData.numOfBattlesInSpecialEvent.Get() / (float)eventData.tiers[0].battleNum.Get();
+			value = GameManager.Instance.PlayerData.numOfBattlesInSpecialEvent.Get() / (float)eventData.tiers[0].battleNum.Get();
 			value = Mathf.Lerp(0, 0.55f, value);
 			if ((GameManager.Instance.PlayerData.gemsToAnimateOnStart == 0) && (eventData.tiers[0].battleNum.Get() == GameManager.Instance.PlayerData.numOfBattlesInSpecialEvent.Get()))
 			{

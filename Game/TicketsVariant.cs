@@ -203,7 +203,7 @@ public class TicketsVariant : WarPageVariant
             {
                 m_compassCapLabel.gameObject.SetActive(value: false);
                 m_nextCompassProgress.gameObject.SetActive(value: true);
-                m_nextCompassProgress.Value = (float)starsEarned / (float)starsToNextLevel;
+                m_nextCompassProgress.Value = starsEarned / (float)starsToNextLevel;
                 m_nextCompassProgress.Text = starsEarned + "/" + starsToNextLevel + "$st";
             }
         }

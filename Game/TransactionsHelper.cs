@@ -166,7 +166,7 @@ public class TransactionsHelper
                     while (true)
                     {
                         this.BundlePercent += 0.05f;
-                        this.BundleAmount = (int)(this.BundlePercent * (float)freeSpace);
+                        this.BundleAmount = (int)(this.BundlePercent * freeSpace);
                         if (this.BundleAmount >= 5000 || this.BundlePercent >= 1f)
                         {
                             break;

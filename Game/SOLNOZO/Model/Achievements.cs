@@ -476,7 +476,7 @@ namespace SOLNOZO.Model
 				{
 					if (!battle.releasedTroops[i].IsAlive())
 						releasedTrooperDead++;
-					trooperCountByType[(int)battle.releasedTroops[i].GetType()]++;
+					trooperCountByType[battle.releasedTroops[i].GetType()]++;
 				}
 				
 				if (battle.releasedTroops.Count - releasedTrooperDead < 4 && (battle.releasedTroops.Count - releasedTrooperDead) > 0)

@@ -238,7 +238,7 @@ namespace SOLNOZO.Model
             }
 
             long five_min = 1000 * 60 * 5;
-            return Mathf.RoundToInt((float)(m_stats.GetDuration(DurationRoll) / five_min)) * five_min;
+            return Mathf.RoundToInt(m_stats.GetDuration(DurationRoll) / five_min) * five_min;
         }
         public int GetUsesLeft()
         {
@@ -338,7 +338,7 @@ namespace SOLNOZO.Model
             return new List<int>(effect.Keys)[0];
         }
         
-        public long GetRemainingTime(long timeNow) { return (long)Mathf.Max(0, (float)(m_expirationTime - timeNow)); }
+        public long GetRemainingTime(long timeNow) { return (long)Mathf.Max(0, m_expirationTime - timeNow); }
         public long GetExpirationTimeMillis() { return m_expirationTime; }
         public long GetActivationTimeMillis() { return m_activationTime; }
 

@@ -754,7 +754,7 @@ namespace SOLNOZO.Model
 			{
 				// diff is the tile centre relative to the map centre, and 21 - |diff| is the
 				// distance to that edge. Tile (0, 10) gives diff (-20.5, -10.5).
-				Vector2 diff = new Vector2((float)mapPosition.X - 21.0f + 0.5f, (float)mapPosition.Y - 21.0f + 0.5f);
+				Vector2 diff = new Vector2(mapPosition.X - 21.0f + 0.5f, mapPosition.Y - 21.0f + 0.5f);
 				// Both edges are more than 2 away, so the tile is in the interior and closed.
 				if (21.0f - Mathf.Abs(diff.x) > 2.0f &&
 					21.0f - Mathf.Abs(diff.y) > 2.0f)
@@ -1492,7 +1492,7 @@ namespace SOLNOZO.Model
 				return 0;
 			}
 
-			return Mathf.Clamp01((float)this.Defender.GetLootedBeer() / (float)this.Defender.GetLootableBeer());
+			return Mathf.Clamp01(this.Defender.GetLootedBeer() / (float)this.Defender.GetLootableBeer());
 		}
 
 		public float GetGoldLootedRatio()
@@ -1502,7 +1502,7 @@ namespace SOLNOZO.Model
 				return 0;
 			}
 
-			return Mathf.Clamp01((float)this.Defender.GetLootedGold() / (float)this.Defender.GetLootableGold());
+			return Mathf.Clamp01(this.Defender.GetLootedGold() / (float)this.Defender.GetLootableGold());
 		}
 
 		public float GetNectarLootedRatio()
@@ -1512,7 +1512,7 @@ namespace SOLNOZO.Model
 				return 0;
 			}
 
-			return Mathf.Clamp01((float)this.Defender.GetLootedNectar() / (float)this.Defender.GetLootableNectar());
+			return Mathf.Clamp01(this.Defender.GetLootedNectar() / (float)this.Defender.GetLootableNectar());
 		}
 
 		/// <summary>
@@ -1526,7 +1526,7 @@ namespace SOLNOZO.Model
 				return 0;
 			}
 
-			return Mathf.Clamp01(((float)this.Defender.GetLootedBeer() + (float)this.Defender.GetLootedGold() + (float)this.Defender.GetLootedNectar()) / ((float)this.Defender.GetLootableBeer() + (float)this.Defender.GetLootableGold() + (float)this.Defender.GetLootableNectar()));
+			return Mathf.Clamp01((this.Defender.GetLootedBeer() + (float)this.Defender.GetLootedGold() + this.Defender.GetLootedNectar()) / (this.Defender.GetLootableBeer() + (float)this.Defender.GetLootableGold() + this.Defender.GetLootableNectar()));
 		}
 
 		public string GetDamagedBuildingsString()

@@ -603,7 +603,7 @@ namespace SOLNOZO.Model
             if (effectManager != null)
                 shootingDamageMode = effectManager.GetShootingDamageMod();
 
-            return (int) ((stats == null ? 0 : stats.GetShootingDamages()));
+            return (stats == null ? 0 : stats.GetShootingDamages());
         }
 
         public int GetDPS()
@@ -757,9 +757,9 @@ namespace SOLNOZO.Model
                 // 0.75 boost modifier gives 75, and a 0.9 effect modifier then gives int(67.5) =
                 // 67.
                 if (boostManager != null)
-                    hpDamage = (int)((float)hpDamage * boostManager.GetReceiveDamageMod());
+                    hpDamage = (int)(hpDamage * boostManager.GetReceiveDamageMod());
                 if (effectManager != null)
-                    hpDamage = (int)((float)hpDamage * effectManager.GetReceiveDamageMod());
+                    hpDamage = (int)(hpDamage * effectManager.GetReceiveDamageMod());
             }
 
             // Damage actually applied is capped at current HP, so HP never goes below zero.
@@ -817,9 +817,9 @@ namespace SOLNOZO.Model
 				shootingDamages = 0;
 			}
             if (boostManager != null)
-                shootingDamages = (int)((float)shootingDamages * boostManager.GetShootingDamageMod() * boostManager.GetCriticalDamageMod());
+                shootingDamages = (int)(shootingDamages * boostManager.GetShootingDamageMod() * boostManager.GetCriticalDamageMod());
             if (effectManager != null)
-                shootingDamages = (int)((float)shootingDamages * effectManager.GetShootingDamageMod());
+                shootingDamages = (int)(shootingDamages * effectManager.GetShootingDamageMod());
             
             // The reflected amount is scaled by the troop's multiplier and applied through
             // ReceiveDamages on this building, with this building's own receive modifiers. The
@@ -1876,7 +1876,7 @@ namespace SOLNOZO.Model
         {
             long skip = GetProductionTimeSkippedMillis(artifact);
 
-            float productionTimeInHours = (float)(GameManager.GetTimeNowInMiliseconds() - lastCollectedTimestampInMilliseconds + skippedProductionTimeInMilliseconds + skip) / 3600000f;
+            float productionTimeInHours = (GameManager.GetTimeNowInMiliseconds() - lastCollectedTimestampInMilliseconds + skippedProductionTimeInMilliseconds + skip) / 3600000f;
 
             int res = quantity.Get() + (int)(productionTimeInHours * GetProductionRatePerHour());
 
@@ -1959,7 +1959,7 @@ namespace SOLNOZO.Model
                 if (IsFactory())
                 {
                     long skip = GetProductionTimeSkippedMillis(artifact);
-                    float productionTimeInHours = (float)(battleStartTimeInMilliseconds - lastCollectedTimestampInMilliseconds + skippedProductionTimeInMilliseconds + skip) / 3600000f;
+                    float productionTimeInHours = (battleStartTimeInMilliseconds - lastCollectedTimestampInMilliseconds + skippedProductionTimeInMilliseconds + skip) / 3600000f;
                     quantity.Set(quantity.Get() + (int)(productionTimeInHours * GetProductionRatePerHour())); // factory auto collects currency at the start of a battle and add it to its HP
                     lastCollectedTimestampInMilliseconds = battleStartTimeInMilliseconds;
                     skippedProductionTimeInMilliseconds = 0;

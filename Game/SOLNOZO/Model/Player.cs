@@ -4930,7 +4930,7 @@ namespace SOLNOZO.Model
                 }
             }
 
-            return totalSum > 0 ? (float)sum / (float)totalSum : 1;
+            return totalSum > 0 ? sum / (float)totalSum : 1;
         }
 
         public bool IsInTargetable(Building building)

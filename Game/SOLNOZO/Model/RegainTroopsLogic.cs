@@ -166,7 +166,7 @@ namespace SOLNOZO.Model
 
                 if (!troopsAdded && beerToSpend > 0)
                 {
-                    if (((float)beerAmount / (float)beerToSpend) <= 2)
+                    if ((beerAmount / (float)beerToSpend) <= 2)
                     {
                         numberOfTroopsRegained++;
                         if (numberOfTroopsRegained > troops.Count)

@@ -63,8 +63,8 @@ namespace SOLNOZO.Model
       isFlying = stats != null ? stats.IsFlying() : false;
 
       effects = new TroopEffectManager(this);
-      effects.CourageShootingSpeed = worldStats.GetTroopStats((int)TroopType.Courage).GetWeaponSpeed();
-      effects.EnforceReceiveDamage = worldStats.GetTroopStats((int)TroopType.Enforce).GetDamageMultiplicator();
+      effects.CourageShootingSpeed = worldStats.GetTroopStats(TroopType.Courage).GetWeaponSpeed();
+      effects.EnforceReceiveDamage = worldStats.GetTroopStats(TroopType.Enforce).GetDamageMultiplicator();
     }
 
     #region Events
@@ -191,12 +191,12 @@ namespace SOLNOZO.Model
 
     public bool IsSuicidal()
     {
-      return (type == (int)TroopType.YetiKamikaze || type == (int)TroopType.BerserkerSuicide);
+      return (type == TroopType.YetiKamikaze || type == TroopType.BerserkerSuicide);
     }
 
     public bool IsPacifist()
     {
-      return (type == (int)TroopType.Courage || type == (int)TroopType.Enforce);
+      return (type == TroopType.Courage || type == TroopType.Enforce);
     }
 
     public bool IsHero()
@@ -352,7 +352,7 @@ namespace SOLNOZO.Model
       {
         float damage = GetShootingDamages();
 
-        if(type == (int)TroopType.VHackemOfferballe)
+        if(type == TroopType.VHackemOfferballe)
         {
           damage *= 0.5f;
         }
@@ -501,7 +501,7 @@ namespace SOLNOZO.Model
       var building = target as Building;
       if (building != null && ((GetTargetType() == TroopStats.TargetType.Wall && building.IsWall())
         || (GetTargetType() == TroopStats.TargetType.Resource && building.IsResourceContainer() && !building.IsTownhall())
-        || ((type == (int)TroopType.Wildfire && (building.IsResourceContainer() || building.IsFactory()) && !building.IsTownhall()))))
+        || ((type == TroopType.Wildfire && (building.IsResourceContainer() || building.IsFactory()) && !building.IsTownhall()))))
       {
         return GetDamageMultiplicator();
       }

@@ -44,25 +44,25 @@ public class WorldStats
     public static readonly Color STANDARD_YELLOW = new Color(0.98039216f, 0.76470590f, 0.0f, 1.0f);
     public static readonly Color STANDARD_ORANGE = new Color(0.96862745f, 0.38431373f, 0.08627451f, 1.0f);
 
-    public static int FRAME_NUMBER_FOR_50MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.05f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_100MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.1f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_150MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.15f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_200MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.2f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_250MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.25f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_300MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.3f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_400MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.4f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_500MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.5f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_600MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.6f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_700MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.7f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_800MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(0.8f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_1000MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(1.0f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_1100MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(1.1f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_1200MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(1.2f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_1300MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(1.3f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_2000MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(2.0f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_3000MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(3.0f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_4000MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(4.0f / FIXED_DELTA_TIME));
-    public static int FRAME_NUMBER_FOR_10000MS = (int)Mathf.Max(1.0f, (float)Mathf.RoundToInt(10.0f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_50MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.05f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_100MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.1f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_150MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.15f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_200MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.2f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_250MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.25f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_300MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.3f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_400MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.4f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_500MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.5f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_600MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.6f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_700MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.7f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_800MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(0.8f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_1000MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(1.0f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_1100MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(1.1f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_1200MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(1.2f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_1300MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(1.3f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_2000MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(2.0f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_3000MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(3.0f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_4000MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(4.0f / FIXED_DELTA_TIME));
+    public static int FRAME_NUMBER_FOR_10000MS = (int)Mathf.Max(1.0f, Mathf.RoundToInt(10.0f / FIXED_DELTA_TIME));
 
     private static WorldStats instance;
 
@@ -1648,13 +1648,13 @@ public class WorldStats
             }
             else if (quantity < currencyRanges[i])
             {
-                return Mathf.FloorToInt((quantity - currencyRanges[i - 1]) / (((float)(currencyRanges[i] - currencyRanges[i - 1])) / ((float)(gemsForCurrency[i] - gemsForCurrency[i - 1]))) + gemsForCurrency[i - 1]);
+                return Mathf.FloorToInt((quantity - currencyRanges[i - 1]) / ((currencyRanges[i] - currencyRanges[i - 1]) / ((float)(gemsForCurrency[i] - gemsForCurrency[i - 1]))) + gemsForCurrency[i - 1]);
             }
         }
 
         int lastIndex = currencyRanges.Length - 1;
 
-        return Mathf.FloorToInt((quantity - currencyRanges[lastIndex - 1]) / (((float)(currencyRanges[lastIndex] - currencyRanges[lastIndex - 1])) / ((float)(gemsForCurrency[lastIndex] - gemsForCurrency[lastIndex - 1]))) + gemsForCurrency[lastIndex - 1]);
+        return Mathf.FloorToInt((quantity - currencyRanges[lastIndex - 1]) / ((currencyRanges[lastIndex] - currencyRanges[lastIndex - 1]) / ((float)(gemsForCurrency[lastIndex] - gemsForCurrency[lastIndex - 1]))) + gemsForCurrency[lastIndex - 1]);
     }
 
     // we take the same ranges for currency as for gem, so we can count it that way, but the ranges is shifted to the right
@@ -1679,11 +1679,11 @@ public class WorldStats
             }
             else if (quantity < gemsForCurrency[i])
             {
-                return Mathf.FloorToInt((quantity - gemsForCurrency[i - 1]) / (((float)(gemsForCurrency[i] - gemsForCurrency[i - 1])) / ((float)(currencyRanges[i] - currencyRanges[i - 1]))) + currencyRanges[i - 1]);
+                return Mathf.FloorToInt((quantity - gemsForCurrency[i - 1]) / ((gemsForCurrency[i] - gemsForCurrency[i - 1]) / ((float)(currencyRanges[i] - currencyRanges[i - 1]))) + currencyRanges[i - 1]);
             }
         }
         int lastIndex = gemsForCurrency.Length - 1;
-        return Mathf.FloorToInt((quantity - gemsForCurrency[lastIndex - 1]) / (((float)(gemsForCurrency[lastIndex] - gemsForCurrency[lastIndex - 1])) / ((float)(currencyRanges[lastIndex] - currencyRanges[lastIndex - 1]))) + currencyRanges[lastIndex - 1]);
+        return Mathf.FloorToInt((quantity - gemsForCurrency[lastIndex - 1]) / ((gemsForCurrency[lastIndex] - gemsForCurrency[lastIndex - 1]) / ((float)(currencyRanges[lastIndex] - currencyRanges[lastIndex - 1]))) + currencyRanges[lastIndex - 1]);
     }
 
     public int GetPriceForArmyTemplate(List<ArmyTemplate> templates, bool postFactum = false)
@@ -1914,7 +1914,7 @@ public class WorldStats
 
     public static int MillisecondsToDays(long milliseconds)
     {
-        return (int)((int)(milliseconds / 86400000));
+        return (int)(milliseconds / 86400000);
     }
 
     public static int MillisecondsToSeconds(long milliseconds)

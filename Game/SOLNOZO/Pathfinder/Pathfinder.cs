@@ -642,7 +642,7 @@ namespace SOLNOZO.Pathfinder
                         int dx2 = start.X - end.X;
                         int dy2 = start.Y - end.Y;
                         int cross = Mathf.Abs(dx1 * dy2 - dx2 * dy1);
-                        mH = (int)(mH + (float)cross * 0.001);
+                        mH = (int)(mH + cross * 0.001);
                     }
                     mCalcGrid[mNewLocation].F = mNewG + mH;
 
