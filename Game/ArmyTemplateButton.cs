@@ -38,17 +38,17 @@ public class ArmyTemplateButton : MonoBehaviour
 	public void SetState(ArmyTemplateButton.State state)
 	{
 		// Get alpha value
-		var v = (state != State.Active) ? 0.5f : 1f;
+		var alpha = (state != State.Active) ? GRAYED_AMOUNT : 1f;
 		
 		// Set overall color
-		Button.SetColor(new Color(v, v, v, v));
+		Button.SetColor(new Color(alpha, alpha, alpha, alpha));
 		
 		// If state is not inactive
 		m_troopSprite.gameObject.SetActive(state != State.Inactive);
 		
 		// If state is not inactive
 		if (state != State.Inactive)
-			m_troopSprite.SetColor(new Color(v, v, v, v));
+			m_troopSprite.SetColor(new Color(alpha, alpha, alpha, alpha));
 		
 		// Is enabled
 		m_button.controlIsEnabled = state != State.Inactive;
