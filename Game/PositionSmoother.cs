@@ -12,30 +12,30 @@ public class PositionSmoother
 
 	public Vector3 GetSmoothedPosition()
 	{
-		float num = Time.time - m_positionBlendStartTime;
-		if (num > m_timeStep)
+		float elapsedTime = Time.time - m_positionBlendStartTime;
+		if (elapsedTime > m_timeStep)
 		{
 			return m_nextPosition;
 		}
-		if (num < 0f)
+		if (elapsedTime < 0f)
 		{
 			return m_prevPosition;
 		}
-		return Vector3.Lerp(m_prevPosition, m_nextPosition, num / m_timeStep);
+		return Vector3.Lerp(m_prevPosition, m_nextPosition, elapsedTime / m_timeStep);
 	}
 
 	public Vector3 GetSmoothedPositionForBullet()
 	{
-		float num = Time.time - m_positionBlendStartTime;
-		if (num * 2.5f > m_timeStep)
+		float elapsedTime = Time.time - m_positionBlendStartTime;
+		if (elapsedTime * 2.5f > m_timeStep)
 		{
 			return m_nextPosition;
 		}
-		if (num < 0f)
+		if (elapsedTime < 0f)
 		{
 			return m_prevPosition;
 		}
-		return Vector3.Lerp(m_prevPosition, m_nextPosition, num * 2.5f / m_timeStep);
+		return Vector3.Lerp(m_prevPosition, m_nextPosition, elapsedTime * 2.5f / m_timeStep);
 	}
 
 	public void SetData(Vector3 prevPos, Vector3 nextPos)
