@@ -20,8 +20,8 @@ public class ProgressBarBehaviour : MonoBehaviour
 	public void UpdateToNewValue()
 	{
 		float currentValueFromBar = this.GetCurrentValueFromBar();
-		float num = (this.resourceType != BuildingStats.BuildingProductionType.Beer) ? ((this.resourceType != BuildingStats.BuildingProductionType.Gold) ? ((this.resourceType != BuildingStats.BuildingProductionType.Nectar) ? ((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? this.GetGemsToDisplay() : GameManager.GetPlayerData().GetSubstractedExp()) : GameManager.GetPlayerData().GetNectar()) : GameManager.GetPlayerData().GetGold()) : GameManager.GetPlayerData().GetBeer();
-		if (num != currentValueFromBar && !this.animating)
+		float currentValue = (this.resourceType != BuildingStats.BuildingProductionType.Beer) ? ((this.resourceType != BuildingStats.BuildingProductionType.Gold) ? ((this.resourceType != BuildingStats.BuildingProductionType.Nectar) ? ((this.resourceType != BuildingStats.BuildingProductionType.Experience) ? this.GetGemsToDisplay() : GameManager.GetPlayerData().GetSubstractedExp()) : GameManager.GetPlayerData().GetNectar()) : GameManager.GetPlayerData().GetGold()) : GameManager.GetPlayerData().GetBeer();
+		if (currentValue != currentValueFromBar && !this.animating)
 		{
 			MonoBehaviorExt.StartSecureCoroutine(this, this.AnimateIncrease());
 		}
@@ -61,7 +61,7 @@ public class ProgressBarBehaviour : MonoBehaviour
 	private int GetGemsToDisplay()
 	{
 		Player playerData = GameManager.GetPlayerData();
-		int num = (playerData.gemsToAnimateOnStart <= 0) ? playerData.GetHardCurrency() : (playerData.gemsTotalWithEventGift - playerData.gemsToAnimateOnStart);
-		return num - playerData.GetUncollectedGems();
+		int gems = (playerData.gemsToAnimateOnStart <= 0) ? playerData.GetHardCurrency() : (playerData.gemsTotalWithEventGift - playerData.gemsToAnimateOnStart);
+		return gems - playerData.GetUncollectedGems();
 	}
 }
