@@ -64,22 +64,22 @@ namespace SOLNOZO.Model
 				if (values != null && values.Length > 1)
 				{
 					HeroThroneStats heroThroneStat = new HeroThroneStats();
-					int v = 0;
-					v++;
+					int column = 0;
+					column++;
 					
-					heroThroneStat.maxHeroLevel 					= new IntProtected(int.Parse(values[v++]));
-					if (vipCosted == false && values[v][0] == 'n')
+					heroThroneStat.maxHeroLevel 					= new IntProtected(int.Parse(values[column++]));
+					if (vipCosted == false && values[column][0] == 'n')
 					{
-						heroThroneStat.price = new IntProtected(int.Parse(values[v++].ToString().Substring(1))); 
+						heroThroneStat.price = new IntProtected(int.Parse(values[column++].ToString().Substring(1))); 
 						vipCosted = true;
 					}
 					else
 					{
-						heroThroneStat.price 							= new IntProtected(int.Parse(values[v++]));
+						heroThroneStat.price 							= new IntProtected(int.Parse(values[column++]));
 					}
 					heroThroneStat.currencyType 					= (BuildingStats.BuildingProductionType)(vipCosted ? (int)BuildingStats.BuildingProductionType.Vip : (int)BuildingStats.BuildingProductionType.Gems);
-					heroThroneStat.timeInSecondsToCompleteBasic 	= new IntProtected(int.Parse(values[v++]));
-					heroThroneStat.timeInSecondsToCompleteMaster 	= new IntProtected(int.Parse(values[v++]));
+					heroThroneStat.timeInSecondsToCompleteBasic 	= new IntProtected(int.Parse(values[column++]));
+					heroThroneStat.timeInSecondsToCompleteMaster 	= new IntProtected(int.Parse(values[column++]));
 					
 					heroThroneStats.Add(heroThroneStat);
 				}
