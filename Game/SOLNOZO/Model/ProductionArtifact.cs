@@ -75,13 +75,13 @@ namespace SOLNOZO.Model
             int beerPercent = Mathf.RoundToInt(GetProductionBonus(BuildingStats.BuildingProductionType.Beer) * 100);
             int nectarPercent = Mathf.RoundToInt(GetProductionBonus(BuildingStats.BuildingProductionType.Nectar) * 100);
 
-            var dictionary = new Dictionary<string, string>();
-            dictionary.Add("$amtgold", TEXT_COLOR.ToString() + goldPercent.ToString() + "%[#]");
-            dictionary.Add("$amtbeer", TEXT_COLOR.ToString() + beerPercent.ToString() + "%[#]");
-            dictionary.Add("$amtnectar", TEXT_COLOR.ToString() + nectarPercent.ToString() + "%[#]");
-            dictionary.Add("$color", TEXT_COLOR.ToString());
-            dictionary.Add("$white", "[#]");
-            return dictionary;
+            var tags = new Dictionary<string, string>();
+            tags.Add("$amtgold", TEXT_COLOR.ToString() + goldPercent.ToString() + "%[#]");
+            tags.Add("$amtbeer", TEXT_COLOR.ToString() + beerPercent.ToString() + "%[#]");
+            tags.Add("$amtnectar", TEXT_COLOR.ToString() + nectarPercent.ToString() + "%[#]");
+            tags.Add("$color", TEXT_COLOR.ToString());
+            tags.Add("$white", "[#]");
+            return tags;
         }
         
         /// <summary>
