@@ -38,11 +38,11 @@ namespace SOLNOZO.Model
             long timeNow = GameManager.GetTimeNowInMiliseconds();
             for (int i = m_artifacts.Count -1; i >= 0; --i)
             {
-                var a = m_artifacts[i];
-                if (!a.IsNew() && 
-                    !a.IsSpecial() &&
-                    !a.IsActive(timeNow) && 
-                    a.GetUsesLeft() < 1)
+                var artifact = m_artifacts[i];
+                if (!artifact.IsNew() && 
+                    !artifact.IsSpecial() &&
+                    !artifact.IsActive(timeNow) && 
+                    artifact.GetUsesLeft() < 1)
                     m_artifacts.RemoveAt(i);
             }
         }
@@ -246,24 +246,24 @@ namespace SOLNOZO.Model
 
             String[] storages = data.Split(ARTIFACT_SEPARATOR);
 
-            int l = 0;
+            int fieldIndex = 0;
 
-            m_lastArtifactId = Int32.Parse(storages[l++]);
+            m_lastArtifactId = Int32.Parse(storages[fieldIndex++]);
 
-            int count = Int32.Parse(storages[l++]);
+            int count = Int32.Parse(storages[fieldIndex++]);
 
             m_artifacts = new List<Artifact>();
 
             for (int i = 0; i < count; ++i)
             {
-                    Artifact artifact = Artifact.FromString(storages[l++], this);
+                    Artifact artifact = Artifact.FromString(storages[fieldIndex++], this);
                     m_artifacts.Add(artifact);
             }
 
             long currentTimeMillis = GameManager.GetTimeNowInMiliseconds();
             for (int i = 0; i < 4; ++i)
             {
-                m_activeArtifacts[i] = Int32.Parse(storages[l++]);
+                m_activeArtifacts[i] = Int32.Parse(storages[fieldIndex++]);
                 if (m_activeArtifacts[i] == -1)
                     continue;
 
