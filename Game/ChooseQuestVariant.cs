@@ -138,8 +138,8 @@ class ChooseQuestVariant : GuildQuestVariant {
 	}
 
 	public void OnArrow(IUIObject obj) {
-		int a = (int) ((IEZDragDrop) obj).Data;
-		m_chosenDifficulty += a;
+		int direction = (int) ((IEZDragDrop) obj).Data;
+		m_chosenDifficulty += direction;
 		m_chosenDifficulty = Mathf.Clamp(m_chosenDifficulty, 0, GetMaxDifficultyForQuest(m_chosenQuest.m_id) - 1);
 		RefreshDifficultyPanel();
 	}
