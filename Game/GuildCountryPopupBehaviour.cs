@@ -106,11 +106,11 @@ public class GuildCountryPopupBehaviour : GenericPopupBehaviour
 
     public void PanelTransitionEnd(UIPanelBase panel, EZTransition transition)
     {
-        var list = Device.GetCamera(Device.Cameras.List);
+        var listCamera = Device.GetCamera(Device.Cameras.List);
 
 
         m_adaptCameras = false;
-        Device.AdjustListCameraToDestination(list, m_countryItemsList);
+        Device.AdjustListCameraToDestination(listCamera, m_countryItemsList);
         if (!m_init)
             this.StartSecureCoroutine(GenerateLanguageLists());
     }
