@@ -72,9 +72,9 @@ internal class QuestChronicelsVariant : GuildQuestVariant
 		}
 		while (m_questList.Count < m_chronicles.Count)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(m_questChronicleItemPrefab) as GameObject;
-			m_questList.AddItem(gameObject);
-			m_items.Add(gameObject.GetComponent<GuildQuestChronicleButtonItem>());
+			GameObject chronicleItem = UnityEngine.Object.Instantiate(m_questChronicleItemPrefab) as GameObject;
+			m_questList.AddItem(chronicleItem);
+			m_items.Add(chronicleItem.GetComponent<GuildQuestChronicleButtonItem>());
 		}
 		m_noChronicles.SetActive(m_chronicles.Count == 0);
 		m_infos.SetActive(m_chronicles.Count > 0);
@@ -117,10 +117,10 @@ internal class QuestChronicelsVariant : GuildQuestVariant
 
 	private void OnChronicleButton(IUIObject obj)
 	{
-		int num = (int)((IEZDragDrop)obj).Data;
-		if (num >= 0 && num < m_chronicles.Count)
+		int chronicleIndex = (int)((IEZDragDrop)obj).Data;
+		if (chronicleIndex >= 0 && chronicleIndex < m_chronicles.Count)
 		{
-			m_currentChronicle = m_chronicles[num];
+			m_currentChronicle = m_chronicles[chronicleIndex];
 			FillDataSide();
 		}
 	}
