@@ -80,15 +80,15 @@ public class BonusOfferPopupBehaviour : SpecialOfferPopupBehaviour
             Player playerData = GameManager.GetPlayerData();
             if (m_specialCharacerSale == null)
             {
-                Transform transform = base.transform.FindChild("Special");
-                if (transform != null)
+                Transform specialTransform = base.transform.FindChild("Special");
+                if (specialTransform != null)
                 {
-                    m_specialCharacerSale = transform.gameObject;
+                    m_specialCharacerSale = specialTransform.gameObject;
                 }
-                Transform transform2 = base.transform.FindChild("Character");
-                if (transform2 != null)
+                Transform characterTransform = base.transform.FindChild("Character");
+                if (characterTransform != null)
                 {
-                    m_character = transform2.gameObject;
+                    m_character = characterTransform.gameObject;
                 }
             }
             if (SpecialOffer.CheckSpecialSaleEvent())
@@ -130,28 +130,28 @@ public class BonusOfferPopupBehaviour : SpecialOfferPopupBehaviour
                 for (int j = 0; j < option.Bonuses.Length; j++)
                 {
                     Bonus bonus = option.Bonuses[j];
-                    GameObject gameObject = null;
+                    GameObject bonusItem = null;
                     if (!(bonus is HeroBonus) || playerData == null || playerData.GetHero(((HeroBonus)bonus).Hero) == null)
                     {
-                        gameObject = (GameObject)UnityEngine.Object.Instantiate(m_itemPrefab);
-                        gameObject.GetComponent<BonusItem>().Fill(bonus, true);
-                        gameObject.transform.parent = m_itemContainer.transform;
-                        gameObject.transform.localScale = Vector3.one;
+                        bonusItem = (GameObject)UnityEngine.Object.Instantiate(m_itemPrefab);
+                        bonusItem.GetComponent<BonusItem>().Fill(bonus, true);
+                        bonusItem.transform.parent = m_itemContainer.transform;
+                        bonusItem.transform.localScale = Vector3.one;
                     }
-                    this.m_itemsInContainer.Add(gameObject);
+                    this.m_itemsInContainer.Add(bonusItem);
                 }
                 this.m_itemContainer.Refresh();
-                Transform parent = m_timeLabel.transform.parent;
+                Transform timeLabelParent = m_timeLabel.transform.parent;
                 if (!Feature.BonusOffer.IsEnabled(playerData.AbGroup))
                 {
-                    parent.localPosition = new Vector3(parent.localPosition.x, -320f, parent.localPosition.z);
+                    timeLabelParent.localPosition = new Vector3(timeLabelParent.localPosition.x, -320f, timeLabelParent.localPosition.z);
                     m_discount.transform.parent.gameObject.SetActive(false);
                     m_variantA.SetActive(false);
                     m_variantB.SetActive(false);
                 }
                 else
                 {
-                    parent.localPosition = new Vector3(parent.localPosition.x, -500.57f, parent.localPosition.z);
+                    timeLabelParent.localPosition = new Vector3(timeLabelParent.localPosition.x, -500.57f, timeLabelParent.localPosition.z);
                     m_discount.SetText("{val_GEMS}", "$val", "+" + (100 * (option.OfferedGems - option.CrossedGems) / option.CrossedGems) + "%$nl", false);
                     if (!Feature.BonusOfferV2.IsEnabled(playerData.AbGroup))
                     {
@@ -201,7 +201,7 @@ public class BonusOfferPopupBehaviour : SpecialOfferPopupBehaviour
             return;
         }
         string productID = InAppPurchaseManager.SpecialOfferIDFromPrice(SpecialOfferPopupBehaviour.CachedSaleData.Options[optionId].Price);
-        float num = float.Parse(SpecialOfferPopupBehaviour.CachedSaleData.Options[optionId].Price, CultureInfo.InvariantCulture);
+        float price = float.Parse(SpecialOfferPopupBehaviour.CachedSaleData.Options[optionId].Price, CultureInfo.InvariantCulture);
         IAPProduct product = InAppPurchaseManager.Instance.GetProduct(productID);
         if (product == null)
         {
@@ -218,7 +218,7 @@ public class BonusOfferPopupBehaviour : SpecialOfferPopupBehaviour
         {
             this.m_buyButton.controlIsEnabled = true;
             this.m_buyButton.Color = new Color(1f, 1f, 1f, 1f);
-            this.m_price.Text = InAppPurchaseManager.FormatPrice(product, num);
+            this.m_price.Text = InAppPurchaseManager.FormatPrice(product, price);
         }
         if (optionId < this.availableOffer.Length)
         {
@@ -243,10 +243,10 @@ public class BonusOfferPopupBehaviour : SpecialOfferPopupBehaviour
             this.Close();
             return;
         }
-        string text = "{Time_Left}: [#FF9027FF]" + WorldStats.ConvertSecondsToLongString(secondsDiff);
-        if (!this.m_timeLabel.Text.Equals(text))
+        string timeLeftText = "{Time_Left}: [#FF9027FF]" + WorldStats.ConvertSecondsToLongString(secondsDiff);
+        if (!this.m_timeLabel.Text.Equals(timeLeftText))
         {
-            this.m_timeLabel.Text = text;
+            this.m_timeLabel.Text = timeLeftText;
         }
     }
 
