@@ -71,9 +71,9 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
         // the new ones.
         for(int i = m_itemContainer.transform.childCount - 1; i >= 0; i--)
         {
-            var obj = m_itemContainer.transform.GetChild(i);
-            obj.parent = null;
-            Destroy(obj.gameObject);
+            var child = m_itemContainer.transform.GetChild(i);
+            child.parent = null;
+            Destroy(child.gameObject);
         }
 
         // This is computed from the full bonus array, so a gem bonus counts even if its row were
@@ -81,9 +81,9 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
         m_showWaitInfo = Bonus.IsGemBonusPresent(bonuses);
 
         int shownCount = 0;
-        foreach(Bonus b in bonuses)
+        foreach(Bonus bonus in bonuses)
         {
-            if(!IsSkipped(b))
+            if(!IsSkipped(bonus))
             {
                 shownCount++;
             }
@@ -281,18 +281,18 @@ class BonusConfirmationPanelBehaviour : GenericPopupBehaviour
     //saves the gifts that we don't want to collect.
     private void SaveBonusesToIgnore(Bonus.TroopChoice troopCHoice)
     {
-        List<bool> list = new List<bool>();
+        List<bool> claimFlags = new List<bool>();
         for(int i = 0; i < bonusItemsList.Count; i++)
         {
             // The null check skips rows that are already destroyed. Entries follow the shown rows
             // in order, so a skipped hero bonus has no entry.
             if(bonusItemsList[i] != null)
             {
-                list.Add(bonusItemsList[i].GetComponent<BonusItem>().ShouldClaim);
+                claimFlags.Add(bonusItemsList[i].GetComponent<BonusItem>().ShouldClaim);
             }
         }
 
-        GiftBonusInfo info = new GiftBonusInfo(list, troopCHoice);
+        GiftBonusInfo info = new GiftBonusInfo(claimFlags, troopCHoice);
         GameManager.GetPlayerData().BonusGiftsToIgnore.Add(m_giftId, info);
     }
 
