@@ -88,19 +88,19 @@ public class TrainingPopupBehaviour : GenericPopupBehaviour
         this.Restrictions = restriction;
         base.Display();
         this.DisplayPage(this.m_mainTrainingPage);
-        int num = 0;
+        int availableTavernCount = 0;
         for (int i = 0; i < this.amountOfTaverns; i++)
         {
             if (!player.GetTavern(i).IsUpgradingOrBuildingOrDeletingOrTrainingHero())
             {
-                num++;
+                availableTavernCount++;
             }
         }
         if (this.amountOfTaverns > 1)
         {
             this.LeftArrow.gameObject.SetActive(true);
             this.RightArrow.gameObject.SetActive(true);
-            if (num <= 1)
+            if (availableTavernCount <= 1)
             {
                 this.LeftArrow.controlIsEnabled = false;
                 this.RightArrow.controlIsEnabled = false;
@@ -125,9 +125,9 @@ public class TrainingPopupBehaviour : GenericPopupBehaviour
     private bool HasTemplatesUnlocked()
     {
         List<Building> taverns = GameManager.GetPlayerData().GetTaverns();
-        foreach (Building current in taverns)
+        foreach (Building tavern in taverns)
         {
-            if (current.GetLevel() > 5)
+            if (tavern.GetLevel() > 5)
             {
                 return true;
             }
@@ -206,13 +206,13 @@ public class TrainingPopupBehaviour : GenericPopupBehaviour
     private void PressArrow(IUIObject obj)
     {
 
-        bool data = (bool)obj.Data;
+        bool forward = (bool)obj.Data;
 
         ClosePage();
         this.m_pageStack.Clear();
         for (int i = 0; i < this.amountOfTaverns; i++)
         {
-            tavernIndex = (this.tavernIndex + (data ? 1 : -1)) % this.amountOfTaverns;
+            tavernIndex = (this.tavernIndex + (forward ? 1 : -1)) % this.amountOfTaverns;
             if (this.tavernIndex < 0)
             {
                 this.tavernIndex = this.amountOfTaverns - 1;
