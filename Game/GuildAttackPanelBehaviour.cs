@@ -200,12 +200,12 @@ InitEmblemInGuildJoin);
             OnScoutAttack);
     }
 
-    private MemberVisualization GetVisualsForMember(GuildDataRequest.GuildMemberWithWarData data)
+    private MemberVisualization GetVisualsForMember(GuildDataRequest.GuildMemberWithWarData memberWarData)
     {
-        var starsEarned = GameManager.GetPlayerData().War.GetStarsEarnedOnPlayer(data.ID);
+        var starsEarned = GameManager.GetPlayerData().War.GetStarsEarnedOnPlayer(memberWarData.ID);
 
         int rival1Th = GameManager.GetPlayerData().townHall.level.Get();
-        int rival2Th = data.War.TownhallLevelOnStart;
+        int rival2Th = memberWarData.War.TownhallLevelOnStart;
 
         return new MemberVisualization()
         {
@@ -363,8 +363,8 @@ InitEmblemInGuildJoin);
 
     public void PanelTransitionEnd(UIPanelBase panel, EZTransition transition)
     {
-        var list = Device.GetCamera(Device.Cameras.List);
+        var listCamera = Device.GetCamera(Device.Cameras.List);
         AdaptCameras = false;
-        Device.AdjustListCameraToDestination(list, m_selectableList);
+        Device.AdjustListCameraToDestination(listCamera, m_selectableList);
     }
 }
