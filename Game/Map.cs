@@ -113,9 +113,9 @@ public class Map : MonoBehaviour
 
 		if (m_simpleTerrain != null)
 		{
-			Vector3 scale = m_simpleTerrain.transform.localPosition;
+			Vector3 localPosition = m_simpleTerrain.transform.localPosition;
 			m_simpleTerrain.transform.parent = transform;
-			m_simpleTerrain.transform.localPosition = scale;
+			m_simpleTerrain.transform.localPosition = localPosition;
 		}
 	}
 	
@@ -254,8 +254,8 @@ public class Map : MonoBehaviour
     {
         for (int j = 0; j < 4; j++)
         {
-	        int num = ((j <= 0) ? 4 : 8);
-            for (int i = 0; i < num; i++)
+	        int extrasCount = ((j <= 0) ? 4 : 8);
+            for (int i = 0; i < extrasCount; i++)
             {
                 Vector3 position = Vector3.zero;
                 float x = UnityEngine.Random.value;
@@ -359,8 +359,8 @@ public class Map : MonoBehaviour
         wave.transform.localPosition = position;
         wave.transform.localRotation = Quaternion.FromToRotation(new Vector3(1f, 0f, 0f), direction);
         
-        PackedSprite temp = ((PackedSprite)wave.GetComponent<PackedSprite>());
-        temp.PlayAnim(animationIndex);
+        PackedSprite waveSprite = ((PackedSprite)wave.GetComponent<PackedSprite>());
+        waveSprite.PlayAnim(animationIndex);
 
         return direction;
     }
