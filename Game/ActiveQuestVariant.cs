@@ -278,9 +278,9 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		}
 		while (m_attacksItems.Count < m_attacksDictionary[m_currentNode.m_id].Count)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(m_attackItems) as GameObject;
-			m_attacksList.AddItem(gameObject);
-			m_attacksItems.Add(gameObject.GetComponent<GuildQuestAttackItems>());
+			GameObject attackItem = UnityEngine.Object.Instantiate(m_attackItems) as GameObject;
+			m_attacksList.AddItem(attackItem);
+			m_attacksItems.Add(attackItem.GetComponent<GuildQuestAttackItems>());
 		}
 		for (int i = 0; i < m_attacksDictionary[m_currentNode.m_id].Count; i++)
 		{
@@ -384,10 +384,10 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		if (m_currentNode != null)
 		{
 			m_mapBehaviour.SelectIsland(m_currentNode.m_id, true, m_isChronicleMode);
-			bool flag = m_currentNode.IsAlive(m_questProgress) && !m_questData.IsQuestFinished(m_questProgress);
-			m_villageButtons.SetActive(flag || (!m_isCurrentQuestMode && !m_isChronicleMode));
-			m_attackButton.controlIsEnabled = flag && m_isCurrentQuestMode;
-			m_visitButton.controlIsEnabled = flag || (!m_isCurrentQuestMode && !m_isChronicleMode);
+			bool islandInPlay = m_currentNode.IsAlive(m_questProgress) && !m_questData.IsQuestFinished(m_questProgress);
+			m_villageButtons.SetActive(islandInPlay || (!m_isCurrentQuestMode && !m_isChronicleMode));
+			m_attackButton.controlIsEnabled = islandInPlay && m_isCurrentQuestMode;
+			m_visitButton.controlIsEnabled = islandInPlay || (!m_isCurrentQuestMode && !m_isChronicleMode);
 			m_experienceLabel.Text = m_currentNode.m_experience.ToString();
 			if (m_questProgress != null && m_questProgress.m_mapsProgresses.ContainsKey(m_currentNode.m_id))
 			{
@@ -442,15 +442,15 @@ internal class ActiveQuestVariant : GuildQuestVariant
 					{
 						if (guildQuestGifts[i].win)
 						{
-							GuildQuestFinishPopupBehavior component = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Quest Finish Panel").GetComponent<GuildQuestFinishPopupBehavior>();
-							component.OnCloseEvent = OnPopupClose;
-							component.Init(guildQuestGifts[i]);
+							GuildQuestFinishPopupBehavior finishPopup = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Quest Finish Panel").GetComponent<GuildQuestFinishPopupBehavior>();
+							finishPopup.OnCloseEvent = OnPopupClose;
+							finishPopup.Init(guildQuestGifts[i]);
 						}
 						else
 						{
-							GenericPopupBehaviour component2 = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Quest Cancel Panel").GetComponent<GenericPopupBehaviour>();
-							component2.OnCloseEvent = OnPopupClose;
-							component2.Display();
+							GenericPopupBehaviour cancelPopup = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Quest Cancel Panel").GetComponent<GenericPopupBehaviour>();
+							cancelPopup.OnCloseEvent = OnPopupClose;
+							cancelPopup.Display();
 						}
 					}
 					ImportantGameObjectHolder.editUIManager.RewardAcknowledged(guildQuestGifts[i].giftId);
@@ -463,12 +463,12 @@ internal class ActiveQuestVariant : GuildQuestVariant
 		{
 			return;
 		}
-		GuildQuestMap.Node nodeByMapId = m_questData.GetNodeByMapId(GameManager.GetPlayerData().m_destroyedQuestMap);
-		if (nodeByMapId != null && !nodeByMapId.IsAlive(m_questProgress))
+		GuildQuestMap.Node destroyedNode = m_questData.GetNodeByMapId(GameManager.GetPlayerData().m_destroyedQuestMap);
+		if (destroyedNode != null && !destroyedNode.IsAlive(m_questProgress))
 		{
-			GuildQuestMapDestroyedPopupBehavior component3 = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Quest Map Destroyed Panel").GetComponent<GuildQuestMapDestroyedPopupBehavior>();
-			component3.OnCloseEvent = OnPopupClose;
-			component3.Init(m_questProgress.m_mapsProgresses[nodeByMapId.m_id].m_attacks, nodeByMapId.m_experience);
+			GuildQuestMapDestroyedPopupBehavior mapDestroyedPopup = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Quest Map Destroyed Panel").GetComponent<GuildQuestMapDestroyedPopupBehavior>();
+			mapDestroyedPopup.OnCloseEvent = OnPopupClose;
+			mapDestroyedPopup.Init(m_questProgress.m_mapsProgresses[destroyedNode.m_id].m_attacks, destroyedNode.m_experience);
 			GameManager.GetPlayerData().m_destroyedQuestMap = -1;
 			m_popupIsOpen = true;
 		}
@@ -498,12 +498,12 @@ internal class ActiveQuestVariant : GuildQuestVariant
 	{
 		if (m_locksLoaded)
 		{
-			int id = (int)((IEZDragDrop)obj).Data;
+			int nodeId = (int)((IEZDragDrop)obj).Data;
 			if (m_currentNode != null)
 			{
 				m_mapBehaviour.SelectIsland(m_currentNode.m_id, false, false);
 			}
-			m_currentNode = m_questData.GetNode(id);
+			m_currentNode = m_questData.GetNode(nodeId);
 			RedrawGui();
 		}
 		else
@@ -652,13 +652,13 @@ internal class ActiveQuestVariant : GuildQuestVariant
 	{
 		int guildQuestAttackRefillPrice = WorldStats.GetInstance().GetGuildQuestAttackRefillPrice();
 		string title = "{guild_quest_attack_refill_confirm_title}";
-		string text = "{guild_quest_attack_refill_confirm_body}";
+		string body = "{guild_quest_attack_refill_confirm_body}";
 		string okBtnText = "{Yes}";
 		string cancelBtnText = "{No}";
 		EZValueChangedDelegate okBtnDelegate = OnOKConfirm;
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("$val", guildQuestAttackRefillPrice.ToString());
-		ConfirmationPopupBehaviour.DisplayWindow(title, text, okBtnText, cancelBtnText, okBtnDelegate, null, dictionary, OnConfirmationClose);
+		Dictionary<string, string> tags = new Dictionary<string, string>();
+		tags.Add("$val", guildQuestAttackRefillPrice.ToString());
+		ConfirmationPopupBehaviour.DisplayWindow(title, body, okBtnText, cancelBtnText, okBtnDelegate, null, tags, OnConfirmationClose);
 	}
 
 	private void OnOKConfirm(IUIObject obj)
