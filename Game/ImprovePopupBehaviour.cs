@@ -249,7 +249,7 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
     });
     EditMapManager eMM = ImportantGameObjectHolder.editMapManager;
 
-    int ind = 0;
+    int selectedIndex = 0;
     // The upgrade this building is currently running, or null; it drives the in-progress markers
     // and the grey tint below.
     UpgradeStats currentUpgrade = building.GetBuildingData().GetCurrentUpgradeStat();
@@ -283,7 +283,7 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
       if (selected)
       {
         selectedTroop = localTroopStats.GetType();
-        ind = i;
+        selectedIndex = i;
       }
 
       if (localTroopStats != null)
@@ -292,10 +292,10 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
         troopSelectableList.transform.parent = selectableList;
         troopSelectableList.transform.localScale = new Vector3(0.9f, 0.9f, 0.1f); // Mode local
         troopSelectableList.transform.localPosition = new Vector3(TROOPS_LIST_OFF_X * (i - troopStats.Count / 2) + offCenter, 10, -0.5f); //Mode local
-        Transform player = troopSelectableList.gameObject.transform.FindChild("BigThumbTroops");
+        Transform thumbnail = troopSelectableList.gameObject.transform.FindChild("BigThumbTroops");
         troopSelectableList.SetActive(true);
         // Thumbnail frames are indexed by troop type minus one.
-        player.GetComponent<PackedSprite>().SetFrame(0, localTroopStats.GetType() - 1);
+        thumbnail.GetComponent<PackedSprite>().SetFrame(0, localTroopStats.GetType() - 1);
         UIRadioBtn radioBtn = troopSelectableList.gameObject.transform.FindChild("RadioButton").GetComponent<UIRadioBtn>();
         // The radio button carries its TroopStats so TroopSelectedCallback can read the chosen
         // troop.
@@ -318,7 +318,7 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
             localTroopStats.IsNectarTavernUnit() && eMM.maxNectarTavernLevel < localTroopStats.GetUnlockOrder() ||
             localTroopStats.IsNectarTavernUnit() && eMM.maxNectarTavernLevel == 0)
         {
-          player.GetComponent<PackedSprite>().Color = lockedColor;
+          thumbnail.GetComponent<PackedSprite>().Color = lockedColor;
           radioBtn.Color = lockedColor;
           SpriteText noLvl = troopSelectableList.gameObject.transform.FindChild("Locked").GetComponent<SpriteText>();
           if (!localTroopStats.IsNectarTavernUnit())
@@ -346,7 +346,7 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
           // this forge is working on this troop; grey in every other case.
           Color defaultColor = (currentUpgrade == null || isTrainingTroop)
                                && (!isUpgradingTroop || isTrainingTroop) ? Color.white : Color.grey;
-          player.GetComponent<PackedSprite>().Color = defaultColor;
+          thumbnail.GetComponent<PackedSprite>().Color = defaultColor;
           radioBtn.Color = defaultColor;
         }
       }
@@ -532,9 +532,9 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
       // Leaf centres sit on whole grid steps, hence the -0.5 offset to the band edge: lastColumn 0
       // and Column 3 centre the band at (-0.5 + 1.5) × 321 = 321, spanning 963 units.
       levelTitle.transform.localPosition = new Vector3((lastColumn - 0.5f + (lvlStats.Column - lastColumn) / 2f) * X_SPACE, TITLE_Y, -0.05f);
-      SpriteText text = levelTitle.GetComponent<SpriteText>();
+      SpriteText levelTitleText = levelTitle.GetComponent<SpriteText>();
       // Levels are numbered from 1 by position in the list.
-      text.Text = "{level} " + (i + 1);
+      levelTitleText.Text = "{level} " + (i + 1);
       GameObject levelBg = Instantiate(m_levelBgPrefab) as GameObject;
       levelBg.transform.parent = tree.transform;
       levelBg.transform.localPosition = new Vector3((lastColumn - 0.5f + (lvlStats.Column - lastColumn) / 2f) * X_SPACE, 0, 0.15f);
@@ -550,12 +550,12 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
         GradientRect gradientRect = levelBg.GetComponent<GradientRect>();
         gradientRect.SetColor(colorsBg);
         gradientRect.SetSize(new Vector2((lvlStats.Column - lastColumn) * X_SPACE, TREE_H));
-        text.Color = colorLevel;
+        levelTitleText.Color = colorLevel;
       }
       else
       {
         levelBg.GetComponent<MeshRenderer>().enabled = false;
-        text.Color = Color.white;
+        levelTitleText.Color = Color.white;
       }
 
       lastColumn = lvlStats.Column;
@@ -572,12 +572,12 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
       return;
     }
 
-    Color orange = isNectarMode ? lightGreen : lightOrange;
-    float a = 0.15f;
+    Color lockTextColor = isNectarMode ? lightGreen : lightOrange;
+    float shade = 0.15f;
     Color[] colorsBg = new Color[]
                        {
-                         new Color(a, a, a, 0.8f), new Color(a, a, a, 0.8f), new Color(a, a, a, 0),
-                         new Color(a, a, a, 0)
+                         new Color(shade, shade, shade, 0.8f), new Color(shade, shade, shade, 0.8f), new Color(shade, shade, shade, 0),
+                         new Color(shade, shade, shade, 0)
                        };
 
 
@@ -612,9 +612,9 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
       levelTitle.transform.parent = tree.transform;
       levelTitle.transform.localPosition = new Vector3((lastColumn + 0.5f + (column - lastColumn) / 2f) * X_SPACE, LOCKED_Y, -0.75f);
 
-      SpriteText text = levelTitle.GetComponent<SpriteText>();
-      text.SetColor(orange);
-      text.Text = "{improve_unlock_at_forge} " + i;
+      SpriteText lockedText = levelTitle.GetComponent<SpriteText>();
+      lockedText.SetColor(lockTextColor);
+      lockedText.Text = "{improve_unlock_at_forge} " + i;
 
       lastColumn = column;
     }
@@ -824,9 +824,9 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
     EditMapManager eMM = ImportantGameObjectHolder.editMapManager;
     Close();
 
-    BuildingEditBehaviour options = eMM.FindForge(GameManager.GetPlayerData().GetForgeUpgradingTroopType(selectedUpgrade.GetTroopType()).ID);
-    eMM.SelectSpecificBuilding(options);
-    Display(options, selectedTroop);
+    BuildingEditBehaviour forge = eMM.FindForge(GameManager.GetPlayerData().GetForgeUpgradingTroopType(selectedUpgrade.GetTroopType()).ID);
+    eMM.SelectSpecificBuilding(forge);
+    Display(forge, selectedTroop);
   }
 
   private void CancelSwitchToForgeWithThisUpgradeInProgress(IUIObject obj)
@@ -903,8 +903,8 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
         // A one-time reopen request takes priority over closing and is reset once used.
         if (reopenPopupAfterUpgrade)
         {
-          BuildingEditBehaviour options = ImportantGameObjectHolder.editMapManager.FindForge(forgeId);
-          options.DisplayUnitImprovePopup();
+          BuildingEditBehaviour forge = ImportantGameObjectHolder.editMapManager.FindForge(forgeId);
+          forge.DisplayUnitImprovePopup();
           reopenPopupAfterUpgrade = false;
         }
         else if (close)
@@ -920,10 +920,10 @@ public class ImprovePopupBehaviour : GenericPopupBehaviour
     Close();
     // The troop and upgrade go into the transaction data so that OnTransactionFinishedHandler can
     // restore them, since nextUpgrade is cleared just after.
-    UpgradeStats cost = selectedUpgrade == null ? nextUpgrade : selectedUpgrade;
-    TransactionsHelper.StartTransaction(cost.IsNectarUpgrade() ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer,
-      cost.GetUpgradeCost(),
-      OnTransactionFinishedHandler, new KeyValuePair<int, UpgradeStats>(selectedTroop, cost),
+    UpgradeStats upgrade = selectedUpgrade == null ? nextUpgrade : selectedUpgrade;
+    TransactionsHelper.StartTransaction(upgrade.IsNectarUpgrade() ? ShopStats.Currency.Nectar : ShopStats.Currency.Beer,
+      upgrade.GetUpgradeCost(),
+      OnTransactionFinishedHandler, new KeyValuePair<int, UpgradeStats>(selectedTroop, upgrade),
       TransactionsHelper.TransactionType.Currencies);
     nextUpgrade = null;
   }
