@@ -64,7 +64,7 @@ public class DonateTroopsPopupBehaviour : GenericPopupBehaviour {
 		for (int i = 0; i < sortUnlocks.Count; ++i) {
 			TroopStats stats = sortUnlocks[i];
 			
-			if (stats == null || stats.GetType() == 10 || stats.GetType() == 11 || stats.GetType() == 12 || stats.GetType() == 5 || stats.GetType() == 4) {
+			if (stats == null || stats.GetType() == TroopStats.TROOP_TYPE_WALL_BREAKER || stats.GetType() == TroopStats.TROOP_TYPE_FAIRIES || stats.GetType() == TroopStats.TROOP_TYPE_SORCERESS || stats.GetType() == TroopStats.TROOP_TYPE_FLYING_GOBLIN || stats.GetType() == TroopStats.TROOP_TYPE_ASSASSIN) {
 				continue;
 			}
 			

@@ -971,7 +971,7 @@ public class EventsManager
 	
 	public void LogTroopRecruited(Troop recruitedTroop, int trainingCost, bool isNectarTroop)
 	{
-		if (recruitedTroop.type != 24)
+		if (recruitedTroop.type != TroopStats.TROOP_TYPE_RANGERS_POD)
 		{
 			return;
 		}

@@ -519,7 +519,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 			if (GameManager.GetPlayerData().GetBuildingQuantity(buildingStats.GetType()) >= WorldStats.GetInstance().GetBuildingMaxQuantityAtTownhallLevel(buildingStats.GetType(), GameManager.GetPlayerData().GetRequiredBuildingLevel(buildingStats.GetType())))
 			{
 				string message;
-				if (buildingStats.GetType() == 25)
+				if (buildingStats.GetType() == BuildingStats.TYPE_BUNKER)
 				{
 					message = "{shopdetail_msg_upgrade_guildhouse}";
 				}
@@ -537,7 +537,7 @@ public class ShopDetailPopupBehaviour : GenericPopupBehaviour
 				}
 				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_locked}", message, "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
 			}
-			else if (buildingStats.GetType() == 30 && GameManager.GetPlayerData().GetBuildingQuantity(31) == 0)
+			else if (buildingStats.GetType() == BuildingStats.TYPE_NECTAR_FACTORY && GameManager.GetPlayerData().GetBuildingQuantity(BuildingStats.TYPE_NECTAR_CONTAINER) == 0)
 			{
 				MessagePopupBehaviour.DisplayMessageAndDismiss("{shopdetail_locked}", "{shopdetail_msg_build_nectar}", "{OK}", LayerMask.NameToLayer("Message"), false, false, null);
 			}

@@ -212,7 +212,7 @@ public class TemplateEditTrainingPage : TrainingPage
 	{
 		UIButton infoButtonWall = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButton")).GetComponent<UIButton>();
 		UIButton infoButtonWallBlack = ((Component)newItem.transform.FindChild("SpecialInfoButtonContainer/InfoButtonBlack")).GetComponent<UIButton>();
-		if (stats.GetType() != 10)
+		if (stats.GetType() != SOLNOZO.Model.TroopStats.TROOP_TYPE_WALL_BREAKER)
 		{
 			((Component)infoButtonWall).gameObject.SetActive(false);
 			((Component)infoButtonWallBlack).gameObject.SetActive(false);

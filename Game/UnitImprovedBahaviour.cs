@@ -101,7 +101,7 @@ public class UnitImprovedBahaviour : GenericPopupBehaviour
 	{
 		if (stat.GetUpgradeType() == "DMU")
 		{
-			if (troopUpgradeTMP.GetTroopType() == 22)
+			if (troopUpgradeTMP.GetTroopType() == TroopStats.TROOP_TYPE_SHAMAN)
 			{
 				return "{"+stat.GetUpgradeType()+"_Shaman}";
 			}
@@ -129,7 +129,7 @@ public class UnitImprovedBahaviour : GenericPopupBehaviour
 		}
 		if (stat.GetUpgradeType() == "DMU")
 		{
-			if (stat.GetTroopType() == 22)
+			if (stat.GetTroopType() == TroopStats.TROOP_TYPE_SHAMAN)
 			{
 				return "+"+(int)((1-stat.GetUpgradeValue())*100)+"%";
 			}

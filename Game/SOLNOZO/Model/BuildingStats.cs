@@ -503,9 +503,9 @@ namespace SOLNOZO.Model
                 case BuildingStats.TargetType.GroundAndAir:
                     return true;
                 case BuildingStats.TargetType.FairiesCopters:
-                    return (troop.type == 11) || (troop.type == 5);
+                    return (troop.type == TroopStats.TROOP_TYPE_FAIRIES) || (troop.type == TroopStats.TROOP_TYPE_FLYING_GOBLIN);
                 case BuildingStats.TargetType.CoptersAndTransporters:
-                    return (troop.type == 5) || (troop.type == 24);
+                    return (troop.type == TroopStats.TROOP_TYPE_FLYING_GOBLIN) || (troop.type == TroopStats.TROOP_TYPE_RANGERS_POD);
                 case BuildingStats.TargetType.TanksOnly:
                     return (troop.IsTank());
                 case BuildingStats.TargetType.HeroesOnly:

@@ -86,7 +86,7 @@ namespace SOLNOZO.Model
             {
                 return "x" + res;
             }
-            else if (upgradeTypeId == (int) UpgradeType.DMU && GetTroopType() == 22) //Scales negative
+            else if (upgradeTypeId == (int) UpgradeType.DMU && GetTroopType() == TroopStats.TROOP_TYPE_SHAMAN) //Scales negative
             {
                 return "+" + (-Mathf.Round((res - 1) * 100)) + "%";
             }
