@@ -177,11 +177,11 @@ class ContributionListItem : MonoBehaviour
 			}
 			for (int j = 0; j < amount; j++)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(this.m_starPrefab, Vector3.zero, Quaternion.identity) as GameObject;
-				gameObject.transform.parent = m_starsParent.transform;
-				gameObject.layer = this.m_starsParent.layer;
-				gameObject.transform.localPosition = new Vector3(starXStartPoint + starXSpacing * j, 0f, -0.1f);
-				gameObject.transform.localScale = gameObject.transform.localScale * 3f;
+				GameObject star = UnityEngine.Object.Instantiate(this.m_starPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+				star.transform.parent = m_starsParent.transform;
+				star.layer = this.m_starsParent.layer;
+				star.transform.localPosition = new Vector3(starXStartPoint + starXSpacing * j, 0f, -0.1f);
+				star.transform.localScale = star.transform.localScale * 3f;
 			}
 		}
 	}
