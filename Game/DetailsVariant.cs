@@ -543,7 +543,7 @@ public class DetailsVariant : WarPageVariant
 
         // Display the details popup and set its close delegate
         PlayerDetailsPopupBehaviour detailsPanelBehaviour = GenericPopupBehaviour.GetPopupWithoutActivation("Player Details Panel").GetComponent<PlayerDetailsPopupBehaviour>();
-        detailsPanelBehaviour.Display((int)((UIButton)obj.gameObject.GetComponent<UIButton>()).data, guildPanelBehaviour);
+        detailsPanelBehaviour.Display((int)obj.gameObject.GetComponent<UIButton>().data, guildPanelBehaviour);
     }
 
     public void OnDisable()

@@ -50,8 +50,8 @@ public class EditorShopDetailPopupBehaviour : GenericPopupBehaviour
 					
 
 					Transform buy = container.gameObject.transform.FindChild("ButtonBuy");
-					((UIButton)buy.GetComponent<UIButton>()).AddValueChangedDelegate(BuyCallback);
-					((UIButton)buy.GetComponent<UIButton>()).Data = shopStats;
+					buy.GetComponent<UIButton>().AddValueChangedDelegate(BuyCallback);
+					buy.GetComponent<UIButton>().Data = shopStats;
 					
 					Transform buildingName = container.gameObject.transform.FindChild("Name");
 					buildingName.GetComponent<SpriteText>().Text = shopStats.GetName();

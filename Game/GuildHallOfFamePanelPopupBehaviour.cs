@@ -312,7 +312,7 @@ public class GuildHallOfFamePanelPopupBehaviour : GenericPopupBehaviour
 		selectableList.gameObject.SetActive(false);
 		CloseWithoutFading();
 		GuildJoinPanelPopupBehaviour guildPopup = GenericPopupBehaviour.GetPopupWithoutActivation("Guild Join Panel").GetComponent<GuildJoinPanelPopupBehaviour>();
-		guildPopup.Display( (int)((UIButton)obj.gameObject.GetComponent<UIButton>()).Data, GuildJoinPanelPopupBehaviour.From.GuildHoF );
+		guildPopup.Display( (int)obj.gameObject.GetComponent<UIButton>().Data, GuildJoinPanelPopupBehaviour.From.GuildHoF );
 	}
 	
 	public void OnLeaguesButton(IUIObject obj)

@@ -251,7 +251,7 @@ public class GuildJoinPanelPopupBehaviour : GenericPopupBehaviour
 		CloseWithoutFading(); // the popup we're opening has a transition)
 		
 		PlayerDetailsPopupBehaviour playerPopup = GenericPopupBehaviour.GetPopupWithoutActivation("Player Details Panel").GetComponent<PlayerDetailsPopupBehaviour>();
-		playerPopup.Display((int)((UIButton)obj.gameObject.GetComponent<UIButton>()).data, this);
+		playerPopup.Display((int)obj.gameObject.GetComponent<UIButton>().data, this);
 	}
 	
 	public void OnJoinGuildButton(IUIObject obj)

@@ -877,7 +877,7 @@ public class HeroInfoPopupBehaviour : GenericPopupBehaviour {
     /// </summary>
     public void OnTabButton(IUIObject obj)
     {
-        ShowPage((int)((UIButton)obj.gameObject.GetComponent<UIButton>()).Data);
+        ShowPage((int)obj.gameObject.GetComponent<UIButton>().Data);
     }
 
     #region Switch Hero Methods
@@ -970,7 +970,7 @@ public class HeroInfoPopupBehaviour : GenericPopupBehaviour {
     public void ItemClicked(IUIObject obj)
     {
         CloseWithoutFading();
-        GenericPopupBehaviour.GetPopup("Item Details Panel").GetComponent<ItemDetailsPopupBehaviour>().Display(currentHero, ((SOLNOZO.Model.Item)((UIButton)obj.gameObject.GetComponent<UIButton>()).Data));
+        GenericPopupBehaviour.GetPopup("Item Details Panel").GetComponent<ItemDetailsPopupBehaviour>().Display(currentHero, ((SOLNOZO.Model.Item)obj.gameObject.GetComponent<UIButton>().Data));
     }
 
     /// <summary>

@@ -287,7 +287,7 @@ public class Map : MonoBehaviour
                 hill.transform.localPosition = position;
                 hill.transform.localEulerAngles = new Vector3(0f, 0f, 
                     (j >= 2) ? 0f : UnityEngine.Random.value * 360f);
-                ((PackedSprite)hill.GetComponent<PackedSprite>()).SetFrame(0, j);
+                hill.GetComponent<PackedSprite>().SetFrame(0, j);
             }
         }
     }
@@ -359,7 +359,7 @@ public class Map : MonoBehaviour
         wave.transform.localPosition = position;
         wave.transform.localRotation = Quaternion.FromToRotation(new Vector3(1f, 0f, 0f), direction);
         
-        PackedSprite waveSprite = ((PackedSprite)wave.GetComponent<PackedSprite>());
+        PackedSprite waveSprite = wave.GetComponent<PackedSprite>();
         waveSprite.PlayAnim(animationIndex);
 
         return direction;
@@ -381,7 +381,7 @@ public class Map : MonoBehaviour
                 tint = new Color(waveColor.r, waveColor.g, waveColor.b, 1f - (node.lifeTime - 0.5f) * 2);
             }
 
-            ((PackedSprite)node.wave.GetComponent<PackedSprite>()).Color = tint;
+            node.wave.GetComponent<PackedSprite>().Color = tint;
             node.wave.transform.localPosition += node.direction.normalized * (Time.deltaTime * waveSpeed);
             node.wave.transform.localScale = new Vector3(node.lifeTime, node.lifeTime, 1);
         }

@@ -71,7 +71,7 @@ public class VariantItem : MonoBehaviour
 
     private void SetGuildIcon(GameObject guildIcon, int emblemId, Color m_iconHighlightColor)
     {
-        ((PackedSprite)guildIcon.transform.FindChild("Icon").GetComponent<PackedSprite>()).SetFrame(emblemId);
-        ((PackedSprite)guildIcon.transform.FindChild("IconShine").GetComponent<PackedSprite>()).SetColor(m_iconHighlightColor);
+        guildIcon.transform.FindChild("Icon").GetComponent<PackedSprite>().SetFrame(emblemId);
+        guildIcon.transform.FindChild("IconShine").GetComponent<PackedSprite>().SetColor(m_iconHighlightColor);
     }
 }
