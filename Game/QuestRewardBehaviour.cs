@@ -145,7 +145,7 @@ class QuestRewardBehaviour : MonoBehaviour
                 tempIcon.GetComponent<PackedSprite>().SetFrame(0, ((!isItemToken) ? 5 : 4));
             }
 
-            MasterCraftingBonus craftToken = (MasterCraftingBonus)(item as MasterCraftingBonus);
+            MasterCraftingBonus craftToken = item as MasterCraftingBonus;
             m_text += ((m_text != string.Empty) ? "\n" : string.Empty) + craftToken.Amount + "x " + ((!isItemToken) ? "{crafting_token_artifact}" : "{crafting_token_item}");
         }
         else if (item is ArtifactBonus)

@@ -1294,7 +1294,7 @@ public class TroopAttackBehaviour : TroopBehaviour
         // The trumpeter's "Tune" child stays hidden until the troop lands.
         if(troop.GetType() == TroopType.WAR_TRUMPETER) 
 		{
-			(packedSprite.transform.Find("Tune") as Transform).gameObject.SetActive(false);
+			packedSprite.transform.Find("Tune").gameObject.SetActive(false);
 		}
 		if (troop.GetType() == TroopType.SHIELD_MAIDEN)
 		{
@@ -1554,7 +1554,7 @@ public class TroopAttackBehaviour : TroopBehaviour
             {
                 if(troop.type == TroopType.WAR_TRUMPETER)
                 {
-                    (packedSprite.transform.Find("Tune") as Transform).gameObject.SetActive(true);
+                    packedSprite.transform.Find("Tune").gameObject.SetActive(true);
                 }
 
                 GameObject aura = packedSprite.transform.Find("Passive Aura/RotatingCircles").gameObject;
