@@ -72,6 +72,42 @@ namespace Game.Tests
 			Assert.DoesNotContain(path, n => n.X == 30 && n.Y == 30);
 		}
 
+		[Fact]
+		public void ASearchEndingAtAnotherTargetLeavesTheTargetListAsItWas()
+		{
+			var grid = new PathfindGrid(64, 64);
+			foreach (Point target in new[] { new Point(8, 4), new Point(4, 12) })
+			{
+				grid.grid[target.X][target.Y] = (byte)CellContent.Target;
+				grid.AddTarget(target);
+			}
+			// (8,4) is nearer as the crow flies, but a wall keeps the search from it
+			for (int y = 0; y <= 30; y++)
+				grid.grid[6][y] = Blocked;
+			Point start = new Point(4, 4);
+
+			List<Pathfinder.PathFinderNode> path = new Pathfinder().PathfindNew(grid, start, 1);
+
+			AssertWalkable(grid, path, start, new Point(4, 12));
+			Assert.Equal(new[] { (8, 4), (4, 12) }, grid.InternalListOfTargets.Select(p => (p.X, p.Y)));
+		}
+
+		[Fact]
+		public void OnePathfinderKeepsFindingPathsOverManySearches()
+		{
+			var grid = new PathfindGrid(64, 64);
+			for (int y = 0; y <= 20; y++)
+				grid.grid[10][y] = Blocked;
+			var pathfinder = new Pathfinder();
+			// the cells' markers are bytes that a new search steps on; a fresh corner of the map is
+			// searched after more than a hundred searches elsewhere
+			for (int i = 0; i < 140; i++)
+			{
+				Point start = i < 126 ? new Point(5, 5) : new Point(30, 30), end = i < 126 ? new Point(15, 5) : new Point(38, 30 + i % 5);
+				AssertWalkable(grid, pathfinder.FindPathToPosition(grid, start, end), start, end);
+			}
+		}
+
 		/// <summary>Troops that take any building (target type All, the default) had a grid without targets and stood idle.</summary>
 		[Fact]
 		public void AnyBuildingGridTargetsTheVillagesBuildingsButNotItsWalls()

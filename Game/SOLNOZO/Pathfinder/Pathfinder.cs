@@ -91,7 +91,7 @@ namespace SOLNOZO.Pathfinder
         private PathFinderNodeFast[] mCalcGrid = null;
         /// <summary>
         /// Open and closed markers for Status. Both rise by 2 at the start of each search (1/2,
-        /// then 3/4, and so on), so mCalcGrid never needs clearing.
+        /// then 3/4, and so on), so mCalcGrid needs clearing only when they would wrap.
         /// </summary>
         private byte mOpenNodeValue = 1;
         private byte mCloseNodeValue = 2;
@@ -459,7 +459,14 @@ namespace SOLNOZO.Pathfinder
             mStop = false;
             mCloseNodeCounter = 0;
             // New generation markers make every Status left by earlier searches stale without
-            // clearing mCalcGrid.
+            // clearing mCalcGrid, until the byte markers would wrap: then it is cleared and they
+            // start again.
+            if (mCloseNodeValue > 250)
+            {
+                Array.Clear(mCalcGrid, 0, mCalcGrid.Length);
+                mOpenNodeValue = 1;
+                mCloseNodeValue = 2;
+            }
             mOpenNodeValue += 2;
             mCloseNodeValue += 2;
 
@@ -521,9 +528,9 @@ namespace SOLNOZO.Pathfinder
                     }
                     if (isTargetBool)
                     {
-                        // end is moved onto the reached cell.
-                        end.X = mLocationX;
-                        end.Y = mLocationY;
+                        // end becomes the reached cell; the point passed in may be an entry of
+                        // the target list, so it is not moved.
+                        end = new Point(mLocationX, mLocationY);
 
                         mCalcGrid[mLocation].Status = mCloseNodeValue;
                         mFound = true;
