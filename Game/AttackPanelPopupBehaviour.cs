@@ -184,7 +184,7 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
         AdjustQuestInfoPanelPosition(level);
         
         selectedLevel = level;
-        Missions.LevelInfo levelInfo = GameManager.Instance.MissionsData.GetLevelInfo(selectedLevel);
+        Missions.LevelInfo levelInfo = (GameManager.Instance.MissionsData != null) ? GameManager.Instance.MissionsData.GetLevelInfo(selectedLevel) : null;
         
         int gold = 0;
         int beer = 0;
@@ -383,7 +383,7 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
     {
         if (selectedLevel > 0)
         {
-            selectedLevel = 0;
+            SetSelectedLevel(0);
             QuestDetailsPanel.Dismiss();
         }
         else
@@ -489,7 +489,7 @@ public class AttackPanelPopupBehaviour : GenericPopupBehaviour
     {
     	int nrOfStars = 0;
     	// get the stars
-        for (int level = 0; level < missions.GetLastLevel(); level++)
+        for (int level = 0; missions != null && level < missions.GetLastLevel(); level++)
         {
             nrOfStars += missions.GetLevelInfo(level + 1).stars;
         }

@@ -107,6 +107,20 @@ namespace Game.Tests
 				Assert.False(GameObject.Find("LevelOnMap1").transform.Find("Skull").gameObject.activeSelf);
 				Assert.True(GameObject.Find("LevelOnMap2").transform.Find("Skull").gameObject.activeSelf);
 				Assert.False(GameObject.Find("ButtonFight") != null);
+
+				// the picked level's flag is open again once the back key has let it go
+				GameStart.Perform("tap LevelFlag1");
+				Assert.False(first.controlIsEnabled);
+				GameStart.Perform("key Escape");
+				Assert.True(Run(() => first.controlIsEnabled, 5), "the first level can no longer be picked");
+				Assert.True(panel.isVisible);
+
+				// with the missions not loaded the panel still closes and opens, without PvP
+				GameManager.Instance.MissionsData = null;
+				panel.Close();
+				panel.Display();
+				Assert.True(panel.isVisible);
+				Assert.Equal(AttackPanelPopupBehaviour.AttackPanelState.NoPvp, panel.state);
 			}
 		}
 
