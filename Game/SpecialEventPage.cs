@@ -204,12 +204,12 @@ public class SpecialEventPage : Page
 
     private void Update()
     {
-        // While no live event is held, this reloads the page on every frame and then clears the
-        // data again, so the time text is updated only while an event is running.
+        // While no live event is held, this clears the data and reloads the page on every frame,
+        // so the time text is updated only while an event is running.
         if (_eventData == null || _eventData.HasEnded())
         {
-            Show(true);
             _eventData = null;
+            Show(true);
         }
         else
         {

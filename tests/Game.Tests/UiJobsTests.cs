@@ -296,6 +296,13 @@ namespace Game.Tests
 				GameStart.Perform("tap " + attackPanel.specialEventButton.name);
 				Assert.True(Run(() => page.gameObject.activeInHierarchy && page.SpecialEvent.activeSelf, 5), "no event page from the attack panel");
 				Assert.DoesNotContain(Object.FindObjectsOfType<QuestPage>(), quest => quest.gameObject.activeInHierarchy);
+
+				// a page left holding an event that has ended takes the running one again, and keeps it
+				EventData ended = EventData.SpecialEventDataFromString("3^" + GameServer.Server.Date(System.DateTime.UtcNow.AddDays(-1)) + "^"
+					+ (int)EventData.Type.Double_Loot + "^5&10|10&20|20&40^2")[0];
+				typeof(SpecialEventPage).GetField("_eventData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(page, ended);
+				Run(() => false, 1);
+				Assert.False(page.Empty, "the running event was dropped again");
 			}
 		}
 
