@@ -265,9 +265,10 @@ internal class ActiveQuestVariant : GuildQuestVariant
 	private void FillAttacksPanel()
 	{
 		m_attacksPanel.SetActive(m_isChronicleMode);
-		m_attacksList.gameObject.SetActive(m_attacksDictionary.ContainsKey(m_currentNode.m_id));
-		m_noAttacks.SetActive(!m_attacksDictionary.ContainsKey(m_currentNode.m_id));
-		if (!m_attacksDictionary.ContainsKey(m_currentNode.m_id))
+		bool hasAttacks = m_attacksDictionary != null && m_attacksDictionary.ContainsKey(m_currentNode.m_id);
+		m_attacksList.gameObject.SetActive(hasAttacks);
+		m_noAttacks.SetActive(!hasAttacks);
+		if (!hasAttacks)
 		{
 			return;
 		}
@@ -535,7 +536,7 @@ internal class ActiveQuestVariant : GuildQuestVariant
 	{
 		if (m_currentNode != null)
 		{
-			GameManager.Instance.GetGuildQuestMapForVisit(m_currentNode.m_mapIndex, m_currentNode.m_id, m_questProgress.m_id, OnGuildQuestRequestComplete);
+			GameManager.Instance.GetGuildQuestMapForVisit(m_currentNode.m_mapIndex, m_currentNode.m_id, (m_questProgress != null) ? m_questProgress.m_id : m_questData.m_id, OnGuildQuestRequestComplete);
 		}
 	}
 
