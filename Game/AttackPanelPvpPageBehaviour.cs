@@ -44,8 +44,8 @@ public class AttackPanelPvpPageBehaviour : MonoBehaviour
 			if (GameManager.GetPlayerData() != null)
             {
                 SetPlayerCrowns(GameManager.GetPlayerData().GetCrowns());
+				SetLeagueInfo();
             }
-			SetLeagueInfo();
 		}
    	}
 	
