@@ -24,10 +24,10 @@ public class IsometricSolidRect : MonoBehaviour
 
 	void Awake()
 	{
+		m_meshFilter = GetComponent<MeshFilter>();
 		if (m_mesh == null)
 		{
 			m_mesh = new Mesh();
-			m_meshFilter = GetComponent<MeshFilter>();
 			RefreshMesh();
 			SetColor(GetColorArray());
 		}
