@@ -140,13 +140,13 @@ public class SpecialEventPopupBehaviour : GenericPopupBehaviour
 			if (eventData != null && GameManager.Instance.PlayerData != null)
 			{
 				SetCurrentEvent(true);
-				SetPopup(eventData, false);
-				GameManager.Instance.CachedEventData = eventData;
 				if (GameManager.Instance.PlayerData.currentEventIDTimestamp != eventData.endTimestamp)
 				{
 					GameManager.Instance.PlayerData.currentEventIDTimestamp = eventData.endTimestamp;
 					GameManager.Instance.PlayerData.numOfBattlesInSpecialEvent.Set(0);
 				}
+				SetPopup(eventData, false);
+				GameManager.Instance.CachedEventData = eventData;
 				
 				if (Application.loadedLevel == 1 && ImportantGameObjectHolder.editUIManager != null)
 				{
