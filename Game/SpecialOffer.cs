@@ -198,7 +198,7 @@ public class SpecialOffer
 
     public static bool CheckSpecialSaleEvent()
     {
-        long startSaleTimeGMTinSeconds = 62587095200;
+        long startSaleTimeGMTinSeconds = 63587095200;
         long endSaleTimeGMTinSeconds = 63587266200;
         if(GameManager.GetTimeNowInSeconds() > startSaleTimeGMTinSeconds && GameManager.GetTimeNowInSeconds() < endSaleTimeGMTinSeconds)
         {
