@@ -102,6 +102,11 @@ namespace DalviVan
             GUI.DrawTexture(windowsSize, m_backgroudTexture);
 			GUI.DrawTexture(inputSize, m_inputTexture);
 			
+			m_textSize.x = Screen.width - 20;
+			// The content height is measured here, where GUI.skin may be read, with the same
+			// word-wrapped style and width as the label, so the scroll area fits the text.
+			m_textSize.y = GetHistoryLabelStyle().CalcHeight(new GUIContent(m_history), m_textSize.x);
+			
 			// Keeping the content at least as tall as the frame, with its bottom on the frame's
 			// bottom edge and lower-left text alignment, makes a short log sit just above the
 			// input box.
@@ -463,11 +468,6 @@ namespace DalviVan
 			// Each entry starts with a newline, so the log begins with an empty line.
 			m_history += "\n" + text;
 			CheckHistoryLimit();
-			
-			m_textSize.x = Screen.width - 20;
-			// The content height is measured with the same word-wrapped style and width that OnGUI
-			// uses, so the scroll area fits the text.
-			m_textSize.y = GetHistoryLabelStyle().CalcHeight(new GUIContent(m_history), m_textSize.x);
 			
 			// The scroll view clamps this huge value to the bottom, so the newest line is visible.
 			m_scrollPosition.y = float.MaxValue;
