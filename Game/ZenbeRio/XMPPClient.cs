@@ -366,11 +366,18 @@ namespace ZenbeRio
 
     private void ProcessOriginalStream()
     {
-      if (m_stream != null && m_socket.Available > 0)
+      // Over TLS a read is kept pending, as records already decrypted wait inside the SslStream
+      // where the socket's count does not show them; the read is polled, so Close never waits on it.
+      if (m_stream != null && (m_pendingRead != null || m_socket.Available > 0 || m_stream is SslStream))
       {
         try
         {
-          int bytesRead = m_stream.Read(m_readBuffer, 0, m_readBuffer.Length);
+          if (m_pendingRead == null)
+            m_pendingRead = m_stream.BeginRead(m_readBuffer, 0, m_readBuffer.Length, null, null);
+          if (m_pendingRead.IsCompleted == false)
+            return;
+          int bytesRead = m_stream.EndRead(m_pendingRead);
+          m_pendingRead = null;
 					if (bytesRead > 0)
 						m_stringBuffer += Encoding.UTF8.GetString(m_readBuffer, 0, bytesRead);
         }
@@ -668,6 +675,7 @@ namespace ZenbeRio
     private Socket m_socket;
 
     private Stream m_stream;
+    private IAsyncResult m_pendingRead;
 
     // Data Stream Reader
     private XMPPMemStream m_readerStream;
