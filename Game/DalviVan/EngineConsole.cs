@@ -33,6 +33,7 @@ namespace DalviVan
 		private static GUIStyle m_historyTextStyle = null;
 		private static Vector2 m_scrollPosition = Vector2.zero;
 		private static Vector2 m_textSize = Vector2.zero;
+		private static bool m_historyChanged = false;
 		
 		private float m_opacity = 0.95f;
 		private string m_inputText = string.Empty;
@@ -102,10 +103,14 @@ namespace DalviVan
             GUI.DrawTexture(windowsSize, m_backgroudTexture);
 			GUI.DrawTexture(inputSize, m_inputTexture);
 			
-			m_textSize.x = Screen.width - 20;
-			// The content height is measured here, where GUI.skin may be read, with the same
+			// A history changed by Print is measured here, where GUI.skin may be read, with the same
 			// word-wrapped style and width as the label, so the scroll area fits the text.
-			m_textSize.y = GetHistoryLabelStyle().CalcHeight(new GUIContent(m_history), m_textSize.x);
+			if (m_historyChanged)
+			{
+				m_textSize.x = Screen.width - 20;
+				m_textSize.y = GetHistoryLabelStyle().CalcHeight(new GUIContent(m_history), m_textSize.x);
+				m_historyChanged = false;
+			}
 			
 			// Keeping the content at least as tall as the frame, with its bottom on the frame's
 			// bottom edge and lower-left text alignment, makes a short log sit just above the
@@ -468,6 +473,7 @@ namespace DalviVan
 			// Each entry starts with a newline, so the log begins with an empty line.
 			m_history += "\n" + text;
 			CheckHistoryLimit();
+			m_historyChanged = true;
 			
 			// The scroll view clamps this huge value to the bottom, so the newest line is visible.
 			m_scrollPosition.y = float.MaxValue;
